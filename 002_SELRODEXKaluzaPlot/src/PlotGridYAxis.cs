@@ -1,0 +1,11 @@
+namespace SELRODEX.Kaluza.Plot
+{
+	/// <summary>
+	/// Left is zero, so the default y grid axis is Left.
+	/// </summary>
+	public enum PlotGridYAxis
+	{
+		Left,
+		Right
+	}
+}

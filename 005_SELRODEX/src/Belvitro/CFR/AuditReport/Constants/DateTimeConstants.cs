@@ -1,0 +1,13 @@
+namespace SELRODEX.Belvitro.CFR.AuditReport.Constants
+{
+    /// <summary>
+    /// The AuditReport DateTime Format.
+    /// </summary>
+    public static class DateTimeConstants
+    {
+        /// <summary>
+        /// The DateTime Format.
+        /// </summary>
+        public const string DateTimeDisplayFormat = "yyyy-MM-dd HH:mm:ss";
+    }
+}

@@ -1,0 +1,15 @@
+using SELRODEX.Kaluza.Core.Properties;
+using System;
+
+namespace SELRODEX.Kaluza.Plugin.ExtendService
+{
+    /// <summary>
+    /// A field name, type and value used when building an action.
+    /// </summary>
+    internal class ExtendActionFeildInfo
+    {
+        public string Name { get; set; }
+        public Type Type { get; set; }
+        public object Value { get; set; }
+    }
+}

@@ -1,0 +1,84 @@
+using SELRODEX.LISLib.Common;
+using SELRODEX.LISLib.Log;
+using System;
+using System.Threading;
+
+namespace SELRODEX.LISLib.Communication
+{
+    class TerminationState : ASTMState
+    {
+        private byte _data;
+
+        private Timer _TerminalTimer;
+
+        public TerminationState(IASTMTransmiter sport)
+            : base(sport)
+        {
+
+        }
+
+        public override void ACK()
+        {
+        }
+        public override void SendCmd(byte data)
+        {
+            _data = data;
+            // A new thread is started for each command, so the caller is never blocked by the
+            // serial write.
+            Thread t = new Thread(SendCommand);
+            t.IsBackground = true;
+            t.Start();
+        }
+
+
+        public override void Init()
+        {
+            SendCmd((byte)ASTMCmd.EOT);
+        }
+
+        private void SendCommand()
+        {
+            try
+            {
+                _Transmitter.Send(_data, false);
+            }
+            catch (Exception)
+            {
+
+                TxMessage txMessage = RxTxManager.GetInstance().DeTxQueue();
+                if (txMessage != null)
+                {
+                    LISLog.LogError(txMessage.ControlID, LOGDescription.IOException,
+                     LOGDescription.SendAbnormal_Detail, txMessage.Message.MsgText, LISLog.GetCurrentTime(), txMessage.SampleID);
+                }
+                _Transmitter.LISConnectionAbnormal();
+                return;
+            }
+            // Result code 2 is reported as soon as EOT is written, without waiting for any reply.
+            _Transmitter.LISResponse(2);
+        }
+
+        /// <summary>
+        /// Nothing in this class calls this, so TimeOut never fires and the state never returns to
+        /// Neutral by this path.
+        /// </summary>
+        private void StartTimeOutMonitor()
+        {
+            if (_TerminalTimer == null)
+            {
+                _TerminalTimer = new Timer(TimeOut, null, StatesTimeOut, StatesTimeOut);
+            }
+        }
+
+        private void TimeOut(object state)
+        {
+            //状态切换回Neutral, 准备传送下一个消息
+            ChangeToNextState(new NeutralState(_Transmitter));
+            if (_TerminalTimer != null)
+            {
+                _TerminalTimer.Dispose();
+                _TerminalTimer = null;
+            }
+        }
+    }
+}
