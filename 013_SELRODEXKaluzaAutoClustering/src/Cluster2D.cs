@@ -175,6 +175,11 @@ using System.Windows.Shapes;
 
 				return clusterInfo.GetPoints();
 			}
+
+			public override Point[] GetClusterAt(Rectangle rect)
+			{
+				throw new NotSupportedException();
+			}
 			#endregion
 
 			protected override float GetSparseness()
