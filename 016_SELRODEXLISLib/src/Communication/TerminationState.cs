@@ -33,7 +33,7 @@ namespace SELRODEX.LISLib.Communication
 
         public override void Init()
         {
-            SendCmd((byte)ASTMCmd.EOT);
+            SendCmd((byte)ASTMFrameControl.EOT);
         }
 
         private void SendCommand()

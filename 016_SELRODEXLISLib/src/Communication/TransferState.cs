@@ -275,7 +275,7 @@ namespace SELRODEX.LISLib.Communication
             // characters, CR LF.
             List<byte> temp = new List<byte>();
             /*start (STX)*/
-            temp.Add((byte)ASTMCmd.STX);
+            temp.Add((byte)ASTMFrameControl.STX);
 
             /*frame number*/
             temp.AddRange(MessageConvert.StringToByteASCII(iFrameNumber.ToString()));
@@ -286,19 +286,19 @@ namespace SELRODEX.LISLib.Communication
             /*End of Frame characters (ETX or ETB)*/
             if (isEndFrame)
             {
-                temp.Add((byte)ASTMCmd.ETX);
+                temp.Add((byte)ASTMFrameControl.ETX);
             }
             else
             {
-                temp.Add((byte)ASTMCmd.ETB);
+                temp.Add((byte)ASTMFrameControl.ETB);
             }
 
             /*Checksum*/
             byte[] ChecksumValue = GetCheckSumValue(temp);
             temp.AddRange(ChecksumValue);
             /*CR & LF: <CR><LF>*/
-            temp.Add((byte)ASTMCmd.CR);
-            temp.Add((byte)ASTMCmd.LF);
+            temp.Add((byte)ASTMFrameControl.CR);
+            temp.Add((byte)ASTMFrameControl.LF);
 
             //返回
             byte[] b = temp.ToArray();
@@ -319,7 +319,7 @@ namespace SELRODEX.LISLib.Communication
             int iResult = 0;
             foreach (byte onebyte in frame)
             {
-                if (onebyte != (byte)ASTMCmd.STX)
+                if (onebyte != (byte)ASTMFrameControl.STX)
                     iResult += onebyte;
             }
 
