@@ -1,6 +1,4 @@
 using SELRODEX.License.NlccClient.ApiClient.Models;
-using SELRODEX.License.NlccClient.Logging;
-using SELRODEX.License.NlccClient.Models;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
