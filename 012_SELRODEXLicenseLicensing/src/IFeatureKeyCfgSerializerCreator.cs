@@ -10,7 +10,7 @@ namespace SELRODEX.License.Licensing
         /// Persistence location depends on the scope; the application name and version are passed
         /// to the serializer.
         /// </summary>
-        public static IFeatureKeyCfgSerializer Create(UserScope scope, string applicationName, Version appVersion)
+        public static IFeatureKeyCfgSerializer Create(UserScope scope, string applicationName, Version appVersion = null)
         {
             return new FeatureKeyCfgSerializer(scope, applicationName, appVersion);
         }

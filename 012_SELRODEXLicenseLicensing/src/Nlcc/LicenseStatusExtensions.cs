@@ -18,22 +18,22 @@ namespace SELRODEX.License.Licensing.Nlcc
             new LibStatusMapAndDescription<LicenseStatus, NlccLicenseStatusCode>(
             new List<System.Tuple<LicenseStatus, NlccLicenseStatusCode, string>>
             {
-                Tuple.Create(LicenseStatus.NotSignedIn, NlccLicenseStatusCode.NotLoggedIn, Resources.Nlcc_Status_NeedLogin),
-                Tuple.Create(LicenseStatus.FeatureIsAvailable, NlccLicenseStatusCode.Online, Resources.Nlcc_Status_AccountIsOnline),
-                Tuple.Create(LicenseStatus.NoEmptyLicenseSeat, NlccLicenseStatusCode.NoEmptySeat, Resources.Nlcc_Status_NoEmptySeat),
+                Tuple.Create(LicenseStatus.NotLoggedIn, NlccLicenseStatusCode.NotLoggedIn, Resources.Nlcc_Status_NeedLogin),
+                Tuple.Create(LicenseStatus.Online, NlccLicenseStatusCode.Online, Resources.Nlcc_Status_AccountIsOnline),
+                Tuple.Create(LicenseStatus.NoEmptySeat, NlccLicenseStatusCode.NoEmptySeat, Resources.Nlcc_Status_NoEmptySeat),
                 Tuple.Create(LicenseStatus.LoggedOut, NlccLicenseStatusCode.LoggedOut, Resources.Nlcc_Status_AccountLoggedOut),
-                Tuple.Create(LicenseStatus.InvalidNlccAccount, NlccLicenseStatusCode.InvalidAccount, Resources.Nlcc_Status_InvalidNlccAccount_Details),
-                Tuple.Create(LicenseStatus.PasswordChangedInOtherPlace, NlccLicenseStatusCode.PasswordChanged, Resources.Nlcc_Status_PasswordChangedAfterLogin),
+                Tuple.Create(LicenseStatus.InvalidAccount, NlccLicenseStatusCode.InvalidAccount, Resources.Nlcc_Status_InvalidNlccAccount_Details),
+                Tuple.Create(LicenseStatus.PasswordChanged, NlccLicenseStatusCode.PasswordChanged, Resources.Nlcc_Status_PasswordChangedAfterLogin),
                 Tuple.Create(LicenseStatus.KickedOff, NlccLicenseStatusCode.KickedOff, Resources.Nlcc_Status_Account_KickedOff_Or_LoggedInAnotherPlace),
-                Tuple.Create(LicenseStatus.LostConnectionWithServer, NlccLicenseStatusCode.Timeout, Resources.Nlcc_Status_LostNlccSrvConnection),
-                Tuple.Create(LicenseStatus.AccountExpired, NlccLicenseStatusCode.Expired, Resources.Nlcc_Status_AccountExpired),
+                Tuple.Create(LicenseStatus.Timeout, NlccLicenseStatusCode.Timeout, Resources.Nlcc_Status_LostNlccSrvConnection),
+                Tuple.Create(LicenseStatus.Expired, NlccLicenseStatusCode.Expired, Resources.Nlcc_Status_AccountExpired),
                 Tuple.Create(LicenseStatus.DeniedByAdministrator, NlccLicenseStatusCode.DeniedByAdministrator, Resources.Nlcc_Status_AccountIsDeniedByAdmin),
                 Tuple.Create(LicenseStatus.InvalidNlccSrvUrl, NlccLicenseStatusCode.InvalidNlccSrvUrl, Resources.Nlcc_Status_InvalidNlccSrvURL),
-                Tuple.Create(LicenseStatus.CannotConnect, NlccLicenseStatusCode.CannotConnectToServer, Resources.Nlcc_Status_CannotAccessToNlccSrv),
+                Tuple.Create(LicenseStatus.CannotConnectToServer, NlccLicenseStatusCode.CannotConnectToServer, Resources.Nlcc_Status_CannotAccessToNlccSrv),
                 Tuple.Create(LicenseStatus.NoKaluzaLicensePermission, NlccLicenseStatusCode.NoKaluzaLicensePermission, Resources.Nlcc_Statusg_NoPermissionToUseKaluza),
-                Tuple.Create(LicenseStatus.HasLoginedFromOthers, NlccLicenseStatusCode.HasLoggedInFromAnother, Resources.Nlcc_Status_Account_KickedOff_Or_LoggedInAnotherPlace),
-                Tuple.Create(LicenseStatus.FeatureIdNotSupported, NlccLicenseStatusCode.NotSupportedFeatureId, Resources.Nlcc_Status_NotSupportedFeatureId),
-                Tuple.Create(LicenseStatus.InternalError, NlccLicenseStatusCode.ImplemenationErrorInClientOrServer, Resources.Nlcc_Status_InternalError)                
+                Tuple.Create(LicenseStatus.HasLoggedInFromAnother, NlccLicenseStatusCode.HasLoggedInFromAnother, Resources.Nlcc_Status_Account_KickedOff_Or_LoggedInAnotherPlace),
+                Tuple.Create(LicenseStatus.NotSupportedFeatureId, NlccLicenseStatusCode.NotSupportedFeatureId, Resources.Nlcc_Status_NotSupportedFeatureId),
+                Tuple.Create(LicenseStatus.ImplemenationErrorInClientOrServer, NlccLicenseStatusCode.ImplemenationErrorInClientOrServer, Resources.Nlcc_Status_InternalError)                
             },
             NlccLicenseStatusCode.ImplemenationErrorInClientOrServer,
             Resources.Nlcc_Status_InternalError
