@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Data.SQLite;
+using DatabaseWrapper;
+using SQLiteLogger = DatabaseWrapper.DataBaseOperations;
 using System.Globalization;
 using System.IO;
 using System.Management;

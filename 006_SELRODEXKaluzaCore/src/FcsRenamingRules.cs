@@ -96,4 +96,26 @@ namespace SELRODEX.Kaluza.Core {
 
 	}
 
+	/// <summary>
+	/// The renaming rules for FCS parameter names, tried in order; the first rule whose pattern
+	/// matches a name gives its new name, detector, signal and source. Name and detector may
+	/// refer to the groups of the pattern ($1). No rule table came with the program, so the
+	/// list is empty and names stay as the file gives them.
+	/// </summary>
+	public static class FcsRenamingRules {
+
+		private static readonly FcsRenamingRule[] _Rules = new FcsRenamingRule[0];
+
+		public static FcsRenamingMatch Match(string name) {
+			foreach (var rule in _Rules) {
+				var match = rule.Regex.Match(name);
+				if (match.Success) {
+					return new FcsRenamingMatch(match.Result(rule.Name), match.Result(rule.Detector), rule.Signal, rule.Source);
+				}
+			}
+			return null;
+		}
+
+	}
+
 }

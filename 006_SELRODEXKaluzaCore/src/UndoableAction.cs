@@ -4,9 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization.Formatters.Binary;
-using SELRODEX.Kaluza.Core.Interfaces.TaskManagement;
-using SELRODEX.Kaluza.Core.Main;
-using SELRODEX.Kaluza.Core.TaskManagement;
 
 namespace SELRODEX.Kaluza.Core
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Permissions;
-using SELRODEX.Kaluza.Core.Main;
 
 namespace SELRODEX.Kaluza.Core {
 	/// <summary>

@@ -1,4 +1,3 @@
-using SELRODEX.Kaluza.Common;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;

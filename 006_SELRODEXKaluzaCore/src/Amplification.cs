@@ -1,0 +1,11 @@
+namespace SELRODEX.Kaluza.Core
+{
+    /// <summary>
+    /// Amplification of an FCS parameter ($PnE).
+    /// </summary>
+    public enum Amplification
+    {
+        Linear,
+        Logarithmic
+    }
+}

@@ -1,0 +1,56 @@
+namespace SELRODEX.Kaluza.Core
+{
+    /// <summary>
+    /// Where the values of a parameter come from.
+    /// </summary>
+    public enum SourceType
+    {
+        Unknown,
+        Time,
+        Ratio,
+        Fluorescence,
+        Scatter,
+        Undefined,
+        Side,
+        Forward,
+        User,
+        Customized,
+        Raw,
+        Parameter,
+        Derived,
+        Biological,
+        Virtual,
+        Unspecified,
+        Transformed,
+        Temporal,
+        Tank,
+        Statistics,
+        Standard,
+        Scattering,
+        Reverse,
+        Residual,
+        Reference,
+        Pseudocolor,
+        Pmt,
+        Measured,
+        Fluorochrome,
+        Fixup,
+        Filtered,
+        DetectorOriginal,
+        Custom,
+        Computed,
+        Compensated,
+        Channel,
+        TIME,
+        Statistic,
+        Sorter,
+        Signal,
+        LinearParameter,
+        Image,
+        ID,
+        Hybrid,
+        Fluorescent,
+        Cytometer,
+        Counts
+    }
+}
