@@ -1,0 +1,56 @@
+using System;
+
+namespace SELRODEX.Kaluza.Core
+{
+    /// <summary>
+    /// Compares doubles with a tolerance of a few units in the last place, so that values that
+    /// differ only by rounding count as equal.
+    /// </summary>
+    public static class DoubleUtilities
+    {
+        private const double Epsilon = 2.2204460492503131e-016;
+
+        public static bool AreClose(double a, double b)
+        {
+            if (a == b)
+                return true;
+            double tolerance = (Math.Abs(a) + Math.Abs(b) + 10.0) * Epsilon;
+            return Math.Abs(a - b) < tolerance;
+        }
+
+        public static bool IsZero(double value)
+        {
+            return Math.Abs(value) < 10.0 * Epsilon;
+        }
+
+        public static bool IsNaN(double value)
+        {
+            return double.IsNaN(value);
+        }
+
+        public static bool GreaterThan(double a, double b)
+        {
+            return a > b && !AreClose(a, b);
+        }
+
+        public static bool GreaterThanOrClose(double a, double b)
+        {
+            return a > b || AreClose(a, b);
+        }
+
+        public static bool LessThan(double a, double b)
+        {
+            return a < b && !AreClose(a, b);
+        }
+
+        public static bool LessThanOrClose(double a, double b)
+        {
+            return a < b || AreClose(a, b);
+        }
+
+        public static bool IsBetweenZeroAndOne(double value)
+        {
+            return GreaterThanOrClose(value, 0.0) && LessThanOrClose(value, 1.0);
+        }
+    }
+}
