@@ -51,7 +51,7 @@ namespace SELRODEX.License.Activation.Internal
             // becomes a LicenseException built from the key error.
             if (haspStatus != HaspStatus.StatusOk)
             {
-                var keyInfo = new KeyErrorInfo(haspStatus, ProtectionKeyType.Hasp);
+                var keyInfo = new KeyErrorInfo(haspStatus, ProtectionKeyType.LocalSoftwareKey, null, null, null);
                 throw new LicenseException(LicenseMessageBuilder.BuildLicenseMessage(keyInfo))
                 {
                     DiagnoticsLog = string.Format(CultureInfo.CurrentCulture, "HaspStatus: {0}", haspStatus),
@@ -69,7 +69,7 @@ namespace SELRODEX.License.Activation.Internal
 
             if (haspStatus != HaspStatus.StatusOk)
             {
-                var keyInfo = new KeyErrorInfo(haspStatus, ProtectionKeyType.Hasp);
+                var keyInfo = new KeyErrorInfo(haspStatus, ProtectionKeyType.LocalSoftwareKey, null, null, null);
                 throw new LicenseException(LicenseMessageBuilder.BuildLicenseMessage(keyInfo))
                 {
                     DiagnoticsLog = string.Format(CultureInfo.CurrentCulture, "HaspStatus: {0}", haspStatus)
