@@ -58,10 +58,10 @@ namespace SELRODEX.Kaluza.Database.Internal.DbContexts
         {
             switch (ApplicationMode.CurrentMode)
             {
-                case KaluzaModes.AnalysisModule:
+                case KaluzaModes.KaluzaA:
                     InitializeDbContextForKaluzaA();
                     return;
-                case KaluzaModes.DataManager:
+                case KaluzaModes.KaluzaC:
                     InitializeDbContextForKaluzaC();
                     return;
                 default:
@@ -78,10 +78,10 @@ namespace SELRODEX.Kaluza.Database.Internal.DbContexts
         {
             switch (ApplicationMode.CurrentMode)
             {
-                case KaluzaModes.AnalysisModule:
+                case KaluzaModes.KaluzaA:
                     WaitForKaluzaADatabaseInitialized();
                     return;
-                case KaluzaModes.DataManager:
+                case KaluzaModes.KaluzaC:
                     WaitForKaluzaCDatabaseInitialized();
                     return;
                 default:

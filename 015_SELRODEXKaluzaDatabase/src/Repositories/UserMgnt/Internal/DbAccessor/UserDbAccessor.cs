@@ -1,4 +1,4 @@
-namespace SELRODEX.Belvitro.Database.Repositories.UserMgnt.Internal.DbAccessor
+namespace SELRODEX.Kaluza.Database.Repositories.UserMgnt.Internal.DbAccessor
 {
     using System;
     using System.Collections.Generic;
@@ -6,11 +6,11 @@ namespace SELRODEX.Belvitro.Database.Repositories.UserMgnt.Internal.DbAccessor
     using System.Data.Entity;
     using System.Linq;
 
-    using SELRODEX.Belvitro.Core.Utilities;
-    using SELRODEX.Belvitro.Database.Internal.DbContexts;
-    using SELRODEX.Belvitro.Database.Repositories.AccountPolicy;
-    using SELRODEX.Belvitro.Entities.UserMgnt;
-    using SELRODEX.Belvitro.Entities.UserMgnt.Utilities;
+    using SELRODEX.Kaluza.Core.Utilities;
+    using SELRODEX.Kaluza.Database.Internal.DbContexts;
+    using SELRODEX.Kaluza.Database.Repositories.AccountPolicy;
+    using SELRODEX.Kaluza.Entities.UserMgnt;
+    using SELRODEX.Kaluza.Entities.UserMgnt.Utilities;
 
     using SQLite.CodeFirst;
     using System.Data.SQLite;
