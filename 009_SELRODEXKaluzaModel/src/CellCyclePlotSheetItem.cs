@@ -34,6 +34,7 @@ namespace SELRODEX.Kaluza.Model
         private const int SHOW_INPUTGATEINTITLE = (1 << 10);
         private const int SHOW_STATISTIC = (1 << 11);
         private const int SHOW_ALGORITHMNAME = (1 << 12);
+        private const int IS_HIGH_CONTRAST = (1 << 13);
 
         private static readonly Geometry _DefaultGeometry;
         private static readonly SizeM _MaximumSize;
@@ -57,6 +58,7 @@ namespace SELRODEX.Kaluza.Model
         private DataSetRef _DataSetRef;
         private Gate _InputGate;
         private ColorMode _ColorMode;
+        private readonly PopulationStatistics _Statistics = new PopulationStatistics();
 
         private double _G1Mean;
         private double _G2Mean;
@@ -148,7 +150,8 @@ namespace SELRODEX.Kaluza.Model
                 SHOW_G2_Phase, 
                 SHOW_S_Phase,
                 SHOW_STATISTIC,
-                SHOW_ALGORITHMNAME
+                SHOW_ALGORITHMNAME,
+                IS_HIGH_CONTRAST
             );
 
             _ColorMode = ColorMode.Event;
@@ -478,6 +481,23 @@ namespace SELRODEX.Kaluza.Model
             {
                 this._BitField.Set(SHOW_STATISTIC, value);
             }
+        }
+
+        public override bool ShowStatistics
+        {
+            get { return ShowCellCycleStatistics; }
+            set { ShowCellCycleStatistics = value; }
+        }
+
+        public override PopulationStatistics Statistics
+        {
+            get { return _Statistics; }
+        }
+
+        public override bool IsHighContrast
+        {
+            get { return this._BitField.Get(IS_HIGH_CONTRAST); }
+            set { this._BitField.Set(IS_HIGH_CONTRAST, value); }
         }
 
         public bool ShowCellCycleAlgorithmName

@@ -1,5 +1,4 @@
 using System;
-using SELRODEX.Kaluza.Model.StyleDictionary;
 
 using System.Windows;
 

@@ -3,8 +3,6 @@ using System;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model.Properties;
 using System.Windows;
-using SELRODEX.Kaluza.Model.StyleDictionary;
-using SELRODEX.Kaluza.Model.Core;
 namespace SELRODEX.Kaluza.Model
 {
 	/// <summary>

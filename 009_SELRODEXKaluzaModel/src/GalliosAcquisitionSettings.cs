@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.Reflection;
 using SELRODEX.Kaluza.Database;
 
 namespace SELRODEX.Kaluza.Model

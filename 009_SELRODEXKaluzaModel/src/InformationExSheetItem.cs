@@ -598,7 +598,7 @@ namespace SELRODEX.Kaluza.Model
         private const int IS_ALIGN_FOCUS = 8;
         private const int DefaultRowsCount = 8;
 
-        private readonly static SheetItem.Geometry _DefaultGeometry = new SheetItem.Geometry(
+        private readonly static Geometry _DefaultGeometry = new Geometry(
             new SizeM(Settings.Default.InformationExSheetItemWidth, Settings.Default.InformationExSheetItemHeight));
 
         private readonly static SizeM _MaximumSize = new SizeM(
@@ -618,7 +618,7 @@ namespace SELRODEX.Kaluza.Model
         private readonly TextFormat _AxisFormat;
         private readonly BitField _BitField;
         private InformationSheetItemContext _FormulaContext;
-        private SheetItem.Geometry _Geometry;
+        private Geometry _Geometry;
         private bool _ShowBorders;
         private readonly TextFormat _TextFormat;
         private string _Title;

@@ -6,8 +6,6 @@ namespace SELRODEX.Kaluza.Model
     using System.Linq;
 
     using SELRODEX.Kaluza.Core;
-    using SELRODEX.Kaluza.Model.Compensation;
-    using SELRODEX.Kaluza.Model.Scale;
 
     internal class Load192 : ISerializerLoad
     {

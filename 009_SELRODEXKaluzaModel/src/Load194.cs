@@ -5,7 +5,6 @@ namespace SELRODEX.Kaluza.Model
   using System.Linq;
   using System.Xml;
   using SELRODEX.Kaluza.Core;
-  using SELRODEX.Kaluza.Model.Utilities;
   
   internal class Load194: ISerializerLoad
   {

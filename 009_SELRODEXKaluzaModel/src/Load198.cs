@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.ModelFixup;
 using System.Linq;
 namespace SELRODEX.Kaluza.Model
 {

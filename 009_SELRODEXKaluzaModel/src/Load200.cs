@@ -4,9 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Linq;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Model.Extensions;
-using SELRODEX.Kaluza.Model.Resources;
-using SELRODEX.Kaluza.Model.Resources.Messages.FlowAnalysisWorklist;
 
 namespace SELRODEX.Kaluza.Model
 {

@@ -5,7 +5,6 @@ namespace SELRODEX.Kaluza.Model
     using System.Globalization;
     using System.Linq;
     using SELRODEX.Kaluza.Core;
-    using SELRODEX.Kaluza.Model.Filter;
 
     /// <summary>
     /// Deserialize for data set version 2.0.1
@@ -851,12 +850,12 @@ namespace SELRODEX.Kaluza.Model
 
         #endregion
 
-        private static AbsoluteCount.ABSCalMode ABSCalModeEnum(string label)
+        private static ABSCalMode ABSCalModeEnum(string label)
         {
             switch (label)
             {
-                case "F": return AbsoluteCount.ABSCalMode.UseABSCalFactor;
-                case "V": return AbsoluteCount.ABSCalMode.UseVolumn;
+                case "F": return ABSCalMode.UseABSCalFactor;
+                case "V": return ABSCalMode.UseVolumn;
             }
 
             throw new NotSupportedException("unknown ABSCalMode");
@@ -881,7 +880,7 @@ namespace SELRODEX.Kaluza.Model
                 volumns = (float)Convert.ToDouble(volumn);
             }
 
-            var absoluteCountSetting = new AbsoluteCount.AbsoluteCountSetting(ds, ABSCalMode, dataSetRef.Index, backgroundGateName, factor, volumns, true);
+            var absoluteCountSetting = new AbsoluteCountSetting(ds, ABSCalMode, dataSetRef.Index, backgroundGateName, factor, volumns, true);
             ds.ACSetting = absoluteCountSetting;
             this._Serializer.ReadEndElement();
         }

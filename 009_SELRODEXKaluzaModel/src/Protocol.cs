@@ -8,7 +8,6 @@ using SELRODEX.Kaluza.CytometerDriver;
 using System.Configuration;
 using System.IO;
 using SELRODEX.Kaluza.Model.Utility;
-using SELRODEX.Kaluza.Model.ExportItems;
 
 namespace SELRODEX.Kaluza.Model
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.IO;
 using System.Text;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.Resources;
 using SELRODEX.Kaluza.Core.Protocol;
 using Invariant = SELRODEX.Kaluza.Core.Invariant;
 

@@ -654,6 +654,37 @@ namespace SELRODEX.Kaluza.Model
             return result;
         }
 
+        public override string RenumberQCDataSet(string formula, int pointedIndex)
+        {
+            // Every explicit data set index is pointed at pointedIndex; an absent data set
+            // argument stays absent.
+            if (formula == null) throw new ArgumentNullException("formula");
+
+            string result = formula;
+
+            try
+            {
+                if (formula.Length > 0 && formula[0] == '=')
+                {
+                    string exp = formula.Substring(1);
+                    Syntax syntax = this.CreateSyntax();
+                    SyntacticAnalyzer synA = new SyntacticAnalyzer(new LexicalAnalyzer(exp, syntax).Tokens, syntax);
+                    foreach (var entry in FindDataSetTokens(synA.Root).OrderByDescending(item => ((LexicalToken)item[0]).Index))
+                    {
+                        var token = (LexicalToken)entry[0];
+                        string text = token.Text.Length > 0 ? Invariant.Format("{0}", pointedIndex) : token.Text;
+                        exp = exp.Substring(0, token.Index) + text + exp.Substring(token.Index + token.Length);
+                    }
+                    result = "=" + exp;
+                }
+            }
+            catch (KaluzaException)
+            {
+            }
+
+            return result;
+        }
+
         public override string RenumberDataSet(string formula, int start, int delta)
         {
             // Formulas are plain text, and data sets are written 1-based. Renumbering shifts every

@@ -1,5 +1,4 @@
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Model.Core;
 using System;
 using System.Collections;
 using System.Collections.Generic;

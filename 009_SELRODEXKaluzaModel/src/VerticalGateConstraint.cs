@@ -60,7 +60,7 @@ namespace SELRODEX.Kaluza.Model
         #endregion
 
         #region IEquatable
-        public override bool Equals(Core.GateConstraint other) { return Equals(other as VerticalGateConstraint); }
+        public override bool Equals(GateConstraint other) { return Equals(other as VerticalGateConstraint); }
         public override bool Equals(object obj) { return Equals(obj as VerticalGateConstraint); }
         public bool Equals(VerticalGateConstraint other)
         {

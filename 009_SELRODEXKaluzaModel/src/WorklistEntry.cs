@@ -6,7 +6,6 @@ namespace SELRODEX.Kaluza.Model
 	using System.IO;
 	using System.Linq;
 	using SELRODEX.Kaluza.Core;
-	using SELRODEX.Kaluza.Entities.Model;
 
 	/// <summary>
 	/// Represents a single worklist entry containing protocol, events (data) and analysis content.

@@ -6,7 +6,6 @@ using System.Collections.Specialized;
 using System.Reflection;
 using SELRODEX.Kaluza.Entities.UserConfigs;
 using SELRODEX.Kaluza.Entities.UserMgnt;
-using SELRODEX.Kaluza.Database.Exceptions;
 using SELRODEX.Kaluza.Database.Repositories;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Database.Repositories.UserConfigs;

@@ -1,0 +1,16 @@
+namespace SELRODEX.Kaluza.Model
+{
+    /// <summary>
+    /// The kind of application the model serves.
+    /// </summary>
+    public enum ApplicationType
+    {
+        Analysis,
+        GalliosAcquisition,
+        Acquisition,
+        Cytometer,
+        Fcs,
+        Overlay,
+        Reporter,
+    }
+}

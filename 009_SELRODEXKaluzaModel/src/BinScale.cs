@@ -1,0 +1,21 @@
+namespace SELRODEX.Kaluza.Model
+{
+    /// <summary>
+    /// How the bins of a histogram's Y axis are counted.
+    /// </summary>
+    public enum BinScale
+    {
+        Count,
+        Percent,
+        PercentMax,
+        Linear,
+        LinearBinning,
+        LogarithmicBinning,
+        PercentOfMax,
+        Percentage,
+        PercentageMax,
+        PercentageMaximum,
+        Relative,
+        UniformBinnning,
+    }
+}

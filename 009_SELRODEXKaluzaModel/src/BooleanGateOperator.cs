@@ -1,0 +1,14 @@
+namespace SELRODEX.Kaluza.Model
+{
+    /// <summary>
+    /// The operator of a boolean gate expression.
+    /// </summary>
+    public enum BooleanGateOperator
+    {
+        None,
+        Not,
+        And,
+        Or,
+        Xor,
+    }
+}

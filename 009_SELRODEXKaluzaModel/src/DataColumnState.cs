@@ -1,0 +1,20 @@
+namespace SELRODEX.Kaluza.Model
+{
+    /// <summary>
+    /// The state of a data column; states combine.
+    /// </summary>
+    [System.Flags]
+    public enum DataColumnState
+    {
+        NoState = 0,
+        Visible = 1,
+        Hidden = 2,
+        Disabled = 4,
+        Compensation = 8,
+        CompensationHidden = 16,
+        Enabled = 32,
+        Normal = 64,
+        Withdrawn = 128,
+        Deleted = 256,
+    }
+}

@@ -1,0 +1,28 @@
+namespace SELRODEX.Kaluza.Model
+{
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using SELRODEX.Kaluza.Core;
+
+    /// <summary>
+    /// The ordered list of gates that a sheet item shows.
+    /// </summary>
+    public interface IPlotGateList : IEnumerable<Gate>
+    {
+        int Count { get; }
+        Gate this[int index] { get; }
+        SheetItem Owner { get; }
+        Protocol Protocol { get; }
+
+        void Add(Gate item);
+        ReadOnlyCollection<Gate> AsReadOnly();
+        KaluzaMessage CanAdd(Gate gate);
+        void Clear();
+        bool Contains(Gate item);
+        bool Equals(IPlotGateList other);
+        Gate Find(string name);
+        int IndexOf(Gate item);
+        bool Remove(Gate item);
+        void VisitAll(IGateVisitor visitor);
+    }
+}

@@ -1,0 +1,25 @@
+namespace SELRODEX.Kaluza.Model
+{
+    /// <summary>
+    /// The graphic of an overlay layer.
+    /// </summary>
+    public enum OverlayGraphicType
+    {
+        None,
+        Dot,
+        Histogram,
+        Density,
+        Bivariate,
+        Contour,
+        DensityPlot,
+        Overlay,
+        OverlayDensity,
+        OverlayHistogram,
+        OverlayImage,
+        OverlayLine,
+        OverlayMarker,
+        PercentileGraph,
+        SingleParameterImage,
+        Unknown,
+    }
+}

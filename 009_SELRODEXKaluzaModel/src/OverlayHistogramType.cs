@@ -1,0 +1,21 @@
+namespace SELRODEX.Kaluza.Model
+{
+    /// <summary>
+    /// How overlaid histograms are drawn.
+    /// </summary>
+    public enum OverlayHistogramType
+    {
+        Overlaid,
+        Offset,
+        HalfOffset,
+        Stagger,
+        Angled,
+        AngledOverlay,
+        BasicOverlay,
+        Distribution,
+        Modified,
+        Overlay,
+        ToplessOverlay,
+        ToplineOverlay,
+    }
+}

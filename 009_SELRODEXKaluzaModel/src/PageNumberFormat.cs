@@ -1,0 +1,16 @@
+namespace SELRODEX.Kaluza.Model
+{
+    /// <summary>
+    /// The format of a page number.
+    /// </summary>
+    public enum PageNumberFormat
+    {
+        Short,
+        Long,
+        CurrentPageOnly,
+        AbsoluteEntryPosition,
+        AbsoluteWorklistPosition,
+        CurrentPageOf,
+        RelativeEntryPosition,
+    }
+}

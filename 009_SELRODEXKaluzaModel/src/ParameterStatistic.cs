@@ -1,0 +1,28 @@
+namespace SELRODEX.Kaluza.Model
+{
+    /// <summary>
+    /// A statistic of one parameter.
+    /// </summary>
+    public enum ParameterStatistic
+    {
+        ArithmeticMean,
+        GeometricMean,
+        Median,
+        MedianBin,
+        Mode,
+        StdDev,
+        CV,
+        HPCV,
+        Minimum,
+        Maximum,
+        CoefficientOfVariation,
+        GeoMean,
+        HalfCV,
+        HalfPeakCV,
+        Max,
+        Mean,
+        MedianCenterOfBin,
+        Min,
+        StandardDeviation,
+    }
+}

@@ -1,0 +1,17 @@
+namespace SELRODEX.Kaluza.Model
+{
+    /// <summary>
+    /// The sort index parameter of a data column.
+    /// </summary>
+    public enum SortIndexType
+    {
+        None,
+        SortIndexX,
+        SortIndexY,
+        NoSortParam,
+        FCS,
+        GateId,
+        Population,
+        SortLabel,
+    }
+}

@@ -1,0 +1,17 @@
+namespace SELRODEX.Kaluza.Model
+{
+    /// <summary>
+    /// The kind of a zoom-in marker.
+    /// </summary>
+    public enum ZoomInMarkerType
+    {
+        Default,
+        Linear,
+        Rectangle,
+        HistogramSIMarker,
+        None,
+        Point,
+        Range,
+        ScatterSIMarker,
+    }
+}
