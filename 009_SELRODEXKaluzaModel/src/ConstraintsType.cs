@@ -5,6 +5,9 @@ namespace SELRODEX.Kaluza.Model
     /// </summary>
     public enum ConstraintsType
     {
+        unconstraints,
+        ratio,
+        range,
         Unconstrained,
         Ratio,
         Range,

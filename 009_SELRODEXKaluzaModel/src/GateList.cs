@@ -146,7 +146,7 @@ public sealed class GateList : IEquatable<GateList>
 		for (int i = 0; i < 32767; i++)
 		{
 			GateName result = default(GateName);
-			result.Base = global::Util.GenerateName(i);
+			result.Base = Util.GenerateName(i);
 			if (names.Contains(result.Base))
 			{
 				continue;
@@ -188,7 +188,7 @@ public sealed class GateList : IEquatable<GateList>
 		for (int i = 0; i < 32767; i++)
 		{
 			GateName result = default(GateName);
-			result.Base = global::Util.GenerateQuadrantName(i, quadrantGateName.BaseName, quadrantGateName.IncrementWay);
+			result.Base = Util.GenerateQuadrantName(i, quadrantGateName.BaseName, quadrantGateName.IncrementWay);
 			result.LowerLeft = result.Base + quadrantGateName.LeftDownName;
 			if (!names.Contains(result.LowerLeft))
 			{

@@ -1,21 +1,18 @@
 namespace SELRODEX.Kaluza.Model
 {
     using System.Collections.Generic;
-    using System.Collections.ObjectModel;
     using SELRODEX.Kaluza.Core;
 
     /// <summary>
     /// The ordered list of gates that a sheet item shows.
     /// </summary>
-    public interface IPlotGateList : IEnumerable<Gate>
+    public interface IPlotGateList : IEnumerable<Gate>, IReadOnlyCollectionSource<Gate>
     {
-        int Count { get; }
-        Gate this[int index] { get; }
+        Gate this[int index] { get; set; }
         SheetItem Owner { get; }
         Protocol Protocol { get; }
 
         void Add(Gate item);
-        ReadOnlyCollection<Gate> AsReadOnly();
         KaluzaMessage CanAdd(Gate gate);
         void Clear();
         bool Contains(Gate item);

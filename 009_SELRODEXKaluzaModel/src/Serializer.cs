@@ -484,57 +484,57 @@ namespace SELRODEX.Kaluza.Model
                 {
                     case 164:
                         {
-                            this.Load<Serializer.Load164>(analysis);
+                            this.Load<Load164>(analysis);
                             return;
                         }
                     case 165:
                         {
-                            this.Load<Serializer.Load165>(analysis);
+                            this.Load<Load165>(analysis);
                             return;
                         }
                     case 166:
                         {
-                            this.Load<Serializer.Load166>(analysis);
+                            this.Load<Load166>(analysis);
                             return;
                         }
                     case 167:
                         {
-                            this.Load<Serializer.Load167>(analysis);
+                            this.Load<Load167>(analysis);
                             return;
                         }
                     case 168:
                         {
-                            this.Load<Serializer.Load168>(analysis);
+                            this.Load<Load168>(analysis);
                             return;
                         }
                     case 169:
                         {
-                            this.Load<Serializer.Load169>(analysis);
+                            this.Load<Load169>(analysis);
                             return;
                         }
                     case 170:
                         {
-                            this.Load<Serializer.Load170>(analysis);
+                            this.Load<Load170>(analysis);
                             return;
                         }
                     case 171:
                         {
-                            this.Load<Serializer.Load171>(analysis);
+                            this.Load<Load171>(analysis);
                             return;
                         }
                     case 172:
                         {
-                            this.Load<Serializer.Load172>(analysis);
+                            this.Load<Load172>(analysis);
                             return;
                         }
                     case 173:
                         {
-                            this.Load<Serializer.Load173>(analysis);
+                            this.Load<Load173>(analysis);
                             return;
                         }
                     case 174:
                         {
-                            this.Load<Serializer.Load174>(analysis);
+                            this.Load<Load174>(analysis);
                             return;
                         }
                     case 175:
@@ -573,52 +573,52 @@ namespace SELRODEX.Kaluza.Model
                         throw Serializer.VersionDevelopment(path, "1.2");
                     case 192:
                         {
-                            this.Load<Serializer.Load192>(analysis);
+                            this.Load<Load192>(analysis);
                             return;
                         }
                     case 193:
                         {
-                            this.Load<Serializer.Load193>(analysis);
+                            this.Load<Load193>(analysis);
                             return;
                         }
                     case 194:
                         {
-                            this.Load<Serializer.Load194>(analysis);
+                            this.Load<Load194>(analysis);
                             return;
                         }
                     case 195:
                         {
-                            this.Load<Serializer.Load195>(analysis);
+                            this.Load<Load195>(analysis);
                             return;
                         }
                     case 196:
                         {
-                            this.Load<Serializer.Load196>(analysis);
+                            this.Load<Load196>(analysis);
                             return;
                         }
                     case 197:
                         {
-                            this.Load<Serializer.Load197>(analysis);
+                            this.Load<Load197>(analysis);
                             return;
                         }
                     case 198:
                         {
-                            this.Load<Serializer.Load198>(analysis);
+                            this.Load<Load198>(analysis);
                             return;
                         }
                     case 199:
                         {
-                            this.Load<Serializer.Load199>(analysis);
+                            this.Load<Load199>(analysis);
                             return;
                         }
                     case 200:
                         {
-                            this.Load<Serializer.Load200>(analysis);
+                            this.Load<Load200>(analysis);
                             return;
                         }
                     case 201:
                         {
-                            this.Load<Serializer.Load201>(analysis);
+                            this.Load<Load201>(analysis);
                             return;
                         }
                 }

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using SELRODEX.Kaluza.Core;
 using CoreSettings = SELRODEX.Kaluza.Core.Properties.Settings;
 
-namespace SELRODEX.Kaluza.Model.Utility
+namespace SELRODEX.Kaluza.Model
 {
     /// <summary>
     /// How new quadrant gates are named: a base name with an increment, followed by the name of
