@@ -7,7 +7,7 @@ namespace SELRODEX.Kaluza.Database.Tests
     using System.Reflection;
 
     using SELRODEX.Kaluza.Core;
-    using SELRODEX.Kaluza.Database.Repositories;
+    using SELRODEX.Kaluza.Database.Internal.DbContexts;
 
     /// <summary>
     /// Points both modes' databases at files in a temporary folder before the program first asks
@@ -16,14 +16,12 @@ namespace SELRODEX.Kaluza.Database.Tests
     /// </summary>
     internal static class TemporaryDatabases
     {
-        private static readonly Assembly DatabaseAssembly = typeof(RepositoryFactory).Assembly;
-
         static TemporaryDatabases()
         {
             Folder = Path.Combine(Path.GetTempPath(), "KaluzaDatabaseTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
-            SetConnectionString("DatabaseConfigForKaluzaA", "_productionDbConnectionString4KaluzaA");
-            SetConnectionString("DatabaseConfigForKaluzaC", "_productionDbConnectionString4KaluzaC");
+            SetConnectionString(new DatabaseConfigForKaluzaA(), "_productionDbConnectionString4KaluzaA");
+            SetConnectionString(new DatabaseConfigForKaluzaC(), "_productionDbConnectionString4KaluzaC");
         }
 
         public static string Folder { get; private set; }
@@ -42,24 +40,19 @@ namespace SELRODEX.Kaluza.Database.Tests
         /// </summary>
         public static void Reopen(KaluzaModes mode)
         {
-            var contextType = DatabaseAssembly.GetType(
-                "SELRODEX.Kaluza.Database.Internal.DbContexts.AppDbContextFor" + mode);
-            using (var context = (DbContext)Activator.CreateInstance(contextType, true))
+            using (DbContext context = mode == KaluzaModes.KaluzaA ? (DbContext)new AppDbContextForKaluzaA() : new AppDbContextForKaluzaC())
             {
                 context.Database.Initialize(true);
             }
         }
 
-        private static void SetConnectionString(string configurationType, string cacheField)
+        private static void SetConnectionString(DatabaseConfiguration configuration, string cacheField)
         {
-            var configuration = Activator.CreateInstance(
-                DatabaseAssembly.GetType("SELRODEX.Kaluza.Database.Internal.DbContexts." + configurationType), true);
-            configuration.GetType().GetProperty("DbLocation").SetValue(configuration, Folder);
-            var builder = new SQLiteConnectionStringBuilder(
-                (string)configuration.GetType().GetProperty("DbConnectionString").GetValue(configuration));
+            configuration.DbLocation = Folder;
+            var builder = new SQLiteConnectionStringBuilder(configuration.DbConnectionString);
             builder.Remove("Password");
 
-            DatabaseAssembly.GetType("SELRODEX.Kaluza.Database.Internal.DbContexts.DatabaseConfigurationHelper")
+            typeof(DatabaseConfigurationHelper)
                 .GetField(cacheField, BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, builder.ConnectionString);
         }

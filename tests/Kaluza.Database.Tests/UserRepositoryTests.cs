@@ -8,6 +8,7 @@ namespace SELRODEX.Kaluza.Database.Tests
     using SELRODEX.Kaluza.Core;
     using SELRODEX.Kaluza.Database.Repositories;
     using SELRODEX.Kaluza.Database.Repositories.AccountPolicy;
+    using SELRODEX.Kaluza.Database.Repositories.UserMgnt.Internal;
     using SELRODEX.Kaluza.Entities.UserMgnt;
 
     using Xunit;
@@ -146,8 +147,10 @@ namespace SELRODEX.Kaluza.Database.Tests
         [Fact]
         public void ADuplicateUserIsRefusedAsADatabaseAccessError()
         {
+            // The program's shared context would keep the refused user as one to add; this
+            // repository has a context of its own, which goes with it.
             TemporaryDatabases.Use(KaluzaModes.KaluzaA);
-            using (var users = RepositoryFactory.CreateUserRepository())
+            using (var users = new UserRepositoryForKaluzaA())
             {
                 var admin = users.GetUserByUsername("admin");
                 var duplicate = NewUser(UniqueName(), users.GetAllRoles().Last());

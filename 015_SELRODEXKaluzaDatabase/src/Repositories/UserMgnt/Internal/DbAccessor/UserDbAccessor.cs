@@ -6,6 +6,7 @@ namespace SELRODEX.Kaluza.Database.Repositories.UserMgnt.Internal.DbAccessor
     using System.Data.Entity;
     using System.Linq;
 
+    using SELRODEX.Kaluza.Core;
     using SELRODEX.Kaluza.Core.Utilities;
     using SELRODEX.Kaluza.Database.Internal.DbContexts;
     using SELRODEX.Kaluza.Database.Repositories.AccountPolicy;
