@@ -31,12 +31,12 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
             this.AccountPolicyRepo = RepositoryFactory.CreateAccountPolicyRepository();
             var accountPolicyItemIds = new List<AccountPolicySettingItemId>() 
             {
-                AccountPolicySettingItemId.EnablePasswordExpired,
-                AccountPolicySettingItemId.PasswordExpiredDays,
-                AccountPolicySettingItemId.PasswordExpiredReminderDays,
+                AccountPolicySettingItemId.EnablePasswordExpiration,
+                AccountPolicySettingItemId.PasswordExpiredInDays,
+                AccountPolicySettingItemId.PasswordExpiredReminderBeforeDays,
                 AccountPolicySettingItemId.EnableAccountLock,
                 AccountPolicySettingItemId.MaxLoginAttemptsTimes,
-                AccountPolicySettingItemId.LockOutTime
+                AccountPolicySettingItemId.LockoutDurationInMinutes
             };
 
             // The indexer throws KeyNotFoundException if the repository returns no entry for one
@@ -45,14 +45,14 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
 
             // Only the exact text "False" maps to false; any other stored text, including empty or
             // "false", reads as enabled.
-            this.EnablePasswordExpired = (false.ToString() == dict[AccountPolicySettingItemId.EnablePasswordExpired] ? false : true);
+            this.EnablePasswordExpired = (false.ToString() == dict[AccountPolicySettingItemId.EnablePasswordExpiration] ? false : true);
             // Convert.ToInt32 gives 0 for a null string and throws FormatException for non-numeric
             // text.
-            this.PasswordExpiredDays = Convert.ToInt32(dict[AccountPolicySettingItemId.PasswordExpiredDays]);
-            this.PasswordExpiredReminderDays = Convert.ToInt32(dict[AccountPolicySettingItemId.PasswordExpiredReminderDays]);
+            this.PasswordExpiredDays = Convert.ToInt32(dict[AccountPolicySettingItemId.PasswordExpiredInDays]);
+            this.PasswordExpiredReminderDays = Convert.ToInt32(dict[AccountPolicySettingItemId.PasswordExpiredReminderBeforeDays]);
             this.EnableAccountLock = (false.ToString() == dict[AccountPolicySettingItemId.EnableAccountLock] ? false : true);
             this.MaxLoginAttemptsTimes = Convert.ToInt32(dict[AccountPolicySettingItemId.MaxLoginAttemptsTimes]);
-            this.LockOutTime = Convert.ToInt32(dict[AccountPolicySettingItemId.LockOutTime]);
+            this.LockOutTime = Convert.ToInt32(dict[AccountPolicySettingItemId.LockoutDurationInMinutes]);
         }
 
         public bool EnablePasswordExpired
@@ -218,12 +218,12 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
             // the comparison used when loading.
             var accountPolicySettingItems = new List<AccountPolicySettingItem>()
             {
-                new AccountPolicySettingItem(AccountPolicySettingItemId.EnablePasswordExpired, Convert.ToString(this.EnablePasswordExpired)),
-                new AccountPolicySettingItem(AccountPolicySettingItemId.PasswordExpiredDays, Convert.ToString(this.PasswordExpiredDays)),
-                new AccountPolicySettingItem(AccountPolicySettingItemId.PasswordExpiredReminderDays, Convert.ToString(this.PasswordExpiredReminderDays)),
+                new AccountPolicySettingItem(AccountPolicySettingItemId.EnablePasswordExpiration, Convert.ToString(this.EnablePasswordExpired)),
+                new AccountPolicySettingItem(AccountPolicySettingItemId.PasswordExpiredInDays, Convert.ToString(this.PasswordExpiredDays)),
+                new AccountPolicySettingItem(AccountPolicySettingItemId.PasswordExpiredReminderBeforeDays, Convert.ToString(this.PasswordExpiredReminderDays)),
                 new AccountPolicySettingItem(AccountPolicySettingItemId.EnableAccountLock, Convert.ToString(this.EnableAccountLock)),
                 new AccountPolicySettingItem(AccountPolicySettingItemId.MaxLoginAttemptsTimes, Convert.ToString(this.MaxLoginAttemptsTimes)),
-                new AccountPolicySettingItem(AccountPolicySettingItemId.LockOutTime, Convert.ToString(this.LockOutTime))
+                new AccountPolicySettingItem(AccountPolicySettingItemId.LockoutDurationInMinutes, Convert.ToString(this.LockOutTime))
             };
             this.AccountPolicyRepo.AddOrUpdateSettings(accountPolicySettingItems);
             this.ViewInteraction.CloseOwnerWindow();

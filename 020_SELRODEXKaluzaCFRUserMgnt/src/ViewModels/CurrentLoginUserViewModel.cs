@@ -1,5 +1,4 @@
 using SELRODEX.Kaluza.CFR.UserMgnt.Encryption;
-using SELRODEX.Kaluza.CFR.UserMgnt.Enums;
 using SELRODEX.Kaluza.CFR.UserMgnt.Properties;
 using SELRODEX.Kaluza.CFR.UserMgnt.Utilities;
 using SELRODEX.Kaluza.CFR.UserMgnt.Views;

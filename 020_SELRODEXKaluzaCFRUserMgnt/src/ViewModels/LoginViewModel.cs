@@ -12,6 +12,7 @@ using SELRODEX.Kaluza.Database.Repositories;
 using SELRODEX.Kaluza.Database.Repositories.UserMgnt;
 using SELRODEX.Kaluza.Entities.UserMgnt;
 using SELRODEX.MicroMvvm;
+using RelayCommand = SELRODEX.MicroMvvm.RelayCommand;
 
 namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
 {
@@ -272,17 +273,17 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
             LoginResult result = UserRepo.Login(UserName, Password);
             switch (result)
             {
-                case LoginResult.AccountDisabled:
+                case LoginResult.UserIsDisabled:
                     this.ErrorMesage = Resources.FailedToLoginAccountDisabled;
                     break;
-                case LoginResult.AccountLocked:
+                case LoginResult.UserIsLocked:
                     // Set once here and never cleared in this class, so it stays true after a
                     // later successful or failed attempt.
                     IsAccountLocked = true;
                     int lockedMinutes = UserRepo.GetRemainingLockedDurationInMinutes(this.UserName);
                     this.ErrorMesage = string.Format(Resources.FailedToLoginAccountLocked,lockedMinutes);
                     break;
-                case LoginResult.FailedWithInvalidUsernameOrPassword:
+                case LoginResult.InvalidUsernameOrPassword:
                     // A failed attempt is audited only for an existing user; an unknown user name
                     // leaves no audit entry.
                     var user = UserRepo.GetUserByUsername(this.UserName);
@@ -293,7 +294,7 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
 
                     ErrorMesage = Resources.FailedToLoginInvalidUserNameOrPassword;
                     break;
-                case LoginResult.Successed:
+                case LoginResult.Successful:
                     if (_IsNotUnitTest)
                     {
                         UserManagementAuditTrail.AddAuditTrailForSucceededLogin();
@@ -318,7 +319,7 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
                     ViewInteraction.CloseOwnerWindow();
 
                     break;
-                case LoginResult.PasswordIsExpired:
+                case LoginResult.PasswordExpired:
                     LoginViewResult = ViewModels.LoginViewResult.PasswordIsExpired;
                     ViewInteraction.CloseOwnerWindow();
                     break;

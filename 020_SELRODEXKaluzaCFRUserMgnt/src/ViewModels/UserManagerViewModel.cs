@@ -6,9 +6,9 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Core.Utilities;
 using SELRODEX.Kaluza.Database.Repositories;
 using SELRODEX.Kaluza.Database.Repositories.UserMgnt;
-using SELRODEX.Kaluza.Entities.Logging;
 using SELRODEX.Kaluza.Entities.UserMgnt;
 using SELRODEX.MicroMvvm;
+using RelayCommand = SELRODEX.MicroMvvm.RelayCommand;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -318,7 +318,7 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
 
 			// Updates the shown row in place instead of reloading the list, so the selection stays
 			// put.
-			SelectedUser.Status = AccountStatus.Normal;
+			SelectedUser.Status = AccountStatus.Enabled;
 
 			UserManagerView.ShowMessageBox(Resources.UnlockUserSuccessfully,
 										   Resources.Confirm_Dialog_Title,

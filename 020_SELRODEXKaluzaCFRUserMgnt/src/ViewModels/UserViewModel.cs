@@ -6,7 +6,6 @@ using SELRODEX.Kaluza.Core.Utilities;
 using System;
 using System.Linq;
 using SELRODEX.Kaluza.Entities.UserMgnt;
-using SELRODEX.Kaluza.Entities.Utilities;
 using SELRODEX.MicroMvvm;
 using System.Drawing;
 
