@@ -341,7 +341,7 @@ namespace SELRODEX.Kaluza.Core.Protocol
 
             foreach (var pair in section)
             {
-                var index = pair.Key;
+                var index = pair.Key - 1;
 
                 while (parameters.Count <= index)
                 {
