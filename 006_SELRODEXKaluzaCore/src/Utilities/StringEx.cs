@@ -1,6 +1,6 @@
 using System;
 
-namespace SELRODEX.Kaluza.Core
+namespace SELRODEX.Kaluza.Core.Utilities
 {
     /// <summary>
     /// String helpers.
