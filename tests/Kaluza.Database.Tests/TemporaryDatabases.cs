@@ -20,6 +20,7 @@ namespace SELRODEX.Kaluza.Database.Tests
         {
             Folder = Path.Combine(Path.GetTempPath(), "KaluzaDatabaseTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) => Directory.Delete(Folder, true);
             SetConnectionString(new DatabaseConfigForKaluzaA(), "_productionDbConnectionString4KaluzaA");
             SetConnectionString(new DatabaseConfigForKaluzaC(), "_productionDbConnectionString4KaluzaC");
         }

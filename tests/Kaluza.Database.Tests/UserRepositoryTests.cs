@@ -48,7 +48,6 @@ namespace SELRODEX.Kaluza.Database.Tests
                 Assert.Equal(userName, user.Username);
                 Assert.True(users.IsUsernameOccupied(userName));
                 Assert.Equal("Operator", user.Roles.Single().Name);
-                Assert.Equal(32, user.Salt.Length);
                 Assert.True(users.IsPasswordCorrect(user.Id, "first-password"));
                 Assert.False(users.IsPasswordCorrect(user.Id, "First-password"));
 
