@@ -1,6 +1,7 @@
 using System;
 using SELRODEX.Kaluza.CFR.UserMgnt.Constants;
 using SELRODEX.Kaluza.CFR.UserMgnt.Properties;
+using SELRODEX.Kaluza.CFR.UserMgnt.Utilities;
 using SELRODEX.Kaluza.CFR.UserMgnt.ViewModels;
 using SELRODEX.Kaluza.Entities.UserMgnt;
 using Xunit;
@@ -29,14 +30,22 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.Tests
             return login;
         }
 
+        /// <summary>
+        /// The first login starts the database as the program does; it is started once a run.
+        /// </summary>
         [Fact]
-        public void RightPasswordSignsInAndTheDefaultPasswordMustBeChanged()
+        public void RightPasswordSignsInUntilLogoutAndTheDefaultPasswordMustBeChanged()
         {
             var user = TempDatabase.AddUser("signin", "pass12");
-            var login = new LoginViewModel(null, false) { UserName = "SIGNIN", Password = "pass12" };
+            var login = new LoginViewModel(null) { UserName = "SIGNIN", Password = "pass12" };
             Assert.Throws<NullReferenceException>(() => login.Login());
             Assert.Equal(LoginViewResult.Success, login.LoginViewResult);
             Assert.Equal(user.Id, UserSession.CurrentLoginUser.Id);
+            Assert.Equal(1, _db.Count("SELECT COUNT(*) FROM [UserManagementAuditHistory] WHERE [UserId] = @userId AND [Operation] = 1000", user.Id));
+
+            LogoutAssistant.Logout();
+            Assert.Null(UserSession.CurrentLoginUser);
+            Assert.Equal(1, _db.Count("SELECT COUNT(*) FROM [UserManagementAuditHistory] WHERE [UserId] = @userId AND [Operation] = 1002", user.Id));
 
             login = new LoginViewModel(null, false) { UserName = UserConstants.AdminAccountName, Password = UserConstants.DefaultPassword };
             Assert.Throws<NullReferenceException>(() => login.Login());
