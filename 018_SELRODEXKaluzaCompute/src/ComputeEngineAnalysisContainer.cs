@@ -13,7 +13,7 @@ namespace SELRODEX.Kaluza.Compute
     /// </summary>
     internal class ComputeEngineAnalysisContainer : ComputeEngineItem, IComputeEngineContainer<IComputeEngineAnalysis>
     {
-        private Dictionary<int, ComputeEngineAnalysis> _Analyses;
+        private Dictionary<int, ComputeEngineAnalysis> _Analyses = new Dictionary<int, ComputeEngineAnalysis>();
 
         [HandleProcessCorruptedStateExceptions]
         protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

@@ -11,8 +11,6 @@ namespace SELRODEX.Kaluza.Compute
   using System.Windows.Media;
   using PointF = System.Drawing.PointF;
 
-  using SELRODEX.GateEditor.Collections.Generic;
-
   #endregion Using Directives
 
   internal unsafe partial class ComputeEngineGate : ComputeEngineProtocolItem, IComputeEngineGate

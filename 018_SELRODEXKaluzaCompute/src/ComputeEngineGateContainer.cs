@@ -20,6 +20,12 @@ namespace SELRODEX.Kaluza.Compute
 
         #endregion
 
+        internal ComputeEngineGateContainer(ComputeEngineProtocol protocol)
+        {
+            _Protocol = protocol;
+            _Gates = new Dictionary<int, ComputeEngineGate>();
+        }
+
         [HandleProcessCorruptedStateExceptions]
         protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {

@@ -20,6 +20,12 @@ namespace SELRODEX.Kaluza.Compute
 
         #endregion
 
+        internal ComputeEnginePlotContainer(ComputeEngineProtocol protocol)
+        {
+            _Protocol = protocol;
+            _Plots = new Dictionary<int, ComputeEnginePlot>();
+        }
+
         [HandleProcessCorruptedStateExceptions]
         protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {

@@ -10,7 +10,7 @@ namespace SELRODEX.Kaluza.Compute
     /// Base for items that belong to a protocol and own an axis container. Clearing and errors are
     /// passed up to the protocol.
     /// </summary>
-    internal abstract class ComputeEngineProtocolItem : ComputeEngineContainerItem, IComputeEngineProtocolItem
+    internal abstract partial class ComputeEngineProtocolItem : ComputeEngineContainerItem, IComputeEngineProtocolItem
     {
         [SuppressMessage("Microsoft.Design", "CA1051:DoNotDeclareVisibleInstanceFields")]
         protected ComputeEngineProtocol _Protocol;

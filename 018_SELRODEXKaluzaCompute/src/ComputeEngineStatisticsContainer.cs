@@ -20,6 +20,12 @@ namespace SELRODEX.Kaluza.Compute
 
         #endregion
 
+        internal ComputeEngineStatisticsContainer(ComputeEngineProtocol protocol)
+        {
+            _Protocol = protocol;
+            _Statistics = new Dictionary<int, ComputeEngineStatistics>();
+        }
+
         [HandleProcessCorruptedStateExceptions]
         protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {

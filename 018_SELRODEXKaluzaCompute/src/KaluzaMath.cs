@@ -312,6 +312,8 @@ namespace SELRODEX.Kaluza.Compute
         {
             [return: MarshalAs(UnmanagedType.U1)]
             get { return _IsAcquisition; }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set { _IsAcquisition = value; }
         }
 
         public virtual void Wait(DispatcherPriority priority)

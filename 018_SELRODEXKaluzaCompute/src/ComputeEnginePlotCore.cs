@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace SELRODEX.Kaluza.Compute
+{
+    /// <summary>
+    /// The engine side of a plot: the tasks its setters queue, and GetDataCore, which bins the
+    /// events of the plot's base gate along its axes.
+    /// </summary>
+    internal unsafe partial class ComputeEnginePlot
+    {
+        private int _Size;
+        private int _CoreBaseGate = ComputeEngineConstants.Ungated;
+        private int[] _TreeGates = new int[0];
+        private int? _UngatedEventColor;
+
+        /// <summary>
+        /// Applies a change on the engine thread and marks the plot for an update. Nothing happens
+        /// once the plot is deleted.
+        /// </summary>
+        internal override void Change(Action change)
+        {
+            if (_Core != null)
+            {
+                change();
+                SetUpdateRequired();
+            }
+        }
+
+        private void CreatePlotCore(object[] arguments)
+        {
+            _Core = (ComputeEngine.ICEPlot*)Marshal.AllocHGlobal(sizeof(ComputeEngine.ICEPlot));
+            _Size = (int)arguments[0];
+            AddAxisStates();
+        }
+
+        private void DeletePlotCore(object[] arguments)
+        {
+            if (_Core != null)
+            {
+                Marshal.FreeHGlobal((IntPtr)_Core);
+                _Core = null;
+            }
+        }
+
+        private void SetBaseGateCore(object[] arguments)
+        {
+            Change(() => _CoreBaseGate = (int)arguments[0]);
+        }
+
+        private void SetPlotSizeCore(object[] arguments)
+        {
+            Change(() => _Size = (int)arguments[0]);
+        }
+
+        private void SetTreeGatesCore(object[] arguments)
+        {
+            Change(() => _TreeGates = (int[])arguments[0]);
+        }
+
+        private void SetCustomizedUngatedEventColorCore(object[] arguments)
+        {
+            Change(() => _UngatedEventColor = unchecked((int)(uint)arguments[0]));
+        }
+
+        private void SetEventDisplayInfoCore(object[] arguments)
+        {
+            Change(() => { });
+        }
+
+        /// <summary>
+        /// Computes the plot over the events of its base gate and posts the result to
+        /// GetDataCompleted: a histogram's bins (and the bins of its coloured gates), a tree
+        /// plot's count per gate, or a two-parameter plot's pixels and pixel counts.
+        /// </summary>
+        private void GetDataCore(object[] arguments)
+        {
+            if (_Core == null)
+            {
+                return;
+            }
+
+            var gating = _Protocol.CreateGating();
+            var events = gating.Events;
+            int size = _Size;
+            int[] data, height = null;
+            int[][] gateData = null;
+            IComputeEngineContourEdge[] edges = null;
+            switch (_PlotType)
+            {
+                case ComputeEnginePlotType.Histogram:
+                    data = CountBins(gating, _CoreBaseGate);
+                    gateData = Array.ConvertAll(_ColorAlgorithm.ColorEventGates, id =>
+                    {
+                        var bins = CountBins(gating, id);
+                        var gate = new int[bins.Length + 2];
+                        gate[0] = id;
+                        ComputeEngineGate coloured;
+                        gate[1] = gating.TryGetGate(id, out coloured) ? coloured.CoreColor : _Protocol.DefaultEventColor;
+                        bins.CopyTo(gate, 2);
+                        return gate;
+                    });
+                    break;
+                case ComputeEnginePlotType.TreePlot:
+                    data = Array.ConvertAll(_TreeGates, id =>
+                    {
+                        int count = 0;
+                        for (int i = 0; i < events.Count; i++)
+                        {
+                            if (gating.Contains(_CoreBaseGate, i) && gating.Contains(id, i))
+                            {
+                                count++;
+                            }
+                        }
+
+                        return count;
+                    });
+                    break;
+                default:
+                    height = new int[size * size];
+                    data = new int[size * size];
+                    for (int i = 0; i < events.Count; i++)
+                    {
+                        if (!gating.Contains(_CoreBaseGate, i))
+                        {
+                            continue;
+                        }
+
+                        Point point = _PlotType == ComputeEnginePlotType.RadarPlot
+                            ? Project(events[i])
+                            : new Point(_AxisStates[0].ToLogical(events[i]), _AxisStates[1].ToLogical(events[i]));
+                        int x = Bin(point.X, size), y = Bin(point.Y, size);
+                        if (x >= 0 && y >= 0)
+                        {
+                            int pixel = (size - 1 - y) * size + x;
+                            height[pixel]++;
+                            data[pixel] = EventColor(gating, i);
+                        }
+                    }
+
+                    if (_PlotType == ComputeEnginePlotType.DensityPlot)
+                    {
+                        _ColorAlgorithm.ApplyDensity(height, data, _Protocol.DefaultEventColor);
+                        edges = new IComputeEngineContourEdge[0];
+                    }
+
+                    break;
+            }
+
+            var e = new ComputeEngineGetDataCompletedEventArgs(data, height, gateData, edges, size);
+            ComputeEngineHostDispatcher.BeginInvoke(DispatcherPriority.Normal, _GetDataCompletedAction, e);
+            _Protocol.ResetUpdateRequired();
+        }
+
+        private int[] CountBins(ComputeEngineGating gating, int gateId)
+        {
+            var bins = new int[_Size];
+            for (int i = 0; i < gating.Events.Count; i++)
+            {
+                int bin = Bin(_AxisStates[0].ToLogical(gating.Events[i]), _Size);
+                if (bin >= 0 && gating.Contains(_CoreBaseGate, i) && gating.Contains(gateId, i))
+                {
+                    bins[bin]++;
+                }
+            }
+
+            return bins;
+        }
+
+        /// <summary>
+        /// The bin of a logical value among size bins; values off the scale go to the first or
+        /// last bin, and NaN to none (-1).
+        /// </summary>
+        internal static int Bin(double logical, int size)
+        {
+            if (double.IsNaN(logical))
+            {
+                return -1;
+            }
+
+            double bin = Math.Floor(logical * size / ComputeEngineConstants.LogicalRange);
+            return (int)Math.Min(Math.Max(bin, 0), size - 1);
+        }
+
+        /// <summary>
+        /// The colour of the first gate in the protocol's colour precedence that holds the event,
+        /// else the plot's ungated colour, else the protocol's default event colour.
+        /// </summary>
+        private int EventColor(ComputeEngineGating gating, int eventIndex)
+        {
+            foreach (var id in _Protocol.ColorPrecedence)
+            {
+                ComputeEngineGate gate;
+                if (gating.TryGetGate(id, out gate) && gate.PrecedenceColor.HasValue && gating.Contains(id, eventIndex))
+                {
+                    return gate.PrecedenceColor.Value;
+                }
+            }
+
+            return _UngatedEventColor ?? _Protocol.DefaultEventColor;
+        }
+    }
+}
