@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using SELRODEX.Kaluza.Compute;
+using Xunit;
+
+namespace SELRODEX.Kaluza.Compute.Tests
+{
+    /// <summary>
+    /// Drives the engine as the plots do: a data set, gates and plots set up through the
+    /// protocol, GetDataAsync computed on the engine thread, and Wait delivering the callbacks.
+    /// Logical units equal data values here, through the linear transformation {1, 0}.
+    /// </summary>
+    public class ComputeEngineTests
+    {
+        // x, y of eight events
+        private static readonly double[,] Events =
+        {
+            { 10, 10 }, { 20, 20 }, { 20, 300 }, { 30, 400 }, { 40, 500 }, { 50, 600 }, { 60, 700 }, { 1000, 800 },
+        };
+
+        private static readonly double[] Identity = { 1, 0 };
+
+        private static IComputeEngineAnalysis CreateAnalysis()
+        {
+            KaluzaComputeEngine.Open(ComputeEngineAccelerationHint.Host);
+            var analysis = KaluzaComputeEngine.Current.CreateAnalysis(2, 100);
+            analysis.DataSet.AppendData(Events);
+            return analysis;
+        }
+
+        private static void SetAxes(IComputeEngineProtocolItem item)
+        {
+            for (int i = 0; i < item.Axes.Count; i++)
+            {
+                item.Axes[i].SetParameter(i);
+                item.Axes[i].SetTransformation(ComputeEngineTransformationType.Linear, Identity);
+            }
+        }
+
+        private static IComputeEngineGate CreateRectangle(IComputeEngineProtocol protocol)
+        {
+            var gate = protocol.CreateGate(ComputeEngineGateType.RectangleGate, false);
+            SetAxes(gate);
+            gate.SetGeometry(15, 55, 15, 650);
+            return gate;
+        }
+
+        private static ComputeEngineGetDataCompletedEventArgs GetData(IComputeEngineProtocolDataItem item)
+        {
+            ComputeEngineGetDataCompletedEventArgs result = null;
+            item.GetDataCompleted += (sender, e) => result = e;
+            item.GetDataAsync();
+            item.Protocol.Analysis.Engine.Wait();
+            Assert.NotNull(result);
+            return result;
+        }
+
+        [Fact]
+        public void HistogramCountsTheEventsOfItsBaseGatePerBin()
+        {
+            var protocol = CreateAnalysis().Protocol;
+            var gate = CreateRectangle(protocol);
+            var histogram = protocol.CreatePlot(ComputeEnginePlotType.Histogram, 1024);
+            SetAxes(histogram);
+            histogram.SetBaseGate(gate.Id);
+
+            var bins = GetData(histogram).GetData();
+
+            Assert.Equal(1024, bins.Length);
+            Assert.Equal(5, bins.Sum());
+            Assert.Equal(new[] { 2, 1, 1, 1 }, new[] { bins[20], bins[30], bins[40], bins[50] });
+        }
+
+        [Fact]
+        public void DotPlotPlacesTheEventsOfAPolygonGateOnItsPixels()
+        {
+            var protocol = CreateAnalysis().Protocol;
+            protocol.DefaultEventColor = unchecked((int)0xFF00FF00);
+            var gate = protocol.CreateGate(ComputeEngineGateType.PolygonGate, false);
+            SetAxes(gate);
+            gate.SetGeometry(new[] { new Point(0, 0), new Point(35, 0), new Point(35, 1000), new Point(0, 1000) });
+            var plot = protocol.CreatePlot(ComputeEnginePlotType.ScatterPlot, 256);
+            SetAxes(plot);
+            plot.SetBaseGate(gate.Id);
+
+            var e = GetData(plot);
+            var counts = e.GetDataHeight();
+
+            // 256 pixels span 1024 logical units, and the top row comes first.
+            Func<int, int, int> pixel = (x, y) => (255 - y / 4) * 256 + x / 4;
+            Assert.Equal(256, e.Size);
+            Assert.Equal(4, counts.Sum());
+            Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { counts[pixel(10, 10)], counts[pixel(20, 20)], counts[pixel(20, 300)], counts[pixel(30, 400)] });
+            Assert.Equal(unchecked((int)0xFF00FF00), e.GetData()[pixel(30, 400)]);
+        }
+
+        [Fact]
+        public void StatisticsOfAGateEqualTheValuesWorkedOutByHand()
+        {
+            var protocol = CreateAnalysis().Protocol;
+            var gate = CreateRectangle(protocol);
+            var statistics = protocol.CreateStatistics();
+            statistics.Axes[0].SetParameter(0);
+            statistics.Axes[0].SetTransformation(ComputeEngineTransformationType.Linear, Identity);
+            statistics.SetBaseGate(gate.Id);
+            statistics.ComputeCount = statistics.ComputePctGated = statistics.ComputeArithmeticMean = true;
+            statistics.ComputeMedian = statistics.ComputeCv = true;
+
+            var values = GetData(statistics).Values;
+
+            // x in the gate: 20, 20, 30, 40, 50; squared deviations from 32 sum to 680.
+            Assert.Equal(5, values.Count);
+            Assert.Equal(62.5, values.PctGated, 6);
+            Assert.Equal(32, values.ArithmeticMean, 6);
+            Assert.Equal(30, values.Median, 6);
+            Assert.Equal(100 * Math.Sqrt(680.0 / 4) / 32, values.Cv, 6);
+            Assert.True(values.ComputeCv);
+        }
+
+        [Fact]
+        public void PercentGatedIsTakenOfTheInputGateAndABooleanGateInvertsItsTerm()
+        {
+            var protocol = CreateAnalysis().Protocol;
+            var outer = CreateRectangle(protocol);
+            var inner = protocol.CreateGate(ComputeEngineGateType.LinearGate, false);
+            SetAxes(inner);
+            inner.SetGeometry(25, 45);
+            inner.SetBaseGate(outer.Id);
+            var outside = protocol.CreateGate(ComputeEngineGateType.BooleanGate, false);
+            outside.SetMinTerms(new[] { inner.Id }, new[] { 1 }, new[] { 0 }, true, 1);
+            var statistics = protocol.CreateStatistics();
+            statistics.SetBaseGate(inner.Id);
+            var notInner = protocol.CreateStatistics();
+            notInner.SetBaseGate(outside.Id);
+
+            var values = GetData(statistics).Values;
+
+            // inner holds x = 30 and 40 of the five events in outer, out of eight in all.
+            Assert.Equal(2, values.Count);
+            Assert.Equal(40, values.PctGated, 6);
+            Assert.Equal(25, values.PctTotal, 6);
+            Assert.Equal(6, GetData(notInner).Values.Count);
+        }
+
+        [Fact]
+        public void PlotSizesOtherThanPowersOfTwoFrom128To2048AreRefused()
+        {
+            var protocol = CreateAnalysis().Protocol;
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => protocol.CreatePlot(ComputeEnginePlotType.ScatterPlot, 100));
+            var plot = protocol.CreatePlot(ComputeEnginePlotType.DensityPlot, 128);
+            Assert.Throws<ArgumentOutOfRangeException>(() => plot.SetSize(4096));
+            plot.SetSize(2048);
+        }
+
+        [Fact]
+        public void HistogramAndTreePlotSizesAreFixed()
+        {
+            var protocol = CreateAnalysis().Protocol;
+
+            Assert.Throws<NotSupportedException>(() => protocol.CreatePlot(ComputeEnginePlotType.Histogram, 7).SetSize(1024));
+            Assert.Throws<NotSupportedException>(() => protocol.CreatePlot(ComputeEnginePlotType.TreePlot, 7).SetSize(1));
+        }
+    }
+}
