@@ -7,6 +7,7 @@ namespace SELRODEX.Kaluza.Model
     {
         Analysis,
         GalliosAcquisition,
+        FACSCanto,
         Acquisition,
         Cytometer,
         Fcs,

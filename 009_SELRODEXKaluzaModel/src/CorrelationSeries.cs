@@ -63,7 +63,7 @@ namespace SELRODEX.Kaluza.Model
     /// <summary>
     /// Holds a value indicating the custom scaling of the plot.
     /// </summary>
-    private SELRODEX.Kaluza.Core.Scale _Scale = null;
+    private SELRODEX.Kaluza.Core.Scale _Scale;
 
     /// <summary>
     /// Gets or sets a value indicating the input gate name.

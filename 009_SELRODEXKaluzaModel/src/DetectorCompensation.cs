@@ -332,6 +332,17 @@ namespace SELRODEX.Kaluza.Model
                 throw new InvalidOperationException("Cannot operate on a frozen compensation.");
         }
 
+        /// <summary>
+        /// Compares two matrices entry by entry; a null matrix equals only another null.
+        /// </summary>
+        private static bool ArraysAreEqual<T>(T[,] a, T[,] b)
+        {
+            if (a == null || b == null)
+                return a == b;
+            return a.GetLength(0) == b.GetLength(0) && a.GetLength(1) == b.GetLength(1)
+                && a.Cast<T>().SequenceEqual(b.Cast<T>());
+        }
+
         private void UpdateCompensation()
         {
             this.CheckNotFrozen();

@@ -699,42 +699,42 @@ public sealed class GateList : IEquatable<GateList>
 
 		public void Visit(BooleanGate gate)
 		{
-			Clone(gate, _List.AddBooleanGate, (BooleanGate a, BooleanGate b) => a.CopyTo(b, copyMinTerms: true));
+			Clone(gate, _List.AddBooleanGate, (BooleanGate a, BooleanGate b) => a.CopyTo(b, copyAxisMeasurements: true));
 		}
 
 		public void Visit(EllipticalGate gate)
 		{
-			Clone(gate, _List.AddEllipticalGate, (EllipticalGate a, EllipticalGate b) => a.CopyTo(b, copyMinTerms: true));
+			Clone(gate, _List.AddEllipticalGate, (EllipticalGate a, EllipticalGate b) => a.CopyTo(b, copyAxisMeasurements: true));
 		}
 
 		public void Visit(LinearGate gate)
 		{
-			Clone(gate, _List.AddLinearGate, (LinearGate a, LinearGate b) => a.CopyTo(b, copyMinTerms: true));
+			Clone(gate, _List.AddLinearGate, (LinearGate a, LinearGate b) => a.CopyTo(b, copyAxisMeasurements: true));
 		}
 
 		public void Visit(PolygonalGate gate)
 		{
-			Clone(gate, _List.AddPolygonalGate, (PolygonalGate a, PolygonalGate b) => a.CopyTo(b, copyMinTerms: true));
+			Clone(gate, _List.AddPolygonalGate, (PolygonalGate a, PolygonalGate b) => a.CopyTo(b, copyAxisMeasurements: true));
 		}
 
 		public void Visit(RadarEllipticalGate gate)
 		{
-			Clone(gate, _List.AddRadarEllipticalGate, (RadarEllipticalGate a, RadarEllipticalGate b) => a.CopyTo(b, copyMinTerms: true));
+			Clone(gate, _List.AddRadarEllipticalGate, (RadarEllipticalGate a, RadarEllipticalGate b) => a.CopyTo(b, copyAxisMeasurements: true));
 		}
 
 		public void Visit(RadarPolygonalGate gate)
 		{
-			Clone(gate, _List.AddRadarPolygonalGate, (RadarPolygonalGate a, RadarPolygonalGate b) => a.CopyTo(b, copyMinTerms: true));
+			Clone(gate, _List.AddRadarPolygonalGate, (RadarPolygonalGate a, RadarPolygonalGate b) => a.CopyTo(b, copyAxisMeasurements: true));
 		}
 
 		public void Visit(RadarRectangularGate gate)
 		{
-			Clone(gate, _List.AddRadarRectangularGate, (RadarRectangularGate a, RadarRectangularGate b) => a.CopyTo(b, copyMinTerms: true));
+			Clone(gate, _List.AddRadarRectangularGate, (RadarRectangularGate a, RadarRectangularGate b) => a.CopyTo(b, copyAxisMeasurements: true));
 		}
 
 		public void Visit(RectangularGate gate)
 		{
-			Clone(gate, _List.AddRectangularGate, (RectangularGate a, RectangularGate b) => a.CopyTo(b, copyMinTerms: true));
+			Clone(gate, _List.AddRectangularGate, (RectangularGate a, RectangularGate b) => a.CopyTo(b, copyAxisMeasurements: true));
 		}
 
 		private void Clone<T>(T gate, Func<DataSetRef, string, T> add, Action<T, T> copy) where T : Gate

@@ -107,7 +107,7 @@ namespace SELRODEX.Kaluza.Model
         public void Visit( CorrelationSheetItem item )
         {
             // The correlation plot is only defined over experiment-based protocols.
-            if (item.Protocol.Owner.Owner.Owner == null && item.Protocol.Owner.ContainerType == WorklistContainerType.Experiment)
+            if (item.Protocol.Owner.Owner.Owner == null && item.Protocol.Owner.ContainerType == ContainerType.Composite)
             {
                 foreach (var series in item.CorrelationSeries)
                 {

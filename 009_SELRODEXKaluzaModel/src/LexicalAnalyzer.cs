@@ -35,7 +35,7 @@ namespace SELRODEX.Kaluza.Model
         /// <param name="input">The input string.</param>
         /// <param name="syntax">The syntax to use for processing.</param>
         /// <param name="offset">The offset to associate with the input string.</param>
-        public LexicalAnalyzer(string input, Syntax syntax, int offset)
+        public LexicalAnalyzer(string input, Syntax syntax, int offset = 0)
         {
             // Process the input parameters.
             if (input == null) throw new ArgumentNullException("input");

@@ -1306,7 +1306,7 @@ namespace SELRODEX.Kaluza.Model
             string text = String(tag);
             // A missing element gives PointM.Default. An empty element reaches PointM and also
             // falls back to the default.
-            return text == null ? SELRODEX.Kaluza.Core.PointM.Default : PointM(text);
+            return text == null ? SELRODEX.Kaluza.Model.PointM.Default : PointM(text);
         }
 
         private void GatePointList(GatePointList value)
@@ -2392,7 +2392,7 @@ namespace SELRODEX.Kaluza.Model
                 return new PointM(double.Parse(v[0], CultureInfo.InvariantCulture), double.Parse(v[1], CultureInfo.InvariantCulture));
             }
 
-            return SELRODEX.Kaluza.Core.PointM.Default;
+            return SELRODEX.Kaluza.Model.PointM.Default;
         }
 
         private PointM Point(string tag)

@@ -797,6 +797,11 @@ namespace SELRODEX.Kaluza.Model
       /// Each non-empty name is added to target when it is missing there, and removed from source
       /// only if it is unused there. Either protocol may be null.
       /// </summary>
+      internal static void TransferMeasurements(Protocol source, Protocol target, params String[] measurements)
+      {
+          TransferMeasurements(source, target, (IEnumerable<String>)measurements);
+      }
+
       internal static void TransferMeasurements(Protocol source, Protocol target, IEnumerable<String> measurements)
       {
           foreach (var measurement in measurements)

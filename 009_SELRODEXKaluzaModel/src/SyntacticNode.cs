@@ -24,7 +24,7 @@ namespace SELRODEX.Kaluza.Model {
 
     #region Constructor
 
-    internal SyntacticNode(LexicalToken token, String function) {
+    internal SyntacticNode(LexicalToken token, String function = null) {
       _Children = new Stack<SyntacticNode>();
       // EndToken starts as the opening token and can be moved later to extend the node's span.
       _EndToken = token;

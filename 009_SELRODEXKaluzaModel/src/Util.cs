@@ -69,7 +69,7 @@ namespace SELRODEX.Kaluza.Model {
       return (int)hi << 16 | (int)lo & (int)0xffff;
     }
 
-    public static int Parse(string text, int def) {
+    public static int Parse(string text, int def = 0) {
       int v = def;
       if (text == null || !Invariant.TryParse(text, out v)) {
         v = def;

@@ -54,7 +54,7 @@ namespace SELRODEX.Kaluza.Model {
         /// measurement is reset, and a protocol with none is left unchanged.
         /// </summary>
         private static void UpdateMeasurementCoefficient( Protocol protocol ) {
-            if (AnalysisModel.ApplicationType == SELRODEX.Kaluza.Core.InstrumentType.FACSCanto ) {
+            if (AnalysisModel.ApplicationType == ApplicationType.FACSCanto ) {
                 return;
             }
 
@@ -149,7 +149,7 @@ namespace SELRODEX.Kaluza.Model {
         /// </summary>
         public bool AdaptForTimeAxis(WorklistEntry entryClild) {
             if (entryClild.Protocol.Version < 200 && !entryClild.Protocol.IsTimeAxisAdapted) {
-                if (_worklistEntry != null && _worklistEntry.ContainerType == FileContainerType.DAT) {
+                if (_worklistEntry != null && _worklistEntry.ContainerType == ContainerType.Composite) {
                     // The flag is set before the gates are visited, so the adaptation runs once
                     // even if a visit throws.
                     entryClild.Protocol.IsTimeAxisAdapted = true;

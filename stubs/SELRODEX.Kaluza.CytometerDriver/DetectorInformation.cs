@@ -1,4 +1,5 @@
-// Stand-in for the instrument driver SELRODEX.Kaluza.CytometerDriver (a device, not rebuilt).
+// Stand-in for the instrument driver SELRODEX.Kaluza.CytometerDriver: the cytometer is a device
+// and is not rebuilt. It holds only the driver types that the model calls.
 using System.Collections.Generic;
 
 namespace SELRODEX.Kaluza.CytometerDriver

@@ -1,21 +1,21 @@
-// Stand-in for the instrument driver SELRODEX.Kaluza.CytometerDriver: the cytometer is a device
-// and is not rebuilt. It holds only what the model calls. No instrument is attached, so there is no
-// current hardware configuration and the model runs as the analysis application.
 using System;
 using System.Collections.Generic;
 using SELRODEX.Kaluza.Core;
+using SELRODEX.Kaluza.CytometerDriver;
 
-namespace SELRODEX.Kaluza.CytometerDriver
+namespace SELRODEX.Kaluza.Model
 {
     /// <summary>
-    /// The detectors and limits of the attached cytometer.
+    /// The detectors and limits of the attached cytometer, as its driver describes them, and the
+    /// conversion of the driver's types to the model's.
     /// </summary>
     public sealed class HardwareConfiguration
     {
         /// <summary>
-        /// Gets the configuration of the attached cytometer; null, as none is attached.
+        /// Gets the configuration of the attached cytometer, or null when none is attached, as in
+        /// the analysis application.
         /// </summary>
-        public static HardwareConfiguration Current { get { return null; } }
+        public static HardwareConfiguration Current { get; private set; }
 
         public IEnumerable<DetectorInformation> Detectors { get; private set; }
 
