@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
 
 namespace SELRODEX.Kaluza.Compute
 {
@@ -12,6 +14,7 @@ namespace SELRODEX.Kaluza.Compute
         private readonly List<int> _BandColors = new List<int>();
         private readonly List<float> _BandThresholds = new List<float>();
         private bool _AutoMode;
+        private bool _ContourMode;
         private int[] _ColorEventGates = new int[0];
 
         internal ComputeEngineColorAlgorithm(ComputeEnginePlot plot)
@@ -19,7 +22,7 @@ namespace SELRODEX.Kaluza.Compute
             _Plot = plot;
             _SetColorAlgorithmTypeAction = a => plot.Change(() => { });
             _SetAutoModeAction = a => plot.Change(() => _AutoMode = (bool)a[0]);
-            _SetContourModeAction = a => plot.Change(() => { });
+            _SetContourModeAction = a => plot.Change(() => _ContourMode = (bool)a[0]);
             _SetBackgroundTypeAction = a => plot.Change(() => { });
             _SetColorEventAction = a => plot.Change(() => _ColorEventGates = (bool)a[0] ? Take((int[])a[2], (int)a[1]) : new int[0]);
             _ColorBands = new ComputeEngineColorBandContainer(this);
@@ -64,8 +67,8 @@ namespace SELRODEX.Kaluza.Compute
 
         /// <summary>
         /// Colours each pixel that holds events by its count in percent of the fullest pixel: it
-        /// takes the last band whose threshold that percent reaches. In auto mode the thresholds
-        /// split 0 to 100 evenly. With no bands every such pixel takes the default colour.
+        /// takes the last band whose threshold that percent reaches. With no bands every such
+        /// pixel takes the default colour.
         /// </summary>
         internal void ApplyDensity(int[] counts, int[] pixels, int defaultColor)
         {
@@ -86,8 +89,7 @@ namespace SELRODEX.Kaluza.Compute
                 int color = defaultColor;
                 for (int band = 0; band < _BandColors.Count; band++)
                 {
-                    double threshold = _AutoMode ? 100.0 * band / _BandColors.Count : _BandThresholds[band];
-                    if (percent >= threshold)
+                    if (percent >= Threshold(band))
                     {
                         color = _BandColors[band];
                     }
@@ -95,6 +97,62 @@ namespace SELRODEX.Kaluza.Compute
 
                 pixels[p] = color;
             }
+        }
+
+        /// <summary>
+        /// In contour mode, the lines where the pixel counts cross the threshold of each band
+        /// after the first (marching squares between pixel centres, in pixels); level n is the
+        /// line of band n + 1. Otherwise no lines.
+        /// </summary>
+        internal unsafe IComputeEngineContourEdge[] Contours(int[] counts, int size)
+        {
+            var edges = new List<IComputeEngineContourEdge>();
+            int max = Math.Max(1, counts.Max());
+            for (int band = 1; _ContourMode && band < _BandColors.Count; band++)
+            {
+                double level = max * Threshold(band) / 100;
+                for (int y = 0; y + 1 < size; y++)
+                {
+                    for (int x = 0; x + 1 < size; x++)
+                    {
+                        // corners clockwise from the top left, and the crossings on the top,
+                        // right, bottom and left sides of the cell
+                        int[] cx = { x, x + 1, x + 1, x }, cy = { y, y, y + 1, y + 1 };
+                        var crossings = new List<Point>();
+                        for (int side = 0; side < 4; side++)
+                        {
+                            int from = side == 3 ? 0 : side, to = side == 3 ? 3 : side + 1;
+                            double a = counts[cy[from] * size + cx[from]], b = counts[cy[to] * size + cx[to]];
+                            if ((a >= level) != (b >= level))
+                            {
+                                double t = (level - a) / (b - a);
+                                crossings.Add(new Point(cx[from] + t * (cx[to] - cx[from]), cy[from] + t * (cy[to] - cy[from])));
+                            }
+                        }
+
+                        // a saddle whose top left corner is inside joins top with left and right
+                        // with bottom; otherwise the crossings pair up in order
+                        bool saddle = crossings.Count == 4 && counts[y * size + x] >= level;
+                        for (int i = 0; i + 1 < crossings.Count; i += 2)
+                        {
+                            Point p0 = crossings[saddle ? (i == 0 ? 0 : 1) : i], p1 = crossings[saddle ? (i == 0 ? 3 : 2) : i + 1];
+                            var edge = new ComputeEngine.CEContourEdge { X0 = (float)p0.X, Y0 = (float)p0.Y, X1 = (float)p1.X, Y1 = (float)p1.Y, Level = band - 1 };
+                            edges.Add(new ComputeEngineContourEdge(&edge));
+                        }
+                    }
+                }
+            }
+
+            return edges.ToArray();
+        }
+
+        /// <summary>
+        /// A band's threshold in percent of the fullest pixel; in auto mode the bands split 0 to
+        /// 100 evenly.
+        /// </summary>
+        private double Threshold(int band)
+        {
+            return _AutoMode ? 100.0 * band / _BandColors.Count : _BandThresholds[band];
         }
 
         private static int[] Take(int[] values, int count)

@@ -144,7 +144,7 @@ namespace SELRODEX.Kaluza.Compute
                     if (_PlotType == ComputeEnginePlotType.DensityPlot)
                     {
                         _ColorAlgorithm.ApplyDensity(height, data, _Protocol.DefaultEventColor);
-                        edges = new IComputeEngineContourEdge[0];
+                        edges = _ColorAlgorithm.Contours(height, size);
                     }
 
                     break;
