@@ -1,4 +1,4 @@
-namespace SELRODEX.Belvitro.CFR.AuditReport
+namespace SELRODEX.Kaluza.CFR.AuditReport
 {
     /// <summary>
     /// Audit Report Category.

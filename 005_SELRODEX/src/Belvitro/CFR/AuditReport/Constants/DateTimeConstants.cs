@@ -1,4 +1,4 @@
-namespace SELRODEX.Belvitro.CFR.AuditReport.Constants
+namespace SELRODEX.Kaluza.CFR.AuditReport.Constants
 {
     /// <summary>
     /// The AuditReport DateTime Format.

@@ -1,4 +1,4 @@
-namespace SELRODEX.Belvitro.CFR.AuditReport.Properties {
+namespace SELRODEX.Kaluza.CFR.AuditReport.Properties {
     using System;
     
     

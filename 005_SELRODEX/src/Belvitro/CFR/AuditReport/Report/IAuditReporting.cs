@@ -1,7 +1,7 @@
-namespace SELRODEX.Belvitro.CFR.AuditReport.Report
+namespace SELRODEX.Kaluza.CFR.AuditReport.Report
 {
-    using SELRODEX.Belvitro.CFR.AuditReport.Constants;
-    using SELRODEX.Belvitro.CFR.AuditTrail;
+    using SELRODEX.Kaluza.CFR.AuditReport.Constants;
+    using SELRODEX.Kaluza.CFR.AuditTrail;
 
     /// <summary>
     /// The default type is DevExpressAuditReporting, created lazily in

@@ -1,4 +1,4 @@
-namespace SELRODEX.Belvitro.CFR.AuditReport.View
+namespace SELRODEX.Kaluza.CFR.AuditReport.View
 {
     /// <summary>
     /// Custom UI controls or static UI messages impelemted by separate forms in AuditReport class library, will be overriden from this interface.

@@ -3,18 +3,18 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using SELRODEX.Belvitro.CFR.AuditReport.Report;
-using SELRODEX.Belvitro.CFR.AuditReport.View;
-using SELRODEX.Belvitro.CFR.AuditTrail;
-using SELRODEX.Belvitro.CFR.AuditReport.Properties;
-using SELRODEX.Belvitro.CFR.UserMgnt.ViewModels;
-using SELRODEX.Belvitro.Core.Utilities;
-using SELRODEX.Belvitro.Database.Repositories;
-using SELRODEX.Belvitro.Database.Repositories.AuditReport;
-using SELRODEX.Belvitro.Database.Repositories.UserMgnt;
+using SELRODEX.Kaluza.CFR.AuditReport.Report;
+using SELRODEX.Kaluza.CFR.AuditReport.View;
+using SELRODEX.Kaluza.CFR.AuditTrail;
+using SELRODEX.Kaluza.CFR.AuditReport.Properties;
+using SELRODEX.Kaluza.CFR.UserMgnt.ViewModels;
+using SELRODEX.Kaluza.Core.Utilities;
+using SELRODEX.Kaluza.Database.Repositories;
+using SELRODEX.Kaluza.Database.Repositories.AuditReport;
+using SELRODEX.Kaluza.Database.Repositories.UserMgnt;
 using SELRODEX.MicroMvvm;
 
-namespace SELRODEX.Belvitro.CFR.AuditReport.ViewModel
+namespace SELRODEX.Kaluza.CFR.AuditReport.ViewModel
 {
     /// <summary>
     /// Audit Report view-model base.
@@ -384,11 +384,11 @@ namespace SELRODEX.Belvitro.CFR.AuditReport.ViewModel
             // ObservableCollection binding stays attached.
             this.UsersList.Clear();
 
-            IReadOnlyList<SELRODEX.Belvitro.Entities.UserMgnt.User> users = null;
+            IReadOnlyList<SELRODEX.Kaluza.Entities.UserMgnt.User> users = null;
             users = this.UserRepository.GetAllUsers();
 
             UserViewModel tempUser;
-            foreach (SELRODEX.Belvitro.Entities.UserMgnt.User item in users)
+            foreach (SELRODEX.Kaluza.Entities.UserMgnt.User item in users)
             {
                 tempUser = new UserViewModel(item);
                 this.UsersList.Add(tempUser);

@@ -1,13 +1,13 @@
 using System;
 using System.Threading.Tasks;
-using SELRODEX.Belvitro.CFR.AuditReport.View;
-using SELRODEX.Belvitro.CFR.AuditTrail;
-using SELRODEX.Belvitro.Core.Utilities;
-using SELRODEX.Belvitro.Database.Repositories.AuditReport;
+using SELRODEX.Kaluza.CFR.AuditReport.View;
+using SELRODEX.Kaluza.CFR.AuditTrail;
+using SELRODEX.Kaluza.Core.Utilities;
+using SELRODEX.Kaluza.Database.Repositories.AuditReport;
 using SELRODEX.MicroMvvm;
-using SELRODEX.Belvitro.CFR.AuditReport.Properties;
+using SELRODEX.Kaluza.CFR.AuditReport.Properties;
 
-namespace SELRODEX.Belvitro.CFR.AuditReport.ViewModel
+namespace SELRODEX.Kaluza.CFR.AuditReport.ViewModel
 {
     /// <summary>
     /// Protocol Audit Report View-model.
@@ -81,8 +81,8 @@ namespace SELRODEX.Belvitro.CFR.AuditReport.ViewModel
 
             AuditReportSearchResult searchResult = await this.AuditTrailReportRepository.SearchProtocolAuditReportAsync(searchCriteria);
 
-            // No view interaction is passed to the interpreter here.
-            this.AuditReportList = RawAuditRecordInterpreter.BuildFrom(searchResult.Records, viewInteraction: null);
+            // No worker is passed to the interpreter here, so it reports no progress.
+            this.AuditReportList = RawAuditRecordInterpreter.BuildFrom(searchResult.Records, worker: null);
         }
 
         /// <summary>

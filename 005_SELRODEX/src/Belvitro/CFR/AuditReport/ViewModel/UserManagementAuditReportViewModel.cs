@@ -1,10 +1,10 @@
 using System.Threading.Tasks;
-using SELRODEX.Belvitro.CFR.AuditReport.Properties;
-using SELRODEX.Belvitro.CFR.AuditReport.View;
-using SELRODEX.Belvitro.CFR.AuditTrail;
-using SELRODEX.Belvitro.Database.Repositories.AuditReport;
+using SELRODEX.Kaluza.CFR.AuditReport.Properties;
+using SELRODEX.Kaluza.CFR.AuditReport.View;
+using SELRODEX.Kaluza.CFR.AuditTrail;
+using SELRODEX.Kaluza.Database.Repositories.AuditReport;
 
-namespace SELRODEX.Belvitro.CFR.AuditReport.ViewModel
+namespace SELRODEX.Kaluza.CFR.AuditReport.ViewModel
 {
     /// <summary>
     /// The user management Audit Report view-model.
@@ -56,7 +56,7 @@ namespace SELRODEX.Belvitro.CFR.AuditReport.ViewModel
             
             AuditReportSearchResult searchResult = await this.AuditTrailReportRepository.SearchUserManagementAuditReportAsync(searchCriteria);
 
-            this.AuditReportList = RawAuditRecordInterpreter.BuildFrom(searchResult.Records, viewInteraction: null);
+            this.AuditReportList = RawAuditRecordInterpreter.BuildFrom(searchResult.Records, worker: null);
         }
 
         /// <summary>

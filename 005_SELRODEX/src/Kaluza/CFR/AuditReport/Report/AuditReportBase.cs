@@ -36,6 +36,19 @@ namespace SELRODEX.Kaluza.CFR.AuditReport.Report {
 
         protected string ReportTitle { get; set; }
 
+        /// <summary>
+        /// Adds the parameters that OnReportBeforePrint fills, and runs it before each print.
+        /// </summary>
+        public AuditReportBase()
+        {
+            foreach (string name in new[] { ParamReportGeneratedTimestamp, ParamUser, ParamTimeRange, ParamTimezone, ParamReportTiltle })
+            {
+                Parameters.Add(new Parameter { Name = name });
+            }
+
+            BeforePrint += OnReportBeforePrint;
+        }
+
         public void Initialize(AuditReportContextEventArgs context)
         {
             // Each call adds another handler, so calling Initialize twice would rebuild the

@@ -1,7 +1,6 @@
 namespace SELRODEX.Kaluza.CFR.AuditReport.Report {
     using System;
 
-    using DevExpress.Printing.Core.Native;
     using DevExpress.XtraPrinting;
     using DevExpress.XtraReports.UI;
     using DevExpress.XtraPrinting.Preview;
