@@ -14,6 +14,8 @@ namespace SELRODEX.Kaluza.Compute
         internal float[] Coefficients = { 1, 0 };
         internal float Angle;
         internal float Radius = (float)ComputeEngineConstants.DefaultAxisRadius;
+        private float[] _TableCoefficients;
+        private double[] _Table;
 
         /// <summary>
         /// The event's value of the parameter in logical units; NaN with no parameter.
@@ -32,10 +34,38 @@ namespace SELRODEX.Kaluza.Compute
                 case ComputeEngineTransformationType.Log:
                     return c[0] * value > 0 ? c[1] * Math.Log10(c[0] * value) : double.NegativeInfinity;
                 case ComputeEngineTransformationType.Logicle:
-                    return ComputeEngineConstants.LogicalRange * KaluzaMath.Logicle(value, c[2], c[0], c[1], c[3], c[4]);
+                    return LogicleFromTable(value);
                 default:
                     return c[0] * value + c[1];
             }
+        }
+
+        /// <summary>
+        /// The logicle position of a value, interpolated in a table of the values at each whole
+        /// logical unit, which is built once for each set of coefficients; values beyond the
+        /// table carry on its first or last step.
+        /// </summary>
+        private double LogicleFromTable(double value)
+        {
+            if (_TableCoefficients != Coefficients)
+            {
+                _Table = new double[ComputeEngineConstants.LogicalRange + 1];
+                for (int i = 0; i < _Table.Length; i++)
+                {
+                    _Table[i] = ToValue(i);
+                }
+
+                _TableCoefficients = Coefficients;
+            }
+
+            int index = Array.BinarySearch(_Table, value);
+            if (index < 0)
+            {
+                index = Math.Min(Math.Max(~index, 1), _Table.Length - 1);
+            }
+
+            index = Math.Max(index, 1);
+            return index - 1 + (value - _Table[index - 1]) / (_Table[index] - _Table[index - 1]);
         }
 
         /// <summary>

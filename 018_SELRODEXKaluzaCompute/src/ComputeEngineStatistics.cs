@@ -9,7 +9,8 @@ namespace SELRODEX.Kaluza.Compute
     /// <summary>
     /// Statistics of the events of a base gate: population figures, and for the parameter of its
     /// axis the values that the Compute flags ask for, in the parameter's own units. Mode, median
-    /// bin and half-peak CV use the axis's transformation into LogicalRange bins.
+    /// bin and half-peak CV bin the values in LogicalRange bins of the display transformation,
+    /// else of the axis's.
     /// </summary>
     internal class ComputeEngineStatistics : ComputeEngineProtocolDataItem, IComputeEngineStatistics
     {
@@ -17,6 +18,7 @@ namespace SELRODEX.Kaluza.Compute
         private bool _IsDeleted;
         private float _AbsoluteCountFactor;
         private int _BeadsGate = ComputeEngineConstants.Ungated;
+        private ComputeEngineAxisState _Display;
 
         internal ComputeEngineStatistics(ComputeEngineProtocol protocol, int id)
             : base(protocol, id)
@@ -50,9 +52,15 @@ namespace SELRODEX.Kaluza.Compute
 
         public virtual bool ComputeAbsCnt { get; private set; }
 
+        /// <summary>
+        /// The scale the parameter is shown on, which mode, median bin and half-peak CV bin by in
+        /// place of the axis's transformation.
+        /// </summary>
         public virtual void SetDisplayTransformation(ComputeEngineTransformationType type, IList<double> coefficients, double parameterRange)
         {
             CheckNotDisposed();
+            var display = new ComputeEngineAxisState { Transformation = type, Coefficients = ComputeEngineUtilities.ToFloat(coefficients) };
+            ComputeEngineTask.ExecuteAsync(ComputeEngineConstants.NormalTaskPriority, a => Change(() => _Display = display));
         }
 
         /// <summary>
@@ -189,10 +197,12 @@ namespace SELRODEX.Kaluza.Compute
             result.FilterMin = data[(int)Math.Min(n - 1, Math.Floor(n * PlotFilterPercentage / 100))];
             result.FilterMax = data[(int)Math.Max(0, Math.Ceiling(n * (100 - PlotFilterPercentage) / 100) - 1)];
 
+            var scale = _Display ?? _AxisStates[0];
+            scale.Parameter = _AxisStates[0].Parameter;
             var bins = new int[ComputeEngineConstants.LogicalRange];
             foreach (var i in members)
             {
-                int bin = ComputeEnginePlot.Bin(_AxisStates[0].ToLogical(events[i]), bins.Length);
+                int bin = ComputeEnginePlot.Bin(scale.ToLogical(events[i]), bins.Length);
                 if (bin >= 0)
                 {
                     bins[bin]++;
@@ -200,8 +210,8 @@ namespace SELRODEX.Kaluza.Compute
             }
 
             int peak = Array.IndexOf(bins, bins.Max());
-            result.Mode = _AxisStates[0].ToValue(peak + 0.5);
-            result.MedianBin = ComputeEnginePlot.Bin(_AxisStates[0].ToLogical(MedianRow(result.Median)), bins.Length);
+            result.Mode = scale.ToValue(peak + 0.5);
+            result.MedianBin = ComputeEnginePlot.Bin(scale.ToLogical(MedianRow(result.Median)), bins.Length);
             int left = peak, right = peak;
             while (left > 0 && bins[left - 1] * 2 >= bins[peak])
             {
@@ -213,14 +223,14 @@ namespace SELRODEX.Kaluza.Compute
                 right++;
             }
 
-            result.Hpcv = 100 * (_AxisStates[0].ToValue(right + 1) - _AxisStates[0].ToValue(left)) / (2.3548 * result.Mode);
+            result.Hpcv = 100 * (scale.ToValue(right + 1) - scale.ToValue(left)) / (2.3548 * result.Mode);
             return result;
         }
 
         private float[] MedianRow(double median)
         {
             var row = new float[_AxisStates[0].Parameter + 1];
-            row[_AxisStates[0].Parameter] = (float)median;
+            row[row.Length - 1] = (float)median;
             return row;
         }
 

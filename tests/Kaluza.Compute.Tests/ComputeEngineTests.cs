@@ -74,6 +74,26 @@ namespace SELRODEX.Kaluza.Compute.Tests
         }
 
         [Fact]
+        public void LogicleHistogramBinsEachEventWhereTheLogicleTransformPlacesIt()
+        {
+            var protocol = CreateAnalysis().Protocol;
+            var histogram = protocol.CreatePlot(ComputeEnginePlotType.Histogram, 1024);
+            double bottom = KaluzaMath.InverseLogicle(0, 1000, 0.5, 3);
+            histogram.Axes[0].SetParameter(1);
+            histogram.Axes[0].SetTransformation(ComputeEngineTransformationType.Logicle, new[] { 0.5, 3, 1000, bottom, 1000 });
+
+            var bins = GetData(histogram).GetData();
+
+            for (int i = 0; i < Events.GetLength(0); i++)
+            {
+                int bin = (int)Math.Floor(1024 * KaluzaMath.Logicle(Events[i, 1], 1000, 0.5, 3, bottom, 1000));
+                Assert.True(bins[bin] > 0, "no event in bin " + bin);
+            }
+
+            Assert.Equal(8, bins.Sum());
+        }
+
+        [Fact]
         public void DotPlotPlacesTheEventsOfAPolygonGateOnItsPixels()
         {
             var protocol = CreateAnalysis().Protocol;
