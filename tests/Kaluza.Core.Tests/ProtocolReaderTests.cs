@@ -49,9 +49,12 @@ namespace Kaluza.Core.Tests
             Assert.IsType<CXPProtocolReader>(reader);
             Assert.Equal(HardwarePlatform.Gallios, reader.TargetHardware);
             Assert.Equal(TimeSpan.FromSeconds(120), reader.StopTime);
-            Assert.Equal(new[] { "FS", "FL1" }, reader.Parameters.Select(p => p.Name));
-            Assert.Equal("CD4 FITC", reader.Parameters[1].Description);
-            Assert.Equal(4.0, reader.Parameters[1].Decades);
+            // The list is numbered as the keywords $Pn are; the parameters of the file follow.
+            var parameters = new FcsParameterCollection(reader);
+            Assert.Equal(new[] { "FS", "FL1" }, parameters.Select(p => p.Name));
+            Assert.Equal("CD4 FITC", parameters[1].Description);
+            Assert.Equal(Scale.Logarithmic, parameters[1].Scale);
+            Assert.Equal(4.0, reader.Parameters[2].Decades);
             Assert.Equal("Lymphs", reader.Gates.Single().Name);
             Assert.Equal("R1", reader.Gates[0].Formula);
             var region = reader.Regions.Single();

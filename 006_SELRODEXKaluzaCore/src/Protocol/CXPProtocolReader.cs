@@ -341,7 +341,7 @@ namespace SELRODEX.Kaluza.Core.Protocol
 
             foreach (var pair in section)
             {
-                var index = pair.Key - 1;
+                var index = pair.Key;
 
                 while (parameters.Count <= index)
                 {
