@@ -7,6 +7,7 @@ using SELRODEX.Kaluza.CFR.AuditReport.View;
 using SELRODEX.Kaluza.CFR.AuditReport.ViewModel;
 using SELRODEX.Kaluza.CFR.AuditTrail;
 using SELRODEX.Kaluza.CFR.AuditTrail.Protocol;
+using SELRODEX.Kaluza.CFR.AuditTrail.UserManagement;
 using SELRODEX.Kaluza.CFR.UserMgnt.Tests;
 using SELRODEX.Kaluza.Entities.UserMgnt;
 using Xunit;
@@ -27,6 +28,9 @@ namespace SELRODEX.Kaluza.CFR.AuditReport.Tests
         public void QueriesListTheRecordsOfTheRangeUserAndFilter()
         {
             AuditTrailLogger.AddAuditRecord(AuditRecordFactory.CreateAuditRecord(AuditTrailOperationId.LoginSucceeded));
+            var failed = (LoginFailedAuditRecord)AuditRecordFactory.CreateAuditRecord(AuditTrailOperationId.LoginFailed);
+            failed.LoginUser = new User { Id = "ANOTHER" };
+            AuditTrailLogger.AddAuditRecord(failed);
             foreach (string fileName in new[] { "report-a.kaluza", "report-b.kaluza" })
             {
                 var open = (OpenDocumentAuditRecord)AuditRecordFactory.CreateAuditRecord(AuditTrailOperationId.OpenDocument);
@@ -43,9 +47,15 @@ namespace SELRODEX.Kaluza.CFR.AuditReport.Tests
             Assert.Equal("admin", record.Username);
             Assert.True(protocols.PrintExportCmd.CanExecute(null));
 
+            // The report window loads the users to choose from.
             var users = new UserManagementAuditReportViewModel(view);
             Query(users, view);
+            Assert.Contains(users.AuditReportList, r => r.RecordDescription == "Login failed");
+            users.LoadUserList();
+            users.SelectedUser = users.UsersList.Single(u => u.Username == "admin");
+            Query(users, view);
             Assert.Contains(users.AuditReportList, r => r.RecordDescription == "Login succeeded" && r.UserFullName == "Administrator");
+            Assert.All(users.AuditReportList, r => Assert.Equal("admin", r.Username));
             Assert.Null(view.EmptyResultCategory);
         }
 
