@@ -165,6 +165,23 @@ namespace SELRODEX.Kaluza.Compute.Tests
         }
 
         [Fact]
+        public void AppendingPastTheEventLimitReachesTheAnalysisAsAnUnhandledError()
+        {
+            KaluzaComputeEngine.Open(ComputeEngineAccelerationHint.Host);
+            var analysis = KaluzaComputeEngine.Current.CreateAnalysis(2, 4);
+            Exception error = null;
+            analysis.UnhandledError += (sender, e) => { error = e.Error; e.Handled = true; };
+
+            analysis.DataSet.AppendData(Events);
+            analysis.Engine.Wait();
+
+            var engineError = Assert.IsType<ComputeEngineException>(error);
+            Assert.Equal(DeviceError.AppendDataOverflow, engineError.Error);
+            Assert.Equal("Append data overflow.", ComputeEngineMessages.GetErrorMessage(engineError.Error));
+            Assert.Equal(0, analysis.DataSet.EventCount);
+        }
+
+        [Fact]
         public void PlotSizesOtherThanPowersOfTwoFrom128To2048AreRefused()
         {
             var protocol = CreateAnalysis().Protocol;
