@@ -132,5 +132,39 @@ namespace Kaluza.Core.Tests
             using (var reader = new FcsReader(new MemoryStream(file)))
                 Assert.Single(ReadAll(reader));
         }
+
+        [Fact]
+        public void FcsFileGivesParametersMetadataAttributesAndEvents()
+        {
+            var keywords = Keywords("I", "1,2", 16, "FS", "FL1", "FL1");
+            keywords["$SPILLOVER"] = "1,FL1,1";
+            keywords["$SYS"] = "Summit 4.3";
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".fcs");
+            File.WriteAllBytes(path, MakeFcs("FCS3.0", keywords, Values<ushort>(BitConverter.GetBytes, false, 1, 2, 3, 4, 5, 6)));
+            try
+            {
+                using (var file = new FcsFile(path))
+                {
+                    Assert.Equal(FcsVersion.FCS3, file.FileVersion);
+                    Assert.Equal(2L, file.EventCount);
+                    // Names are made unique; the second FL1 is told apart.
+                    Assert.Equal(new[] { "FS", "FL1", "FL1 (2)" }, file.Parameters.Select(p => p.Name));
+                    Assert.Equal(Scale.Logarithmic, file.Parameters[1].Scale);
+                    Assert.Equal(1, file.FindParameter("FL1"));
+                    Assert.Equal("Test Cytometer", file.Metadata["$cyt"]);
+                    Assert.False(file.Metadata.ContainsKey("$P1N"));
+                    Assert.Equal("1,FL1,1", file.FcsSpillover);
+                    Assert.Equal(FcsAttributes.HasFcsSpillover | FcsAttributes.HasSysSummit, file.Attributes);
+                    Assert.True(file.Read());
+                    Assert.True(file.Read());
+                    Assert.Equal(6.0, file.GetValue(2));
+                    Assert.False(file.Read());
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
