@@ -113,19 +113,9 @@ namespace SELRODEX.Kaluza.Core
             return long.TryParse(text, NumberStyles.Integer, Culture, out value);
         }
 
-        public static bool TryParse(string text, out float value)
-        {
-            return float.TryParse(text, NumberStyles.Float, Culture, out value);
-        }
-
         public static bool TryParse(string text, out double value)
         {
             return double.TryParse(text, NumberStyles.Float, Culture, out value);
-        }
-
-        public static bool TryParse(string text, out decimal value)
-        {
-            return decimal.TryParse(text, NumberStyles.Float, Culture, out value);
         }
     }
 }
