@@ -1,12 +1,12 @@
-using SELRODEX.Belvitro.Core;
-using SELRODEX.Belvitro.Model;
-using SELRODEX.Belvitro.UI.Common;
-using SELRODEX.Belvitro.UI.Common.Actions;
-using SELRODEX.Belvitro.UI.Common.DragDropUtilities;
-using SELRODEX.Belvitro.UI.Common.Resources;
-using SELRODEX.Belvitro.UI.Properties;
-using SELRODEX.Belvitro.UI.Sheet.Actions;
-using SELRODEX.Belvitro.UI.Sheet.Output;
+using SELRODEX.Kaluza.Core;
+using SELRODEX.Kaluza.Model;
+using SELRODEX.Kaluza.UI.Common;
+using SELRODEX.Kaluza.UI.Common.Actions;
+using SELRODEX.Kaluza.UI.Common.DragDropUtilities;
+using SELRODEX.Kaluza.UI.Common.Resources;
+using SELRODEX.Kaluza.UI.Properties;
+using SELRODEX.Kaluza.UI.Sheet.Actions;
+using SELRODEX.Kaluza.UI.Sheet.Output;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -18,9 +18,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using SELRODEX.Belvitro.UI.Sheet.SheetItems;
+using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 
-namespace SELRODEX.Belvitro.UI.Sheet.Tools
+namespace SELRODEX.Kaluza.UI.Sheet.Tools
 {
     /// <summary>
     /// Adapter for the DragDropManager

@@ -1,16 +1,16 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using SELRODEX.Belvitro.Core;
-using SELRODEX.Belvitro.Model;
-using SELRODEX.Belvitro.UI.Common;
-using SELRODEX.Belvitro.UI.Common.Actions;
-using SELRODEX.Belvitro.UI.Common.DragDropUtilities;
-using SELRODEX.Belvitro.UI.Sheet.Actions;
-using SELRODEX.Belvitro.UI.Sheet.Output;
+using SELRODEX.Kaluza.Core;
+using SELRODEX.Kaluza.Model;
+using SELRODEX.Kaluza.UI.Common;
+using SELRODEX.Kaluza.UI.Common.Actions;
+using SELRODEX.Kaluza.UI.Common.DragDropUtilities;
+using SELRODEX.Kaluza.UI.Sheet.Actions;
+using SELRODEX.Kaluza.UI.Sheet.Output;
 using System.Windows.Input;
 
-namespace SELRODEX.Belvitro.UI.Sheet.Tools
+namespace SELRODEX.Kaluza.UI.Sheet.Tools
 {
     public abstract class BaseReportDragDropTool: BaseDragDropTool
     {
