@@ -185,7 +185,7 @@ namespace SELRODEX.LISLib
         {
             // BeginInvoke queues the call without waiting; if no handler was added, the delegate
             // is null.
-            _InvokeDispatcher.BeginInvoke(_LISResponse, e);
+            _InvokeDispatcher.BeginInvoke(DispatcherPriority.Normal, _LISResponse, e);
         }
 
         private void OnConnectChanged(object sender, LISLinkStatusArgs e)
@@ -193,7 +193,7 @@ namespace SELRODEX.LISLib
             // Only non-active link states are reported; a change to Active raises no event.
             if (e.LinkStatus != LISLinkStatus.Active)
             {
-                _InvokeDispatcher.BeginInvoke(_ConnectChanged, this, e);
+                _InvokeDispatcher.BeginInvoke(DispatcherPriority.Normal, _ConnectChanged, this, e);
             }
         }
 

@@ -109,7 +109,7 @@ namespace SELRODEX.LISLib
         {
             // BeginInvoke with a null delegate throws, so at least one response handler must be
             // added before any result arrives.
-            _InvokeDispatcher.BeginInvoke(_LISResponse, e);
+            _InvokeDispatcher.BeginInvoke(DispatcherPriority.Normal, _LISResponse, e);
         }
 
         private void OnConnectChanged(object sender, LISLinkStatusArgs e)
@@ -119,7 +119,7 @@ namespace SELRODEX.LISLib
             if (e.LinkStatus != LISLinkStatus.Active)
             {
                 Stop();
-                _InvokeDispatcher.BeginInvoke(_ConnectChanged, this, e);
+                _InvokeDispatcher.BeginInvoke(DispatcherPriority.Normal, _ConnectChanged, this, e);
             }
         }
 

@@ -13,8 +13,7 @@ namespace SELRODEX.LISLib.HL7Message
         private const int FieldSum = 8;
         public MSA()
         {
-            // Name is set to "MSH" here, not "MSA".
-            Name = "MSH";
+            Name = "MSA";
             FieldList = new Common.Field[FieldSum];
         }
 
