@@ -455,7 +455,7 @@ namespace SELRODEX.Kaluza.Core {
 		/// Add a log entry with exception information in a lock.
 		/// </summary>
 		/// <param name="ex">Exception information to be available about the logging activity.</param>
-		public static void AppendExceptionToLogFile(Exception ex) {
+		public static void AppendExceptionToLogFile(this Exception ex) {
 			AppendToLogFile(() => GetLogFormattedExceptionMessage(ex));
 		}
 
