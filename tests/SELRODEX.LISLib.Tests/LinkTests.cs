@@ -187,7 +187,8 @@ namespace SELRODEX.LISLib.Tests
         }
 
         /// <summary>
-        /// ENQ, then one frame per answer given (the frame's text is returned), then EOT.
+        /// ENQ, then one frame per answer given, then EOT unless the last answer refused; returns the
+        /// frames, each ending with its LF.
         /// </summary>
         private static Func<NetworkStream, string> AnswerAstm(params byte[] answers)
         {
@@ -195,19 +196,31 @@ namespace SELRODEX.LISLib.Tests
             {
                 Expect(stream, ENQ);
                 stream.WriteByte(ACK);
-                var frames = new List<string>();
+                var frames = new List<byte>();
                 foreach (byte answer in answers)
                 {
-                    var frame = new List<byte>();
-                    while (frame.Count == 0 || frame[frame.Count - 1] != LF)
-                        frame.Add(Next(stream));
-                    frames.Add(Encoding.ASCII.GetString(frame.ToArray()));
+                    do
+                        frames.Add(Next(stream));
+                    while (frames[frames.Count - 1] != LF);
                     stream.WriteByte(answer);
                 }
-                Expect(stream, EOT);
-                Assert.All(frames, f => Assert.Equal(frames[0], f));
-                return frames[0];
+                if (answers.Last() == ACK)
+                    Expect(stream, EOT);
+                return Encoding.ASCII.GetString(frames.ToArray());
             };
+        }
+
+        /// <summary>
+        /// Checks STX, the frame number, the end character and the checksum (the sum of all between
+        /// STX and it, in hex) followed by CR LF, and returns the frame's text.
+        /// </summary>
+        private static string FrameText(string frame, char number, char end)
+        {
+            Assert.Equal("\u0002" + number, frame.Substring(0, 2));
+            Assert.Equal(end, frame[frame.Length - 5]);
+            int sum = Encoding.ASCII.GetBytes(frame.Substring(1, frame.Length - 5)).Sum(b => b) % 256;
+            Assert.Equal(sum.ToString("X2") + "\r\n", frame.Substring(frame.Length - 4));
+            return frame.Substring(2, frame.Length - 7);
         }
 
         [Fact]
@@ -265,13 +278,10 @@ namespace SELRODEX.LISLib.Tests
 
             Assert.Equal(2, _Result.ErrorCode);
             Assert.Equal("Acceptted", _Result.HintMessage);
-            // STX, frame number 1, the whole message, ETX, the checksum of all between STX and
-            // the checksum in hex, CR, LF.
-            Assert.StartsWith("\u00021H|\\^&|", frame);
+            string text = FrameText(frame, '1', '\u0003');
+            Assert.StartsWith("H|\\^&|", text);
             Assert.EndsWith("\rP|1\rO|1|A-OK||CD4|R||" + MessageBuildingTests.Start + "||||A" + new string('|', 14) + "F\r"
-                + "R|1|^^^CD3^^^|42.5|%||||F||||" + MessageBuildingTests.Start + "|\rL|1|N\r\u0003", frame.Substring(0, frame.Length - 4));
-            int sum = Encoding.ASCII.GetBytes(frame.Substring(1, frame.Length - 5)).Sum(b => b) % 256;
-            Assert.Equal(sum.ToString("X2") + "\r\n", frame.Substring(frame.Length - 4));
+                + "R|1|^^^CD3^^^|42.5|%||||F||||" + MessageBuildingTests.Start + "|\rL|1|N\r", text);
 
             LogInfoRecord log = InfoOf("A-OK").Single();
             Assert.Equal("CD3", log.Liscode);
@@ -280,29 +290,71 @@ namespace SELRODEX.LISLib.Tests
         }
 
         [Fact]
-        public void AstmFrameRefusedWithNakIsSentAgain()
+        public void AstmMessageLongerThanATcpFrameGoesInNumberedFrames()
         {
-            string frame = Exchange(LISTYPE.ASTM_TCP, "A-NAK", AnswerAstm(NAK, NAK, ACK));
+            var image = new byte[60000];
+            string[] frames = Exchange(LISTYPE.ASTM_TCP, "A-LONG", AnswerAstm(ACK, ACK),
+                enqueue: lis => lis.Enqueue(image, "jpg", "Plot1", "dot plot")).Split('\n');
 
             Assert.Equal(2, _Result.ErrorCode);
-            Assert.Contains("R|1|^^^Operator^^^|Ann|", frame);
-            Assert.Equal(0, InfoOf("A-NAK").Single().Status);
+            Assert.Equal(3, frames.Length);
+            string first = FrameText(frames[0] + "\n", '1', '\u0017');
+            Assert.Equal(63993, first.Length);
+            string text = first + FrameText(frames[1] + "\n", '2', '\u0003');
+            Assert.Contains("\rM|1|^^^Plot1^^^|" + Convert.ToBase64String(image) + "|", text);
+            Assert.EndsWith("\rL|1|N\r", text);
         }
 
         [Fact]
-        public void AstmLinkThatCannotConnectReportsInactiveAndLogsTheMessage()
+        public void AstmFrameRefusedWithNakIsSentAgainSixTimesAtMost()
+        {
+            string[] frames = Exchange(LISTYPE.ASTM_TCP, "A-NAK", AnswerAstm(NAK, NAK, ACK)).Split('\n');
+
+            Assert.Equal(2, _Result.ErrorCode);
+            Assert.Equal(new[] { frames[0], frames[0], frames[0], "" }, frames);
+            Assert.Equal(0, InfoOf("A-NAK").Single().Status);
+
+            _Result = null;
+            Exchange(LISTYPE.ASTM_TCP, "A-NAK7", AnswerAstm(Enumerable.Repeat(NAK, 7).ToArray()));
+
+            Assert.Equal(0, _Result.ErrorCode);
+            Assert.Equal(1, InfoOf("A-NAK7").Single().Status);
+            LogErrorRecord error = ErrorsOf("A-NAK7").Single();
+            Assert.Equal("Stream is closed or an unknown I/O error occurred", error.Description);
+            Assert.Equal("Please check the communication status", error.Details);
+        }
+
+        [Fact]
+        public void ClearedLogHoldsNoMessagesSegmentsOrErrors()
+        {
+            LISLog.LogMessage("C-DEL", "DEL", 1, LISLog.GetCurrentTime(), 0);
+            LISLog.LogSegment("C-DEL", "CD3", "", "NM");
+            LISLog.LogError("C-DEL", "timeout", "no answer", "H|\\^&|", LISLog.GetCurrentTime(), "DEL");
+            Assert.Equal("CD3", InfoOf("DEL").Single().Liscode);
+            Assert.Equal("no answer", ErrorsOf("DEL").Single().Details);
+
+            LISLog.DeleteLog();
+
+            Assert.Empty(InfoOf("DEL"));
+            Assert.Empty(ErrorsOf("DEL"));
+        }
+
+        [Theory]
+        [InlineData(LISTYPE.ASTM_TCP, "Please check the network and IP settings", "H|\\^&|")]
+        [InlineData(LISTYPE.HL7, "Please check the network settings", "MSH|^~\\&#|")]
+        public void LinkThatCannotConnectReportsInactiveAndLogsTheMessage(LISTYPE type, string details, string message)
         {
             Configuration configuration;
             using (var peer = new Peer())
-                configuration = peer.Configuration(LISTYPE.ASTM_TCP);
-            Export(configuration, "A-DOWN");
+                configuration = peer.Configuration(type);
+            Export(configuration, "DOWN-" + type);
 
             Assert.Null(_Result);
             Assert.Equal(LISLinkStatus.Inactive, _Link.LinkStatus);
-            LogErrorRecord error = ErrorsOf("A-DOWN").Single();
+            LogErrorRecord error = ErrorsOf("DOWN-" + type).Single();
             Assert.Equal("Stream is closed or an unknown I/O error occurred", error.Description);
-            Assert.Equal("Please check the network and IP settings", error.Details);
-            Assert.StartsWith("H|\\^&|", error.Messagetext);
+            Assert.Equal(details, error.Details);
+            Assert.StartsWith(message, error.Messagetext);
         }
     }
 }
