@@ -106,6 +106,7 @@ namespace SELRODEX.LISLib.Tests
                 Configuration configuration = peer.Configuration(type);
                 configuration.CommandTimeoutSeconds = timeoutSeconds;
                 Export(configuration, sampleId, enqueue);
+                Assert.True(received.Wait(30000));
                 return received.Result;
             }
         }
