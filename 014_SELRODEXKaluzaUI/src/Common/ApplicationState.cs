@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows;
 using SELRODEX.Kaluza.Compute;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.UI.Compute;
 using SELRODEX.Kaluza.UI.Properties;
 using Microsoft.Win32;
 

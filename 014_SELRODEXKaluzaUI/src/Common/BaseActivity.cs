@@ -9,8 +9,6 @@ using System.Windows.Threading;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common.Actions;
-using SELRODEX.Kaluza.UI.Controls.CytometerDisplay;
-using SELRODEX.Kaluza.UI.Menus;
 
 #endregion
 

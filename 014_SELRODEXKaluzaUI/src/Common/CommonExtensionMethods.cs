@@ -19,7 +19,6 @@ namespace SELRODEX.Kaluza.UI.Common
     using System.Windows.Resources;
     using System.Windows.Threading;
     using SELRODEX.Kaluza.Compute;
-    using SELRODEX.Kaluza.Compute.Execution;
     using SELRODEX.Kaluza.Core;
     using SELRODEX.Kaluza.CytometerDriver;
     using SELRODEX.Kaluza.Model;

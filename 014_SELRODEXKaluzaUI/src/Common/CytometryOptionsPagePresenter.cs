@@ -9,7 +9,6 @@ namespace SELRODEX.Kaluza.UI.Common
     using SELRODEX.Kaluza.Compute;
     using SELRODEX.Kaluza.Core;
     using SELRODEX.Kaluza.Model;
-    using SELRODEX.Kaluza.Model.UI;
     using SELRODEX.Kaluza.Model.Utility;
     using Entities;
     using Properties;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
-using SELRODEX.Kaluza.Model.Core;
 using SELRODEX.Kaluza.UI.Properties;
 
 namespace SELRODEX.Kaluza.UI.Common

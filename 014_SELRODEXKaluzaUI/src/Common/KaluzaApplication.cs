@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Threading;
 using SELRODEX.Kaluza.Compute;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.ExceptionHandler;
 using SELRODEX.Kaluza.UI.AnalysisLicense;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.UI.UserMgnt;

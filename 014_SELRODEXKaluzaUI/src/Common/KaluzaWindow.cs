@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using SELRODEX.Kaluza.CFR.UserMgnt.Utilities;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.Logging;
 using SELRODEX.Kaluza.Entities.UserMgnt;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Common.Resources;

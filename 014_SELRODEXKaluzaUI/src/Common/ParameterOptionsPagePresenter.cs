@@ -1,6 +1,5 @@
 using System;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.Infrastructure;
 using SELRODEX.Kaluza.Core.Utilities;
 using SELRODEX.Kaluza.Model.Utility;
 

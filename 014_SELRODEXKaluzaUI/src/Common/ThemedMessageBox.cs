@@ -1,5 +1,4 @@
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.ExceptionHandling;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Properties;
 using System;

@@ -6,12 +6,8 @@ using System.Collections.ObjectModel;
 
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Compute;
-using SELRODEX.Kaluza.UI.Common.Logger;
-using SELRODEX.Kaluza.UI.Analysis.Plot;
-using SELRODEX.Kaluza.UI.ProjectExplorer;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using SELRODEX.Kaluza.UI.Plot;
 
 namespace SELRODEX.Kaluza.UI.LIS
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Generated;
 using SELRODEX.Kaluza.UI.Properties;
 
 namespace SELRODEX.Kaluza.UI.LIS

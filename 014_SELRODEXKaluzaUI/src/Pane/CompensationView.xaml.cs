@@ -1,7 +1,6 @@
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Print;
 using SELRODEX.Kaluza.UI.Sheet;
 using Microsoft.Windows.Controls;
 using System;

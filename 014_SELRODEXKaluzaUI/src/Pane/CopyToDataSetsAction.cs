@@ -3,7 +3,6 @@ using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Actions;
 using SELRODEX.Kaluza.UI.Properties;
-using SELRODEX.Kaluza.UI.Repository;
 using System;
 using System.Collections;
 using System.Collections.Generic;

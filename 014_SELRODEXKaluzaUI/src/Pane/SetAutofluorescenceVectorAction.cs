@@ -2,7 +2,6 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Properties;
-using SELRODEX.Kaluza.UI.Repository;
 using System;
 
 namespace SELRODEX.Kaluza.UI.Pane

@@ -13,7 +13,6 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.UI.Common.Actions;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.Compute;
-using SELRODEX.Kaluza.UI.Record;
 using System.Linq.Expressions;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.Plugin.Management;

@@ -1,5 +1,4 @@
 using System;
-using SELRODEX.Kaluza.Plot.Bivariate;
 using SELRODEX.Kaluza.UI.Properties;
 
 namespace SELRODEX.Kaluza.UI.Sheet

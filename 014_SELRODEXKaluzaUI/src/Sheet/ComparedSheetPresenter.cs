@@ -1,15 +1,12 @@
 using System.Windows;
-using SELRODEX.Kaluza.Compute.Retrieval;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Actions;
 using System.Windows.Controls;
-using SELRODEX.Kaluza.UI.FlowResult;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using System.Windows.Documents;
-using SELRODEX.Kaluza.UI.Wrappers;
 using SELRODEX.Kaluza.UI.Sheet.Output;
 using SELRODEX.Kaluza.UI.Sheet.Tools;
 

@@ -1,4 +1,3 @@
-using SELRODEX.Kaluza.Compute.Retrieval;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.UI.Sheet.Tools;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;

@@ -16,6 +16,7 @@ using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using System.Windows.Threading;
 using SELRODEX.Kaluza.Compute;
 using System.Globalization;
+using Grid = System.Windows.Controls.Grid;
 
 namespace SELRODEX.Kaluza.UI.Sheet
 {

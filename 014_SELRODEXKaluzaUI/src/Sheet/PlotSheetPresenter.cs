@@ -11,7 +11,6 @@ using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Sheet.Output;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using SELRODEX.Kaluza.UI.Sheet.Tools;
-using SELRODEX.Kaluza.UI.Sheet.Worklists;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -10,7 +10,6 @@ namespace SELRODEX.Kaluza.UI.Sheet
 
     using SELRODEX.Kaluza.Compute;
     using SELRODEX.Kaluza.Model;
-    using SELRODEX.Kaluza.Plot.Common;
     using SELRODEX.Kaluza.UI.Common;
     using SELRODEX.Kaluza.UI.Sheet.Tools;
     using Microsoft.VisualBasic;

@@ -18,6 +18,7 @@ namespace SELRODEX.Kaluza.UI.Sheet {
   using SELRODEX.Kaluza.UI.Sheet.Actions;
   using SELRODEX.Kaluza.UI.Sheet.RadialMenu;
   using SELRODEX.Kaluza.UI.Sheet.SheetItems;
+  using Grid = System.Windows.Controls.Grid;
 
 	internal class QCStatisticsMenu {
 		const string OpenBracket = "\"[\"";

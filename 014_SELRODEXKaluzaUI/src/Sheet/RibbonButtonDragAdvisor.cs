@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Actions;
 using SELRODEX.Kaluza.UI.Common.DragDropUtilities;
-using SELRODEX.Kaluza.UI.Common.Properties;
 using SELRODEX.Kaluza.UI.Sheet.Output;
 using SELRODEX.Kaluza.UI.Sheet.Tools;
 using DevComponents.WpfRibbon;

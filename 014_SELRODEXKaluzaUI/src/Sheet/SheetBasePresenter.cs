@@ -8,19 +8,13 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Sheet.Output;
-using SELRODEX.Kaluza.Compute.Retrieval;
 using System.Windows.Media;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.UI.Wrappers;
-using SELRODEX.Kaluza.UI.CyCytometerUI;
-using SELRODEX.Kaluza.UI.SnippingTool;
-using SELRODEX.Kaluza.UI.Worklist.Tools;
 using SELRODEX.Kaluza.UI.Sheet.Tools;
 using Application = System.Windows.Application;
 using Clipboard = System.Windows.Clipboard;
 using DataObject = System.Windows.DataObject;
 
-using SELRODEX.Kaluza.Compute.Statistics;
 
 namespace SELRODEX.Kaluza.UI.Sheet
 {

@@ -15,13 +15,10 @@ using SELRODEX.Kaluza.UI.Common.Actions;
 using SELRODEX.Kaluza.UI.Common.Controls;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
-using SELRODEX.Kaluza.UI.Sheet.Controls;
 using SELRODEX.Kaluza.UI.Sheet.Output;
 using SELRODEX.Kaluza.UI.Sheet.RadialMenu;
 using SELRODEX.Kaluza.UI.Worklist;
 using SELRODEX.Kaluza.UI.Common.Utilities;
-using SELRODEX.Kaluza.UI.Sheet.QCPlotSheetItems;
-using SELRODEX.Kaluza.Entities.Localization;
 
 namespace SELRODEX.Kaluza.UI.Sheet
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SELRODEX.Kaluza.CFR.UserMgnt.ViewModels;
-using SELRODEX.Kaluza.DevX.Grid;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.UI.UserMgnt.Internal;

@@ -7,7 +7,6 @@ using System.Linq;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Repository;
 
 namespace SELRODEX.Kaluza.UI.Worklist
 {

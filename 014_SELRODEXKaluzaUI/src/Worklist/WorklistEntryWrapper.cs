@@ -10,10 +10,9 @@ using System.Windows.Media.Imaging;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;
-using SELRODEX.Kaluza.UI.Analysis;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Data;
 using SELRODEX.Kaluza.UI.Properties;
+using Grid = System.Windows.Controls.Grid;
 
 namespace SELRODEX.Kaluza.UI.Worklist
 {

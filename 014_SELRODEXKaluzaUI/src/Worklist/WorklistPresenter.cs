@@ -7,10 +7,8 @@ using System.Windows.Forms;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Entities;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Setup;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Properties;
-using SELRODEX.Kaluza.UI.WorkArea;
 
 namespace SELRODEX.Kaluza.UI.Worklist
 {

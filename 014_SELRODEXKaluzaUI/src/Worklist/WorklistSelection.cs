@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Model.Analysis.Negativity;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.UI.Controls;
 using System.Windows;
 using SELRODEX.Kaluza.UI.Common;
 

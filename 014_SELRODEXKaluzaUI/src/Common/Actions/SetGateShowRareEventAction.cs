@@ -1,9 +1,7 @@
 using System;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Printing.Report;
 using SELRODEX.Kaluza.Model.Utility;
-using SELRODEX.Kaluza.Model.Visitors;
 using SELRODEX.Kaluza.UI.Common.Actions;
 using SELRODEX.Kaluza.UI.Properties;
 using Microsoft.VisualBasic.CompilerServices;

@@ -1,4 +1,3 @@
-using SELRODEX.Kaluza.UI.Common.Resources.Converters;
 using System;
 using System.Globalization;
 using System.Windows;

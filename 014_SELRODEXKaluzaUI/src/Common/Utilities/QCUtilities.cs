@@ -7,7 +7,6 @@ using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Sheet;
 using SELRODEX.Kaluza.UI.Properties;
-using SELRODEX.Kaluza.UI.MainFrame.ResultPanel;
 
 #endregion
 

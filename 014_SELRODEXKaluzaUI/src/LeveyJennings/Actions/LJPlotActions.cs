@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.UI.Sheet;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Generated;
 using SELRODEX.Kaluza.UI.Properties;
 
 namespace SELRODEX.Kaluza.UI.LeveyJennings.Actions

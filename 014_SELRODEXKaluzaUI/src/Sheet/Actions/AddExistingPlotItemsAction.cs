@@ -9,9 +9,6 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Actions;
-using SELRODEX.Kaluza.UI.Common.Commands;
-using SELRODEX.Kaluza.UI.ListData;
-using SELRODEX.Kaluza.UI.Resources;
 using SELRODEX.Kaluza.UI.Sheet.Output;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions

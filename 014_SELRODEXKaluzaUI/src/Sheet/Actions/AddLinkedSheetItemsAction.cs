@@ -3,22 +3,11 @@ using System.Collections.Generic;
 using System.Windows;
 using SELRODEX.MicroMvvm;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.Messaging;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Actions;
-using SELRODEX.Kaluza.UI.Common.Messaging;
-using SELRODEX.Kaluza.UI.Collections.BrushLibrary;
-using SELRODEX.Kaluza.UI.Collections.FontLibrary;
-using SELRODEX.Kaluza.UI.Collections.GateLabelLibrary;
-using SELRODEX.Kaluza.UI.Collections.GateLibrary;
-using SELRODEX.Kaluza.UI.Collections.PenLibrary;
-using SELRODEX.Kaluza.UI.Messaging;
-using SELRODEX.Kaluza.UI.Sheet.MessageAccumulators;
-using SELRODEX.Kaluza.UI.Sheet.Messaging;
 using SELRODEX.Kaluza.UI.Sheet.Output;
-using SELRODEX.Kaluza.UI.Sheet.Tables;
 using SELRODEX.Kaluza.UI.Properties;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions

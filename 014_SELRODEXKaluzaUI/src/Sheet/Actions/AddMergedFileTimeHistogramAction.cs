@@ -4,12 +4,9 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.Messaging;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Templates;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Actions;
-using SELRODEX.Kaluza.UI.Common.Messaging;
 using SELRODEX.Kaluza.UI.Properties;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions

@@ -2,18 +2,10 @@ using System;
 using System.Globalization;
 using System.Linq;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.Messaging;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;
-using SELRODEX.Kaluza.Plot.Display;
 using SELRODEX.Kaluza.UI.Common.Actions;
-using SELRODEX.Kaluza.UI.Common.Config;
-using SELRODEX.Kaluza.UI.Common.Messaging;
-using SELRODEX.Kaluza.UI.Common.Metadata;
 using SELRODEX.Kaluza.UI.Properties;
-using SELRODEX.Kaluza.UI.Sheet.MessageAccumulators;
-using SELRODEX.Kaluza.UI.Sheet.Messaging;
-using SELRODEX.Kaluza.UI.Messaging;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions
 {

@@ -4,7 +4,6 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.Entities;
-using SELRODEX.Kaluza.Core.Framework;
 using SELRODEX.Kaluza.UI.Common.Utilities;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions

@@ -6,7 +6,6 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
     using SELRODEX.Kaluza.Core;
     using SELRODEX.Kaluza.Model;
-    using SELRODEX.Kaluza.UI.Plot;
 
     /// <summary>
     /// Visitor that simultaneously modifies a <see cref="Gate"/>'s measurement and transform to match a new pair of

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Tree;
 using SELRODEX.Kaluza.UI.Common;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Media.Imaging;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Tree;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Properties;
 

@@ -5,7 +5,6 @@ using System.Windows;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common.Actions;
-using SELRODEX.Kaluza.Model.PerformanceTracking;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions
 {

@@ -8,7 +8,6 @@ using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Properties;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
-using SELRODEX.Kaluza.Model.Printing.Report;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions
 {

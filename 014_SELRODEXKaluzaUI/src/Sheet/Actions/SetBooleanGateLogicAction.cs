@@ -1,9 +1,6 @@
 using System;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Common;
-using SELRODEX.Kaluza.Common.Annotations;
-using SELRODEX.Kaluza.Common.Platform;
 using System.Globalization;
 
 

@@ -2,8 +2,6 @@ using System;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using System.Collections.Generic;
-using SELRODEX.Kaluza.UI.DataCache;
-using SELRODEX.Kaluza.Model.DataSourceParser;
 using SELRODEX.Kaluza.UI.Sheet;
 using System.Globalization;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.UI.Interfaces;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions
 {

@@ -4,7 +4,6 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.UI.Sheet.Selections;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Interfaces;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions
 {

@@ -7,7 +7,6 @@ using SELRODEX.Kaluza.UI.Sheet.Selections;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using System.Windows;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Interfaces;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions
 {

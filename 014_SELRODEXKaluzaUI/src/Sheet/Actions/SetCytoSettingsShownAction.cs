@@ -4,7 +4,6 @@ using System.Linq;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Interfaces;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions
 {

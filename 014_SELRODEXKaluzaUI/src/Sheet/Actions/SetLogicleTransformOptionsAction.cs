@@ -6,7 +6,6 @@ using SELRODEX.Kaluza.Model;
 using Plot=SELRODEX.Kaluza.Model.Plot;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using SELRODEX.Kaluza.Compute;
-using SELRODEX.Kaluza.Model.TypeSafe;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions
 {

@@ -8,7 +8,6 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Actions;
-using SELRODEX.Kaluza.UI.Common.Events;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using Microsoft.VisualBasic;

@@ -5,10 +5,8 @@ using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using System.Xml.Serialization;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.Utility;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Sheet.Base;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Output

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.UI.Annotation;
-using SELRODEX.Kaluza.UI.Analysis;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Actions;
 using SELRODEX.Kaluza.Core;

@@ -1,11 +1,8 @@
 using System.Windows.Documents;
 
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Graphics.Geom;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Drivers.Common;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Sheet.Adorners;
 using SELRODEX.Kaluza.UI.Sheet.Output;
 using driverBaseClasses = SELRODEX.Kaluza.UI.Drivers.Common;
 using SELRODEX.Kaluza.UI.Properties;

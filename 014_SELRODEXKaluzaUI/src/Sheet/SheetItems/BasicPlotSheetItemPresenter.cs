@@ -3,7 +3,6 @@ using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Properties;
-using SELRODEX.Kaluza.UI.Sheet.Ribbon;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

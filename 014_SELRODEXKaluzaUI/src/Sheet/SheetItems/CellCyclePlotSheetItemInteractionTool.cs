@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 
-using SELRODEX.Kaluza.Compute.ComputerWitness;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters;
 using SELRODEX.Kaluza.UI.Sheet.Actions;

@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 
-using SELRODEX.Kaluza.Compute.Engines;
-using SELRODEX.Kaluza.Compute.ComputerWitness;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;
-using SELRODEX.Kaluza.Plot.Exporting;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Controls.Plot;
-using SELRODEX.Kaluza.UI.Controls.Plot.Exporting;
 using SELRODEX.Kaluza.UI.Properties;
 
 namespace SELRODEX.Kaluza.UI.Sheet.SheetItems

@@ -25,6 +25,7 @@ using Menu = SELRODEX.Kaluza.UI.Common.Controls.EnhancedContextMenu;
 using MenuItem = System.Windows.Controls.MenuItem;
 using Point = System.Windows.Point;
 using ResourceDictionary = System.Windows.ResourceDictionary;
+using CorrelationSeries = SELRODEX.Kaluza.Model.CorrelationSeries;
 
 namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
   {

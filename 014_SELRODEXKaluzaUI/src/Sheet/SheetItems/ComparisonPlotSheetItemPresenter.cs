@@ -11,6 +11,7 @@ using SELRODEX.Kaluza.UI.Sheet.Output;
 using ApplicationResources = SELRODEX.Kaluza.UI.Properties.Resources;
 using ApplicationSettings = SELRODEX.Kaluza.UI.Properties.Settings;
 using PlotResources = SELRODEX.Kaluza.Plot.Properties.Resources;
+using CorrelationSeries = SELRODEX.Kaluza.Model.CorrelationSeries;
 
 namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 {

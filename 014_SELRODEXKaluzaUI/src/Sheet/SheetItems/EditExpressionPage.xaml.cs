@@ -12,6 +12,7 @@ using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.Plot.Layers.InformationExPlot;
 using SELRODEX.Kaluza.UI.Sheet.RadialMenu;
 using SELRODEX.MicroMvvm;
+using RelayCommand = SELRODEX.MicroMvvm.RelayCommand;
 
 namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 {

@@ -5,11 +5,9 @@ using System.Linq;
 using System.Windows;
 
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.Attributes;
 using SELRODEX.Kaluza.Core.Utilities;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;
-using SELRODEX.Kaluza.Resources;
 using SELRODEX.Kaluza.UI.Sheet.Actions.InformationEx;
 using SELRODEX.Kaluza.UI.Sheet.Output;
 

@@ -1,12 +1,10 @@
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Resources;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Sheet.Output;
-using SELRODEX.Kaluza.UI.Sheet.UI_Exchange;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -4,7 +4,6 @@ using System.Windows.Documents;
 using System.Windows.Markup;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.UI.Sheet.Tracking;
 
 namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 {

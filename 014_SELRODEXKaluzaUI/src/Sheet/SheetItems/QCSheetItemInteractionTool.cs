@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.Log;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Common.Controls;

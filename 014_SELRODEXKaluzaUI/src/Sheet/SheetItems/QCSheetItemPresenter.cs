@@ -9,7 +9,6 @@ using System.Windows.Shapes;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.Plot.LJPlot;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Core;
 using System.Linq;
@@ -19,14 +18,8 @@ using SELRODEX.Kaluza.UI.Sheet.Actions;
 using System.Resources;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Pane;
-using SELRODEX.Kaluza.Log;
 
-using SELRODEX.Kaluza.Comparers;
-using SELRODEX.Kaluza.Validation;
 using SELRODEX.Kaluza.Compute;
-using SELRODEX.Kaluza.Entities.Sheets;
-using SELRODEX.Kaluza.Entities.Plots;
-using SELRODEX.Kaluza.Entities.Analysis;
 
 namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 {

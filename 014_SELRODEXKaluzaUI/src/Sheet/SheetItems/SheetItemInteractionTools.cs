@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Reflection;
 
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.UI;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;

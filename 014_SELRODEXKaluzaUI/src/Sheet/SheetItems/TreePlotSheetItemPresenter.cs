@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Media;
-using SELRODEX.Blue;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Entities;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Common;
 using System.Linq;
-using SELRODEX.Kaluza.Engine.Plot;
 
 namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 {

@@ -3,9 +3,6 @@ using System.Windows;
 
 using SELRODEX.Kaluza.UI.Common;
 using System.Windows.Controls;
-using SELRODEX.Kaluza.UI.Template;
-using SELRODEX.Kaluza.UI.Common.Microsoft;
-using MicroMvvm;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using SELRODEX.Kaluza.Model;
 using System.Xml.Linq;

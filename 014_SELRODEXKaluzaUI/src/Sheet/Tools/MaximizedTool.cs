@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using MicroMvvm;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.Core;
 

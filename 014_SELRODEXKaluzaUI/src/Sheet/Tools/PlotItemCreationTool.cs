@@ -8,16 +8,12 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 
-using MicroMvvm;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Common.Microsoft;
-using SELRODEX.Kaluza.UI.Template;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.UI.Sheet.Gates;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Tools
 {

@@ -3,12 +3,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 
-using MicroMvvm;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Common.Microsoft;
 using SELRODEX.Kaluza.Core;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Tools

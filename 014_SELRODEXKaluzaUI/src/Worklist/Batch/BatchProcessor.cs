@@ -4,20 +4,14 @@ using System.Linq;
 using System.Text;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Menu;
 using SELRODEX.Kaluza.UI.Properties;
-using SELRODEX.Kaluza.UI.UserPrompting.FileInteraction;
-using SELRODEX.Kaluza.UI.Worklist.Script;
 using System.Windows.Threading;
 using SELRODEX.Kaluza.Model;
 using System.Windows;
 using System.Printing;
 using System.Globalization;
 using SELRODEX.Kaluza.UI.Sheet.Output;
-using SELRODEX.Kaluza.Entities.Analysis;
-using SELRODEX.Kaluza.Entities.Datasets;
 using System.IO;
-using SELRODEX.Kaluza.UI.Algorithm;
 using SELRODEX.Kaluza.UI.Sheet;
 
 namespace SELRODEX.Kaluza.UI.Worklist.Batch {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Repository;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Utilities;
 using SELRODEX.Kaluza.UI.Properties;

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Repository;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Utilities;
 using SELRODEX.Kaluza.UI.Properties;

@@ -8,6 +8,7 @@ using System.Windows.Threading;
 using DevComponents.WpfRibbon;
 using System.Resources;
 using System.Xml.Linq;
+using DragDropUtilities = SELRODEX.Kaluza.UI.Common.DragDropUtilities;
 
 namespace SELRODEX.Kaluza.UI.Worklist.QCReport
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.UI.Common.Actions;
-using SELRODEX.Kaluza.UI.Common.Model;
-using SELRODEX.Kaluza.UI.Common.Dialog;
 using SELRODEX.Kaluza.UI.Worklist.QCReport.Actions;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Worklist.QCReport;

@@ -1,6 +1,5 @@
 using System;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.UI.Common.Dialog;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.UI.Worklist.QCReport.Actions;
 namespace SELRODEX.Kaluza.UI.Worklist.QCReport

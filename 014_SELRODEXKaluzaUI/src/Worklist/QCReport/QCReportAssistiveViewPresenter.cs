@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.UI.Common.Dialog;
 using System.Windows;
 using SELRODEX.Kaluza.UI.Worklist.QCReport;
 

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Microsoft.Windows.Controls;
 
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Repository;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Common;
 

@@ -16,6 +16,7 @@ using SELRODEX.Kaluza.UI.Properties;
 
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Common;
+using Grid = System.Windows.Controls.Grid;
 
 
 

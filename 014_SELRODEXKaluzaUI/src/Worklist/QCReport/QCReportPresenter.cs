@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using SELRODEX.Kaluza.UI.Parameter;
 using SELRODEX.Kaluza.UI.Sheet;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Pane;

@@ -20,6 +20,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
 
     using Constants = SELRODEX.Kaluza.Core.Constants;
     using Worklist = SELRODEX.Kaluza.Model.Worklist;
+    using DragDropUtilities = SELRODEX.Kaluza.UI.Common.DragDropUtilities;
   #pragma warning restore 1591
 
     #endregion

@@ -7,7 +7,6 @@ using System.Windows;
 using SELRODEX.Kaluza.UI.Common.Controls;
 using SELRODEX.Kaluza.UI.AnalysisLicense.Internal;
 using SELRODEX.Kaluza.UI.AnalysisLicense.Wizard.ViewModels;
-using SELRODEX.Kaluza.Application.Kaluza;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.License.Admin;
 using SELRODEX.License.Licensing;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using SELRODEX.Kaluza.Compute;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Common.AutoComplete;
-using SELRODEX.Kaluza.UI.Common.CytometerDriverService;
 using SELRODEX.Kaluza.UI.Sheet.RadialMenu;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages

@@ -7,7 +7,6 @@ using System.Windows.Media;
 
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
-using SELRODEX.Kaluza.UI.Sheet.Helpers;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Controls;
 

@@ -13,7 +13,6 @@ using System.Windows.Media;
 
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.SheetItems;
 using SELRODEX.Kaluza.Plot;
 
 using SELRODEX.Kaluza.UI.Common;
@@ -25,6 +24,7 @@ using SELRODEX.Kaluza.UI.Sheet.RadialMenu;
 using SELRODEX.Kaluza.UI.Sheet.Selections;
 
 using CytoFlow = SELRODEX.Kaluza.Core;
+using CorrelationSeries = SELRODEX.Kaluza.Model.CorrelationSeries;
 
 #endregion
 

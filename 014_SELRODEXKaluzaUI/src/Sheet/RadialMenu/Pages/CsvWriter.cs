@@ -10,17 +10,9 @@ using System.Xml.Serialization;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.Common.CommonDialogs;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
-using SELRODEX.Kaluza.UI.Sheet.Actions.DataManagement;
-using SELRODEX.Kaluza.UI.Sheet.Plots;
-using SELRODEX.Kaluza.UI.Sheet.Plots.HeatMap;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
-using SELRODEX.Kaluza.UI.StatisticsWpf;
 using Microsoft.Win32;
-using SELRODEX.Kaluza.UI.Common.DataManagement;
-using SELRODEX.Kaluza.UI.StatisticsWpf.StatisticsCalculation;
-using Kaluza.UI;
 
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages

@@ -6,7 +6,6 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common.Controls;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
-using SELRODEX.Kaluza.UI.Sheet.DisplayManager;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 {

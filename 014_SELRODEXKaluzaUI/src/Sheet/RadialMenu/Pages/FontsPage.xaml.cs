@@ -3,7 +3,6 @@ using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
-using SELRODEX.Kaluza.UI.Sheet.SheetVisuals;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

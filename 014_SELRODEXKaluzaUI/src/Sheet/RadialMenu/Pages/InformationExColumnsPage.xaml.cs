@@ -7,15 +7,14 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Core.Utilities;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.Plot.Layers.InformationExPlot;
-using SELRODEX.Kaluza.Plot.Utilities.DataGrid;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Controls;
 using SELRODEX.Kaluza.UI.Properties;
-using SELRODEX.Kaluza.UI.Sheet.Actions.DataManagement;
 using SELRODEX.Kaluza.UI.Sheet.Actions.InformationEx;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using SELRODEX.MicroMvvm;
 using SelectionEditor = SELRODEX.Kaluza.UI.Sheet.Utilities.SelectionEditor;
+using RelayCommand = SELRODEX.MicroMvvm.RelayCommand;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 {

@@ -11,6 +11,7 @@ using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.UI.Sheet.Actions.InformationEx;
 using SELRODEX.MicroMvvm;
+using RelayCommand = SELRODEX.MicroMvvm.RelayCommand;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
-using SELRODEX.Kaluza.UI.ProcessResults;
 using SELRODEX.Kaluza.UI.Sheet;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.UI.LeveyJennings.Actions;

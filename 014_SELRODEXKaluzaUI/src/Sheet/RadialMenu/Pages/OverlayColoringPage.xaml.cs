@@ -6,14 +6,11 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Threading;
-using SELRODEX.Compute.Toolbox.Histogram;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Tuples;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages;
-using SELRODEX.Kaluza.UI.Sheet.RadialMenu.Parameters;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages

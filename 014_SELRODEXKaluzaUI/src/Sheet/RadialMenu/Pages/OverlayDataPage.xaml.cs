@@ -11,11 +11,9 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Controls;
-using SELRODEX.Kaluza.UI.DataSets;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
-using SELRODEX.Kaluza.Utility;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 {

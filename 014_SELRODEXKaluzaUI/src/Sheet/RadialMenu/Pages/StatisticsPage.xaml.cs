@@ -1,6 +1,5 @@
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.UI.Common.Controls.RadialMenu;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using System.Collections.Generic;
 using System.Windows;

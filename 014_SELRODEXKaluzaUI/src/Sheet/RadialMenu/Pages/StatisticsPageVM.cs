@@ -1,15 +1,7 @@
-using SELRODEX.Kaluza.CommonResources;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.Common;
-using SELRODEX.Kaluza.Core.Kaluza._21CfrUserMgMt;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Sheet.RadialMenu;
-using Kaluza._21CFR.AuditReport;
-using Kaluza._21CFR.AuditTrail;
-using Kaluza._21CFR.AuditTrailEnums;
-using Kaluza._21CFR.DataMaintenance;
-using Kaluza._21CFR.DataMaintenanceEnums;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;

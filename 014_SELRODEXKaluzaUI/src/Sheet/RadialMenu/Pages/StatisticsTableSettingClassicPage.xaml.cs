@@ -9,23 +9,10 @@ using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Controls;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Sheet.RadialMenu;
-using SELRODEX.Kaluza.Core.Common;
-using Kaluza._21CFR.DataMaintenance;
-using Kaluza._21CFR.AuditTrail;
-using Kaluza._21CFR.AuditReport;
-using Kaluza._21CFR.AuditTrailEnums;
 using Microsoft.VisualBasic;
 using System.Windows.Media.Animation;
-using SELRODEX.Kaluza.Core.Kaluza._21CfrUserMgMt;
-using SELRODEX.Kaluza.CommonResources;
-using Kaluza._21CFR.DataMaintenanceEnums;
 using System.Windows.Media.Effects;
 using SELRODEX.MicroMvvm;
-using SELRODEX.MicroMvvm.Logging;
-using SELRODEX.Kaluza.Core.Common.Enums;
-using SELRODEX.Kaluza.Core.Common.Exceptions;
-using Kaluza._21CFR.UserMgnt;
-using SELRODEX.Kaluza.CommonResources.Common.Enums;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 {

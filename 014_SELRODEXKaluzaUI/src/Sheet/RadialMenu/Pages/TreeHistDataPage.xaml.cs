@@ -1,7 +1,6 @@
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
-using SELRODEX.Kaluza.UI.Sheet.RadialMenu.DataRanges;
 using System.Windows.Controls;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages

@@ -3,7 +3,6 @@ using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Controls;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
-using SELRODEX.Kaluza.UI.Sheet.RadialMenu.Data;
 using System.Windows;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
