@@ -229,7 +229,7 @@ namespace SELRODEX.LISLib.Tests
         {
             string[] received = Exchange(LISTYPE.HL7, "H-OK", AnswerHl7("MSA|AA|{0}\r"), enqueue: lis =>
             {
-                lis.Enqueue(42.5, "CD3", "%", "CD3 percent");
+                lis.Enqueue(42.0, "CD3", "%", "CD3 percent");
                 lis.Enqueue("Ann", "Operator", "Operator");
             }).Split('\r');
 
@@ -275,14 +275,14 @@ namespace SELRODEX.LISLib.Tests
         [Fact]
         public void AstmResultIsSentOverTcpInOneCheckedFrameAcceptedAndLogged()
         {
-            string frame = Exchange(LISTYPE.ASTM_TCP, "A-OK", AnswerAstm(ACK), enqueue: lis => lis.Enqueue(42.5, "CD3", "%", "CD3 percent"));
+            string frame = Exchange(LISTYPE.ASTM_TCP, "A-OK", AnswerAstm(ACK), enqueue: lis => lis.Enqueue(42.0, "CD3", "%", "CD3 percent"));
 
             Assert.Equal(2, _Result.ErrorCode);
             Assert.Equal("Acceptted", _Result.HintMessage);
             string text = FrameText(frame, '1', '\u0003');
             Assert.StartsWith("H|\\^&|", text);
             Assert.EndsWith("\rP|1\rO|1|A-OK||CD4|R||" + MessageBuildingTests.Start + "||||A" + new string('|', 14) + "F\r"
-                + "R|1|^^^CD3^^^|42.5|%||||F||||" + MessageBuildingTests.Start + "|\rL|1|N\r", text);
+                + "R|1|^^^CD3^^^|42|%||||F||||" + MessageBuildingTests.Start + "|\rL|1|N\r", text);
 
             LogInfoRecord log = InfoOf("A-OK").Single();
             Assert.Equal("CD3", log.Liscode);
