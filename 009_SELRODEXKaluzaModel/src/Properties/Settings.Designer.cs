@@ -42,7 +42,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("=DataSetName()")]
         public string DefaultDataSetDisplayFormula {
             get {
                 return ((string)(this["DefaultDataSetDisplayFormula"]));
