@@ -14,7 +14,7 @@ namespace Microsoft.Windows.Controls
         private const string TemplateXaml =
             "<ControlTemplate TargetType='tk:DataGrid' xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' xmlns:tk='clr-namespace:Microsoft.Windows.Controls;assembly=WPFToolkit'>" +
             "<Border Background='{TemplateBinding Background}' BorderBrush='{TemplateBinding BorderBrush}' BorderThickness='{TemplateBinding BorderThickness}' Padding='{TemplateBinding Padding}' SnapsToDevicePixels='True'>" +
-            "<ScrollViewer Name='DG_ScrollViewer' Focusable='False'><ScrollViewer.Template><ControlTemplate TargetType='ScrollViewer'><Grid>" +
+            "<ScrollViewer Name='DG_ScrollViewer' Focusable='False' CanContentScroll='{TemplateBinding ScrollViewer.CanContentScroll}' HorizontalScrollBarVisibility='{TemplateBinding ScrollViewer.HorizontalScrollBarVisibility}' VerticalScrollBarVisibility='{TemplateBinding ScrollViewer.VerticalScrollBarVisibility}'><ScrollViewer.Template><ControlTemplate TargetType='ScrollViewer'><Grid>" +
             "<Grid.ColumnDefinitions><ColumnDefinition Width='Auto'/><ColumnDefinition Width='*'/><ColumnDefinition Width='Auto'/></Grid.ColumnDefinitions>" +
             "<Grid.RowDefinitions><RowDefinition Height='Auto'/><RowDefinition Height='*'/><RowDefinition Height='Auto'/></Grid.RowDefinitions>" +
             "<Border Width='{Binding CellsPanelHorizontalOffset, RelativeSource={RelativeSource AncestorType=tk:DataGrid}}'/>" +
@@ -26,19 +26,19 @@ namespace Microsoft.Windows.Controls
             "<ItemsPresenter SnapsToDevicePixels='{TemplateBinding SnapsToDevicePixels}'/></ScrollViewer></Border></ControlTemplate>";
 
         private static ControlTemplate _Template;
-
-        static DataGrid()
-        {
-            FrameworkElementFactory rows = new FrameworkElementFactory(typeof(DataGridRowsPresenter));
-            rows.SetValue(System.Windows.Controls.Panel.IsItemsHostProperty, true);
-            ItemsPanelProperty.OverrideMetadata(typeof(DataGrid), new FrameworkPropertyMetadata(new ItemsPanelTemplate(rows)));
-        }
+        private static ItemsPanelTemplate _RowsPanel;
 
         public DataGrid()
         {
             if (_Template == null)
+            {
                 _Template = (ControlTemplate)XamlReader.Parse(TemplateXaml);
+                FrameworkElementFactory rows = new FrameworkElementFactory(typeof(DataGridRowsPresenter));
+                rows.SetValue(System.Windows.Controls.Panel.IsItemsHostProperty, true);
+                _RowsPanel = new ItemsPanelTemplate(rows);
+            }
             Template = _Template;
+            ItemsPanel = _RowsPanel;
         }
 
         /// <summary>
