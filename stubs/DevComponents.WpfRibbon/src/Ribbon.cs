@@ -28,6 +28,7 @@ namespace DevComponents.WpfRibbon
             // The title chrome above the tab strip, and below it the selected tab's bars, hidden
             // while the ribbon is minimized.
             FrameworkElementFactory root = new FrameworkElementFactory(typeof(RibbonContentPanel), "PART_RCP");
+            root.SetValue(Panel.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
             FrameworkElementFactory strip = new FrameworkElementFactory(typeof(TabPanel));
             strip.SetValue(DockPanel.DockProperty, Dock.Top);
             strip.SetValue(Panel.IsItemsHostProperty, true);
