@@ -8,6 +8,7 @@ namespace SELRODEX.Kaluza.UI
     using SELRODEX.Kaluza.UI.Common;
     using SELRODEX.Kaluza.UI.Common.DragDropUtilities;
     using SELRODEX.Kaluza.UI.Common.Resources;
+    using SELRODEX.Kaluza.UI.Pane;
 
     internal class DisabledPrecedenceDragAndDropAdvisor : IDragSourceAdvisor, IDropTargetAdvisor
     {

@@ -1,6 +1,7 @@
 using System;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
+using SELRODEX.License.Licensing;
 
 namespace SELRODEX.Kaluza.UI.Common
 {

@@ -5,6 +5,7 @@ using System.Windows.Data;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model.Utility;
 using SELRODEX.Kaluza.UI.Properties;
+using SELRODEX.Kaluza.Model;
 using Res = SELRODEX.Kaluza.UI.Properties.Resources;
 
 namespace SELRODEX.Kaluza.UI.Common

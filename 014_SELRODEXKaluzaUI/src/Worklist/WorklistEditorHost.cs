@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using SELRODEX.Kaluza.Model;
+using SELRODEX.Kaluza.Plot;
 using DataGrid=Microsoft.Windows.Controls.DataGrid;
 using DataGridCell = Microsoft.Windows.Controls.DataGridCell;
 

@@ -1,6 +1,7 @@
 namespace SELRODEX.Kaluza.UI.Sheet.Actions
 {
     using SELRODEX.Kaluza.Model;
+    using SELRODEX.Kaluza.Core;
 
     /// <summary>
     /// A class that visits all sheet items that are linked and produces a message

@@ -13,7 +13,6 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
     using Model;
     using RadialMenu.Pages;
     using Plot;
-    using Service;
     using Actions;
     using Core;
     using Common.Resources;

@@ -5,7 +5,6 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
     using Kaluza.Plot;
     using Common;
     using Model;
-    using Service;
     using Plot;
 
     /// <summary>

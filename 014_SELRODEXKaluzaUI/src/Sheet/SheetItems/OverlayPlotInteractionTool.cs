@@ -13,7 +13,6 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
     using System;
     using Core;
     using Model;
-    using Service;
 
     /// <summary>
     /// Behavior of an overlay plot that provides interaction capability.

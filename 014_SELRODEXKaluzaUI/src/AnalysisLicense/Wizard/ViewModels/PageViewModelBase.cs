@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using SELRODEX.MicroMvvm;
+using SELRODEX.Kaluza.UI.AnalysisLicense.Wizard.Pages;
 
 namespace SELRODEX.Kaluza.UI.AnalysisLicense.Wizard.ViewModels
 {

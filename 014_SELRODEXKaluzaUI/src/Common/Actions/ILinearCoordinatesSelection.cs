@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using SELRODEX.Kaluza.Core;
+using SELRODEX.Kaluza.Model;
+
+namespace SELRODEX.Kaluza.UI.Common.Actions
+{
+    /// <summary>
+    /// A selection of gates or markers that lie between two x values at one height.
+    /// </summary>
+    public interface ILinearCoordinatesSelection : ISelection
+    {
+        int Count { get; }
+
+        IEnumerable<ILinearCoordinates> GetILinearCoordinatesItems(IModel model);
+    }
+}

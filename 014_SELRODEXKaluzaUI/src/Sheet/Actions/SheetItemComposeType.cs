@@ -1,0 +1,17 @@
+namespace SELRODEX.Kaluza.UI.Sheet.Actions
+{
+    /// <summary>
+    /// How selected sheet items are aligned or sized to each other.
+    /// </summary>
+    public enum SheetItemComposeType
+    {
+        Align_Left,
+        Align_Center,
+        Align_Right,
+        Align_Top,
+        Align_Bottom,
+        Same_Width,
+        Same_Height,
+        Same_Size,
+    }
+}

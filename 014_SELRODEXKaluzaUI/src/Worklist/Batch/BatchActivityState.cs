@@ -1,0 +1,13 @@
+namespace SELRODEX.Kaluza.UI.Worklist.Batch
+{
+    /// <summary>
+    /// The state of the batch activity.
+    /// </summary>
+    public enum BatchActivityState
+    {
+        Default,
+        Unconfigured,
+        Processing,
+        Complete,
+    }
+}
