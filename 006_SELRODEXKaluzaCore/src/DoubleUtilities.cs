@@ -10,12 +10,17 @@ namespace SELRODEX.Kaluza.Core
     {
         private const double Epsilon = 2.2204460492503131e-016;
 
-        public static bool AreClose(double a, double b)
+        public static bool AreClose(this double a, double b)
         {
-            if (a == b)
-                return true;
-            double tolerance = (Math.Abs(a) + Math.Abs(b) + 10.0) * Epsilon;
-            return Math.Abs(a - b) < tolerance;
+            return AreClose(a, b, (Math.Abs(a) + Math.Abs(b) + 10.0) * Epsilon);
+        }
+
+        /// <summary>
+        /// Whether the two values differ by less than the tolerance.
+        /// </summary>
+        public static bool AreClose(double a, double b, double tolerance)
+        {
+            return a == b || Math.Abs(a - b) < tolerance;
         }
 
         public static bool IsZero(double value)
