@@ -11,7 +11,7 @@ namespace SELRODEX.Kaluza.Core.Utilities
         /// Whether two strings are equal by their characters' codes, with or without regard to
         /// case; two nulls are equal.
         /// </summary>
-        public static bool EqualOrdinal(this string a, string b, bool ignoreCase)
+        public static bool EqualOrdinal(this string a, string b, bool ignoreCase = false)
         {
             return string.Equals(a, b, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
         }
