@@ -21,7 +21,7 @@ namespace SELRODEX.Kaluza.Model
 
         public TimeSpan MaximumAcquisitionDuration { get; private set; }
 
-        public decimal TimeStepInSeconds { get; private set; }
+        public double TimeStepInSeconds { get; private set; }
 
         public static SignalMeasurement ToSignalMeasurement(MeasurementType type)
         {
