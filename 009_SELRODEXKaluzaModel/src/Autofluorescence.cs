@@ -37,6 +37,8 @@ namespace SELRODEX.Kaluza.Model {
     public ListmodeCompensation Owner { get { return _Owner; } }
 
     public ReadOnlyCollection<Double> AsReadOnly() { return _List.AsReadOnly(); }
+    public IEnumerator<Double> GetEnumerator() { return _List.GetEnumerator(); }
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
     public void Clear() {
       // Goes through the indexer, so every element is set to 0.0, which always passes validation.
       for (int i = 0; i < _List.Count; i++) this[i] = 0.0;

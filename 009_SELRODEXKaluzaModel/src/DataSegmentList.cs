@@ -9,7 +9,7 @@ namespace SELRODEX.Kaluza.Model
     /// <summary>
     /// Represents an ordered collection of data segments.
     /// </summary>
-    public sealed class DataSegmentList : IEquatable<DataSegmentList>, IEnumerable<DataSegment>, IReadOnlyCollectionSource<DataSegment>, IDisposable
+    public sealed class DataSegmentList : IEquatable<DataSegmentList>, IReadOnlyCollectionSource<DataSegment>, IDisposable
     {
         List<DataSegment> _List;
         DataSet _Owner;

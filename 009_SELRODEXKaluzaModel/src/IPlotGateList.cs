@@ -1,12 +1,11 @@
 namespace SELRODEX.Kaluza.Model
 {
-    using System.Collections.Generic;
     using SELRODEX.Kaluza.Core;
 
     /// <summary>
     /// The ordered list of gates that a sheet item shows.
     /// </summary>
-    public interface IPlotGateList : IEnumerable<Gate>, IReadOnlyCollectionSource<Gate>
+    public interface IPlotGateList : IReadOnlyCollectionSource<Gate>
     {
         Gate this[int index] { get; set; }
         SheetItem Owner { get; }
