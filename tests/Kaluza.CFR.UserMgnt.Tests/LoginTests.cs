@@ -9,9 +9,9 @@ using Xunit;
 namespace SELRODEX.Kaluza.CFR.UserMgnt.Tests
 {
     /// <summary>
-    /// The views of part 014 name WPF types, which Mono cannot load, so the view models get no
-    /// view: a job that ends by closing its window stops there with a NullReferenceException,
-    /// after it has done its work.
+    /// The view interfaces name WPF types (MessageBoxButton), which Mono cannot load, so no test
+    /// can implement them and the view models get no view: a job that ends by closing its window
+    /// stops there with a NullReferenceException, after it has done its work.
     /// </summary>
     [Collection("database")]
     public class LoginTests
@@ -50,6 +50,25 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.Tests
             login = new LoginViewModel(null, false) { UserName = UserConstants.AdminAccountName, Password = UserConstants.DefaultPassword };
             Assert.Throws<NullReferenceException>(() => login.Login());
             Assert.Equal(LoginViewResult.NeedChangePassword, login.LoginViewResult);
+        }
+
+        /// <summary>
+        /// The policy lets a password live 90 days and reminds 7 days before. The user is aged in
+        /// the program's shared context, which holds it since it was created.
+        /// </summary>
+        [Theory]
+        [InlineData(85, LoginViewResult.PasswordWillExpired, 5)]
+        [InlineData(90, LoginViewResult.PasswordIsExpired, 0)]
+        public void AgedPasswordIsRemindedOrRefused(int daysAgo, LoginViewResult expected, int daysLeft)
+        {
+            var user = TempDatabase.AddUser("aged" + daysAgo, "pass12");
+            user.LastPasswordChangedTimeInUtc = DateTime.UtcNow.AddDays(-daysAgo).AddHours(-1);
+            var login = new LoginViewModel(null, false) { UserName = user.Username, Password = "pass12" };
+
+            Assert.Throws<NullReferenceException>(() => login.Login());
+
+            Assert.Equal(expected, login.LoginViewResult);
+            Assert.Equal(daysLeft, login.PasswordWillExpireInDays);
         }
 
         [Fact]
