@@ -18,42 +18,42 @@ namespace SELRODEX.Kaluza.Core
         /// <summary>
         /// Whether the two values differ by less than the tolerance.
         /// </summary>
-        public static bool AreClose(double a, double b, double tolerance)
+        public static bool AreClose(this double a, double b, double tolerance)
         {
             return a == b || Math.Abs(a - b) < tolerance;
         }
 
-        public static bool IsZero(double value)
+        public static bool IsZero(this double value)
         {
             return Math.Abs(value) < 10.0 * Epsilon;
         }
 
-        public static bool IsNaN(double value)
+        public static bool IsNaN(this double value)
         {
             return double.IsNaN(value);
         }
 
-        public static bool GreaterThan(double a, double b)
+        public static bool GreaterThan(this double a, double b)
         {
             return a > b && !AreClose(a, b);
         }
 
-        public static bool GreaterThanOrClose(double a, double b)
+        public static bool GreaterThanOrClose(this double a, double b)
         {
             return a > b || AreClose(a, b);
         }
 
-        public static bool LessThan(double a, double b)
+        public static bool LessThan(this double a, double b)
         {
             return a < b && !AreClose(a, b);
         }
 
-        public static bool LessThanOrClose(double a, double b)
+        public static bool LessThanOrClose(this double a, double b)
         {
             return a < b || AreClose(a, b);
         }
 
-        public static bool IsBetweenZeroAndOne(double value)
+        public static bool IsBetweenZeroAndOne(this double value)
         {
             return GreaterThanOrClose(value, 0.0) && LessThanOrClose(value, 1.0);
         }
