@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using SELRODEX.Kaluza.Core.Utility;
 
 namespace SELRODEX.Kaluza.Plot {
 	/// <summary>

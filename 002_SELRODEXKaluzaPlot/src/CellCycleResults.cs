@@ -36,7 +36,7 @@ namespace SELRODEX.Kaluza.Plot {
         private Brush _G2Brush;
         private Brush _SBrush;
         private Brush _EventBrush;
-        private CellCycleAnalysis.Alogrithm _AlgorithmType = CellCycleAnalysis.Alogrithm.None;
+        private CellCycleAnalysis.Alogrithm _AlgorithmType = CellCycleAnalysis.Alogrithm.Unknown;
         private Boolean _ShowError;
 
         public Double[] G1 {
@@ -331,9 +331,9 @@ namespace SELRODEX.Kaluza.Plot {
         /// Any algorithm other than the two named ones shows an empty name after the label.
         /// </summary>
         private String GetAlgorithmText() {
-            if (AlgorithmType == CellCycleAnalysis.Alogrithm.FixPoisson) {
+            if (AlgorithmType == CellCycleAnalysis.Alogrithm.Fox) {
                 return Properties.Resources.CellCycle_FitModel_Fox;
-            } else if (AlgorithmType == CellCycleAnalysis.Alogrithm.Pamela) {
+            } else if (AlgorithmType == CellCycleAnalysis.Alogrithm.OrmerodJVWartson) {
                 return Properties.Resources.CellCycle_FitModel_Watson;
             } else {
                 return String.Empty;

@@ -510,7 +510,7 @@ namespace SELRODEX.Kaluza.Plot {
         if (Parent == null) {
           return string.Empty;
         }
-        return Parent.PlotTitle.DataSet.Text;
+        return Parent.Title.DataSet.Text;
       }
     }
 

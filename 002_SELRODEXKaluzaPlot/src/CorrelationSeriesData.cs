@@ -27,9 +27,9 @@ namespace SELRODEX.Kaluza.Plot
             {
                 case Kaluza.Model.CorrelationNormalizationMethod.None:
                     return new CorrelationSeriesRawData(plot, seriesIndex);
-                case Kaluza.Model.CorrelationNormalizationMethod.Analysis:
+                case Kaluza.Model.CorrelationNormalizationMethod.ReferenceDataSet:
                     return new CorrelationSeriesAnalysisNormalizedData(plot, seriesIndex);
-                case Kaluza.Model.CorrelationNormalizationMethod.Sample:
+                case Kaluza.Model.CorrelationNormalizationMethod.ReferenceSeries:
                     return new CorrelationSeriesSeriesNormalizedData(plot, seriesIndex);
             }
 

@@ -187,7 +187,7 @@ namespace SELRODEX.Kaluza.Plot
         {
             get
             {
-                return this.ComputedPlot.GetStatistics(this._AnalysisId, this._StatisticsId);
+                return ComputedPlot.GetStatistics(this._AnalysisId, this._StatisticsId);
             }
         }
 
@@ -214,7 +214,7 @@ namespace SELRODEX.Kaluza.Plot
         internal IEnumerable<KaluzaMessage> IsValid(CorrelationAnalysis analysis, Model.CorrelationStatistic correlationStatistic)
         {
             var errors = default(List<KaluzaMessage>);
-            if (!this.ComputedPlot.IsValidGateId(analysis.AnalysisId, this._GateId))
+            if (!ComputedPlot.IsValidGateId(analysis.AnalysisId, this._GateId))
             {
                 errors = new List<KaluzaMessage>
                 {
@@ -250,7 +250,7 @@ namespace SELRODEX.Kaluza.Plot
 
             this.DeleteComputeEngineDefinitions();
             this._AnalysisId = analysisId;
-            result = this.ComputedPlot.CreateStatistics(this._AnalysisId);
+            result = ComputedPlot.CreateStatistics(this._AnalysisId);
             if (result == null)
             {
                 return null;
@@ -365,12 +365,12 @@ namespace SELRODEX.Kaluza.Plot
             statistics.ComputeArithmeticMean = statistic == Kaluza.Model.CorrelationStatistic.Mean;
             statistics.ComputeMode = statistic == Kaluza.Model.CorrelationStatistic.Mode;
             statistics.ComputeMin = statistic == Kaluza.Model.CorrelationStatistic.Min;
-            statistics.ComputeMedian = statistic == Kaluza.Model.CorrelationStatistic.BM;
-            statistics.ComputeMedianBin = statistic == Kaluza.Model.CorrelationStatistic.BMBin;
+            statistics.ComputeMedian = statistic == Kaluza.Model.CorrelationStatistic.Median;
+            statistics.ComputeMedianBin = statistic == Kaluza.Model.CorrelationStatistic.MedianBin;
             statistics.ComputeStdDev = statistic == Kaluza.Model.CorrelationStatistic.StdDev;
             statistics.ComputeCv = statistic == Kaluza.Model.CorrelationStatistic.CV;
             statistics.ComputeHpcv = statistic == Kaluza.Model.CorrelationStatistic.HPCV;
-            statistics.ComputeGeometricMean = statistic == Kaluza.Model.CorrelationStatistic.Geometric;
+            statistics.ComputeGeometricMean = statistic == Kaluza.Model.CorrelationStatistic.GeometricMean;
             return true;
         }
 
@@ -389,7 +389,7 @@ namespace SELRODEX.Kaluza.Plot
             }
 
             ComputeEngineDataManager.Remove(statistics);
-            this.ComputedPlot.DeleteStatistics(statistics.Protocol.Analysis.Id, statistics.Id);
+            ComputedPlot.DeleteStatistics(statistics.Protocol.Analysis.Id, statistics.Id);
         }
         
         public void OnComputeEngineGetDataCompleted(ComputeEngineGetDataCompletedEventArgs e)

@@ -1,3 +1,4 @@
+using SELRODEX.Kaluza.Core;
 using System.Linq;
 
 namespace SELRODEX.Kaluza.Plot

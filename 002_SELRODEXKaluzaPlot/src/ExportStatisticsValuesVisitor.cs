@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using DataColumn = System.Data.DataColumn;
 using System.Linq;
 using System.Windows.Threading;
 using SELRODEX.Kaluza.Compute;
@@ -7,7 +8,7 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot.Layers;
 using SELRODEX.Kaluza.Plot.Layers.InformationExPlot;
-using InformationParameter = SELRODEX.Kaluza.Plot.Layers.InformationParameter;
+using InformationParameter = SELRODEX.Kaluza.Plot.InformationParameter;
 
 namespace SELRODEX.Kaluza.Plot
 {
@@ -652,12 +653,12 @@ namespace SELRODEX.Kaluza.Plot
 
         private static string GetDataSetName(PlotSurface plotSurface)
         {
-            return FormatLabel(plotSurface != null ? plotSurface.PlotTitle.DataSet.Text : null);
+            return FormatLabel(plotSurface != null ? plotSurface.Title.DataSet.Text : null);
         }
 
         private static string GetInputGateName(PlotSurface plotSurface)
         {
-            return FormatLabel(plotSurface != null ? plotSurface.PlotTitle.Gate.Text : null);
+            return FormatLabel(plotSurface != null ? plotSurface.Title.Gate.Text : null);
         }
 
         /// <summary>

@@ -1386,7 +1386,7 @@ namespace SELRODEX.Kaluza.Plot
         /// for that axis. LogicalWidth and LogicalHeight are validated above 0, so this only
         /// happens at values up to 1.
         /// </summary>
-        internal Point LogicalToDisplay(Point point, bool round)
+        internal Point LogicalToDisplay(Point point, bool isRigid)
         {
             double inputHeight = this.MeasuredSize.Height - 1;
             double inputWidth = this.LogicalWidth - 1;
@@ -1399,7 +1399,7 @@ namespace SELRODEX.Kaluza.Plot
                                  : 0.0;
             // Rounding to whole pixels is optional. The default overloads pass false, so results
             // keep sub-pixel precision.
-            if (round)
+            if (isRigid)
             {
                 outputX = Math.Round(outputX);
                 outputY = Math.Round(outputY);

@@ -301,11 +301,11 @@ namespace SELRODEX.Kaluza.Plot {
 			base.Draw(dc);
 			// Nothing is drawn when both directions are Off; an axis that is null on the parent
 			// also skips its direction.
-			if(HorizontalGridType != PlotGridType.Off || VerticalGridType != PlotGridType.Off) {
+			if(HorizontalGridType != PlotGridType.None || VerticalGridType != PlotGridType.None) {
 				Axis horiAxis = null;
 				List<double> horiCoarsePositions = null; // major positions
 				List<double> horiFinePositions = null; // normal positions
-                if(HorizontalGridType != PlotGridType.Off) {
+                if(HorizontalGridType != PlotGridType.None) {
 					horiAxis = (GridXAxis == PlotGridXAxis.Bottom) ? Parent.XAxis1 : Parent.XAxis2;
 					if(horiAxis != null) {
 						horiCoarsePositions = new List<double>();
@@ -320,7 +320,7 @@ namespace SELRODEX.Kaluza.Plot {
 				Axis vertAxis = null;
 				List<double> vertCoarsePositions = null; // major positions
 				List<double> vertFinePositions = null; // normal positions
-                if(VerticalGridType != PlotGridType.Off) {
+                if(VerticalGridType != PlotGridType.None) {
 					vertAxis = (GridYAxis == PlotGridYAxis.Left) ? Parent.YAxis1 : Parent.YAxis2;
 					if(vertAxis != null) {
 						vertCoarsePositions = new List<double>();

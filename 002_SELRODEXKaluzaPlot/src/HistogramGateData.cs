@@ -6,7 +6,6 @@ namespace SELRODEX.Kaluza.Plot
     using System.Windows;
     using System.Windows.Interop;
     using System.Windows.Media;
-    using SELRODEX.Kaluza.Core.Interop;
     using Model;
 
     /// <summary>

@@ -23,6 +23,12 @@ namespace SELRODEX.Kaluza.Plot
 	{
 		#region Private Member Variables
 
+		/// <summary>
+		/// The indexes of the X and Y axis parameters of the plot.
+		/// </summary>
+		protected const int XAxisIndex = 0;
+		protected const int YAxisIndex = 1;
+
 		private readonly System.Windows.Controls.Image _image;
 		PlotColorMode _colorMode;
 		int _maxImageSize;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using DataColumn = System.Data.DataColumn;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -211,7 +211,7 @@ namespace SELRODEX.Kaluza.Plot
             if (_StatSummary.ShowMean)
             {
                 if (double.IsNaN(calculate.Mean))
-                    this._EntryIndexMap[ShowStatistics.ShowMean].Label = String.Format(CultureInfo.CurrentCulture, "Mean = {0}", Resources.StatisticsValueNA);
+                    this._EntryIndexMap[ShowStatistics.ShowMean].Label = String.Format(CultureInfo.CurrentCulture, "Mean = {0}", Properties.Resources.StatisticsValueNA);
                 else
                     this._EntryIndexMap[ShowStatistics.ShowMean].Label = String.Format(CultureInfo.CurrentCulture, "Mean = {0:F2}"
                         , calculate.Mean);
@@ -220,7 +220,7 @@ namespace SELRODEX.Kaluza.Plot
             {
                 // The value shown as SD is taken from calculate.Variance.
                 if (double.IsNaN(calculate.Variance))
-                    this._EntryIndexMap[ShowStatistics.ShowSD].Label = String.Format(CultureInfo.CurrentCulture, "SD = {0}", Resources.StatisticsValueNA);
+                    this._EntryIndexMap[ShowStatistics.ShowSD].Label = String.Format(CultureInfo.CurrentCulture, "SD = {0}", Properties.Resources.StatisticsValueNA);
                 else
                     this._EntryIndexMap[ShowStatistics.ShowSD].Label = String.Format(CultureInfo.CurrentCulture, "SD = {0:F2}"
                         , calculate.Variance);
@@ -228,7 +228,7 @@ namespace SELRODEX.Kaluza.Plot
             if (_StatSummary.ShowCV)
             {
                 if (double.IsNaN(calculate.CV))
-                    this._EntryIndexMap[ShowStatistics.ShowCV].Label = String.Format(CultureInfo.CurrentCulture, "CV = {0}", Resources.StatisticsValueNA);
+                    this._EntryIndexMap[ShowStatistics.ShowCV].Label = String.Format(CultureInfo.CurrentCulture, "CV = {0}", Properties.Resources.StatisticsValueNA);
                 else
                     this._EntryIndexMap[ShowStatistics.ShowCV].Label = String.Format(CultureInfo.CurrentCulture, "CV = {0:F2}%"
                         , calculate.CV);
@@ -236,7 +236,7 @@ namespace SELRODEX.Kaluza.Plot
             if (_StatSummary.ShowMin)
             {
                 if (double.IsNaN(calculate.MinY))
-                    this._EntryIndexMap[ShowStatistics.ShowMin].Label = String.Format(CultureInfo.CurrentCulture, "Min = {0}", Resources.StatisticsValueNA);
+                    this._EntryIndexMap[ShowStatistics.ShowMin].Label = String.Format(CultureInfo.CurrentCulture, "Min = {0}", Properties.Resources.StatisticsValueNA);
                 else
                     this._EntryIndexMap[ShowStatistics.ShowMin].Label = String.Format(CultureInfo.CurrentCulture, "Min = {0:F2}"
                         , calculate.MinY);
@@ -244,7 +244,7 @@ namespace SELRODEX.Kaluza.Plot
             if (_StatSummary.ShowMax)
             {
                 if (double.IsNaN(calculate.MaxY))
-                    this._EntryIndexMap[ShowStatistics.ShowMax].Label = String.Format(CultureInfo.CurrentCulture, "Max = {0}", Resources.StatisticsValueNA);
+                    this._EntryIndexMap[ShowStatistics.ShowMax].Label = String.Format(CultureInfo.CurrentCulture, "Max = {0}", Properties.Resources.StatisticsValueNA);
                 else
                     this._EntryIndexMap[ShowStatistics.ShowMax].Label = String.Format(CultureInfo.CurrentCulture, "Max = {0:F2}"
                         , calculate.MaxY);
@@ -1013,20 +1013,20 @@ namespace SELRODEX.Kaluza.Plot
 
         private string GetToolTipContent(int analysisIndex)
         {
-            string dataSetName = string.Format(CultureInfo.CurrentCulture, Resources.LeveyJennings_Tooltip_Dataset, this.Analyses[analysisIndex].DataSetName);
+            string dataSetName = string.Format(CultureInfo.CurrentCulture, Properties.Resources.LeveyJennings_Tooltip_Dataset, this.Analyses[analysisIndex].DataSetName);
 
             string timeFormat = "yyyy-MM-dd";
             var date = this.Analyses[analysisIndex].Date.ToString(timeFormat, DateTimeFormatInfo.InvariantInfo);
-            string acquisitionTime = string.Format(CultureInfo.CurrentCulture, Resources.LeveyJennings_Tooltip_Acquring_Time, date);
+            string acquisitionTime = string.Format(CultureInfo.CurrentCulture, Properties.Resources.LeveyJennings_Tooltip_Acquring_Time, date);
 
             string data = string.Empty;
             if (double.IsNaN(this.Data[analysisIndex]))
             {
-                data = string.Format(CultureInfo.CurrentCulture, Resources.LeveyJennings_Tooltip_Value, Resources.StatisticsValueNA);
+                data = string.Format(CultureInfo.CurrentCulture, Properties.Resources.LeveyJennings_Tooltip_Value, Properties.Resources.StatisticsValueNA);
             }
             else
             {
-                data = string.Format(CultureInfo.CurrentCulture, Resources.LeveyJennings_Tooltip_IndexValue, this.Data[analysisIndex]);
+                data = string.Format(CultureInfo.CurrentCulture, Properties.Resources.LeveyJennings_Tooltip_IndexValue, this.Data[analysisIndex]);
             }
             if (string.IsNullOrEmpty(this.Analyses[analysisIndex].DataSetComment))
             {
@@ -1034,18 +1034,18 @@ namespace SELRODEX.Kaluza.Plot
                                                 dataSetName, Environment.NewLine,
                                                 acquisitionTime, Environment.NewLine,
                                                 data, Environment.NewLine, Environment.NewLine,
-                                                Resources.LeveyJennings_Tooltip_HitPoint
+                                                Properties.Resources.LeveyJennings_Tooltip_HitPoint
                                                 );
                 
             }
             else
             {
-                var datasetComment = string.Format(CultureInfo.CurrentCulture, Resources.LeveyJennings_Tooltip_DataSetComment, this.Analyses[analysisIndex].DataSetComment);
+                var datasetComment = string.Format(CultureInfo.CurrentCulture, Properties.Resources.LeveyJennings_Tooltip_DataSetComment, this.Analyses[analysisIndex].DataSetComment);
                 return string.Format(CultureInfo.CurrentCulture, "{0}{1}{2}{3}{4}{5}{6}{7}{8}{9}",
                                                 dataSetName, Environment.NewLine,
                                                 acquisitionTime, Environment.NewLine,
                                                 data, Environment.NewLine, datasetComment, Environment.NewLine, Environment.NewLine,
-                                                Resources.LeveyJennings_Tooltip_HitPoint
+                                                Properties.Resources.LeveyJennings_Tooltip_HitPoint
                                                 );
             }
         }

@@ -117,12 +117,12 @@ namespace SELRODEX.Kaluza.Plot
 			}
 			// A null Scale is treated as None. Any scale not handled here throws, so adding a
 			// Scale value needs a case here.
-			switch (parameter.Scale ?? Scale.None)
+			switch (parameter.Scale ?? Core.Scale.None)
 			{
-				case Scale.None:
+				case Core.Scale.None:
 					UpdateEmptyParameterAxis(surface, axisIndex);
 					break;
-				case Scale.Linear:
+				case Core.Scale.Linear:
 					// Time takes priority over index sort; without a TimeStep, a time parameter
 					// falls through to the plain linear axis.
 					if (parameter.IsTime && parameter.TimeStep != null)
@@ -139,10 +139,10 @@ namespace SELRODEX.Kaluza.Plot
 						UpdateLinearParameterAxis(surface, axisIndex, parameter);
 					}
 					break;
-				case Scale.Logarithmic:
+				case Core.Scale.Logarithmic:
 					UpdateLogarithmicParameterAxis(surface, axisIndex, parameter);
 					break;
-				case Scale.Logicle:
+				case Core.Scale.Logicle:
 					UpdateLogicleParameterAxis(surface, axisIndex, parameter);
 					break;
 				default:

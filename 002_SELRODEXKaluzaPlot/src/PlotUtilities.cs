@@ -22,7 +22,7 @@ namespace SELRODEX.Kaluza.Plot
 		/// <param name="property"> The dependency object to use. </param>
 		/// <param name="source"> Data object to bind to. </param>
 		/// <param name="path"> String representation for a path on the data object, used to identify which property to bind against. </param>
-		public static void BindTwoWay(FrameworkElement element, DependencyProperty property, object source,
+		public static void BindTwoWay(this FrameworkElement element, DependencyProperty property, object source,
 			string path)
 		{
 			// Passing null means values flow between source and target without a converter.
@@ -37,7 +37,7 @@ namespace SELRODEX.Kaluza.Plot
 		/// <param name="source"> Data object to bind to. </param>
 		/// <param name="path"> String representation for a path on the data object, used to identify which property to bind against. </param>
 		/// <param name="converter"> Converter used to modify the values between source (data) type and target type. </param>
-		public static void BindTwoWay(FrameworkElement element, DependencyProperty property, object source,
+		public static void BindTwoWay(this FrameworkElement element, DependencyProperty property, object source,
 			string path, IValueConverter converter)
 		{
 			// The converter is only assigned when given, so a null argument leaves the binding's
@@ -54,7 +54,7 @@ namespace SELRODEX.Kaluza.Plot
 		/// <param name="property"> The dependency object to use. </param>
 		/// <param name="source"> Data object to bind to. </param>
 		/// <param name="path"> String representation for a path on the data object, used to identify which property to bind against. </param>
-		public static void BindOneWay(FrameworkElement element, DependencyProperty property, object source, string path)
+		public static void BindOneWay(this FrameworkElement element, DependencyProperty property, object source, string path)
 		{
 			// Changes flow only from source to target. Edits on the element are not written back.
 			var binding = new Binding {Source = source, Path = new PropertyPath(path), BindsDirectlyToSource = true, Mode = BindingMode.OneWay};

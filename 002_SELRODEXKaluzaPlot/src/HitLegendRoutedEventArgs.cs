@@ -1,0 +1,45 @@
+namespace SELRODEX.Kaluza.Plot
+{
+    using System.Windows;
+    using System.Windows.Input;
+
+    /// <summary>
+    /// Routed event data for a mouse click on a legend: the element that was clicked, which part
+    /// of the entry, and the entry index (-1 for the legend label itself).
+    /// </summary>
+    public class HitLegendRoutedEventArgs : RoutedEventArgs
+    {
+        public HitLegendRoutedEventArgs(object element, MouseButtonEventArgs buttonEventArgs, HitLegendLocation location, int index)
+            : base(Legend.HitLegendEvent)
+        {
+            this.Element = element as UIElement;
+            this.ButtonEventArgs = buttonEventArgs;
+            this.Location = location;
+            this.Index = index;
+        }
+
+        public UIElement Element
+        {
+            get;
+            private set;
+        }
+
+        public MouseButtonEventArgs ButtonEventArgs
+        {
+            get;
+            private set;
+        }
+
+        public MouseButton Button
+        {
+            get
+            {
+                return this.ButtonEventArgs.ChangedButton;
+            }
+        }
+
+        public HitLegendLocation Location { get; private set; }
+
+        public int Index { get; private set; }
+    }
+}
