@@ -76,7 +76,7 @@ namespace SELRODEX.Kaluza.UI.Common {
 
         public int MaximumAcquisitionParameterEvents { get; set; }
 
-        private Worklist Worklist {
+        private Model.Worklist Worklist {
             get {
                 return this._Model.Worklist;
             }

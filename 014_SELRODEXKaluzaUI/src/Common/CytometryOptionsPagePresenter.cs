@@ -12,7 +12,6 @@ namespace SELRODEX.Kaluza.UI.Common
     using SELRODEX.Kaluza.Model.Utility;
     using Entities;
     using Properties;
-    using IStudyArtifact = SELRODEX.Kaluza.Model.UI.IStudyArtifact;
 
     #endregion
 

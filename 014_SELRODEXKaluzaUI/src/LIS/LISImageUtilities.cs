@@ -6,7 +6,6 @@ using SELRODEX.Kaluza.UI.Sheet.Output;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Model.Sheet;
 using SELRODEX.Kaluza.UI.Sheet;
 using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.UI.Common;

@@ -64,7 +64,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
         /// <summary>
         /// Gets or sets the current sheet.  The current sheet cannot be the master sheet.
         /// </summary>
-        public Sheet CurrentSheetM
+        public Model.Sheet CurrentSheetM
         {
             get
             {

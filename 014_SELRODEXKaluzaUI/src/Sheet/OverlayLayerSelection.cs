@@ -12,7 +12,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 {
 	/// <summary>Primary selection stored by Overlay flow diagram items</summary>
 	[Serializable]
-	public class OverlayLayerSelection : IDisplaysGatedEventsSelection
+	public class OverlayLayerSelection : IDisplaysGatedEventsSelection, IEnumerable<int>
 	{
 		readonly List<int> _LayerIndexes;
 		readonly int _NodeIdentifier;
@@ -118,7 +118,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			return new List<Protocol>{GetProtocol(model)};
 		}
 
-		public Sheet GetSheet(IModel model)
+		public Model.Sheet GetSheet(IModel model)
 		{
 			AnalysisModel analysisModel = model as AnalysisModel;
 

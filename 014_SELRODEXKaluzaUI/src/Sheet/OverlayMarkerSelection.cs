@@ -125,7 +125,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			return new List<Protocol> { analysis.Worklist[WorklistIndex].Protocol };
 		}
 
-		public Sheet GetSheet(IModel model)
+		public Model.Sheet GetSheet(IModel model)
 		{
 			AnalysisModel analysisModel = model as AnalysisModel;
 

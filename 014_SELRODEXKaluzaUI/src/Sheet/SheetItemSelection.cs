@@ -79,7 +79,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
       }
     }
 
-    public SheetItemSelection(int worklistIndex, Sheet targetSheet)
+    public SheetItemSelection(int worklistIndex, Model.Sheet targetSheet)
     {
       this.WorklistEntryIndex = worklistIndex;
 
@@ -203,7 +203,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
     /// Takes the sheet of the first item only; items on other sheets are not checked. Returns null
     /// when nothing is picked.
     /// </summary>
-    public Sheet GetSheet(IModel model)
+    public Model.Sheet GetSheet(IModel model)
     {
       AnalysisModel dataModel = model as AnalysisModel;
       if (NodeIdentifiers.Count > 0)

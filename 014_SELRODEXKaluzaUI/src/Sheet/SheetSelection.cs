@@ -54,7 +54,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 
     #endregion
 
-    public Sheet GetSheet(IModel model)
+    public Model.Sheet GetSheet(IModel model)
     {
       var sheets = GetWorklistEntry(model).Protocol.Sheets;
       // With _SheetId at -1, the result is whatever FindSheet returns for an ID it does not hold.

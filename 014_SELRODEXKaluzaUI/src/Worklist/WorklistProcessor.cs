@@ -530,7 +530,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
         /// </summary>
         /// <returns>The <see cref="Sheet"/> to be processed first, or <c>null</c> if the user
         /// has chosen to process on reports but the current data has no report sheets to print.</returns>
-        protected override Sheet DetermineFirstSheet()
+        protected override Model.Sheet DetermineFirstSheet()
         {
             // Only the first selected entry is examined. AllSheetsToOne has no case here and
             // throws.

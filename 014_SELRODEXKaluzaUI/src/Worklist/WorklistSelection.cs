@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Analysis.Negativity;
 using SELRODEX.Kaluza.Core;
 using System.Windows;
 using SELRODEX.Kaluza.UI.Common;

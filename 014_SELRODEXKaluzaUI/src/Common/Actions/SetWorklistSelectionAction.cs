@@ -24,7 +24,7 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
         /// <param name="worklist">Worklist.</param>
         /// <param name="deselectEntries">Entries to deselect.</param>
         /// <param name="selectEntries">Entries to select.</param>
-        public SetWorklistSelectionAction(Worklist worklist, IEnumerable<WorklistEntry> deselectEntries, IEnumerable<WorklistEntry> selectEntries, bool allowCoalesce)
+        public SetWorklistSelectionAction(Model.Worklist worklist, IEnumerable<WorklistEntry> deselectEntries, IEnumerable<WorklistEntry> selectEntries, bool allowCoalesce)
         {
             if (worklist == null)
             {

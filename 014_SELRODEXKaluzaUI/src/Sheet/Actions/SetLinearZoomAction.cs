@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using Plot = SELRODEX.Kaluza.Model.Plot;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions
 {

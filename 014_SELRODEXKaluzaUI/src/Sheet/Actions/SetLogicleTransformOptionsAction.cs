@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using Plot=SELRODEX.Kaluza.Model.Plot;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using SELRODEX.Kaluza.Compute;
 

@@ -63,7 +63,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
         /// <summary>
         /// Does nothing unless the sheet is a plot sheet in Fixed mode that has at least one node.
         /// </summary>
-        public static void RefreshGroupSort( Sheet sheet )
+        public static void RefreshGroupSort( Model.Sheet sheet )
         {
             PlotSheet plotSheet = sheet as PlotSheet;
 

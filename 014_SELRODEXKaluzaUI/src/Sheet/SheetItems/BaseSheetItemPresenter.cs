@@ -4,7 +4,6 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Sheet.Output;
-using driverBaseClasses = SELRODEX.Kaluza.UI.Drivers.Common;
 using SELRODEX.Kaluza.UI.Properties;
 
 using System.Diagnostics;

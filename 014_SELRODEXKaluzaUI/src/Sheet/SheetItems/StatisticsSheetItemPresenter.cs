@@ -6,7 +6,6 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Common;
-using PData = SELRODEX.Kaluza.Model.PopulationData;
 using PStats = SELRODEX.Kaluza.Model.PopulationStatistics;
 
 

@@ -17,7 +17,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch
         #region Private fields
         private FileInteraction _FileInteraction;
         private BatchEntryWrapperCollection _BatchInputList;
-        private UpdateableCollection<Sheet, PrintSheetWrapper> _SheetsToPrint;
+        private UpdateableCollection<Model.Sheet, PrintSheetWrapper> _SheetsToPrint;
         private ProcessorOutputAccumulator _OutputAccumulator;
         private Analysis _CascadedValuesStore;
         private int _CurrentEntryIndex;
@@ -80,7 +80,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch
             }
         }
 
-        public UpdateableCollection<Sheet, PrintSheetWrapper> SheetsToPrint
+        public UpdateableCollection<Model.Sheet, PrintSheetWrapper> SheetsToPrint
         {
             get
             {

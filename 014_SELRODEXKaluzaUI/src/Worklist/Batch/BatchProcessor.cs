@@ -156,7 +156,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch {
             return numberPhases;
 		}
 
-		protected override Sheet DetermineFirstSheet() {
+		protected override Model.Sheet DetermineFirstSheet() {
 			foreach( var wrapper in Presenter.SheetsToPrint ) {
 				if( wrapper.ShouldPrint ) {
 					return wrapper.Sheet;

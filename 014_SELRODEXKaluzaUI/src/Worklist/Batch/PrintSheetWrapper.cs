@@ -16,7 +16,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch
         /// <summary>
         /// The underlying Sheet
         /// </summary>
-        private readonly Sheet _Sheet;
+        private readonly Model.Sheet _Sheet;
 
         /// <summary>
         /// Whether this sheet should be printed.
@@ -29,7 +29,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch
 		/// <param name="sheet">The sheet to wrap</param>
         /// <param name="configuredToPrint">The list of sheet names to print.</param>
 		[SuppressMessage("Microsoft.Globalization", "CA1305:SpecifyIFormatProvider", MessageId = "System.String.Format(System.String,System.Object,System.Object)", Justification = "No internationalization required.")]
-		public PrintSheetWrapper(Sheet sheet, IList<string> configuredToPrint)
+		public PrintSheetWrapper(Model.Sheet sheet, IList<string> configuredToPrint)
 		{
             if (sheet == null)
             {
@@ -64,7 +64,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch
 		/// <summary>
 		/// Strongly typed accessor to the underlying wrapped sheet
 		/// </summary>
-		public Sheet Sheet
+		public Model.Sheet Sheet
 		{
 			get
 			{

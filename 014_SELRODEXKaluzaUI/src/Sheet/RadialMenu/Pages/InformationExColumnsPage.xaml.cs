@@ -13,7 +13,6 @@ using SELRODEX.Kaluza.UI.Properties;
 using SELRODEX.Kaluza.UI.Sheet.Actions.InformationEx;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using SELRODEX.MicroMvvm;
-using SelectionEditor = SELRODEX.Kaluza.UI.Sheet.Utilities.SelectionEditor;
 using RelayCommand = SELRODEX.MicroMvvm.RelayCommand;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages

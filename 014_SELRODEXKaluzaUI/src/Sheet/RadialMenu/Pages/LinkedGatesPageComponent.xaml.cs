@@ -1,5 +1,4 @@
 using SELRODEX.Kaluza.Core;
-using SELRODEX.Kaluza.Core.Extensions;
 using SELRODEX.Kaluza.Model;
 using System;
 using System.Collections.Generic;

@@ -9,6 +9,7 @@ using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.Plot.Elements;
 
+using SELRODEX.Kaluza.UI.Common.Actions;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 
 namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
