@@ -34,7 +34,7 @@ namespace SELRODEX.Kaluza.Unzip
             using (ZipArchive zip = Open(session, zipFile))
             {
                 ZipArchiveEntry entry = Find(session, zip, zipFile, entryName);
-                entry.ExtractToFile(Path.Combine(folder, entry.Name), true);
+                entry.ExtractToFile(Path.Combine(folder, entryName), true);
             }
         }
 
