@@ -1,6 +1,5 @@
 using SELRODEX.Kaluza.Compute;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.Keywords;
 using SELRODEX.Kaluza.Core;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Core.Protocol;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common.Actions;
-using SELRODEX.Kaluza.UI.Plot;
 using SELRODEX.Kaluza.UI.Sheet;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 

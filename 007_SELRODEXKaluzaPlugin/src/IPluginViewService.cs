@@ -41,7 +41,7 @@ namespace SELRODEX.Kaluza.Plugin
 		{
 			// The host is expected to be an AnalysisSheetManagerPresenter; any other object leaves
 			// manager null and this line then throws a NullReferenceException.
-			UI.Sheet.AnalysisSheetManagerPresenter manager = host as UI.Sheet.AnalysisSheetManagerPresenter;
+			Kaluza.UI.Sheet.AnalysisSheetManagerPresenter manager = host as Kaluza.UI.Sheet.AnalysisSheetManagerPresenter;
 			PluginServiceManager pm = new PluginServiceManager(manager.Model, manager);
 
 			// All model-backed services share one PluginServiceManager, so they act on the same

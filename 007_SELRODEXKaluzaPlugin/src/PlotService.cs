@@ -23,7 +23,7 @@ namespace SELRODEX.Kaluza.Plugin
         /// </summary>
         /// <param name="paramName">The measurement to be plotted on X-axis</param>
         /// <param name="scale">Plot axis scale</param>
-        public UI.Sheet.SheetItemSelection AddHistogramPlot(string paramName, selrodex.Scale scale)
+        public Kaluza.UI.Sheet.SheetItemSelection AddHistogramPlot(string paramName, selrodex.Scale scale)
         {
             var wle = this.Host.CurrentWorkListEntry;
             var sheet = this.Host.CurrentSelectedSheet;
@@ -31,12 +31,12 @@ namespace SELRODEX.Kaluza.Plugin
             // Execute fails.
             var model = this.Host.Model as SELRODEX.Kaluza.Model.AnalysisModel;
             var selection = 
-                new UI.Sheet.SheetSelection(
-                wle.UniqueId,sheet.ID,UI.Common.RibbonTabType.Plot
+                new Kaluza.UI.Sheet.SheetSelection(
+                wle.UniqueId,sheet.ID,Kaluza.UI.Common.RibbonTabType.Plot
                 );
             var action =
-                new UI.Sheet.Actions.AddNewSheetItemAction(
-                UI.Common.Actions.SheetItemType.HistogramPlot,
+                new Kaluza.UI.Sheet.Actions.AddNewSheetItemAction(
+                Kaluza.UI.Common.Actions.SheetItemType.Histogram,
                 selection,false
                 );
 
@@ -46,17 +46,17 @@ namespace SELRODEX.Kaluza.Plugin
             
             // The selection is read back from the active sheet after the add action, so it holds
             // the newly added plot and can be returned to the caller.
-            UI.Sheet.SheetItemSelection sitems = 
-                UI.Sheet.SheetItemSelection.FromActiveSheet(model);
+            Kaluza.UI.Sheet.SheetItemSelection sitems = 
+                Kaluza.UI.Sheet.SheetItemSelection.FromActiveSheet(model);
 
             // The indexer is used with the given measurement name; the value itself is not used
             // afterwards.
             var param = wle.Protocol.Measurements[paramName];
 
             model.Execute(
-                new UI.Sheet.Actions.SetAxisParameterAction(
+                new Kaluza.UI.Sheet.Actions.SetAxisParameterAction(
                     sitems, 
-                    UI.Sheet.BivariateAxis.X, 
+                    Kaluza.UI.Sheet.BivariateAxis.X, 
                     paramName, scale)
                     );
             return sitems;

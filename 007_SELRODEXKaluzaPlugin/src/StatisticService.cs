@@ -6,6 +6,7 @@ using SELRODEX.Kaluza.Compute;
 using SELRODEX.Kaluza.Plugin.DataObject;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Common;
+using PopulationStatistics = SELRODEX.Kaluza.Plugin.DataObject.PopulationStatistics;
 namespace SELRODEX.Kaluza.Plugin
 {
     /// <summary>
@@ -129,7 +130,7 @@ namespace SELRODEX.Kaluza.Plugin
                 xAxis.Index = measurement.ID;
                 xAxis.Range = measurement.Range;
                 xAxis.Measurement = measurement;
-                xAxis.Scale = scale;
+                xAxis.Scale = (Scale)scale;
                 var converter = new SELRODEX.Kaluza.Plot.StatisticsValueConverter(values, xAxis);
                 converter.ConvertValues();
                 computeStatistics.ArithmeticMeanValue = converter.ArithmeticMean;

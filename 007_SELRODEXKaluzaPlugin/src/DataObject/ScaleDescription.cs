@@ -16,7 +16,7 @@ namespace SELRODEX.Kaluza.Plugin.DataObject
 		{
 			// The cast relies on StatisticsScale sharing its underlying values with Core.Scale.
 			Core.Scale scale = (Core.Scale)value;
-			return UI.Sheet.ScaleDescriptionExtension.Description(scale);
+			return Kaluza.UI.Sheet.ScaleDescriptionExtension.Description(scale);
 		}
 	}
 }
