@@ -11,6 +11,7 @@ using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.DragDropUtilities;
 using SELRODEX.Kaluza.UI.Worklist;
 using SELRODEX.Kaluza.UI.Sheet;
+using SELRODEX.Kaluza.UI.Sheet.Output;
 using SELRODEX.Kaluza.UI.LIS;
 using SELRODEX.Kaluza.Plugin.UI;
 

@@ -5,7 +5,7 @@ using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Sheet;
 using Microsoft.VisualBasic.ApplicationServices;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Plugin.RECIST;
+using SQLiteLogger = DatabaseWrapper.DataBaseOperations;
 
 namespace SELRODEX.Kaluza
 {
@@ -35,7 +35,7 @@ namespace SELRODEX.Kaluza
             // LogManager Initialize
             ExceptionLoggerUtilities.RegisterLogger();
             Activity.RegisterLogger();
-            SQLiteLogger.Initialize();           
+            SQLiteLogger.Initialize(System.IO.Path.Combine(ExceptionLoggerUtilities.LogPath, "Kaluza.db3"));
         }
 
         private static void FinalizeLogger()

@@ -315,6 +315,29 @@ namespace SELRODEX.Kaluza
         }
 
         #endregion //IDisposable Members
+
+        /// <summary>
+        /// Places a view in the output column beside the sheet manager, collapsed until
+        /// <see cref="ShowInOutputColumn"/> picks it.</summary>
+        protected void AddToOutputColumn(UIElement view)
+        {
+            view.Visibility = Visibility.Collapsed;
+            Grid.SetColumn(view, 2);
+            Grid.Children.Add(view);
+        }
+
+        /// <summary>
+        /// Shows one element of the output column and collapses the others.</summary>
+        protected void ShowInOutputColumn(UIElement shown)
+        {
+            foreach (UIElement child in Grid.Children)
+            {
+                if (Grid.GetColumn(child) == 2)
+                {
+                    child.Visibility = ReferenceEquals(child, shown) ? Visibility.Visible : Visibility.Collapsed;
+                }
+            }
+        }
         #endregion //Methods
 
         #region Event handlers

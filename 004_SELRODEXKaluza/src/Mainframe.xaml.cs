@@ -15,7 +15,6 @@ using SELRODEX.Kaluza.CFR.UserMgnt.ViewModels;
 using SELRODEX.Kaluza.Compute;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
-using SELRODEX.Kaluza.Model.UserMgnt;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI;
 using SELRODEX.Kaluza.UI.AnalysisLicense;
@@ -24,6 +23,7 @@ using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.UserMgnt;
 using SELRODEX.Kaluza.UI.Worklist.QCReport;
 using DevComponents.WpfRibbon;
+using Grid = System.Windows.Controls.Grid;
 using SELRODEX.Kaluza.CFR.UserMgnt.Properties;
 
 namespace SELRODEX.Kaluza
@@ -628,7 +628,7 @@ namespace SELRODEX.Kaluza
 
                 if (Model == null)
                     return;
-                Notifier = new ComputeEngineNotifier(Model, SelectedActivity.ComputeEngineNotifierProxy);
+                Notifier = new ComputeEngineNotifier(Model, SelectedActivity.ComputeEngineNotifierProxy, ComputeEngineNotifierMode.Analysis);
                 Model.LowMemoryResources += ModelLowMemoryResources;
                 // PerformChange is queued rather than called directly so it runs after the
                 // selection change completes. It is skipped if the window has closed by then. Only
@@ -782,7 +782,7 @@ namespace SELRODEX.Kaluza
 
         private static bool IsLowMemoryError(int errorCode)
         {
-            return errorCode == PlotMessages.PlotMemoryFailure.ErrorCode || errorCode == ComputeEngineMessages.GetErrorCode(DeviceError.OutMemory);
+            return errorCode == PlotMessages.PlotMemoryFailure.ErrorCode || errorCode == ComputeEngineMessages.GetErrorCode(DeviceError.MemoryAllocationFailure);
         }
 
         #endregion Event Handlers

@@ -1,0 +1,112 @@
+using System.Windows;
+using System.Windows.Input;
+
+using SELRODEX.Kaluza.Core;
+using SELRODEX.Kaluza.Model;
+using SELRODEX.Kaluza.UI.Common;
+
+namespace SELRODEX.Kaluza
+{
+    /// <summary>
+    /// Activity tab for analysis, which owns its own undoable analysis model, view and
+    /// presenter.
+    /// </summary>
+    public class AnalysisActivity : BaseActivity
+    {
+        public AnalysisActivity()
+        {
+            Model = new AnalysisModel();
+            ComputeEngineNotifierProxy = new ComputeEngineNotifierProxy(Model);
+            View = new AnalysisActivityView();
+            Presenter = new AnalysisActivityPresenter();
+            Factory.Link(Model, View, Presenter);
+            MruManager.MruDescription = Properties.Resources.Main_NewAnalysisListDescription;
+            Presenter.Run(this);
+        }
+
+        public new AnalysisModel Model
+        {
+            get { return (AnalysisModel)base.Model; }
+            private set { base.Model = value; }
+        }
+
+        public new AnalysisActivityView View
+        {
+            get { return (AnalysisActivityView)base.View; }
+            private set { base.View = value; }
+        }
+
+        public new AnalysisActivityPresenter Presenter
+        {
+            get { return (AnalysisActivityPresenter)base.Presenter; }
+            private set { base.Presenter = value; }
+        }
+
+        public override string DisplayName
+        {
+            get { return Properties.Resources.Main_Analysis_ActivityName; }
+        }
+
+        public override ICommand MruCommand
+        {
+            get { return ApplicationCommands.Open; }
+        }
+
+        public override void LoadState()
+        {
+            View.LoadState();
+            Presenter.LoadState();
+        }
+
+        public override void SaveState()
+        {
+            View.SaveState();
+            Presenter.SaveState();
+        }
+
+        public override void Activate(Window mainWindow)
+        {
+            AnalysisActivityCommands.AddLocalBindings(mainWindow);
+            base.Activate(mainWindow);
+        }
+
+        public override void Deactivate(Window mainWindow)
+        {
+            // Pending edits are committed and the sheet changes flushed before the bindings go.
+            Keyboard.Focus(View);
+            View.SheetManagerView.Presenter.CommitBooleanGateChangesAndCloseView();
+            View.SheetManagerView.Presenter.FlushSheetItems();
+            AnalysisActivityCommands.RemoveLocalBindings(mainWindow);
+            base.Deactivate(mainWindow);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                Factory.Unlink(View, Presenter);
+
+                if (View != null)
+                {
+                    View.Dispose();
+                    View = null;
+                }
+
+                if (ComputeEngineNotifierProxy != null)
+                {
+                    ComputeEngineNotifierProxy.Dispose();
+                    ComputeEngineNotifierProxy = null;
+                }
+
+                if (Model != null)
+                {
+                    Model.Dispose();
+                    Model = null;
+                }
+
+                Presenter = null;
+            }
+            base.Dispose(disposing);
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Input;
+
+using DevComponents.WpfRibbon;
+using SELRODEX.Kaluza.UI.Pane;
+using SELRODEX.Kaluza.UI.Worklist;
+using SELRODEX.Kaluza.UI.Worklist.Batch;
+
+namespace SELRODEX.Kaluza
+{
+    /// <summary>
+    /// The batch tab: the batch list in the left pane and, in the output column, the sheets
+    /// while a batch is processing, or the assistive view of an unconfigured or completed
+    /// batch.</summary>
+    public class BatchActivityView : BaseActivityView
+    {
+        public BatchActivityView()
+        {
+            PaneLeft.SetElements(new Element(Properties.Resources.Main_Batch_BatchView, new Size(235, 190), new Size(235, 400), BatchView));
+            AddToOutputColumn(UnconfiguredBatchAssistiveView);
+            AddToOutputColumn(BatchErrorView);
+            AddToOutputColumn(CompletedBatchAssistiveView);
+
+            // The application menu saves the batch input as a protocol or a composite, and
+            // prints the processed sheets.
+            _AppMenuItems.Add(new ButtonDropDown { Header = Properties.Resources.Main_Batch_Save_Protocol, Command = ApplicationCommands.SaveAs, CommandParameter = ApplicationMenuParameter.Protocol });
+            _AppMenuItems.Add(new ButtonDropDown { Header = Properties.Resources.Main_Batch_Save_Composite, Command = ApplicationCommands.SaveAs, CommandParameter = ApplicationMenuParameter.Composite });
+            _AppMenuItems.Add(new ButtonDropDown { Header = Properties.Resources.Main_PrintHeader, Command = ApplicationCommands.Print });
+        }
+
+        public IEnumerable<object> AppMenuItems
+        {
+            get { return _AppMenuItems; }
+        }
+
+        public BatchView BatchView
+        {
+            get { return _BatchView; }
+        }
+
+        public UnconfiguredBatchAssistiveView UnconfiguredBatchAssistiveView
+        {
+            get { return _UnconfiguredBatchAssistiveView; }
+        }
+
+        public BatchErrorView BatchErrorView
+        {
+            get { return _BatchErrorView; }
+        }
+
+        public CompletedBatchAssistiveView CompletedBatchAssistiveView
+        {
+            get { return _CompletedBatchAssistiveView; }
+        }
+
+        /// <summary>
+        /// The batch presenter is linked after this view, so until then the batch counts as
+        /// unconfigured.</summary>
+        protected override void UpdateVisibilitiesAndSizes()
+        {
+            base.UpdateVisibilitiesAndSizes();
+
+            var state = BatchView.Presenter == null ? BatchActivityState.Unconfigured : BatchView.Presenter.BatchActivityState;
+            ShowInOutputColumn(state == BatchActivityState.Unconfigured ? UnconfiguredBatchAssistiveView
+                             : state == BatchActivityState.Complete ? CompletedBatchAssistiveView
+                             : (UIElement)SheetManagerView);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _BatchView.Dispose();
+                _UnconfiguredBatchAssistiveView.Dispose();
+                _BatchErrorView.Dispose();
+                _CompletedBatchAssistiveView.Dispose();
+            }
+
+            base.Dispose(disposing);
+        }
+
+        private readonly List<object> _AppMenuItems = new List<object>();
+        private readonly BatchView _BatchView = new BatchView();
+        private readonly UnconfiguredBatchAssistiveView _UnconfiguredBatchAssistiveView = new UnconfiguredBatchAssistiveView();
+        private readonly BatchErrorView _BatchErrorView = new BatchErrorView();
+        private readonly CompletedBatchAssistiveView _CompletedBatchAssistiveView = new CompletedBatchAssistiveView();
+    }
+}

@@ -1,0 +1,62 @@
+using System.Windows;
+
+using SELRODEX.Kaluza.UI.Pane;
+using SELRODEX.Kaluza.UI.Pane.Hardware;
+using SELRODEX.Kaluza.UI.Worklist.QCReport;
+
+namespace SELRODEX.Kaluza
+{
+    /// <summary>
+    /// The QC report tab: the QC list and the hardware configuration in the left pane and, in
+    /// the output column, the sheets, or the empty-selection view while no entry is
+    /// selected.</summary>
+    public class QCReportActivityView : BaseActivityView
+    {
+        public QCReportActivityView()
+        {
+            PaneLeft.SetElements(new[]
+            {
+                new Element(Properties.Resources.Main_QCReport_ActivityName, new Size(235, 190), new Size(235, 400), WorklistView),
+                new Element(UI.Properties.Resources.Main_HardwareConfigurationHeader, new Size(235, 140), new Size(235, 200), HardwareConfigurationView)
+            });
+            AddToOutputColumn(EmptySelectionView);
+        }
+
+        public QCReportView WorklistView
+        {
+            get { return _WorklistView; }
+        }
+
+        public EmptyQCAssistiveView EmptySelectionView
+        {
+            get { return _EmptySelectionView; }
+        }
+
+        public HardwareParameterView HardwareConfigurationView
+        {
+            get { return _HardwareConfigurationView; }
+        }
+
+        protected override void UpdateVisibilitiesAndSizes()
+        {
+            base.UpdateVisibilitiesAndSizes();
+            ShowInOutputColumn(Model.Worklist.SelectedEntryCount == 0 ? (UIElement)EmptySelectionView : SheetManagerView);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _WorklistView.Dispose();
+                _EmptySelectionView.Dispose();
+                _HardwareConfigurationView.Dispose();
+            }
+
+            base.Dispose(disposing);
+        }
+
+        private readonly QCReportView _WorklistView = new QCReportView();
+        private readonly EmptyQCAssistiveView _EmptySelectionView = new EmptyQCAssistiveView();
+        private readonly HardwareParameterView _HardwareConfigurationView = new HardwareParameterView();
+    }
+}
