@@ -1,0 +1,51 @@
+using System.Linq;
+using SELRODEX.Kaluza.Core;
+using SELRODEX.Kaluza.Model;
+using Xunit;
+
+namespace Kaluza.Model.Tests
+{
+    /// <summary>
+    /// Gates of a protocol drawn on a dot plot of one of its sheets.
+    /// </summary>
+    public class GateTests
+    {
+        [Fact]
+        public void RemovingAGateTakesItOffThePlotAndFromTheGatesItFed()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Protocol protocol = model.Worklist.AddNew().Protocol;
+                DataSetRef dataSet = protocol.DataSetRefs.Default;
+                var plot = (ScatterPlotSheetItem)protocol.Sheets.AddNewPlotSheet("Sheet").Append(new ScatterPlotSheetItem()).Item;
+                PolygonalGate lymphocytes = protocol.Gates.AddPolygonalGate(dataSet, "Lymphocytes");
+                RectangularGate cd4 = protocol.Gates.AddRectangularGate(dataSet, "CD4");
+                cd4.InputGate = lymphocytes;
+                plot.VisibleGates.Add(lymphocytes);
+                plot.VisibleGates.Add(cd4);
+
+                Assert.True(protocol.Gates.Remove(dataSet, "Lymphocytes"));
+
+                Assert.Null(protocol.Gates.Find(dataSet, "Lymphocytes"));
+                Assert.Equal(new Gate[] { cd4 }, plot.VisibleGates.ToArray());
+                Assert.Null(cd4.InputGate);
+            }
+        }
+
+        [Fact]
+        public void AGateNameIsTakenOncePerDataSet()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Protocol protocol = model.Worklist.AddNew().Protocol;
+                protocol.Gates.AddPolygonalGate(protocol.DataSetRefs.Default, "A");
+
+                var e = Assert.Throws<KaluzaException>(() => protocol.Gates.AddLinearGate(protocol.DataSetRefs.Default, "A"));
+
+                KaluzaMessage message = e.Messages.Single();
+                Assert.Equal(ModelMessages.GateAlreadyExistsInProtocolCode, message.ErrorCode);
+                Assert.Equal("Gate A already exists", message.Message);
+            }
+        }
+    }
+}
