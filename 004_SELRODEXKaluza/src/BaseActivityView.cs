@@ -4,6 +4,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
+
+using DevComponents.WpfRibbon;
 
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
@@ -337,6 +340,19 @@ namespace SELRODEX.Kaluza
                     child.Visibility = ReferenceEquals(child, shown) ? Visibility.Visible : Visibility.Collapsed;
                 }
             }
+        }
+
+        /// <summary>
+        /// Creates an item of the application menu; the command parameter and the sub-items are
+        /// optional.</summary>
+        protected static ButtonDropDown CreateMenuItem(string header, ICommand command, object commandParameter, params ButtonDropDown[] items)
+        {
+            var menuItem = new ButtonDropDown { Header = header, Command = command, CommandParameter = commandParameter };
+            foreach (var item in items)
+            {
+                menuItem.Items.Add(item);
+            }
+            return menuItem;
         }
         #endregion //Methods
 

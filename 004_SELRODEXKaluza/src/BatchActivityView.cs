@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
 
-using DevComponents.WpfRibbon;
 using SELRODEX.Kaluza.UI.Pane;
 using SELRODEX.Kaluza.UI.Worklist;
 using SELRODEX.Kaluza.UI.Worklist.Batch;
@@ -24,9 +23,9 @@ namespace SELRODEX.Kaluza
 
             // The application menu saves the batch input as a protocol or a composite, and
             // prints the processed sheets.
-            _AppMenuItems.Add(new ButtonDropDown { Header = Properties.Resources.Main_Batch_Save_Protocol, Command = ApplicationCommands.SaveAs, CommandParameter = ApplicationMenuParameter.Protocol });
-            _AppMenuItems.Add(new ButtonDropDown { Header = Properties.Resources.Main_Batch_Save_Composite, Command = ApplicationCommands.SaveAs, CommandParameter = ApplicationMenuParameter.Composite });
-            _AppMenuItems.Add(new ButtonDropDown { Header = Properties.Resources.Main_PrintHeader, Command = ApplicationCommands.Print });
+            _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_Batch_Save_Protocol, ApplicationCommands.SaveAs, ApplicationMenuParameter.Protocol));
+            _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_Batch_Save_Composite, ApplicationCommands.SaveAs, ApplicationMenuParameter.Composite));
+            _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_PrintHeader, ApplicationCommands.Print, null));
         }
 
         public IEnumerable<object> AppMenuItems

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
 
@@ -46,6 +47,11 @@ namespace SELRODEX.Kaluza
         public override string DisplayName
         {
             get { return Properties.Resources.Main_QCReport_ActivityName; }
+        }
+
+        public override IEnumerable<object> ApplicationMenuItems
+        {
+            get { return View.AppMenuItems; }
         }
 
         public override ICommand MruCommand

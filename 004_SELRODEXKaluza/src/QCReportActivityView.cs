@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Input;
 
+using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Pane;
 using SELRODEX.Kaluza.UI.Pane.Hardware;
 using SELRODEX.Kaluza.UI.Worklist.QCReport;
@@ -20,6 +23,19 @@ namespace SELRODEX.Kaluza
                 new Element(UI.Properties.Resources.Main_HardwareConfigurationHeader, new Size(235, 140), new Size(235, 200), HardwareConfigurationView)
             });
             AddToOutputColumn(EmptySelectionView);
+
+            _AppMenuItems = new List<object>
+            {
+                CreateMenuItem(Properties.Resources.Main_QCReport_MruDescription, CommonCommands.NewQCReport, null),
+                CreateMenuItem(UI.Properties.Resources.Common_Open, CommonCommands.OpenQCDataFiles, null),
+                CreateMenuItem(Properties.Resources.Main_QCReport_Save, CommonCommands.SaveQCR, null),
+                CreateMenuItem(Properties.Resources.Main_PrintCurrentDescription, ApplicationCommands.Print, null)
+            };
+        }
+
+        public IEnumerable<object> AppMenuItems
+        {
+            get { return _AppMenuItems; }
         }
 
         public QCReportView WorklistView
@@ -55,6 +71,7 @@ namespace SELRODEX.Kaluza
             base.Dispose(disposing);
         }
 
+        private readonly List<object> _AppMenuItems;
         private readonly QCReportView _WorklistView = new QCReportView();
         private readonly EmptyQCAssistiveView _EmptySelectionView = new EmptyQCAssistiveView();
         private readonly HardwareParameterView _HardwareConfigurationView = new HardwareParameterView();
