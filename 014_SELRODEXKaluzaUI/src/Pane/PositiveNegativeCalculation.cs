@@ -242,7 +242,7 @@ namespace SELRODEX.Kaluza.UI.Pane
             }
             double newValue = numerator / denominator;
             // A ratio the presenter rejects is reported and stored as 0, not stored as computed.
-            if (CompensationPresenter.CheckSpilloverValid(newValue) == SpilloverValidity.Invalid)
+            if (CompensationPresenter.CheckSpilloverValid(newValue) == InputState.Error)
             {
                 Presenter.AddErrorMessage(PaneMessages.OutOfRangeMessage(brightGateName, dimGateName), -2);
                 newSpillover[positiveIndex, detectorIndex] = 0.0;

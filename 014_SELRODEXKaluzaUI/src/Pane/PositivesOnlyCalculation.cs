@@ -250,7 +250,7 @@ namespace SELRODEX.Kaluza.UI.Pane
       double spillover = ComputeRatio(negativeMean, positiveMean);
       // Values the presenter rejects are reported as out of range and replaced by 0 rather than
       // stored.
-      if (CompensationPresenter.CheckSpilloverValid(spillover) == CompensationPresenter.SpilloverCheck.Invalid)
+      if (CompensationPresenter.CheckSpilloverValid(spillover) == InputState.Error)
       {
         Presenter.AddErrorMessage(problem, -2);
         newSpillover[positiveIndex, detectorIndex] = 0.0;
