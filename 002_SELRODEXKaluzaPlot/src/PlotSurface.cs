@@ -216,7 +216,7 @@ namespace SELRODEX.Kaluza.Plot
 		/// </summary>
 		internal double NominalPlotWidth
 		{
-			get { return NominalSize(_Parent == null ? double.NaN : _Parent.PlotWidth, PlotConstants.NominalPlotWidth); }
+			get { return PlotConstants.NominalPlotWidth; }
 		}
 
 		/// <summary>
@@ -224,7 +224,7 @@ namespace SELRODEX.Kaluza.Plot
 		/// </summary>
 		internal double NominalPlotHeight
 		{
-			get { return NominalSize(_Parent == null ? double.NaN : _Parent.PlotHeight, PlotConstants.NominalPlotHeight); }
+			get { return PlotConstants.NominalPlotHeight; }
 		}
 
 		public bool Highlight
@@ -427,6 +427,9 @@ namespace SELRODEX.Kaluza.Plot
 					SetZIndex(value, PlotConstants.AxisZIndex);
 				}
 				Children.Add(value);
+				PlotUtilities.BindOneWay(value, Axis.HighlightProperty, this, HighlightProperty.Name);
+				PlotUtilities.BindOneWay(value, Axis.IsRolloverEnabledProperty, this, IsRolloverEnabledProperty.Name);
+				PlotUtilities.BindOneWay(value, Axis.ScaleProperty, this, ScaleProperty.Name);
 			}
 			InvalidateMeasure();
 		}
@@ -445,13 +448,23 @@ namespace SELRODEX.Kaluza.Plot
 		}
 
 		/// <summary>
-		/// The plot layer is measured first, within the nominal plot size; the other layers take
-		/// its size, the axes its side lengths, and the title, status and legend go around them.
+		/// The axes, title and legend are measured around the nominal plot size first; when the
+		/// control sets a plot size, the plot area is what that size leaves beside them. The plot
+		/// layer is measured within the plot area (a tabular layer takes the size of its content),
+		/// the other layers take its size and the axes its side lengths. An axis line starts where
+		/// the plot does: what an axis box holds beyond its line (the overhangs, e.g. half an end
+		/// label) is room taken outside the plot.
 		/// </summary>
 		protected override Size MeasureOverride(Size constraint)
 		{
-			Scale = _Parent == null ? Scale : _Parent.Scale;
 			Size plotSize = new Size(NominalPlotWidth, NominalPlotHeight);
+			MeasureAround(plotSize);
+			if (_Parent != null)
+			{
+				plotSize = new Size(
+					FitSize(_Parent.PlotWidth, _Layout.W1 + _Layout.W3, plotSize.Width),
+					FitSize(_Parent.PlotHeight, _Layout.H1 + _Layout.H3, plotSize.Height));
+			}
 			if (_PlotLayer != null)
 			{
 				_PlotLayer.Measure(_PlotLayer.IsContentSizeVariable ? new Size(double.PositiveInfinity, double.PositiveInfinity) : plotSize);
@@ -464,16 +477,27 @@ namespace SELRODEX.Kaluza.Plot
 					layer.Measure(plotSize);
 				}
 			}
+			MeasureAround(plotSize);
+			_Layout.IsValid = true;
+			return _Layout.Size;
+		}
+
+		/// <summary>
+		/// Measures the axes, title, status and legend for a plot area of the given size and
+		/// records the layout around it.
+		/// </summary>
+		private void MeasureAround(Size plotSize)
+		{
 			foreach (Axis axis in Axes)
 			{
 				bool horizontal = axis.Orientation == AxisOrientation.Bottom || axis.Orientation == AxisOrientation.Top;
 				axis.AxisLength = horizontal ? plotSize.Width : plotSize.Height;
 				axis.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
 			}
-			double left = MeasuredWidth(_YAxis1);
-			double right = MeasuredWidth(_YAxis2);
-			double top = MeasuredHeight(_XAxis2);
-			double bottom = MeasuredHeight(_XAxis1);
+			double left = Max(Outside(_YAxis1, a => a.DesiredSize.Width - RightOverhang(a)), Outside(_XAxis1, a => LeftOverhang(a)), Outside(_XAxis2, a => LeftOverhang(a)));
+			double right = Max(Outside(_YAxis2, a => a.DesiredSize.Width - LeftOverhang(a)), Outside(_XAxis1, a => RightOverhang(a)), Outside(_XAxis2, a => RightOverhang(a)));
+			double top = Max(Outside(_XAxis2, a => a.DesiredSize.Height - BottomOverhang(a)), Outside(_YAxis1, a => TopOverhang(a)), Outside(_YAxis2, a => TopOverhang(a)));
+			double bottom = Max(Outside(_XAxis1, a => a.DesiredSize.Height - TopOverhang(a)), Outside(_YAxis1, a => BottomOverhang(a)), Outside(_YAxis2, a => BottomOverhang(a)));
 
 			_Title.Measure(new Size(plotSize.Width, double.PositiveInfinity));
 			_Status.Measure(new Size(plotSize.Width, double.PositiveInfinity));
@@ -497,9 +521,20 @@ namespace SELRODEX.Kaluza.Plot
 			_Layout.H1 = titleHeight + top;
 			_Layout.H2 = plotSize.Height;
 			_Layout.H3 = bottom;
-			_Layout.H0 = Math.Max(_Layout.H1 + _Layout.H2 + _Layout.H3, titleHeight + top + legendHeight);
-			_Layout.IsValid = true;
-			return _Layout.Size;
+			_Layout.H0 = Math.Max(_Layout.H1 + _Layout.H2 + _Layout.H3, _Layout.H1 + legendHeight);
+		}
+
+		/// <summary>
+		/// The side of the plot area that a set size leaves beside the room around the plot; an
+		/// unset (NaN or infinite) size keeps the nominal side.
+		/// </summary>
+		private static double FitSize(double size, double around, double nominal)
+		{
+			if (double.IsNaN(size) || double.IsInfinity(size) || size <= 0.0)
+			{
+				return nominal;
+			}
+			return Math.Max(1.0, Math.Floor(size - around));
 		}
 
 		protected override Size ArrangeOverride(Size arrangeSize)
@@ -513,30 +548,56 @@ namespace SELRODEX.Kaluza.Plot
 			{
 				layer.Arrange(plotRect);
 			}
-			if (_YAxis1 != null)
-			{
-				_YAxis1.Arrange(new Rect(new Point(plotLeft - MeasuredWidth(_YAxis1), plotTop), _YAxis1.DesiredSize));
-			}
-			if (_YAxis2 != null)
-			{
-				_YAxis2.Arrange(new Rect(new Point(plotRect.Right, plotTop), _YAxis2.DesiredSize));
-			}
-			if (_XAxis2 != null)
-			{
-				_XAxis2.Arrange(new Rect(new Point(plotLeft, plotTop - MeasuredHeight(_XAxis2)), _XAxis2.DesiredSize));
-			}
-			if (_XAxis1 != null)
-			{
-				_XAxis1.Arrange(new Rect(new Point(plotLeft, plotRect.Bottom), _XAxis1.DesiredSize));
-			}
+			ArrangeAxis(_YAxis1, a => plotLeft - a.DesiredSize.Width + RightOverhang(a), a => plotTop - TopOverhang(a));
+			ArrangeAxis(_YAxis2, a => plotRect.Right - LeftOverhang(a), a => plotTop - TopOverhang(a));
+			ArrangeAxis(_XAxis2, a => plotLeft - LeftOverhang(a), a => plotTop - a.DesiredSize.Height + BottomOverhang(a));
+			ArrangeAxis(_XAxis1, a => plotLeft - LeftOverhang(a), a => plotRect.Bottom - TopOverhang(a));
 			_Title.Arrange(new Rect(new Point(plotLeft, 0.0), _Title.DesiredSize));
 			_Status.Arrange(new Rect(new Point(plotRect.Right - MeasuredWidth(_Status), titleHeight - MeasuredHeight(_Status)), _Status.DesiredSize));
 			if (_Legend != null)
 			{
-				double legendLeft = IsLegendInPlot ? plotRect.Right - MeasuredWidth(_Legend) : plotRect.Right + MeasuredWidth(_YAxis2);
+				double legendLeft = IsLegendInPlot ? plotRect.Right - MeasuredWidth(_Legend) : plotRect.Right + Outside(_YAxis2, a => a.DesiredSize.Width - LeftOverhang(a));
 				_Legend.Arrange(new Rect(new Point(legendLeft, plotTop), _Legend.DesiredSize));
 			}
 			return new Size(Math.Max(arrangeSize.Width, _Layout.W0), Math.Max(arrangeSize.Height, _Layout.H0));
+		}
+
+		/// <summary>
+		/// Places an axis box so that its line lies along the plot edge.
+		/// </summary>
+		private static void ArrangeAxis(Axis axis, Func<Axis, double> left, Func<Axis, double> top)
+		{
+			if (axis != null)
+			{
+				axis.Arrange(new Rect(new Point(left(axis), top(axis)), axis.DesiredSize));
+			}
+		}
+
+		// The overhangs read the axis line; an axis without one has none.
+		private static double LeftOverhang(Axis axis) { return axis.Line == null ? 0.0 : axis.LeftOverhang; }
+
+		private static double RightOverhang(Axis axis) { return axis.Line == null ? 0.0 : axis.RightOverhang; }
+
+		private static double TopOverhang(Axis axis) { return axis.Line == null ? 0.0 : axis.TopOverhang; }
+
+		private static double BottomOverhang(Axis axis) { return axis.Line == null ? 0.0 : axis.BottomOverhang; }
+
+		/// <summary>
+		/// The room an axis takes outside the plot on one side; none for a missing or collapsed
+		/// axis.
+		/// </summary>
+		private static double Outside(Axis axis, Func<Axis, double> extent)
+		{
+			if (axis == null || axis.Visibility == Visibility.Collapsed)
+			{
+				return 0.0;
+			}
+			return Math.Max(0.0, extent(axis));
+		}
+
+		private static double Max(params double[] values)
+		{
+			return values.Max();
 		}
 
 		/// <summary>
@@ -559,11 +620,6 @@ namespace SELRODEX.Kaluza.Plot
 		private static double MeasuredHeight(UIElement element)
 		{
 			return element == null || element.Visibility == Visibility.Collapsed ? 0.0 : element.DesiredSize.Height;
-		}
-
-		private static double NominalSize(double size, double nominal)
-		{
-			return double.IsNaN(size) || double.IsInfinity(size) || size <= 0.0 ? nominal : size;
 		}
 
 		#endregion
