@@ -9,9 +9,9 @@ using Xunit;
 namespace Kaluza.Model.Tests
 {
     /// <summary>
-    /// Files that the repository refuses before it deserializes anything. Reading an analysis
-    /// itself goes through the file cache, whose folder the Win32 CreateDirectory makes, which
-    /// Mono lacks.
+    /// Files the repository opens or refuses without the file cache. An analysis or an FCS file
+    /// is read through the file cache, whose folder the Win32 CreateDirectory makes, which Mono
+    /// lacks.
     /// </summary>
     public class RepositoryLoadTests : IDisposable
     {
@@ -48,6 +48,45 @@ namespace Kaluza.Model.Tests
             {
                 Assert.Empty(session.Analysis.Worklist);
                 return session.Messages.Single().ErrorCode;
+            }
+        }
+
+        /// <summary>
+        /// A protocol of the older CXP software: an INI file whose long sections hold
+        /// '/'-delimited keywords, with a histogram of FL1 (parameter 1) showing region A.
+        /// </summary>
+        private string Cxp()
+        {
+            Func<string, string, string> section = (name, value) =>
+                "[" + name + "]\r\nLine Count=1\r\nLine 1=#" + value + "#\r\nCharacter Count=" + value.Length + "\r\n";
+            string path = Path.Combine(_Folder, "Panel.cxp");
+            File.WriteAllText(path, "[BuildInformation]\r\nBuildCaption=CXP\r\n[File Section]\r\nNoofFiles=1\r\n[File Number : 1]\r\nCal File=Setup 1\r\n"
+                + section("Setup 1", "/$CYT/Gallios/$P1N/FS/$P1R/1024/$P2N/FL1/$P2S/CD4 FITC/$P2E/4,1/$P2R/1024")
+                + section("Gates", "/$G0N/Lymphs/$G0M/R1/$G0C/255")
+                + section("Regions", "/$R1N/A/$R1I/2/$R1W/100,20;500,20/$R1P/150,40")
+                + section("CYTOSTRING", new string('0', 2608) + "*120")
+                + "[Plots Section]\r\nNoofPlots=1\r\n[Plot :1]\r\nPlot Type=130\r\nXLabelCaption=$STAIN\r\nYLabelCaption=$NAME\r\nX Parameter=1\r\nGate Number=-1\r\nShow Regions=0\r\n");
+            return path;
+        }
+
+        [Fact]
+        public void AnOlderCxpProtocolOpensWithItsParametersGatesAndAHistogramShowingItsRegion()
+        {
+            using (var model = new AnalysisModel())
+            using (RepositorySession session = model.Repository.PrepareLoad(new[] { Cxp() }))
+            {
+                Assert.Empty(session.Messages);
+                Protocol protocol = session.Analysis.Worklist.Single().Protocol;
+                DataSetRef dataSet = protocol.DataSetRefs.Default;
+                var region = (LinearGate)protocol.Gates.Find(dataSet, "A");
+                var histogram = (HistogramPlotSheetItem)protocol.Sheets.Single().Single().Item;
+
+                Assert.Equal("CD4 FITC", protocol.Measurements["FL1"].Description);
+                Assert.Equal("FL1", region.XMeasurement.Name);
+                Assert.Equal("A", protocol.Gates.Find(dataSet, "Lymphs").ExpressionText);
+                Assert.Equal("FL1", histogram.Axis.MeasurementName);
+                Assert.Equal(SELRODEX.Kaluza.Core.Scale.Logarithmic, histogram.Axis.Scale);
+                Assert.Same(region, histogram.VisibleGates.Single());
             }
         }
 
