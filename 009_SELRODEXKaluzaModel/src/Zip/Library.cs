@@ -28,22 +28,19 @@ namespace SELRODEX.Kaluza.Zip
                 throw new ArgumentNullException("archive");
 
             string zipPath = Path.GetFullPath(archive.ZipPath);
+            bool exists = File.Exists(zipPath);
+            if (exists && !IsZipFile(zipPath))
+                Fail(archive, "zip error: Zip file structure invalid (" + archive.ZipPath + ")");
+
+            // With no files there is nothing to write; the call only checks the target.
             if (archive.Files.Count == 0)
-            {
-                if (File.Exists(zipPath) && !IsZipFile(zipPath))
-                    Fail(archive, "zip error: Zip file structure invalid (" + archive.ZipPath + ")");
-                Fail(archive, "zip error: Nothing to do! (" + archive.ZipPath + ")");
-            }
+                return;
 
             foreach (string file in archive.Files)
             {
                 if (!File.Exists(Path.Combine(archive.RootPath ?? string.Empty, file)))
                     Fail(archive, "zip error: File not found or no read permission (" + file + ")");
             }
-
-            bool exists = File.Exists(zipPath);
-            if (exists && !IsZipFile(zipPath))
-                Fail(archive, "zip error: Zip file structure invalid (" + archive.ZipPath + ")");
 
             try
             {
