@@ -299,14 +299,17 @@ namespace SELRODEX.Kaluza.Plot
 			set { SetValue(ShowLegendProperty, value); }
 		}
 
+		/// <summary>
+		/// True when a layer of the plot (the plot itself or its gates) has errors.
+		/// </summary>
 		public bool HasErrors
 		{
-			get { return _PlotLayer != null && _PlotLayer.HasErrors; }
+			get { return Layers.Any(layer => layer.HasErrors); }
 		}
 
 		public IEnumerable<KaluzaException> Errors
 		{
-			get { return _PlotLayer == null ? PlotErrorContainer.Empty : _PlotLayer.Errors; }
+			get { return Layers.Where(layer => layer.HasErrors).SelectMany(layer => layer.Errors).ToList(); }
 		}
 
 		#endregion
