@@ -376,7 +376,6 @@ namespace SELRODEX.Kaluza.Plot
 			XAxis2 = null;
 			YAxis2 = null;
 			Legend = null;
-			ShowTitle = true;
 		}
 
 		/// <summary>
