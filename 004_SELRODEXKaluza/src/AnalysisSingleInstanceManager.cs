@@ -5,7 +5,6 @@ using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Sheet;
 using Microsoft.VisualBasic.ApplicationServices;
 using SELRODEX.Kaluza.Model;
-using SQLiteLogger = DatabaseWrapper.DataBaseOperations;
 
 namespace SELRODEX.Kaluza
 {
@@ -35,7 +34,7 @@ namespace SELRODEX.Kaluza
             // LogManager Initialize
             ExceptionLoggerUtilities.RegisterLogger();
             Activity.RegisterLogger();
-            SQLiteLogger.Initialize(System.IO.Path.Combine(ExceptionLoggerUtilities.LogPath, "Kaluza.db3"));
+            SQLiteLogger.Initialize();           
         }
 
         private static void FinalizeLogger()

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Diagnostics.Contracts;
 using System.Threading;
 using DatabaseWrapper;
-using SQLiteLogger = DatabaseWrapper.DataBaseOperations;
 
 namespace SELRODEX.Kaluza.Core {
     public class Activity {

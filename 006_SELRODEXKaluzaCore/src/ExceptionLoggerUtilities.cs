@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using DatabaseWrapper;
-using SQLiteLogger = DatabaseWrapper.DataBaseOperations;
 using System.Globalization;
 using System.IO;
 using System.Management;

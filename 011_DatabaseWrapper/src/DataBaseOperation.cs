@@ -14,7 +14,7 @@ namespace DatabaseWrapper
         /// </summary>
         private static Dictionary<string, KeyValuePair<string, Action<SQLiteDatabase, string>>> Upgraders = new Dictionary<string, KeyValuePair<string, Action<SQLiteDatabase, string>>>();
 
-        private class State
+        internal class State
         {
             internal readonly SQLiteDatabase Database;
             internal readonly List<LogEntry> Entries;
@@ -26,7 +26,7 @@ namespace DatabaseWrapper
             }
         }
 
-        private class LogEntry
+        internal class LogEntry
         {
             internal readonly string Sql;
             internal readonly object[] Bindings;
@@ -102,7 +102,7 @@ namespace DatabaseWrapper
         /// been stored. Each pass calls upgrade with the current stored version, so upgrade must
         /// advance the stored version, or the loop never ends.
         /// </summary>
-        private static void UpgradeDB(SQLiteDatabase db, string schemaName,
+        internal static void UpgradeDB(SQLiteDatabase db, string schemaName,
                                       string schemaVersion,
                                       Action<SQLiteDatabase, string> upgrade)
         {
@@ -145,7 +145,7 @@ namespace DatabaseWrapper
         // Update log-entry to SQLite
         // Commit only when when over 10,000 log-entries
         // IF force = true, commit regardless of CommitThreshold
-        private static State Update(State state, bool force)
+        internal static State Update(State state, bool force)
         {
             // Nothing to commit
             if (state.Entries.Count < 1)
