@@ -507,7 +507,7 @@ namespace SELRODEX.Kaluza.UI.Common
         /// Brushes are cached by the full ColorPattern, including alpha, and cache entries are
         /// never removed. Unlike BrushFromPatternColorAndAlpha, the colour's own alpha is kept.
         /// </summary>
-        public static Brush BrushFromPatternColor(ColorPattern color)
+        public static Brush BrushFromPatternColor(this ColorPattern color)
         {
             // Only the first request for a given key builds a brush, and later calls return that
             // same instance.

@@ -181,7 +181,7 @@ namespace SELRODEX.Kaluza.UI.Common
             string logic = gate.Terms.ExpressionText;
             if (logic == null)
             {
-                logic = string.Format(CultureInfo.CurrentCulture, Resources.Common_ErrorCode, gate.Message.Message, gate.Message.ErrorCode);
+                logic = string.Format(CultureInfo.CurrentCulture, Properties.Resources.Common_ErrorCode, gate.Message.Message, gate.Message.ErrorCode);
             }
 
             return logic;
@@ -201,16 +201,16 @@ namespace SELRODEX.Kaluza.UI.Common
             switch (type)
             {
                 case SheetType.Plot:
-                    defaultName = Resources.Common_DefaultPlotSheetName;
+                    defaultName = Properties.Resources.Common_DefaultPlotSheetName;
                     break;
                 case SheetType.Report:
-                    defaultName = Resources.Common_DefaultReportSheetName;
+                    defaultName = Properties.Resources.Common_DefaultReportSheetName;
                     break;
                 case SheetType.ComparedReport:
-                    defaultName = Resources.Common_DefaultComparedSheetName;
+                    defaultName = Properties.Resources.Common_DefaultComparedSheetName;
                     break;
                 case SheetType.QCReport:
-                    defaultName = Resources.Common_DefaultQCReportSheetName;
+                    defaultName = Properties.Resources.Common_DefaultQCReportSheetName;
                     break;
             }
 

@@ -85,7 +85,7 @@ namespace SELRODEX.Kaluza.UI.Common
         /// <summary>
         /// Field of CytoMetryIdentifier
         /// </summary>
-        private string _CytoMetryIdentifier = Resources.Common_Options_Cytometer_DefaultName;
+        private string _CytoMetryIdentifier = Properties.Resources.Common_Options_Cytometer_DefaultName;
 
         /// <summary>
         /// Field of ParameterRange
@@ -650,13 +650,13 @@ namespace SELRODEX.Kaluza.UI.Common
             if (DoubleUtilities.LessThan(this.ParameterRange, 0d))
             {
                 hasError = true;
-                sb.AppendLine(Resources.Common_Options_CYT_ParameterRangeIsLessThanZero);
+                sb.AppendLine(Properties.Resources.Common_Options_CYT_ParameterRangeIsLessThanZero);
             }
 
             if (DoubleUtilities.GreaterThan(this.ParameterRange, Constants.MaximumParamenterValue))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_ParameterRangeIsTooLarge, Constants.MaximumParamenterValue));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_ParameterRangeIsTooLarge, Constants.MaximumParamenterValue));
             }
 
             // In Astrios mode linear limits are in logical units, so they are bounded by the
@@ -670,36 +670,36 @@ namespace SELRODEX.Kaluza.UI.Common
             if (DoubleUtilities.LessThan(this.LinearMin, 0d))
             {
                 hasError = true;
-                sb.AppendLine(Resources.Common_Options_CYT_LinearMinIsLessThanZero);
+                sb.AppendLine(Properties.Resources.Common_Options_CYT_LinearMinIsLessThanZero);
             }
 
             if (DoubleUtilities.LessThan(this.LinearMax, 0d))
             {
                 hasError = true;
-                sb.AppendLine(Resources.Common_Options_CYT_LinearMaxIsLessThanZero);
+                sb.AppendLine(Properties.Resources.Common_Options_CYT_LinearMaxIsLessThanZero);
             }
 
             if (DoubleUtilities.LessThanOrClose(this.LinearMax, this.LinearMin))
             {
                 hasError = true;
-                sb.AppendLine(Resources.Common_Options_CYT_LinearMaxIsLessThanMin);
+                sb.AppendLine(Properties.Resources.Common_Options_CYT_LinearMaxIsLessThanMin);
             }
 
             if (DoubleUtilities.GreaterThan(this.LinearMin, maxRange))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LinearMinIsGreaterThanParameterRange, maxRange));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LinearMinIsGreaterThanParameterRange, maxRange));
             }
 
             if (DoubleUtilities.GreaterThan(this.LinearMax, maxRange))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LinearMaxIsGreaterThanParameterRange, maxRange));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LinearMaxIsGreaterThanParameterRange, maxRange));
             }
 
             if (DoubleUtilities.LessThan(this.LogDecades, Constants.MinimumLogDecades))
             {
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogDedadesIsUnderflow, Constants.MinimumLogDecades));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogDedadesIsUnderflow, Constants.MinimumLogDecades));
                 this.StatusText = sb.ToString();
                 return true;
             }
@@ -710,7 +710,7 @@ namespace SELRODEX.Kaluza.UI.Common
 
             if (DoubleUtilities.GreaterThan(this.LogDecades, logMaxRange))
             {
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogDedadesIsOverflow, logMaxRange));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogDedadesIsOverflow, logMaxRange));
                 this.StatusText = sb.ToString();
                 return true;
             }
@@ -718,7 +718,7 @@ namespace SELRODEX.Kaluza.UI.Common
             // This accepts at most one decimal place; 3.5 passes and 3.55 fails.
             if (!this.LessThanDecimalPlaces(this.LogDecades, 1))
             {
-                sb.AppendLine(Resources.Common_Options_CYT_LogDedadesHasMoreDecimalPlaces);
+                sb.AppendLine(Properties.Resources.Common_Options_CYT_LogDedadesHasMoreDecimalPlaces);
                 this.StatusText = sb.ToString();
                 return true;
             }
@@ -730,50 +730,50 @@ namespace SELRODEX.Kaluza.UI.Common
             if (DoubleUtilities.LessThan(this.LogMin, Math.Floor(tmpValue / Math.Pow(10, this.LogDecades))))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogMinIsUnderflow, tmpValue / Math.Pow(10, this.LogDecades)));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogMinIsUnderflow, tmpValue / Math.Pow(10, this.LogDecades)));
             }
 
             if (DoubleUtilities.LessThan(this.LogMax, tmpValue / Math.Pow(10, this.LogDecades)))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogMaxIsUnderflow, tmpValue / Math.Pow(10, this.LogDecades)));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogMaxIsUnderflow, tmpValue / Math.Pow(10, this.LogDecades)));
             }
 
             if (DoubleUtilities.GreaterThan(this.LogMin, this.LogMax))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogMaxIsLessThanMin));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogMaxIsLessThanMin));
             }
 
             if (DoubleUtilities.GreaterThan(this.LogMin, tmpValue))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogMinIsOverflow, tmpValue));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogMinIsOverflow, tmpValue));
             }
 
             if (DoubleUtilities.GreaterThan(this.LogMax, tmpValue))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogMaxIsOverflow, tmpValue));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogMaxIsOverflow, tmpValue));
             }
 
             if (DoubleUtilities.GreaterThan(this.LogicleDecades, Constants.MaximumLogDecades))
             {
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogicleDedadesIsOverflow, Constants.MaximumLogDecades));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogicleDedadesIsOverflow, Constants.MaximumLogDecades));
                 this.StatusText = sb.ToString();
                 return true;
             }
 
             if (DoubleUtilities.LessThan(this.LogicleDecades, Constants.MinimumLogDecades))
             {
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogicleDedadesIsUnderflow, Constants.MinimumLogDecades));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogicleDedadesIsUnderflow, Constants.MinimumLogDecades));
                 this.StatusText = sb.ToString();
                 return true;
             }
 
             if (!this.LessThanDecimalPlaces(this.LogicleDecades, 1))
             {
-                sb.AppendLine(Resources.Common_Options_CYT_LogicleDedadesHasMoreDecimalPlaces);
+                sb.AppendLine(Properties.Resources.Common_Options_CYT_LogicleDedadesHasMoreDecimalPlaces);
                 this.StatusText = sb.ToString();
                 return true;
             }
@@ -781,21 +781,21 @@ namespace SELRODEX.Kaluza.UI.Common
 
             if (DoubleUtilities.LessThan(this.LogicleWidth, Constants.MinimumLogicleWidth))
             {
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogicleWidthIsUnderflow, Constants.MinimumLogicleWidth));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogicleWidthIsUnderflow, Constants.MinimumLogicleWidth));
                 this.StatusText = sb.ToString();
                 return true;
             }
 
             if (DoubleUtilities.GreaterThan(this.LogicleWidth, Constants.MaximumLogicleWidth))
             {
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogicleWidthIsOverflow, Constants.MaximumLogicleWidth));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogicleWidthIsOverflow, Constants.MaximumLogicleWidth));
                 this.StatusText = sb.ToString();
                 return true;
             }
 
             if (!this.LessThanDecimalPlaces(this.LogicleWidth, 3))
             {
-                sb.AppendLine(Resources.Common_Options_CYT_LogicleWidthHasMoreDecimalPlaces);
+                sb.AppendLine(Properties.Resources.Common_Options_CYT_LogicleWidthHasMoreDecimalPlaces);
                 this.StatusText = sb.ToString();
                 return true;
             }
@@ -806,31 +806,31 @@ namespace SELRODEX.Kaluza.UI.Common
             if (DoubleUtilities.LessThan(this.LogicleMin, tmpMin))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogicleMinIsUnderflow, tmpMin));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogicleMinIsUnderflow, tmpMin));
             }
 
             if (DoubleUtilities.LessThan(this.LogicleMax, tmpMin))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogicleMaxIsUnderflow, tmpMin));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogicleMaxIsUnderflow, tmpMin));
             }
 
             if (DoubleUtilities.GreaterThan(this.LogicleMin, this.LogicleMax))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogicleMaxIsLessThanMin, tmpMin));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogicleMaxIsLessThanMin, tmpMin));
             }
 
             if (DoubleUtilities.GreaterThan(this.LogicleMin, tmpValue))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogicleMinIsOverflow, tmpValue));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogicleMinIsOverflow, tmpValue));
             }
 
             if (DoubleUtilities.GreaterThan(this.LogicleMax, tmpValue))
             {
                 hasError = true;
-                sb.AppendLine(string.Format(Resources.Common_Options_CYT_LogicleMaxIsOverflow, tmpValue));
+                sb.AppendLine(string.Format(Properties.Resources.Common_Options_CYT_LogicleMaxIsOverflow, tmpValue));
             }            
 
             // StatusText always ends up holding every message gathered, or an empty string when
@@ -938,7 +938,7 @@ namespace SELRODEX.Kaluza.UI.Common
             this.ScaleSettingList.Clear();
 
             var tmpList = new List<ScaleSettingsMember>();
-            var tmpLinear = new ScaleSettingsMember(Resources.EnumLabel_TransformationType_Linear, this.UseLinearDefault, 
+            var tmpLinear = new ScaleSettingsMember(Properties.Resources.EnumLabel_TransformationType_Linear, this.UseLinearDefault, 
                 this.LinearMin, this.LinearMax, double.NaN, double.NaN);
             // Each row reports user edits through these callbacks. The callbacks write the
             // presenter fields and CurrentCyto directly and bypass the rounding done in the
@@ -947,14 +947,14 @@ namespace SELRODEX.Kaluza.UI.Common
             tmpLinear.MinValueChangedEvent = OnLinearMinValueChanged;
             tmpLinear.MaxValueChangedEvent = OnLinearMaxValueChanged;
             tmpList.Add(tmpLinear);
-            var tmpLog = new ScaleSettingsMember(Resources.EnumLabel_TransformationType_Log, this.UseLogDefault,
+            var tmpLog = new ScaleSettingsMember(Properties.Resources.EnumLabel_TransformationType_Log, this.UseLogDefault,
                 this.LogMin, this.LogMax, this.LogDecades, double.NaN);
             tmpLog.IsDefaultChangedEvent = OnLogIsDefaultValueChenged;
             tmpLog.MinValueChangedEvent = OnLogMinValueChanged;
             tmpLog.MaxValueChangedEvent = OnLogMaxValueChanged;
             tmpLog.DecadesValueChangedEvent = OnLogDecadesValueChanged;
             tmpList.Add(tmpLog);
-            var tmpLogicle = new ScaleSettingsMember(Resources.EnumLabel_TransformationType_Logicle, this.UseLogicleDefault,
+            var tmpLogicle = new ScaleSettingsMember(Properties.Resources.EnumLabel_TransformationType_Logicle, this.UseLogicleDefault,
                 this.LogicleMin, this.LogicleMax, this.LogicleDecades, this.LogicleWidth);
             tmpLogicle.IsDefaultChangedEvent = OnLogicleIsDefaultValueChenged;
             tmpLogicle.MinValueChangedEvent = OnLogicleMinValueChanged;

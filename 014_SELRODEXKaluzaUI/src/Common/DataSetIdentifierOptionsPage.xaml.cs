@@ -123,7 +123,7 @@ namespace SELRODEX.Kaluza.UI.Common
 
         public override string GetFormulaHelpArguments(string path)
         {
-            return string.Format(CultureInfo.CurrentCulture, Resources.Common_DataSetIdentifierFormulaHelpFormat, path);
+            return string.Format(CultureInfo.CurrentCulture, Properties.Resources.Common_DataSetIdentifierFormulaHelpFormat, path);
         }
 
         public override void OnTextChanged()

@@ -27,7 +27,7 @@ namespace SELRODEX.Kaluza.UI.Common
         {
             get
             {
-                return Resources.Common_Options_DataSetIdentifier;
+                return Properties.Resources.Common_Options_DataSetIdentifier;
             }
         }
 

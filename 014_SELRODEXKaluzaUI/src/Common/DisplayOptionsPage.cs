@@ -24,7 +24,7 @@ namespace SELRODEX.Kaluza.UI.Common
         {
             get
             {
-                return Resources.Common_Options_Display;
+                return Properties.Resources.Common_Options_Display;
             }
         }
 

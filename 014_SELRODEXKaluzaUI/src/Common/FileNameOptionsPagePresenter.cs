@@ -17,13 +17,13 @@ namespace SELRODEX.Kaluza.UI.Common
         /// </summary>
         private ReadOnlyCollection<FileNameChoice> _FileNameChoices = new ReadOnlyCollection<FileNameChoice>(new List<FileNameChoice>
         {
-            new FileNameChoice(Resources.Common_Options_FileName_None, string.Empty, string.Empty),
-            new FileNameChoice(Resources.Common_Options_FileName_SampleID1, "@SAMPLEID1", KeywordToolTip("@SAMPLEID1")),
-            new FileNameChoice(Resources.Common_Options_FileName_SampleID2, "@SAMPLEID2", KeywordToolTip("@SAMPLEID2")),
-            new FileNameChoice(Resources.Common_Options_FileName_Date, "Date", Resources.Common_Options_FileName_Date_ToolTip),
-            new FileNameChoice(Resources.Common_Options_FileName_BeginTime, "Begin Time", Resources.Common_Options_FileName_BeginTime_ToolTip),
-            new FileNameChoice(Resources.Common_Options_FileName_Protocol, "Protocol", Resources.Common_Options_FileName_Protocol_ToolTip),
-            new FileNameChoice(Resources.Common_Options_FileName_TubeNo, "@TUBENO", KeywordToolTip("@TUBENO"))
+            new FileNameChoice(Properties.Resources.Common_Options_FileName_None, string.Empty, string.Empty),
+            new FileNameChoice(Properties.Resources.Common_Options_FileName_SampleID1, "@SAMPLEID1", KeywordToolTip("@SAMPLEID1")),
+            new FileNameChoice(Properties.Resources.Common_Options_FileName_SampleID2, "@SAMPLEID2", KeywordToolTip("@SAMPLEID2")),
+            new FileNameChoice(Properties.Resources.Common_Options_FileName_Date, "Date", Properties.Resources.Common_Options_FileName_Date_ToolTip),
+            new FileNameChoice(Properties.Resources.Common_Options_FileName_BeginTime, "Begin Time", Properties.Resources.Common_Options_FileName_BeginTime_ToolTip),
+            new FileNameChoice(Properties.Resources.Common_Options_FileName_Protocol, "Protocol", Properties.Resources.Common_Options_FileName_Protocol_ToolTip),
+            new FileNameChoice(Properties.Resources.Common_Options_FileName_TubeNo, "@TUBENO", KeywordToolTip("@TUBENO"))
         });
 
         public ReadOnlyCollection<FileNameChoice> FileNameChoices
@@ -39,7 +39,7 @@ namespace SELRODEX.Kaluza.UI.Common
             // KeywordDescriptions must contain the keyword, or the indexer throws while the
             // presenter is being built.
             return string.Format(CultureInfo.CurrentCulture,
-                Resources.Common_Options_FileName_KeywordToolTip,
+                Properties.Resources.Common_Options_FileName_KeywordToolTip,
                 keyword,
                 KeywordDescriptions.Descriptions[keyword]);
         }
@@ -129,7 +129,7 @@ namespace SELRODEX.Kaluza.UI.Common
         {
             get
             {
-                return Resources.Common_Options_FileName;
+                return Properties.Resources.Common_Options_FileName;
             }
         }
 

@@ -16,7 +16,7 @@ namespace SELRODEX.Kaluza.UI.Common
         {
             get
             {
-                return Resources.Common_Options_Keywords;
+                return Properties.Resources.Common_Options_Keywords;
             }
         }
 

@@ -141,8 +141,8 @@ namespace SELRODEX.Kaluza.UI.Common
 
                 foreach (var file in subDir.GetFiles())
                 {
-                    if (file.Name.Equals(Resources.Common_AnalysisHelpFile_Path, StringComparison.OrdinalIgnoreCase) ||
-                        file.Name.Equals(Resources.Common_AcquisitionHelpFile_Path, StringComparison.OrdinalIgnoreCase) || 
+                    if (file.Name.Equals(Properties.Resources.Common_AnalysisHelpFile_Path, StringComparison.OrdinalIgnoreCase) ||
+                        file.Name.Equals(Properties.Resources.Common_AcquisitionHelpFile_Path, StringComparison.OrdinalIgnoreCase) || 
                         file.Name.StartsWith("Kaluza.", StringComparison.OrdinalIgnoreCase) && file.Name.EndsWith(".resources.dll", StringComparison.OrdinalIgnoreCase))
                     {
                         // It's a language subdirectory with a resource dll.

@@ -68,11 +68,11 @@ namespace SELRODEX.Kaluza.UI.Common
                     // Percentage of all events; for example 250 of 1000 gives 25. A TotalEvents of
                     // zero yields NaN or infinity.
                     args.ProgressValue = (double)e.TotalProgress / (double)e.TotalEvents * 100d;
-                    args.RightText = string.Format(CultureInfo.CurrentCulture, Resources.Main_LoadingProgress_Progress, args.ProgressValue.ToString("N", this._numberFormat));
+                    args.RightText = string.Format(CultureInfo.CurrentCulture, Properties.Resources.Main_LoadingProgress_Progress, args.ProgressValue.ToString("N", this._numberFormat));
                     // A single entry shows the protocol text; otherwise "entry n of m".
                     args.LeftText = e.NumberEntriesToLoad == 1
-                        ? Resources.Main_LoadingProgress_DataSetProgress_Protocol
-                        : string.Format(CultureInfo.CurrentCulture, Resources.Main_LoadingProgress_DataSetProgress_Composite, e.NumberEntriesToLoadProgress, e.NumberEntriesToLoad);
+                        ? Properties.Resources.Main_LoadingProgress_DataSetProgress_Protocol
+                        : string.Format(CultureInfo.CurrentCulture, Properties.Resources.Main_LoadingProgress_DataSetProgress_Composite, e.NumberEntriesToLoadProgress, e.NumberEntriesToLoad);
 
                     this.OnProgressUpdate(args);
                     break;

@@ -40,7 +40,7 @@ namespace SELRODEX.Kaluza.UI.Common
         /// <param name="obj">The object to start from.</param>
         /// <param name="predicate">The predicate to test.</param>
         /// <returns>Returns the first element accepted by the predicate.</returns>
-        public static DependencyObject FindLogicalParent(DependencyObject obj, Predicate<DependencyObject> predicate)
+        public static DependencyObject FindLogicalParent(this DependencyObject obj, Predicate<DependencyObject> predicate)
         {
             // Ends the upward walk at the root, where GetParent returns null.
             if (obj == null)
@@ -61,7 +61,7 @@ namespace SELRODEX.Kaluza.UI.Common
         /// <typeparam name="T">The type to look for.</typeparam>
         /// <param name="obj">The object to start from.</param>
         /// <returns>Returns the first element of the sepcified type.</returns>
-        public static T FindLogicalParent<T>(DependencyObject obj) where T : DependencyObject
+        public static T FindLogicalParent<T>(this DependencyObject obj) where T : DependencyObject
         {
             // Returns null when no ancestor, including the start object, is of type T.
             return FindLogicalParent(obj, parent => parent is T) as T;

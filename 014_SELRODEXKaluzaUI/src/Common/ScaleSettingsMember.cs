@@ -51,8 +51,8 @@ namespace SELRODEX.Kaluza.UI.Common
                 double _val = value;
                 // Log and Logicle limits are kept whole, so 2.6 is stored as 3; the Type
                 // comparison depends on the current culture's resource labels.
-                if (string.Equals(this.Type, Resources.EnumLabel_TransformationType_Log, StringComparison.CurrentCulture) ||
-                    string.Equals(this.Type, Resources.EnumLabel_TransformationType_Logicle, StringComparison.CurrentCulture))
+                if (string.Equals(this.Type, Properties.Resources.EnumLabel_TransformationType_Log, StringComparison.CurrentCulture) ||
+                    string.Equals(this.Type, Properties.Resources.EnumLabel_TransformationType_Logicle, StringComparison.CurrentCulture))
                     _val = Math.Round(value);
 
                 // The change check uses the rounded value but the callback receives the unrounded
@@ -74,8 +74,8 @@ namespace SELRODEX.Kaluza.UI.Common
             set
             {
                 double _val = value;
-                if (string.Equals(this.Type, Resources.EnumLabel_TransformationType_Log, StringComparison.CurrentCulture) ||
-                    string.Equals(this.Type, Resources.EnumLabel_TransformationType_Logicle, StringComparison.CurrentCulture))
+                if (string.Equals(this.Type, Properties.Resources.EnumLabel_TransformationType_Log, StringComparison.CurrentCulture) ||
+                    string.Equals(this.Type, Properties.Resources.EnumLabel_TransformationType_Logicle, StringComparison.CurrentCulture))
                     _val = Math.Round(value);
 
                 // As with Min, the check uses the rounded value and the callback gets the value as
@@ -131,9 +131,9 @@ namespace SELRODEX.Kaluza.UI.Common
             get
             {
                 if (!this.IsDefault &&
-                    (this.Type.Equals(Resources.EnumLabel_TransformationType_Linear) ||
-                     this.Type.Equals(Resources.EnumLabel_TransformationType_Log) ||
-                     this.Type.Equals(Resources.EnumLabel_TransformationType_Logicle)))
+                    (this.Type.Equals(Properties.Resources.EnumLabel_TransformationType_Linear) ||
+                     this.Type.Equals(Properties.Resources.EnumLabel_TransformationType_Log) ||
+                     this.Type.Equals(Properties.Resources.EnumLabel_TransformationType_Logicle)))
                 {
                     this._MinEnable = true;
                 }
@@ -153,9 +153,9 @@ namespace SELRODEX.Kaluza.UI.Common
             get
             {
                 if (!this.IsDefault &&
-                    (this.Type.Equals(Resources.EnumLabel_TransformationType_Linear) ||
-                     this.Type.Equals(Resources.EnumLabel_TransformationType_Log) ||
-                     this.Type.Equals(Resources.EnumLabel_TransformationType_Logicle)))
+                    (this.Type.Equals(Properties.Resources.EnumLabel_TransformationType_Linear) ||
+                     this.Type.Equals(Properties.Resources.EnumLabel_TransformationType_Log) ||
+                     this.Type.Equals(Properties.Resources.EnumLabel_TransformationType_Logicle)))
                 {
                     this._MaxEnable = true;
                 }
@@ -178,8 +178,8 @@ namespace SELRODEX.Kaluza.UI.Common
             get
             {
                 if (!this.IsDefault &&
-                    (this.Type.Equals(Resources.EnumLabel_TransformationType_Log) ||
-                     this.Type.Equals(Resources.EnumLabel_TransformationType_Logicle)))
+                    (this.Type.Equals(Properties.Resources.EnumLabel_TransformationType_Log) ||
+                     this.Type.Equals(Properties.Resources.EnumLabel_TransformationType_Logicle)))
                 {
                     this._DecadesEnable = true;
                 }
@@ -202,7 +202,7 @@ namespace SELRODEX.Kaluza.UI.Common
             get
             {
                 if (!this.IsDefault &&
-                    this.Type.Equals(Resources.EnumLabel_TransformationType_Logicle))
+                    this.Type.Equals(Properties.Resources.EnumLabel_TransformationType_Logicle))
                 {
                     this._WidthEnable = true;
                 }

@@ -21,7 +21,7 @@ namespace SELRODEX.Kaluza.UI.Common
 
         public override string CategoryName
         {
-            get { return Resources.Common_Options_Plot; }
+            get { return Properties.Resources.Common_Options_Plot; }
         }
 
 

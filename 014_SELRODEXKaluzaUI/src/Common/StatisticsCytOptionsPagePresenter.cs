@@ -42,7 +42,7 @@ namespace SELRODEX.Kaluza.UI.Common
 
         public override string CategoryName
         {
-            get { return Resources.Common_Options_Statistics_Title; }
+            get { return Properties.Resources.Common_Options_Statistics_Title; }
         }
 
         public override void RestoreDefaults()

@@ -346,17 +346,17 @@ namespace SELRODEX.Kaluza.UI.Common
                 if (model == null || String.IsNullOrEmpty(model.Path))
                 {                
                     info.Messages.Add(
-                        String.Format(CultureInfo.CurrentCulture, Resources.Common_ErrorCode, em.Message, em.ErrorCode));
+                        String.Format(CultureInfo.CurrentCulture, Properties.Resources.Common_ErrorCode, em.Message, em.ErrorCode));
                 }
                 else
                 {                    
                     info.Messages.Add(
-                        String.Format(CultureInfo.CurrentCulture, Resources.Common_ErrorCode_Path, model.Message, model.ErrorCode, model.Path));
+                        String.Format(CultureInfo.CurrentCulture, Properties.Resources.Common_ErrorCode_Path, model.Message, model.ErrorCode, model.Path));
                 }
             }
 
             info.Caption = String.Format(CultureInfo.CurrentCulture, 
-                Resources.Common_ErrorDialog_Caption, 
+                Properties.Resources.Common_ErrorDialog_Caption, 
                 kaluzaMessages[0].MessageType.Description(), 
                 errorCodesBuilder.ToString());
 
@@ -400,7 +400,7 @@ namespace SELRODEX.Kaluza.UI.Common
             info.Messages = new List<string>();
             info.Messages.Add(message);
             info.Caption = string.Format(CultureInfo.CurrentCulture,
-                Resources.Common_InfomationDialog_Caption,
+                Properties.Resources.Common_InfomationDialog_Caption,
                 KaluzaMessageType.Information.Description());
             info.Image = MessageBoxImage.Information;
             info.ButtonText = null;
@@ -442,7 +442,7 @@ namespace SELRODEX.Kaluza.UI.Common
                 if (info.Messages.Count > 1)
                 {
                     var bullet = new TextBlock();
-                    bullet.Text = Resources.Common_Bullet;
+                    bullet.Text = Properties.Resources.Common_Bullet;
                     bullet.VerticalAlignment = VerticalAlignment.Top;
                     messageBox.gridDetail.Children.Add(bullet);
                     Grid.SetColumn(bullet, 0);
@@ -590,7 +590,7 @@ namespace SELRODEX.Kaluza.UI.Common
 
             // The Cancel button is recognised by comparing its caption with the resource text, so
             // the Escape key triggers it.
-            if (caption == Resources.Common_Cancel)
+            if (caption == Properties.Resources.Common_Cancel)
             {
                 button.IsCancel = true;
             }
@@ -603,19 +603,19 @@ namespace SELRODEX.Kaluza.UI.Common
             string s = "";
             if (result == MessageBoxResult.Cancel)
             {
-                s = Resources.Common_Cancel;
+                s = Properties.Resources.Common_Cancel;
             }
             else if (result == MessageBoxResult.No)
             {
-                s = Resources.Common_No;
+                s = Properties.Resources.Common_No;
             }
             else if (result == MessageBoxResult.OK)
             {
-                s = Resources.Common_OK;
+                s = Properties.Resources.Common_OK;
             }
             else if (result == MessageBoxResult.Yes)
             {
-                s = Resources.Common_Yes;
+                s = Properties.Resources.Common_Yes;
             }
             else
             {

@@ -19,7 +19,7 @@ namespace SELRODEX.Kaluza.UI.Common
 		/// </summary>
 		/// <param name="obj"> Visual root object </param>
 		/// <param name="action"> The action to perform for each visually based object. </param>
-		public static void WalkVisualTree(DependencyObject obj, Action<DependencyObject> action)
+		public static void WalkVisualTree(this DependencyObject obj, Action<DependencyObject> action)
 		{
 			WalkVisualTree(obj, action, a => true);
 		}
@@ -30,7 +30,7 @@ namespace SELRODEX.Kaluza.UI.Common
 		/// <param name="obj"></param>
 		/// <param name="action"></param>
 		/// <param name="continueWalking"></param>
-		public static void WalkVisualTree(DependencyObject obj, Action<DependencyObject> action,
+		public static void WalkVisualTree(this DependencyObject obj, Action<DependencyObject> action,
 			Predicate<DependencyObject> continueWalking)
 		{
 			// When the predicate rejects a node, neither that node nor any of its descendants gets
@@ -58,7 +58,7 @@ namespace SELRODEX.Kaluza.UI.Common
 		/// <param name="obj"> Child visual object </param>
 		/// <param name="predicate"> Predicate to match results against </param>
 		/// <returns> First parent visual object that matches predicate </returns>
-		public static DependencyObject FindVisualParent(DependencyObject obj, Predicate<DependencyObject> predicate)
+		public static DependencyObject FindVisualParent(this DependencyObject obj, Predicate<DependencyObject> predicate)
 		{
 			return FindVisualParent(obj, predicate, false);
 		}
@@ -69,7 +69,7 @@ namespace SELRODEX.Kaluza.UI.Common
 		/// <param name="obj"> Child visual object </param>
 		/// <param name="predicate"> Predicate to match results against </param>
 		/// <returns> First parent visual object that matches predicate </returns>
-		public static DependencyObject FindVisualParent(DependencyObject obj, Predicate<DependencyObject> predicate,
+		public static DependencyObject FindVisualParent(this DependencyObject obj, Predicate<DependencyObject> predicate,
 			bool useLogical)
 		{
 			if (obj == null)
@@ -133,7 +133,7 @@ namespace SELRODEX.Kaluza.UI.Common
 		/// <param name="obj"> Parent visual object </param>
 		/// <param name="predicate"> Predicate to match results against </param>
 		/// <returns> First child visual object that matches predicate </returns>
-		public static DependencyObject FindVisualChild(DependencyObject obj, Predicate<DependencyObject> predicate)
+		public static DependencyObject FindVisualChild(this DependencyObject obj, Predicate<DependencyObject> predicate)
 		{
 			if (obj == null)
 			{
@@ -167,7 +167,7 @@ namespace SELRODEX.Kaluza.UI.Common
 		/// <typeparam name="T"> Type of parent to find </typeparam>
 		/// <param name="obj"> Child object to find parent of </param>
 		/// <returns> First parent of type found </returns>
-		public static T FindVisualParent<T>(DependencyObject obj) where T : DependencyObject
+		public static T FindVisualParent<T>(this DependencyObject obj) where T : DependencyObject
 		{
 			return FindVisualParent(obj, parent => parent is T, false) as T;
 		}
@@ -178,7 +178,7 @@ namespace SELRODEX.Kaluza.UI.Common
 		/// <typeparam name="T"> Type of child to find </typeparam>
 		/// <param name="obj"> Parent object to find child of </param>
 		/// <returns> First child of type found </returns>
-		public static T FindVisualChild<T>(DependencyObject obj) where T : DependencyObject
+		public static T FindVisualChild<T>(this DependencyObject obj) where T : DependencyObject
 		{
 			return FindVisualChild(obj, child => child is T) as T;
 		}

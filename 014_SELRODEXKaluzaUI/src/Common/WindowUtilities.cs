@@ -66,7 +66,7 @@ namespace SELRODEX.Kaluza.UI.Common
 		}
 
 		[EnvironmentPermissionAttribute(SecurityAction.Demand, Unrestricted = true)]
-		public static double GetDpiMultiplier(Visual visual)
+		public static double GetDpiMultiplier(this Visual visual)
 		{
 			var multiplier = 1.0;
 			var resolution = GetResolution(visual);

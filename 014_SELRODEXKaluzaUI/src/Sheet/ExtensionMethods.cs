@@ -313,7 +313,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
         /// </summary>
         /// <param name="source">The source to copy from.</param>
         /// <param name="destination">The destination to copy to.</param>
-        public static void CopyTransformationPlotSheetItemValues(TransformationPlotSheetItem source, TransformationPlotSheetItem destination)
+        public static void CopyTransformationPlotSheetItemValues(this TransformationPlotSheetItem source, TransformationPlotSheetItem destination)
         {
             destination.DataSetRef = source.DataSetRef;
             destination.InputGate = source.InputGate;
@@ -344,7 +344,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
         /// </summary>
         /// <param name="source">The source.</param>
         /// <returns>The corresponding sheet item view.</returns>
-        public static BaseSheetItemView GetSheetItemView(object source)
+        public static BaseSheetItemView GetSheetItemView(this object source)
         {
             DependencyObject reference = source as DependencyObject;
             if (reference == null)

@@ -71,7 +71,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
             int currentZoom = ZoomValue;
             
             // update the text box content
-            ZoomLabel.Text = String.Format(CultureInfo.CurrentCulture, Resources.Sheet_ZoomValueLabel, currentZoom);
+            ZoomLabel.Text = String.Format(CultureInfo.CurrentCulture, Properties.Resources.Sheet_ZoomValueLabel, currentZoom);
           
            
             if (ZoomChanged != null)

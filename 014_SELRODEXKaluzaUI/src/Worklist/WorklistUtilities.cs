@@ -53,7 +53,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
         /// <summary>
         /// Retrieves current selected indexes in a worklist as a sorted list
         /// </summary>
-        public static IList<int> GetSelectedIndexes(Model.Worklist wl)
+        public static IList<int> GetSelectedIndexes(this Model.Worklist wl)
         {
             return WorklistUtilities.GetIndexes(wl, we => we.IsSelected);
         }
@@ -357,7 +357,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
         /// <summary>
         /// Returns an AnalysisModel if given model is one, otherwise throws an exception.
         /// </summary>
-        public static AnalysisModel GetAnalysisModel(IModel model)
+        public static AnalysisModel GetAnalysisModel(this IModel model)
         {
             AnalysisModel am = model as AnalysisModel;
             if (am == null)
@@ -371,7 +371,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
         /// Clear all selections in the worklist
         /// </summary>
         /// <param name="model">current model</param>
-        public static void ClearWorklistSelection(AnalysisModel model)
+        public static void ClearWorklistSelection(this AnalysisModel model)
         {
             if (model == null)
             {
@@ -388,7 +388,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
         /// Determine if the current worklist selection and a given index are valid for
         /// child related operations.
         /// </summary>
-        public static bool AreSelectionAndChildIndexValid(AnalysisModel model, int childIndex)
+        public static bool AreSelectionAndChildIndexValid(this AnalysisModel model, int childIndex)
         {
             if (model == null)
             {
@@ -455,7 +455,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
         /// <param name="model">Analaysis Model</param>
         /// <param name="indexesToModify">Indexes of worklist entry to remove</param>
         /// <returns>The indexes of the items removed</returns>
-        public static IList<int> DoDelete(AnalysisModel model, IList<int> indexesToModify)
+        public static IList<int> DoDelete(this AnalysisModel model, IList<int> indexesToModify)
         {
             // Validation
             if (model == null)

@@ -26,9 +26,9 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
             get
             {
                 return (_Selection.GateNames.Count > 1)
-                       ? Resources.Common_DeleteGateActionDescription_Plural
+                       ? Properties.Resources.Common_DeleteGateActionDescription_Plural
                        : String.Format(CultureInfo.CurrentCulture,
-                         Resources.Common_DeleteGateActionDescription_Singular,
+                         Properties.Resources.Common_DeleteGateActionDescription_Singular,
                          _Selection.FirstName);
             }
         }

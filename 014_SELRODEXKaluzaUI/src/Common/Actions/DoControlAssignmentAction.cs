@@ -52,7 +52,7 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
         {
             get
             {
-                return Resources.DoControlAssignmentAction_Description;
+                return Properties.Resources.DoControlAssignmentAction_Description;
             }
         }
 

@@ -33,7 +33,7 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
         /// </summary>
         public override string Description
         {
-            get { return Resources.SetCompensationAlgorithmAction_Description; }
+            get { return Properties.Resources.SetCompensationAlgorithmAction_Description; }
         }
         
         /// <summary>

@@ -40,7 +40,7 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
         /// </summary>
         public override string Description
         {
-            get { return Resources.SetComponentTypeAction_Description; }
+            get { return Properties.Resources.SetComponentTypeAction_Description; }
         }
 
         /// <summary>

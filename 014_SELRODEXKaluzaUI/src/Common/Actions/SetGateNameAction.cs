@@ -79,7 +79,7 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
         /// </summary>
         public override string Description
         {
-            get { return Resources.Common_SetGateNameAction_Description; }
+            get { return Properties.Resources.Common_SetGateNameAction_Description; }
         }
         #endregion properties
 

@@ -28,7 +28,7 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
             }
         }
 
-        public override string Description => Resources.Sheet_ShowRareEventActionDescription;
+        public override string Description => Properties.Resources.Sheet_ShowRareEventActionDescription;
 
         public GateSelection Selection
         {

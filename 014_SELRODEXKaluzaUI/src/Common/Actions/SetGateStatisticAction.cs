@@ -47,7 +47,7 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
         /// </summary>
         public override string Description
         {
-            get { return Resources.Common_SetGateStatisticActionDescription; }
+            get { return Properties.Resources.Common_SetGateStatisticActionDescription; }
         }
 
         public GateSelection Selection

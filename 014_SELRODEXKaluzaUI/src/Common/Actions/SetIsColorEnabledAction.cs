@@ -31,7 +31,7 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
         /// </summary>
         public override string Description
         {
-            get { return Resources.Common_SetIsColorEnabled_Description; }
+            get { return Properties.Resources.Common_SetIsColorEnabled_Description; }
         }
 
         /// <summary>

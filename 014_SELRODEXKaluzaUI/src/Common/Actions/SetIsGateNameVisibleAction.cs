@@ -18,7 +18,7 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
 
       public override String Description
       {
-         get { return Resources.Common_SetIsGateNameVisible_Description; }
+         get { return Properties.Resources.Common_SetIsGateNameVisible_Description; }
       }
 
       public new GateSelection Selection

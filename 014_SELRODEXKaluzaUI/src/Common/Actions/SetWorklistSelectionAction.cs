@@ -95,7 +95,7 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
         /// </summary>
         public override string Description
         {
-            get { return Resources.Common_SetWorklistSelectionAction_Description; }
+            get { return Properties.Resources.Common_SetWorklistSelectionAction_Description; }
         }
 
         public override bool CanUndo

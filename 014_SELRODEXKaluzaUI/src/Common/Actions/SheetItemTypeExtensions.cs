@@ -134,30 +134,30 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
         {
             switch (value)
             {
-                case SheetItemType.Histogram: return Resources.Common_Histogram;
-                case SheetItemType.Dot: return Resources.Common_DotPlot;
-                case SheetItemType.Density: return Resources.Common_DensityPlot;
-                case SheetItemType.Contour: return Resources.Common_ContourPlot;
-                case SheetItemType.Tree: return Resources.Common_TreePlot;
-                case SheetItemType.Radar: return Resources.Common_RadarPlot;
-                case SheetItemType.OverlayHistogram: return Resources.Common_OverlayPlot;
-                case SheetItemType.OverlayDot: return Resources.Common_OverlayPlot;
-                case SheetItemType.OverlayDensity: return Resources.Common_OverlayPlot;
-                case SheetItemType.Information: return Resources.Common_InfoItem;
+                case SheetItemType.Histogram: return Properties.Resources.Common_Histogram;
+                case SheetItemType.Dot: return Properties.Resources.Common_DotPlot;
+                case SheetItemType.Density: return Properties.Resources.Common_DensityPlot;
+                case SheetItemType.Contour: return Properties.Resources.Common_ContourPlot;
+                case SheetItemType.Tree: return Properties.Resources.Common_TreePlot;
+                case SheetItemType.Radar: return Properties.Resources.Common_RadarPlot;
+                case SheetItemType.OverlayHistogram: return Properties.Resources.Common_OverlayPlot;
+                case SheetItemType.OverlayDot: return Properties.Resources.Common_OverlayPlot;
+                case SheetItemType.OverlayDensity: return Properties.Resources.Common_OverlayPlot;
+                case SheetItemType.Information: return Properties.Resources.Common_InfoItem;
                 // InformationEx takes its text from InfoTableRes and not from Resources, unlike
                 // the other types.
                 case SheetItemType.InformationEx: return InfoTableRes.InfoExPlotTypeDescription;
-                case SheetItemType.Statistics: return Resources.Common_StatsPlot;
-                case SheetItemType.Image: return Resources.Common_ImageItem;
-                case SheetItemType.Text: return Resources.Common_TextItem;
-                case SheetItemType.DateTime: return Resources.Common_DateTimeItem;
-                case SheetItemType.Signature: return Resources.Common_SignatureItem;
-                case SheetItemType.QcSignature: return Resources.Common_SignatureItem;
-                case SheetItemType.PageNumber: return Resources.Common_PageNumberItem;
-                case SheetItemType.Comparison: return Resources.Common_ComparisonPlot;
-                case SheetItemType.CytoSettings: return Resources.Common_CytoSettings;
-                case SheetItemType.CellCycle: return Resources.Common_CellCycle;
-                case SheetItemType.LeveyJenning: return Resources.Common_LeveyJenningsPlot;
+                case SheetItemType.Statistics: return Properties.Resources.Common_StatsPlot;
+                case SheetItemType.Image: return Properties.Resources.Common_ImageItem;
+                case SheetItemType.Text: return Properties.Resources.Common_TextItem;
+                case SheetItemType.DateTime: return Properties.Resources.Common_DateTimeItem;
+                case SheetItemType.Signature: return Properties.Resources.Common_SignatureItem;
+                case SheetItemType.QcSignature: return Properties.Resources.Common_SignatureItem;
+                case SheetItemType.PageNumber: return Properties.Resources.Common_PageNumberItem;
+                case SheetItemType.Comparison: return Properties.Resources.Common_ComparisonPlot;
+                case SheetItemType.CytoSettings: return Properties.Resources.Common_CytoSettings;
+                case SheetItemType.CellCycle: return Properties.Resources.Common_CellCycle;
+                case SheetItemType.LeveyJenning: return Properties.Resources.Common_LeveyJenningsPlot;
                 default:
                     return null;
             }
@@ -166,29 +166,29 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
         {
             switch (value)
             {
-                case SheetItemType.Histogram: return Resources.Common_Histogram_Plural;
-                case SheetItemType.Dot: return Resources.Common_DotPlot_Plural;
-                case SheetItemType.Density: return Resources.Common_DensityPlot_Plural;
-                case SheetItemType.Contour: return Resources.Common_ContourPlot_Plural;
-                case SheetItemType.Tree: return Resources.Common_TreePlot_Plural;
-                case SheetItemType.Radar: return Resources.Common_RadarPlot_Plural;
-                case SheetItemType.OverlayHistogram: return Resources.Common_OverlayPlot_Plural;
-                case SheetItemType.OverlayDot: return Resources.Common_OverlayPlot_Plural;
-                case SheetItemType.OverlayDensity: return Resources.Common_OverlayPlot_Plural;
-                case SheetItemType.Information: return Resources.Common_InfoItem_Plural;
+                case SheetItemType.Histogram: return Properties.Resources.Common_Histogram_Plural;
+                case SheetItemType.Dot: return Properties.Resources.Common_DotPlot_Plural;
+                case SheetItemType.Density: return Properties.Resources.Common_DensityPlot_Plural;
+                case SheetItemType.Contour: return Properties.Resources.Common_ContourPlot_Plural;
+                case SheetItemType.Tree: return Properties.Resources.Common_TreePlot_Plural;
+                case SheetItemType.Radar: return Properties.Resources.Common_RadarPlot_Plural;
+                case SheetItemType.OverlayHistogram: return Properties.Resources.Common_OverlayPlot_Plural;
+                case SheetItemType.OverlayDot: return Properties.Resources.Common_OverlayPlot_Plural;
+                case SheetItemType.OverlayDensity: return Properties.Resources.Common_OverlayPlot_Plural;
+                case SheetItemType.Information: return Properties.Resources.Common_InfoItem_Plural;
                 case SheetItemType.InformationEx: return InfoTableRes.InfoExPlotTypeDescription_Plural;
-                case SheetItemType.Statistics: return Resources.Common_StatsPlot_Plural;
-                case SheetItemType.Image: return Resources.Common_ImageItem_Plural;
-                case SheetItemType.Text: return Resources.Common_TextItem_Plural;
-                case SheetItemType.DateTime: return Resources.Common_DateTimeItem_Plural;
-                case SheetItemType.Signature: return Resources.Common_SignatureItem_Plural;
-                case SheetItemType.QcSignature: return Resources.Common_SignatureItem_Plural;
-                case SheetItemType.PageNumber: return Resources.Common_PageNumberItem_Plural;
-                case SheetItemType.Comparison: return Resources.Common_ComparisonPlot_Plural;
-                case SheetItemType.CytoSettings: return Resources.Common_CytoSettings_Plural;
+                case SheetItemType.Statistics: return Properties.Resources.Common_StatsPlot_Plural;
+                case SheetItemType.Image: return Properties.Resources.Common_ImageItem_Plural;
+                case SheetItemType.Text: return Properties.Resources.Common_TextItem_Plural;
+                case SheetItemType.DateTime: return Properties.Resources.Common_DateTimeItem_Plural;
+                case SheetItemType.Signature: return Properties.Resources.Common_SignatureItem_Plural;
+                case SheetItemType.QcSignature: return Properties.Resources.Common_SignatureItem_Plural;
+                case SheetItemType.PageNumber: return Properties.Resources.Common_PageNumberItem_Plural;
+                case SheetItemType.Comparison: return Properties.Resources.Common_ComparisonPlot_Plural;
+                case SheetItemType.CytoSettings: return Properties.Resources.Common_CytoSettings_Plural;
                 // CellCycle uses its singular text here as well.
-                case SheetItemType.CellCycle: return Resources.Common_CellCycle;
-                case SheetItemType.LeveyJenning: return Resources.Common_LeveyJenningsPlot_Plural;
+                case SheetItemType.CellCycle: return Properties.Resources.Common_CellCycle;
+                case SheetItemType.LeveyJenning: return Properties.Resources.Common_LeveyJenningsPlot_Plural;
                 default:
                     return null;
             }
@@ -201,7 +201,7 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
         {
             return string.Format(
              CultureInfo.CurrentCulture,
-             Resources.Common_Count_Format,
+             Properties.Resources.Common_Count_Format,
              count,
              count != 1 ? value.PluralDescription() : value.Description());
         }

@@ -52,7 +52,7 @@ namespace SELRODEX.Kaluza.UI.Common.Options
 
         public override string CategoryName
         {
-            get { return Resources.Common_Options_LIS; }
+            get { return Properties.Resources.Common_Options_LIS; }
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace SELRODEX.Kaluza.UI.Common.Resources
         /// Looks a resource up from an element outwards to the application; null when it is
         /// missing or of another type.
         /// </summary>
-        public static T FindResource<T>(FrameworkElement element, object key) where T : class
+        public static T FindResource<T>(this FrameworkElement element, object key) where T : class
         {
             return element.TryFindResource(key) as T;
         }

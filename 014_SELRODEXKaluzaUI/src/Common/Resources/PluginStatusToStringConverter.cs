@@ -26,13 +26,13 @@ namespace SELRODEX.Kaluza.UI.Common.Resources
             var text = string.Empty;
 
             if (status == PluginUsageStatus.Enabled)
-                text = Resources.Plugin_Usage_Status_Enabled;
+                text = Properties.Resources.Plugin_Usage_Status_Enabled;
 
             else if (status == PluginUsageStatus.Disabled)
-                text = Resources.Plugin_Usage_Status_Disabled;
+                text = Properties.Resources.Plugin_Usage_Status_Disabled;
 
             else if (status == PluginUsageStatus.UnAvailable)
-                    text = Resources.Plugin_Usage_Status_UnAvailable;
+                    text = Properties.Resources.Plugin_Usage_Status_UnAvailable;
 
             return text;
         }
@@ -43,11 +43,11 @@ namespace SELRODEX.Kaluza.UI.Common.Resources
             // Throws on null. Any text that is not one of the three exact resource strings returns
             // UnsetValue.
             var text = value.ToString();
-            if (text.Equals(Resources.Plugin_Usage_Status_Enabled))
+            if (text.Equals(Properties.Resources.Plugin_Usage_Status_Enabled))
                 status = PluginUsageStatus.Enabled;
-            else if (text.Equals(Resources.Plugin_Usage_Status_Disabled))
+            else if (text.Equals(Properties.Resources.Plugin_Usage_Status_Disabled))
                 status = PluginUsageStatus.Disabled;
-            else if (text.Equals(Resources.Plugin_Usage_Status_UnAvailable))
+            else if (text.Equals(Properties.Resources.Plugin_Usage_Status_UnAvailable))
                 status = PluginUsageStatus.UnAvailable;
             else return DependencyProperty.UnsetValue;
             return status;

@@ -20,11 +20,11 @@ namespace SELRODEX.Kaluza.UI.Common.Resources
                 var val = (double)value;
                 // NaN displays as the localized invalid marker so that ConvertBack can turn it
                 // back into NaN. Formatting uses the thread culture, not the culture argument.
-                returnstring = double.IsNaN(val) ? Resources.Common_Options_InvalidNum : val.ToString();
+                returnstring = double.IsNaN(val) ? Properties.Resources.Common_Options_InvalidNum : val.ToString();
             }
             catch (ArgumentException)
             {
-                return Resources.Common_Options_InvalidNum;
+                return Properties.Resources.Common_Options_InvalidNum;
             }
             return returnstring;
         }
@@ -35,7 +35,7 @@ namespace SELRODEX.Kaluza.UI.Common.Resources
             {
                 // Null reaches the ArgumentException handler as NullReferenceException, so it
                 // returns UnsetValue and not NaN.
-                if (value.ToString().Equals(Resources.Common_Options_InvalidNum)) return double.NaN;
+                if (value.ToString().Equals(Properties.Resources.Common_Options_InvalidNum)) return double.NaN;
                 return double.Parse(value.ToString());
 
             }

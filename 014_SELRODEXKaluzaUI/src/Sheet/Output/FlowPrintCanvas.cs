@@ -190,7 +190,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
     private bool AddGroupHeader(SheetItemNode node, bool firstHeader)
     {
       var useThousands = Settings.Default.User_Options_Statistics_Integer_UseThousandsSeparator; // method wide use value, can't change during printing etc
-      var headerTemplate = useThousands ? Resources.Sheet_DataSetGroupingHeaderWithThousands : Resources.Sheet_DataSetGroupingHeaderWithoutThousands;
+      var headerTemplate = useThousands ? Properties.Resources.Sheet_DataSetGroupingHeaderWithThousands : Properties.Resources.Sheet_DataSetGroupingHeaderWithoutThousands;
       var myDataSetIndex = node.Item.GetDataSetIndex();
       if (!firstHeader && myDataSetIndex == CurrentGroup.DataSetIndex)
         return false;
@@ -204,12 +204,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
       }
 
       // int.MaxValue marks items with no data set; they get the "other" header and no event count.
-      var headerText = (myDataSetIndex != int.MaxValue) ? string.Format(CultureInfo.CurrentCulture, Resources.Sheet_GroupByDataSetHeader, myDataSetIndex + 1,
-        WorklistEntry.Children[myDataSetIndex].DataSet.DisplayName) : Resources.Sheet_DataSetGroupingHeaderOther;
+      var headerText = (myDataSetIndex != int.MaxValue) ? string.Format(CultureInfo.CurrentCulture, Properties.Resources.Sheet_GroupByDataSetHeader, myDataSetIndex + 1,
+        WorklistEntry.Children[myDataSetIndex].DataSet.DisplayName) : Properties.Resources.Sheet_DataSetGroupingHeaderOther;
       var eventCount = (myDataSetIndex != int.MaxValue) ? string.Format(CultureInfo.CurrentCulture, headerTemplate, WorklistEntry.Children[myDataSetIndex].DataSet.EventCount) : string.Empty;
       // A page that opens partway through a data set marks its header as continued.
       if (firstHeader && node.PreviousNode != null && node.PreviousNode.Item.GetDataSetIndex() == myDataSetIndex)
-        headerText = headerText + Resources.Sheet_DataSetGroupingContinued;
+        headerText = headerText + Properties.Resources.Sheet_DataSetGroupingContinued;
 
       var inError = myDataSetIndex != int.MaxValue && WorklistEntry.Children[myDataSetIndex].DataSet.DisplayNameError != null;
       CurrentGroup = new DataSetGroup

@@ -239,7 +239,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
     internal static class GateMenuConstructionExtensions
     {
-        public static MenuItem ConstructGateMenuItem( Gate gate )
+        public static MenuItem ConstructGateMenuItem( this Gate gate )
         {
             // Rejects null, because ungated has its own item built by AddUngatedItem.
             if( gate == null ) throw new ArgumentNullException( "gate" );

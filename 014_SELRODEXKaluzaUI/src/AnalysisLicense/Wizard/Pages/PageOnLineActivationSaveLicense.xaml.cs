@@ -36,7 +36,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Wizard.Pages
 
             // Only the License file type is offered, starting from the view model's default name
             // and folder.
-            FileDialogUtilities.Result fileDialogResult = FileDialogUtilities.ShowSaveDialog(Resources.License_SaveFileDialog_SaveKaluzaLicenseToFile, fileName, new List<FileType> { FileType.License }, initialDir);
+            FileDialogUtilities.Result fileDialogResult = FileDialogUtilities.ShowSaveDialog(Properties.Resources.License_SaveFileDialog_SaveKaluzaLicenseToFile, fileName, new List<FileType> { FileType.License }, initialDir);
             // On cancel the previously chosen path is left unchanged.
             if (fileDialogResult.OK)
             {

@@ -26,7 +26,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             get
             {
                 // Requires at least one selected gate; with none, the indexer throws.
-                return this.CurrentSelection.Gates[0];
+                return this.currentState.Gates[0];
             }
         }
 

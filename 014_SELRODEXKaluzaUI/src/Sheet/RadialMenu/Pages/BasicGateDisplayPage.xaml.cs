@@ -259,7 +259,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             _GateColorEnabled.IsEnabled = enableCheck;
             _GateColorEnabled.ToolTip = _GateColorEnabled.IsEnabled
                                             ? null
-                                            : String.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.Common_EnableGatesError,
+                                            : String.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.Common_EnableGatesError,
                                                             Constants.MaximumColorEnabledCount);
             if (enabled != null && enabled.Value)
             {

@@ -55,7 +55,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             sSmoothLevelsDictionary.Add(Settings.Default.Smooth_Data_Level_5_Value, Settings.Default.Display_Smooth_Data_Level_5);
             _SmoothLevelComboBox.ItemsSource = sSmoothLevelsDictionary;
             // Selecting the first level here raises SmoothLevelChanged, which returns early
-            // because _SelectionState is still null.
+            // because this.currentState is still null.
             _SmoothLevelComboBox.SelectedIndex = 0;
         }
 
@@ -98,9 +98,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// </summary>
         public override void Update(SelectionState state)
         {
-            _SelectionState = state;
+            this.currentState = state;
             EventSourceConfiguration.Update(state);
-            if (_SelectionState == null)
+            if (this.currentState == null)
                 return;
 
             // The order matters: the X and Y updates each set _Updating only around their own
@@ -370,7 +370,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// </summary>
         private void _XDecadesControlValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            if (_SelectionState == null || _Updating) return;
+            if (this.currentState == null || _Updating) return;
             if (_XParameterLog.IsChecked == false) // linear or bi-exp case
             {
                 XTransformOptionsValueChanged(sender, e);
@@ -381,10 +381,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 return;
             // These two queries are filtered the same way, so the names and measurement arrays
             // stay in the same order. Index 0 is the first item that has an X measurement.
-            IEnumerable<string> xAxisMeasurementNames = _SelectionState.SheetItems
+            IEnumerable<string> xAxisMeasurementNames = this.currentState.SheetItems
                 .Where(N => N.Item.GetXAxis() != null && N.Item.GetXAxis().Measurement != null)
                 .Select(N => N.Item.GetXAxis().MeasurementName);
-            IEnumerable<Measurement> measurements = _SelectionState.SheetItems
+            IEnumerable<Measurement> measurements = this.currentState.SheetItems
                 .Where(N => N.Item.GetXAxis() != null && N.Item.GetXAxis().Measurement != null)
                 .Select(N => N.Item.GetXAxis().Measurement);
             Measurement[] AxisMeasurements = measurements.ToArray();
@@ -396,7 +396,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     number = _XDecadesControl.Value.Value;
                 double max = _XDisplayMaxControl.Value != null ? _XDisplayMaxControl.Value.Value : Constants.MaximumParamenterValue;
                 var minLog = AxisMeasurements[0].Range / Math.Pow(10, number);
-                var mode = _SelectionState.SheetItems[0].Item.Protocol.CurrentMode;
+                var mode = this.currentState.SheetItems[0].Item.Protocol.CurrentMode;
                 switch (mode)
                 {
                     case ScaleModeType.Legacy:
@@ -412,9 +412,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 if (minLog >= max)
                     max = AxisMeasurements[0].Range;
 
-                _SelectionState.Host.Model.Execute(
+                this.currentState.Host.Model.Execute(
                     new SetLogTransformOptionsAction(
-                        _SelectionState.SheetItemSelection,
+                        this.currentState.SheetItemSelection,
                         xAxisMeasurementNames,
                         number, minLog, max, RadialMenuUtilities.IsNewInteraction()));
             }
@@ -425,7 +425,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// </summary>
         private void _YDecadesControlValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            if (_SelectionState == null || _Updating) return;
+            if (this.currentState == null || _Updating) return;
             if (_YParameterLog.IsChecked == false) // linear or bi-exp case
             {
                 YTransformOptionsValueChanged(sender, e);
@@ -435,10 +435,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             var bValidate = CheckInputValueValid(_YDisplayOriginControl, _YDisplayMaxControl, _YParameterLog);
             if (bValidate == false)
                 return;
-            IEnumerable<string> yAxisMeasurementNames = _SelectionState.SheetItems
+            IEnumerable<string> yAxisMeasurementNames = this.currentState.SheetItems
                 .Where(N => N.Item.GetYAxis() != null && N.Item.GetYAxis().Measurement != null)
                 .Select(N => N.Item.GetYAxis().MeasurementName);
-            IEnumerable<Measurement> measurements = _SelectionState.SheetItems
+            IEnumerable<Measurement> measurements = this.currentState.SheetItems
                 .Where(N => N.Item.GetYAxis() != null && N.Item.GetYAxis().Measurement != null)
                 .Select(N => N.Item.GetYAxis().Measurement);
             Measurement[] AxisMeasurements = measurements.ToArray();
@@ -450,17 +450,17 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     number = _YDecadesControl.Value.Value;
                 double max = _YDisplayMaxControl.Value != null ? _YDisplayMaxControl.Value.Value : Constants.MaximumParamenterValue;
                 var minLog = AxisMeasurements[0].Range / Math.Pow(10, number);
-                if (_SelectionState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy)
+                if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy)
                     max = AxisMeasurements[0].LegacyToWorldForLog(max, number);
-                else if (_SelectionState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Astrios)
+                else if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Astrios)
                     max = AxisMeasurements[0].AstriosToWorldForLog(max, number);
 
                 if (minLog >= max)
                     max = AxisMeasurements[0].Range;
 
-                _SelectionState.Host.Model.Execute(
+                this.currentState.Host.Model.Execute(
                     new SetLogTransformOptionsAction(
-                        _SelectionState.SheetItemSelection,
+                        this.currentState.SheetItemSelection,
                         yAxisMeasurementNames,
                         number, minLog, max, RadialMenuUtilities.IsNewInteraction()));
             }
@@ -533,7 +533,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         {
             bool bResult = true;
             Measurement preAxisMeasurement = null;
-            foreach (var node in _SelectionState.SheetItems)
+            foreach (var node in this.currentState.SheetItems)
             {
                 if (node.Item is HistogramPlotSheetItem)
                 {
@@ -636,9 +636,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             sMaxText = string.Empty;
             // SSC here only means "not legacy"; Astrios is formatted the same way as SSC.
             ScaleModeType iMode = ScaleModeType.SSC;
-            if (_SelectionState != null)
+            if (this.currentState != null)
             {
-                SheetItem sittItem = _SelectionState.SheetItems[0].Item;
+                SheetItem sittItem = this.currentState.SheetItems[0].Item;
                 if (sittItem.Protocol.CurrentMode == ScaleModeType.Legacy)
                     iMode = ScaleModeType.Legacy;
             }
@@ -1280,24 +1280,24 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         {
             // An indeterminate smoothing state (mixed selection) blocks level changes.
             // SelectedValue is the dictionary key, cast to int.
-            if (_SelectionState == null || _Updating || _HistogramSmoothing.IsChecked == null)
+            if (this.currentState == null || _Updating || _HistogramSmoothing.IsChecked == null)
                 return;
             int iLevel = (int)_SmoothLevelComboBox.SelectedValue;
-            _SelectionState.Host.Model.Execute(new SetHistogramSmoothLevelAction(_SelectionState.SheetItemSelection, iLevel));
+            this.currentState.Host.Model.Execute(new SetHistogramSmoothLevelAction(this.currentState.SheetItemSelection, iLevel));
         }
 
         private void HistogramOptionChecked(object sender, RoutedEventArgs e)
         {
             // The visibility check drops the events raised while the block is hidden or being
             // filled.
-            if (_SelectionState == null || _Updating || _HistogramOptionsBlock.Visibility != Visibility.Visible)
+            if (this.currentState == null || _Updating || _HistogramOptionsBlock.Visibility != Visibility.Visible)
                 return;
-            _SelectionState.Host.Model.Execute(new SetHistogramOptionsAction(_SelectionState.SheetItemSelection, _HistogramSmoothing.IsChecked, _HistogramClipChannels.IsChecked));
+            this.currentState.Host.Model.Execute(new SetHistogramOptionsAction(this.currentState.SheetItemSelection, _HistogramSmoothing.IsChecked, _HistogramClipChannels.IsChecked));
         }
 
         private void XParameterChanged(object sender, RoutedEventArgs e)
         {
-            if (_SelectionState == null || _Updating || _XParameterBlock.Visibility != Visibility.Visible)
+            if (this.currentState == null || _Updating || _XParameterBlock.Visibility != Visibility.Visible)
                 return;
 
             // Leaving scale null when the scale row is hidden lets the action choose the scale.
@@ -1321,7 +1321,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 }
             }
 
-            _SelectionState.Host.Model.Execute(new SetAxisParameterAction(_SelectionState.SheetItemSelection, BivariateAxis.X, _XParameterComboBox.SelectedValue as string, scale));
+            this.currentState.Host.Model.Execute(new SetAxisParameterAction(this.currentState.SheetItemSelection, BivariateAxis.X, _XParameterComboBox.SelectedValue as string, scale));
         }
 
         private Measurement GetAxisMeasurement(bool isX=true)
@@ -1333,20 +1333,20 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             // Looked up by the selected name in the worklist protocol; a null result leaves the
             // chosen scale unchanged.
-            measurement = this._SelectionState.Host.WorklistEntry.Protocol.Measurements[sMeasurementName];
+            measurement = this.currentState.Host.WorklistEntry.Protocol.Measurements[sMeasurementName];
             return measurement;
         }
 
         private void YParameterChanged(object sender, RoutedEventArgs e)
         {
-            if (_SelectionState == null || _Updating || _YParameterBlock.Visibility != Visibility.Visible)
+            if (this.currentState == null || _Updating || _YParameterBlock.Visibility != Visibility.Visible)
                 return;
 
             // The first combo entries are the histogram bin scales, so an index equal to one of
             // them changes the binning instead of the parameter.
             if (_YParameterComboBox.SelectedIndex == (int)BinScale.LinearBinning || _YParameterComboBox.SelectedIndex == (int)BinScale.LogarithmicBinning)
             {
-                _SelectionState.Host.Model.Execute(new SetHistogramScaleAction(_SelectionState.SheetItemSelection, (BinScale)_YParameterComboBox.SelectedIndex));
+                this.currentState.Host.Model.Execute(new SetHistogramScaleAction(this.currentState.SheetItemSelection, (BinScale)_YParameterComboBox.SelectedIndex));
             }
             else
             {
@@ -1368,16 +1368,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         scale = Scale.Linear;
                     }
                 }
-                _SelectionState.Host.Model.Execute(new SetAxisParameterAction(_SelectionState.SheetItemSelection, BivariateAxis.Y, _YParameterComboBox.SelectedValue as string, scale));
+                this.currentState.Host.Model.Execute(new SetAxisParameterAction(this.currentState.SheetItemSelection, BivariateAxis.Y, _YParameterComboBox.SelectedValue as string, scale));
             }
         }
 
         private void SwapAxesClick(object sender, RoutedEventArgs e)
         {
-            if (_SelectionState == null || _Updating || _BivariateOptionsBlock.Visibility != Visibility.Visible)
+            if (this.currentState == null || _Updating || _BivariateOptionsBlock.Visibility != Visibility.Visible)
                 return;
 
-            _SelectionState.Host.Model.Execute(new SwapAxesAction(_SelectionState.SheetItemSelection));
+            this.currentState.Host.Model.Execute(new SwapAxesAction(this.currentState.SheetItemSelection));
         }
 
         #endregion
@@ -1388,16 +1388,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// </summary>
         private void XTransformNegativePercentageValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            if (_SelectionState == null || _Updating)
+            if (this.currentState == null || _Updating)
                 return;
 
             var bValidate = CheckInputValueValid(_XDisplayOriginControl, _XDisplayMaxControl, _XParameterLog);
             if (bValidate == false)
                 return;
-            IEnumerable<string> xAxisMeasurementNames = _SelectionState.SheetItems
+            IEnumerable<string> xAxisMeasurementNames = this.currentState.SheetItems
                 .Where(N => N.Item.GetXAxis() != null && N.Item.GetXAxis().Measurement != null)
                 .Select(N => N.Item.GetXAxis().MeasurementName);
-            IEnumerable<Measurement> measurements = _SelectionState.SheetItems
+            IEnumerable<Measurement> measurements = this.currentState.SheetItems
                 .Where(N => N.Item.GetXAxis() != null && N.Item.GetXAxis().Measurement != null)
                 .Select(N => N.Item.GetXAxis().Measurement);
             Measurement[] AxisMeasurements = measurements.ToArray();
@@ -1413,10 +1413,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 dDecades = measurement.Decades;
 
                 var opAction = new SetLogicleTransformOptionsAction(
-                   _SelectionState.SheetItemSelection,
+                   this.currentState.SheetItemSelection,
                    xAxisMeasurementNames, dMin, dMax, dDecades, dWidthPercentage,
                    RadialMenuUtilities.IsNewInteraction());
-                this._SelectionState.Host.Model.Execute(opAction);
+                this.currentState.Host.Model.Execute(opAction);
             }
         }
 
@@ -1426,17 +1426,17 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// </summary>
         private void XTransformOptionsValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            if (_SelectionState == null || _Updating)
+            if (this.currentState == null || _Updating)
                 return;
 
             var bValidate = CheckInputValueValid(_XDisplayOriginControl, _XDisplayMaxControl, _XParameterLog);
             if (bValidate == false)
                 return;
 
-            IEnumerable<string> xAxisMeasurementNames = _SelectionState.SheetItems
+            IEnumerable<string> xAxisMeasurementNames = this.currentState.SheetItems
                 .Where(N => N.Item.GetXAxis() != null && N.Item.GetXAxis().Measurement != null)
                 .Select(N => N.Item.GetXAxis().MeasurementName);
-            IEnumerable<Measurement> measurements = _SelectionState.SheetItems
+            IEnumerable<Measurement> measurements = this.currentState.SheetItems
                 .Where(N => N.Item.GetXAxis() != null && N.Item.GetXAxis().Measurement != null)
                 .Select(N => N.Item.GetXAxis().Measurement);
             Measurement[] AxisMeasurements = measurements.ToArray();
@@ -1460,7 +1460,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 if (_XDecadesControl.Value != null)
                     number = _XDecadesControl.Value.Value;
                 double dMax = _XDisplayMaxControl.Value != null ? _XDisplayMaxControl.Value.Value : Constants.MaximumParamenterValue;
-                var mode = _SelectionState.SheetItems[0].Item.Protocol.CurrentMode;
+                var mode = this.currentState.SheetItems[0].Item.Protocol.CurrentMode;
                 switch (mode)
                 {
                     case ScaleModeType.Legacy:
@@ -1479,9 +1479,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 if (dMin <= Math.Round(minLog, 4))
                     dMin = minLog;
 
-                _SelectionState.Host.Model.Execute(
+                this.currentState.Host.Model.Execute(
                     new SetLogTransformOptionsAction(
-                        _SelectionState.SheetItemSelection,
+                        this.currentState.SheetItemSelection,
                         xAxisMeasurementNames,
                         number, dMin, dMax, RadialMenuUtilities.IsNewInteraction()));
             }
@@ -1494,7 +1494,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 dMax = _XDisplayMaxControl.Value == null ? null : _XDisplayMaxControl.Value.Value;
                 dWidthPercentage = _XNegativeRangeControl.Value == null ? null : _XNegativeRangeControl.Value.Value / 100;
                 dDecades = _XDecadesControl.Value == null ? null : _XDecadesControl.Value.Value;
-                var mode = _SelectionState.SheetItems[0].Item.Protocol.CurrentMode;
+                var mode = this.currentState.SheetItems[0].Item.Protocol.CurrentMode;
                 switch (mode)
                 {
                     case ScaleModeType.Legacy:
@@ -1509,10 +1509,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 }
 
                 var opAction = new SetLogicleTransformOptionsAction(
-                   _SelectionState.SheetItemSelection,
+                   this.currentState.SheetItemSelection,
                    xAxisMeasurementNames, dMin, dMax, dDecades, dWidthPercentage,
                    RadialMenuUtilities.IsNewInteraction());
-                this._SelectionState.Host.Model.Execute(opAction);
+                this.currentState.Host.Model.Execute(opAction);
             }
             else if (_XParameterLinear.IsChecked == true)
             {
@@ -1538,12 +1538,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     }
                     else
                     {
-                        if (_SelectionState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy)
+                        if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy)
                         {
                             dMin = AxisMeasurements[0].LegacyToWorld(dMin.Value);
                             dMax = AxisMeasurements[0].LegacyToWorld(dMax.Value);
                         }
-                        else if (_SelectionState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Astrios)
+                        else if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Astrios)
                         {
                             dMin = AxisMeasurements[0].AstriosToWorld(dMin.Value);
                             dMax = AxisMeasurements[0].AstriosToWorld(dMax.Value);
@@ -1556,9 +1556,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         dMax = AxisMeasurements[0].Range;
                 }
 
-                _SelectionState.Host.Model.Execute(
+                this.currentState.Host.Model.Execute(
                     new SetLinearTransformOptionsAction(
-                        _SelectionState.SheetItemSelection,
+                        this.currentState.SheetItemSelection,
                         xAxisMeasurementNames,
                         dMin, dMax, RadialMenuUtilities.IsNewInteraction()));
             }
@@ -1574,8 +1574,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             {
                 b = false;
             }
-            else if (_SelectionState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy ||
-                _SelectionState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Astrios)
+            else if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy ||
+                this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Astrios)
             {
                 b = true;
             }
@@ -1592,10 +1592,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// </summary>
         private void XTransformAutoOnClick(object sender, RoutedEventArgs e)
         {
-            IEnumerable<string> xAxisMeasurementNames = _SelectionState.SheetItems
+            IEnumerable<string> xAxisMeasurementNames = this.currentState.SheetItems
                 .Where(N => N.Item.GetXAxis() != null && N.Item.GetXAxis().Measurement != null)
                 .Select(N => N.Item.GetXAxis().MeasurementName);
-            IEnumerable<Measurement> measurements = _SelectionState.SheetItems
+            IEnumerable<Measurement> measurements = this.currentState.SheetItems
                 .Where(N => N.Item.GetXAxis() != null && N.Item.GetXAxis().Measurement != null)
                 .Select(N => N.Item.GetXAxis().Measurement);
             Measurement[] AxisMeasurements = measurements.ToArray();
@@ -1615,16 +1615,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             var dDefaultDecade = Constants.DefaultLogicleDecade;
             // NaN values, an empty or inverted window, or a linear max not above the control
             // minimum are ignored.
-            if (double.IsNaN(min) || double.IsNaN(max) || min >= max || _SelectionState == null ||
+            if (double.IsNaN(min) || double.IsNaN(max) || min >= max || this.currentState == null ||
                 (max <= _XDisplayMaxControl.Minimum && _XParameterLinear.IsChecked == true))
                 return;
             if (_XParameterLinear.IsChecked == true) // linear case
             {
                 RefineTerminalValue(meaObjects,
                     ref min, ref max, Scale.Linear, _XDisplayOriginControl, _XDisplayMaxControl);
-                _SelectionState.Host.Model.Execute(
+                this.currentState.Host.Model.Execute(
                     new SetLinearTransformOptionsAction(
-                        _SelectionState.SheetItemSelection,
+                        this.currentState.SheetItemSelection,
                         measurementNames,
                         min, max,
                         RadialMenuUtilities.IsNewInteraction()));
@@ -1636,9 +1636,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     number = _XDecadesControl.Value.Value;
                 var value = FindAutoLogDecade(ref min, ref max, number, meaObjects[0].Range);
 
-                _SelectionState.Host.Model.Execute(
+                this.currentState.Host.Model.Execute(
                     new SetLogTransformOptionsAction(
-                        _SelectionState.SheetItemSelection,
+                        this.currentState.SheetItemSelection,
                         measurementNames,
                         value, min, max, RadialMenuUtilities.IsNewInteraction()));
             }
@@ -1650,9 +1650,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 max = Math.Ceiling(max);
                 var number = meaObjects[0].Range;
                 var negCenter = FindAutoFitableNegWidth(number, min);
-                _SelectionState.Host.Model.Execute(
+                this.currentState.Host.Model.Execute(
                     new SetLogicleTransformOptionsAction(
-                        _SelectionState.SheetItemSelection,
+                        this.currentState.SheetItemSelection,
                         measurementNames,
                         min, max, dDefaultDecade, negCenter, RadialMenuUtilities.IsNewInteraction()));
             }
@@ -1660,10 +1660,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
         private void YTransformAutoOnClick(object sender, RoutedEventArgs e)
         {
-            IEnumerable<string> yAxisMeasurementNames = _SelectionState.SheetItems
+            IEnumerable<string> yAxisMeasurementNames = this.currentState.SheetItems
                 .Where(N => N.Item.GetYAxis() != null && N.Item.GetYAxis().Measurement != null)
                 .Select(N => N.Item.GetYAxis().MeasurementName);
-            IEnumerable<Measurement> measurements = _SelectionState.SheetItems
+            IEnumerable<Measurement> measurements = this.currentState.SheetItems
                 .Where(N => N.Item.GetYAxis() != null && N.Item.GetYAxis().Measurement != null)
                 .Select(N => N.Item.GetYAxis().Measurement);
             Measurement[] AxisMeasurements = measurements.ToArray();
@@ -1687,16 +1687,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         {
             var dDefaultWidth = Constants.DefaultLogicleWidth;
             var dDefaultDecade = Constants.DefaultLogicleDecade;
-            if (double.IsNaN(min) || double.IsNaN(max) || min >= max || _SelectionState == null ||
+            if (double.IsNaN(min) || double.IsNaN(max) || min >= max || this.currentState == null ||
                 (max <= _YDisplayOriginControl.Minimum && _YParameterLinear.IsChecked == true))
                 return;
             if (_YParameterLinear.IsChecked == true) // linear case
             {
                 RefineTerminalValue(meaObjects,
                             ref min, ref max, Scale.Linear, _YDisplayOriginControl, _YDisplayMaxControl);
-                _SelectionState.Host.Model.Execute(
+                this.currentState.Host.Model.Execute(
                     new SetLinearTransformOptionsAction(
-                        _SelectionState.SheetItemSelection,
+                        this.currentState.SheetItemSelection,
                         measurementNames,
                         min, max,
                         RadialMenuUtilities.IsNewInteraction()));
@@ -1708,9 +1708,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     number = _YDecadesControl.Value.Value;
                 var value = FindAutoLogDecade(ref min, ref max, number, meaObjects[0].Range);
 
-                _SelectionState.Host.Model.Execute(
+                this.currentState.Host.Model.Execute(
                     new SetLogTransformOptionsAction(
-                        _SelectionState.SheetItemSelection,
+                        this.currentState.SheetItemSelection,
                         measurementNames,
                         value, min, max, RadialMenuUtilities.IsNewInteraction()));
             }
@@ -1720,9 +1720,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 max = Math.Ceiling(max);
                 var number = meaObjects[0].Range;
                 var negCenter = FindAutoFitableNegWidth(number, min);
-                _SelectionState.Host.Model.Execute(
+                this.currentState.Host.Model.Execute(
                     new SetLogicleTransformOptionsAction(
-                        _SelectionState.SheetItemSelection,
+                        this.currentState.SheetItemSelection,
                         measurementNames,
                         min, max, dDefaultDecade, dDefaultWidth, RadialMenuUtilities.IsNewInteraction()));
             }
@@ -1737,7 +1737,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             if (CurrentInputGate == null)
             {
                 iGateID = ComputeEngineConstants.Ungated;
-                var mPlotSheetItem = _SelectionState.SheetItems[0].Item as PlotSheetItem;
+                var mPlotSheetItem = this.currentState.SheetItems[0].Item as PlotSheetItem;
                 if (mPlotSheetItem != null)
                 {
                     DataSet data = mPlotSheetItem.DataSetRef.DataSet;
@@ -1767,22 +1767,22 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// </summary>
         private void YTransformOptionsValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            if (_SelectionState == null || _Updating)
+            if (this.currentState == null || _Updating)
                 return;
 
             var bValidate = CheckInputValueValid(_YDisplayOriginControl, _YDisplayMaxControl, _YParameterLog);
             if (bValidate == false)
                 return;
 
-            IEnumerable<string> yAxisMeasurementNames = _SelectionState.SheetItems
+            IEnumerable<string> yAxisMeasurementNames = this.currentState.SheetItems
                 .Where(N => N.Item.GetYAxis() != null && N.Item.GetYAxis().Measurement != null)
                 .Select(N => N.Item.GetYAxis().MeasurementName);
-            IEnumerable<Measurement> measurements = _SelectionState.SheetItems
+            IEnumerable<Measurement> measurements = this.currentState.SheetItems
                 .Where(N => N.Item.GetYAxis() != null && N.Item.GetYAxis().Measurement != null)
                 .Select(N => N.Item.GetYAxis().Measurement);
             Measurement[] AxisMeasurements = measurements.ToArray();
 
-            ScaleModeType mode = _SelectionState.SheetItems[0].Item.Protocol.CurrentMode;
+            ScaleModeType mode = this.currentState.SheetItems[0].Item.Protocol.CurrentMode;
 
             if (_YParameterLog.IsChecked == true) // log case
             {
@@ -1818,9 +1818,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 if (dMin <= Math.Round(minLog, 4))
                     dMin = minLog;
 
-                _SelectionState.Host.Model.Execute(
+                this.currentState.Host.Model.Execute(
                     new SetLogTransformOptionsAction(
-                        _SelectionState.SheetItemSelection,
+                        this.currentState.SheetItemSelection,
                         yAxisMeasurementNames,
                         number, dMin, dMax, RadialMenuUtilities.IsNewInteraction()));
             }
@@ -1847,10 +1847,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 }
 
                 var opAction = new SetLogicleTransformOptionsAction(
-                   _SelectionState.SheetItemSelection,
+                   this.currentState.SheetItemSelection,
                    yAxisMeasurementNames, dMin, dMax, dDecades, dWidthPercentage,
                    RadialMenuUtilities.IsNewInteraction());
-                this._SelectionState.Host.Model.Execute(opAction);
+                this.currentState.Host.Model.Execute(opAction);
             }
             else if (_YParameterLinear.IsChecked == true)
             {
@@ -1887,9 +1887,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     if (dMax > AxisMeasurements[0].Range)
                         dMax = AxisMeasurements[0].Range;
                 }
-                _SelectionState.Host.Model.Execute(
+                this.currentState.Host.Model.Execute(
                     new SetLinearTransformOptionsAction(
-                        _SelectionState.SheetItemSelection,
+                        this.currentState.SheetItemSelection,
                         yAxisMeasurementNames,
                         dMin, dMax, RadialMenuUtilities.IsNewInteraction()));
             }
@@ -1897,16 +1897,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
         private void YTransformNegativePercentageValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            if (_SelectionState == null || _Updating)
+            if (this.currentState == null || _Updating)
                 return;
 
             var bValidate = CheckInputValueValid(_YDisplayOriginControl, _YDisplayMaxControl, _YParameterLog);
             if (bValidate == false)
                 return;
-            IEnumerable<string> xAxisMeasurementNames = _SelectionState.SheetItems
+            IEnumerable<string> xAxisMeasurementNames = this.currentState.SheetItems
                 .Where(N => N.Item.GetYAxis() != null && N.Item.GetYAxis().Measurement != null)
                 .Select(N => N.Item.GetYAxis().MeasurementName);
-            IEnumerable<Measurement> measurements = _SelectionState.SheetItems
+            IEnumerable<Measurement> measurements = this.currentState.SheetItems
                 .Where(N => N.Item.GetYAxis() != null && N.Item.GetYAxis().Measurement != null)
                 .Select(N => N.Item.GetYAxis().Measurement);
             Measurement[] AxisMeasurements = measurements.ToArray();
@@ -1924,10 +1924,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 dDecades = measurement.Decades;
 
                 var opAction = new SetLogicleTransformOptionsAction(
-                   _SelectionState.SheetItemSelection,
+                   this.currentState.SheetItemSelection,
                    xAxisMeasurementNames, dMin, dMax, dDecades, dWidthPercentage,
                    RadialMenuUtilities.IsNewInteraction());
-                this._SelectionState.Host.Model.Execute(opAction);
+                this.currentState.Host.Model.Execute(opAction);
             }
         }
     }

@@ -43,10 +43,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
 		public override void Update(SelectionState state)
 		{
-			_CurrentState = state;
+			this.currentState = state;
 			EventSourceConfiguration.Update(state);
 
-			if (_CurrentState == null)
+			if (this.currentState == null)
 			{
 				return;
 			}
@@ -194,7 +194,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 							!gate.GetInputGateEngineID().HasValue) 
 						{
 							string.Format(CultureInfo.CurrentCulture, 
-								Resources.Sheet_InputGate_Error, gate.Name);							
+								Properties.Resources.Sheet_InputGate_Error, gate.Name);							
 							break;
 						}
 
@@ -206,14 +206,14 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
 		private void XParameterChanged(object sender, RoutedEventArgs e)
 		{
-			if (_CurrentState == null || _Updating)
+			if (this.currentState == null || _Updating)
 			{
 				return;
 			}
 
 			GetAxisMeasurement();
 
-			_CurrentState.Host.Model.Execute(new SetAxisParameterAction(_CurrentState.SheetItemSelection,
+			this.currentState.Host.Model.Execute(new SetAxisParameterAction(this.currentState.SheetItemSelection,
                                      BivariateAxis.X, _XParameterComboBox.SelectedValue as string, Scale.Linear));
 		}
 		
@@ -223,7 +223,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			string measurementName = _XParameterComboBox.SelectedValue as string;
 			
 			{
-				measurement = _CurrentState.Host.WorklistEntry.Protocol.Measurements[measurementName];
+				measurement = this.currentState.Host.WorklistEntry.Protocol.Measurements[measurementName];
 			}
 			return measurement;
 		}
@@ -245,23 +245,23 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
 		private void _FoxRadioBtn_Click(object sender, RoutedEventArgs e)
 		{
-			_CurrentState.Host.Model.Execute(
+			this.currentState.Host.Model.Execute(
 				new SetCellCycleAnalysisAlgorithmAction(
-					_CurrentState.SheetItemSelection, CellCycleAnalysis.Alogrithm.Fox_Maximum_Likelihood));
+					this.currentState.SheetItemSelection, CellCycleAnalysis.Alogrithm.Fox_Maximum_Likelihood));
 		}
 		
 		private void _PNDeanRadioBtn_Click(object sender, RoutedEventArgs e)
 		{
-			_CurrentState.Host.Model.Execute(
+			this.currentState.Host.Model.Execute(
 				new SetCellCycleAnalysisAlgorithmAction(
-					_CurrentState.SheetItemSelection, CellCycleAnalysis.Alogrithm.PN_Dean_Jett_Macdonald));
+					this.currentState.SheetItemSelection, CellCycleAnalysis.Alogrithm.PN_Dean_Jett_Macdonald));
 		}
 
 		private void _WatsonRadioBtn_Click(object sender, RoutedEventArgs e)
 		{
-			_CurrentState.Host.Model.Execute(
+			this.currentState.Host.Model.Execute(
 				new SetCellCycleAnalysisAlgorithmAction(
-					_CurrentState.SheetItemSelection, CellCycleAnalysis.Alogrithm.Watson_LSquare));
+					this.currentState.SheetItemSelection, CellCycleAnalysis.Alogrithm.Watson_LSquare));
 		}
 		
 		private void _UnconstraintRadioBtn_Click(object sender, RoutedEventArgs e)
@@ -314,7 +314,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 				return;
 			}
 
-			if (_CurrentState == null)
+			if (this.currentState == null)
 			{
 				return;
 			}
@@ -348,9 +348,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			constraint.G2Min = Math.Round((g2Min.HasValue) ? g2Min.GetValueOrDefault() : Constants.G2Min, 2);
 			var g2Max = _G2MaxNumbericUpDown.Value;
 			constraint.G2Max = Math.Round((g2Max.HasValue) ? g2Max.GetValueOrDefault() : Constants.G2Max, 2);
-			_CurrentState.Host.Model.Execute(
+			this.currentState.Host.Model.Execute(
 				new SetCellCycleConstraintsAction(
-					_CurrentState.SheetItemSelection, constraint));
+					this.currentState.SheetItemSelection, constraint));
 		}
 
 		/// <summary>

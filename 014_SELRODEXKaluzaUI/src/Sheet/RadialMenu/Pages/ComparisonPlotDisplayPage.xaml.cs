@@ -370,7 +370,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 }
 
                 // The shown number is one-based, so the row at index 0 is labelled as data set 1.
-                this.CustomTickMarkIdentifiers[labelIndex].Text = string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.Sheet_DataSetIndex, labelIndex + 1);
+                this.CustomTickMarkIdentifiers[labelIndex].Text = string.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.Sheet_DataSetIndex, labelIndex + 1);
                 this.CustomTickMarkBoxes[labelIndex].Value = tickMarkValues[labelIndex];
                 this.CustomTickMarkBoxes[labelIndex].ToolTip = protocol.Protocol.DataSetRefs.Find(labelIndex).DataSet.DisplayName;
 

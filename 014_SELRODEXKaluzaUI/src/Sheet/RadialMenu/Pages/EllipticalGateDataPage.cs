@@ -33,13 +33,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
         public override void Update(SelectionState state)
         {
-            _state = state;
+            this.currentState = state;
 
             // The linked-gates component is updated even when the state is null, so it can reset
             // itself.
             _LinkedGatesComponent.Update(state);
 
-            if (_state == null)
+            if (this.currentState == null)
             {
                 return;
             }
@@ -47,7 +47,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             // Every selected gate must be an ellipse type, because the accumulator throws for any
             // other gate. Gates[0] is read below, so at least one gate is expected.
             GateSettingsAccumulator settingsAccumulator = new GateSettingsAccumulator();
-            foreach (Gate gate in _state.Gates)
+            foreach (Gate gate in this.currentState.Gates)
             {
                 gate.Accept(settingsAccumulator);
             }
@@ -57,7 +57,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 _updating = true;
                 // Limits are set before values, so the new values are not clamped against the
                 // previous gate's range.
-                UpdateBoxLimit(_state.Gates[0]);
+                UpdateBoxLimit(this.currentState.Gates[0]);
                 UpdateBoxValue(settingsAccumulator);
             }
             finally
@@ -76,7 +76,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             // Only EllipticalGate positions are converted to display units. RadarEllipticalGate
             // positions are shown as stored. Radii and angle are never converted.
-            if (_state.Gates[0] is EllipticalGate)
+            if (this.currentState.Gates[0] is EllipticalGate)
             {
                 if (x.HasValue)
                 {
@@ -103,7 +103,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// </summary>
         private void GateBoxValueChanged(Object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            if (_updating || _state == null)
+            if (_updating || this.currentState == null)
             {
                 return;
             }
@@ -111,7 +111,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             var x = _XPositionBox.Value;
             var y = _YPositionBox.Value;
 
-            if (_state.Gates[0] is EllipticalGate)
+            if (this.currentState.Gates[0] is EllipticalGate)
             {
                 if (x.HasValue)
                 {
@@ -134,7 +134,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 }
             }
 
-            _state.Host.Model.Execute(new ModifyEllipseGateAction(_state.GateSelection, RadialMenuUtilities.IsNewInteraction(),
+            this.currentState.Host.Model.Execute(new ModifyEllipseGateAction(this.currentState.GateSelection, RadialMenuUtilities.IsNewInteraction(),
                                                                   x, y,
                                                                   _XRadiusBox.Value, _YRadiusBox.Value, _AngleBox.Value));
         }
@@ -167,7 +167,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             _YPositionBox.Maximum = maxY;
 
             // Linear scale shows 4 decimal places, other scales 2.
-            if (_state.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Linear)
+            if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Linear)
             {
                 _XPositionBox.DecimalPlaces = 4;
                 _YPositionBox.DecimalPlaces = 4;

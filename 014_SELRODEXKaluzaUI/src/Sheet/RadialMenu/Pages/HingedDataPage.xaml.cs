@@ -29,7 +29,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         {
             get
             {
-                HingedGateConstraint c = base._CurrentState.GateConstraints[0] as HingedGateConstraint;
+                HingedGateConstraint c = base.currentState.GateConstraints[0] as HingedGateConstraint;
 
                 return c.LowerLeft;
             }
@@ -252,7 +252,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// </summary>
         public override void Update(SelectionState state)
         {
-            _CurrentState = state;
+            this.currentState = state;
             // The linked-gates component is updated before the null check, so it also sees a
             // cleared selection.
             _LinkedGatesComponent.Update(state);
@@ -264,7 +264,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             // Assumes every selected constraint is a HingedGateConstraint; a different type throws
             // an InvalidCastException here and in the loop.
-            HingedGateConstraint representConstraint = (HingedGateConstraint)_CurrentState.GateConstraints[0];
+            HingedGateConstraint representConstraint = (HingedGateConstraint)this.currentState.GateConstraints[0];
             _helper = new HingedDataHelpter(representConstraint);
 
             // Seeded from the first constraint. The loop visits that constraint again, so merging
@@ -278,7 +278,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             double? right = GetValue(_helper.RightIntersection, m => m.Y);
             double? top = GetValue(_helper.UpperIntersection, m => m.X);
             double? bottom = GetValue(_helper.LowerIntersection, m => m.X);
-            foreach (GateConstraint constraint in _CurrentState.GateConstraints)
+            foreach (GateConstraint constraint in this.currentState.GateConstraints)
             {
                 var tmpConstraint = (HingedGateConstraint)constraint;
                 var tempHelper = new HingedDataHelpter(tmpConstraint);
@@ -400,12 +400,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// </summary>
         private void ValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            if (_updating || _CurrentState == null)
+            if (_updating || this.currentState == null)
             {
                 return;
             }
 
-            var representativeConstraint = _CurrentState.GateConstraints[0] as HingedGateConstraint;
+            var representativeConstraint = this.currentState.GateConstraints[0] as HingedGateConstraint;
 
             if (representativeConstraint == null)
             {
@@ -502,7 +502,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             }
 
             // info.GateFunc selects which quad gate of each constraint the action targets.
-            _CurrentState.Host.Model.Execute(new ModifyHingedGateAction(_CurrentState.GetQuadSelection(info.GateFunc), RadialMenuUtilities.IsNewInteraction(), center, top, bottom, left, right));
+            this.currentState.Host.Model.Execute(new ModifyHingedGateAction(this.currentState.GetQuadSelection(info.GateFunc), RadialMenuUtilities.IsNewInteraction(), center, top, bottom, left, right));
         }
 
         private void UpdateBoxLimit(GateConstraint obj)
@@ -542,7 +542,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             // Display mode shows 4 decimal places; any other mode shows 2. Only the first sheet
             // item's protocol is checked.
-            if (_CurrentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Display)
+            if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Display)
             {
                 _XPositionBox.DecimalPlaces = _YPositionBox.DecimalPlaces = _TopPositionBox.DecimalPlaces = _BottomPositionBox.DecimalPlaces = _LeftPositionBox.DecimalPlaces = _RightPositionBox.DecimalPlaces = 4;
             }

@@ -35,7 +35,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             // A null path here means several different values; an empty path means no value.
             if (string.IsNullOrEmpty(tmpPath))
             {
-                _PathBox.Text = tmpPath != null ? Resources.Sheet_NoValue : Resources.Common_MultipleValues;
+                _PathBox.Text = tmpPath != null ? Properties.Resources.Sheet_NoValue : Properties.Resources.Common_MultipleValues;
                 _PathBox.ToolTip = _PathBox.Text;
             }
             else

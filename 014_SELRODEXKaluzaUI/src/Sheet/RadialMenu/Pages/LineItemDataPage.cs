@@ -26,7 +26,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="state">the selection state from the radial menu</param>
         public override void Update(SelectionState state)
         {
-            this.CurrentSelection = state;
+            this.currentState = state;
             this._PointList.Items.Clear();
             // The list is cleared before the check, so a selection that is not exactly one line
             // leaves the list empty.

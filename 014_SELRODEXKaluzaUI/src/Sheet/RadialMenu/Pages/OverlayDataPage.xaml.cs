@@ -88,19 +88,19 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
         public override void Update(SelectionState state)
         {
-            zu = state;
+            this.currentState = state;
 
             _BinScaleBlock.Update(state);
 
             // A null state clears the input configuration and leaves all other controls as they
             // were.
-            if (zu == null)
+            if (this.currentState == null)
             {
                 InputDataConfiguration.Update(null);
                 return;
             }
 
-            OverlayGraphicType overlayGraphicType = OverlaySheetItemTypeSelection(zu);
+            OverlayGraphicType overlayGraphicType = OverlaySheetItemTypeSelection(this.currentState);
             if (overlayGraphicType != OverlayGraphicType.Histogram)
             {
                 wrapHistogramConfig.Visibility = Visibility.Collapsed;
@@ -214,7 +214,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="e">The routed event arguments</param>
         private void AddButtonClick(object sender, RoutedEventArgs e)
         {
-            if (zu == null || _Updating || _OverlayOptions.Visibility != Visibility.Visible)
+            if (this.currentState == null || _Updating || _OverlayOptions.Visibility != Visibility.Visible)
             {
                 return;
             }
@@ -225,7 +225,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 // action triggers moves the selection to the first layer. The finally block clears
                 // the flag even if the action throws.
                 UpdateSelectionToNewLayer = true;
-                zu.Host.Model.Execute(new AddOverlayLayerAction(this.zu.SheetItemSelection, null, null, null));
+                this.currentState.Host.Model.Execute(new AddOverlayLayerAction(this.currentState.SheetItemSelection, null, null, null));
             }
             finally
             {
@@ -240,7 +240,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="e">The routed event arguments</param>
         private void LayerListBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (zu == null || _Updating)
+            if (this.currentState == null || _Updating)
             {
                 return;
             }
@@ -256,11 +256,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 _LayerParameterBlock.Visibility = Visibility.Collapsed;
                 if (LayerCollection.Count == 0)
                 {
-                    _SelectionErrorMessage.Text = Resources.Sheet_OverlayRadialNoHistogramError;
+                    _SelectionErrorMessage.Text = Properties.Resources.Sheet_OverlayRadialNoHistogramError;
                 }
                 else
                 {
-                    _SelectionErrorMessage.Text = Resources.Sheet_OverlayRadialNoSelectionError;
+                    _SelectionErrorMessage.Text = Properties.Resources.Sheet_OverlayRadialNoSelectionError;
                 }
                 _SelectionErrorMessage.Visibility = Visibility.Visible;
                 _RemoveButton.IsEnabled = false;
@@ -313,7 +313,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 // programmatic changes raise return early instead of executing model actions.
                 _Updating = true;
 
-                InputDataConfiguration.Update(zu, CreateLayerSelection());
+                InputDataConfiguration.Update(this.currentState, CreateLayerSelection());
 
                 _HistogramClipChannels.IsChecked = mergedHideHighLowChannels;
                 _HistogramSmoothing.IsChecked = mergedSmoothData;
@@ -547,7 +547,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             _XParameterComboBox.Items.Clear();
             // Figure out which measurements are in all the datasets for the layers selected
-            foreach (string measurement in this.zu.Host.WorklistEntry.Protocol.GetAllMeasurementNames())
+            foreach (string measurement in this.currentState.Host.WorklistEntry.Protocol.GetAllMeasurementNames())
             {
                 // A measurement is listed if at least one affected dataset has a valid measurement
                 // of that name. A name that is valid in no dataset is left out.
@@ -569,7 +569,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             }
 
             // Set the control blocks to scatter mode
-            OverlaySheetItem overlay = (OverlaySheetItem)zu.SheetItems[0].Item;
+            OverlaySheetItem overlay = (OverlaySheetItem)this.currentState.SheetItems[0].Item;
             if (info.IsTime)
             {
                 PushLayerTransformValuesTime(info);
@@ -701,7 +701,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         private bool IsGateValid(out string sError)
         {
             // The first sheet item's gate is checked as representative of the selection.
-            bool bGateIsValid = RadialMenuUtilities.IsOverlayInputGateValid((SheetItem)zu.SheetItems[0].Item, out sError);
+            bool bGateIsValid = RadialMenuUtilities.IsOverlayInputGateValid((SheetItem)this.currentState.SheetItems[0].Item, out sError);
             return bGateIsValid;
         }
 
@@ -887,11 +887,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             {
                 if (bReset)
                 {
-                    _XMinLabelStart.Text = Resources.Sheet_DisplayOriginLabel;
+                    _XMinLabelStart.Text = Properties.Resources.Sheet_DisplayOriginLabel;
                     _XDisplayOriginControlPrompt.Visibility = Visibility.Collapsed;
                     _XDisplayOriginControlPrompt.Content = string.Empty;
 
-                    _XMaxLabelStart.Text = Resources.Sheet_DisplayRangeLabel;
+                    _XMaxLabelStart.Text = Properties.Resources.Sheet_DisplayRangeLabel;
                     _XDisplayMaxControlPrompt.Visibility = Visibility.Collapsed;
                     _XDisplayMaxControlPrompt.Content = string.Empty;
                 }
@@ -902,11 +902,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     // The log radio button is cast to bool directly, so this expects IsChecked to
                     // be non-null when prompts are shown.
                     SetPromptDisplayFormat(dMin, dMax, out sMinText, out sMaxText, (bool)this._XParameterLog.IsChecked);
-                    _XMinLabelStart.Text = Resources.Sheet_DisplayOriginLabel;
+                    _XMinLabelStart.Text = Properties.Resources.Sheet_DisplayOriginLabel;
                     _XDisplayOriginControlPrompt.Visibility = Visibility.Visible;
                     _XDisplayOriginControlPrompt.Content = string.Format(CultureInfo.CurrentCulture, "{0}", sMinText);
 
-                    _XMaxLabelStart.Text = Resources.Sheet_DisplayRangeLabel;
+                    _XMaxLabelStart.Text = Properties.Resources.Sheet_DisplayRangeLabel;
                     _XDisplayMaxControlPrompt.Visibility = Visibility.Visible;
                     _XDisplayMaxControlPrompt.Content = string.Format(CultureInfo.CurrentCulture, "{0}", sMaxText);
                 }
@@ -915,11 +915,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             {
                 if (bReset)
                 {
-                    _YMinLabelStart.Text = Resources.Sheet_DisplayOriginLabel;
+                    _YMinLabelStart.Text = Properties.Resources.Sheet_DisplayOriginLabel;
                     _YDisplayOriginControlPrompt.Visibility = Visibility.Collapsed;
                     _YDisplayOriginControlPrompt.Content = string.Empty;
 
-                    _YMaxLabelStart.Text = Resources.Sheet_DisplayRangeLabel;
+                    _YMaxLabelStart.Text = Properties.Resources.Sheet_DisplayRangeLabel;
                     _YDisplayMaxControlPrompt.Visibility = Visibility.Collapsed;
                     _YDisplayMaxControlPrompt.Content = string.Empty;
                 }
@@ -928,11 +928,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     String sMinText;
                     String sMaxText;
                     SetPromptDisplayFormat(dMin, dMax, out sMinText, out sMaxText, (bool)this._YParameterLog.IsChecked);
-                    _YMinLabelStart.Text = Resources.Sheet_DisplayOriginLabel;
+                    _YMinLabelStart.Text = Properties.Resources.Sheet_DisplayOriginLabel;
                     _YDisplayOriginControlPrompt.Visibility = Visibility.Visible;
                     _YDisplayOriginControlPrompt.Content = string.Format(CultureInfo.CurrentCulture, "{0}", sMinText);
 
-                    _YMaxLabelStart.Text = Resources.Sheet_DisplayRangeLabel;
+                    _YMaxLabelStart.Text = Properties.Resources.Sheet_DisplayRangeLabel;
                     _YDisplayMaxControlPrompt.Visibility = Visibility.Visible;
                     _YDisplayMaxControlPrompt.Content = string.Format(CultureInfo.CurrentCulture, "{0}", sMaxText);
                 }
@@ -950,9 +950,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             // Sometimes it will have single-select and the _zu is set to null and throw null reference exception
             var mode = ScaleModeType.Manual;
             // The default is Manual formatting when there is no selection state.
-            if (zu != null)
+            if (this.currentState != null)
             {
-                SheetItem item = zu.SheetItems[0].Item;
+                SheetItem item = this.currentState.SheetItems[0].Item;
                 if (item.Protocol.CurrentMode == ScaleModeType.Legacy)
                 {
                     mode = ScaleModeType.Legacy;
@@ -1017,7 +1017,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             _YParameterComboBox.Items.Clear();
             // Figure out which measurements are in all the datasets for the layers selected
-            foreach (string measurement in this.zu.Host.WorklistEntry.Protocol.GetAllMeasurementNames())
+            foreach (string measurement in this.currentState.Host.WorklistEntry.Protocol.GetAllMeasurementNames())
             {
                 DataSetRef dataSetRef = affectedDataSets.FirstOrDefault(dataSet => dataSet.Protocol.Measurements[measurement] != null && dataSet.Protocol.Measurements[measurement].IsValid);
                 if (dataSetRef != null)
@@ -1035,7 +1035,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             // OverlayType is Histogram, initial setting for default
             // Set the control blocks to scatter mode
-            OverlaySheetItem overlay = (OverlaySheetItem)zu.SheetItems[0].Item;
+            OverlaySheetItem overlay = (OverlaySheetItem)this.currentState.SheetItems[0].Item;
             // For a histogram overlay the Y controls stay hidden, even after the Y combo has been
             // filled.
             if (overlay.OverlayGraphicType == OverlayGraphicType.Histogram)
@@ -1381,13 +1381,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="e">The routed event arguments</param>
         private void RemoveButtonClick(object sender, RoutedEventArgs e)
         {
-            if (zu == null || _Updating || _LayerListBox.SelectedItems.Count == 0 
+            if (this.currentState == null || _Updating || _LayerListBox.SelectedItems.Count == 0 
                 || _LayerParameterBlock.Visibility != Visibility.Visible)
             {
                 return;
             }
 
-            zu.Host.Model.Execute(new DeleteOverlayLayerAction(CreateLayerSelection()));
+            this.currentState.Host.Model.Execute(new DeleteOverlayLayerAction(CreateLayerSelection()));
         }
 
         protected override void OnKeyDown(System.Windows.Input.KeyEventArgs e)
@@ -1399,7 +1399,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 e.Handled = true;
                 if (_LayerListBox.SelectedItems.Count > 0)
                 {
-                    zu.Host.Model.Execute(new DeleteOverlayLayerAction(CreateLayerSelection()));
+                    this.currentState.Host.Model.Execute(new DeleteOverlayLayerAction(CreateLayerSelection()));
                 }
             }
             else
@@ -1415,14 +1415,14 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="e">Routed event arguments</param>
         private void MoveButtonClick(object sender, RoutedEventArgs e)
         {
-            if (zu == null || _Updating || _LayerListBox.SelectedItems.Count == 0)
+            if (this.currentState == null || _Updating || _LayerListBox.SelectedItems.Count == 0)
             {
                 return;
             }
 
             // Down moves the layers one step later in stacking order (+1), and Up moves them one
             // step earlier (-1).
-            zu.Host.Model.Execute(new MoveOverlayLayerAction(this.CreateLayerSelection(), sender == _DownButton ? 1 : -1));
+            this.currentState.Host.Model.Execute(new MoveOverlayLayerAction(this.CreateLayerSelection(), sender == _DownButton ? 1 : -1));
         }
 
         /// <summary>
@@ -1432,13 +1432,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="e">The routed event arguments</param>
         private void HistogramOptionChecked(object sender, RoutedEventArgs e)
         {
-            if (zu == null || _Updating || _LayerListBox.SelectedItems.Count == 0 
+            if (this.currentState == null || _Updating || _LayerListBox.SelectedItems.Count == 0 
                 || _LayerParameterBlock.Visibility != Visibility.Visible)
             {
                 return;
             }
 
-            zu.Host.Model.Execute(new SetHistogramOptionsAction(this.CreateLayerSelection(), _HistogramVisibleCheckBox.IsChecked,
+            this.currentState.Host.Model.Execute(new SetHistogramOptionsAction(this.CreateLayerSelection(), _HistogramVisibleCheckBox.IsChecked,
                                                                 _HistogramSmoothing.IsChecked, _HistogramClipChannels.IsChecked));
         }
 
@@ -1449,7 +1449,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="e">The routed event arguments</param>
         private void XParameterChanged(object sender, RoutedEventArgs e)
         {
-            if (zu == null || _Updating || _LayerParameterBlock.Visibility != Visibility.Visible)
+            if (this.currentState == null || _Updating || _LayerParameterBlock.Visibility != Visibility.Visible)
             {
                 return;
             }
@@ -1479,7 +1479,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             string measurement = _XParameterComboBox.SelectedValue as string;
             if (!string.IsNullOrEmpty(measurement))
             {
-                OverlaySheetItem overlaySheetItem = (OverlaySheetItem)zu.SheetItems[0].Item;
+                OverlaySheetItem overlaySheetItem = (OverlaySheetItem)this.currentState.SheetItems[0].Item;
                 // The type check uses the first layer's dataset as representative for the whole
                 // overlay.
                 OverlayLayer overlayLayer = overlaySheetItem.OverlayLayers[0];
@@ -1496,7 +1496,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 }
             }
 
-            zu.Host.Model.Execute(new SetAxisParameterAction(CreateLayerSelection(), BivariateAxis.X, _XParameterComboBox.SelectedValue as string, scale));
+            this.currentState.Host.Model.Execute(new SetAxisParameterAction(CreateLayerSelection(), BivariateAxis.X, _XParameterComboBox.SelectedValue as string, scale));
         }
 
         /// <summary>
@@ -1507,7 +1507,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="e">Parameter used in event handler</param>
         private void SmoothLevelChanged(object sender, RoutedEventArgs e)
         {
-            if (zu == null || _Updating || _LayerListBox.SelectedItems.Count == 0 || _LayerParameterBlock.Visibility != Visibility.Visible
+            if (this.currentState == null || _Updating || _LayerListBox.SelectedItems.Count == 0 || _LayerParameterBlock.Visibility != Visibility.Visible
                 || _HistogramVisibleCheckBox.IsChecked == null || _HistogramSmoothing.IsChecked == null)
             {
                 return;
@@ -1529,7 +1529,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             // SelectedValue is the dictionary key, which is the numeric smoothing level; the
             // display text is only the value.
             int smoothLevel = (int)_SmoothLevelComboBox.SelectedValue;
-            zu.Host.Model.Execute(new SetHistogramSmoothLevelAction(OverlayLayerSelection.CreateOverlayLayerSelection(layerSelection), smoothLevel ));
+            this.currentState.Host.Model.Execute(new SetHistogramSmoothLevelAction(OverlayLayerSelection.CreateOverlayLayerSelection(layerSelection), smoothLevel ));
         }
 
         /// <summary>
@@ -1539,7 +1539,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="e">Parameters used in this event handler</param>
         private void XTransformOptionsValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            if (zu == null || _Updating)
+            if (this.currentState == null || _Updating)
             {
                 return;
             }
@@ -1549,7 +1549,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 return;
             }
 
-            OverlaySheetItem overlay = (OverlaySheetItem)zu.SheetItems[0].Item;
+            OverlaySheetItem overlay = (OverlaySheetItem)this.currentState.SheetItems[0].Item;
             List<Measurement> measurements = new List<Measurement>();
             HashSet<string> measurementNames = new HashSet<string>();
             foreach (OverlayLayer layer in _LayerListBox.SelectedItems.Cast<LayerWrapper>().ConvertAll(wrapper => wrapper.Layer))
@@ -1598,7 +1598,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 }
 
                 double width = this._XDecadesControl.Value == null ? Constants.DefaultLogDecade : (double)this._XDecadesControl.Value;
-                zu.Host.Model.Execute(new SetLogTransformOptionsAction(selection, measurementNames, width, min, max, RadialMenuUtilities.IsNewInteraction()));
+                this.currentState.Host.Model.Execute(new SetLogTransformOptionsAction(selection, measurementNames, width, min, max, RadialMenuUtilities.IsNewInteraction()));
             }
             // biexponential cases
             else if (this._XParameterBiExp.IsChecked != null && (bool)this._XParameterBiExp.IsChecked)
@@ -1624,7 +1624,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         max = measurements.Last().AstriosToWorld(max.Value);
                         break;
                 }
-                zu.Host.Model.Execute(new SetLogicleTransformOptionsAction(selection, measurementNames, min, max, decade, negRange, RadialMenuUtilities.IsNewInteraction()));
+                this.currentState.Host.Model.Execute(new SetLogicleTransformOptionsAction(selection, measurementNames, min, max, decade, negRange, RadialMenuUtilities.IsNewInteraction()));
             }
             // Linear Scale
             else if (this._XParameterLinear.IsChecked != null && (bool)this._XParameterLinear.IsChecked)
@@ -1641,7 +1641,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="e"></param>
         private void _XDecadesControlValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            if (zu == null || _Updating)
+            if (this.currentState == null || _Updating)
             {
                 return;
             }
@@ -1652,7 +1652,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             }
             else if (this._XParameterLog.IsChecked != null && (bool)this._XParameterLog.IsChecked)
             {
-                OverlaySheetItem overlay = (OverlaySheetItem)zu.SheetItems[0].Item;
+                OverlaySheetItem overlay = (OverlaySheetItem)this.currentState.SheetItems[0].Item;
                 List<Measurement> measurements = new List<Measurement>();
                 HashSet<string> measurementNames = new HashSet<string>();
                 foreach (OverlayLayer layer in _LayerListBox.SelectedItems.Cast<LayerWrapper>().ConvertAll(wrapper => wrapper.Layer))
@@ -1692,7 +1692,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     {
                         max = measurements.Last().Range;
                     }
-                    zu.Host.Model.Execute(new SetLogTransformOptionsAction(selection, measurementNames, decade, min, max, RadialMenuUtilities.IsNewInteraction()));
+                    this.currentState.Host.Model.Execute(new SetLogTransformOptionsAction(selection, measurementNames, decade, min, max, RadialMenuUtilities.IsNewInteraction()));
                 }
             }
         }
@@ -1704,7 +1704,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="selection">The current layer selection</param>
         private void XLinearTransformOptionsValueChanged(HashSet<string> measurements, OverlayLayerSelection selection)
         {
-            OverlaySheetItem overlay = (OverlaySheetItem)zu.SheetItems[0].Item;
+            OverlaySheetItem overlay = (OverlaySheetItem)this.currentState.SheetItems[0].Item;
             OverlayLayer layer = ((LayerWrapper)this._LayerListBox.SelectedItem).Layer;
             Measurement measurement = layer.Measurement;
             double? min = _XDisplayOriginControl.Value == null ? (double?)null : (double)_XDisplayOriginControl.Value;
@@ -1761,7 +1761,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         break;
                 }
             }
-            zu.Host.Model.Execute(new SetLinearTransformOptionsAction(selection, measurements, min, max, RadialMenuUtilities.IsNewInteraction()));
+            this.currentState.Host.Model.Execute(new SetLinearTransformOptionsAction(selection, measurements, min, max, RadialMenuUtilities.IsNewInteraction()));
         }
 
         /// <summary>
@@ -1812,7 +1812,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="e"></param>
         private void _YDecadesControlValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            if (zu == null || _Updating)
+            if (this.currentState == null || _Updating)
             {
                 return;
             }
@@ -1824,7 +1824,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             }
             else if (this._YParameterLog.IsChecked != null && (bool)this._YParameterLog.IsChecked)
             {
-                OverlaySheetItem overlay = (OverlaySheetItem)zu.SheetItems[0].Item;
+                OverlaySheetItem overlay = (OverlaySheetItem)this.currentState.SheetItems[0].Item;
                 List<Measurement> measurements = new List<Measurement>();
                 HashSet<string> measurementNames = new HashSet<string>();
                 foreach (OverlayLayer layer in _LayerListBox.SelectedItems.Cast<LayerWrapper>().ConvertAll(wrapper => wrapper.Layer))
@@ -1863,7 +1863,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     {
                         max = measurements.Last().Range;
                     }
-                    zu.Host.Model.Execute(new SetLogTransformOptionsAction(selection, measurementNames, decade, min, max, RadialMenuUtilities.IsNewInteraction()));
+                    this.currentState.Host.Model.Execute(new SetLogTransformOptionsAction(selection, measurementNames, decade, min, max, RadialMenuUtilities.IsNewInteraction()));
                 }
             }
         }
@@ -1875,7 +1875,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="e">Parameters used in this event handler</param>
         private void YTransformOptionsValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            if (zu == null || _Updating)
+            if (this.currentState == null || _Updating)
             {
                 return;
             }
@@ -1884,7 +1884,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 return;
             }
 
-            OverlaySheetItem overlay = (OverlaySheetItem)zu.SheetItems[0].Item;
+            OverlaySheetItem overlay = (OverlaySheetItem)this.currentState.SheetItems[0].Item;
             List<Measurement> measurements = new List<Measurement>();
             HashSet<string> measurementNames = new HashSet<string>();
             foreach (OverlayLayer layer in _LayerListBox.SelectedItems.Cast<LayerWrapper>().ConvertAll(wrapper => wrapper.Layer))
@@ -1923,7 +1923,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         break;
                 }
                 double width = this._YDecadesControl.Value == null ? Constants.DefaultLogDecade : (double)this._YDecadesControl.Value;
-                zu.Host.Model.Execute(new SetLogTransformOptionsAction(selection, measurementNames, width, min, max, RadialMenuUtilities.IsNewInteraction()));
+                this.currentState.Host.Model.Execute(new SetLogTransformOptionsAction(selection, measurementNames, width, min, max, RadialMenuUtilities.IsNewInteraction()));
             }
             // biexponential cases
             else if (this._YParameterBiExp.IsChecked != null && (bool)this._YParameterBiExp.IsChecked)
@@ -1945,7 +1945,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         max = measurements.Last().AstriosToWorld((double)max); 
                         break;
                 }
-                zu.Host.Model.Execute(new SetLogicleTransformOptionsAction(selection, measurementNames, min, max, decade, negRange, RadialMenuUtilities.IsNewInteraction()));
+                this.currentState.Host.Model.Execute(new SetLogicleTransformOptionsAction(selection, measurementNames, min, max, decade, negRange, RadialMenuUtilities.IsNewInteraction()));
             }
             // Linear Scale
             else if (this._YParameterLinear.IsChecked != null && (bool)this._YParameterLinear.IsChecked)
@@ -1961,7 +1961,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="selection">The current layer selection</param>
         private void YLinearTransformOptionsValueChanged(HashSet<string> measurements, OverlayLayerSelection selection)
         {
-            OverlaySheetItem overlay = (OverlaySheetItem)zu.SheetItems[0].Item;
+            OverlaySheetItem overlay = (OverlaySheetItem)this.currentState.SheetItems[0].Item;
             OverlayLayer layer = ((LayerWrapper)this._LayerListBox.SelectedItem).Layer;
             Measurement measurement = layer.MeasurementY;
 
@@ -2018,7 +2018,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         break;
                 }
             }
-            zu.Host.Model.Execute(new SetLinearTransformOptionsAction(selection, measurements, min, max, RadialMenuUtilities.IsNewInteraction()));
+            this.currentState.Host.Model.Execute(new SetLinearTransformOptionsAction(selection, measurements, min, max, RadialMenuUtilities.IsNewInteraction()));
         }
 
         /// <summary>
@@ -2070,7 +2070,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             double decade = Constants.DefaultLogicleDecade;
             // The auto fit is dropped when the statistics are NaN, empty or inverted, or, on a
             // linear axis, when the maximum does not exceed the origin's minimum.
-            if ((double.IsNaN(min) || double.IsNaN(max) || ((this.zu == null) || (min >= max))) || ((max <= this._XDisplayOriginControl.Minimum) && ((bool)this._XParameterLinear.IsChecked)))
+            if ((double.IsNaN(min) || double.IsNaN(max) || ((this.currentState == null) || (min >= max))) || ((max <= this._XDisplayOriginControl.Minimum) && ((bool)this._XParameterLinear.IsChecked)))
             {
                 return;
             }
@@ -2080,7 +2080,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     this._XDisplayMaxControl);
                 // Auto fits act on the whole sheet item selection, not only on the selected
                 // layers.
-                this.zu.Host.Model.Execute(new SetLinearTransformOptionsAction(this.zu.SheetItemSelection, measurementNames, min, max,
+                this.currentState.Host.Model.Execute(new SetLinearTransformOptionsAction(this.currentState.SheetItemSelection, measurementNames, min, max,
                     RadialMenuUtilities.IsNewInteraction()));
             }
             else if ((this._XParameterLog.IsChecked != null) && (bool)this._XParameterLog.IsChecked)
@@ -2094,7 +2094,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 // adjust min and max in place.
                 double autoDecade = BaseDataRadialPage.FindAutoLogDecade(ref min, ref max, currentDecadesValue, meaObjects[0].Range);
 
-                this.zu.Host.Model.Execute(new SetLogTransformOptionsAction(this.zu.SheetItemSelection, measurementNames, autoDecade, min, max,
+                this.currentState.Host.Model.Execute(new SetLogTransformOptionsAction(this.currentState.SheetItemSelection, measurementNames, autoDecade, min, max,
                     RadialMenuUtilities.IsNewInteraction()));
             }
             else if ((this._XParameterBiExp.IsChecked != null) && (bool)this._XParameterBiExp.IsChecked)
@@ -2105,7 +2105,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 max = Math.Ceiling(max);
                 double range = meaObjects[0].Range;
                 double negativeWidth = BaseDataRadialPage.FindAutoFitableNegWidth(range, min);
-                this.zu.Host.Model.Execute(new SetLogicleTransformOptionsAction(this.zu.SheetItemSelection, measurementNames, min, max,
+                this.currentState.Host.Model.Execute(new SetLogicleTransformOptionsAction(this.currentState.SheetItemSelection, measurementNames, min, max,
                     decade, negativeWidth, RadialMenuUtilities.IsNewInteraction()));
             }
         }
@@ -2117,7 +2117,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// <param name="e">Parameter used in event handler</param>
         private void YParameterChanged(object sender, RoutedEventArgs e)
         {
-            if (zu == null || _Updating || _LayerParameterBlock.Visibility != Visibility.Visible)
+            if (this.currentState == null || _Updating || _LayerParameterBlock.Visibility != Visibility.Visible)
             {
                 return;
             }
@@ -2145,7 +2145,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             string measurement = _YParameterComboBox.SelectedValue as string;
             if (!string.IsNullOrEmpty(measurement))
             {
-                OverlaySheetItem overlaySheetItem = (OverlaySheetItem)zu.SheetItems[0].Item;
+                OverlaySheetItem overlaySheetItem = (OverlaySheetItem)this.currentState.SheetItems[0].Item;
                 OverlayLayer overlayLayer = overlaySheetItem.OverlayLayers[0];
                 Measurement measurementForCheck = overlayLayer.DataSetRef.Protocol.Measurements[measurement];
                 if (measurementForCheck != null)
@@ -2158,7 +2158,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 }
             }
 
-            zu.Host.Model.Execute(new SetAxisParameterAction(CreateLayerSelection(), BivariateAxis.Y, _YParameterComboBox.SelectedValue as string, scale));
+            this.currentState.Host.Model.Execute(new SetAxisParameterAction(CreateLayerSelection(), BivariateAxis.Y, _YParameterComboBox.SelectedValue as string, scale));
         }
 
         /// <summary>
@@ -2206,7 +2206,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         private void RefreshYAxisMinMax(IEnumerable<string> measurementNames, Measurement[] meaObjects, double min, double max)
         {
             double decade = Constants.DefaultLogicleDecade;
-            if ((double.IsNaN(min) || double.IsNaN(max) || ((this.zu == null) || (min >= max))) || ((max <= this._YDisplayOriginControl.Minimum) && ((bool)this._YParameterLinear.IsChecked)))
+            if ((double.IsNaN(min) || double.IsNaN(max) || ((this.currentState == null) || (min >= max))) || ((max <= this._YDisplayOriginControl.Minimum) && ((bool)this._YParameterLinear.IsChecked)))
             {
                 return;
             }
@@ -2214,7 +2214,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             {
                 RefineTerminalValue(meaObjects.ToArray(), ref min, ref max, Scale.Linear, this._YDisplayOriginControl,
                         this._YDisplayMaxControl);
-                this.zu.Host.Model.Execute(new SetLinearTransformOptionsAction(this.zu.SheetItemSelection, measurementNames, min, max,
+                this.currentState.Host.Model.Execute(new SetLinearTransformOptionsAction(this.currentState.SheetItemSelection, measurementNames, min, max,
                     RadialMenuUtilities.IsNewInteraction()));
             }
             else if ((this._YParameterLog.IsChecked != null) && (bool)this._YParameterLog.IsChecked)
@@ -2226,7 +2226,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 }
                 double autoDecade = BaseDataRadialPage.FindAutoLogDecade(ref min, ref max, currentDecadesValue, meaObjects[0].Range);
 
-                this.zu.Host.Model.Execute(new SetLogTransformOptionsAction(this.zu.SheetItemSelection, measurementNames, autoDecade, min, max,
+                this.currentState.Host.Model.Execute(new SetLogTransformOptionsAction(this.currentState.SheetItemSelection, measurementNames, autoDecade, min, max,
                     RadialMenuUtilities.IsNewInteraction()));
             }
             else if ((this._YParameterBiExp.IsChecked != null) && (bool)this._YParameterBiExp.IsChecked)
@@ -2235,7 +2235,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 max = Math.Ceiling(max);
                 double range = meaObjects[0].Range;
                 double negativeWidth = BaseDataRadialPage.FindAutoFitableNegWidth(range, min);
-                this.zu.Host.Model.Execute(new SetLogicleTransformOptionsAction(this.zu.SheetItemSelection, measurementNames, min, max,
+                this.currentState.Host.Model.Execute(new SetLogicleTransformOptionsAction(this.currentState.SheetItemSelection, measurementNames, min, max,
                     decade, negativeWidth, RadialMenuUtilities.IsNewInteraction()));
             }
         }

@@ -30,7 +30,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
         public override void Update(SelectionState state)
         {
-            this._CurrentState = state;
+            this.currentState = state;
             this._LinkedGatesComponent.Update(state);
 
             this._PointList.Items.Clear();
@@ -47,7 +47,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             Model.PointM[] points = gate.Points.ToArray();
             // Only PolygonalGate points are converted from world to display coordinates;
             // RadarPolygonalGate points are shown as stored.
-            if (this._CurrentState.Gates[0] is Model.PolygonalGate)
+            if (this.currentState.Gates[0] is Model.PolygonalGate)
             {
                 for (int i = 0; i < points.Length; ++i)
                 {

@@ -300,7 +300,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             // For each item, adds every valid measurement at its default scale that the item
             // lacks. All additions go into one compound action, so they form a single model
             // action.
-            CompoundAction action = new CompoundAction(Resources.Sheet_AddAllRadarAxesActionDescription);
+            CompoundAction action = new CompoundAction(Properties.Resources.Sheet_AddAllRadarAxesActionDescription);
 
             foreach (SheetItemNode node in _CurrentState.SheetItems)
             {
@@ -327,7 +327,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 return;
             }
 
-            CompoundAction action = new CompoundAction(Resources.Sheet_HideAllRadarAxesActionDescription);
+            CompoundAction action = new CompoundAction(Properties.Resources.Sheet_HideAllRadarAxesActionDescription);
 
             foreach (SheetItemNode node in _CurrentState.SheetItems)
             {
@@ -510,7 +510,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 return;
             }
 
-            CompoundAction action = new CompoundAction(Resources.Sheet_ResetAllRadarAxesActionDescription);
+            CompoundAction action = new CompoundAction(Properties.Resources.Sheet_ResetAllRadarAxesActionDescription);
 
             foreach (SheetItemNode node in _CurrentState.SheetItems)
             {

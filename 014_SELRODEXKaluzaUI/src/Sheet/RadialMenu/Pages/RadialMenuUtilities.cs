@@ -74,7 +74,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 		/// <param name="accumulator">Accumulation of prior runs, initialize with a null.</param>
 		/// <param name="input">Data to merge into accumulator.</param>
 		/// <returns>Returned accumulation.</returns>
-		internal static T? MergeValues<T>(T? accumulator, T input) where T : struct
+		internal static T? MergeValues<T>(this T? accumulator, T input) where T : struct
 		{
 			T? result = accumulator;
 
@@ -96,7 +96,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 		/// <param name="accumulator">Accumulation of prior runs, initialize with a null.</param>
 		/// <param name="input">Data to merge into accumulator.</param>
 		/// <returns>Returned accumulation.</returns>
-		internal static T? MergeValues<T>(T? accumulator, T? input) where T : struct
+		internal static T? MergeValues<T>(this T? accumulator, T? input) where T : struct
 		{
 			T? result = accumulator;
 
@@ -137,7 +137,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 		/// <param name="accumulator">Accumulation of prior runs, initialize with a null.</param>
 		/// <param name="input">Data to merge into accumulator.</param>
 		/// <returns>Returned accumulation.</returns>
-		internal static double? MergeValues(double? accumulator, double? input)
+		internal static double? MergeValues(this double? accumulator, double? input)
 		{
 			double? result = accumulator;
 

@@ -42,12 +42,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 		/// <param name="state">State object containing the selected items.</param>
 		public override void Update(SelectionState state)
 		{
-			CurrentState = state;
+			this.currentState = state;
 			// The linked gates component is updated before the null check, so it also gets a null
 			// state and can clear itself.
 			_LinkedGatesComponent.Update(state);
 
-			if (CurrentState == null)
+			if (this.currentState == null)
 			{
 				return;
 			}
@@ -55,7 +55,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			GateSettingsAccumulator settingsAccumulator = new GateSettingsAccumulator();
 			// Every selected gate must be rectangular or radar rectangular; other gate types make
 			// the accumulator throw InvalidOperationException.
-			foreach (var gate in CurrentState.Gates)
+			foreach (var gate in this.currentState.Gates)
 			{
 				gate.Accept(settingsAccumulator);
 			}
@@ -67,7 +67,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 				_updating = true;
 				// Limits are taken from the first gate only and set before the values, so the
 				// values are not clamped against the previous selection's limits.
-				UpdateBoxLimit(CurrentState.Gates[0]);
+				UpdateBoxLimit(this.currentState.Gates[0]);
 				UpdateBoxValue(settingsAccumulator);
 			}
 			finally
@@ -88,7 +88,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			System.Nullable<double> y1 = settingsAccumulator.Y1;
 			// Only the first gate decides whether coordinates are converted to display units; for
 			// a radar rectangular gate the merged values are shown as stored.
-			var g = CurrentState.Gates[0];
+			var g = this.currentState.Gates[0];
 			if (g is RectangularGate)
 			{
 				if (x0.HasValue)
@@ -126,7 +126,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			object sender,
 			RoutedPropertyChangedEventArgs<System.Nullable<double>> e)
 		{
-			if (_updating || CurrentState == null)
+			if (_updating || this.currentState == null)
 			{
 				return;
 			}
@@ -135,7 +135,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			System.Nullable<double> y0 = _Y0PositionBox.Value;
 			System.Nullable<double> x1 = _X1PositionBox.Value;
 			System.Nullable<double> y1 = _Y1PositionBox.Value;
-			var g = CurrentState.Gates[0];
+			var g = this.currentState.Gates[0];
 			if (g is RectangularGate)
 			{
 				if (x0.HasValue)
@@ -182,7 +182,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			}
 			// IsNewInteraction decides whether this edit starts a new undo step or joins the
 			// previous one, so quick repeated spins give a single entry.
-			CurrentState.Host.Model.Execute(new ModifyRectangularGateAction(CurrentState.GateSelection, x0, y0, x1, y1, RadialMenuUtilities.IsNewInteraction()));
+			this.currentState.Host.Model.Execute(new ModifyRectangularGateAction(this.currentState.GateSelection, x0, y0, x1, y1, RadialMenuUtilities.IsNewInteraction()));
 		}
 
 		/// <summary>
@@ -220,7 +220,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			_Y1PositionBox.Maximum = yMax;
 
 			// The decimal places follow the scale mode of the first selected sheet item only.
-			if (CurrentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Flouresence)
+			if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Flouresence)
 			{
 				_X0PositionBox.DecimalPlaces = 4;
 				_X1PositionBox.DecimalPlaces = 4;

@@ -46,7 +46,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 		/// </summary>
 		public override void Update(SelectionState state)
 		{
-			this.SelectionState = state;
+			this.currentState = state;
 			this._LinkedGatesComponent.Update(state);
 
 			if (state == null)
@@ -115,7 +115,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
 			// Skips changes made by Update and changes that come before any selection has been
 			// shown.
-			if (this._updating || this.SelectionState == null)
+			if (this._updating || this.currentState == null)
 				return;
             double? LeftX = null;
             double? RightX = null;
