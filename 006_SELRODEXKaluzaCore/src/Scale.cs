@@ -15,7 +15,6 @@ namespace SELRODEX.Kaluza.Core
         Default,
         BiExp,
         Hyperlog,
-        Undefined,
         Lin,
         Radar,
         Logicile,
@@ -48,6 +47,8 @@ namespace SELRODEX.Kaluza.Core
         Bivariate,
         Bilogarithmic,
         Auto,
-        Astrios
+        Astrios,
+        // The analysis file writes Unknown under this name (U) and reads it back as Unknown.
+        Undefined = Unknown
     }
 }
