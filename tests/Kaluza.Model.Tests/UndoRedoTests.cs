@@ -5,15 +5,35 @@ namespace Kaluza.Model.Tests
 {
     /// <summary>
     /// Model actions on the action stack of BaseModel (part 006). The undoable model snapshots
-    /// through the Serializer, whose file cache creates its folder with the Win32 CreateDirectory
-    /// that Mono lacks; the model without serialized undo, as the batch activity makes it, keeps
-    /// one snapshot in memory and runs here.
+    /// the analysis through the Serializer into its file cache; the model without serialized undo,
+    /// as the batch activity makes it, keeps one snapshot in memory.
     /// </summary>
     public class UndoRedoTests
     {
         private static Detector Detector(AnalysisModel model, string name)
         {
             return model.Worklist[0].Protocol.Detectors[name];
+        }
+
+        [Fact]
+        public void RenamingADetectorIsUndoneAndRedoneThroughTheSerializedSnapshots()
+        {
+            using (var model = new AnalysisModel())
+            {
+                model.Worklist.AddNew().Protocol.AddMeasurement("FL1");
+                model.Execute(new SetName(new DetectorSelection(Detector(model, "FL1")), "CD4"));
+
+                model.Undo();
+                Assert.NotNull(Detector(model, "FL1"));
+                Assert.Null(Detector(model, "CD4"));
+                Assert.True(model.CanRedo());
+
+                model.Redo();
+                Assert.Null(Detector(model, "FL1"));
+                Assert.NotNull(Detector(model, "CD4"));
+                Assert.True(model.CanUndo());
+                Assert.False(model.CanRedo());
+            }
         }
 
         [Fact]
