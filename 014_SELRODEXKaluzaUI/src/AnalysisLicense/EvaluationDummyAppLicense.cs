@@ -21,7 +21,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense
             InitializeDummyFeatureAndConfig(appFeatureId, appName);
             ProtectedFeature = _AppFeature;
             KeyConfig = _AppCfg;
-            LastSuccessStatus = FeatureKeyStatus.GetKaluzaAppInterviewDummyStatus(appFeatureId, appName);
+            LastSuccessStatus = FeatureKeyStatus.GetBelvitroAppInterviewDummyStatus(appFeatureId, appName);
         }
 
         private static void InitializeDummyFeatureAndConfig(int appFeatureId, string appName)
@@ -74,7 +74,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense
         {
             // Builds a fresh status from the shared static feature on every call, so the result
             // never depends on a connection.
-            return FeatureKeyStatus.GetKaluzaAppInterviewDummyStatus(_AppFeature.Id, _AppFeature.Description);
+            return FeatureKeyStatus.GetBelvitroAppInterviewDummyStatus(_AppFeature.Id, _AppFeature.Description);
         }
     }
 }

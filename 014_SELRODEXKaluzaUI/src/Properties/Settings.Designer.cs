@@ -975,12 +975,15 @@ namespace SELRODEX.Kaluza.UI.Properties {
             }
         }
 
-        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string License_NlccAccount {
             get {
                 return ((string)(this["License_NlccAccount"]));
+            }
+            set {
+                this["License_NlccAccount"] = value;
             }
         }
 

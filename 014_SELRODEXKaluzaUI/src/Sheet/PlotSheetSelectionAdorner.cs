@@ -66,7 +66,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 
             // The resize cursor and direction are offered only for a selected, linked item in
             // Editing mode with the pointer tool; otherwise any previous direction is cleared.
-            if (!(SheetItemView.IsMVPLinked && SheetItemView.Presenter.Node.Item.IsSelected && SheetView.Presenter.InteractionMode == SheetInteractionModes.Editing && SheetView.Presenter.CurrentSheetToolType == ToolType.PointerTool))
+            if (!(SheetItemView.IsMVPLinked && SheetItemView.Presenter.Node.Item.IsSelected && SheetView.Presenter.InteractionMode == InteractionMode.Normal && SheetView.Presenter.CurrentSheetToolType == SheetTool.Selection))
             {
                 ClearValue(CursorProperty);
                 _CurrentDirection = ResizeDirections.None;
@@ -116,7 +116,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 
             Brush brush = SelectionBrush;
 
-            if (SheetView.Presenter.InteractionMode == SheetInteractionModes.Editing && SheetItemView.CanBeResized)
+            if (SheetView.Presenter.InteractionMode == InteractionMode.Normal && SheetItemView.CanBeResized)
             {
                 // The 7 by 7 handle begins 3.5 units inside the item's bottom-right corner; for a
                 // 100 by 80 item it spans 96.5 to 103.5 and 76.5 to 83.5.

@@ -115,7 +115,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
             this._InfoTextBorder.Visibility = this.IsMVPLinked && this.Presenter.Items.Count > 0 ? Visibility.Collapsed : Visibility.Visible;
             // An unlinked view, or any mode other than Editing, shows the read-only empty text
             // instead of the editing hint.
-            this._InfoText.Text = this.IsMVPLinked && this.Presenter.InteractionMode == SheetInteractionModes.Editing ? assitiveText : Properties.Resources.Sheet_ReadonlyEmpty;
+            this._InfoText.Text = this.IsMVPLinked && this.Presenter.InteractionMode == InteractionMode.Normal ? assitiveText : Properties.Resources.Sheet_ReadonlyEmpty;
             // The panel must be re-measured because IsEnabled and the hint may have changed
             // without any change to the items.
             this.ItemPanel.InvalidateMeasure();

@@ -51,7 +51,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			var pt = e.GetPosition(this);
 			// No resize cursor appears unless the item is linked and selected, the sheet is in
 			// normal mode, and no sheet tool is active.
-			if (!SheetItemView.IsMVPLinked || !SheetItemView.Presenter.Node.Item.IsSelected || SheetView.Presenter.InteractionMode != InteractionMode.Normal || SheetView.Presenter.CurrentSheetToolType != SheetToolType.None)
+			if (!SheetItemView.IsMVPLinked || !SheetItemView.Presenter.Node.Item.IsSelected || SheetView.Presenter.InteractionMode != InteractionMode.Normal || SheetView.Presenter.CurrentSheetToolType != SheetTool.Selection)
 			{
 				ClearValue(CursorProperty);
 				_CurrentDirection = ResizeDirections.None;

@@ -6,7 +6,6 @@ namespace SELRODEX.Kaluza.UI.Sheet
     public enum SheetTool
     {
         Selection,
-        Pointer,
         PanTool,
         ZoomIn,
         ZoomOut,

@@ -149,7 +149,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Internal
         private static void UpdateServerAddress(string newServerAddress)
         {
             var opErrorMsg = string.Empty;
-            var status = ServerAddressAdmin.AddAndScanRemoteServer(newServerAddress, out opErrorMsg);
+            var status = ServerAddressAdmin.AddAndScanRemoteServer(newServerAddress, ref opErrorMsg);
             // A failed address update is only logged and the connection attempt still goes ahead.
             if (status != SafeNet.Sentinel.AdminStatus.Success)
             {

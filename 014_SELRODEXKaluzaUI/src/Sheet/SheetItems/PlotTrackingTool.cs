@@ -335,13 +335,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 			// Bring-into-view scrolling is allowed only for a pointer click on empty space.
 			// Pressing a handle, or using any other tool, must not scroll the panel while the
 			// mouse is captured.
-			this.ItemCanMoveIntoView = (this.View.Presenter.Host.CurrentSheetToolType == SheetTool.Pointer) && e.Handle.IsEmpty;
+			this.ItemCanMoveIntoView = (this.View.Presenter.Host.CurrentSheetToolType == SheetTool.Selection) && e.Handle.IsEmpty;
 			this.View.Focus();
 
 			// We return early if we're not handling the event.
 			switch (this.View.Presenter.Host.CurrentSheetToolType)
 			{
-				case SheetTool.Pointer:
+				case SheetTool.Selection:
 					{
 						if (e.Handle.IsEmpty)
 							return;

@@ -72,8 +72,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Tools
 
                         // We've pressed on an adorner handle when no item selection is in progress, so ...
                         if (adorner != null && 
-                            adorner.ResizeDirection != ResizingDirection.None && 
-                            SheetPresenter.InteractionMode == PlotSheetInteractionMode.SheetNavigation)
+                            adorner.ResizeDirection != ResizeDirections.None && 
+                            SheetPresenter.InteractionMode == InteractionMode.Normal)
                         {
                             // The new tool takes over the rest of the drag; this tool receives no
                             // further events until it is restored.
@@ -104,7 +104,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Tools
                 Keyboard.Focus(_MouseDownItem);
 
                 // Double-clicking a plot item maximises that item in the plot sheet (but not when editing the master page)
-                if (e.ClickCount == 2 && SheetPresenter.InteractionMode == PlotSheetInteractionMode.SheetNavigation && PlotSheetPresenter != null)
+                if (e.ClickCount == 2 && SheetPresenter.InteractionMode == InteractionMode.Normal && PlotSheetPresenter != null)
                 {
                     // The double-click branch is tested first, so the second click of a
                     // double-click never changes selection even with Shift or Ctrl held.
@@ -200,7 +200,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Tools
                         SheetPresenter.Sheet.ReplaceSheetItemSelection(_MouseDownItem.Presenter.Node, SheetPresenter.Model);
 
                         // If in sheet navigation mode and clicking an item in the report sheet ...
-                        if (SheetPresenter.InteractionMode == PlotSheetInteractionMode.SheetNavigation && ReportSheetPresenter != null)
+                        if (SheetPresenter.InteractionMode == InteractionMode.Normal && ReportSheetPresenter != null)
                         {
                             // Update selected item layer
                             var action = SetSheetItemsLayerAction.CalculateLayerValues(
