@@ -440,7 +440,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense
                     string.Format(CultureInfo.CurrentCulture, expFormat,
                     VersionUtilities.VersionToString(),
                     checkResult.Value.ExpirationDate.ToShortDateString()),
-                    Resources.Common_Expiration_Caption, new[] { "OK" }, MessageBoxImage.Asterisk);
+                    Resources.Common_Expiration_Caption, new[] { "OK" }, MessageBoxImage.Asterisk, 0);
 
                     return false;
                 }

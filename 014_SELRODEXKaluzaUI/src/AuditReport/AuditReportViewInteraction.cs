@@ -40,8 +40,8 @@ namespace SELRODEX.Kaluza.UI.AuditReport
 
             // The title is left empty, so the category-specific caption and the no-match text
             // identify the message.
-            ThemedMessageBox.Show(this.OwnerWindow, showEdgeBorder:false, title: string.Empty, text: Resources.AuditReport_Common_NoMatchedLog, caption: windowTitle,
-                buttons: MessageBoxButton.OK, icon: MessageBoxImage.Information, defaultResult: MessageBoxResult.OK);
+            ThemedMessageBox.Show(this.OwnerWindow, false, string.Empty, Resources.AuditReport_Common_NoMatchedLog, windowTitle,
+                MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
         }
 	}
 }

@@ -21,7 +21,7 @@ namespace SELRODEX.Kaluza.UI.AuditTrail
         KaluzaModes mode = ApplicationMode.CurrentMode;
         // Only FreeTrial and Commercial modes record an audit trail. Every other mode makes all
         // the Add methods below return without logging.
-        return mode == KaluzaModes.FreeTrial || mode == KaluzaModes.Commercial;
+        return mode == KaluzaModes.Analysis || mode == KaluzaModes.Clinical;
       }
     }
 

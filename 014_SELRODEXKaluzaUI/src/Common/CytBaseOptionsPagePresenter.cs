@@ -140,7 +140,7 @@ namespace SELRODEX.Kaluza.UI.Common
                     Settings.Default.User_Options_ThirdSignalMeasurement = cytInfo.Priority[2];
 
                     // Background is always appended as the fifth and last signal priority.
-                    Analysis.SetDefaultSignalPriority(new SignalMeasurement[] { cytInfo.Priority[0], cytInfo.Priority[1], cytInfo.Priority[2], cytInfo.Priority[3], SignalMeasurement.Background });
+                    Analysis.SetDefaultSignalPriority(new SignalMeasurement[] { cytInfo.Priority[0], cytInfo.Priority[1], cytInfo.Priority[2], cytInfo.Priority[3], SignalMeasurement.Unknown });
                     Settings.Default.User_Options_DataSetFormula = cytInfo.DataSetIdentifier;
 
                     Settings.Default.User_Options_ScaleMode = ScaleModeOptionsPagePresenter.ConvertToTextFromScaleMode(cytInfo.CytScaleMode);

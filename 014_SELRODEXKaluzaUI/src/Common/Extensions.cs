@@ -134,7 +134,7 @@ namespace SELRODEX.Kaluza.UI.Common
             {
                 // Astrios uses the resource named AstriosMode, while the others drop the Mode
                 // suffix. Unlisted modes fall back to an empty string.
-                case ScaleModeType.FullDataRange:
+                case ScaleModeType.FullRange:
                     return Properties.Resources.ScaleModeType_FullRange;
                 case ScaleModeType.Legacy:
                     return Properties.Resources.ScaleModeType_Legacy;

@@ -120,7 +120,7 @@ namespace SELRODEX.Kaluza.UI.Common
             CreateMainframe();
 
             // if it is audit trail mode or audit report mode, login
-            if (ApplicationMode.CurrentMode == KaluzaModes.AuditTrail || ApplicationMode.CurrentMode == KaluzaModes.AuditReport)
+            if (ApplicationMode.CurrentMode == KaluzaModes.Analysis || ApplicationMode.CurrentMode == KaluzaModes.Clinical)
             {
                 Boolean loginSuccess = LoginAssistant.LoginAndLoadSettings();
 

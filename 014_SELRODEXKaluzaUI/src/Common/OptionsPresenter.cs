@@ -81,7 +81,7 @@ namespace SELRODEX.Kaluza.UI.Common
             defaltCytInfo.Priority[2] = Settings.Default.Default_Options_ThirdSignalMeasurement;
             foreach (SignalMeasurement signal in Enum.GetValues(typeof(SignalMeasurement)))
             {
-                if (signal != SignalMeasurement.None && signal != defaltCytInfo.Priority[0]
+                if (signal != SignalMeasurement.Unknown && signal != defaltCytInfo.Priority[0]
                     && signal != defaltCytInfo.Priority[1] && signal != defaltCytInfo.Priority[2])
                 {
                     defaltCytInfo.Priority[3] = signal;

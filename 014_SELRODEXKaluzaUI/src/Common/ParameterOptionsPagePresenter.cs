@@ -30,7 +30,7 @@ namespace SELRODEX.Kaluza.UI.Common
             // slots 0 to 2. If every value is taken, slot 3 keeps its earlier value.
             foreach( SignalMeasurement measurement in Enum.GetValues( typeof( SignalMeasurement ) ) )
             {
-                if( measurement != SignalMeasurement.Unspecified
+                if( measurement != SignalMeasurement.Unknown
                     && ( measurement != this.Priority[0] )
                     && ( measurement != this.Priority[1] )
                     && ( measurement != this.Priority[2] ) )
@@ -66,7 +66,7 @@ namespace SELRODEX.Kaluza.UI.Common
             priValue[2] = Properties.Settings.Default.Default_Options_ThirdSignalMeasurement;
             foreach (SignalMeasurement measurement in Enum.GetValues(typeof(SignalMeasurement)))
             {
-                if (measurement != SignalMeasurement.Unspecified
+                if (measurement != SignalMeasurement.Unknown
                     && (measurement != priValue[0])
                     && (measurement != priValue[1])
                     && (measurement != priValue[2]))
@@ -83,9 +83,9 @@ namespace SELRODEX.Kaluza.UI.Common
             // fluorescence. Each value is also written to the instrument's array.
             if( CurrentCyto != null && CytKeyWords.IsBDCyt( CurrentCyto.CytometerType ) )
             {
-                this.FirstSignalMeasurement = SignalMeasurement.SideScatter;
-                this.SecondSignalMeasurement = SignalMeasurement.ForwardScatter;
-                this.ThirdSignalMeasurement = SignalMeasurement.Fluorescence;
+                this.FirstSignalMeasurement = SignalMeasurement.Height;
+                this.SecondSignalMeasurement = SignalMeasurement.Area;
+                this.ThirdSignalMeasurement = SignalMeasurement.Width;
                 CurrentCyto.Priority[0] = FirstSignalMeasurement;
                 CurrentCyto.Priority[1] = SecondSignalMeasurement;
                 CurrentCyto.Priority[2] = ThirdSignalMeasurement;

@@ -41,7 +41,7 @@ namespace SELRODEX.Kaluza.UI.Common
 
 			// The splash opens only when not quiet and in Production mode.
 			if (!parameters.Quiet)
-			if (ApplicationMode.CurrentMode == KaluzaModes.Production) // Tests don't want splash!
+			if (ApplicationMode.CurrentMode == KaluzaModes.Analysis) // Tests don't want splash!
 				OpenSplashScreen();
 
 			StartApplication(parameters);

@@ -404,7 +404,7 @@ namespace SELRODEX.Kaluza.UI.Pane
             }
 
             // Derived parameters keep their description read-only.
-            if (pm.SourceType == SourceType.Derived)
+            if (pm.SourceType == SourceType.Ratio)
                 tb.IsEnabled = false;
         }
 

@@ -14,5 +14,13 @@ namespace SELRODEX.Kaluza.UI.Pane
         public InputState InputState { get; private set; }
 
         public ErrorCase ErrorCase { get; private set; }
+
+        /// <summary>
+        /// Gets whether another state has the same input state and error case.
+        /// </summary>
+        public bool IsEqualTo(ValidationState other)
+        {
+            return other != null && InputState == other.InputState && ErrorCase == other.ErrorCase;
+        }
     }
 }

@@ -84,7 +84,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                     _SingleViewInstance.CommonToolsGroup.TabsVisibility = Visibility.Visible;
                 }
 
-                _SingleViewInstance.QcSignatureButton.Visibility = ApplicationMode.CurrentMode == SELRODEX.Kaluza.Core.KaluzaModes.Research ? Visibility.Collapsed : Visibility.Visible;
+                _SingleViewInstance.QcSignatureButton.Visibility = ApplicationMode.CurrentMode == SELRODEX.Kaluza.Core.KaluzaModes.Analysis ? Visibility.Collapsed : Visibility.Visible;
             }
             else
             {
@@ -107,7 +107,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                     _SingleViewInstance.SetPageSizeState(reportSheet.PageSize, reportSheet.PageOrientation);
                     _SingleViewInstance.QCReportToolsGroup.TabsVisibility = Visibility.Collapsed;
                 }
-                _SingleViewInstance.SignatureButton.Visibility = ApplicationMode.CurrentMode == SELRODEX.Kaluza.Core.KaluzaModes.Research ? Visibility.Collapsed : Visibility.Visible;
+                _SingleViewInstance.SignatureButton.Visibility = ApplicationMode.CurrentMode == SELRODEX.Kaluza.Core.KaluzaModes.Analysis ? Visibility.Collapsed : Visibility.Visible;
 
                 // _SettingMargins makes SetMarginsInModel ignore the margin boxes echoing these
                 // values back. Without it, showing a sheet would write its own margins back to the

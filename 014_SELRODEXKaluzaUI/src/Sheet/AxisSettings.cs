@@ -305,7 +305,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
             {
                 return Measurement != null
                        && Measurement.IsValid
-                       && Measurement.Detector.SourceType == SourceType.Fluorescent;
+                       && Measurement.Detector.SourceType == SourceType.Fluorescence;
             }
         }
 
@@ -440,7 +440,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
             axisParameter.Range = range;
             axisParameter.IsTime = false;
             axisParameter.TimeStep = default(double?);
-            axisParameter.Scale = Scale.Lin;
+            axisParameter.Scale = Scale.Linear;
             // Cell-cycle axes are forced to linear 0..range. This throws if there is no
             // measurement, because range is then null.
             axisParameter.Coefficients[0] = range.Value;
@@ -472,12 +472,12 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 }
             }
 
-            if (this.Measurement.ScaleCoefficients.Keys.Contains(Scale.Lin) && this.Scale == Scale.Lin)
+            if (this.Measurement.ScaleCoefficients.Keys.Contains(Scale.Linear) && this.Scale == Scale.Linear)
             {
-                double min = this.Measurement.ScaleCoefficients[Scale.Lin].Min;
+                double min = this.Measurement.ScaleCoefficients[Scale.Linear].Min;
                 // Assigning into Coefficients fails if it is still the empty array, for example
                 // when the measurement had no Lin coefficients at construction.
-                this.Coefficients[0] = this.Measurement.ScaleCoefficients[Scale.Lin].Max - min;
+                this.Coefficients[0] = this.Measurement.ScaleCoefficients[Scale.Linear].Max - min;
                 this.Coefficients[1] = min;
             }
         }

@@ -489,7 +489,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 {
                     Scale.Linear,
                     Scale.Logarithmic,
-                    Scale.Hyperlog
+                    Scale.Logicle
                 };
                 foreach ( Scale scale in scales )
                 {

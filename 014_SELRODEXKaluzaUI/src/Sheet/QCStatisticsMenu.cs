@@ -539,7 +539,7 @@ namespace SELRODEX.Kaluza.UI.Sheet {
 					var scales = new List<Scale>();
 					scales.Add(Scale.Linear);
 					scales.Add(Scale.Log);
-					scales.Add(Scale.Bilogarithmic);
+					scales.Add(Scale.Logicle);
 					foreach (Scale scale in scales) {
 						MenuItem childItem = new MenuItem();
 						CompositeAxisSettings localSettings = new CompositeAxisSettings(protocol, axisCheck.Measurement, scale);

@@ -30,7 +30,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                     return Resources.EnumLabel_TransformationType_Log;
 
                 // This scale intentionally gets an empty label rather than an exception.
-                case Scale.FlowJo:
+                case Scale.Unknown:
                     return string.Empty;
 
                 default:

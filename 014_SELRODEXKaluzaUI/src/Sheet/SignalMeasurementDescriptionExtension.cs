@@ -31,7 +31,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 
                 // Gain has no label of its own and is shown the same way as Unknown.
                 case SignalMeasurement.Unknown:
-                case SignalMeasurement.Gain:
+                case SignalMeasurement.Customized:
                     return Resources.SignalMeasurement_Unknown;
 
                 case SignalMeasurement.Width:

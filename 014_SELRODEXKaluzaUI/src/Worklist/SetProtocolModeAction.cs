@@ -13,7 +13,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
     [Serializable()]
     public class SetProtocolModeAction : BaseAction
     {
-        private ScaleModeType _modeType = ScaleModeType.Logarithmic;
+        private ScaleModeType _modeType = ScaleModeType.Legacy;
 
         [NonSerialized]
         private Protocol _currentProtocol;

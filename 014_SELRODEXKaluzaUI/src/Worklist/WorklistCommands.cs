@@ -1079,7 +1079,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                     var scaleModeMenu = wv.FindName("ScaleMode") as MenuItem;
 
                     var subItem = scaleModeMenu.Items[0] as MenuItem;
-                    subItem.IsChecked = selectedItem.Protocol.CurrentMode == ScaleModeType.Win ? true : false;
+                    subItem.IsChecked = selectedItem.Protocol.CurrentMode == ScaleModeType.FullRange ? true : false;
                     subItem = scaleModeMenu.Items[1] as MenuItem;
                     subItem.IsChecked = selectedItem.Protocol.CurrentMode == ScaleModeType.Legacy ? true : false;
 
@@ -1094,7 +1094,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                             if (isMoFloX)
                             {
                                 subItem.Visibility = Visibility.Visible;
-                                subItem.IsChecked = selectedItem.Protocol.CurrentMode == ScaleModeType.AstriosYO ? true : false;
+                                subItem.IsChecked = selectedItem.Protocol.CurrentMode == ScaleModeType.Astrios ? true : false;
                             }
                             else
                             {
@@ -1104,7 +1104,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                         else
                         {
                             subItem.Visibility = Visibility.Visible;
-                            subItem.IsChecked = selectedItem.Protocol.CurrentMode == ScaleModeType.AstriosYO ? true : false;
+                            subItem.IsChecked = selectedItem.Protocol.CurrentMode == ScaleModeType.Astrios ? true : false;
                         }
                     }
                     else
@@ -1113,7 +1113,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                     }
                     // Only a single selection sets CanExecute true, and only for the three listed
                     // modes.
-                    e.CanExecute = ((target == ScaleModeType.Legacy || target == ScaleModeType.Win || target == ScaleModeType.AstriosYO) ? true : false);
+                    e.CanExecute = ((target == ScaleModeType.Legacy || target == ScaleModeType.FullRange || target == ScaleModeType.Astrios) ? true : false);
                 }
             }
             else

@@ -938,7 +938,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                     {
                         // The time gate counts as loaded only when an enabled TIME column has a
                         // maximum above zero.
-                        if (column.SourceType == SourceType.TIME && column.MaximumValue > 0)
+                        if (column.SourceType == SourceType.Time && column.MaximumValue > 0)
                         {
                             validColumns = true;
                             containerEntry.Protocol.IsTimeGateLoaded = true;

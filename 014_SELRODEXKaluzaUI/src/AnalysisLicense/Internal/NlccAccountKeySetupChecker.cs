@@ -125,8 +125,8 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Internal
             MessageBoxImage msgBoxImage, string msgHeader = "",
             MessageBoxResult defaultResult = MessageBoxResult.None)
         {
-            return ThemedMessageBox.Show(_OwnerWindow, isConfirmation: false, messageBoxText: msgHeader, messageBoxDetailText: detailedMsg, messageBoxTitle: Resources.License_LicenseManagement,
-                messageBoxButton: msgBoxButton, messageBoxImage: msgBoxImage, defaultResult: defaultResult);
+            return ThemedMessageBox.Show(_OwnerWindow, false, msgHeader, detailedMsg, Resources.License_LicenseManagement,
+                msgBoxButton, msgBoxImage, defaultResult);
         }
     }
 }

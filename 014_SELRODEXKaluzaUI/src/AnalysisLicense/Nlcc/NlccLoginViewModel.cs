@@ -219,11 +219,11 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Nlcc
                 var isConfirmToRelogin =
                     ThemedMessageBox.Show(this.OwnerWindow,
                         false,
-                        caption: String.Format(Kaluza.UI.Properties.Resources.License_MsgTitle_NlccReloginRequired_1Arg, ApplicationName.Name),
-                        messageBoxText: loginException.MessageBoxMessageWithoutErrorId,
-                        applicationTitle: this.OwnerWindow.Title,
-                        button: MessageBoxButton.YesNo,
-                        icon: MessageBoxImage.Warning) == MessageBoxResult.Yes;
+                        String.Format(Kaluza.UI.Properties.Resources.License_MsgTitle_NlccReloginRequired_1Arg, ApplicationName.Name),
+                        loginException.MessageBoxMessageWithoutErrorId,
+                        this.OwnerWindow.Title,
+                        MessageBoxButton.YesNo,
+                        MessageBoxImage.Warning, MessageBoxResult.None) == MessageBoxResult.Yes;
 
                 if (isConfirmToRelogin)
                 {
@@ -335,11 +335,11 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Nlcc
                     var isConfirmToRelogin =
                         ThemedMessageBox.Show(this.OwnerWindow,
                             false,
-                            caption: String.Format(Kaluza.UI.Properties.Resources.License_MsgTitle_NlccReloginRequired_1Arg, ApplicationName.Name),
-                            messageBoxText: loginException.MessageBoxMessageWithoutErrorId,
-                            applicationTitle: this.OwnerWindow.Title,
-                            button: MessageBoxButton.YesNo,
-                            icon: MessageBoxImage.Warning) == MessageBoxResult.Yes;
+                            String.Format(Kaluza.UI.Properties.Resources.License_MsgTitle_NlccReloginRequired_1Arg, ApplicationName.Name),
+                            loginException.MessageBoxMessageWithoutErrorId,
+                            this.OwnerWindow.Title,
+                            MessageBoxButton.YesNo,
+                            MessageBoxImage.Warning, MessageBoxResult.None) == MessageBoxResult.Yes;
 
                     userChoiceForceLogin = isConfirmToRelogin;
                 }

@@ -11,6 +11,11 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
     {
         int Count { get; }
 
+        /// <summary>
+        /// Gets the name of the first gate or marker selected.
+        /// </summary>
+        string FirstName { get; }
+
         IEnumerable<ILinearCoordinates> GetILinearCoordinatesItems(IModel model);
     }
 }

@@ -336,7 +336,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 				case SheetItemType.Signature:
 					var currentLoginUser = new CFR.UserMgnt.ViewModels.CurrentLoginUserViewModel();
 					var sgItem = new DateTimeSheetItem();
-					if (ApplicationMode.CurrentMode != KaluzaModes.NonSecure)
+					if (ApplicationMode.CurrentMode != KaluzaModes.Unknown)
 					{
 						// The signing user id is recorded only outside non-secure mode; the
 						// displayed name is filled in every mode.
@@ -363,7 +363,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 					// not refreshed later.
 					sgQCItem.Text += DateTime.Now;
 					sgQCItem.Size = TextSheetItem.QcSignSize;
-					if (ApplicationMode.CurrentMode != KaluzaModes.NonSecure)
+					if (ApplicationMode.CurrentMode != KaluzaModes.Unknown)
 					{
 						sgQCItem.SignatureBy = Entities.UserMgnt.UserSession.CurrentLoginUser.Id;
 					}

@@ -811,7 +811,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                 bool exceedGeometryLimit = false;
                 // This value is only a default; it is replaced by the gate's real scale whenever
                 // exceedGeometryLimit becomes true, and only that case reads it.
-                var xOrYScale = Core.Scale.Bivariate;
+                var xOrYScale = Core.Scale.Unknown;
                 if (this._affectedAxis == BivariateAxis.X)
                 {
                     if (gate.XScale != this._newAxis.Scale)

@@ -153,7 +153,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
     /// </summary>
     private void AddParameterItems(Protocol parent, String selectedMeasurement, Scale selectedScale)
       {
-      IEnumerable<CompositeAxisSettings> measurements = from M in parent.GetAllMeasurementNames() select new CompositeAxisSettings(parent, M, Scale.Percent);  // Scale.Percent is irrelevant here,  We only check the measurement portion
+      IEnumerable<CompositeAxisSettings> measurements = from M in parent.GetAllMeasurementNames() select new CompositeAxisSettings(parent, M, Scale.Unknown);  // Scale.Unknown is irrelevant here,  We only check the measurement portion
       foreach (CompositeAxisSettings axis in measurements)
         {
         // Rebuilt with the axis's default scale, so clicking the parent header selects the
@@ -172,7 +172,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
           List<Scale> scaleTypes = new List<Scale>();
           scaleTypes.Add(Scale.Linear);
           scaleTypes.Add(Scale.Logarithmic);
-          scaleTypes.Add(Scale.LogarithmicT);
+          scaleTypes.Add(Scale.Logicle);
           foreach (Scale scale in scaleTypes)
             {
             CompositeAxisSettings scaleAxis = new CompositeAxisSettings(parent, axis.Measurement, scale);

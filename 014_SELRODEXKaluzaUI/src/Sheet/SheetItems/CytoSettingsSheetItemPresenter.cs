@@ -566,7 +566,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                     // Deleted columns and Statistic and ID sources are skipped. A detector used by
                     // several columns appears once, built from the first such column.
                     List<DataColumn> dataDetectors = this.SelectedWorkListEntry.DataSet.Columns.Where(c =>
-                        c.State != DataColumnState.Deleted && c.SourceType != SourceType.Statistic && c.SourceType != SourceType.ID).ToList();
+                        c.State != DataColumnState.Deleted && c.SourceType != SourceType.Customized && c.SourceType != SourceType.Time).ToList();
 
                     foreach (DataColumn dataDetector in dataDetectors)
                     {

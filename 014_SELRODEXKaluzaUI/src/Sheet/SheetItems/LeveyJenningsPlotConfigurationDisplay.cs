@@ -169,7 +169,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         private void AddParameterItems(SELRODEX.Kaluza.Model.Protocol parent, string selectedMeasurement, Scale? selectedScale)
         {
             IEnumerable<string> measurements = GetAllMeasurementNames(parent);
-            IEnumerable<CompositeAxisSettings> axes = measurements.Select(M => new CompositeAxisSettings(parent, M, Scale.Default));
+            IEnumerable<CompositeAxisSettings> axes = measurements.Select(M => new CompositeAxisSettings(parent, M, Scale.Unknown));
 
             // measurements
             foreach (CompositeAxisSettings measurement in axes)
@@ -185,7 +185,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                     // scale options
                     if (_SheetItem.EvaluatedIndex.IndexType != null && !_SheetItem.EvaluatedIndex.IndexType.IsHardwareIndex)
                     {
-                        foreach (Scale scale in new System.Collections.Generic.List<Scale> { Scale.Linear, Scale.Logrithmic, Scale.Hyperlog })
+                        foreach (Scale scale in new System.Collections.Generic.List<Scale> { Scale.Linear, Scale.Logarithmic, Scale.Logicle })
                         {
                             CompositeAxisSettings compositeAxis = new CompositeAxisSettings(parent, measurement.Measurement, scale);
                             MenuItem item = new MenuItem

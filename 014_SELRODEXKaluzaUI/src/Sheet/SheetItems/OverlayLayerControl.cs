@@ -54,7 +54,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
 				// Set directly so the later SetXScale calls see a known starting value. Without
 				// it, a change to the same value would not raise PropertyChanged.
-				_selectedXScale = Scale.Default;
+				_selectedXScale = Scale.Unknown;
 				if (_overlayLayerInModel.Measurement != null)
 				{
 					SetXParameter(_overlayLayerInModel.Measurement.Name);
@@ -70,18 +70,18 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 				// AsDefined is never shown in the scale lists, which only hold Default,
 				// Logarithmic and Linear, so it is shown as Default. These calls replace the
 				// measurement defaults applied above.
-				if (_overlayLayerInModel.Scale == Scale.AsDefined)
+				if (_overlayLayerInModel.Scale == Scale.Unknown)
 				{
-					SetXScale(Scale.Default);
+					SetXScale(Scale.Unknown);
 				}
 				else
 				{
 					SetXScale(_overlayLayerInModel.Scale);
 				}
 
-				if (_overlayLayerInModel.ScaleY == Scale.AsDefined)
+				if (_overlayLayerInModel.ScaleY == Scale.Unknown)
 				{
-					SetYScale(Scale.Default);
+					SetYScale(Scale.Unknown);
 				}
 				else
 				{
@@ -197,7 +197,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 				foreach (var paraName in SelectedDataSet.Protocol.GetAllMeasurementNames())
 				{
 					var pair = new Pair<string,string>(AxisParameterSelectionMenu.GenerateParameterDescription(
-						new AxisSettings(SelectedDataSet.Protocol.Measurements[paraName], Scale.AsDefined)), paraName);
+						new AxisSettings(SelectedDataSet.Protocol.Measurements[paraName], Scale.Unknown)), paraName);
 					XParametersList.Add(pair);
 					YParametersList.Add(pair);
 				}
@@ -451,7 +451,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 				if (_xScaleList == null)
 				{
 					_xScaleList = new ObservableCollection<Pair<Scale, string>>();
-					var aScalePair = new Pair<Scale, string>(Scale.Default, Scale.Default.Description());
+					var aScalePair = new Pair<Scale, string>(Scale.Unknown, Scale.Unknown.Description());
 					_xScaleList.Add(aScalePair);
 					var aTLogPair = new Pair<Scale, string>(Scale.Logarithmic, Scale.Logarithmic.Description());
 					_xScaleList.Add(aTLogPair);
@@ -469,7 +469,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 				if (_yScaleList == null)
 				{
 					_yScaleList = new ObservableCollection<Pair<Scale, string>>();
-					var aScalePair = new Pair<Scale, string>(Scale.Default, Scale.Default.Description());
+					var aScalePair = new Pair<Scale, string>(Scale.Unknown, Scale.Unknown.Description());
 					_yScaleList.Add(aScalePair);
 					var aTLogPair = new Pair<Scale, string>(Scale.Logarithmic, Scale.Logarithmic.Description());
 					_yScaleList.Add(aTLogPair);
@@ -592,7 +592,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 // A new layer starts on the protocol's default data set, with no gate and no
                 // measurement set on AxisSettings. This leaves the axis as AsDefined until the
                 // user picks a parameter.
-                var action = new AddOverlayLayerAction(_Selection, _Presenter.Protocol.DataSetRefs.Default, null, new AxisSettings(null, Scale.AsDefined));
+                var action = new AddOverlayLayerAction(_Selection, _Presenter.Protocol.DataSetRefs.Default, null, new AxisSettings(null, Scale.Unknown));
                 _Presenter.Model.Execute(action);
 				RefreshLayers();
 			}

@@ -137,7 +137,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             // menu opens.
             if (e.Index == -1)
             {
-                var action = new AddOverlayLayerAction(selection, Presenter.Protocol.DataSetRefs.Default, null, new AxisSettings(null, Scale.Undefined));
+                var action = new AddOverlayLayerAction(selection, Presenter.Protocol.DataSetRefs.Default, null, new AxisSettings(null, Scale.Unknown));
                 this.Model.Execute(action);
             }
 

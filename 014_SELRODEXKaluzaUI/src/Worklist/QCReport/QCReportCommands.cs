@@ -218,7 +218,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
             }
             // Outside Acquisition mode, a single entry that cannot be unlocked blocks the whole
             // operation, and nothing is changed.
-            if (ApplicationMode.CurrentMode != KaluzaModes.Acquisition)
+            if (ApplicationMode.CurrentMode != KaluzaModes.Analysis)
             {
                 if (wv.Presenter.QCInputList.SelectedList.FindIndex(d => !d.CanUnLock) >= 0)
                 {
@@ -278,7 +278,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
 			// The check covers the whole list, not just the selection, because clearing removes
 			// every entry.
 			var selectedList = wv.Presenter.QCInputList.List.ToList();
-			if (ApplicationMode.CurrentMode != KaluzaModes.Acquisition)
+			if (ApplicationMode.CurrentMode != KaluzaModes.Analysis)
 			{
 				// Outside Acquisition mode, the list cannot be cleared while any entry cannot be
 				// unlocked.
@@ -322,7 +322,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
 		internal static void ExecuteDelete(object sender, RoutedEventArgs e)
 		{
 			var wv = GetView(sender);
-			if (ApplicationMode.CurrentMode != KaluzaModes.Acquisition)
+			if (ApplicationMode.CurrentMode != KaluzaModes.Analysis)
 			{
 				// Outside Acquisition mode, deletion is refused as a whole if any selected entry
 				// cannot be unlocked.
@@ -1214,7 +1214,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
 					mounItem.IsChecked = (entry.Protocol.CurrentMode == ScaleModeType.Legacy) ? true : false;
 
 					// A single selection can switch only to Legacy or Full.
-					e.CanExecute = mode == ScaleModeType.Legacy || mode == ScaleModeType.Full;
+					e.CanExecute = mode == ScaleModeType.Legacy || mode == ScaleModeType.FullRange;
 				}
 			}
 			else

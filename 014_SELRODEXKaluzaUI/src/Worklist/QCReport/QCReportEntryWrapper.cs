@@ -625,7 +625,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
                 // Outside general-configuration mode, a locked row whose user's first role is
                 // "Operator" can be unlocked only by the user who locked it; other roles, unlocked
                 // rows and rows with no locking user are always unlockable.
-                if (IsLocked && ApplicationMode.CurrentMode != KaluzaModes.GeneralConfiguration)
+                if (IsLocked && ApplicationMode.CurrentMode != KaluzaModes.Analysis)
                 {
                     var user = SELRODEX.Kaluza.Entities.UserMgnt.UserSession.CurrentLoginUser;
                     string loginId = user.Id;

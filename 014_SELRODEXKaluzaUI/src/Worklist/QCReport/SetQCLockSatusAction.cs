@@ -148,7 +148,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
             var loginUserId = string.Empty;
             bool isOneOfListPendingSelected = false;
 
-            if (ApplicationMode.CurrentMode != KaluzaModes.Normal)
+            if (ApplicationMode.CurrentMode != KaluzaModes.Analysis)
             {
                 var user = UserSession.CurrentLoginUser;
                 loginUserId = user.Id;

@@ -80,7 +80,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 return;
             }
 
-            if (measurement.MeasurementType == SignalMeasurement.FCSTime)
+            if (measurement.MeasurementType == SignalMeasurement.Time)
             {
                 this.Measurement = measurement.Name;
                 this.IsTime = true;
@@ -93,19 +93,19 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             var m_type = GetModeType(measurement);
 
-            if (scale == Scale.LOG)
+            if (scale == Scale.Logarithmic)
             {
                 // May be null if the measurement holds no log coefficients; each assignment below
                 // then falls back to null.
-                var logScaleCoefficients = (measurement.ScaleCoefficients[Scale.LOG] as LogarithmicScaleCoefficients);
+                var logScaleCoefficients = (measurement.ScaleCoefficients[Scale.Logarithmic] as LogarithmicScaleCoefficients);
            
                 switch (m_type)
                 {
-                    case ScaleModeType.CytometerDefined:
+                    case ScaleModeType.FullRange:
                         this.DisplayOrigin = logScaleCoefficients == null ? default(double?) : logScaleCoefficients.Min;
                         this.DisplayMax = logScaleCoefficients == null ? default(double?) : logScaleCoefficients.Max; 
                         break;
-                    case ScaleModeType.Tektronix:
+                    case ScaleModeType.Legacy:
                         this.DisplayOrigin = logScaleCoefficients == null ? default(double?) : measurement.WorldToLegacyForLog(logScaleCoefficients.Min, logScaleCoefficients.Decades);
                         this.DisplayMax = logScaleCoefficients == null ? default(double?) : measurement.WorldToLegacyForLog(logScaleCoefficients.Max, logScaleCoefficients.Decades); 
                         break;
@@ -117,7 +117,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
                 this.Decades = logScaleCoefficients == null ? default(double?) : logScaleCoefficients.Decades;
 
-                this.Scale = Scale.LOG;
+                this.Scale = Scale.Logarithmic;
                 this.ShowScaleOptions = true;
                 this.Measurement = measurement.Name;
 
@@ -128,11 +128,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
                 switch (m_type)
                 {
-                    case ScaleModeType.CytometerDefined:
+                    case ScaleModeType.FullRange:
                         this.DisplayOrigin = logicleScaleCoefficients == null ? default(double?) : logicleScaleCoefficients.Min;
                         this.DisplayMax = logicleScaleCoefficients == null ? default(double?) : logicleScaleCoefficients.Max; 
                         break;
-                    case ScaleModeType.Tektronix:
+                    case ScaleModeType.Legacy:
                         this.DisplayOrigin = logicleScaleCoefficients == null ? default(double?) : measurement.WorldToLegacy(logicleScaleCoefficients.Min);
                         this.DisplayMax = logicleScaleCoefficients == null ? default(double?) : measurement.WorldToLegacy(logicleScaleCoefficients.Max); 
                         break;
@@ -149,24 +149,24 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 this.ShowScaleOptions = true;
                 this.Measurement = measurement.Name;
             }
-            else if (scale == Scale.LINEAR)
+            else if (scale == Scale.Linear)
             {
-                var linearScaleCoefficients = (measurement.ScaleCoefficients[Scale.LINEAR] as LinearScaleCoefficients);
+                var linearScaleCoefficients = (measurement.ScaleCoefficients[Scale.Linear] as LinearScaleCoefficients);
 
                 // For Tektronix and Astrios, time measurements with a known time step, and
                 // index-sorting axes, keep raw coefficient values. Other measurements go through
                 // WorldToLegacy, including under Astrios.
-                if (m_type == ScaleModeType.Tektronix || m_type == ScaleModeType.Astrios)
+                if (m_type == ScaleModeType.Legacy || m_type == ScaleModeType.Astrios)
                 {
                     //fix for ACQ-2206 so that time scales are all in the appropriate units
                     double? timeStep = null;
-                    if (measurement.MeasurementType == SignalMeasurement.FCSTime)
+                    if (measurement.MeasurementType == SignalMeasurement.Time)
                     {
                         //For an acquisition, the time measurement will be in seconds, so for some worklist entries to regain a match, using tube time for now to calculate time step
                         timeStep = measurement.GetOrCalculateTimeStepForDataSet(ApplicationState.CurrentState.IsAcquisition);
                     }
                     //For an analysis, there is no user setting to be in a certain resolution; they are forced into microseconds
-                    if (measurement.MeasurementType == SignalMeasurement.FCSTime && timeStep.HasValue || IsIndexSorting)
+                    if (measurement.MeasurementType == SignalMeasurement.Time && timeStep.HasValue || IsIndexSorting)
                     {
                         //For acquired data sets, time is in seconds
                         //Values from AstriosGatingResults text file will be in clock pulses
@@ -180,15 +180,15 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         this.DisplayMax = linearScaleCoefficients == null ? default(double?) : measurement.WorldToLegacy(linearScaleCoefficients.Max);
                     }
                 }
-                else if (m_type == ScaleModeType.CytometerDefined)
+                else if (m_type == ScaleModeType.FullRange)
                 {
                     this.DisplayOrigin = linearScaleCoefficients == null ? default(double?) : linearScaleCoefficients.Min;
                     this.DisplayMax = linearScaleCoefficients == null ? default(double?) : linearScaleCoefficients.Max;
                 }
 
-                this.Scale = Scale.LINEAR; 
+                this.Scale = Scale.Linear; 
                 // Linear time axes hide scale options; other linear axes show them.
-                if (measurement.MeasurementType == SignalMeasurement.FCSTime)
+                if (measurement.MeasurementType == SignalMeasurement.Time)
                 {
                     this.ShowScaleOptions = false;
                 }

@@ -247,10 +247,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             {
                 switch (currentMode)
                 {
-                    case ScaleModeType.LogScale:
-                        if (sType == Scale.LogScale)
+                    case ScaleModeType.Legacy:
+                        if (sType == Scale.Logarithmic)
                         {
-                            LogarithmicScaleCoefficients coeff = meaObjects[0].ScaleCoefficients[Scale.LogScale] as LogarithmicScaleCoefficients;
+                            LogarithmicScaleCoefficients coeff = meaObjects[0].ScaleCoefficients[Scale.Logarithmic] as LogarithmicScaleCoefficients;
                             min = meaObjects[0].WorldToLegacyForLog(min, coeff.Decades);
                             max = meaObjects[0].WorldToLegacyForLog(max, coeff.Decades);
                         }
@@ -261,10 +261,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         }
 
                         break;
-                    case ScaleModeType.AstriosScale:
-                        if (sType == Scale.LogScale)
+                    case ScaleModeType.Astrios:
+                        if (sType == Scale.Logarithmic)
                         {
-                            LogarithmicScaleCoefficients logCoeff = meaObjects[0].ScaleCoefficients[Scale.LogScale] as LogarithmicScaleCoefficients;
+                            LogarithmicScaleCoefficients logCoeff = meaObjects[0].ScaleCoefficients[Scale.Logarithmic] as LogarithmicScaleCoefficients;
                             min = meaObjects[0].WorldToAstriosForLog(min, logCoeff.Decades);
                             max = meaObjects[0].WorldToAstriosForLog(max, logCoeff.Decades);
                         }
@@ -314,10 +314,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             {
                 switch (currentMode)
                 {
-                    case ScaleModeType.LogScale:
-                        if (sType == Scale.LogScale)
+                    case ScaleModeType.Legacy:
+                        if (sType == Scale.Logarithmic)
                         {
-                            LogarithmicScaleCoefficients coeff = meaObjects[0].ScaleCoefficients[Scale.LogScale] as LogarithmicScaleCoefficients;
+                            LogarithmicScaleCoefficients coeff = meaObjects[0].ScaleCoefficients[Scale.Logarithmic] as LogarithmicScaleCoefficients;
                             min = meaObjects[0].LegacyToWorldForLog(min, coeff.Decades);
                             max = meaObjects[0].LegacyToWorldForLog(max, coeff.Decades);
                         }
@@ -328,10 +328,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         }
 
                         break;
-                    case ScaleModeType.AstriosScale:
-                        if (sType == Scale.LogScale)
+                    case ScaleModeType.Astrios:
+                        if (sType == Scale.Logarithmic)
                         {
-                            LogarithmicScaleCoefficients logCoeff = meaObjects[0].ScaleCoefficients[Scale.LogScale] as LogarithmicScaleCoefficients;
+                            LogarithmicScaleCoefficients logCoeff = meaObjects[0].ScaleCoefficients[Scale.Logarithmic] as LogarithmicScaleCoefficients;
                             min = meaObjects[0].AstriosToWorldForLog(min, logCoeff.Decades);
                             max = meaObjects[0].AstriosToWorldForLog(max, logCoeff.Decades);
                         }
@@ -355,7 +355,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             // end drops below MinimumLinearValue.
             switch (sType)
             {
-                case Scale.LinearScale:
+                case Scale.Linear:
                     min = Math.Floor(min);
                     max = Math.Ceiling(max);
 
@@ -370,7 +370,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     }
 
                     break;
-                case Scale.LogScale:
+                case Scale.Logarithmic:
                     // Log values under 1 keep four decimals so small decades aren't rounded to
                     // zero; for example min 0.123456 becomes 0.1235, while a max of 512.3 becomes
                     // 513.
@@ -397,14 +397,14 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     }
 
                     // Neither end may fall under the measurement's log minimum.
-                    if (min < meaObjects[0].Minimum(Scale.LogScale))
+                    if (min < meaObjects[0].Minimum(Scale.Logarithmic))
                     {
-                        min = meaObjects[0].Minimum(Scale.LogScale);
+                        min = meaObjects[0].Minimum(Scale.Logarithmic);
                     }
 
-                    if (max < meaObjects[0].Minimum(Scale.LogScale))
+                    if (max < meaObjects[0].Minimum(Scale.Logarithmic))
                     {
-                        max = meaObjects[0].Minimum(Scale.LogScale);
+                        max = meaObjects[0].Minimum(Scale.Logarithmic);
                     }
 
                     break;
@@ -465,7 +465,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 {
                     // Log-scale mode always shows four decimals; other modes show four only when
                     // the value is under 1, so 0.5 shows as 0.5000 and 250 as 250.
-                    if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.LogScale)
+                    if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy)
                     {
                         nudControl.DecimalPlaces = LogDecimalPlaces;
                     }

@@ -265,7 +265,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     this._XParameterScaleBlock.Visibility = Visibility.Visible;
                     this._XParameterLinear.IsChecked = (info.Scale == Scale.Linear);
                     this._XParameterLog.IsChecked = (info.Scale == Scale.Log);
-                    this._XParameterBiExp.IsChecked = (info.Scale == Scale.BiExponential);
+                    this._XParameterBiExp.IsChecked = (info.Scale == Scale.Logicle);
                     this._XTransformOptionsBlock.Visibility = Visibility.Visible;
                     if (bMultipleMeasurement == false)
                         _XDisplayAutoControl.Visibility = Visibility.Visible;
@@ -275,8 +275,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     // Decades are shown for log and bi-exp, and the negative width only for
                     // bi-exp. When the items disagree on scale (info.Scale null), the min/max rows
                     // are hidden as well.
-                    bool bBoth = ((info.Scale == Scale.BiExponential) || (info.Scale == Scale.Log)) ? true : false;
-                    bool bNegativeRange = ((info.Scale == Scale.BiExponential)) ? true : false;
+                    bool bBoth = ((info.Scale == Scale.Logicle) || (info.Scale == Scale.Log)) ? true : false;
+                    bool bNegativeRange = ((info.Scale == Scale.Logicle)) ? true : false;
                     if (info.Scale != null)
                     {
                         _XAxisOriginBlock.Visibility = Visibility.Visible;
@@ -635,7 +635,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             sMinText = string.Empty;
             sMaxText = string.Empty;
             // SSC here only means "not legacy"; Astrios is formatted the same way as SSC.
-            ScaleModeType iMode = ScaleModeType.SSC;
+            ScaleModeType iMode = ScaleModeType.FullRange;
             if (this.currentState != null)
             {
                 SheetItem sittItem = this.currentState.SheetItems[0].Item;
@@ -811,7 +811,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         _YParameterScaleBlock.Visibility = Visibility.Visible;
                         _YParameterLinear.IsChecked = (info.Scale == Scale.Linear);
                         _YParameterLog.IsChecked = (info.Scale == Scale.Log);
-                        _YParameterBiExp.IsChecked = (info.Scale == Scale.BiExponential);
+                        _YParameterBiExp.IsChecked = (info.Scale == Scale.Logicle);
 
                         // This first value is overwritten by the width logic below.
                         _YNegativeRangeControl.Value = ((info.Width == null) ? 1 : info.Width*100);
@@ -821,8 +821,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
                         _YDecadesBlock.Visibility = Visibility.Collapsed;
                         _YNegativeRangeBlock.Visibility = Visibility.Collapsed;
-                        bool bNegativeRange = ((info.Scale == Scale.BiExponential)) ? true : false;
-                        bool bBoth = ((info.Scale == Scale.BiExponential) || (info.Scale == Scale.Log)) ? true : false;
+                        bool bNegativeRange = ((info.Scale == Scale.Logicle)) ? true : false;
+                        bool bBoth = ((info.Scale == Scale.Logicle) || (info.Scale == Scale.Log)) ? true : false;
                         if (info.Scale != null)
                         {
                             _YAxisOriginBlock.Visibility = Visibility.Visible;
@@ -1027,7 +1027,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                             dValidMin = ipAxis.Measurement.Range / Math.Pow(10, logTemp.Decades);
                             dValidMin = ipAxis.Measurement.WorldToLegacy(dValidMin);
                             break;
-                        case Scale.BiExponential:
+                        case Scale.Logicle:
                             // Bi-exp minimum: the inverse logicle of 0 with the current width
                             // fraction and decades, rounded. Both controls must hold values here.
                             dValidMin = Math.Round(Compute.KaluzaMath.InverseLogicle(
@@ -1038,7 +1038,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     dValidMax = Math.Ceiling(Constants.MaximumParamenterValue * Constants.MaximumLogicalValue / ipAxis.Measurement.Range);
                     break;
 
-                case ScaleModeType.SSC:
+                case ScaleModeType.FullRange:
                     switch (info.Scale)
                     {
                         case Scale.Linear:
@@ -1048,7 +1048,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                             var logTemp = ipAxis.Measurement.ScaleCoefficients[Scale.Log] as LogarithmicScaleCoefficients;
                             dValidMin = ipAxis.Measurement.Range / Math.Pow(10, logTemp.Decades);
                             break;
-                        case Scale.BiExponential:
+                        case Scale.Logicle:
                             dValidMin = Math.Round(Compute.KaluzaMath.InverseLogicle(
                                 0, ipAxis.Measurement.Range, widthControl.Value.Value / 100, decadesControl.Value.Value));
                             break;
@@ -1070,7 +1070,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                             dValidMin = ipAxis.Measurement.WorldToAstrios(dValidMin);
                             dRecommendMax = Constants.MaximumAstriosValue;
                             break;
-                        case Scale.BiExponential:
+                        case Scale.Logicle:
                             dValidMin = Math.Round(Compute.KaluzaMath.InverseLogicle(
                                 0, Constants.MaximumAstriosValue, widthControl.Value.Value / 100, decadesControl.Value.Value));
                             dRecommendMax = Constants.MaximumAstriosValue;
@@ -1112,7 +1112,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 {
                     box.Items.Add(new Pair<string, string>(
                         AxisParameterSelectionMenu.GenerateParameterDescription(
-                        new AxisSettings(refData.Protocol.Measurements[measurement], Scale.None)), measurement));
+                        new AxisSettings(refData.Protocol.Measurements[measurement], Scale.Unknown)), measurement));
                 }
             }
             if (selectedMeasurement != null)
@@ -1310,7 +1310,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 else if (_XParameterLog.IsChecked == true)
                     scale = Scale.Log;
                 else if (_XParameterBiExp.IsChecked == true)
-                    scale = Scale.BiExponential;
+                    scale = Scale.Logicle;
             }
             var measurement = GetAxisMeasurement();
             if(measurement!=null)
@@ -1358,7 +1358,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     else if (_YParameterLog.IsChecked == true)
                         scale = Scale.Log;
                     else if (_YParameterBiExp.IsChecked == true)
-                        scale = Scale.BiExponential;
+                        scale = Scale.Logicle;
                 }
                 var measurement = GetAxisMeasurement(false);
                 if (measurement != null)
@@ -1406,7 +1406,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             double? dWidthPercentage;
             if (_XParameterBiExp.IsChecked == true)
             {
-                var measurement = AxisMeasurements[0].ScaleCoefficients[Scale.BiExponential] as Model.LogicleScaleCoefficients;
+                var measurement = AxisMeasurements[0].ScaleCoefficients[Scale.Logicle] as Model.LogicleScaleCoefficients;
                 dMin = measurement.Min;
                 dMax = measurement.Max;
                 dWidthPercentage = _XNegativeRangeControl.Value == null ? null : _XNegativeRangeControl.Value.Value / 100;
@@ -1605,7 +1605,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             else if (_XParameterLog.IsChecked == true)
                 mScale = Scale.Log;
             else if (_XParameterBiExp.IsChecked == true)
-                mScale = Scale.BiExponential;
+                mScale = Scale.Logicle;
             GetStatisticsValue(AxisMeasurements, xAxisMeasurementNames, mScale, RefreshXAxisMinMax);
         }
 
@@ -1674,7 +1674,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             else if (_YParameterLog.IsChecked == true)
                 mScale = Scale.Log;
             else if (_YParameterBiExp.IsChecked == true)
-                mScale = Scale.BiExponential;
+                mScale = Scale.Logicle;
             GetStatisticsValue(AxisMeasurements, yAxisMeasurementNames, mScale, RefreshYAxisMinMax);
         }
 
@@ -1915,7 +1915,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             double? dWidthPercentage;
             if (_YParameterBiExp.IsChecked == true)
             {
-                var measurement = AxisMeasurements[0].ScaleCoefficients[Scale.BiExponential] as Model.LogicleScaleCoefficients;
+                var measurement = AxisMeasurements[0].ScaleCoefficients[Scale.Logicle] as Model.LogicleScaleCoefficients;
                 if (measurement == null)
                     return;
                 dMin = measurement.Min;

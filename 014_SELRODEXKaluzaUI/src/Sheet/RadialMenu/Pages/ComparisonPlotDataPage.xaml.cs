@@ -227,7 +227,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             }
             else if (SeriesParameterBiExp.IsChecked == true)
             {
-                return CytoFlow.Scale.Astrios;
+                return CytoFlow.Scale.Logicle;
             }
             return null;
         }
@@ -351,7 +351,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                                     SeriesParameterLog.IsChecked = true;
                                     break;
 
-                                case CytoFlow.Scale.Astrios:
+                                case CytoFlow.Scale.Logicle:
                                     SeriesParameterBiExp.IsChecked = true;
                                     break;
 
@@ -507,7 +507,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     break;
                 }
 
-                case CytoFlow.Scale.Astrios:
+                case CytoFlow.Scale.Logicle:
                 {
                     // The negative range is entered as a percentage and sent as a fraction, so 10
                     // becomes 0.1.

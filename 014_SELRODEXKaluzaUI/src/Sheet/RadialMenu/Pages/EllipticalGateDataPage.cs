@@ -167,7 +167,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             _YPositionBox.Maximum = maxY;
 
             // Linear scale shows 4 decimal places, other scales 2.
-            if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Linear)
+            if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy)
             {
                 _XPositionBox.DecimalPlaces = 4;
                 _YPositionBox.DecimalPlaces = 4;

@@ -542,7 +542,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             // Display mode shows 4 decimal places; any other mode shows 2. Only the first sheet
             // item's protocol is checked.
-            if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Display)
+            if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy)
             {
                 _XPositionBox.DecimalPlaces = _YPositionBox.DecimalPlaces = _TopPositionBox.DecimalPlaces = _BottomPositionBox.DecimalPlaces = _LeftPositionBox.DecimalPlaces = _RightPositionBox.DecimalPlaces = 4;
             }

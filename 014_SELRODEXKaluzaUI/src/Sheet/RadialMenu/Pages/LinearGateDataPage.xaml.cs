@@ -128,7 +128,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             _MaxPositionBox.Maximum = maxLimit;
             // Linear scale shows four decimal places and other modes two; the mode comes from the
             // first sheet item only.
-            if (SelectionState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Linear)
+            if (SelectionState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy)
             {
                 _MinPositionBox.DecimalPlaces = 4;
                 _MaxPositionBox.DecimalPlaces = 4;

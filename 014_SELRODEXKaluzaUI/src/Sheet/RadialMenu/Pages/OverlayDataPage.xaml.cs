@@ -555,7 +555,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 if (dataSetRef != null)
                 {
                     _XParameterComboBox.Items.Add(new Pair<string, string>(
-                        AxisParameterSelectionMenu.GenerateParameterDescription(new AxisSettings(dataSetRef.Protocol.Measurements[measurement], Scale.Default)), measurement));
+                        AxisParameterSelectionMenu.GenerateParameterDescription(new AxisSettings(dataSetRef.Protocol.Measurements[measurement], Scale.Unknown)), measurement));
                 }
             }
 
@@ -583,9 +583,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             var selectScale = GetSelectScale(isX: true);
             var multiSelectStatus = IsOptionBlockAvailable(info: info, isXAxis: true);
             // The transform options are shown only when no selected layer has an invalid parameter
-            // and all layers share one scale. GetSelectScale returns Scale.Default for mixed
+            // and all layers share one scale. GetSelectScale returns Scale.Unknown for mixed
             // scales, which hides the block.
-            if (multiSelectStatus != MultiSelectStatus.ExistInvalid && Scale.Default != selectScale)
+            if (multiSelectStatus != MultiSelectStatus.ExistInvalid && Scale.Unknown != selectScale)
             {
                 ShowParameterScaleTransformBlockFor2DOverlay(true);
             }
@@ -742,7 +742,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                                         dValidMin = measurement.WorldToLegacy(dValidMin);
                                     }
                                     break;
-                                case Scale.BiExp:
+                                case Scale.Logicle:
                                     {
                                         // For biexponential axes, the smallest valid origin is the
                                         // inverse logicle of 0 over the mode's full scale, using
@@ -782,7 +782,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                                     dValidMin = Constants.MaximumAstriosValue / Math.Pow(10, decadesControl.Value.Value);
                                     dRecommendMax = Constants.MaximumAstriosValue;
                                     break;
-                                case Scale.BiExp:
+                                case Scale.Logicle:
                                     dValidMin = Math.Round(KaluzaMath.InverseLogicle(0, Constants.MaximumAstriosValue, negativeRangeControl.Value.Value / 100,
                                                                                     decadesControl.Value.Value));
                                     dRecommendMax = Constants.MaximumAstriosValue;
@@ -792,7 +792,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         dValidMax = Constants.MaximumParamenterValue;
                     }
                     break;
-                case ScaleModeType.Manual:
+                case ScaleModeType.FullRange:
                     {
                         Measurement mRef = measurement;
                         if (mRef == null) return;
@@ -812,7 +812,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                                         dRecommendMax = Math.Ceiling(mRef.Range);
                                     }
                                     break;
-                                case Scale.BiExp:
+                                case Scale.Logicle:
                                     {
                                         dValidMin = Math.Round(KaluzaMath.InverseLogicle(0, mRef.Range, negativeRangeControl.Value.Value / 100,
                                                                                     decadesControl.Value.Value));
@@ -948,7 +948,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             sMaxText = String.Empty;
 
             // Sometimes it will have single-select and the _zu is set to null and throw null reference exception
-            var mode = ScaleModeType.Manual;
+            var mode = ScaleModeType.FullRange;
             // The default is Manual formatting when there is no selection state.
             if (this.currentState != null)
             {
@@ -1023,7 +1023,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 if (dataSetRef != null)
                 {
                     _YParameterComboBox.Items.Add(new Pair<string, string>(
-                        AxisParameterSelectionMenu.GenerateParameterDescription(new AxisSettings(dataSetRef.Protocol.Measurements[measurement], Scale.Default)), measurement));
+                        AxisParameterSelectionMenu.GenerateParameterDescription(new AxisSettings(dataSetRef.Protocol.Measurements[measurement], Scale.Unknown)), measurement));
                 }
             }
 
@@ -1056,7 +1056,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             }
             var selectScale = GetSelectScale(isX: false);
             var multiSelectStatus = IsOptionBlockAvailable(info, isXAxis: false);
-            if (multiSelectStatus != MultiSelectStatus.ExistInvalid && Scale.Default != selectScale)
+            if (multiSelectStatus != MultiSelectStatus.ExistInvalid && Scale.Unknown != selectScale)
             {
                 ShowYParameterScaleTransformBlockFor2DOverlay(true);
             }
@@ -1146,13 +1146,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             var scale = GetSelectScale(isX: false);
             _YParameterLinear.IsChecked = scale == Scale.Linear;
             _YParameterLog.IsChecked = scale == Scale.Log;
-            _YParameterBiExp.IsChecked = scale == Scale.BiExp;
+            _YParameterBiExp.IsChecked = scale == Scale.Logicle;
 
             if (show)
             {
                 _YTransformOptionsBlock.Visibility = Visibility.Visible;
-                bool biexp = scale == Scale.BiExp;
-                bool log = scale == Scale.Log || scale == Scale.BiExp;
+                bool biexp = scale == Scale.Logicle;
+                bool log = scale == Scale.Log || scale == Scale.Logicle;
                 // Hidden is used instead of Collapsed so that the layout does not shift as the
                 // scale changes.
                 _YDecadesBlock.Visibility = log ? Visibility.Visible : Visibility.Hidden;
@@ -1191,14 +1191,14 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             var scale = GetSelectScale(isX: true);
             _XParameterLinear.IsChecked = scale == Scale.Linear;
             _XParameterLog.IsChecked = scale == Scale.Log;
-            _XParameterBiExp.IsChecked = scale == Scale.BiExp;
+            _XParameterBiExp.IsChecked = scale == Scale.Logicle;
 
             if (show)
             {
                 _XTransformOptionsBlock.Visibility = Visibility.Visible;
 
-                bool log = scale == Scale.Log || scale == Scale.BiExp;
-                bool biexp = scale == Scale.BiExp;
+                bool log = scale == Scale.Log || scale == Scale.Logicle;
+                bool biexp = scale == Scale.Logicle;
                 _XDecadesBlock.Visibility = log ? Visibility.Visible : Visibility.Hidden;
                 _XNegativeRangeBlock.Visibility = biexp ? Visibility.Visible : Visibility.Hidden;
 
@@ -1223,13 +1223,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
         /// <summary>
         /// Check the status for scale status for each select. When scale are the 
-        /// same, it will return the scale, otherwise Scale.Default. 
+        /// same, it will return the scale, otherwise Scale.Unknown. 
         /// </summary>
         /// <param name="isX">The status for x axis or y, default value is x axis</param>
         private Scale GetSelectScale(bool isX = true)
         {
             List<LayerWrapper> layers = _LayerListBox.SelectedItems.Cast<LayerWrapper>().ToList();
-            // Scale.Default marks a mixed selection, and callers use it to hide the transform
+            // Scale.Unknown marks a mixed selection, and callers use it to hide the transform
             // options. The method expects at least one selected layer.
             var scale = isX ? layers[0].Layer.Scale : layers[0].Layer.ScaleY;
             for (int i = 1; i < layers.Count; i++)
@@ -1237,7 +1237,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 var selectScale = isX ? layers[i].Layer.Scale : layers[i].Layer.ScaleY;
                 if (scale != selectScale)
                 {
-                    return Scale.Default;
+                    return Scale.Unknown;
                 }
                 scale = selectScale;
             }
@@ -1469,7 +1469,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 }
                 else if (_XParameterBiExp.IsChecked != null && _XParameterBiExp.IsChecked.Value)
                 {
-                    scale = Scale.BiExp;
+                    scale = Scale.Logicle;
                 }
             }
 
@@ -2058,7 +2058,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             }
             else if (this._XParameterBiExp.IsChecked != null && (bool)this._XParameterBiExp.IsChecked)
             {
-                scale = Scale.BiExp;
+                scale = Scale.Logicle;
             }
             GetStatisticsValue(measurementsArray.ToArray(), measurementNames, scale, RefreshXAxisMinMax);
         }
@@ -2135,7 +2135,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 }
                 else if (_YParameterBiExp.IsChecked != null && _YParameterBiExp.IsChecked.Value)
                 {
-                    scale = Scale.BiExp;
+                    scale = Scale.Logicle;
                 }
             }
 
@@ -2198,7 +2198,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             }
             else if (this._YParameterBiExp.IsChecked != null && (bool)this._YParameterBiExp.IsChecked)
             {
-                scale = Scale.BiExp;
+                scale = Scale.Logicle;
             }
             GetStatisticsValue(measurementsArray.ToArray(), measurementNames, scale, RefreshYAxisMinMax);
         }

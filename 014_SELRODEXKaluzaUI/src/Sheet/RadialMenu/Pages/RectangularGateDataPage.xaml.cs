@@ -220,7 +220,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			_Y1PositionBox.Maximum = yMax;
 
 			// The decimal places follow the scale mode of the first selected sheet item only.
-			if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Flouresence)
+			if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy)
 			{
 				_X0PositionBox.DecimalPlaces = 4;
 				_X1PositionBox.DecimalPlaces = 4;

@@ -216,7 +216,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             _RightPositionBox.Maximum = MaxY;
             // Only the protocol of the first sheet item decides the mode; biexponential gets 4
             // decimal places and every other mode gets 2.
-            if (SelectionState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Biexponential)
+            if (SelectionState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy)
             {
                 _LeftPositionBox.DecimalPlaces = 4;
                 _RightPositionBox.DecimalPlaces = 4;

@@ -283,7 +283,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             foreach (CompositeAxisSettings menuAxis in
                     protocol
                         .GetAllMeasurementNames()
-                        .Select(M => new CompositeAxisSettings(protocol, M, Scale.Auto)) // Include all menu items.
+                        .Select(M => new CompositeAxisSettings(protocol, M, Scale.Unknown)) // Include all menu items.
                         .Where(A => dsRef == null ? A.IsValidAllDataSets : A.IsValidForDataSet(dsRef)))
             {
                 CompositeAxisSettings normalisedAxis = new CompositeAxisSettings(
@@ -342,7 +342,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
                     // Ordinary measurements get a parent with one child per scale, ticked only
                     // when that scale is listed for the measurement.
-                    var scales = new List<Scale>() { Scale.Linear, Scale.Log, Scale.Biexponential };
+                    var scales = new List<Scale>() { Scale.Linear, Scale.Log, Scale.Logicle };
                     foreach (var sc in scales)
                     {
                         MenuItem menuItemChild = new MenuItem();

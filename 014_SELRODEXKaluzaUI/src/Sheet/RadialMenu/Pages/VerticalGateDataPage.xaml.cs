@@ -153,7 +153,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             this._XPositionBox.Maximum = max;
             // Log scale needs more decimals because small display changes there span large data
             // ranges.
-            if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Logarithmic)
+            if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy)
             {
                 this._XPositionBox.DecimalPlaces = 4;
             }

@@ -180,12 +180,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.Pan
             {
                 transformAction = new SetLogTransformOptionsAction(sel, listMeasurementName, displayOrigin, displayMax, firstAction);
             }
-            else if (axis.Scale == Scale.Logicile)
+            else if (axis.Scale == Scale.Logicle)
             {
                 // The logicle decades and width are carried over unchanged. Only the visible
                 // origin and maximum change.
-                double negativeDecades = (measurement.ScaleCoefficients[Scale.Logicile] as LogicleScaleCoefficients).Decades;
-                double width = (measurement.ScaleCoefficients[Scale.Logicile] as LogicleScaleCoefficients).Width;
+                double negativeDecades = (measurement.ScaleCoefficients[Scale.Logicle] as LogicleScaleCoefficients).Decades;
+                double width = (measurement.ScaleCoefficients[Scale.Logicle] as LogicleScaleCoefficients).Width;
                 transformAction = new SetLogicleTransformOptionsAction(sel, listMeasurementName, displayOrigin, displayMax, negativeDecades, width, firstAction);
             }
             else

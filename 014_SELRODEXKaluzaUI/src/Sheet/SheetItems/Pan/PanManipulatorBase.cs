@@ -457,7 +457,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.Pan
                     }
                 }
             }
-            else if (scale == Scale.Logicile)
+            else if (scale == Scale.Logicle)
             {
                 // Logicle panning uses the same signed log10 mapping and clamping as the Log
                 // branch. Only the limits come from the logicle getters.

@@ -92,7 +92,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                                 // Calibrated remains the scale only when XAxis1 matches none of
                                 // the listed axis types. Time and index-sort axes are checked as
                                 // Linear.
-                                Scale scale = Scale.Calibrated;
+                                Scale scale = Scale.Unknown;
 
                                 if (this.Tool.View.PlotDisplay.PlotSurface.XAxis1 is LogarithmicAxis)
                                 {
@@ -225,7 +225,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                                 double worldY0 = rmarker.CurrentYAxis.LogicalToWorld(rmarker.Y0);
                                 double worldY1 = rmarker.CurrentYAxis.LogicalToWorld(rmarker.Y1);
 
-                                Scale xscale = Scale.Calibrated;
+                                Scale xscale = Scale.Unknown;
                                 if (this.Tool.View.PlotDisplay.PlotSurface.XAxis1 is LogarithmicAxis)
                                 {
                                     xscale = Scale.Logarithmic;
@@ -301,7 +301,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
                                 // Y uses the same mapping from axis type to scale as X, taken from
                                 // YAxis1.
-                                Scale yscale = Scale.Calibrated;
+                                Scale yscale = Scale.Unknown;
                                 if (this.Tool.View.PlotDisplay.PlotSurface.YAxis1 is LogarithmicAxis)
                                 {
                                     yscale = Scale.Logarithmic;

@@ -130,7 +130,7 @@ namespace SELRODEX.Kaluza.Plugin.Management
             {
                 return true;
             }
-            if (ApplicationMode.CurrentMode == KaluzaModes.RESEARCH_MODE)
+            if (ApplicationMode.CurrentMode == KaluzaModes.Analysis)
             {
                 if (pluginType.Equals("0"))
                 {

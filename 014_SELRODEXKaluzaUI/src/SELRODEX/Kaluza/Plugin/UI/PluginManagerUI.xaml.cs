@@ -149,7 +149,7 @@ namespace SELRODEX.Kaluza.Plugin.UI
 
         private string GetReverseModeString()
         {
-            if (ApplicationMode.CurrentMode == KaluzaModes.RESEARCH_MODE)
+            if (ApplicationMode.CurrentMode == KaluzaModes.Analysis)
             {
                 return kr.Appliaction_Mode_Reasearch;
             }
