@@ -304,15 +304,15 @@ namespace SELRODEX.Kaluza.Plot {
             var originWorldMinF = -this.OriginWorldMin;
             var OriginWorldMaxF = 0.0;
             switch (Mode) {
-                case ScaleModeType.LogicalScale:
+                case ScaleModeType.Legacy:
                     // OriginWorldMaxF is that boundary value in logicle space, in the same units
                     // as _expectMin and _expectMax. It is used to split the axis length below.
                     OriginWorldMaxF = KaluzaMath.Logicle(originWorldMinF, Constants.MaximumLogicalValue, NegativeWidth, Decades);
                     break;
-                case ScaleModeType.FourDecadeLogScale:
+                case ScaleModeType.Astrios:
                     OriginWorldMaxF = KaluzaMath.Logicle(originWorldMinF, Constants.MaximumAstriosValue, NegativeWidth, Decades);
                     break;
-                case ScaleModeType.CalibratedLinearScale:
+                case ScaleModeType.FullRange:
                     OriginWorldMaxF = KaluzaMath.Logicle(originWorldMinF, this.Range, NegativeWidth, Decades);
                     break;
             }
@@ -563,15 +563,15 @@ namespace SELRODEX.Kaluza.Plot {
             // add.
             offset += this.Origin;
             switch (Mode) {
-                case ScaleModeType.LogicalScale:
+                case ScaleModeType.Legacy:
                     // Logicle is expected to return a 0 to 1 fraction of the axis for the current
                     // world limits. The result is scaled by the length and shifted by the offset.
                     result.AddRange(coordinates.Select(delegate(double coordinate) { return offset + transform(length * KaluzaMath.Logicle(coordinate, Constants.MaximumLogicalValue, negativeWidth, decades, this.WorldMin, this.WorldMax)); }));
                     break;
-                case ScaleModeType.CalibratedLinearScale:
+                case ScaleModeType.FullRange:
                     result.AddRange(coordinates.Select(delegate(double coordinate) { return offset + transform(length * KaluzaMath.Logicle(coordinate, this.Range, negativeWidth, decades, this.WorldMin, this.WorldMax)); }));
                     break;
-                case ScaleModeType.FourDecadeLogScale:
+                case ScaleModeType.Astrios:
                     result.AddRange(coordinates.Select(delegate(double coordinate) { return offset + transform(length * KaluzaMath.Logicle(coordinate, Constants.MaximumAstriosValue, negativeWidth, decades, this.WorldMin, this.WorldMax)); }));
                     break;
             }
@@ -754,7 +754,7 @@ namespace SELRODEX.Kaluza.Plot {
                     return;
                 }
                 switch (Mode) {
-                    case ScaleModeType.LogicalScale:
+                    case ScaleModeType.Legacy:
                         // _expectMin and _expectMax are the world limits in logicle space.
                         // OriginWorldMin is the world value that maps to logicle zero. Each mode
                         // uses a different top of scale.
@@ -762,7 +762,7 @@ namespace SELRODEX.Kaluza.Plot {
                         _expectMax = KaluzaMath.Logicle(WorldMax, Constants.MaximumLogicalValue, NegativeWidth, Decades);
                         OriginWorldMin = KaluzaMath.InverseLogicle(0, Constants.MaximumLogicalValue, NegativeWidth, Decades);
                         break;
-                    case ScaleModeType.CalibratedLinearScale:
+                    case ScaleModeType.FullRange:
                         // The calibrated mode needs Range as its top of scale. Without it the
                         // limits stay as they were.
                         if (Double.IsNaN(Range)) {
@@ -772,7 +772,7 @@ namespace SELRODEX.Kaluza.Plot {
                         _expectMax = KaluzaMath.Logicle(WorldMax, Range, NegativeWidth, Decades);
                         OriginWorldMin = KaluzaMath.InverseLogicle(0, Range, NegativeWidth, Decades);
                         break;
-                    case ScaleModeType.FourDecadeLogScale:
+                    case ScaleModeType.Astrios:
                         _expectMin = KaluzaMath.Logicle(WorldMin, Constants.MaximumAstriosValue, NegativeWidth, Decades);
                         _expectMax = KaluzaMath.Logicle(WorldMax, Constants.MaximumAstriosValue, NegativeWidth, Decades);
                         OriginWorldMin = KaluzaMath.InverseLogicle(0, Constants.MaximumAstriosValue, NegativeWidth, Decades);

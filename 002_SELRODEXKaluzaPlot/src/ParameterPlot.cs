@@ -117,9 +117,9 @@ namespace SELRODEX.Kaluza.Plot
 			}
 			// A null Scale is treated as None. Any scale not handled here throws, so adding a
 			// Scale value needs a case here.
-			switch (parameter.Scale ?? Core.Scale.None)
+			switch (parameter.Scale ?? Core.Scale.Unknown)
 			{
-				case Core.Scale.None:
+				case Core.Scale.Unknown:
 					UpdateEmptyParameterAxis(surface, axisIndex);
 					break;
 				case Core.Scale.Linear:
@@ -307,10 +307,10 @@ namespace SELRODEX.Kaluza.Plot
 			double normalization = 1;
 			// For logarithmic and Astrios modes the coefficients are scaled against a 1024 base.
 			// Example: Range 262144 gives normalization 256, so a coefficient of 1024 maps to 4.
-			if (parameter.ModeType == ScaleModeType.Logarithmic || parameter.ModeType == ScaleModeType.Astrios)
+			if (parameter.ModeType == ScaleModeType.Legacy || parameter.ModeType == ScaleModeType.Astrios)
 				if (parameter.Range != null)
 					normalization = parameter.Range.Value / 1024d;
-			if (parameter.ModeType == ScaleModeType.Logarithmic)
+			if (parameter.ModeType == ScaleModeType.Legacy)
 			{
 				linearAxis.Line.WorldMin = parameter.Coefficients[1] / normalization;
 				// A zero length coefficient collapses the axis to one point instead of adding a
@@ -386,12 +386,12 @@ namespace SELRODEX.Kaluza.Plot
 
 				switch (parameter.ModeType)
 				{
-					case ScaleModeType.Logarithmic:
+					case ScaleModeType.Legacy:
 						logAxis.Line.WorldMin = PlotUtilities.WorldToLegacyForLog(parameter.Coefficients[2], parameter.Coefficients[1], parameter.Range.Value);
 						logAxis.Line.WorldMax = PlotUtilities.WorldToLegacyForLog(parameter.Coefficients[0], parameter.Coefficients[1], parameter.Range.Value);
 						break;
 
-					case ScaleModeType.Downsample:
+					case ScaleModeType.FullRange:
 						// A start coefficient at or below zero falls back to Range / 10^decades.
 						// Example: Range 262144 with 4 decades gives about 26.2.
 						logAxis.Line.WorldMin = parameter.Coefficients[2] <= 0 ? parameter.Range.Value / Math.Pow(10, parameter.Coefficients[1]) : parameter.Coefficients[2];
@@ -447,7 +447,7 @@ namespace SELRODEX.Kaluza.Plot
 			{
 				switch (parameter.ModeType)
 				{
-					case ScaleModeType.Logarithmic:
+					case ScaleModeType.Legacy:
 						logicleAxis.Line.WorldMin = PlotUtilities.WorldToLegacy(positiveValue, parameter.Range.Value);
 						logicleAxis.Line.WorldMax = PlotUtilities.WorldToLegacy(negativeValue, parameter.Range.Value);
 						break;

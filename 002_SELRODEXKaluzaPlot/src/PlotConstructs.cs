@@ -403,7 +403,7 @@ namespace SELRODEX.Kaluza.Plot
             switch (this.Scale)
             {
                 case null:
-                case Core.Scale.Asinh:
+                case Core.Scale.Unknown:
                     {
                         // no coefficients
                         Coefficients = new PlotParameterCollection<double>(new double[0]);
@@ -453,7 +453,7 @@ namespace SELRODEX.Kaluza.Plot
         {
             return ComputedPlot.IsValidParameterIndex(analysisId, this.Index)
                    && (this.Scale != null)
-                   && (this.Scale.Value != Core.Scale.Asinh)
+                   && (this.Scale.Value != Core.Scale.Unknown)
                    && (this.Range != null);
         }
 
@@ -520,7 +520,7 @@ namespace SELRODEX.Kaluza.Plot
             axis.Axes[axisIndex].SetUnitScale(this.TimeScale);
 
             // Skipped for null and Asinh, since AxisTransformation would throw for them.
-            if (this.Scale != null && this.Scale != Core.Scale.Asinh)
+            if (this.Scale != null && this.Scale != Core.Scale.Unknown)
             {
                 axis.Axes[axisIndex].SetTransformation(this.AxisTransformation, this.AxisTransformationCoefficients);
             }

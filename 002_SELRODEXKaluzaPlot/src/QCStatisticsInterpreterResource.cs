@@ -212,7 +212,7 @@ namespace SELRODEX.Kaluza.Plot
             bool result = false;
             try
             {
-                result = (Parameter.Scale.Value == Scale.Fl1A)
+                result = (Parameter.Scale.Value == Scale.Linear)
                     && _DatasetObject.Protocol.CYT.ToLower().Equals("MoFlo Astrios".ToLower());
             }
             catch (Exception)

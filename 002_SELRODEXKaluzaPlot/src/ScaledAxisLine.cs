@@ -207,7 +207,7 @@ namespace SELRODEX.Kaluza.Plot
             "Mode",
             typeof(ScaleModeType),
             typeof(ScaledAxisLine),
-            new FrameworkPropertyMetadata(ScaleModeType.AstriosNominal, FrameworkPropertyMetadataOptions.AffectsMeasure |
+            new FrameworkPropertyMetadata(ScaleModeType.Astrios, FrameworkPropertyMetadataOptions.AffectsMeasure |
                 FrameworkPropertyMetadataOptions.AffectsParentMeasure | FrameworkPropertyMetadataOptions.AffectsRender,
                 ModePropertyChangedCallback));
 

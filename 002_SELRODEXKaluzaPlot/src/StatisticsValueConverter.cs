@@ -170,11 +170,11 @@ namespace SELRODEX.Kaluza.Plot
 
             switch (scalemode)
             {
-                case ScaleModeType.Mixed:
+                case ScaleModeType.Astrios:
                     _parameterNeedToConvert = true;
-                    // In Mixed mode only the Fl1A scale uses the logical maximum; every other
+                    // In Astrios mode only the Linear scale uses the logical maximum; every other
                     // scale uses the Astrios maximum.
-                    if (Parameter.Scale.HasValue && Parameter.Scale.Value == Scale.Fl1A)
+                    if (Parameter.Scale.HasValue && Parameter.Scale.Value == Scale.Linear)
                     {
                         _targetCoordinateValue = Constants.MaximumLogicalValue;
                     }
@@ -183,10 +183,10 @@ namespace SELRODEX.Kaluza.Plot
                         _targetCoordinateValue = Constants.MaximumAstriosValue;
                     }
                     break;
-                case ScaleModeType.Log:
+                case ScaleModeType.FullRange:
                     _parameterNeedToConvert = false;
                     break;
-                case ScaleModeType.Linear:
+                case ScaleModeType.Legacy:
                     _parameterNeedToConvert = true;
                     _targetCoordinateValue = Constants.MaximumLogicalValue;
                     break;
@@ -222,9 +222,9 @@ namespace SELRODEX.Kaluza.Plot
 
             switch (scalemode)
             {
-                case ScaleModeType.Mixed:
+                case ScaleModeType.Astrios:
                     _parameterNeedToConvert = true;
-                    if (Parameter.Scale.HasValue && Parameter.Scale.Value == Scale.Fl1A)
+                    if (Parameter.Scale.HasValue && Parameter.Scale.Value == Scale.Linear)
                     {
                         _targetCoordinateValue = Constants.MaximumLogicalValue;
                     }
@@ -233,10 +233,10 @@ namespace SELRODEX.Kaluza.Plot
                         _targetCoordinateValue = Constants.MaximumAstriosValue;
                     }
                     break;
-                case ScaleModeType.Log:
+                case ScaleModeType.FullRange:
                     _parameterNeedToConvert = false;
                     break;
-                case ScaleModeType.Linear:
+                case ScaleModeType.Legacy:
                     _parameterNeedToConvert = true;
                     _targetCoordinateValue = Constants.MaximumLogicalValue;
                     break;

@@ -42,7 +42,7 @@ namespace SELRODEX.Kaluza
             // Runs after the mode is stored in ApplicationMode.CurrentMode, so startup work can
             // read the mode; a null mode has already returned.
             Startup.RunMeFirst(args);
-            if (processMode.Value == KaluzaModes.Offline)
+            if (processMode.Value == KaluzaModes.Unknown)
             {
                 // Only offline mode applies the language pack, and it happens before any window is
                 // created.

@@ -106,18 +106,18 @@ namespace SELRODEX.Kaluza
                 Themes.UpdateFontTheme();
 
             //replace the default signal priority with an un-prioritized one if the priority is not in use
-            var unprioritizedMeasurement = SignalMeasurement.NoSignal;
+            var unprioritizedMeasurement = SignalMeasurement.Unknown;
             // This picks the first measurement that is neither Unprioritized nor one of the three
             // user choices, to fill the fourth priority slot. If every value is taken, it stays
             // NoSignal.
             foreach (var measurement in Enum.GetValues(typeof(SignalMeasurement)).Cast<SignalMeasurement>())
-                if (measurement != SignalMeasurement.Unprioritized && measurement != Kaluza.UI.Properties.Settings.Default.User_Options_FirstSignalMeasurement
+                if (measurement != SignalMeasurement.Unknown && measurement != Kaluza.UI.Properties.Settings.Default.User_Options_FirstSignalMeasurement
                     && measurement != Kaluza.UI.Properties.Settings.Default.User_Options_SecondSignalMeasurement && measurement != Kaluza.UI.Properties.Settings.Default.User_Options_ThirdSignalMeasurement)
                 { unprioritizedMeasurement = measurement; break; }
             Analysis.SetDefaultSignalPriority(new[]
             {
                 Kaluza.UI.Properties.Settings.Default.User_Options_FirstSignalMeasurement, Kaluza.UI.Properties.Settings.Default.User_Options_SecondSignalMeasurement,
-                Kaluza.UI.Properties.Settings.Default.User_Options_ThirdSignalMeasurement, unprioritizedMeasurement, SignalMeasurement.Unprioritized
+                Kaluza.UI.Properties.Settings.Default.User_Options_ThirdSignalMeasurement, unprioritizedMeasurement, SignalMeasurement.Unknown
             });
             DataSet.DefaultDisplayFormula = Kaluza.UI.Properties.Settings.Default.User_Options_DataSetFormula;
             SheetItem.DefaultIsHighContrast = Kaluza.UI.Properties.Settings.Default.User_Options_UseBlackBackgrounds;

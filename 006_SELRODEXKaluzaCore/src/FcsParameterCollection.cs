@@ -468,7 +468,7 @@ namespace SELRODEX.Kaluza.Core {
 					}
 				}
 			} else if ((data == null) && (detector != null)) {
-				if ((source == SourceType.Raw) && (_HardwareTraits.Generator == HardwarePlatform.Summit)) {
+				if ((source == SourceType.Scatter) && (_HardwareTraits.Generator == HardwarePlatform.Summit)) {
 					if (scale == Scale.Linear) {
 						data = _Parameters.Where(p => (p.Detector == detector) && (p.Signal == signal) && (p.Scale != Scale.Linear)).ToArray();
 					}

@@ -7,25 +7,6 @@ namespace SELRODEX.Kaluza.Core
     {
         Unknown,
         Analysis,
-        Acquisition,
-        Research,
-        RESEARCH_MODE,
-        NonSecure,
-        DataManager,
-        AnalysisModule,
-        KaluzaA,
-        KaluzaC,
-        Standalone,
-        Production,
-        Offline,
-        Normal,
-        GeneralConfiguration,
-        FreeTrial,
-        Commercial,
-        Clinical,
-        CfbrClinical,
-        CfbrAnalysis,
-        AuditTrail,
-        AuditReport
+        Clinical
     }
 }

@@ -5,50 +5,13 @@ namespace SELRODEX.Kaluza.Core
     /// </summary>
     public enum Scale
     {
-        Unknown,
+        // The first four keep the order of the plug-in's StatisticsScale, which is cast to this.
         Linear,
         Logarithmic,
+        Unknown,
         Logicle,
-        Log,
-        BiExponential,
-        LogScale,
-        Default,
-        BiExp,
         Hyperlog,
-        Lin,
-        Radar,
-        Logicile,
-        LOG,
-        LINEAR,
-        AsDefined,
-        Original,
-        None,
-        Fl1A,
-        Calibrated,
-        Biexponential,
-        Asinh,
-        Unspecified,
-        Inverse,
-        Interval,
-        Bilog,
-        Bilinear,
-        Track,
-        Percent,
-        Logrithmic,
-        LogarithmicT,
-        LinearScale,
-        LOGICLE,
-        Internal,
-        HYPERLOG,
-        FlowJo,
-        CyToF,
-        Custom,
-        Categorical,
-        Bivariate,
-        Bilogarithmic,
-        Auto,
-        Astrios,
-        // The analysis file writes Unknown under this name (U) and reads it back as Unknown.
-        Undefined = Unknown
+        // The name many callers give Logarithmic; too many to point each at it.
+        Log = Logarithmic
     }
 }

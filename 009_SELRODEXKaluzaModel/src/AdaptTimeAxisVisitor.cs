@@ -92,11 +92,11 @@ namespace SELRODEX.Kaluza.Model
 			var yAxis = gate.Axes[1];
 			double? x = null;
 			double? y = null;
-			if (xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Event)
+			if (xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Time)
 			{
 				x = Translate(gate.X, xAxis);
 			}
-			if (yAxis.Measurement != null && yAxis.Measurement.MeasurementType == SignalMeasurement.Event)
+			if (yAxis.Measurement != null && yAxis.Measurement.MeasurementType == SignalMeasurement.Time)
 			{
 				y = Translate(gate.Y, yAxis);
 			}
@@ -112,7 +112,7 @@ namespace SELRODEX.Kaluza.Model
 			_callee = gate;
 			var xAxis = gate.Axes[0];
 			// Points is rebuilt only when the x axis is an Event axis. Y is never translated.
-			if (xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Event)
+			if (xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Time)
 			{
 				var left = Translate(gate.X0, xAxis);
 				var right = Translate(gate.X1, xAxis);
@@ -148,7 +148,7 @@ namespace SELRODEX.Kaluza.Model
 			{
 				var xAxis = gate.Axes[0];
 				var yAxis = gate.Axes[1];
-				if (xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Event)
+				if (xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Time)
 				{
 					// Copy before clearing, because Points is emptied and refilled from the copy.
 					var originalPoints = gate.Points.ToArray();
@@ -159,7 +159,7 @@ namespace SELRODEX.Kaluza.Model
 						gate.Points.Add(new PointM(x, originalPoints[i].Y));
 					}
 				}
-				if (yAxis.Measurement != null && yAxis.Measurement.MeasurementType == SignalMeasurement.Event)
+				if (yAxis.Measurement != null && yAxis.Measurement.MeasurementType == SignalMeasurement.Time)
 				{
 					var originalPoints = gate.Points.ToArray();
 					gate.Points.Clear();
@@ -192,12 +192,12 @@ namespace SELRODEX.Kaluza.Model
 			double? y0 = null;
 			double? x1 = null;
 			double? y1 = null;
-			if (xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Event)
+			if (xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Time)
 			{
 				x0 = Translate(gate.X0, xAxis);
 				x1 = Translate(gate.X1, xAxis);
 			}
-			if (yAxis.Measurement != null && yAxis.Measurement.MeasurementType == SignalMeasurement.Event)
+			if (yAxis.Measurement != null && yAxis.Measurement.MeasurementType == SignalMeasurement.Time)
 			{
 				y0 = Translate(gate.Y0, yAxis);
 				y1 = Translate(gate.Y1, yAxis);
@@ -221,8 +221,8 @@ namespace SELRODEX.Kaluza.Model
 			_callee = constraint.LowerLeft;
 			var xAxis = constraint.UpperLeft.Axes[0];
 			var yAxis = constraint.UpperLeft.Axes[1];
-			var xAxisIfEvent = xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Event;
-			var yAxisIfEvent = yAxis.Measurement != null && yAxis.Measurement.MeasurementType == SignalMeasurement.Event;
+			var xAxisIfEvent = xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Time;
+			var yAxisIfEvent = yAxis.Measurement != null && yAxis.Measurement.MeasurementType == SignalMeasurement.Time;
 			// Min and Max are copied from the current axes unconverted. Only the stored points go
 			// through Translate.
 			constraint.MinX = xAxis.Minimum;
@@ -253,8 +253,8 @@ namespace SELRODEX.Kaluza.Model
 			_callee = constraint.LowerLeft;
 			var xAxis = constraint.UpperLeft.Axes[0];
 			var yAxis = constraint.UpperLeft.Axes[1];
-			var xAxisIfEvent = xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Event;
-			var yAxisIfEvent = yAxis.Measurement != null && yAxis.Measurement.MeasurementType == SignalMeasurement.Event;
+			var xAxisIfEvent = xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Time;
+			var yAxisIfEvent = yAxis.Measurement != null && yAxis.Measurement.MeasurementType == SignalMeasurement.Time;
 			// Left, Right, Lower and Upper are changed in place, then passed back to ConstructPart
 			// so it can rebuild the constraint from them.
 			var left = constraint.Left;
@@ -285,7 +285,7 @@ namespace SELRODEX.Kaluza.Model
 			var xAxis = constraint.Left.Axes[0];
 			// Only x is translated. Both line gates share the Left gate's x axis, and their Y
 			// values are kept as they are.
-			if (xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Event)
+			if (xAxis.Measurement != null && xAxis.Measurement.MeasurementType == SignalMeasurement.Time)
 			{
 				var leftX0 = Translate(constraint.Left.X0, xAxis);
 				var leftX1 = Translate(constraint.Left.X1, xAxis);

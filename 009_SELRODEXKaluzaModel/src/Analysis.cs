@@ -87,7 +87,7 @@ namespace SELRODEX.Kaluza.Model {
     /// Until SetDefaultSignalPriority is called, only these six measurements are listed, not every
     /// enum value.
     /// </summary>
-    static SignalMeasurement[] _DefaultSignalPriority = new SignalMeasurement[] { SignalMeasurement.SscA, SignalMeasurement.FscA, SignalMeasurement.Fl1A, SignalMeasurement.Fl2A, SignalMeasurement.Fl3A, SignalMeasurement.Fl4A };
+    static SignalMeasurement[] _DefaultSignalPriority = new SignalMeasurement[] { SignalMeasurement.Area, SignalMeasurement.Height, SignalMeasurement.Width, SignalMeasurement.Time, SignalMeasurement.Unknown, SignalMeasurement.Customized };
 
     CompensationMode _CompensationMode;
     AnalysisModel _Model;

@@ -170,7 +170,7 @@ namespace SELRODEX.Kaluza.Model
             {
                 this.ColumnDataSet = -1;
                 this.ColumnIndex = -1;
-                this.SignalType = SignalMeasurement.Fl;
+                this.SignalType = SignalMeasurement.Unknown;
 
                 this.SourceIndex = sourceIndex;
                 this.DetectorName = detector;
@@ -459,7 +459,7 @@ namespace SELRODEX.Kaluza.Model
                 foreach (SourceToColumnMapping s in mappings)
                 {
                     DataColumn c = compensation.Owner.Columns[s.Column];
-                    c.SourceType = SourceType.Cytometer;
+                    c.SourceType = SourceType.Fluorescence;
                     // A column with no detector takes its own name as the detector, so later
                     // detector matching can find it.
                     if (String.IsNullOrEmpty(c.Detector))

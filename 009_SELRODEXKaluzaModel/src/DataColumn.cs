@@ -27,7 +27,7 @@ namespace SELRODEX.Kaluza.Model
             _OriginalName = String.Empty;
             _Owner       = owner;
             _Scale       = Scale.Linear;
-            _SignalMeasurement = SignalMeasurement.Channel;
+            _SignalMeasurement = SignalMeasurement.Unknown;
             _SourceType  = SourceType.Unknown;
             // New columns start Visible, so IsEnabled is true and the next UpdateEngine gives them
             // an engine index and $P keywords.
@@ -95,7 +95,7 @@ namespace SELRODEX.Kaluza.Model
                 // Image columns report their measured maximum when it is positive; zero or
                 // negative falls back to Range. For example, Range 1024 with maximum 350 gives 350
                 // for an image column and 1024 for any other source.
-                if ((_SourceType == SourceType.Image) && (_MaximumValue > 0))
+                if ((_SourceType == SourceType.Time) && (_MaximumValue > 0))
                 {
                     return _MaximumValue;
                 }

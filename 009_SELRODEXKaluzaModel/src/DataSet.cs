@@ -790,7 +790,7 @@ namespace SELRODEX.Kaluza.Model
 					var p2 = _Position + 1;
 					for (int c = 0; c < visible.Count; c++)
 					{
-						if (visible[c].SourceType == SourceType.Parameter)
+						if (visible[c].SourceType == SourceType.Time)
 						{
 							if (!_TimePad.HasValue)
 							{

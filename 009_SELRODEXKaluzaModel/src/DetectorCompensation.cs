@@ -373,7 +373,7 @@ namespace SELRODEX.Kaluza.Model
         private string[] GenerateCompensatedDetectors()
         {
             return this.Protocol.Detectors
-                .Where(d => d.SourceType == SourceType.Biological && d.Measurements.Any(m => m.IsValid))
+                .Where(d => d.SourceType == SourceType.Fluorescence && d.Measurements.Any(m => m.IsValid))
                 .Select(d => d.Name)
                 .ToArray();
         }
@@ -387,7 +387,7 @@ namespace SELRODEX.Kaluza.Model
                 .ToArray();
             var autofluorescence = new double[validSignals.Length];
             for (int i = 0; i < autofluorescence.Length; i++) {
-                if (validSignals[i].Detector.SourceType == SourceType.Biological)
+                if (validSignals[i].Detector.SourceType == SourceType.Fluorescence)
                     autofluorescence[i] = this.Autofluorescence[validSignals[i].Detector] * validSignals[i].Range;
                 else
                     autofluorescence[i] = 0;
@@ -445,7 +445,7 @@ namespace SELRODEX.Kaluza.Model
                 Map[row, row] = 1;
             }
             foreach (var m in signals) {
-                if (m.Detector.SourceType != SourceType.Biological) {
+                if (m.Detector.SourceType != SourceType.Fluorescence) {
                     continue;
                 }
                 var source = m.Detector.Name;

@@ -282,7 +282,7 @@ namespace SELRODEX.Kaluza.Model
 			{
 				case Scale.Linear: first = 'I'; break;
 				case Scale.Logarithmic: first = 'O'; break;
-				case Scale.Undefined: first = 'U'; break;
+				case Scale.Unknown: first = 'U'; break;
 				default: throw (new NotSupportedException("unknown column scale"));
 			}
 
@@ -291,20 +291,20 @@ namespace SELRODEX.Kaluza.Model
 				case SignalMeasurement.Area: second = 'A'; break;
 				case SignalMeasurement.Height: second = 'H'; break;
 				case SignalMeasurement.Time: second = 'T'; break;
-				case SignalMeasurement.Undefined: second = 'U'; break;
+				case SignalMeasurement.Unknown: second = 'U'; break;
 				case SignalMeasurement.Width: second = 'W'; break;
-				case SignalMeasurement.Custom: second = 'C'; break;
+				case SignalMeasurement.Customized: second = 'C'; break;
 				default: throw new NotSupportedException("unknown column measurement");
 			}
 
 			switch (value.SourceType)
 			{
-				case SourceType.Computed: third = 'F'; break;
-				case SourceType.Derived: third = 'R'; break;
-				case SourceType.DetectorOriginal: third = 'S'; break;
-				case SourceType.Tank: third = 'T'; break;
-				case SourceType.Undefined: third = 'U'; break;
-				case SourceType.Custom: third = 'C'; break;
+				case SourceType.Fluorescence: third = 'F'; break;
+				case SourceType.Ratio: third = 'R'; break;
+				case SourceType.Scatter: third = 'S'; break;
+				case SourceType.Time: third = 'T'; break;
+				case SourceType.Unknown: third = 'U'; break;
+				case SourceType.Customized: third = 'C'; break;
 				default: throw new NotSupportedException("unknown column source type");
 			}
 
@@ -1963,7 +1963,7 @@ namespace SELRODEX.Kaluza.Model
 				case Scale.Linear: return "I";
 				case Scale.Logarithmic: return "O";
 				case Scale.Logicle: return "C";
-				case Scale.Undefined: return "U";
+				case Scale.Unknown: return "U";
 				default: throw (new NotSupportedException("unknown scale"));
 			}
 		}
@@ -2124,9 +2124,9 @@ namespace SELRODEX.Kaluza.Model
 				case SignalMeasurement.Area: return "A";
 				case SignalMeasurement.Height: return "H";
 				case SignalMeasurement.Time: return "T";
-				case SignalMeasurement.Undefined: return "U";
+				case SignalMeasurement.Unknown: return "U";
 				case SignalMeasurement.Width: return "W";
-				case SignalMeasurement.Custom: return "C";
+				case SignalMeasurement.Customized: return "C";
 				default: throw (new NotSupportedException("unknown signal measurement"));
 			}
 		}
@@ -2149,12 +2149,12 @@ namespace SELRODEX.Kaluza.Model
 		{
 			switch (value)
 			{
-				case SourceType.Computed: return "F";
-				case SourceType.Derived: return "R";
-				case SourceType.DetectorOriginal: return "S";
-				case SourceType.Tank: return "T";
-				case SourceType.Undefined: return "U";
-				case SourceType.Custom: return "C";
+				case SourceType.Fluorescence: return "F";
+				case SourceType.Ratio: return "R";
+				case SourceType.Scatter: return "S";
+				case SourceType.Time: return "T";
+				case SourceType.Unknown: return "U";
+				case SourceType.Customized: return "C";
 				default: throw (new NotSupportedException("unknown source type"));
 			}
 		}

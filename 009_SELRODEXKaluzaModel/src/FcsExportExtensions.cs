@@ -183,7 +183,7 @@ namespace SELRODEX.Kaluza.Model
         throw new ArgumentNullException("writer");
 
       // Get active detectors.
-      var active = detectors.Where(a => a.SourceType == SourceType.Pmt).ToList();
+      var active = detectors.Where(a => a.SourceType == SourceType.Fluorescence).ToList();
       // With no PMT detector there is nothing to write.
       if (active.Count < 1)
         return;
@@ -280,7 +280,7 @@ namespace SELRODEX.Kaluza.Model
         throw new ArgumentNullException("writer");
 
       // Get active pmt detectors.
-      var active = detectors.Where(a => a.SourceType == SourceType.Pmt).ToList();
+      var active = detectors.Where(a => a.SourceType == SourceType.Fluorescence).ToList();
       // Needs at least two PMT detectors for a cross term to exist.
       if (active.Count < 2)
         return;

@@ -44,13 +44,13 @@ namespace SELRODEX.Kaluza.Model
 		//Emulate the current MeasurementID scheme
 		private static int GenerateMeasurementID(int detectorID, SignalMeasurement measurementType)
 		{
-			// Detector IDs are taken as 1-based: detector 1 starts at 0, and with five measurement
-			// types detector 3 starts at 10, so its Area is 12.
+			// Detector IDs are taken as 1-based: detector 1 starts at 0, and with six measurement
+			// types detector 3 starts at 12, so its Area is 14.
 			int idoffset = (detectorID-1)*MeasurementCount;
 
 			switch (measurementType)
 			{
-				case SignalMeasurement.ForwardScatter:
+				case SignalMeasurement.Unknown:
 					return idoffset;
 				case SignalMeasurement.Width:
 					return idoffset+1;
@@ -58,7 +58,7 @@ namespace SELRODEX.Kaluza.Model
 					return idoffset+2;
 				case SignalMeasurement.Time:
 					return idoffset+3;
-				case SignalMeasurement.Amplitude:
+				case SignalMeasurement.Height:
 					return idoffset+4;
 				default:
 					throw new NotSupportedException("unknown measurement type");
@@ -154,7 +154,7 @@ namespace SELRODEX.Kaluza.Model
 			Measurement timeMeasurement = protocol.Measurements["Time"];
 			if (timeMeasurement == null)
 			{
-				timeMeasurement = protocol.AddMeasurement("Time", SourceType.Signal, "Time", SignalMeasurement.Time);
+				timeMeasurement = protocol.AddMeasurement("Time", SourceType.Time, "Time", SignalMeasurement.Time);
 				// Takes the Time range from the first hardware detector that lists it; First
 				// throws if no detector supports Time, or if there are no detectors at all.
 				timeMeasurement.Range = HardwareConfiguration.Current.Detectors.First().SupportedMeasurements.Where(m => HardwareConfiguration.ToSignalMeasurement(m.MeasurementType) == SignalMeasurement.Time).First().Range;
@@ -341,7 +341,7 @@ namespace SELRODEX.Kaluza.Model
 					if (protocolDetector.Measurements.Any() && !protocolDetector.Measurements.Skip(1).Any())
 					{
 						Measurement theOnlyMeasurement = protocolDetector.Measurements.Single();
-						if (theOnlyMeasurement.MeasurementType == SignalMeasurement.Amplitude)
+						if (theOnlyMeasurement.MeasurementType == SignalMeasurement.Height)
 						{
 							theOnlyMeasurement.MeasurementType = Analysis.DefaultSignalPriority.First();
 						}

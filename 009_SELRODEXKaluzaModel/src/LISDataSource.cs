@@ -1055,12 +1055,12 @@ namespace SELRODEX.Kaluza.Model
     {
         /// <summary>
         /// Array positions match the Linear, Log and Logicle constants below. The "Log" entry uses
-        /// the HYPERLOG scale type.
+        /// the Logarithmic scale type.
         /// </summary>
         public ScaleStatisticItem[] ScaleList = new ScaleStatisticItem[]{
-            new ScaleStatisticItem("Linear",0,SELRODEX.Kaluza.Core.Scale.LINEAR),
-            new ScaleStatisticItem("Log",1,SELRODEX.Kaluza.Core.Scale.HYPERLOG),
-            new ScaleStatisticItem("Logicle",2,SELRODEX.Kaluza.Core.Scale.LOGICLE)
+            new ScaleStatisticItem("Linear",0,SELRODEX.Kaluza.Core.Scale.Linear),
+            new ScaleStatisticItem("Log",1,SELRODEX.Kaluza.Core.Scale.Logarithmic),
+            new ScaleStatisticItem("Logicle",2,SELRODEX.Kaluza.Core.Scale.Logicle)
         };
         //Statistic data 
         public List<DataSetStatisticItem> PopulationStatisticList = new List<DataSetStatisticItem>();
@@ -1106,7 +1106,7 @@ namespace SELRODEX.Kaluza.Model
         public int ParameterIndex = -1;
         public string ParameterName = "";
         public string ScaleName = "";
-        public SELRODEX.Kaluza.Core.Scale ScaleType = Kaluza.Core.Scale.LOG;
+        public SELRODEX.Kaluza.Core.Scale ScaleType = Kaluza.Core.Scale.Logarithmic;
 
         public string StatisticName = "";
         public double Value = double.NaN;

@@ -1818,7 +1818,7 @@ namespace SELRODEX.Kaluza.Model
             LoadUtilities.ClearMeasurementCache();
 
             protocol.Version = _Serializer.Version;
-            LoadUtilities.SetProtocolMode(protocol, ScaleModeType.Geometric);
+            LoadUtilities.SetProtocolMode(protocol, ScaleModeType.Legacy);
             this.Struct(
                 tag,
                 () =>

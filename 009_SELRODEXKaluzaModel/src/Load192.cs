@@ -461,10 +461,10 @@ namespace SELRODEX.Kaluza.Model
                 switch (text[0])
                 {
                     case 'I':
-                        value.SetScale(Scale.Internal);
+                        value.SetScale(Scale.Linear);
                         break;
                     case 'O':
-                        value.SetScale(Scale.Original);
+                        value.SetScale(Scale.Logarithmic);
                         break;
                     case 'U':
                         value.SetScale(Scale.Unknown);
@@ -496,13 +496,13 @@ namespace SELRODEX.Kaluza.Model
                 switch (text[2])
                 {
                     case 'F':
-                        value.SourceType = SourceType.Forward;
+                        value.SourceType = SourceType.Fluorescence;
                         break;
                     case 'R':
                         value.SourceType = SourceType.Ratio;
                         break;
                     case 'S':
-                        value.SourceType = SourceType.Side;
+                        value.SourceType = SourceType.Scatter;
                         break;
                     case 'T':
                         value.SourceType = SourceType.Time;
@@ -1952,7 +1952,7 @@ namespace SELRODEX.Kaluza.Model
         private void Protocol(string tag, Protocol value)
         {
             value.Version = _Serializer.Version;
-            LoadUtilities.SetProtocolMode(value, ScaleModeType.Logicle);
+            LoadUtilities.SetProtocolMode(value, ScaleModeType.Legacy);
             LoadUtilities.ClearMeasurementCache();
 
             value.Name = _Serializer.GetAttribute("N");

@@ -382,7 +382,7 @@ namespace SELRODEX.Kaluza.Model
             break;
 
           case 'U':
-            value.SetScale(SELRODEX.Kaluza.Core.Scale.Undefined);
+            value.SetScale(SELRODEX.Kaluza.Core.Scale.Unknown);
             break;
         }
       }
@@ -404,7 +404,7 @@ namespace SELRODEX.Kaluza.Model
             break;
 
           case 'U':
-            value.SignalMeasurement = SELRODEX.Kaluza.Core.SignalMeasurement.Undefined;
+            value.SignalMeasurement = SELRODEX.Kaluza.Core.SignalMeasurement.Unknown;
             break;
 
           case 'W':
@@ -418,7 +418,7 @@ namespace SELRODEX.Kaluza.Model
         switch (attribute[2])
         {
           case 'F':
-            value.SourceType = SELRODEX.Kaluza.Core.SourceType.Forward;
+            value.SourceType = SELRODEX.Kaluza.Core.SourceType.Fluorescence;
             break;
 
           case 'R':
@@ -426,15 +426,15 @@ namespace SELRODEX.Kaluza.Model
             break;
 
           case 'S':
-            value.SourceType = SELRODEX.Kaluza.Core.SourceType.Side;
+            value.SourceType = SELRODEX.Kaluza.Core.SourceType.Scatter;
             break;
 
           case 'T':
-            value.SourceType = SELRODEX.Kaluza.Core.SourceType.Statistics;
+            value.SourceType = SELRODEX.Kaluza.Core.SourceType.Time;
             break;
 
           case 'U':
-            value.SourceType = SELRODEX.Kaluza.Core.SourceType.Undefined;
+            value.SourceType = SELRODEX.Kaluza.Core.SourceType.Unknown;
             break;
         }
       }
@@ -1820,7 +1820,7 @@ namespace SELRODEX.Kaluza.Model
       value.Version = this._Serializer.Version;
       // The protocol mode is set before detectors and measurements are read, so transform
       // coefficients loaded below apply under that mode.
-      LoadUtilities.SetProtocolMode(value, ScaleModeType.Log4);
+      LoadUtilities.SetProtocolMode(value, ScaleModeType.Legacy);
       value.Name = this._Serializer.GetAttribute("N");
       this._Serializer.ReadStartElement(tag);
       this.Element(
@@ -2050,7 +2050,7 @@ namespace SELRODEX.Kaluza.Model
         case "C":
           return Scale.Logicle;
         case "U":
-          return Scale.Undefined;
+          return Scale.Unknown;
       }
       throw new NotSupportedException("unknown scale");
     }
@@ -2280,7 +2280,7 @@ namespace SELRODEX.Kaluza.Model
         case "T":
           return SignalMeasurement.Time;
         case "U":
-          return SignalMeasurement.Undefined;
+          return SignalMeasurement.Unknown;
         case "W":
           return SignalMeasurement.Width;
       }
@@ -2306,15 +2306,15 @@ namespace SELRODEX.Kaluza.Model
       switch (label)
       {
         case "F":
-          return SourceType.Forward;
+          return SourceType.Fluorescence;
         case "R":
           return SourceType.Ratio;
         case "S":
-          return SourceType.Side;
+          return SourceType.Scatter;
         case "T":
-          return SourceType.Statistics;
+          return SourceType.Time;
         case "U":
-          return SourceType.Undefined;
+          return SourceType.Unknown;
       }
       throw new NotSupportedException("unknown source type");
     }

@@ -421,19 +421,19 @@ namespace SELRODEX.Kaluza.Model
                 {
                     case 'I':
                         {
-                            value.SetScale(Scale.Inverse);
+                            value.SetScale(Scale.Linear);
                             break;
                         }
 
                     case 'O':
                         {
-                            value.SetScale(Scale.Original);
+                            value.SetScale(Scale.Logarithmic);
                             break;
                         }
 
                     case 'U':
                         {
-                            value.SetScale(Scale.Bilinear);
+                            value.SetScale(Scale.Unknown);
                             break;
                         }
                 }
@@ -461,7 +461,7 @@ namespace SELRODEX.Kaluza.Model
 
                     case 'U':
                         {
-                            value.SignalMeasurement = SignalMeasurement.Undefined;
+                            value.SignalMeasurement = SignalMeasurement.Unknown;
                             break;
                         }
 
@@ -501,7 +501,7 @@ namespace SELRODEX.Kaluza.Model
 
                     case 'U':
                         {
-                            value.SourceType = SourceType.Undefined;
+                            value.SourceType = SourceType.Unknown;
                             break;
                         }
                 }
@@ -1818,7 +1818,7 @@ namespace SELRODEX.Kaluza.Model
             value.Version = _Serializer.Version;
             // Files of this version are set to logarithmic scale mode before anything else is
             // read.
-            LoadUtilities.SetProtocolMode(value, ScaleModeType.Logarithmic);
+            LoadUtilities.SetProtocolMode(value, ScaleModeType.Legacy);
             value.Name = _Serializer.GetAttribute("N");
             _Serializer.ReadStartElement(tag);
             this.Element("Detectors",
@@ -2027,10 +2027,10 @@ namespace SELRODEX.Kaluza.Model
         {
             switch (label)
             {
-                case "I": return Scale.Inverse;
-                case "O": return Scale.Original;
-                case "C": return Scale.Biexponential;
-                case "U": return Scale.Bilinear;
+                case "I": return Scale.Linear;
+                case "O": return Scale.Logarithmic;
+                case "C": return Scale.Logicle;
+                case "U": return Scale.Unknown;
             }
 
             throw new NotSupportedException("unknown scale");
@@ -2260,7 +2260,7 @@ namespace SELRODEX.Kaluza.Model
                 case "A": return SignalMeasurement.Area;
                 case "H": return SignalMeasurement.Height;
                 case "T": return SignalMeasurement.Time;
-                case "U": return SignalMeasurement.Undefined;
+                case "U": return SignalMeasurement.Unknown;
                 case "W": return SignalMeasurement.Width;
             }
 
@@ -2283,7 +2283,7 @@ namespace SELRODEX.Kaluza.Model
                 case "R": return SourceType.Ratio;
                 case "S": return SourceType.Scatter;
                 case "T": return SourceType.Time;
-                case "U": return SourceType.Undefined;
+                case "U": return SourceType.Unknown;
             }
 
             throw new NotSupportedException("unknown source type");

@@ -297,19 +297,19 @@ namespace SELRODEX.Kaluza.Model {
 			if (label.Length >= 3) {
 				switch(label[2]) {
 				case 'F':
-					value.SourceType = SourceType.Filtered;
+					value.SourceType = SourceType.Fluorescence;
 					break;
 				case 'R':
 					value.SourceType = SourceType.Ratio;
 					break;
 				case 'S':
-					value.SourceType = SourceType.Standard;
+					value.SourceType = SourceType.Scatter;
 					break;
 				case 'T':
-					value.SourceType = SourceType.Transformed;
+					value.SourceType = SourceType.Time;
 					break;
 				case 'U':
-					value.SourceType = SourceType.User;
+					value.SourceType = SourceType.Unknown;
 					break;
 				}
 			}
@@ -1467,7 +1467,7 @@ namespace SELRODEX.Kaluza.Model {
 			case "O":
 				return Scale.Logarithmic;
 			case "C":
-				return Scale.CyToF;
+				return Scale.Logicle;
 			case "U":
 				return Scale.Logicle;
 			}
@@ -1645,15 +1645,15 @@ namespace SELRODEX.Kaluza.Model {
 		private static SourceType SourceTypeEnum(string label) {
 			switch(label) {
 			case "F":
-				return SourceType.Filtered;
+				return SourceType.Fluorescence;
 			case "R":
 				return SourceType.Ratio;
 			case "S":
-				return SourceType.Standard;
+				return SourceType.Scatter;
 			case "T":
-				return SourceType.Transformed;
+				return SourceType.Time;
 			case "U":
-				return SourceType.User;
+				return SourceType.Unknown;
 			}
 			throw new NotSupportedException("unknown source type");
 		}

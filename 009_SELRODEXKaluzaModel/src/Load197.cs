@@ -487,7 +487,7 @@ namespace SELRODEX.Kaluza.Model
                         break;
 
                     case 'U':
-                        value.SignalMeasurement = SignalMeasurement.Undefined;
+                        value.SignalMeasurement = SignalMeasurement.Unknown;
 
                         break;
                 }
@@ -498,7 +498,7 @@ namespace SELRODEX.Kaluza.Model
                 switch (attributeValue[2])
                 {
                     case 'F':
-                        value.SourceType = SourceType.Forward;
+                        value.SourceType = SourceType.Fluorescence;
 
                         break;
 
@@ -508,7 +508,7 @@ namespace SELRODEX.Kaluza.Model
                         break;
 
                     case 'S':
-                        value.SourceType = SourceType.Side;
+                        value.SourceType = SourceType.Scatter;
 
                         break;
 
@@ -518,7 +518,7 @@ namespace SELRODEX.Kaluza.Model
                         break;
 
                     case 'U':
-                        value.SourceType = SourceType.Undefined;
+                        value.SourceType = SourceType.Unknown;
 
                         break;
                 }
@@ -2284,7 +2284,7 @@ namespace SELRODEX.Kaluza.Model
             // The protocol takes the serializer's version, and extended scale mode is set before
             // any measurement transforms are loaded.
             value.Version = this._Serializer.Version;
-            LoadUtilities.SetProtocolMode(value, ScaleModeType.Extended);
+            LoadUtilities.SetProtocolMode(value, ScaleModeType.Legacy);
 
             value.BitField.Value = Convert.ToInt32(this._Serializer.GetAttribute("F"), 16);
             value.Name = this._Serializer.GetAttribute("N");
@@ -2562,7 +2562,7 @@ namespace SELRODEX.Kaluza.Model
                     return Scale.Logarithmic;
 
                 case "C":
-                    return Scale.Categorical;
+                    return Scale.Logicle;
 
                 case "U":
                     return Scale.Logicle;
@@ -2815,7 +2815,7 @@ namespace SELRODEX.Kaluza.Model
                     return SignalMeasurement.Time;
 
                 case "U":
-                    return SignalMeasurement.Undefined;
+                    return SignalMeasurement.Unknown;
 
                 case "W":
                     return SignalMeasurement.Width;
@@ -2849,19 +2849,19 @@ namespace SELRODEX.Kaluza.Model
             switch (label)
             {
                 case "F":
-                    return SourceType.Forward;
+                    return SourceType.Fluorescence;
 
                 case "R":
                     return SourceType.Ratio;
 
                 case "S":
-                    return SourceType.Side;
+                    return SourceType.Scatter;
 
                 case "T":
                     return SourceType.Time;
 
                 case "U":
-                    return SourceType.Undefined;
+                    return SourceType.Unknown;
             }
 
             throw new NotSupportedException("unknown source type");

@@ -301,17 +301,17 @@ namespace SELRODEX.Kaluza.Model
 							{
 								if (c2 == 'W')
 								{
-									value.SignalMeasurement = SignalMeasurement.Pulse;
+									value.SignalMeasurement = SignalMeasurement.Width;
 								}
 							}
 							else
 							{
-								value.SignalMeasurement = SignalMeasurement.Time;
+								value.SignalMeasurement = SignalMeasurement.Unknown;
 							}
 						}
 						else
 						{
-							value.SignalMeasurement = SignalMeasurement.Symmetry;
+							value.SignalMeasurement = SignalMeasurement.Time;
 						}
 					}
 					else
@@ -337,27 +337,27 @@ namespace SELRODEX.Kaluza.Model
 							{
 								if (c3 == 'U')
 								{
-									value.SourceType = SourceType.Compensated;
+									value.SourceType = SourceType.Unknown;
 								}
 							}
 							else
 							{
-								value.SourceType = SourceType.Pseudocolor;
+								value.SourceType = SourceType.Time;
 							}
 						}
 						else
 						{
-							value.SourceType = SourceType.Raw;
+							value.SourceType = SourceType.Scatter;
 						}
 					}
 					else
 					{
-						value.SourceType = SourceType.Residual;
+						value.SourceType = SourceType.Ratio;
 					}
 				}
 				else
 				{
-					value.SourceType = SourceType.Fixup;
+					value.SourceType = SourceType.Fluorescence;
 				}
 			}
 			if (attribute.Length >= 4)
@@ -1677,7 +1677,7 @@ namespace SELRODEX.Kaluza.Model
 		private void Protocol(string tag, Kaluza.Model.Protocol value)
 		{
 			value.Version = this._Serializer.Version;
-			LoadUtilities.SetProtocolMode(value, ScaleModeType.Linear);
+			LoadUtilities.SetProtocolMode(value, ScaleModeType.Legacy);
 			value.BitField.Value = Convert.ToInt32(this._Serializer.GetAttribute("F"), 16);
 			value.Name = this._Serializer.GetAttribute("N");
 			this._Serializer.ReadStartElement(tag);
@@ -1906,7 +1906,7 @@ namespace SELRODEX.Kaluza.Model
 			case "O":
 				return Scale.Logarithmic;
 			case "C":
-				return Scale.Custom;
+				return Scale.Logicle;
 			case "U":
 				return Scale.Logicle;
 			}
@@ -2132,11 +2132,11 @@ namespace SELRODEX.Kaluza.Model
 			case "H":
 				return SignalMeasurement.Height;
 			case "T":
-				return SignalMeasurement.Symmetry;
-			case "U":
 				return SignalMeasurement.Time;
+			case "U":
+				return SignalMeasurement.Unknown;
 			case "W":
-				return SignalMeasurement.Pulse;
+				return SignalMeasurement.Width;
 			}
 			throw new NotSupportedException("unknown signal measurement");
 		}
@@ -2145,15 +2145,15 @@ namespace SELRODEX.Kaluza.Model
 			switch (label)
 			{
 			case "F":
-				return SourceType.Fixup;
+				return SourceType.Fluorescence;
 			case "R":
-				return SourceType.Residual;
+				return SourceType.Ratio;
 			case "S":
-				return SourceType.Raw;
+				return SourceType.Scatter;
 			case "T":
-				return SourceType.Pseudocolor;
+				return SourceType.Time;
 			case "U":
-				return SourceType.Compensated;
+				return SourceType.Unknown;
 			}
 			throw new NotSupportedException("unknown source type");
 		}

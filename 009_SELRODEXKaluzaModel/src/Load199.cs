@@ -385,9 +385,9 @@ namespace SELRODEX.Kaluza.Model
             {
                 switch (enums[0])
                 {
-                    case 'I': value.SetScale(Core.Scale.Interval);    break;
+                    case 'I': value.SetScale(Core.Scale.Linear);    break;
                     case 'O': value.SetScale(Core.Scale.Logarithmic); break;
-                    case 'U': value.SetScale(Core.Scale.Unspecified); break;
+                    case 'U': value.SetScale(Core.Scale.Unknown); break;
                 }
             }
 
@@ -407,11 +407,11 @@ namespace SELRODEX.Kaluza.Model
             {
                 switch (enums[2])
                 {
-                    case 'F': value.SourceType = Core.SourceType.Fluorochrome;        break;
-                    case 'R': value.SourceType = Core.SourceType.Reference;           break;
+                    case 'F': value.SourceType = Core.SourceType.Fluorescence;        break;
+                    case 'R': value.SourceType = Core.SourceType.Ratio;           break;
                     case 'S': value.SourceType = Core.SourceType.Scatter;             break;
-                    case 'T': value.SourceType = Core.SourceType.Parameter;           break;
-                    case 'U': value.SourceType = Core.SourceType.Undefined;           break;
+                    case 'T': value.SourceType = Core.SourceType.Time;           break;
+                    case 'U': value.SourceType = Core.SourceType.Unknown;           break;
                 }
             }
 
@@ -1831,7 +1831,7 @@ namespace SELRODEX.Kaluza.Model
         private void Protocol(string tag, Protocol value)
         {
             value.Version = _Serializer.Version;
-            LoadUtilities.SetProtocolMode(value, Core.ScaleModeType.UnitStandard);
+            LoadUtilities.SetProtocolMode(value, Core.ScaleModeType.Legacy);
             value.BitField.Value = Convert.ToInt32(_Serializer.GetAttribute("F"), 16);
             value.Name = _Serializer.GetAttribute("N");
 
@@ -2017,10 +2017,10 @@ namespace SELRODEX.Kaluza.Model
         {
             switch (label)
             {
-                case "I": return Core.Scale.Interval;
+                case "I": return Core.Scale.Linear;
                 case "O": return Core.Scale.Logarithmic;
                 case "C": return Core.Scale.Logicle;
-                case "U": return Core.Scale.Unspecified;
+                case "U": return Core.Scale.Unknown;
             }
 
             throw new NotSupportedException("unknown scale");
@@ -2237,11 +2237,11 @@ namespace SELRODEX.Kaluza.Model
         {
             switch (label)
             {
-                case "F": return Core.SourceType.Fluorochrome;
-                case "R": return Core.SourceType.Reference;
+                case "F": return Core.SourceType.Fluorescence;
+                case "R": return Core.SourceType.Ratio;
                 case "S": return Core.SourceType.Scatter;
-                case "T": return Core.SourceType.Parameter;
-                case "U": return Core.SourceType.Undefined;
+                case "T": return Core.SourceType.Time;
+                case "U": return Core.SourceType.Unknown;
             }
 
             throw new NotSupportedException("unknown source type");

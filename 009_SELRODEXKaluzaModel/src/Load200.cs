@@ -384,7 +384,7 @@ namespace SELRODEX.Kaluza.Model
                 {
                     case 'I': value.SetScale(Scale.Linear); break;
                     case 'O': value.SetScale(Scale.Log); break;
-                    case 'U': value.SetScale(Scale.Bilog); break;
+                    case 'U': value.SetScale(Scale.Unknown); break;
                     default: break;
                 }
             }
@@ -398,7 +398,7 @@ namespace SELRODEX.Kaluza.Model
                     case 'A': value.SignalMeasurement = SignalMeasurement.Area; break;
                     case 'H': value.SignalMeasurement = SignalMeasurement.Height; break;
                     case 'T': value.SignalMeasurement = SignalMeasurement.Time; break;
-                    case 'U': value.SignalMeasurement = SignalMeasurement.Units; break;
+                    case 'U': value.SignalMeasurement = SignalMeasurement.Unknown; break;
                     case 'W': value.SignalMeasurement = SignalMeasurement.Width; break;
                     default: break;
                 }
@@ -411,8 +411,8 @@ namespace SELRODEX.Kaluza.Model
                     case 'F': value.SourceType = SourceType.Fluorescence; break;
                     case 'R': value.SourceType = SourceType.Ratio; break;
                     case 'S': value.SourceType = SourceType.Scatter; break;
-                    case 'T': value.SourceType = SourceType.Temporal; break;
-                    case 'U': value.SourceType = SourceType.Unspecified; break;
+                    case 'T': value.SourceType = SourceType.Time; break;
+                    case 'U': value.SourceType = SourceType.Unknown; break;
                     default: break;
                 }
             }
@@ -2653,7 +2653,7 @@ namespace SELRODEX.Kaluza.Model
                 case "I": return Scale.Linear;
                 case "O": return Scale.Log;
                 case "C": return Scale.Logicle;
-                case "U": return Scale.Bilog;
+                case "U": return Scale.Unknown;
                 default: break;
             }
 
@@ -2871,7 +2871,7 @@ namespace SELRODEX.Kaluza.Model
                 case "A": return SignalMeasurement.Area;
                 case "H": return SignalMeasurement.Height;
                 case "T": return SignalMeasurement.Time;
-                case "U": return SignalMeasurement.Units;
+                case "U": return SignalMeasurement.Unknown;
                 case "W": return SignalMeasurement.Width;
                 default: break;
             }
@@ -2907,8 +2907,8 @@ namespace SELRODEX.Kaluza.Model
                 case "F": return SourceType.Fluorescence;
                 case "R": return SourceType.Ratio;
                 case "S": return SourceType.Scatter;
-                case "T": return SourceType.Temporal;
-                case "U": return SourceType.Unspecified;
+                case "T": return SourceType.Time;
+                case "U": return SourceType.Unknown;
                 default: break;
             }
 

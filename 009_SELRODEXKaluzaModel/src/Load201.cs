@@ -564,7 +564,7 @@ namespace SELRODEX.Kaluza.Model
                         break;
 
                     case 'T':
-                        value.SignalMeasurement = SignalMeasurement.SignalTime;
+                        value.SignalMeasurement = SignalMeasurement.Time;
                         break;
 
                     case 'W':
@@ -572,7 +572,7 @@ namespace SELRODEX.Kaluza.Model
                         break;
 
                     case 'U':
-                        value.SignalMeasurement = SignalMeasurement.User;
+                        value.SignalMeasurement = SignalMeasurement.Unknown;
                         break;
                 }
             }
@@ -582,7 +582,7 @@ namespace SELRODEX.Kaluza.Model
                 switch (text[2])
                 {
                     case 'S':
-                        value.SourceType = SourceType.Scattering;
+                        value.SourceType = SourceType.Scatter;
                         break;
 
                     case 'F':
@@ -598,7 +598,7 @@ namespace SELRODEX.Kaluza.Model
                         break;
 
                     case 'U':
-                        value.SourceType = SourceType.User;
+                        value.SourceType = SourceType.Unknown;
                         break;
                 }
             }
@@ -4294,9 +4294,9 @@ namespace SELRODEX.Kaluza.Model
                 case "A": return SignalMeasurement.Area;
                 case "H": return SignalMeasurement.Height;
                 case "W": return SignalMeasurement.Width;
-                case "U": return SignalMeasurement.User;
-                case "T": return SignalMeasurement.SignalTime;
-                case "C": return SignalMeasurement.CountsRatio;
+                case "U": return SignalMeasurement.Unknown;
+                case "T": return SignalMeasurement.Time;
+                case "C": return SignalMeasurement.Customized;
             }
 
             throw new NotSupportedException("unknown signal measurement");
@@ -4324,12 +4324,12 @@ namespace SELRODEX.Kaluza.Model
         {
             switch (label)
             {
-                case "S": return SourceType.Scattering;
+                case "S": return SourceType.Scatter;
                 case "F": return SourceType.Fluorescence;
                 case "T": return SourceType.Time;
                 case "R": return SourceType.Ratio;
-                case "U": return SourceType.User;
-                case "C": return SourceType.Counts;
+                case "U": return SourceType.Unknown;
+                case "C": return SourceType.Customized;
             }
 
             throw new NotSupportedException("unknown source type");

@@ -55,8 +55,8 @@ namespace SELRODEX.Kaluza.Model
         private static void UpdateDataColumns(DataColumnList columns, UniqueNameGenerator detectorNames)
         {
             // if lin sourced time parameter, convert to explicitly remove asinh from the default configuration
-            foreach (var column in (from c in columns where c.SourceType == SourceType.LinearParameter && c.SignalMeasurement == SignalMeasurement.Time select c))
-                column.SignalMeasurement = SignalMeasurement.Forward;
+            foreach (var column in (from c in columns where c.SourceType == SourceType.Unknown && c.SignalMeasurement == SignalMeasurement.Time select c))
+                column.SignalMeasurement = SignalMeasurement.Unknown;
 
             // ensure each column is mapped to a detector
             foreach (var column in (from p in columns where String.IsNullOrEmpty(p.Detector) select p))
@@ -196,7 +196,7 @@ namespace SELRODEX.Kaluza.Model
             // Dictionary.Add throws on a duplicate key, so each transformation name can be
             // recorded only once until ClearMeasurementCache is called.
             _TransformationMeasurementMap.Add(name, measure.Name);
-            _TransformationScaleMap.Add(name, Scale.Track);
+            _TransformationScaleMap.Add(name, Scale.Unknown);
             return measure;
         }
 

@@ -32,7 +32,7 @@ namespace SELRODEX.Kaluza.Model
         private readonly Dictionary<Scale, ScaleCoefficients> _ScaleCoefficients;
         private bool _IsDataLoad;
         private string _Description = string.Empty;
-        private SignalMeasurement _MeasurementType = SignalMeasurement.None;
+        private SignalMeasurement _MeasurementType = SignalMeasurement.Unknown;
         private string _Name = string.Empty;
         private double _OriginalTimeRange = double.NaN;
         private double _OriginalTimeStep = double.NaN;
@@ -122,7 +122,7 @@ namespace SELRODEX.Kaluza.Model
             // Time measurements use the time mapping whatever scale is asked for. The coefficients
             // of the requested scale still supply Min and Max, so that scale must exist in the
             // dictionary.
-            if (SignalMeasurement.TimeStamp == MeasurementType)
+            if (SignalMeasurement.Time == MeasurementType)
             {
                 return CoordinateTransform.LogicalToWorldTime(
                     logicalValue,
@@ -189,7 +189,7 @@ namespace SELRODEX.Kaluza.Model
         {
             // Time measurements use the time mapping whatever scale is asked for, mirroring
             // LogicalToWorld.
-            if (SignalMeasurement.TimeStamp == MeasurementType)
+            if (SignalMeasurement.Time == MeasurementType)
             {
                 return CoordinateTransform.WorldToLogicalTime(
                     worldValue,
@@ -688,7 +688,7 @@ namespace SELRODEX.Kaluza.Model
 
                     // Time-stamp measurements always get full-range axes, because cytometer axis
                     // presets do not apply to time.
-                    if (MeasurementType != SignalMeasurement.TimeStamp)
+                    if (MeasurementType != SignalMeasurement.Time)
                         ResetScaleCoefficientByCytoInfo(Protocol.CytInfoInstance);
                     else
                         InitScaleCoefficientsForUnknownDevice();
@@ -729,7 +729,7 @@ namespace SELRODEX.Kaluza.Model
 
                     if (CytKeyWords.IsMoFloCyt(Protocol.CYT))
                     {
-                        Protocol.CytInfoInstance.CytScaleMode = ScaleModeType.Logicle;
+                        Protocol.CytInfoInstance.CytScaleMode = ScaleModeType.Astrios;
                     }
 
                     // BD instruments prefer height over area. All other instruments prefer area
@@ -1374,8 +1374,8 @@ namespace SELRODEX.Kaluza.Model
             {
                 case SignalMeasurement.Area: return "-A";
                 case SignalMeasurement.Height: return "-H";
-                case SignalMeasurement.TimeStamp: return "-T";
-                case SignalMeasurement.None: return "-U";
+                case SignalMeasurement.Time: return "-T";
+                case SignalMeasurement.Unknown: return "-U";
                 case SignalMeasurement.Width: return "-W";
                 default: throw new NotSupportedException("Unknown measurement type.");
             }

@@ -64,9 +64,9 @@ namespace SELRODEX.Kaluza.Model
             {
                 // Use Linear for Gallios Acquisition, use Log otherwise
                 if (AnalysisModel.ApplicationType == ApplicationType.GalliosAcquisition)
-                    CurrentMode = Kaluza.Core.ScaleModeType.Linear;
+                    CurrentMode = Kaluza.Core.ScaleModeType.Legacy;
                 else
-                    CurrentMode = Kaluza.Core.ScaleModeType.Log;
+                    CurrentMode = Kaluza.Core.ScaleModeType.FullRange;
             }
             _LISExportItem = new LISExportItem();
               // This is reset after LoadCytInfo may have set it to true. Every new protocol
@@ -91,7 +91,7 @@ namespace SELRODEX.Kaluza.Model
               // mode only while its owner has no protocol yet, so a mode loaded from a file is
               // never overwritten.
               if (VersionIsOld)
-                  this.CurrentMode = Core.ScaleModeType.Linear;
+                  this.CurrentMode = Core.ScaleModeType.Legacy;
               else if (!bHasProt)//only before LoadprotocolFromFCS()
                   this.CurrentMode = _CytInfoInstance.CytScaleMode;    //set mode according to cytinfo in db and settings
               this.CYTInforLoaded = true;
@@ -158,9 +158,9 @@ namespace SELRODEX.Kaluza.Model
             {
                 // Use Linear for Gallios Acquisition, use Log otherwise
                 if (AnalysisModel.ApplicationType == ApplicationType.GalliosAcquisition)
-                    CurrentMode = Core.ScaleModeType.Linear;
+                    CurrentMode = Core.ScaleModeType.Legacy;
                 else
-                    CurrentMode = Core.ScaleModeType.Log;
+                    CurrentMode = Core.ScaleModeType.FullRange;
             }
             _LISExportItem = new LISExportItem();
               // This is reset after LoadCytInfo may have set it to true. Every new protocol
@@ -288,9 +288,9 @@ namespace SELRODEX.Kaluza.Model
 
          var detector = Detectors[name];
          if (detector == null)
-            detector = AddDetector(name, SourceType.Virtual);
+            detector = AddDetector(name, SourceType.Unknown);
 
-         var measurement = _AddMeasurement(checkedName, SignalMeasurement.Undefined);
+         var measurement = _AddMeasurement(checkedName, SignalMeasurement.Unknown);
          // The description keeps the requested name even when the measurement name was made
          // unique.
          measurement.SetDescriptionCore(name);
@@ -383,7 +383,7 @@ namespace SELRODEX.Kaluza.Model
          Detector.CheckName(detectorName);
          var checkedName = UniqueName(detectorName, s => Detectors.Contains(s) == false);
 
-         var detector = new Detector(this, checkedName, SourceType.Virtual);
+         var detector = new Detector(this, checkedName, SourceType.Unknown);
          _Detectors.Add(detector);
 
          LinkedCompensation.CheckLink(Owner);
@@ -573,7 +573,7 @@ namespace SELRODEX.Kaluza.Model
             var detector = AddUniqueDetector(name);
             // The detector name is made unique separately, so it can differ from the measurement
             // name when a detector with that name already exists.
-            measurement = new Measurement(this, name, SignalMeasurement.Undefined) {DetectorName = detector.Name};
+            measurement = new Measurement(this, name, SignalMeasurement.Unknown) {DetectorName = detector.Name};
             _Measurements.Add(measurement);
          }
          return measurement;

@@ -30,7 +30,7 @@ namespace SELRODEX.Kaluza.Model {
 				// The version and scale mode are set after loading, so they override whatever the
 				// legacy load left in place.
 				entry.Protocol.Version = Constants.VersionOfOldFCSFile;
-				LoadUtilities.SetProtocolMode(entry.Protocol, ScaleModeType.Galliosv1);
+				LoadUtilities.SetProtocolMode(entry.Protocol, ScaleModeType.Legacy);
 			}
 		}
 

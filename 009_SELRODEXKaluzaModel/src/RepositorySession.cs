@@ -742,7 +742,7 @@ namespace SELRODEX.Kaluza.Model {
                 FileCacheItem result = CreateSegment(file, entry);
                 using (entry.StartBatchUpdate(SyncReason.DataSetChanged)) {
                     List<FcsParameterData> parameters = file.Parameters.ToList();
-                    Int32 index = parameters.FirstIndex(p => (p.Name.Equals("RATIO", StringComparison.OrdinalIgnoreCase) && p.Source == SourceType.Measured));
+                    Int32 index = parameters.FirstIndex(p => (p.Name.Equals("RATIO", StringComparison.OrdinalIgnoreCase) && p.Source == SourceType.Ratio));
                     if (index != -1) {
                         parameters[index].Name = "BUILDINRATIO";
                     }
@@ -755,8 +755,8 @@ namespace SELRODEX.Kaluza.Model {
                         }
                     }
                     CompensationProcessor.Load(file, entry);
-                    foreach (DataColumn column in entry.DataSet.Columns.Where(c => (c.IsEnabled) && (c.SourceType == SourceType.Reverse) && (c.Name != "Pulse Width") && (c.Name != Constants.XSortIndex) && (c.Name != Constants.YSortIndex))) {
-                        column.SourceType = SourceType.Channel; // convert reverse to channel when we load
+                    foreach (DataColumn column in entry.DataSet.Columns.Where(c => (c.IsEnabled) && (c.SourceType == SourceType.Unknown) && (c.Name != "Pulse Width") && (c.Name != Constants.XSortIndex) && (c.Name != Constants.YSortIndex))) {
+                        column.SourceType = SourceType.Fluorescence; // convert reverse to channel when we load
                     }
                 }
                 UpdateMetadata(entry);
@@ -821,11 +821,11 @@ namespace SELRODEX.Kaluza.Model {
         /// </summary>
         private static void HideDataColumns(DataSet ds) {
             Dictionary<SourceType, Int32> type = new Dictionary<SourceType, Int32>() {
-                { SourceType.Hybrid, 1 },
-                { SourceType.Sorter, 2 },
-                { SourceType.Measured, 3 },
-                { SourceType.Channel, 4 },
-                { SourceType.Reverse, 5 },
+                { SourceType.Scatter, 1 },
+                { SourceType.Time, 2 },
+                { SourceType.Ratio, 3 },
+                { SourceType.Fluorescence, 4 },
+                { SourceType.Unknown, 5 },
             };
             Dictionary<SignalMeasurement, Int32> signal = ds.SignalPriority.Select((a, n) => new {
                 Index = n,
@@ -862,7 +862,7 @@ namespace SELRODEX.Kaluza.Model {
                 column.SetLogDecades(parameter.LogDecades);
                 column.SetOriginalName(parameter.NameText);
                 column.SetRange(parameter.Range);
-                column.SetScale(parameter.Scale == Scale.Biexponential ? Scale.Linear : parameter.Scale);
+                column.SetScale(parameter.Scale == Scale.Logicle ? Scale.Linear : parameter.Scale);
                 column.SignalMeasurement = parameter.Signal;
                 column.SetSourceIndexes(parameter.DataSet, parameter.Position);
                 column.SourceType = parameter.Source;

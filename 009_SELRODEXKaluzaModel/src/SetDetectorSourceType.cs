@@ -68,9 +68,9 @@ namespace SELRODEX.Kaluza.Model
         {
           foreach (Measurement measurement in detector.Measurements)
           {
-            if (measurement.MeasurementType == Core.SignalMeasurement.FSCHeight)
+            if (measurement.MeasurementType == Core.SignalMeasurement.Height)
             {
-              measurement.MeasurementType = Core.SignalMeasurement.SSCHeight;
+              measurement.MeasurementType = Core.SignalMeasurement.Area;
             }
           }
         }
@@ -84,7 +84,7 @@ namespace SELRODEX.Kaluza.Model
           // each one had before.
           foreach (Measurement measurement in detector.Measurements)
           {
-            measurement.MeasurementType =  Core.SignalMeasurement.FSCHeight;
+            measurement.MeasurementType =  Core.SignalMeasurement.Height;
           }
         }
       }

@@ -768,7 +768,7 @@ namespace SELRODEX.Kaluza.Model
                         gate.Points.Add(new PointM(x, y));
                     }
                     break;
-                case Scale.Radar:
+                case Scale.Unknown:
                     break;
                 case Scale.Logicle:
                     {
@@ -809,7 +809,7 @@ namespace SELRODEX.Kaluza.Model
                         x = gAxis.LogicalToWorld(CoordinateTransform.WorldToLogicalLog(value, logCoef.Min, logCoef.Max, logCoef.Decades, dOldRange));
                     }
                     break;
-                case Scale.Radar:
+                case Scale.Unknown:
                     break;
                 case Scale.Logicle:
                     {
@@ -852,7 +852,7 @@ namespace SELRODEX.Kaluza.Model
                         x = gate.Axes[0].LogicalToWorld(CoordinateTransform.WorldToLogicalLog(p.X, logCoef.Min, logCoef.Max, logCoef.Decades, dOldRange));
                     }
                     break;
-                case Scale.Radar:
+                case Scale.Unknown:
                     break;
                 case Scale.Logicle:
                     {
@@ -887,7 +887,7 @@ namespace SELRODEX.Kaluza.Model
                         y = gate.Axes[1].LogicalToWorld(CoordinateTransform.WorldToLogicalLog(p.Y, logCoef.Min, logCoef.Max, logCoef.Decades, dOldRangeY));
                     }
                     break;
-                case Scale.Radar:
+                case Scale.Unknown:
                     break;
                 case Scale.Logicle:
                     {

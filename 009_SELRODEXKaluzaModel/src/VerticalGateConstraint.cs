@@ -153,7 +153,7 @@ namespace SELRODEX.Kaluza.Model
         {
             var x_Measurement = Left.XMeasurement;
             if (x_Measurement != null && 
-                x_Measurement.MeasurementType == SELRODEX.Kaluza.Core.SignalMeasurement.TIME &&
+                x_Measurement.MeasurementType == SELRODEX.Kaluza.Core.SignalMeasurement.Time &&
                 !double.IsNaN(Left.axisXTimeStep))
             { 
                 var gateCenterValue = Left.axisXTimeStep * X;

@@ -32,7 +32,7 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.Tests
             database.GetType("SELRODEX.Kaluza.Database.Internal.DbContexts.DatabaseConfigurationHelper")
                 .GetField("_productionDbConnectionString4KaluzaA", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, ConnectionString);
-            ApplicationMode.CurrentMode = KaluzaModes.KaluzaA;
+            ApplicationMode.CurrentMode = KaluzaModes.Analysis;
         }
 
         public string Folder { get; }

@@ -13,8 +13,8 @@ namespace SELRODEX.Kaluza.Database.Tests
     public class AccountPolicyAndUserConfigTests
     {
         [Theory]
-        [InlineData(KaluzaModes.KaluzaA)]
-        [InlineData(KaluzaModes.KaluzaC)]
+        [InlineData(KaluzaModes.Analysis)]
+        [InlineData(KaluzaModes.Clinical)]
         public void AChangedPolicySettingIsReadBack(KaluzaModes mode)
         {
             TemporaryDatabases.Use(mode);
@@ -45,8 +45,8 @@ namespace SELRODEX.Kaluza.Database.Tests
         }
 
         [Theory]
-        [InlineData(KaluzaModes.KaluzaA)]
-        [InlineData(KaluzaModes.KaluzaC)]
+        [InlineData(KaluzaModes.Analysis)]
+        [InlineData(KaluzaModes.Clinical)]
         public void UserConfigurationsAreSavedAndReadBackPerUserAndGroup(KaluzaModes mode)
         {
             TemporaryDatabases.Use(mode);

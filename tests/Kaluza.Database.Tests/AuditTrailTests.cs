@@ -14,8 +14,8 @@ namespace SELRODEX.Kaluza.Database.Tests
     public class AuditTrailTests
     {
         [Theory]
-        [InlineData(KaluzaModes.KaluzaA)]
-        [InlineData(KaluzaModes.KaluzaC)]
+        [InlineData(KaluzaModes.Analysis)]
+        [InlineData(KaluzaModes.Clinical)]
         public async Task UserManagementRecordsAreSearchedBackByTimeUserAndOperation(KaluzaModes mode)
         {
             TemporaryDatabases.Use(mode);
@@ -57,8 +57,8 @@ namespace SELRODEX.Kaluza.Database.Tests
         }
 
         [Theory]
-        [InlineData(KaluzaModes.KaluzaA)]
-        [InlineData(KaluzaModes.KaluzaC)]
+        [InlineData(KaluzaModes.Analysis)]
+        [InlineData(KaluzaModes.Clinical)]
         public async Task ProtocolRecordsGoToTheTableOfTheirYearAndAreSearchedAcrossYears(KaluzaModes mode)
         {
             TemporaryDatabases.Use(mode);

@@ -15,8 +15,8 @@ namespace SELRODEX.Kaluza.Database.Tests
     public class DatabaseCreationTests
     {
         [Theory]
-        [InlineData(KaluzaModes.KaluzaA, "KaluzaA.db")]
-        [InlineData(KaluzaModes.KaluzaC, "KaluzaC.db")]
+        [InlineData(KaluzaModes.Analysis, "KaluzaA.db")]
+        [InlineData(KaluzaModes.Clinical, "KaluzaC.db")]
         public void DatabaseIsCreatedWithPresetDataAndKeptWhenOpenedAgain(KaluzaModes mode, string fileName)
         {
             TemporaryDatabases.Use(mode);

@@ -41,7 +41,7 @@ namespace SELRODEX.Kaluza.Database.Tests
         /// </summary>
         public static void Reopen(KaluzaModes mode)
         {
-            using (DbContext context = mode == KaluzaModes.KaluzaA ? (DbContext)new AppDbContextForKaluzaA() : new AppDbContextForKaluzaC())
+            using (DbContext context = mode == KaluzaModes.Analysis ? (DbContext)new AppDbContextForKaluzaA() : new AppDbContextForKaluzaC())
             {
                 context.Database.Initialize(true);
             }

@@ -34,8 +34,8 @@ namespace SELRODEX.Kaluza.Database.Tests
         }
 
         [Theory]
-        [InlineData(KaluzaModes.KaluzaA)]
-        [InlineData(KaluzaModes.KaluzaC)]
+        [InlineData(KaluzaModes.Analysis)]
+        [InlineData(KaluzaModes.Clinical)]
         public void UserIsAddedFoundByNameAndChangesPassword(KaluzaModes mode)
         {
             TemporaryDatabases.Use(mode);
@@ -70,7 +70,7 @@ namespace SELRODEX.Kaluza.Database.Tests
         [Fact]
         public void FailedLoginsLockTheAccountAsThePolicySays()
         {
-            TemporaryDatabases.Use(KaluzaModes.KaluzaA);
+            TemporaryDatabases.Use(KaluzaModes.Analysis);
             var userName = UniqueName();
             using (var policy = RepositoryFactory.CreateAccountPolicyRepository())
             using (var users = RepositoryFactory.CreateUserRepository())
@@ -100,7 +100,7 @@ namespace SELRODEX.Kaluza.Database.Tests
         [Fact]
         public void DisabledUsersAndUnknownNamesCannotSignIn()
         {
-            TemporaryDatabases.Use(KaluzaModes.KaluzaA);
+            TemporaryDatabases.Use(KaluzaModes.Analysis);
             var userName = UniqueName();
             using (var users = RepositoryFactory.CreateUserRepository())
             {
@@ -118,7 +118,7 @@ namespace SELRODEX.Kaluza.Database.Tests
         [Fact]
         public void PasswordExpiresAfterTheDaysThePolicySets()
         {
-            TemporaryDatabases.Use(KaluzaModes.KaluzaC);
+            TemporaryDatabases.Use(KaluzaModes.Clinical);
             var userName = UniqueName();
             using (var policy = RepositoryFactory.CreateAccountPolicyRepository())
             using (var users = RepositoryFactory.CreateUserRepository())
@@ -148,7 +148,7 @@ namespace SELRODEX.Kaluza.Database.Tests
         {
             // The program's shared context would keep the refused user as one to add; this
             // repository has a context of its own, which goes with it.
-            TemporaryDatabases.Use(KaluzaModes.KaluzaA);
+            TemporaryDatabases.Use(KaluzaModes.Analysis);
             using (var users = new UserRepositoryForKaluzaA())
             {
                 var admin = users.GetUserByUsername("admin");

@@ -106,7 +106,7 @@ namespace SELRODEX.Kaluza.Plot.Layers
                 }
 
                 // if the other axises are compatible then use them as well
-                bool isLogicleScale = (axisParameterY.ModeType == ScaleModeType.NativeScaleMode);
+                bool isLogicleScale = (axisParameterY.ModeType == ScaleModeType.Astrios);
                 if (OverlayPlot.AreAxesCompatible(axisParameterY, overlayParameters.AxisParameterY, isLogicleScale) == false)
                 {
                     axisParameterY = null;

@@ -30,7 +30,7 @@ namespace SELRODEX.Kaluza.Model.UserConfigs
         public static void SetDatabaseProviderIfNeeded(this ApplicationSettingsBase settings)
         {
             // Standalone mode keeps the default providers, so no database access happens.
-            if (ApplicationMode.CurrentMode == KaluzaModes.Standalone)
+            if (ApplicationMode.CurrentMode == KaluzaModes.Unknown)
             {
                 return;
             }

@@ -32,12 +32,12 @@ namespace SELRODEX.Kaluza.Database.Repositories
             // created. Any mode other than A or C throws NotSupportedException.
             switch (ApplicationMode.CurrentMode)
             {
-                case KaluzaModes.KaluzaA:
+                case KaluzaModes.Analysis:
                     // User repositories receive the shared context instances from
                     // DbContextInstance, while the other repositories below create their own
                     // contexts through parameterless constructors.
                     return new UserRepositoryForKaluzaA(DbContextInstance.DbContextForKaluzaA);
-                case KaluzaModes.KaluzaC:
+                case KaluzaModes.Clinical:
                     return new UserRepositoryForKaluzaC(DbContextInstance.DbContextForKaluzaC);
                 default:
                     {
@@ -56,9 +56,9 @@ namespace SELRODEX.Kaluza.Database.Repositories
         {
             switch (ApplicationMode.CurrentMode)
             {
-                case KaluzaModes.KaluzaA:
+                case KaluzaModes.Analysis:
                     return new AccountPolicyRepositoryForKaluzaA();
-                case KaluzaModes.KaluzaC:
+                case KaluzaModes.Clinical:
                     return new AccountPolicyRepositoryForKaluzaC();
                 default:
                     {
@@ -77,9 +77,9 @@ namespace SELRODEX.Kaluza.Database.Repositories
         {
             switch (ApplicationMode.CurrentMode)
             {
-                case KaluzaModes.KaluzaA:
+                case KaluzaModes.Analysis:
                     return new UserConfigRepositoryForKaluzaA();
-                case KaluzaModes.KaluzaC:
+                case KaluzaModes.Clinical:
                     return new UserConfigRepositoryForKaluzaC();
                 default:
                     {
@@ -98,10 +98,10 @@ namespace SELRODEX.Kaluza.Database.Repositories
         {
             switch (ApplicationMode.CurrentMode)
             {
-                case KaluzaModes.KaluzaA:
+                case KaluzaModes.Analysis:
                     // Each call creates a new repository with its own new database context.
                     return new UserManagementAuditHistoryRepositoryForKaluzaA();
-                case KaluzaModes.KaluzaC:
+                case KaluzaModes.Clinical:
                     return new UserManagementAuditHistoryRepositoryForKaluzaC();
                 default:
                     {
@@ -120,11 +120,11 @@ namespace SELRODEX.Kaluza.Database.Repositories
         {
             switch (ApplicationMode.CurrentMode)
             {
-                case KaluzaModes.KaluzaA:
+                case KaluzaModes.Analysis:
                     // Each call creates a new repository with a new context. Protocol records are
                     // written to per-time tables that are created on demand.
                     return new ProtocolAuditHistoryRepositoryForKaluzaA();
-                case KaluzaModes.KaluzaC:
+                case KaluzaModes.Clinical:
                     return new ProtocolAuditHistoryRepositoryForKaluzaC();
                 default:
                     {
@@ -143,9 +143,9 @@ namespace SELRODEX.Kaluza.Database.Repositories
         {
             switch (ApplicationMode.CurrentMode)
             {
-                case KaluzaModes.KaluzaA:
+                case KaluzaModes.Analysis:
                     return new AuditTrailReportRepositoryForKaluzaA();
-                case KaluzaModes.KaluzaC:
+                case KaluzaModes.Clinical:
                     return new AuditTrailReportRepositoryForKaluzaC();
                 default:
                     {

@@ -149,12 +149,12 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
         {
             get
             {
-                if (ApplicationMode.CurrentMode == KaluzaModes.CfbrAnalysis)
+                if (ApplicationMode.CurrentMode == KaluzaModes.Analysis)
                 {
                     return "../Common/images/splash/AnalysisSplashFinal.png";
                 }
 
-                if (ApplicationMode.CurrentMode == KaluzaModes.CfbrClinical)
+                if (ApplicationMode.CurrentMode == KaluzaModes.Clinical)
                 {
                     return "../Common/images/splash/ClinicalSplashFinal.png";
                 }

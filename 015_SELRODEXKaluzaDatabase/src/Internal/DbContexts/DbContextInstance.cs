@@ -58,10 +58,10 @@ namespace SELRODEX.Kaluza.Database.Internal.DbContexts
         {
             switch (ApplicationMode.CurrentMode)
             {
-                case KaluzaModes.KaluzaA:
+                case KaluzaModes.Analysis:
                     InitializeDbContextForKaluzaA();
                     return;
-                case KaluzaModes.KaluzaC:
+                case KaluzaModes.Clinical:
                     InitializeDbContextForKaluzaC();
                     return;
                 default:
@@ -78,10 +78,10 @@ namespace SELRODEX.Kaluza.Database.Internal.DbContexts
         {
             switch (ApplicationMode.CurrentMode)
             {
-                case KaluzaModes.KaluzaA:
+                case KaluzaModes.Analysis:
                     WaitForKaluzaADatabaseInitialized();
                     return;
-                case KaluzaModes.KaluzaC:
+                case KaluzaModes.Clinical:
                     WaitForKaluzaCDatabaseInitialized();
                     return;
                 default:
