@@ -9,9 +9,7 @@ using Xunit;
 namespace Kaluza.Model.Tests
 {
     /// <summary>
-    /// Files the repository opens or refuses without the file cache. An analysis or an FCS file
-    /// is read through the file cache, whose folder the Win32 CreateDirectory makes, which Mono
-    /// lacks.
+    /// Older protocols and damaged or unknown files, as the repository opens or refuses them.
     /// </summary>
     public class RepositoryLoadTests : IDisposable
     {
