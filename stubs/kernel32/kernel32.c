@@ -32,6 +32,7 @@ enum
     ERROR_ACCESS_DENIED = 5,
     ERROR_NOT_ENOUGH_MEMORY = 8,
     ERROR_GEN_FAILURE = 31,
+    ERROR_NOT_SAME_DEVICE = 17,
     ERROR_SHARING_VIOLATION = 32,
     ERROR_FILE_EXISTS = 80,
     ERROR_INVALID_PARAMETER = 87,
@@ -136,6 +137,7 @@ static BOOL fail(int error, const char *path)
     case ENOSPC: code = ERROR_DISK_FULL; break;
     case EILSEQ: code = ERROR_INVALID_NAME; break;
     case ENOTEMPTY: code = ERROR_DIR_NOT_EMPTY; break;
+    case EXDEV: code = ERROR_NOT_SAME_DEVICE; break;
     case ENAMETOOLONG: code = ERROR_FILENAME_EXCED_RANGE; break;
     default: code = ERROR_GEN_FAILURE; break;
     }
@@ -224,7 +226,7 @@ BOOL CopyFileExW(const WCHAR *existing_file_name, const WCHAR *new_file_name, PR
     char *source = to_path(existing_file_name), *target = to_path(new_file_name);
     BOOL done = source != NULL && target != NULL
         ? copy_file(source, target, progress, data, cancel, flags)
-        : fail(source == NULL && existing_file_name != NULL ? ENOMEM : EINVAL, NULL);
+        : fail(EINVAL, NULL);
     int error = errno;
 
     free(source);
@@ -262,14 +264,15 @@ BOOL DeleteFileW(const WCHAR *file_name)
 BOOL MoveFileW(const WCHAR *existing_file_name, const WCHAR *new_file_name)
 {
     char *source = to_path(existing_file_name), *target = to_path(new_file_name);
-    struct stat info;
+    struct stat info, existing;
     BOOL done;
+    int error;
 
     if (source == NULL || target == NULL)
         done = fail(EINVAL, NULL);
     else if (lstat(source, &info) != 0)
         done = fail(errno, source);
-    else if (lstat(target, &info) == 0)
+    else if (lstat(target, &existing) == 0)
         done = fail(EEXIST, target);
     else if (rename(source, target) == 0)
         done = 1;
@@ -278,7 +281,7 @@ BOOL MoveFileW(const WCHAR *existing_file_name, const WCHAR *new_file_name)
             && (unlink(source) == 0 || fail(errno, source));
     else
         done = fail(errno, target);
-    int error = errno;
+    error = errno;
     free(source);
     free(target);
     errno = error;
