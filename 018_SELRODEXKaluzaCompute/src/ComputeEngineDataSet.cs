@@ -86,16 +86,66 @@ namespace SELRODEX.Kaluza.Compute
             _Resolutions = new List<double>(values).ToArray();
         }
 
+        /// <summary>
+        /// coefficient1 is the log decades a parameter was stored with (0 when it was stored
+        /// linear), coefficient2 the log base of the column (0 when linear), dataRange its range.
+        /// </summary>
         public virtual void SetReverseTransformation(int parameterIndex, double coefficient1, double coefficient2, double dataRange)
         {
             CheckNotDisposed();
-            _ReverseTransformations[parameterIndex] = new[] { coefficient1, coefficient2, dataRange };
+            if (parameterIndex < 0 || parameterIndex >= _ParameterCount)
+            {
+                throw new ComputeEngineException(DeviceError.LoadReverseTransformationDataFailed);
+            }
+
+            ComputeEngineTask.ExecuteAsync(ComputeEngineConstants.NormalTaskPriority, a =>
+            {
+                if (coefficient1 == 0)
+                {
+                    _ReverseTransformations.Remove(parameterIndex);
+                }
+                else
+                {
+                    _ReverseTransformations[parameterIndex] = new[] { coefficient1, coefficient2, dataRange };
+                }
+
+                _Analysis.SetUpdateRequired();
+            });
         }
 
+        /// <summary>
+        /// The compensation the list mode was acquired with, by engine index, to be undone: a
+        /// parameter with a 0 diagonal takes no part in it. An identity matrix changes nothing.
+        /// </summary>
         public virtual void SetReverseCompensationMatrix(double[,] matrix)
         {
             CheckNotDisposed();
-            _ReverseCompensation = matrix;
+            if (matrix == null)
+            {
+                throw new ComputeEngineException(DeviceError.CompensationMatrixIsNull);
+            }
+
+            int count = matrix.GetLength(0);
+            if (matrix.GetLength(1) != count || count > _ParameterCount)
+            {
+                throw new ComputeEngineException(DeviceError.CompensationParametersNotMatch);
+            }
+
+            bool changesEvents = false;
+            for (int i = 0; i < count; i++)
+            {
+                for (int j = 0; j < count; j++)
+                {
+                    changesEvents |= i != j && matrix[i, i] != 0 && matrix[i, j] != 0;
+                }
+            }
+
+            var reverse = changesEvents ? (double[,])matrix.Clone() : null;
+            ComputeEngineTask.ExecuteAsync(ComputeEngineConstants.NormalTaskPriority, a =>
+            {
+                _ReverseCompensation = reverse;
+                _Analysis.SetUpdateRequired();
+            });
         }
 
         public virtual void SetCircularBufferMode([MarshalAs(UnmanagedType.U1)] bool value)
@@ -206,6 +256,54 @@ namespace SELRODEX.Kaluza.Compute
             }
 
             return changed;
+        }
+
+        /// <summary>
+        /// The rows as the engine computes on them: a parameter stored in log decades back to its
+        /// linear value (channel 0 to its range spanning range / 10^decades to its range, as the
+        /// model's log axes of such a column do), then the list mode's own compensation undone,
+        /// then the protocol's compensation when one is given. The stored rows themselves when
+        /// none of these applies.
+        /// </summary>
+        internal IList<float[]> GetEvents(ComputeEngineCompensation compensation)
+        {
+            if (compensation == null && _ReverseTransformations.Count == 0 && _ReverseCompensation == null)
+            {
+                return _Events;
+            }
+
+            var events = new List<float[]>(_Events.Count);
+            foreach (var stored in _Events)
+            {
+                var row = (float[])stored.Clone();
+                foreach (var pair in _ReverseTransformations)
+                {
+                    double decades = pair.Value[0], range = pair.Value[2];
+                    row[pair.Key] = (float)(range * Math.Pow(10, decades * (stored[pair.Key] / range - 1)));
+                }
+
+                if (_ReverseCompensation != null)
+                {
+                    var linear = (float[])row.Clone();
+                    for (int i = 0; i < _ReverseCompensation.GetLength(0); i++)
+                    {
+                        if (_ReverseCompensation[i, i] != 0)
+                        {
+                            double sum = 0;
+                            for (int j = 0; j < _ReverseCompensation.GetLength(1); j++)
+                            {
+                                sum += _ReverseCompensation[i, j] * linear[j];
+                            }
+
+                            row[i] = (float)sum;
+                        }
+                    }
+                }
+
+                events.Add(compensation == null ? row : compensation.Apply(row));
+            }
+
+            return events;
         }
 
         /// <summary>

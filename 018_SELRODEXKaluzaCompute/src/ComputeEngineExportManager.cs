@@ -17,13 +17,14 @@ namespace SELRODEX.Kaluza.Compute
         }
 
         /// <summary>
-        /// Exports the events of the gate (every event for Ungated) as stored. Returns false when
+        /// Exports the events of the gate (every event for Ungated), compensated as the engine
+        /// computes on them, or else with no compensation of the protocol's. Returns false when
         /// the exporter asked to stop.
         /// </summary>
         internal bool ExportData(ComputeEngineAnalysis analysis, int gateId, bool compensated)
         {
             var gating = analysis.ProtocolCore.CreateGating();
-            var events = gating.Events;
+            var events = compensated ? gating.Events : analysis.DataSetCore.GetEvents(null);
             int columns = analysis.DataSetCore.ParameterCount;
             var rows = new List<float[]>(BlockSize);
             for (int i = 0; i <= events.Count; i++)

@@ -21,6 +21,7 @@ namespace SELRODEX.Kaluza.Compute
         private int _DefaultEventColor = ComputeEngineConstants.DefaultGateColor;
         private int[] _ColorPrecedence = new int[0];
         private int _SpilloverRevision = -1;
+        private ComputeEngineCompensation _Compensation;
         private int _StopGate = ComputeEngineConstants.Ungated;
         private int _StopLimit;
         private volatile int _StopConditionCount;
@@ -102,10 +103,19 @@ namespace SELRODEX.Kaluza.Compute
             ComputeEngineTask.ExecuteAsync(ComputeEngineConstants.NormalTaskPriority, SetColorPrecedenceCore, (object)values.ToArray());
         }
 
+        /// <summary>
+        /// The data is checked at once; the events are compensated from the next computation on.
+        /// </summary>
         public virtual void SetSpilloverData(double[,] spilloverMatrix, IList<double> autofluorescence, int[,] spilloverMap, int spilloverRevision)
         {
             CheckNotDisposed();
+            var compensation = ComputeEngineCompensation.Create(spilloverMatrix, autofluorescence, spilloverMap, DataSet.ParameterCount);
             _SpilloverRevision = spilloverRevision;
+            ComputeEngineTask.ExecuteAsync(ComputeEngineConstants.NormalTaskPriority, a =>
+            {
+                _Compensation = compensation;
+                SetUpdateRequired();
+            });
         }
 
         public virtual int SpilloverRevision
@@ -183,11 +193,12 @@ namespace SELRODEX.Kaluza.Compute
         }
 
         /// <summary>
-        /// Gate membership over the current events, for one computation on the engine thread.
+        /// Gate membership over the current events, compensated, for one computation on the
+        /// engine thread.
         /// </summary>
         internal ComputeEngineGating CreateGating()
         {
-            return new ComputeEngineGating(_CoreGates, DataSet.Events);
+            return new ComputeEngineGating(_CoreGates, DataSet.GetEvents(_Compensation));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
