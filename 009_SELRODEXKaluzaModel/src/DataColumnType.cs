@@ -10,8 +10,16 @@ namespace SELRODEX.Kaluza.Model
         Characteristic,
         CustomizedParameter,
         Raw,
-        Signal,
-        Source,
         Standard,
+
+        /// <summary>
+        /// A column of the data set's own, read from its file, as the engine loader names it.
+        /// </summary>
+        Source = Normal,
+
+        /// <summary>
+        /// A customized column, computed from its formula, as the engine loader names it.
+        /// </summary>
+        Signal = Customized,
     }
 }
