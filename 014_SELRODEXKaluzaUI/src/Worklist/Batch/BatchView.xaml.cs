@@ -661,7 +661,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch
 			string caption = BatchResources.Batch_ConfirmClear_Caption;
             IList<string> buttonText = new string[] { BatchResources.Batch_ClearList, Properties.Resources.Common_Cancel };
 
-			int result = ThemedMessageBox.Show(parent, showHelp, title, msg, caption, buttonText, MessageBoxImage.Asterisk, MessageBoxDefaultButton.Button1);
+			int result = ThemedMessageBox.Show(parent, showHelp, title, msg, caption, buttonText, MessageBoxImage.Asterisk, 0);
 
 			return result == 0;
 		}
