@@ -63,7 +63,10 @@ namespace Kaluza.Core.Tests
             Assert.Equal(1L, Convert.ToInt64(action[3]));
             Assert.Contains(Read("SELECT message FROM errors"), r => ((string)r[0]).Contains("logged twice"));
             DataBaseOperations.Terminate();
-            Directory.Delete(folder, true);
+
+            // The schemas stay active for the process, as in the program: keep logging on.
+            Environment.CurrentDirectory = folder;
+            try { SQLiteLogger.Initialize(); } finally { Environment.CurrentDirectory = previous; }
         }
     }
 }
