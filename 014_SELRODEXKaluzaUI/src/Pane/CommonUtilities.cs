@@ -50,7 +50,7 @@ namespace SELRODEX.Kaluza.UI.Pane
         /// Gets the index of the selected child of the single selected composite or compensation
         /// entry; -1 when there is none.
         /// </summary>
-        public static int GetSelectedChildIndex(IModel model)
+        public static int GetSelectedChildIndex(this IModel model)
         {
             AnalysisModel analysisModel = model.GetAnalysisModel();
             if (analysisModel == null || analysisModel.Worklist.SelectedEntryCount != 1)

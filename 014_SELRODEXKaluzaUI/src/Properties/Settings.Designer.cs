@@ -77,10 +77,10 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("#FF000000")]
-        public global::System.Windows.Media.Color Default_Options_AxisFontColor {
+        [global::System.Configuration.DefaultSettingValueAttribute("-16777216")]
+        public int Default_Options_AxisFontColor {
             get {
-                return ((global::System.Windows.Media.Color)(this["Default_Options_AxisFontColor"]));
+                return ((int)(this["Default_Options_AxisFontColor"]));
             }
         }
 
@@ -140,10 +140,10 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("#FF000000")]
-        public global::System.Windows.Media.Color Default_Options_ContentFontColor {
+        [global::System.Configuration.DefaultSettingValueAttribute("-16777216")]
+        public int Default_Options_ContentFontColor {
             get {
-                return ((global::System.Windows.Media.Color)(this["Default_Options_ContentFontColor"]));
+                return ((int)(this["Default_Options_ContentFontColor"]));
             }
         }
 
@@ -203,19 +203,19 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("#FFFFFFFF")]
-        public global::System.Windows.Media.Color Default_Options_DefaultGateColorInBlackBackground {
+        [global::System.Configuration.DefaultSettingValueAttribute("-1")]
+        public int Default_Options_DefaultGateColorInBlackBackground {
             get {
-                return ((global::System.Windows.Media.Color)(this["Default_Options_DefaultGateColorInBlackBackground"]));
+                return ((int)(this["Default_Options_DefaultGateColorInBlackBackground"]));
             }
         }
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("#FF000000")]
-        public global::System.Windows.Media.Color Default_Options_DefaultGateColorInWhiteBackground {
+        [global::System.Configuration.DefaultSettingValueAttribute("-16777216")]
+        public int Default_Options_DefaultGateColorInWhiteBackground {
             get {
-                return ((global::System.Windows.Media.Color)(this["Default_Options_DefaultGateColorInWhiteBackground"]));
+                return ((int)(this["Default_Options_DefaultGateColorInWhiteBackground"]));
             }
         }
 
@@ -554,10 +554,10 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("#FF000000")]
-        public global::System.Windows.Media.Color Default_Options_StatisticsFontColor {
+        [global::System.Configuration.DefaultSettingValueAttribute("-16777216")]
+        public int Default_Options_StatisticsFontColor {
             get {
-                return ((global::System.Windows.Media.Color)(this["Default_Options_StatisticsFontColor"]));
+                return ((int)(this["Default_Options_StatisticsFontColor"]));
             }
         }
 
@@ -635,10 +635,10 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("#FF000000")]
-        public global::System.Windows.Media.Color Default_Options_TitleFontColor {
+        [global::System.Configuration.DefaultSettingValueAttribute("-16777216")]
+        public int Default_Options_TitleFontColor {
             get {
-                return ((global::System.Windows.Media.Color)(this["Default_Options_TitleFontColor"]));
+                return ((int)(this["Default_Options_TitleFontColor"]));
             }
         }
 
@@ -848,10 +848,10 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("HL7")]
-        public global::SELRODEX.LISLib.LISTYPE LIS_Config_LISTYPE {
+        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        public int LIS_Config_LISTYPE {
             get {
-                return ((global::SELRODEX.LISLib.LISTYPE)(this["LIS_Config_LISTYPE"]));
+                return ((int)(this["LIS_Config_LISTYPE"]));
             }
             set {
                 this["LIS_Config_LISTYPE"] = value;
@@ -1234,10 +1234,10 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("#FF000000")]
-        public global::System.Windows.Media.Color User_Options_AxisFontColor {
+        [global::System.Configuration.DefaultSettingValueAttribute("-16777216")]
+        public int User_Options_AxisFontColor {
             get {
-                return ((global::System.Windows.Media.Color)(this["User_Options_AxisFontColor"]));
+                return ((int)(this["User_Options_AxisFontColor"]));
             }
             set {
                 this["User_Options_AxisFontColor"] = value;
@@ -1318,10 +1318,10 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("#FF000000")]
-        public global::System.Windows.Media.Color User_Options_ContentFontColor {
+        [global::System.Configuration.DefaultSettingValueAttribute("-16777216")]
+        public int User_Options_ContentFontColor {
             get {
-                return ((global::System.Windows.Media.Color)(this["User_Options_ContentFontColor"]));
+                return ((int)(this["User_Options_ContentFontColor"]));
             }
             set {
                 this["User_Options_ContentFontColor"] = value;
@@ -1390,10 +1390,10 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("#FFFFFFFF")]
-        public global::System.Windows.Media.Color User_Options_DefaultGateColorInBlackBackground {
+        [global::System.Configuration.DefaultSettingValueAttribute("-1")]
+        public int User_Options_DefaultGateColorInBlackBackground {
             get {
-                return ((global::System.Windows.Media.Color)(this["User_Options_DefaultGateColorInBlackBackground"]));
+                return ((int)(this["User_Options_DefaultGateColorInBlackBackground"]));
             }
             set {
                 this["User_Options_DefaultGateColorInBlackBackground"] = value;
@@ -1402,10 +1402,10 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("#FF000000")]
-        public global::System.Windows.Media.Color User_Options_DefaultGateColorInWhiteBackground {
+        [global::System.Configuration.DefaultSettingValueAttribute("-16777216")]
+        public int User_Options_DefaultGateColorInWhiteBackground {
             get {
-                return ((global::System.Windows.Media.Color)(this["User_Options_DefaultGateColorInWhiteBackground"]));
+                return ((int)(this["User_Options_DefaultGateColorInWhiteBackground"]));
             }
             set {
                 this["User_Options_DefaultGateColorInWhiteBackground"] = value;
@@ -1978,10 +1978,10 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("#FF000000")]
-        public global::System.Windows.Media.Color User_Options_StatisticsFontColor {
+        [global::System.Configuration.DefaultSettingValueAttribute("-16777216")]
+        public int User_Options_StatisticsFontColor {
             get {
-                return ((global::System.Windows.Media.Color)(this["User_Options_StatisticsFontColor"]));
+                return ((int)(this["User_Options_StatisticsFontColor"]));
             }
             set {
                 this["User_Options_StatisticsFontColor"] = value;
@@ -2086,10 +2086,10 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("#FF000000")]
-        public global::System.Windows.Media.Color User_Options_TitleFontColor {
+        [global::System.Configuration.DefaultSettingValueAttribute("-16777216")]
+        public int User_Options_TitleFontColor {
             get {
-                return ((global::System.Windows.Media.Color)(this["User_Options_TitleFontColor"]));
+                return ((int)(this["User_Options_TitleFontColor"]));
             }
             set {
                 this["User_Options_TitleFontColor"] = value;
