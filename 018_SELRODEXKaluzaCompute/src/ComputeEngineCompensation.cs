@@ -5,12 +5,13 @@ namespace SELRODEX.Kaluza.Compute
 {
     /// <summary>
     /// A protocol's compensation as the engine applies it. The spillover map has one row and
-    /// column per compensated signal, in the protocol's measurement order, which is the order of
-    /// the engine's parameter indices: signal i is parameter i. A map entry from 100 on names the
-    /// spillover matrix cell 100 + row * size + column; a smaller entry is the coefficient itself.
-    /// The coefficients say how much of each signal's own light every signal receives, so an
-    /// event's values of those parameters, less their autofluorescence, are multiplied by the
-    /// inverse of the coefficients.
+    /// column per valid signal but the time, in the protocol's measurement order, which is the
+    /// order of the engine's parameter indices: signal i is taken as parameter i, as it is when
+    /// the time, whose index the engine is not given, follows the signals. A map entry from 100
+    /// on names the spillover matrix cell 100 + row * size + column; a smaller entry is the
+    /// coefficient itself. Row r, column c is the share of signal c's light that signal r
+    /// receives, so an event's values of those parameters, less their autofluorescence, are
+    /// multiplied by the inverse of the coefficients.
     /// </summary>
     internal sealed class ComputeEngineCompensation
     {
