@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Windows;
 using SELRODEX.Kaluza.Model;
+using Geometry = System.Windows.Media.Geometry;
 
 namespace SELRODEX.Kaluza.UI.Common
 {

@@ -378,7 +378,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
             // portrait.
             if (!ticket.PageOrientation.HasValue)
             {
-                ticket.PageOrientation = PageOrientation.Portrait;
+                ticket.PageOrientation = System.Printing.PageOrientation.Portrait;
             }
 
             var reportSheet = sheet as ReportSheet;

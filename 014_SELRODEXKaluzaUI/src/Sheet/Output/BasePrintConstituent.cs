@@ -242,7 +242,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
             Size size = media != null && media.Width.HasValue && media.Height.HasValue
                 ? new Size(media.Width.Value, media.Height.Value)
                 : DefaultPageSize;
-            if (UseTicketOrientation && Ticket.PageOrientation == PageOrientation.Landscape)
+            if (UseTicketOrientation && Ticket.PageOrientation == System.Printing.PageOrientation.Landscape)
             {
                 size = new Size(size.Height, size.Width);
             }

@@ -12,6 +12,7 @@ using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Common.Utilities;
 using SELRODEX.Kaluza.UI.Common.Resources;
+using Grid = System.Windows.Controls.Grid;
 
 namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 {

@@ -9,6 +9,7 @@ using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.Plot;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Common.Resources;
+using Grid = System.Windows.Controls.Grid;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 {
