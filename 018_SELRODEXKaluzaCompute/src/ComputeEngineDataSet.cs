@@ -88,7 +88,8 @@ namespace SELRODEX.Kaluza.Compute
 
         /// <summary>
         /// coefficient1 is the log decades a parameter was stored with (0 when it was stored
-        /// linear), coefficient2 the log base of the column (0 when linear), dataRange its range.
+        /// linear), coefficient2 the column's log base (0 when linear), dataRange its range. The
+        /// decades are of ten, as the model's log axes of such a column take them.
         /// </summary>
         public virtual void SetReverseTransformation(int parameterIndex, double coefficient1, double coefficient2, double dataRange)
         {
