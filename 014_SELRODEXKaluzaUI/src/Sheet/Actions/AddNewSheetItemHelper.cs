@@ -5,6 +5,7 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Actions;
+using ColorMode = SELRODEX.Kaluza.Model.ColorMode;
 using SheetItemType = SELRODEX.Kaluza.UI.Common.Actions.SheetItemType;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions

@@ -4,6 +4,7 @@ using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.UI.Sheet.Selections;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems;
 using SELRODEX.Kaluza.UI.Common;
+using ColorMode = SELRODEX.Kaluza.Model.ColorMode;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions
 {

@@ -11,6 +11,7 @@ using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Controls;
 using SELRODEX.Kaluza.UI.Common.Resources;
+using ColorMode = SELRODEX.Kaluza.Model.ColorMode;
 using MenuItem = System.Windows.Controls.MenuItem;
 
 namespace SELRODEX.Kaluza.UI.Sheet.SheetItems

@@ -16,6 +16,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
     using Actions;
     using Core;
     using Common.Resources;
+    using ColorMode = SELRODEX.Kaluza.UI.Common.ColorMode;
     using Grid = System.Windows.Controls.Grid;
     using DataBand = Kaluza.Plot.DataBand;
     using OverlayParameter = Kaluza.Plot.OverlayParameter;

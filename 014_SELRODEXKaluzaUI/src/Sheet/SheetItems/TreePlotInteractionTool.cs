@@ -12,6 +12,7 @@ using SELRODEX.Kaluza.UI.Common;
 using System.Reflection;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Properties;
+using ColorMode = SELRODEX.Kaluza.UI.Common.ColorMode;
 
 namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 {

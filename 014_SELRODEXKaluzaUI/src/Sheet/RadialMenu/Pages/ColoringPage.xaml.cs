@@ -9,6 +9,7 @@ using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Common.Controls;
+using ColorMode = SELRODEX.Kaluza.Model.ColorMode;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 {
