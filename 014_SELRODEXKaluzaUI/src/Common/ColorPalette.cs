@@ -768,7 +768,7 @@ namespace SELRODEX.Kaluza.UI.Common
         /// among the candidates are ignored, and the least-used candidate wins. If colors is empty,
         /// list[0] throws ArgumentOutOfRangeException.
         /// </summary>
-        public static ColorPattern SelectAvailableColorPattern(this IEnumerable<ColorPattern> colors, IEnumerable<ColorPattern> usedColors, IEnumerable<ColorPattern> unavailableColors, bool UseForFirstGate = false)
+        public static ColorPattern SelectAvailableColorPattern(this IEnumerable<ColorPattern> colors, IEnumerable<ColorPattern> usedColors, IEnumerable<ColorPattern> unavailableColors = null, bool UseForFirstGate = false)
         {
             var dict = new Dictionary<ColorPattern, int>();
             foreach (var c in colors)

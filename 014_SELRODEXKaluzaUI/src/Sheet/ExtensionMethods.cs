@@ -72,7 +72,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
         /// </summary>
         /// <param name="plotSurface">The plot surface.</param>
         /// <param name="useBlackBackground">if set to <c>true</c>, uses a black background.</param>
-        public static void UpdatePlotSurfaceDisplay(this PlotSurface plotSurface, bool useBlackBackground, TextFormat contentFormat)
+        public static void UpdatePlotSurfaceDisplay(this PlotSurface plotSurface, bool useBlackBackground, TextFormat contentFormat = null)
         {
             Brush textBrush = GetContentTextBrush(useBlackBackground, contentFormat);
 

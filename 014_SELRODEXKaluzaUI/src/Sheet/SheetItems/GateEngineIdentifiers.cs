@@ -13,7 +13,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         /// different data set than a non-null eventDataSource, yields null. Otherwise the gate's
         /// own EngineID is returned.
         /// </summary>
-        public static int? GetCheckedEngineID( this Gate gate, DataSetRef eventDataSource )
+        public static int? GetCheckedEngineID( this Gate gate, DataSetRef eventDataSource = null )
         {
             if( gate == null )
                 return Ungated;
