@@ -13,5 +13,12 @@ namespace SELRODEX.License.Licensing
         SiteDetachedKey = 4,
         TrialKey = 5,
         NlccAccountKey = 6,
+
+        /// <summary>
+        /// The licence wizard's options to continue a trial for a week or to extend it, which its
+        /// Next step groups with TrialKey; no page of the wizard offers them.
+        /// </summary>
+        Trial7Days = 7,
+        ExtendedTrial = 8,
     }
 }

@@ -43,7 +43,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense
             {
                 FeatureId = _AppFeature.Id,
                 HaspKeyId = "Evaluation Review Dummy Key",
-                KeyType = ProtectionKeyType.SoftwareTrail,
+                KeyType = ProtectionKeyType.TrialKey,
             };
         }
 

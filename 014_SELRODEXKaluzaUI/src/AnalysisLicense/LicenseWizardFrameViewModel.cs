@@ -229,11 +229,11 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense
             // A key type not listed here shows a warning with an empty title and an empty message.
             switch (ConfiguratingAppLicenseKey.KeyType)
             {
-                case ProtectionKeyType.SentinelLocal:
+                case ProtectionKeyType.LocalHardwareKey:
                     failureMsgTitle = Resources.License_MsgTitle_ApplyingUSBKey;
                     failureReason = Resources.License_ErrorMsg_NoValidUsbKeyFound;
                     break;
-                case ProtectionKeyType.SiteServer:
+                case ProtectionKeyType.NetworkConcurrentKey:
                     failureMsgTitle = Resources.License_MsgTitle_ApplyingSiteKey;
                     // The message names the server address that was tried, formatted for the
                     // current UI culture.
@@ -241,15 +241,15 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense
                         Resources.License_ErrorMsg_NoAccessToSiteLicenseServer,
                         ConfiguratingAppLicenseKey.NetworkKeySrvAddress);
                     break;
-                case ProtectionKeyType.TrailSingleUser:
+                case ProtectionKeyType.TrialKey:
                     failureMsgTitle = Resources.License_MsgTitle_ApplyingTrailKey;
                     failureReason = Resources.License_ErrorMsg_NoTrailKeyFound;
                     break;
-                case ProtectionKeyType.NamedLocalClient:
+                case ProtectionKeyType.LocalSoftwareKey:
                     failureMsgTitle = Resources.License_MsgTitle_ApplyingSingleUserKey;
                     failureReason = Resources.License_ErrorMsg_InvalidSingleUserKey;
                     break;
-                case ProtectionKeyType.NamedDetachedClient:
+                case ProtectionKeyType.SiteDetachedKey:
                     failureMsgTitle = Resources.License_MsgTitle_ApplyingDetachedKey;
                     failureReason = Resources.License_ErrorMsg_NoDetachedSiteKeyFound;
                     break;

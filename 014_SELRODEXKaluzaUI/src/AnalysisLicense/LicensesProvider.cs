@@ -105,7 +105,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense
 
                 // The online account is saved per user, separately from the all-users settings,
                 // whatever branch above was taken.
-                if (value != null && value.KeyType == ProtectionKeyType.NlccSoftwareKey)
+                if (value != null && value.KeyType == ProtectionKeyType.NlccAccountKey)
                 {
                     value.SaveNlccAccountForCurrentUser();
                 }
@@ -142,7 +142,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense
             var featureKeyCfg = _AllUsersScopeFeatureKeyCfgs.FeatureKeySettings.FirstOrDefault(
                 featureCfg => featureCfg.FeatureId == featureId);
 
-            if (featureKeyCfg != null && featureKeyCfg.KeyType == ProtectionKeyType.NlccSoftwareKey)
+            if (featureKeyCfg != null && featureKeyCfg.KeyType == ProtectionKeyType.NlccAccountKey)
             {
                 var nlccAccount = NlccAccountSettings.LoadCurrentUserAccount();
                 if (nlccAccount.RememberAccount)
@@ -232,7 +232,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense
             // Both a missing entry and an entry marked NotConfig go to configuration; if the user
             // ends it without a key, startup fails.
             if (AppLicenseCfg == null || (
-                AppLicenseCfg != null && AppLicenseCfg.KeyType == ProtectionKeyType.NotConfig))
+                AppLicenseCfg != null && AppLicenseCfg.KeyType == ProtectionKeyType.Unknown))
             {
                 // need to pop up a license wizard to setup one
                 if (ConfigLicenseKey())
@@ -249,7 +249,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense
             AppLicense.KeyConfig = AppLicenseCfg;
             // Online-account keys sign in through a login window, and every other key type
             // connects as a Sentinel key.
-            bool connected = AppLicense.KeyConfig.KeyType == ProtectionKeyType.NlccSoftwareKey
+            bool connected = AppLicense.KeyConfig.KeyType == ProtectionKeyType.NlccAccountKey
                 ? Connect2NlccKey(justConfiguredSuccessfully)
                 : Connect2SentinelKey();
             // The expiration check reads LastSuccessStatus, so it runs only after a successful
@@ -468,7 +468,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense
                 // the license is already expired
                 int choice = ThemedMessageBox.Show(null, true, string.Empty, expirationChecker.ExpirationMessage,
                     Resources.Common_Expiration_Caption,
-                    new[] { SELRODEX.License.Licensing.Properties.Resources.Common_Button_ChangeLicense_Text }, MessageBoxImage.Asterisk);
+                    new[] { SELRODEX.License.Licensing.Properties.Resources.Common_Button_ChangeLicense_Text }, MessageBoxImage.Asterisk, 0);
                 // The only button is Change License, so any other result, such as closing the
                 // dialog, exits.
                 if (choice != 0)

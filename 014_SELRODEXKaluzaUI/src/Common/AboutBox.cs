@@ -127,10 +127,10 @@ namespace SELRODEX.Kaluza.UI.Common
                     // Acquisition: the dongle serial number comes first, then one line per
                     // licensed feature.
                     buffSerial.AppendLine(Dongle.SerialNumber);
-                    foreach (Feature ft in Dongle.LicensedFeatures)
+                    foreach (FeatureKeyStatus ft in Dongle.LicensedFeatures)
                     {
-                        buffSerial.AppendLine(ft.FeatureDescription);
-                        uniqueLicenseTermsAndSeats.Add(new Pair<string, string>(ft.LicenseTerms, ft.NumberOfSeats));
+                        buffSerial.AppendLine(ft.FeatureName);
+                        uniqueLicenseTermsAndSeats.Add(new Pair<string, string>(ft.LicenseTerms, ft.SeatsDescription));
                     }
                 }
                 else

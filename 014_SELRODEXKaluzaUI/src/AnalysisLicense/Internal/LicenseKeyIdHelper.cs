@@ -15,7 +15,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Internal
             {
                 // NetworkLogin keys get the site address label and every other key type gets the
                 // serial number label.
-                var keyIdlbltext = LicensesProvider.AppLicense.KeyConfig.KeyType==ProtectionKeyType.NetworkLogin?Resources.License_Nlcc_KeyIdDescription_Label:Resources.Hasp_SerialNumber;
+                var keyIdlbltext = LicensesProvider.AppLicense.KeyConfig.KeyType==ProtectionKeyType.NlccAccountKey?Resources.License_Nlcc_KeyIdDescription_Label:Resources.Hasp_SerialNumber;
                 return keyIdlbltext;
             }
         }

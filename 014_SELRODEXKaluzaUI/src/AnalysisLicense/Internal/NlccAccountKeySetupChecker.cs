@@ -58,8 +58,8 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Internal
                 {
                     // A session conflict asks the user whether to force the login, and the answer
                     // is returned for a retry. Any other licence error shows an error box only.
-                    if (loginEx.NlccLicenseStatus.Value == NlccLicenseStatusCode.ForceLoginRequired ||
-                        loginEx.NlccLicenseStatus.Value == NlccLicenseStatusCode.AccountLoggedInOnOtehrClient)
+                    if (loginEx.NlccLicenseStatus.Value == NlccLicenseStatusCode.NoEmptySeat ||
+                        loginEx.NlccLicenseStatus.Value == NlccLicenseStatusCode.HasLoggedInFromAnother)
                     {
                         userChooseForceLogin = ShowMessageBox(loginEx.MessageBoxMessageWithoutErrorId, MessageBoxButton.YesNo, MessageBoxImage.Warning, string.Format(Resources.License_MsgTitle_NlccReloginRequired_1Arg, ApplicationName.Name)) == MessageBoxResult.Yes;
                     }

@@ -44,18 +44,18 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Internal
             {
                 // Hardware and trial keys ignore the given configuration and use the best local
                 // key for this feature. If none is found, the test fails.
-                case ProtectionKeyType.HardwareKey:
+                case ProtectionKeyType.LocalHardwareKey:
                     //Checkout all available local keys to find out a good one.
                     mostUsableCfg = LicenseFinder.FindLocalMostUsableHardwareKeyCfg(_AppFeature.Id);
                     break;
                 // These key types test exactly the given configuration.
-                case ProtectionKeyType.DongleProduction:
-                case ProtectionKeyType.RuntimeLicense:
-                case ProtectionKeyType.NetworkSentinel:
+                case ProtectionKeyType.SiteDetachedKey:
+                case ProtectionKeyType.LocalSoftwareKey:
+                case ProtectionKeyType.NetworkConcurrentKey:
                     //Checkout given configuration.
                     mostUsableCfg = _KeyCfg;
                     break;
-                case ProtectionKeyType.SoftwareTrail:
+                case ProtectionKeyType.TrialKey:
                     //Checkout all available local keys to find out a good one.
                     mostUsableCfg = LicenseFinder.FindLocalMostUsableTrailKeyCfg(_AppFeature.Id);
                     break;
@@ -67,7 +67,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Internal
             {//Test key availability.
                 Tuple<bool, IFeatureLicense> result;
                 //Update remote sentinel server address, it may take some seconds, so needs show a waiting status window.  
-                if (_KeyCfg.KeyType == ProtectionKeyType.NetworkSentinel)
+                if (_KeyCfg.KeyType == ProtectionKeyType.NetworkConcurrentKey)
                 {
                     var waitDialog = new WaitingWindowForAsyncExcecution();
                     var msg = string.Format(CultureInfo.CurrentCulture,Resources.License_Common_ConnectingTo_1Site, _KeyCfg.NetworkKeySrvAddress);
@@ -113,7 +113,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Internal
             {
                 // The server address is registered and a scan is started before connecting, so the
                 // licence service can find the new server.
-                if (_KeyCfg.KeyType == ProtectionKeyType.NetworkSentinel)
+                if (_KeyCfg.KeyType == ProtectionKeyType.NetworkConcurrentKey)
                 {
                     UpdateServerAddress(tempfeatureLicense.KeyConfig.NetworkKeySrvAddress);
                 }

@@ -213,8 +213,8 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Nlcc
 
             // These two statuses can be cleared by a forced login, so the user is asked to relogin
             // instead of only seeing the error colour.
-            if (loginException.NlccLicenseStatus == NlccLicenseStatusCode.LOGIN_FAILED
-                || loginException.NlccLicenseStatus == NlccLicenseStatusCode.DEVICE_COUNT_EXCEEDED)
+            if (loginException.NlccLicenseStatus == NlccLicenseStatusCode.HasLoggedInFromAnother
+                || loginException.NlccLicenseStatus == NlccLicenseStatusCode.NoEmptySeat)
             {
                 var isConfirmToRelogin =
                     ThemedMessageBox.Show(this.OwnerWindow,
@@ -329,8 +329,8 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Nlcc
                 // LicenseException was caught.
                 var loginException = loginResult.Item2;
 
-                if (loginException.NlccLicenseStatus == NlccLicenseStatusCode.LOGIN_FAILED
-                    || loginException.NlccLicenseStatus == NlccLicenseStatusCode.DEVICE_COUNT_EXCEEDED)
+                if (loginException.NlccLicenseStatus == NlccLicenseStatusCode.HasLoggedInFromAnother
+                    || loginException.NlccLicenseStatus == NlccLicenseStatusCode.NoEmptySeat)
                 {
                     var isConfirmToRelogin =
                         ThemedMessageBox.Show(this.OwnerWindow,

@@ -213,7 +213,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Wizard.ViewModels
             {
                 ActivationStatus = string.Format(Properties.Resources.License_Msg_KeyIsDisconnectedOrExpired_1Arg, ApplicationName.Name);
                 // Only a Base (network) key shows its server address while disconnected.
-                SiteAddress = (protectionKeyType == ProtectionKeyType.Base) ? MyPage.ConfigurationContext.CurrentKeyCfg.NlccServerUrl : null;
+                SiteAddress = (protectionKeyType == ProtectionKeyType.NlccAccountKey) ? MyPage.ConfigurationContext.CurrentKeyCfg.NlccServerUrl : null;
             }
             else
             {
@@ -225,7 +225,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Wizard.ViewModels
 
                 // An Invalid configured type is inferred from the live licence, so the description
                 // and address rules below still apply.
-                if (protectionKeyType == ProtectionKeyType.Invalid)
+                if (protectionKeyType == ProtectionKeyType.Unknown)
                 {
                     protectionKeyType = LicenseTypeToProtectionKeyTypeConverter.GetKeyTypeFrom(appLicense.Value);
                 }
@@ -241,7 +241,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Wizard.ViewModels
 
             // A site address is shown only for Base and Site keys. For every other type it is
             // cleared after being set above.
-            if (protectionKeyType != ProtectionKeyType.Base && protectionKeyType != ProtectionKeyType.Site)// 则隐藏 IP 地址显示
+            if (protectionKeyType != ProtectionKeyType.NlccAccountKey && protectionKeyType != ProtectionKeyType.NetworkConcurrentKey)// 则隐藏 IP 地址显示
             {
                 SiteAddress = null;
             }

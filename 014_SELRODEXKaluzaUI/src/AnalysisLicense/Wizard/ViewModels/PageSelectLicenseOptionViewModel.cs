@@ -116,13 +116,13 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Wizard.ViewModels
         {
             // A trial is offered if the current key is a trial or a usable local trial key exists
             // for this feature.
-            IsTrailLicenseAvailable = (MyPage.ConfigurationContext.CurrentKeyCfg.KeyType == ProtectionKeyType.Trial)
+            IsTrailLicenseAvailable = (MyPage.ConfigurationContext.CurrentKeyCfg.KeyType == ProtectionKeyType.TrialKey)
                                         || (LicenseFinder.FindLocalMostUsableTrailKeyCfg(MyPage.ConfigurationContext.AppLicense.ProtectedFeature.Id) != null);
 
 
             String trialContinueMsg = LicensingResources.Common_Label_ContinueToUseTrailLicense; //继续使用试用的(消息开始部分)
 
-            if (MyPage.ConfigurationContext.CurrentKeyCfg.KeyType == ProtectionKeyType.Trial) //配置了试用许可
+            if (MyPage.ConfigurationContext.CurrentKeyCfg.KeyType == ProtectionKeyType.TrialKey) //配置了试用许可
             {
                 FeatureKeyStatus? license = MyPage.ConfigurationContext.AppLicense.LastSuccessStatus;
                 if (license.HasValue)
@@ -167,7 +167,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Wizard.ViewModels
             switch (AppLicenseKeyCfg.KeyType)
             {
                 //继续使用"试用"或"扩展试用"许可
-                case ProtectionKeyType.Trial:
+                case ProtectionKeyType.TrialKey:
                 case ProtectionKeyType.Trial7Days:
                 case ProtectionKeyType.ExtendedTrial:
                     // If ApplySentinelKey fails, the user stays on this page.
@@ -188,20 +188,20 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Wizard.ViewModels
                     break;
 
                 //选择"联机激活"许可
-                case ProtectionKeyType.Activation:
+                case ProtectionKeyType.LocalSoftwareKey:
                     MyPage.ConfigurationContext.SwitchPageTo(WizardPageId.PageSelectActivationMode, null);
                     break;
 
                 //选择“加密锁”许可
-                case ProtectionKeyType.Site:
+                case ProtectionKeyType.NetworkConcurrentKey:
                     MyPage.ConfigurationContext.SwitchPageTo(WizardPageId.PageConfigSiteLicense, null);
                     break;
                 //选择浮动NL许可
-                case ProtectionKeyType.Base:
+                case ProtectionKeyType.NlccAccountKey:
                     MyPage.ConfigurationContext.SwitchPageTo(WizardPageId.PageConfigNlccAccount, null);
                     break;
 
-                case ProtectionKeyType.Invalid:
+                case ProtectionKeyType.Unknown:
                     ShowMessageBox(Resources.License_ErrorMsg_SelectALicenseTypeFirst, MessageBoxButton.OK,
                         MessageBoxImage.Warning, Resources.License_MsgTitle_NoLicenseTypeSelected);
                     break;
