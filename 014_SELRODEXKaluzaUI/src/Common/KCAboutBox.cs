@@ -111,10 +111,10 @@ namespace SELRODEX.Kaluza.UI.Common
                     // description line per licensed feature.
                     licenseSerial.AppendLine(Dongle.SerialNumber);
 
-                    foreach (Feature feature in Dongle.LicensedFeatures)
+                    foreach (FeatureKeyStatus feature in Dongle.LicensedFeatures)
                     {
-                        licenseSerial.AppendLine(feature.FeatureDescription);
-                        licenseTypeAndSeatStrings.Add(new Pair<string, string>(feature.LicenseTerms, feature.NumberOfSeats));
+                        licenseSerial.AppendLine(feature.FeatureName);
+                        licenseTypeAndSeatStrings.Add(new Pair<string, string>(feature.LicenseTerms, feature.SeatsDescription));
                     }
                 }
                 else
