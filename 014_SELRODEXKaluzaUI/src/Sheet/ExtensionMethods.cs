@@ -405,7 +405,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
         /// <param name="sheet">The sheet.</param>
         /// <param name="newSelection">The new selection.</param>
         /// <param name="model">The model to mark as "dirty".</param>
-        public static void ReplaceSheetItemSelection(this Sheet sheet, SheetItemNode newSelection, IModel model)
+        public static void ReplaceSheetItemSelection(this Sheet sheet, SheetItemNode newSelection, IModel model = null)
         {
             ReplaceSheetItemSelection(sheet, newSelection, null, model);
         }
@@ -523,7 +523,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
         /// <param name="sheet">The sheet.</param>
         /// <param name="newSelection">The new selection.</param>
         /// <param name="model">The model to mark as "dirty".</param>
-        public static void ReplaceSheetItemSelection(this Sheet sheet, IList<SheetItemNode> newSelection, IModel model)
+        public static void ReplaceSheetItemSelection(this Sheet sheet, IList<SheetItemNode> newSelection, IModel model = null)
         {
             // An empty list means "select nothing", which goes through the clear path so the
             // anchor is reset to the first node.

@@ -116,7 +116,32 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 			}
 		}
 
-		private static void AddAllForDataSet(WorklistEntry entry, DataSetRef dsRef, bool useLogicle, Func<SheetItem,SheetItemNode> append, List<SheetItemNode> nodes)
+		/// <summary>
+		/// Adds the plots for the given data set, else for the default data set, or for every data
+		/// set of the entry when not only the acquisition data is wanted. With polygonsPerPlot each
+		/// bivariate plot gets its own quadrant polygons, linked to nothing; with statistics every
+		/// plot shows its statistics. Returns the nodes added, in order.
+		/// </summary>
+		public static List<SheetItemNode> AddAllPlotsHelper(WorklistEntry entry, Model.Sheet sheet, bool master = false, bool acquisitionDataOnly = true, DataSetRef dataSetRef = null, bool polygonsPerPlot = false, bool statistics = false)
+		{
+			var nodes = new List<SheetItemNode>();
+			IEnumerable<DataSetRef> dataSets = (dataSetRef != null) ? new[] { dataSetRef }
+				: acquisitionDataOnly ? new[] { entry.Protocol.DataSetRefs.Default } : entry.Protocol.DataSetRefs.ToArray();
+			foreach (DataSetRef dsRef in dataSets)
+			{
+				AddAllForDataSet(entry, dsRef, false, item => AddNewSheetItemAction.AddItem(sheet, item, -1, NodePlacement.After, master), nodes, polygonsPerPlot);
+			}
+			if (statistics)
+			{
+				foreach (var plot in nodes.Select(n => n.Item).OfType<PlotSheetItem>())
+				{
+					plot.ShowStatistics = true;
+				}
+			}
+			return nodes;
+		}
+
+		private static void AddAllForDataSet(WorklistEntry entry, DataSetRef dsRef, bool useLogicle, Func<SheetItem,SheetItemNode> append, List<SheetItemNode> nodes, bool polygonsPerPlot)
 		{
 			// forceCreate is false, so this may return null; plots then get a null InputGate and
 			// show ungated events.
@@ -144,9 +169,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 						plot.YAxis.Scale = scale;
 						plot.InputGate = gatingGate;
 						plot.ImageSize = Properties.Settings.Default.User_Options_PlotResolution;
-						if (Properties.Settings.Default.User_Options_IncludeBivariateGates)
+						if (polygonsPerPlot || Properties.Settings.Default.User_Options_IncludeBivariateGates)
 						{
-							switch (Properties.Settings.Default.User_Options_BivariateGateType)
+							switch (polygonsPerPlot ? PlotItemType.QuadGate : Properties.Settings.Default.User_Options_BivariateGateType)
 							{
 								case PlotItemType.QuadGate:
 								{
@@ -163,7 +188,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 										gate.InputGate = gatingGate;
 										plot.VisibleGates.Add(gate);
 									}
-									staggeredGateLinks.Add(constraint);
+									if (!polygonsPerPlot)
+										staggeredGateLinks.Add(constraint);
 									break;
 								}
 								case PlotItemType.HingedQuadGate:
