@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Text;
 
 namespace SELRODEX.Kaluza.Core
@@ -10,11 +11,19 @@ namespace SELRODEX.Kaluza.Core
     /// them to a stream a row of a fixed number of cells at a time. Cells are separated by the
     /// list separator of the current culture.
     /// </summary>
-    public class CsvFormatter
+    public class CsvFormatter : IFormatter
     {
         private readonly int _Columns;
         private readonly Encoding _Encoding;
         private int _Column;
+
+        /// <summary>
+        /// A formatter that writes UTF-8 with its byte order mark.
+        /// </summary>
+        public CsvFormatter(int columns)
+            : this(columns, new UTF8Encoding(true))
+        {
+        }
 
         public CsvFormatter(int columns, Encoding encoding)
         {
@@ -31,16 +40,23 @@ namespace SELRODEX.Kaluza.Core
             get { return CultureInfo.CurrentCulture.TextInfo.ListSeparator; }
         }
 
+        public SerializationBinder Binder { get; set; }
+
+        public StreamingContext Context { get; set; }
+
+        public ISurrogateSelector SurrogateSelector { get; set; }
+
         /// <summary>
-        /// Writes the value as the next cell; the row ends after the last column. A stream that
-        /// is still empty first gets the preamble of the encoding (the UTF-8 byte order mark).
+        /// Writes the value as the next cell, a string as a label and any other value in the
+        /// current culture; the row ends after the last column. A stream that is still empty
+        /// first gets the preamble of the encoding (the UTF-8 byte order mark).
         /// </summary>
-        public void Serialize(Stream stream, string value)
+        public void Serialize(Stream stream, object graph)
         {
             var text = new StringBuilder();
             if (_Column > 0)
                 text.Append(Separator);
-            text.Append(FormatExportString(value, true));
+            text.Append(FormatExportString(Convert.ToString(graph, CultureInfo.CurrentCulture), graph is string));
             if (++_Column == _Columns)
             {
                 text.Append("\r\n");
@@ -56,16 +72,24 @@ namespace SELRODEX.Kaluza.Core
         }
 
         /// <summary>
+        /// The formatter only writes.
+        /// </summary>
+        public object Deserialize(Stream serializationStream)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
         /// The value as a cell: quoted, with its quotes doubled, when it holds the separator, a
-        /// quote, a line break or outer spaces. A label that reads as a number is kept as text
+        /// quote, a line break or outer spaces. A label (wrapQuotes) that reads as a number is kept as text
         /// (="0123") when the options ask for it.
         /// </summary>
-        public static string FormatExportString(string value, bool isLabel)
+        public static string FormatExportString(string value, bool wrapQuotes)
         {
             if (string.IsNullOrEmpty(value))
                 return string.Empty;
             double number;
-            if (isLabel && Properties.Settings.Default.ExportEscapeNumericLabels
+            if (wrapQuotes && Properties.Settings.Default.ExportEscapeNumericLabels
                 && double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out number))
                 return AsText(value);
             if (value.Contains(Separator) || value.IndexOfAny(new[] { '"', '\r', '\n' }) >= 0 || value.Trim() != value)

@@ -97,6 +97,15 @@ namespace SELRODEX.Kaluza.Core {
 		}
 		#endregion
 
+		#region String methods
+		/// <summary>
+		/// The value as a cell of a CSV export, as <see cref="CsvFormatter.FormatExportString"/> makes it.
+		/// </summary>
+		public static string FormatExportString(this string value, bool wrapQuotes) {
+			return CsvFormatter.FormatExportString(value, wrapQuotes);
+		}
+		#endregion
+
 		#region List methods
 		/// <summary>
 		/// Returns a new list of items sorted by their hash codes.

@@ -10,22 +10,22 @@ namespace SELRODEX.Kaluza.Core
         private const double PointsPerInch = 72.0;
         private const double MillimetersPerInch = 25.4;
 
-        public static double InchesToUnits(double inches)
+        public static double InchesToUnits(this double inches)
         {
             return inches * UnitsPerInch;
         }
 
-        public static double InchesToUnitsScaled(double inches, double scale)
+        public static double InchesToUnitsScaled(this double inches, double scale)
         {
             return InchesToUnits(inches) * scale;
         }
 
-        public static double UnitsToInches(double units)
+        public static double UnitsToInches(this double units)
         {
             return units / UnitsPerInch;
         }
 
-        public static double PointsToUnits(double points)
+        public static double PointsToUnits(this double points)
         {
             return points * UnitsPerInch / PointsPerInch;
         }

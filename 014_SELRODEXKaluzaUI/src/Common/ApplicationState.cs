@@ -54,9 +54,9 @@ namespace SELRODEX.Kaluza.UI.Common
                 {
                     // Returns a new list on each call, so callers can change it without affecting
                     // later calls.
-                    return new List<FileType> { FileType.FCS, FileType.LMD, FileType.Protocol, FileType.Pro, FileType.Composite, FileType.Analysis };
+                    return new List<FileType> { FileType.FCS, FileType.LMD, FileType.Protocol, FileType.NaviosPRO, FileType.Composite, FileType.Analysis };
                 }
-                return new List<FileType> { FileType.FCS, FileType.LMD, FileType.Protocol, FileType.Pro, FileType.Analysis, FileType.Worklist };
+                return new List<FileType> { FileType.FCS, FileType.LMD, FileType.Protocol, FileType.NaviosPRO, FileType.Analysis, FileType.Worklist };
             }
         }
         public IEnumerable<FileType> MasterFileTypes

@@ -66,11 +66,11 @@ namespace SELRODEX.Kaluza.UI.Common
 
             ScaleModeToStringDictionary.Add(EnumType.Legacy, Res.ScaleModeType_Legacy);
             ScaleModeToStringDictionary.Add(EnumType.FullRange, Res.ScaleModeType_FullRange);
-            ScaleModeToStringDictionary.Add(EnumType.AstriosMode, Res.ScaleModeType_AstriosMode);
+            ScaleModeToStringDictionary.Add(EnumType.Astrios, Res.ScaleModeType_AstriosMode);
 
             StringToScaleModeDictionary.Add(Res.ScaleModeType_Legacy, EnumType.Legacy);
             StringToScaleModeDictionary.Add(Res.ScaleModeType_FullRange, EnumType.FullRange);
-            StringToScaleModeDictionary.Add(Res.ScaleModeType_AstriosMode, EnumType.AstriosMode);
+            StringToScaleModeDictionary.Add(Res.ScaleModeType_AstriosMode, EnumType.Astrios);
 
             // Astrios mode is left out of the list here. UpdateDisplay adds it only for MoFlo
             // cytometers.
@@ -109,7 +109,7 @@ namespace SELRODEX.Kaluza.UI.Common
                 // CurrentCyto is dereferenced here and below without a null check, so a cytometer
                 // must be selected first.
                 ScaleMode = (CytUtility.IsMoFloCyt(CurrentCyto.CytometerType)) ?
-                                   EnumType.AstriosMode :
+                                   EnumType.Astrios :
                                    GetScaleMode(Settings.Default.Default_Options_ScaleMode);
             }
 
@@ -180,7 +180,7 @@ namespace SELRODEX.Kaluza.UI.Common
             }
             else if (string.Equals(sScaleMode, Res.ScaleModeType_AstriosMode))
             {
-                mode = EnumType.AstriosMode;
+                mode = EnumType.Astrios;
             }
 
             return mode;
@@ -198,7 +198,7 @@ namespace SELRODEX.Kaluza.UI.Common
             {
                 sScaleMode = Res.ScaleModeType_FullRange;
             }
-            else if (smScaleMode == EnumType.AstriosMode)
+            else if (smScaleMode == EnumType.Astrios)
             {
                 sScaleMode = Res.ScaleModeType_AstriosMode;
             }

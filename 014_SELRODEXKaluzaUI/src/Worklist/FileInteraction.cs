@@ -125,7 +125,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                                                             false,
                                                             FileDialogUtilities.LastUsedOpenDirectory,
                                                             Properties.Resources.Common_FlowFiles,
-                                                            new List<FileType>() { FileType.Analysis, FileType.Compensation, FileType.Protocol, FileType.Pro, FileType.LMD, Core.FileType.FCS, Core.FileType.TXT });
+                                                            new List<FileType>() { FileType.Analysis, FileType.Compensation, FileType.Protocol, FileType.NaviosPRO, FileType.LMD, Core.FileType.FCS, Core.FileType.TXT });
 
             if (!result.OK)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows;
+using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Output

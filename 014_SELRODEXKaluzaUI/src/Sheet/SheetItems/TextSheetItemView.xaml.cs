@@ -63,7 +63,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         /// <summary>
         /// Gets a value indicating whether the current text is valid
         /// </summary>
-        public Boolean IsTextValid { get { return Model.SheetItem.IsValidTitle(TextEditor.Text) == null; } }
+        public Boolean IsTextValid { get { return SELRODEX.Kaluza.Model.SheetItem.IsValidTitle(TextEditor.Text) == null; } }
 
         /// <inheritdoc />
         protected override void RefreshOverride()

@@ -63,7 +63,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
                     return true;
                 }
                 Core.NativeMethods.RECT rect = default(Core.NativeMethods.RECT);
-                Core.NativeMethods.GetWindowRect(hwnd, ref rect);
+                Core.NativeMethods.GetWindowRect(hwnd, out rect);
                 // The pointer position is relative to the main window, so the window's screen
                 // origin is added to it before comparing with the dialog rectangle. For example,
                 // origin (100, 50) plus pointer (20, 30) gives screen point (120, 80).
