@@ -235,13 +235,13 @@ namespace SELRODEX.Kaluza.UI.Common
         {
             try
             {
-                Process.Start(Properties.Resources.Main_About_CoulterFlowURL);
+                Process.Start(Properties.Resources.Main_About_DorviniaFlowURL);
             }
             catch
             {
                 // Any failure to launch the link is rethrown as a KaluzaException with a message
                 // for the user.
-                throw new KaluzaException(CommonMessages.CoulterFlowOpenError);
+                throw new KaluzaException(CommonMessages.DorviniaFlowOpenError);
             }
         }
 
@@ -253,7 +253,7 @@ namespace SELRODEX.Kaluza.UI.Common
             }
             catch
             {
-                throw new KaluzaException(CommonMessages.CoulterFlowOpenError);
+                throw new KaluzaException(CommonMessages.DorviniaFlowOpenError);
             }
         }
 

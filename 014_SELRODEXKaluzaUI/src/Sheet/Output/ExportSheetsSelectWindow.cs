@@ -30,7 +30,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
             // View.
             this._presenter.View = this;
             this._ExportEntriesTreeView.ItemsSource = this._presenter.ExportEntries;
-            this.Title = Resources.ExportPDF_WindowTitle;
+            this.Title = Properties.Resources.ExportPDF_WindowTitle;
         }
 
         /// <summary>

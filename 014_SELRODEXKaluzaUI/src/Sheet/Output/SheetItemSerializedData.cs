@@ -37,7 +37,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
 		/// Carries no stream and no node IDs, so GetExternalDataType reports it as New.
 		/// </summary>
 		public SheetItemSerializedData(SheetItemType type)
-			: base(null, -1)
+			: base(null, -1, null)
 		{
 			ItemType = type;
 		}

@@ -139,7 +139,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu
                 { new[] { SelectionType.Histogram, SelectionType.Tree }, new TreeHistDataPage() },
                 { new[]{ SelectionType.Histogram, SelectionType.Tree, SelectionType.Overlay }, new BinScalePageComponent() },
                 {new []{SelectionType.Histogram,SelectionType.Scatter,SelectionType.Radar,SelectionType.Tree}, new EventSourceDataPage(true,true)},
-                {new []{SelectionType.Histogram,SelectionType.Scatter,SelectionType.Tree,SelectionType.Radar,SelectionType.Statistics}, new EventSourceDataPage(true)},
+                {new []{SelectionType.Histogram,SelectionType.Scatter,SelectionType.Tree,SelectionType.Radar,SelectionType.Statistics}, new EventSourceDataPage(true, false)},
                 { new[]{ SelectionType.PlotSheet, SelectionType.ReportSheet }, new AddItemPage()},
                 { new[]{ SelectionType.Vertical }, new VerticalGateDataPage()},
                 { new[]{ SelectionType.Line }, new LineItemDataPage() },

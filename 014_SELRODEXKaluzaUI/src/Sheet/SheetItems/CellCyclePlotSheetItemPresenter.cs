@@ -287,10 +287,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             ConfigureAxis(BivariateAxis.X, cellCyclePlot.AxisParameters[0]);
             plot.PlotSurface.YAxis1.ApplyAxisTextFormat(AxisFormat);
 
-            (cellCyclePlot as IHistogram).AxisScale = BinScale.Linear;
-            (cellCyclePlot as IHistogram).AutoScale = true;
-            (cellCyclePlot as IHistogram).ScaleMaximum = YMaximum;
-            (cellCyclePlot as IHistogram).ClipChannels = false;
+            (cellCyclePlot as Histogram).AxisScale = BinScale.Linear;
+            (cellCyclePlot as Histogram).AutoScale = true;
+            (cellCyclePlot as Histogram).ScaleMaximum = YMaximum;
+            (cellCyclePlot as Histogram).ClipChannels = false;
 
             var yAxis = (ScaledAxis)plot.PlotSurface.YAxis1;
             // Y labels are hidden but ticks stay, so counts are shown only by the tick positions.

@@ -823,7 +823,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
         private string GetFcsParameterPerfix(string parameterName, int qcworklistindex)
         {
-            IQCSheetItem qcplotinfo = Node.Item as IQCSheetItem;
+            QCSheetItem qcplotinfo = Node.Item as QCSheetItem;
             DataSetRef dataSetRef = this.Model.Worklist[0].Protocol.DataSetRefs.Find(qcworklistindex);
             var dataSet = dataSetRef.DataSet;
             string keywords = string.Empty;
@@ -866,7 +866,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         /// </summary>
         private void UpdateLeveyJenningsHardwareParameter(LeveyJenningsPlot plotLayer)
         {
-            IQCSheetItem qcplotinfo = Node.Item as IQCSheetItem;
+            QCSheetItem qcplotinfo = Node.Item as QCSheetItem;
             DataSetRefCollection dataSetRefList = this.Model.Worklist[0].Protocol.DataSetRefs;
 
             foreach (LeveyJenningsAnalysis plotLayerAnalysis in plotLayer.LJPlotAnalyses)

@@ -240,7 +240,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Tools
                     if (PlotSheetPresenter.Sheet.GroupingMode == GroupingMode.None)
                         _ItemRects = SheetView.ItemPanel.CurrentItemRectangles;
                     else
-                        _ItemRects = SheetView.ItemPanel.GetItemRectanglesForDataSet(data.ItemType.DefaultDataSetIndex(), out _RectIndexOffset);
+                        _ItemRects = ((FlowPanel)SheetView.ItemPanel).GetItemRectanglesForDataSet(data.ItemType.DefaultDataSetIndex(), out _RectIndexOffset);
 
                     _Placeholders.Add(new RegularNodeWrapper(data.ItemType.DefaultSize().Width, data.ItemType.DefaultSize().Height, data.ItemType.DefaultDataSetIndex(), SheetPresenter));
                     break;
@@ -254,7 +254,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Tools
                     {
                         // The first dragged item sets the data set that limits the drop position.
                         _DataSetIndex = wrappers[0].Item.GetDataSetIndex();
-                        _ItemRects = SheetView.ItemPanel.GetItemRectanglesForDataSet(_DataSetIndex, out _RectIndexOffset);
+                        _ItemRects = ((FlowPanel)SheetView.ItemPanel).GetItemRectanglesForDataSet(_DataSetIndex, out _RectIndexOffset);
                     }
 
                     for (int ii = 0; ii < data.NodeIds.Count; ++ii)
@@ -272,7 +272,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Tools
                     if (PlotSheetPresenter.Sheet.GroupingMode == GroupingMode.None)
                         _ItemRects = SheetView.ItemPanel.CurrentItemRectangles;
                     else
-                        _ItemRects = SheetView.ItemPanel.GetItemRectanglesForDataSet(_DataSetIndex, out _RectIndexOffset);
+                        _ItemRects = ((FlowPanel)SheetView.ItemPanel).GetItemRectanglesForDataSet(_DataSetIndex, out _RectIndexOffset);
 
                     for (int ii = 0; ii < data.NodeIds.Count; ++ii)
                     {

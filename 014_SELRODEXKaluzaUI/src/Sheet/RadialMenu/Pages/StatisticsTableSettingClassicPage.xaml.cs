@@ -360,7 +360,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                             }
                         }
 
-                        menuItemChild.Header = SELRODEX.Kaluza.UI.LabelUtilities.GenerateLabel(scaled, true, false, true);
+                        menuItemChild.Header = LabelUtilities.GenerateLabel(scaled, true, false, true);
 
                         if (CompositeAxisSettings.MeasurementNameAndScaleComparer.Equals(scaled, paramsplit))
                         {
