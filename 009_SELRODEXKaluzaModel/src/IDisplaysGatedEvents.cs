@@ -7,5 +7,7 @@ namespace SELRODEX.Kaluza.Model
     {
         DataSetRef DataSetRef { get; set; }
         Gate InputGate { get; set; }
+        bool ShowInputGateNameInTitle { get; set; }
+        bool ShowDataSetNameInTitle { get; set; }
     }
 }

@@ -49,6 +49,16 @@ namespace SELRODEX.Kaluza.Model {
 
         #region Public Methods
 
+        /// <summary>
+        /// Copies the layout of this sheet (grouping, scroll position and zoom) to another
+        /// sheet; the items are not copied.
+        /// </summary>
+        public void CopyTo(PlotSheet other) {
+            other.GroupingMode = GroupingMode;
+            other.ScrollPosition = ScrollPosition;
+            other.Zoom = Zoom;
+        }
+
         /// <inheritdoc/>
         public override void Accept(ISheetVisitor visitor) {
             visitor.Visit(this);

@@ -129,6 +129,22 @@ namespace SELRODEX.Kaluza.Model {
       return node;
     }
 
+    /// <summary>
+    /// Copies the page layout of this sheet (margins, orientation, size, grid, scroll position
+    /// and zoom) to another sheet; the items are not copied.
+    /// </summary>
+    public void CopyTo(ReportSheet other) {
+      other.BottomMargin=BottomMargin;
+      other.LeftMargin=LeftMargin;
+      other.PageOrientation=PageOrientation;
+      other.PageSize=PageSize;
+      other.RightMargin=RightMargin;
+      other.ShowGrid=ShowGrid;
+      other.ScrollPosition=ScrollPosition;
+      other.TopMargin=TopMargin;
+      other.Zoom=Zoom;
+    }
+
     public override bool Equals(object obj) {
       return Equals(obj as ReportSheet);
     }

@@ -48,15 +48,15 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
         /// </summary>
         private void UpdateDescriptionByTypes(int lineTypes)
         {
-            if ((int)LineType.Line == lineTypes)
+            if ((int)LineItemType.LineItem == lineTypes)
             {
                 _Description = Properties.Resources.Sheet_Action_ModifyLine_Description;
             }
-            else if ((int)LineType.Arrow == lineTypes)
+            else if ((int)LineItemType.ArrowItem == lineTypes)
             {
                 _Description = Properties.Resources.Sheet_Action_ModifyArrow_Description;
             }
-            else if ((int)LineType.Rectangle == lineTypes)
+            else if ((int)LineItemType.RectangleItem == lineTypes)
             {
                 _Description = Properties.Resources.Sheet_Action_ModifyRectangle_Description;
             }

@@ -203,19 +203,19 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
             // lineTypes is the bitwise OR of every moved line's type, so it equals a single flag
             // only when all lines share that type; any mix falls through to the generic shapes
             // text.
-            if (lineTypes == (int)LineItem.LineTypeValue.Line)
+            if (lineTypes == (int)LineItemType.LineItem)
             {
                 _Description = Properties.Resources.Sheet_Action_MoveLine_Description;
                 return;
             }
 
-            if (lineTypes == (int)LineItem.LineTypeValue.Arrow)
+            if (lineTypes == (int)LineItemType.ArrowItem)
             {
                 _Description = Properties.Resources.Sheet_Action_MoveArrow_Description;
                 return;
             }
 
-            if (lineTypes == (int)LineItem.LineTypeValue.Rectangle)
+            if (lineTypes == (int)LineItemType.RectangleItem)
             {
                 _Description = Properties.Resources.Sheet_Action_MoveRectangle_Description;
                 return;

@@ -45,7 +45,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                     case CellCycleAnalysis.Alogrithm.PNDean:
                         algName = Properties.Resources.CellCycle_FitModel_PNDean;
                         break;
-                    case CellCycleAnalysis.Alogrithm.Watson:
+                    case CellCycleAnalysis.Alogrithm.OrmerodJVWartson:
                         algName = Properties.Resources.CellCycle_FitModel_Watson;
                         break;
                     // An algorithm with no mapping gives an empty name in the description.

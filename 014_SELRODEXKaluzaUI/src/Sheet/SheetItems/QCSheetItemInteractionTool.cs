@@ -99,8 +99,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
             var analysisModel = (AnalysisModel)View.Model;
 
-            var index = analysisModel.IsQCIndexChanged(sheetItemSelection, clickedItem.Tag);
-            if (index == IndexChange.Changed && analysisModel.ExistedLockedDataSet())
+            var index = QCUtilities.IsQCIndexChanged(analysisModel, sheetItemSelection, clickedItem.Tag);
+            if (index == IndexChange.Changed && QCUtilities.ExistedLockedDataSet(analysisModel))
             {
                 //Do not change index when cancel is clicked, otherwise change the index.
                 bool isConfirmed = QCUtilities.ShowQCLJChangeHintMessageBox(Resources.QC_ChangeIndex_Hint);

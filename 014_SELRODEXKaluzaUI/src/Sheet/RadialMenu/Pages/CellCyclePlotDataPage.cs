@@ -96,10 +96,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
 			switch (arthm)
 			{
-				case CellCycleAnalysis.Alogrithm.Watson_LSquare:
+				case CellCycleAnalysis.Alogrithm.OrmerodJVWartson:
 					_WatsonRadioBtn.IsChecked = true;
 					break;
-				case CellCycleAnalysis.Alogrithm.Fox_Maximum_Likelihood:
+				case CellCycleAnalysis.Alogrithm.Fox:
 					_FoxRadioBtn.IsChecked = true;
 					break;
 			}
@@ -247,21 +247,21 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 		{
 			this.currentState.Host.Model.Execute(
 				new SetCellCycleAnalysisAlgorithmAction(
-					this.currentState.SheetItemSelection, CellCycleAnalysis.Alogrithm.Fox_Maximum_Likelihood));
+					this.currentState.SheetItemSelection, CellCycleAnalysis.Alogrithm.Fox));
 		}
 		
 		private void _PNDeanRadioBtn_Click(object sender, RoutedEventArgs e)
 		{
 			this.currentState.Host.Model.Execute(
 				new SetCellCycleAnalysisAlgorithmAction(
-					this.currentState.SheetItemSelection, CellCycleAnalysis.Alogrithm.PN_Dean_Jett_Macdonald));
+					this.currentState.SheetItemSelection, CellCycleAnalysis.Alogrithm.PNDean));
 		}
 
 		private void _WatsonRadioBtn_Click(object sender, RoutedEventArgs e)
 		{
 			this.currentState.Host.Model.Execute(
 				new SetCellCycleAnalysisAlgorithmAction(
-					this.currentState.SheetItemSelection, CellCycleAnalysis.Alogrithm.Watson_LSquare));
+					this.currentState.SheetItemSelection, CellCycleAnalysis.Alogrithm.OrmerodJVWartson));
 		}
 		
 		private void _UnconstraintRadioBtn_Click(object sender, RoutedEventArgs e)
