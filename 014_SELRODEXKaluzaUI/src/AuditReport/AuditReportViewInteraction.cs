@@ -17,7 +17,7 @@ namespace SELRODEX.Kaluza.UI.AuditReport
         }
 
         /// <summary>
-        /// Picks the caption from the report category. Only UserManagementLog and ProtocolLog are
+        /// Picks the caption from the report category. Only User and Protocol are
         /// handled; any other value throws, so a new category must be added here.
         /// </summary>
         public void ShowEmptyResultMessage(AuditReportCategory reportCategory)
@@ -26,11 +26,11 @@ namespace SELRODEX.Kaluza.UI.AuditReport
 
             switch (reportCategory)
             {
-                case AuditReportCategory.UserManagementLog:
+                case AuditReportCategory.User:
                     windowTitle = Resources.WindowTitle_UserAuditTrailReport;
                     break;
 
-                case AuditReportCategory.ProtocolLog:
+                case AuditReportCategory.Protocol:
                     windowTitle = Resources.WindowTitle_ProtocolAuditTrailReport;
                     break;
 

@@ -33,7 +33,7 @@ namespace SELRODEX.Kaluza.UI.AuditTrail
         return;
       }
 
-      IAuditRecord record = AuditRecordFactory.CreateAuditRecord(AuditTrailOperationId.CreateDocument);
+      IAuditRecord record = AuditRecordFactory.CreateAuditRecord(AuditTrailOperationId.CreateNewDocument);
       // The factory is keyed by operation id, and the cast relies on CreateDocument yielding a
       // CreateDocumentAuditRecord. Any other type makes the as-cast null and the next line throws
       // NullReferenceException.

@@ -11,7 +11,7 @@ namespace SELRODEX.Kaluza.UI.LIS
     public class LISConfigData
     {
         public bool UseNetWork = true;
-        public LISTYPE LisType = LISTYPE.TYPE_ASTM;
+        public LISTYPE LisType = LISTYPE.ASTM_TCP;
 
         public int MaxLISSendAttempts = 3;
         public int CommandTimeoutSeconds = 15;

@@ -331,12 +331,12 @@ namespace SELRODEX.Kaluza.UI.LIS
                         CreateHL7(param);
                     }
                     break;
-                case LISTYPE.ASTMTCPIP:
+                case LISTYPE.ASTM_TCP:
                     {
                         CreateASTMTCPIP(param);
                     }
                     break;
-                case LISTYPE.ASTMSerialPort:
+                case LISTYPE.ASTM_SERIALPORT:
                     {
                         CreateASTMSerialPort(param);
                     }
@@ -488,7 +488,7 @@ namespace SELRODEX.Kaluza.UI.LIS
         {
             Configuration configuration = new Configuration();
 
-            configuration.Type = LISTYPE.ASTMTCPIP;
+            configuration.Type = LISTYPE.ASTM_TCP;
             configuration.LISAddress = _Config.NetWork.LISAddress;
             configuration.LISPort = _Config.NetWork.LISPort;
             configuration.CommandTimeoutSeconds = _Config.CommandTimeoutSeconds;
@@ -500,7 +500,7 @@ namespace SELRODEX.Kaluza.UI.LIS
         {
             Configuration configuration = new Configuration();
 
-            configuration.Type = LISTYPE.ASTMSerialPort;
+            configuration.Type = LISTYPE.ASTM_SERIALPORT;
             configuration.ComPort = _Config.SerialPort.ComPort;
             configuration.DataBits = _Config.SerialPort.DataBits;
             configuration.BaudRate = _Config.SerialPort.BaudRate;
@@ -549,7 +549,7 @@ namespace SELRODEX.Kaluza.UI.LIS
 
         /// <summary>
         /// Any change in link status ends the session. The failure message is shown only for
-        /// Disconnected.
+        /// Inactive, the status a link that drops or fails to connect reports.
         /// </summary>
         private void OnConnectHandler(object sender, LISLinkStatusArgs e)
         {
@@ -557,7 +557,7 @@ namespace SELRODEX.Kaluza.UI.LIS
 
             CloseWaitingDialog();
 
-            if (e.LinkStatus == LISLinkStatus.Disconnected)
+            if (e.LinkStatus == LISLinkStatus.Inactive)
             {
                 ThemedMessageBox.Show(_View, false, Resources.LIS_Connetion_Title, Resources.LIS_Connectiong_Failed, "", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
             }

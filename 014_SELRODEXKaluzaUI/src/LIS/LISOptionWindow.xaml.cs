@@ -211,17 +211,17 @@ namespace SELRODEX.Kaluza.UI.LIS
             _ASTMTCPIPRadioBtn.IsChecked = false;
             switch (_configData.LisType)
             {
-                case LISTYPE.HL7NET:
+                case LISTYPE.HL7:
                     _HL7NetWorkRadioBtn.IsChecked = true;
                     IsHL7 = true;
                     IsTCPMode = true;
                     break;
-                case LISTYPE.ASTMNET:
+                case LISTYPE.ASTM_TCP:
                     _ASTMTCPIPRadioBtn.IsChecked = true;
                     IsHL7 = false;
                     IsTCPMode = true;                    
                     break;
-                case LISTYPE.ASTMCOM:
+                case LISTYPE.ASTM_SERIALPORT:
                     _ASTMSerialPortRadioBtn.IsChecked = true;
                     IsHL7 = false;
                     IsTCPMode = false;                    
@@ -336,7 +336,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             IsHL7 = true;
             IsTCPMode = true;
             _configData.UseNetWork = true;
-            _configData.LisType = SELRODEX.LISLib.LISTYPE.HL7NET;
+            _configData.LisType = SELRODEX.LISLib.LISTYPE.HL7;
         }
 
         private void _SerialPortRadioBtn_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -344,7 +344,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             IsHL7 = false;
             IsTCPMode = false;
             _configData.UseNetWork = false;
-            _configData.LisType = SELRODEX.LISLib.LISTYPE.ASTMCOM;
+            _configData.LisType = SELRODEX.LISLib.LISTYPE.ASTM_SERIALPORT;
         }
         /// <summary>
         /// The address must pass the dotted-quad check before the port is parsed. The first failure
@@ -584,7 +584,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             this.IsHL7 = false;
             IsTCPMode = true;
             _configData.UseNetWork = true;            
-            _configData.LisType = SELRODEX.LISLib.LISTYPE.ASTMNET;
+            _configData.LisType = SELRODEX.LISLib.LISTYPE.ASTM_TCP;
         }
         #endregion
     }

@@ -18,7 +18,7 @@ namespace SELRODEX.Kaluza.UI.UserMgnt
             {
                 // Returns the new password only after a successful change; otherwise it returns
                 // empty, so callers never receive an unconfirmed value.
-                if (ChangePwdVM.ChangeInitialPasswordResult == LoginViewResult.ChangedInitialPassword)
+                if (ChangePwdVM.ChangeInitialPasswordResult == LoginViewResult.Success)
                     return ChangePwdVM.NewPassword;
                 return String.Empty;
             }

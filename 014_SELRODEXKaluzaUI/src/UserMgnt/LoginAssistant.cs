@@ -21,13 +21,13 @@ namespace SELRODEX.Kaluza.UI.UserMgnt
             LanguagePackUtilities.UpdateLanguage();
             switch (login.LoginViewResult)
             {
-                case CFR.UserMgnt.ViewModels.LoginViewResult.LoginCanceled:
-                case CFR.UserMgnt.ViewModels.LoginViewResult.LoginFailed:
+                case CFR.UserMgnt.ViewModels.LoginViewResult.ExitApp:
+                case CFR.UserMgnt.ViewModels.LoginViewResult.Unknown:
                     return false;
 
                 // If the initial password is not changed, the session is logged out and sign-in
                 // fails.
-                case CFR.UserMgnt.ViewModels.LoginViewResult.FirstTimeLoginWithInitPassword:
+                case CFR.UserMgnt.ViewModels.LoginViewResult.NeedChangePassword:
                     login.ViewInteractions.ShowMessageBox(Kaluza.UI.Properties.Resources.Change_Initial_Password,
                         Kaluza.UI.Properties.Resources.Confirm_Dialog_Title,
                         MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -39,7 +39,7 @@ namespace SELRODEX.Kaluza.UI.UserMgnt
                     CFR.UserMgnt.Utilities.LogoutAssistant.Logout();
                     return false;
 
-                case CFR.UserMgnt.ViewModels.LoginViewResult.PasswordWillExpire:
+                case CFR.UserMgnt.ViewModels.LoginViewResult.PasswordWillExpired:
                     var daysBeforeExpire = login.ViewModel.PasswordWillExpireInDays;
                     string messageToShow;
                     // Zero days uses the "expires today" text; any other count is formatted into
@@ -53,7 +53,7 @@ namespace SELRODEX.Kaluza.UI.UserMgnt
                         MessageBoxButton.OK, MessageBoxImage.Asterisk);       
                     return true;
 
-                case CFR.UserMgnt.ViewModels.LoginViewResult.PasswordExpired:
+                case CFR.UserMgnt.ViewModels.LoginViewResult.PasswordIsExpired:
                     login.ViewInteractions.ShowMessageBox(Kaluza.UI.Properties.Resources.PasswordExpireWheatherChangePassword,
                         Kaluza.UI.Properties.Resources.Confirm_Dialog_Title,
                         MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -67,7 +67,7 @@ namespace SELRODEX.Kaluza.UI.UserMgnt
                     login.ViewModel.LoginWithNewPassword(username, newPwd);
                     return true;
 
-                case CFR.UserMgnt.ViewModels.LoginViewResult.LoginSucceeded:
+                case CFR.UserMgnt.ViewModels.LoginViewResult.Success:
                     return true;
 
                 default:
@@ -78,7 +78,7 @@ namespace SELRODEX.Kaluza.UI.UserMgnt
         }
 
         /// <summary>
-        /// Returns true only when the dialog reports ChangedInitialPassword; in every other case
+        /// Returns true only when the dialog reports Success; in every other case
         /// newPassword is empty.
         /// </summary>
         public static bool ForceChangePassword(string username, out string newPassword)
@@ -86,7 +86,7 @@ namespace SELRODEX.Kaluza.UI.UserMgnt
             var changePwdWindow = new ChangePasswordView(username);
             changePwdWindow.ShowDialog();
             newPassword = changePwdWindow.NewPassword;
-            if (changePwdWindow.LoginViewResult == CFR.UserMgnt.ViewModels.LoginViewResult.ChangedInitialPassword)
+            if (changePwdWindow.LoginViewResult == CFR.UserMgnt.ViewModels.LoginViewResult.Success)
                 return true;
 
             return false;

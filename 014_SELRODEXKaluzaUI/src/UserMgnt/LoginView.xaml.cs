@@ -34,7 +34,7 @@ namespace SELRODEX.Kaluza.UI.UserMgnt
         private void _ButtonExit_Click(object sender, RoutedEventArgs e)
         {
             // The result is set to Canceled before closing, so LoginAssistant returns false.
-            LoginViewResult = LoginViewResult.LoginCanceled;
+            LoginViewResult = LoginViewResult.ExitApp;
             Close();
         }
 

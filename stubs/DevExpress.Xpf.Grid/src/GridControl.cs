@@ -1,6 +1,7 @@
 // Stand-in for the DevExpress WPF GridControl, TableView and GridColumn: WPF's own DataGrid shows
-// the rows. The view says whether the grid may be edited and may refuse its context menu; a
-// column's cell template sees the cell as the grid's View and the row's RowData.RowHandle.
+// the rows. The view says whether the grid may be edited, may refuse its context menu and tells
+// of a double-clicked row; a column's cell template sees the cell as the grid's View and the
+// row's RowData.RowHandle.
 using System;
 using System.Collections;
 using System.Windows;
@@ -16,6 +17,11 @@ namespace DevExpress.Xpf.Grid
         public GridControl()
         {
             ContextMenuOpening += (sender, e) => e.Handled = View != null && View.RaiseShowGridMenu();
+            MouseDoubleClick += (sender, e) =>
+            {
+                if (View != null && ContainerFromElement(this, e.OriginalSource as DependencyObject) is DataGridRow)
+                    View.RaiseRowDoubleClick();
+            };
         }
 
         public TableView View
@@ -68,6 +74,12 @@ namespace DevExpress.Xpf.Grid
         public bool Handled { get; set; }
     }
 
+    public delegate void RowDoubleClickEventHandler(object sender, RowDoubleClickEventArgs e);
+
+    public class RowDoubleClickEventArgs : EventArgs
+    {
+    }
+
     public class TableView : FrameworkContentElement
     {
         public static readonly DependencyProperty AllowEditingProperty = DependencyProperty.Register(
@@ -88,6 +100,17 @@ namespace DevExpress.Xpf.Grid
         /// Raised before the grid's context menu opens.
         /// </summary>
         public event GridMenuEventHandler ShowGridMenu;
+
+        /// <summary>
+        /// Raised when a row of the grid is double-clicked.
+        /// </summary>
+        public event RowDoubleClickEventHandler RowDoubleClick;
+
+        internal void RaiseRowDoubleClick()
+        {
+            if (RowDoubleClick != null)
+                RowDoubleClick(this, new RowDoubleClickEventArgs());
+        }
 
         internal bool RaiseShowGridMenu()
         {
