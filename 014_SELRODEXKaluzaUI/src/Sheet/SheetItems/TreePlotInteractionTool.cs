@@ -84,9 +84,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             // Leaf and branch gates share one total cap, so the leaf limit is what the branch
             // gates leave over. For example, with a cap of 10 and 3 branch gates, at most 7 leaves
             // can be chosen.
-            GateSelectionMenu.SelectionLimit = Model.TreePlotSheetItem.MaximumTotalGates - Presenter.BranchGates.Count;
-            GateSelectionMenu.MaximumSelectedWarningText = string.Format(CultureInfo.CurrentCulture, Properties.Resources.Sheet_Format_MaxTreeGatesWarning, Model.TreePlotSheetItem.MaximumTotalGates);
-            GateSelectionMenu.MaximumSelectedWarningDetail = string.Format(CultureInfo.CurrentCulture, Properties.Resources.Sheet_Format_MaxTreeGatesDetail, Model.TreePlotSheetItem.MaximumTotalGates);
+            GateSelectionMenu.SelectionLimit = SELRODEX.Kaluza.Model.TreePlotSheetItem.MaximumTotalGates - Presenter.BranchGates.Count;
+            GateSelectionMenu.MaximumSelectedWarningText = string.Format(CultureInfo.CurrentCulture, Properties.Resources.Sheet_Format_MaxTreeGatesWarning, SELRODEX.Kaluza.Model.TreePlotSheetItem.MaximumTotalGates);
+            GateSelectionMenu.MaximumSelectedWarningDetail = string.Format(CultureInfo.CurrentCulture, Properties.Resources.Sheet_Format_MaxTreeGatesDetail, SELRODEX.Kaluza.Model.TreePlotSheetItem.MaximumTotalGates);
             // The handler is reassigned on every display because the shared menu serves both leaf
             // and branch selection. Without this it would keep applying the last popup's action.
             GateSelectionMenu.GateSelectionChanged = (gates) =>
@@ -118,9 +118,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             GateSelectionMenu.SelectedGates = Presenter.BranchGates;
             // This mirrors the leaf limit: the branch count is capped by the total minus the
             // current leaf count.
-            GateSelectionMenu.SelectionLimit = Model.TreePlotSheetItem.MaximumTotalGates - Presenter.LeafGates.Count;
-            GateSelectionMenu.MaximumSelectedWarningText = string.Format(CultureInfo.CurrentCulture, Properties.Resources.Sheet_Format_MaxTreeGatesWarning, Model.TreePlotSheetItem.MaximumTotalGates);
-            GateSelectionMenu.MaximumSelectedWarningDetail = string.Format(CultureInfo.CurrentCulture, Properties.Resources.Sheet_Format_MaxTreeGatesDetail, Model.TreePlotSheetItem.MaximumTotalGates);
+            GateSelectionMenu.SelectionLimit = SELRODEX.Kaluza.Model.TreePlotSheetItem.MaximumTotalGates - Presenter.LeafGates.Count;
+            GateSelectionMenu.MaximumSelectedWarningText = string.Format(CultureInfo.CurrentCulture, Properties.Resources.Sheet_Format_MaxTreeGatesWarning, SELRODEX.Kaluza.Model.TreePlotSheetItem.MaximumTotalGates);
+            GateSelectionMenu.MaximumSelectedWarningDetail = string.Format(CultureInfo.CurrentCulture, Properties.Resources.Sheet_Format_MaxTreeGatesDetail, SELRODEX.Kaluza.Model.TreePlotSheetItem.MaximumTotalGates);
             GateSelectionMenu.GateSelectionChanged = (gates) =>
             {
                 var selection = SheetItemSelection.FromActiveSheet(View.Model);

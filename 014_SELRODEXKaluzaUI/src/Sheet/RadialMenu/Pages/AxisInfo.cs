@@ -93,11 +93,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             var m_type = GetModeType(measurement);
 
-            if (scale == Scale.Logarithmic)
+            if (scale == SELRODEX.Kaluza.Core.Scale.Logarithmic)
             {
                 // May be null if the measurement holds no log coefficients; each assignment below
                 // then falls back to null.
-                var logScaleCoefficients = (measurement.ScaleCoefficients[Scale.Logarithmic] as LogarithmicScaleCoefficients);
+                var logScaleCoefficients = (measurement.ScaleCoefficients[SELRODEX.Kaluza.Core.Scale.Logarithmic] as LogarithmicScaleCoefficients);
            
                 switch (m_type)
                 {
@@ -117,14 +117,14 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
                 this.Decades = logScaleCoefficients == null ? default(double?) : logScaleCoefficients.Decades;
 
-                this.Scale = Scale.Logarithmic;
+                this.Scale = SELRODEX.Kaluza.Core.Scale.Logarithmic;
                 this.ShowScaleOptions = true;
                 this.Measurement = measurement.Name;
 
             }
-            else if (scale == Scale.Logicle)
+            else if (scale == SELRODEX.Kaluza.Core.Scale.Logicle)
             {
-                var logicleScaleCoefficients = (measurement.ScaleCoefficients[Scale.Logicle] as LogicleScaleCoefficients);
+                var logicleScaleCoefficients = (measurement.ScaleCoefficients[SELRODEX.Kaluza.Core.Scale.Logicle] as LogicleScaleCoefficients);
 
                 switch (m_type)
                 {
@@ -145,13 +145,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 this.Decades = logicleScaleCoefficients == null ? default(double?) : logicleScaleCoefficients.Decades;
                 this.Width = logicleScaleCoefficients == null ? default(double?) : logicleScaleCoefficients.Width;
                
-                this.Scale = Scale.Logicle;
+                this.Scale = SELRODEX.Kaluza.Core.Scale.Logicle;
                 this.ShowScaleOptions = true;
                 this.Measurement = measurement.Name;
             }
-            else if (scale == Scale.Linear)
+            else if (scale == SELRODEX.Kaluza.Core.Scale.Linear)
             {
-                var linearScaleCoefficients = (measurement.ScaleCoefficients[Scale.Linear] as LinearScaleCoefficients);
+                var linearScaleCoefficients = (measurement.ScaleCoefficients[SELRODEX.Kaluza.Core.Scale.Linear] as LinearScaleCoefficients);
 
                 // For Tektronix and Astrios, time measurements with a known time step, and
                 // index-sorting axes, keep raw coefficient values. Other measurements go through
@@ -186,7 +186,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     this.DisplayMax = linearScaleCoefficients == null ? default(double?) : linearScaleCoefficients.Max;
                 }
 
-                this.Scale = Scale.Linear; 
+                this.Scale = SELRODEX.Kaluza.Core.Scale.Linear; 
                 // Linear time axes hide scale options; other linear axes show them.
                 if (measurement.MeasurementType == SignalMeasurement.Time)
                 {
