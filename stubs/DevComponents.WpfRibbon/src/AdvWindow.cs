@@ -50,6 +50,11 @@ namespace DevComponents.WpfRibbon
             set { SetValue(TitleCaptionVisibilityProperty, value); }
         }
 
+        /// <summary>
+        /// Whether the window's system menu opens from its caption; a plain window's does.
+        /// </summary>
+        public bool EnableSystemCaptionMenu { get; set; } = true;
+
         private static void OnCaptionButtonsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((AdvWindow)d).ApplyCaptionButtons();
