@@ -62,7 +62,7 @@ namespace SELRODEX.Kaluza.UI.LIS
                 // The row index picks the item straight from the presenter's collection. This
                 // assumes the grid shows that collection unsorted and unfiltered, which
                 // CanUserSortColumns="False" supports.
-                var rowIndex = DataGridHelper.GetRowIndex(cell);
+                var rowIndex = Sheet.RadialMenu.Pages.StatisticsTableSettingPage.DataGridHelper.GetRowIndex(cell);
                 var statisticItem = _presenter.ParameterStatisticCollection[rowIndex];
                 // The column's display index doubles as the statistic index passed to the row
                 // item. This holds only while columns cannot be reordered and keep their XAML

@@ -12,7 +12,6 @@ using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Core;
 using System.Linq;
-using DevComponents.RichTextEditor;
 using System.Text.RegularExpressions;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 using System.Resources;

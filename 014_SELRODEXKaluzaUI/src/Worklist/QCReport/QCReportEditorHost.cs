@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Windows.Controls;
+using DataGridCell = Microsoft.Windows.Controls.DataGridCell;
 
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;

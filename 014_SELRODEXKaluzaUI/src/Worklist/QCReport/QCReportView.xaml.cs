@@ -21,6 +21,9 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
     using Constants = SELRODEX.Kaluza.Core.Constants;
     using Worklist = SELRODEX.Kaluza.Model.Worklist;
     using DragDropUtilities = SELRODEX.Kaluza.UI.Common.DragDropUtilities;
+    using DataGridCell = Microsoft.Windows.Controls.DataGridCell;
+    using DataGridRow = Microsoft.Windows.Controls.DataGridRow;
+    using DataGridCellInfo = Microsoft.Windows.Controls.DataGridCellInfo;
   #pragma warning restore 1591
 
     #endregion
