@@ -725,7 +725,7 @@ namespace SELRODEX.Kaluza.UI.Pane
             }
 
             // Focus is moved on first, and the animation only runs if focus actually left the box.
-            this.FocusNext(box);
+            FocusNext(box);
 
             var focused = FocusManager.GetFocusedElement(doWindow);
             if (focused != box)

@@ -31,8 +31,8 @@ namespace SELRODEX.Kaluza.UI.UserMgnt
             UserManagerViewInteractions UI = new UserManagerViewInteractions(this);
             UserManagerVM = new UserManagerViewModel(UI);
             this.DataContext = UserManagerVM;
-            this.GridViewStyle.Items.Add(Resources.User_Management_Grid_View);
-            this.GridViewStyle.Items.Add(Resources.User_Management_Card_View);
+            this.GridViewStyle.Items.Add(Properties.Resources.User_Management_Grid_View);
+            this.GridViewStyle.Items.Add(Properties.Resources.User_Management_Card_View);
             // Setting the index may already raise SelectionChanged; the explicit visibility lines
             // below keep the start state the same either way.
             GridViewStyle.SelectedIndex = 0;
