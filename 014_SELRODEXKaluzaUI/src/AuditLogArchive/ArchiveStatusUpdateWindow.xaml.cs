@@ -127,7 +127,7 @@ namespace SELRODEX.Kaluza.UI.AuditLogArchive
 		/// </summary>
 		private void OnCancel()
 		{
-			this.CurrentStatusTextBlock.Text = Resources.Dialog_PromptMsg_Cancelling;
+			this.CurrentStatusTextBlock.Text = CFR.DataMaintenance.Properties.Resources.Dialog_PromptMsg_Cancelling;
 			this.CancelButton.IsEnabled = false;
 			this._Archiver.Cancel();
 		}
@@ -183,20 +183,20 @@ namespace SELRODEX.Kaluza.UI.AuditLogArchive
 
 			if (completedArgs.NothingIsArchived)
 			{
-				string message = string.Format(Resources.Dialog_DetailedMsg_NoLogNeedsToBeArchived_1Arg, completedArgs.ArchiveUntilTime.ToString("yyyy-MM-dd HH:mm:ss"));
+				string message = string.Format(CFR.DataMaintenance.Properties.Resources.Dialog_DetailedMsg_NoLogNeedsToBeArchived_1Arg, completedArgs.ArchiveUntilTime.ToString("yyyy-MM-dd HH:mm:ss"));
 
-				ThemedMessageBox.Show(null, false, Resources.Dialog_HeaderMsg_ArchiveCompleted, message, Resources.Caption_AuditLogArchiveWindowTitle,
+				ThemedMessageBox.Show(null, false, CFR.DataMaintenance.Properties.Resources.Dialog_HeaderMsg_ArchiveCompleted, message, CFR.DataMaintenance.Properties.Resources.Caption_AuditLogArchiveWindowTitle,
 					MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
 			}
 			else
 			{
 				string zippedFilesListString = completedArgs.ArchiveFilesList;
-				string detailedMessage = string.Format(Resources.Dialog_DetailedMsg_ArchiveCompleted_2Args, archivedUntilDate.ToString("yyyy-MM-dd HH:mm:ss"), zippedFilesListString);
+				string detailedMessage = string.Format(CFR.DataMaintenance.Properties.Resources.Dialog_DetailedMsg_ArchiveCompleted_2Args, archivedUntilDate.ToString("yyyy-MM-dd HH:mm:ss"), zippedFilesListString);
 
-				var buttonCaptions = new[] { Resources.Caption_OpenArchivePath };
+				var buttonCaptions = new[] { CFR.DataMaintenance.Properties.Resources.Caption_OpenArchivePath };
 
-				int response = ThemedMessageBox.Show(null, false, Resources.Dialog_HeaderMsg_ArchiveCompleted, detailedMessage, 
-					Resources.Caption_AuditLogArchiveWindowTitle, buttonCaptions, MessageBoxImage.Information, 0);
+				int response = ThemedMessageBox.Show(null, false, CFR.DataMaintenance.Properties.Resources.Dialog_HeaderMsg_ArchiveCompleted, detailedMessage, 
+					CFR.DataMaintenance.Properties.Resources.Caption_AuditLogArchiveWindowTitle, buttonCaptions, MessageBoxImage.Information, 0);
 
 				// Index 0 is the only custom button, "open archive path", so 0 means the user
 				// chose to open the folder. The user-management archive file is selected if it
@@ -215,7 +215,7 @@ namespace SELRODEX.Kaluza.UI.AuditLogArchive
 		{
 			this.ForceCloseWindow();
 
-			ThemedMessageBox.Show(null, false, Resources.Dialog_HeaderMsg_ArchiveCancelled, Resources.Dialog_DetailedMsg_ArchiveCancelled, Resources.Caption_AuditLogArchiveWindowTitle,
+			ThemedMessageBox.Show(null, false, CFR.DataMaintenance.Properties.Resources.Dialog_HeaderMsg_ArchiveCancelled, CFR.DataMaintenance.Properties.Resources.Dialog_DetailedMsg_ArchiveCancelled, CFR.DataMaintenance.Properties.Resources.Caption_AuditLogArchiveWindowTitle,
 				MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
 		}
 
@@ -224,8 +224,8 @@ namespace SELRODEX.Kaluza.UI.AuditLogArchive
 			// Before showing any error message, we need to make the window closed
 			this.ForceCloseWindow();
 
-			ThemedMessageBox.Show(null, false, Resources.Dialog_HeaderMsg_ArchiveFailed, string.Format(Resources.Dialog_DetailedMsg_ArchiveFailed_1Arg, error.Message),
-				Resources.Caption_AuditLogArchiveWindowTitle, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+			ThemedMessageBox.Show(null, false, CFR.DataMaintenance.Properties.Resources.Dialog_HeaderMsg_ArchiveFailed, string.Format(CFR.DataMaintenance.Properties.Resources.Dialog_DetailedMsg_ArchiveFailed_1Arg, error.Message),
+				CFR.DataMaintenance.Properties.Resources.Caption_AuditLogArchiveWindowTitle, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
 		}
 
 		#endregion

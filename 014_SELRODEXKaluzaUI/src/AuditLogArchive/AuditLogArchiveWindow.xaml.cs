@@ -36,7 +36,7 @@ namespace SELRODEX.Kaluza.UI.AuditLogArchive
 
 		private void BrowseDirectoryButton_OnClick(object sender, RoutedEventArgs e)
 		{
-			FolderBrowserDialog folderBrowser = new FolderBrowserDialog() { ShowNewFolderButton = true, Description = Resources.Dialog_PromptMsg_SelectArchivePath };
+			FolderBrowserDialog folderBrowser = new FolderBrowserDialog() { ShowNewFolderButton = true, Description = CFR.DataMaintenance.Properties.Resources.Dialog_PromptMsg_SelectArchivePath };
 
 			var browserResult = folderBrowser.ShowDialog();
 			// Cancelling the folder dialog leaves the current path unchanged.

@@ -59,7 +59,7 @@ namespace SELRODEX.Kaluza.UI.LIS
                 item.ItemContent = info.Item;
                 item.Type = info.Type;
                 item.ElaspedTime = string.Format("{0}ms", info.Eslapedtime);
-                item.Status = (info.Status == 0 ? Resources.LIS_Log_Window_Success_Status : Resources.LIS_Log_Window_Failure_Status);
+                item.Status = (info.Status == 0 ? Properties.Resources.LIS_Log_Window_Success_Status : Properties.Resources.LIS_Log_Window_Failure_Status);
                 infoList.Add(item);
             }
             // A new list is assigned rather than the old one being filled. Only the property
@@ -108,7 +108,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             }
             if(!string.IsNullOrEmpty(currentItem.MessageText))
             {
-                textBuilder.AppendLine(Resources.LISLOG_ERROR_Message);
+                textBuilder.AppendLine(Properties.Resources.LISLOG_ERROR_Message);
                 textBuilder.AppendLine(currentItem.MessageText);
             }
             _LogPresenter.DetailContent = textBuilder.ToString();

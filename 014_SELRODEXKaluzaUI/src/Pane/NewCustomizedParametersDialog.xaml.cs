@@ -51,14 +51,14 @@ namespace SELRODEX.Kaluza.UI.Pane
             if (param != null)
             {
                 _CustomizedParameter = param;
-                this.Title = Resources.Parameter_View_Edit_Customized_Param;
-                ConfirmBtn.Text = Resources.Parameter_View_Edit_Customized_Param_OK_Btn;
+                this.Title = Properties.Resources.Parameter_View_Edit_Customized_Param;
+                ConfirmBtn.Text = Properties.Resources.Parameter_View_Edit_Customized_Param_OK_Btn;
                 _ParameterName.IsEnabled = false;
             }
             else
             {
-                this.Title = Resources.Parameter_View_Add_Customized_Param;
-                ConfirmBtn.Text = Resources.Parameter_View_Add_Customized_Param_OK_Btn;
+                this.Title = Properties.Resources.Parameter_View_Add_Customized_Param;
+                ConfirmBtn.Text = Properties.Resources.Parameter_View_Add_Customized_Param_OK_Btn;
                 _ParameterName.IsEnabled = true;
             }
 
@@ -96,7 +96,7 @@ namespace SELRODEX.Kaluza.UI.Pane
 
             // Key 0 is the placeholder title with no column; the selection handlers treat index 0
             // as "nothing chosen".
-            _ParameterComboBoxDict.Add(Resources.NewCustomizedParameter_Info_Parameter_List, null); 
+            _ParameterComboBoxDict.Add(Properties.Resources.NewCustomizedParameter_Info_Parameter_List, null); 
             foreach (DataColumn item in parameterlist)
             {
                 _ParameterComboBoxDict.Add(item.Name, item);
@@ -127,17 +127,17 @@ namespace SELRODEX.Kaluza.UI.Pane
         {
             if (_ParameterName.Text == null || _ParameterName.Text.Length <= 0)
             {
-                ShowErrorMessageBox(ModelMessages.CommonStringErrorMessage(Resources.NewCustomizedParameter_Error_Empty_Name));
+                ShowErrorMessageBox(ModelMessages.CommonStringErrorMessage(Properties.Resources.NewCustomizedParameter_Error_Empty_Name));
                 return false;
             }
             if (_CustomizedFormular.Text == null || _CustomizedFormular.Text.Length <= 0)
             {
-                ShowErrorMessageBox(ModelMessages.CommonStringErrorMessage(Resources.NewCustomizedParameter_Error_Empty_Formular));
+                ShowErrorMessageBox(ModelMessages.CommonStringErrorMessage(Properties.Resources.NewCustomizedParameter_Error_Empty_Formular));
                 return false;
             }
             if (_Description.Text == null || _Description.Text.Length <= 0)
             {
-                ShowErrorMessageBox(ModelMessages.CommonStringErrorMessage(Resources.NewCustomizedParameter_Error_Empty_Description));
+                ShowErrorMessageBox(ModelMessages.CommonStringErrorMessage(Properties.Resources.NewCustomizedParameter_Error_Empty_Description));
                 return false;
             }
             return true;
@@ -404,7 +404,7 @@ namespace SELRODEX.Kaluza.UI.Pane
 
         List<string> _Functions = new List<string>
         {
-            Resources.NewCustomizedParameter_Insert_Functions,
+            Properties.Resources.NewCustomizedParameter_Insert_Functions,
             "Max",
             "Min"
         };

@@ -69,8 +69,8 @@ namespace SELRODEX.Kaluza.UI.UserMgnt
                 bool result = ThemedMessageBox.Show(this,
                                                     false,
                                                     string.Empty,
-                                                    Resources.User_Management_Abort_Change,
-                                                    Resources.Confirm_Dialog_Title,
+                                                    Properties.Resources.User_Management_Abort_Change,
+                                                    Properties.Resources.Confirm_Dialog_Title,
                                                     MessageBoxButton.YesNo,
                                                     MessageBoxImage.Warning,
                                                     MessageBoxResult.OK) == MessageBoxResult.Yes;
