@@ -268,11 +268,12 @@ namespace SELRODEX.Kaluza.UI.Pane
                 {
                     double value = spillover[positive, detector];
                     // An unchanged matrix makes no action, so the model change that applying causes
-                    // does not start another calculation that changes it again.
-                    if (double.IsNaN(value) || DoubleUtilities.AreClose(value, protocol.Compensation.Spillover[Detectors[positive], Detectors[detector]]))
+                    // does not start another calculation that changes it again. The model holds the
+                    // spillover of a positive into a detector as Spillover[detector, positive].
+                    if (double.IsNaN(value) || DoubleUtilities.AreClose(value, protocol.Compensation.Spillover[Detectors[detector], Detectors[positive]]))
                         continue;
 
-                    var selection = new DetectorSpilloverSelection(protocol.Detectors[Detectors[positive]], protocol.Detectors[Detectors[detector]])
+                    var selection = new DetectorSpilloverSelection(protocol.Detectors[Detectors[detector]], protocol.Detectors[Detectors[positive]])
                     {
                         Presenter = Presenter
                     };
