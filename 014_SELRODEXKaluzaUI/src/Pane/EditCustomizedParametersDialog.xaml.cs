@@ -76,7 +76,7 @@ namespace SELRODEX.Kaluza.UI.Pane
                 int index = dataSet.Columns.IndexOfName(p.Name);
                 // A matching name alone is not enough: the column must also be a
                 // customized-parameter column to count as valid.
-                if (index != -1 && dataSet.Columns[index].ColumnType == DataColumnType.CustomizedParameter)
+                if (index != -1 && dataSet.Columns[index].ColumnType == DataColumnType.Customized)
                 {
                     p.Status = String.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.Customized_Parameter_Valid_Status);
                 }

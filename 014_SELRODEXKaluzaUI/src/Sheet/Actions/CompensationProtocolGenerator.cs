@@ -299,8 +299,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
         {
             var result = default(SELRODEX.Kaluza.Model.Gate);
 
-            var forwardMeasurement = AddNewSheetItemHelper.GetMeasurementForDetector(dataSetRef, SELRODEX.Kaluza.UI.Sheet.Actions.AnalysisCompensationProtocolGenerator.Forward, exactMatch: true);
-            var sideMeasurement = AddNewSheetItemHelper.GetMeasurementForDetector(dataSetRef, SELRODEX.Kaluza.UI.Sheet.Actions.AnalysisCompensationProtocolGenerator.Side, exactMatch: true);
+            var forwardMeasurement = AddNewSheetItemHelper.GetMeasurementForDetector(dataSetRef, SELRODEX.Kaluza.UI.Sheet.Actions.AnalysisCompensationProtocolGenerator.Forward, createInvalid: false);
+            var sideMeasurement = AddNewSheetItemHelper.GetMeasurementForDetector(dataSetRef, SELRODEX.Kaluza.UI.Sheet.Actions.AnalysisCompensationProtocolGenerator.Side, createInvalid: false);
             if (forwardMeasurement != null && sideMeasurement != null)
             {
                 var fsSsNode = new SELRODEX.Kaluza.Model.ScatterPlotSheetItem();
