@@ -26,8 +26,8 @@ namespace SELRODEX.Kaluza.UI.Common
         /// <summary>
         /// Private constant to hold title for error messages.
         /// </summary>
-        static readonly string FatalErrorMessage = String.Format(CultureInfo.CurrentCulture, Properties.Resources.Common_ErrorCode,
-            Properties.Resources.Main_FatalError, 99999);
+        static readonly string FatalErrorMessage = String.Format(CultureInfo.CurrentCulture, UI.Properties.Resources.Common_ErrorCode,
+            UI.Properties.Resources.Main_FatalError, 99999);
 
         /// <summary>
         /// Creates the main window of the application.
@@ -345,7 +345,7 @@ namespace SELRODEX.Kaluza.UI.Common
             }
 
             // Unless the logger has handled the error, this method always ends by throwing.
-            throw new KaluzaFatalException(Properties.Resources.Main_FatalErrorException, ex);
+            throw new KaluzaFatalException(UI.Properties.Resources.Main_FatalErrorException, ex);
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common.Actions;
 using SELRODEX.Kaluza.UI.Properties;
 using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 
 namespace SELRODEX.Kaluza.UI.Sheet.Actions

@@ -9,6 +9,7 @@ using SELRODEX.Kaluza.UI.Common;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Decorator = System.Windows.Controls.Decorator;
 using RadioButton = System.Windows.Controls.RadioButton;
+using DragDropUtilities = SELRODEX.Kaluza.UI.Common.DragDropUtilities;
 
 namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu
 {

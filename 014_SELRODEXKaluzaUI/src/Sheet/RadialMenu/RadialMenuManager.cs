@@ -157,7 +157,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu
         {
             if (menuHost == null) { throw new ArgumentNullException("menuHost"); }
             if (presenter == null) { throw new ArgumentNullException("presenter"); }
-            if (presenter.InteractionMode != Control.InteractionMode.Normal) { return; }
+            if (presenter.InteractionMode != InteractionMode.Normal) { return; }
 
             // Cleared before the early returns below so that a rejected selection never leaves the
             // previous sheet's items behind.

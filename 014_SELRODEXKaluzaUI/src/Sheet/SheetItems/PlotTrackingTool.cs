@@ -13,6 +13,7 @@ using SELRODEX.Kaluza.UI.Sheet.Actions;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters;
 using SELRODEX.Kaluza.UI.Sheet.SheetItems.Pan;
 using SELRODEX.Kaluza.Compute;
+using DragDropUtilities = SELRODEX.Kaluza.UI.Common.DragDropUtilities;
 
 namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 {

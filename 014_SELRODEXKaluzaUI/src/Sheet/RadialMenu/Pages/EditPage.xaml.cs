@@ -116,7 +116,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     ISheetItemHost sheetItemHost = this._CurrentState.Host;
                     // The host is cast to SheetBasePresenter; another ISheetItemHost
                     // implementation would throw here.
-                    SheetBaseView view = ((SELRODEX.Kaluza.UI.Sheet.Output.SheetBasePresenter)sheetItemHost).View;
+                    SheetBaseView view = ((SELRODEX.Kaluza.UI.Sheet.SheetBasePresenter)sheetItemHost).View;
 
                     NodeWrapper nodeWrapper = view.SelectedItemWrappers[0];
                     RegularNodeWrapper regularNodeWrapper = (RegularNodeWrapper)nodeWrapper;
