@@ -18,6 +18,8 @@ using System.Globalization;
 
 namespace SELRODEX.Kaluza.UI.Worklist
 {
+    using Sheet = SELRODEX.Kaluza.Model.Sheet;
+
     /// <summary>
     /// Provides the infrastructure for batch processing the Worklist.
     /// </summary>

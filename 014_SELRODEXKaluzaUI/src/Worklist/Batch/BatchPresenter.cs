@@ -12,6 +12,8 @@ using SELRODEX.Kaluza.UI.Properties;
 
 namespace SELRODEX.Kaluza.UI.Worklist.Batch
 {
+    using Sheet = SELRODEX.Kaluza.Model.Sheet;
+
     public class BatchPresenter : BasePresenter, INotifyPropertyChanged, IDisposable
     {
         #region Private fields

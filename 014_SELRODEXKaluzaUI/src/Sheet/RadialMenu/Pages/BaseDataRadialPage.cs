@@ -52,6 +52,15 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         protected SelectionState currentState;
 
         /// <summary>
+        /// The current state, under the name the linear gate and staggered gate pages use.
+        /// </summary>
+        protected SelectionState SelectionState
+        {
+            get { return currentState; }
+            set { currentState = value; }
+        }
+
+        /// <summary>
         /// Gets the input gate according to target SelectionState
         /// </summary>
         public Gate CurrentInputGate
