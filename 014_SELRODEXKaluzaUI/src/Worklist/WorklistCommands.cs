@@ -559,7 +559,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
             else
             {
                 var entry = view.Model.Worklist[view.Model.Worklist.SelectedEntryIndex];
-                if (IsContainersChildSelected(view) && entry.IsComposite)
+                if (IsContainersChildSelected(view) && entry.IsComposite())
                 {
                     // A selected composite child can be saved only when its protocol has at least
                     // one compensated detector.
@@ -582,7 +582,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 throw new InvalidOperationException();
             }
             var entry = view.Model.Worklist[view.Model.Worklist.SelectedEntryIndex];
-            if (IsContainersChildSelected(view) && entry.IsComposite)
+            if (IsContainersChildSelected(view) && entry.IsComposite())
             {
                 SaveContainersCompensation(view.Presenter.FileInteraction, view.Model, entry, view.Presenter.CompositeChildIndex);
             }
@@ -622,26 +622,26 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 case ApplicationMenuParameter.Protocol:
                     // Composite also accepts a compensation entry, so both container kinds share
                     // the composite save path.
-                    return model.Worklist.SelectedEntryCount == 1 && model.Worklist[model.Worklist.SelectedEntryIndex].IsProtocol;
+                    return model.Worklist.SelectedEntryCount == 1 && model.Worklist[model.Worklist.SelectedEntryIndex].IsProtocol();
 
                 case ApplicationMenuParameter.Composite:
-                    return model.Worklist.SelectedEntryCount == 1 && (model.Worklist[model.Worklist.SelectedEntryIndex].IsComposite || model.Worklist[model.Worklist.SelectedEntryIndex].IsCompensation);
+                    return model.Worklist.SelectedEntryCount == 1 && (model.Worklist[model.Worklist.SelectedEntryIndex].IsComposite() || model.Worklist[model.Worklist.SelectedEntryIndex].IsCompensation());
 
                 case ApplicationMenuParameter.Compensation:
                     if (model.Worklist.SelectedEntryCount == 1)
                     {
                         var entry = model.Worklist[model.Worklist.SelectedEntryIndex];
-                        if (entry.IsProtocol)
+                        if (entry.IsProtocol())
                         {
                             return HasCompensatedDetectors(entry);
                         }
-                        if (entry.IsComposite)
+                        if (entry.IsComposite())
                         {
                             // For a composite this uses the child selection of the composite's own
                             // list, not the presenter's child index. Execute uses the same index.
                             return HasCompensatedDetectors(entry.Children[entry.Children.SelectedEntryIndex]);
                         }
-                        if (entry.IsCompensation)
+                        if (entry.IsCompensation())
                         {
                             return entry.HasProtocol;
                         }
@@ -689,15 +689,15 @@ namespace SELRODEX.Kaluza.UI.Worklist
                     // Assumes CanExecuteSaveAs passed: exactly one entry selected. Other entry
                     // kinds throw.
                     var entry = model.Worklist[model.Worklist.SelectedEntryIndex];
-                    if (entry.IsProtocol)
+                    if (entry.IsProtocol())
                     {
                         fileInteraction.SaveAsCompensation(model, entry);
                     }
-                    else if (entry.IsComposite)
+                    else if (entry.IsComposite())
                     {
                         SaveContainersCompensation(fileInteraction, model, entry, entry.Children.SelectedEntryIndex);
                     }
-                    else if (entry.IsCompensation)
+                    else if (entry.IsCompensation())
                     {
                         // -1 marks a compensation container with no child, so the save target is
                         // found by searching its children.
@@ -717,14 +717,14 @@ namespace SELRODEX.Kaluza.UI.Worklist
         {
             // A child index is honoured only for a composite and only after the selection and
             // index are validated. Any other combination throws.
-            if (childIndex != -1 && we.IsComposite && WorklistUtilities.AreSelectionAndChildIndexValid(model, childIndex))
+            if (childIndex != -1 && we.IsComposite() && WorklistUtilities.AreSelectionAndChildIndexValid(model, childIndex))
             {
                 // FY13: consolidate the save as command - always save as the
                 // selected child entry, instead of re-detecting the entry type in
                 // FileIneraction.SaveAsCompensation
                 fileInteraction.SaveAsCompensation(model, we.Children[childIndex]);
             }
-            else if (childIndex == -1 && we.IsCompensation)
+            else if (childIndex == -1 && we.IsCompensation())
             {
                 fileInteraction.SaveAsCompensation(model, FindCompensationSaveTarget(we));
             }
@@ -813,7 +813,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
             var childIndex = -1;
             // Uses the first child whose own IsSelected flag is set, which is not the presenter
             // index. -1 remains when no child is selected.
-            if (model.Worklist[model.Worklist.SelectedEntryIndex].IsComposite)
+            if (model.Worklist[model.Worklist.SelectedEntryIndex].IsComposite())
             {
                 var composite = model.Worklist[model.Worklist.SelectedEntryIndex];
                 for (var i = 0; i < composite.Children.Count; i++)
@@ -852,7 +852,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
             // The selection may not exceed the composite's maximum child count, and every selected
             // entry must be protocol-only.
             return HasSelectedItems(wv.Model) &&
-                   (wv.Model.Worklist.SelectedEntryCount <= Model.Worklist.GetMaximumCount(ContainerType.Composite)) && 
+                   (wv.Model.Worklist.SelectedEntryCount <= Model.Worklist.GetMaximumCount(1)) && 
                    (WorklistUtilities.FindSelectionType(wv.Model.Worklist.SelectedEntries) == ListContent.ProtocolOnly) &&
                    (amp == ApplicationMenuParameter.Compensation || amp == ApplicationMenuParameter.Composite);
         }
@@ -986,7 +986,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
         {
             // Full means the singleton maximum is reached exactly. Open, New and PasteAppend are
             // disabled at that count.
-            return model.Worklist.Count == Model.Worklist.GetMaximumCount(ContainerType.Singleton);
+            return model.Worklist.Count == Model.Worklist.GetMaximumCount(0);
         }
 
         /// <summary>
@@ -999,7 +999,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
             return wv.Model.Worklist.SelectedEntryCount == 1
                    && wv.Presenter.CompositeChildIndex != -1
                    && wv.Presenter.CompositeChildIndex < wv.Model.Worklist[wv.Model.Worklist.SelectedEntryIndex].Children.Count
-                   && (wv.Model.Worklist[wv.Model.Worklist.SelectedEntryIndex].IsComposite || wv.Model.Worklist[wv.Model.Worklist.SelectedEntryIndex].IsCompensation);
+                   && (wv.Model.Worklist[wv.Model.Worklist.SelectedEntryIndex].IsComposite() || wv.Model.Worklist[wv.Model.Worklist.SelectedEntryIndex].IsCompensation());
         }
 
         /// <summary>

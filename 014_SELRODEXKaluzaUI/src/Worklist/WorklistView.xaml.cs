@@ -613,7 +613,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
             string strMessage = string.Format(
                  CultureInfo.CurrentCulture,
                  Properties.Resources.Worklist_Error_PasteReachedLimit,
-                 Worklist.GetMaximumCount(ContainerType.Worklist));
+                 Worklist.GetMaximumCount(0));
 
             MessageBoxResult result = ThemedMessageBox.Show(
                 Application.Current.MainWindow,
@@ -639,7 +639,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
             string strMessage = string.Format(
                  CultureInfo.CurrentCulture,
                  Properties.Resources.Common_Error_OpenReachedLimit,
-                 Worklist.GetMaximumCount(ContainerType.Worklist));
+                 Worklist.GetMaximumCount(0));
 
             MessageBoxResult result = ThemedMessageBox.Show(
                 Application.Current.MainWindow,
@@ -669,7 +669,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
             // name the source container type.
             var warningMessage = string.Format(CultureInfo.CurrentCulture, 
                                                Properties.Resources.Worklist_Error_CompositeLimitReached,
-                                               Worklist.GetMaximumCount(ContainerType.Composite),
+                                               Worklist.GetMaximumCount(1),
                                                containerType.Description());
             var title = string.Format(CultureInfo.CurrentCulture,
                                       Properties.Resources.Worklist_DialogTitle_ContainerLimitReached,

@@ -1064,7 +1064,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
 			// Enabled for protocol-only selections that fit within the protocol container limit,
 			// and only for the Compensation or Composite menu parameter.
 			return HasSelectedItems(wv.Model) &&
-				wv.Model.Worklist.SelectedEntryCount <= SELRODEX.Kaluza.Model.Worklist.GetMaximumCount(ContainerType.Protocol) &&
+				wv.Model.Worklist.SelectedEntryCount <= SELRODEX.Kaluza.Model.Worklist.GetMaximumCount(1) &&
 				WorklistUtilities.FindSelectionType(wv.Model.Worklist.SelectedEntries) == ListContent.ProtocolOnly &&
 				(amp == ApplicationMenuParameter.Compensation ||
 				 amp == ApplicationMenuParameter.Composite);

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using SELRODEX.Kaluza.UI.Common;
 
 namespace SELRODEX.Kaluza.UI.Worklist.QCReport
 {
