@@ -77,16 +77,16 @@ namespace SELRODEX.Kaluza.UI.Common
         {
             // Each setter compares with the current value, so only fields that actually differ
             // raise a change.
-            ColorPattern cp_title;
+            ColorPattern cp_title = new ColorPattern();
             cp_title.Color = Properties.Settings.Default.Default_Options_TitleFontColor;
             // Pattern is set to 0 here, while the constructor uses Pattern.PlaceHolder.
             cp_title.Pattern = 0;
             this.TitleFontColor = cp_title;  //property changed will work
-            ColorPattern cp_axis;
+            ColorPattern cp_axis = new ColorPattern();
             cp_axis.Color = Properties.Settings.Default.Default_Options_AxisFontColor;
             cp_axis.Pattern = 0;
             this.AxisFontColor = cp_axis;
-            ColorPattern cp_content;
+            ColorPattern cp_content = new ColorPattern();
             cp_content.Color = Properties.Settings.Default.Default_Options_ContentFontColor;
             cp_content.Pattern = 0;
             this.ContentFontColor = cp_content;
@@ -103,7 +103,7 @@ namespace SELRODEX.Kaluza.UI.Common
             this.ContentFontSize = Properties.Settings.Default.Default_Options_ContentFontSize;
             this.ContentIsBold = Properties.Settings.Default.Default_Options_ContentIsBold;
 
-            ColorPattern cp_statistics;
+            ColorPattern cp_statistics = new ColorPattern();
             cp_statistics.Color = Properties.Settings.Default.Default_Options_StatisticsFontColor;
             cp_statistics.Pattern = 0;
             this.StatisticsFontColor = cp_statistics;

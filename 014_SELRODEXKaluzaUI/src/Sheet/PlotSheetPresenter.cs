@@ -426,7 +426,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 							}
 						}
 						rowIndex++;
-						using (List<Dictionary<Guid, string>>.Enumerator enumerator2 = informationExSheetItem.RowDataList.GetEnumerator())
+						using (IEnumerator<Dictionary<Guid, string>> enumerator2 = informationExSheetItem.RowDataList.GetEnumerator())
 						{
 							while (enumerator2.MoveNext())
 							{
@@ -489,7 +489,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 		private IList<PlotSheetPresenter.IndexSheetItemKeyPair> GetQCIndexList(DataSetRefCollection dataSetRefCollection, WorklistEntry entry)
 		{
 			IList<PlotSheetPresenter.IndexSheetItemKeyPair> list = new List<PlotSheetPresenter.IndexSheetItemKeyPair>();
-			using (List<SheetItemNode>.Enumerator enumerator = entry.Protocol.Sheets.SelectedSheet.GetEnumerator())
+			using (IEnumerator<SheetItemNode> enumerator = entry.Protocol.Sheets.SelectedSheet.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -518,7 +518,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			int num4 = 2;
 			int num5 = qcIndexListCount + 5;
 			int num6 = 0;
-			using (List<SheetItemNode>.Enumerator enumerator = entry.Protocol.Sheets.SelectedSheet.GetEnumerator())
+			using (IEnumerator<SheetItemNode> enumerator = entry.Protocol.Sheets.SelectedSheet.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -579,7 +579,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 		{
 			List<QCIndex> list = new List<QCIndex>();
 			QCIndexComparer eq = new QCIndexComparer();
-			using (List<SheetItemNode>.Enumerator enumerator = entry.Protocol.Sheets.SelectedSheet.GetEnumerator())
+			using (IEnumerator<SheetItemNode> enumerator = entry.Protocol.Sheets.SelectedSheet.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{

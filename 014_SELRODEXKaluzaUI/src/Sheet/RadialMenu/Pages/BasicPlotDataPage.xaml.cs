@@ -1516,8 +1516,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             }
             else if (_XParameterLinear.IsChecked == true)
             {
-                var dMin = _XDisplayOriginControl.Value == null ? null : _XDisplayOriginControl.Value.Value;
-                var dMax = _XDisplayMaxControl.Value == null ? null : _XDisplayMaxControl.Value.Value;
+                double? dMin = _XDisplayOriginControl.Value == null ? null : _XDisplayOriginControl.Value.Value;
+                double? dMax = _XDisplayMaxControl.Value == null ? null : _XDisplayMaxControl.Value.Value;
                 // Non-time, non-sorted legacy or Astrios values are converted with LegacyToWorld
                 // for both modes. Both values are assumed non-null.
                 if (this.NeedToTransferLegacy(AxisMeasurements[0]))
@@ -1854,8 +1854,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             }
             else if (_YParameterLinear.IsChecked == true)
             {
-                var dMin = _YDisplayOriginControl.Value == null ? null : _YDisplayOriginControl.Value.Value;
-                var dMax = _YDisplayMaxControl.Value == null ? null : _YDisplayMaxControl.Value.Value;
+                double? dMin = _YDisplayOriginControl.Value == null ? null : _YDisplayOriginControl.Value.Value;
+                double? dMax = _YDisplayMaxControl.Value == null ? null : _YDisplayMaxControl.Value.Value;
                 if (this.NeedToTransferLegacy(AxisMeasurements[0]))
                 {
                     dMin = AxisMeasurements[0].LegacyToWorld(dMin.Value);
