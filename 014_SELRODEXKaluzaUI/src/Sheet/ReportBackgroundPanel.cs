@@ -668,7 +668,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 
             if (grid)
             {
-                CreateGridVisual(this.SheetParent.Presenter.NominalValueToUnits(this.GridSize));
+                CreateGridVisual(this.SheetParent.Presenter.NominalValueToUnits(SheetItemPanel.GridSize));
             }
 
             Pen thinPen = new Pen(Brushes.Black, 1);

@@ -1559,7 +1559,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
             {
                 DataGridRowsPresenter presenter = VisualTreeUtilities.FindVisualChild<DataGridRowsPresenter>(View.AnalysisListGrid);
                 DataGridColumnHeadersPresenter cph = VisualTreeUtilities.FindVisualChild<DataGridColumnHeadersPresenter>(View.AnalysisListGrid);
-                Point offsetPoint = VisualTreeHelper.GetOffset(View.AnalysisListGrid);
+                Point offsetPoint = (Point)VisualTreeHelper.GetOffset(View.AnalysisListGrid);
                 double yOffset = offsetPoint.Y;
 
                 if (State.IsContainerState)

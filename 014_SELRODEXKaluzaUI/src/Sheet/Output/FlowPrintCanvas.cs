@@ -94,7 +94,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
 
         // Force SheetItem to load, so visual tree elements are fully realised and sized correctly
         TriggerLoadedEvent(wrapper.Element);
-        wrapper.Element.MeasureWithComputedData(InfiniteSize);
+        wrapper.Element.MeasureWithComputedData(SheetItemPanel.InfiniteSize);
 
         var width = Math.Max(wrapper.ScaledWidth, wrapper.Element.DesiredSize.Width);
         var height = Math.Max(wrapper.ScaledHeight, wrapper.Element.DesiredSize.Height);
@@ -127,7 +127,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
 
           // Only scale wrappers if they wouldn't be too small
           // If a wrapper would be too small, just treat it as an oversize item, and leave it unscaled
-          if (((scaleXY * 100) > Sheet.MinimumZoom))
+          if (((scaleXY * 100) > SELRODEX.Kaluza.Model.Sheet.MinimumZoom))
           {
             wrapper.Element.LayoutTransform = new ScaleTransform(scaleXY, scaleXY);
             width *= scaleXY;
