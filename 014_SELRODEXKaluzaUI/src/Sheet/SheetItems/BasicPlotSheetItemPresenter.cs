@@ -543,8 +543,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
       // The surface grid is switched on if either direction is enabled. Horizontal lines follow
       // the X flag and vertical lines follow the Y flag.
       plotDisplay.PlotSurface.ShowGrid = xEnabled || yEnabled;
-      plotDisplay.PlotSurface.GridLayer.HorizontalGridType = xEnabled ? PlotGridType.Normal : PlotGridType.None;
-      plotDisplay.PlotSurface.GridLayer.VerticalGridType = yEnabled ? PlotGridType.Normal : PlotGridType.None;
+      plotDisplay.PlotSurface.GridLayer.HorizontalGridType = xEnabled ? PlotGridType.Coarse : PlotGridType.None;
+      plotDisplay.PlotSurface.GridLayer.VerticalGridType = yEnabled ? PlotGridType.Coarse : PlotGridType.None;
     }
 
     /// <summary>

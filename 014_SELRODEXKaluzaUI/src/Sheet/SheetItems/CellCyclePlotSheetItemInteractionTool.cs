@@ -46,10 +46,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
             // Only a click on the full-scale text opens the measurement menu; other axis hits fall
             // through unhandled.
-            if (e.Location != HitAxisLocation.FullScaleText)
+            if (e.Location != HitAxisLocation.Label)
                 return;
 
-            BivariateAxis axis = e.Axis == PlotSurfaceAxis.Horizontal
+            BivariateAxis axis = e.Axis == PlotAxis.X1
                 ? BivariateAxis.X
                 : BivariateAxis.Y;
 

@@ -223,7 +223,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         /// </summary>
         private void UpdateCellCycleSettings(CellCyclePlotSheetItem item)
         {
-            PlotType = PlotType.CellCyclePlot;
+            PlotType = PlotType.CellCycle;
 
             XAxisSettings = new AxisSettings(item.Axis);
             XAxisLabel = LabelUtilities.
@@ -370,8 +370,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         private void ConfigureGrid(PlotControl plotDisplay, bool xEnabled, bool yEnabled)
         {
             plotDisplay.PlotSurface.ShowGrid = xEnabled || yEnabled;
-            plotDisplay.PlotSurface.GridLayer.HorizontalGridType = xEnabled ? PlotGridType.Solid : PlotGridType.None;
-            plotDisplay.PlotSurface.GridLayer.VerticalGridType = yEnabled ? PlotGridType.Solid : PlotGridType.None;
+            plotDisplay.PlotSurface.GridLayer.HorizontalGridType = xEnabled ? PlotGridType.Fine : PlotGridType.None;
+            plotDisplay.PlotSurface.GridLayer.VerticalGridType = yEnabled ? PlotGridType.Fine : PlotGridType.None;
         }
 
         private void ConfigureAxis(BivariateAxis axis, AxisParameter axisParameter)

@@ -115,7 +115,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 		{
 			this.UpdateSheetItemSelection(false);
 
-			if (e.Axis == Axes.Y1)
+			if (e.Axis == PlotAxis.Y1)
 			{
 				// the user clicked on the statistic type column header
 				CorrelationStatistic selectedStatistic = ((ComparisonPlotSheetItemPresenter)(View.Presenter)).Statistic;

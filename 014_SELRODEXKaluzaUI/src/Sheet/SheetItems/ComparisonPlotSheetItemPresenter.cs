@@ -218,7 +218,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
             // Set grid properties.
             plot.PlotSurface.ShowGrid = ShowGrid;
-            plot.PlotSurface.GridLayer.HorizontalGridType = PlotGridType.Normal;
+            plot.PlotSurface.GridLayer.HorizontalGridType = PlotGridType.Coarse;
 
             // Set legend properties.
             plot.PlotSurface.ShowLegend = ShowLegend;
@@ -228,7 +228,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             {
                 plot.PlotSurface.Legend.ShowLabels = true;
                 plot.PlotSurface.Legend.Label.Text = ApplicationResources.Sheet_AddComparisonSeries;
-                plot.PlotSurface.Legend.LabelOrientation = LabelOrientation.Right;
+                plot.PlotSurface.Legend.LabelOrientation = LabelOrientation.Bottom;
                 plot.PlotSurface.Legend.Label.Highlight = plot.Highlight;
                 plot.PlotSurface.Legend.Label.IsRolloverEnabled = plot.IsRolloverEnabled;
             }

@@ -43,7 +43,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         {
             // Only the X axis on the opposite side is handled here; any other axis hit keeps the
             // base behaviour.
-            if (e.Axis != HitAxisName.X || e.Location != HitAxisLocation.Opposite)
+            if (e.Axis != PlotAxis.X2 || e.Location != HitAxisLocation.Label)
             {
                 base.OnPlotAxisHit(e);
                 return;

@@ -77,11 +77,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         {
             // Annotations and marker gate regions get overlay-specific updaters. Every other
             // handle falls through to the base tracker.
-            if (handle.HandleType == PlotElementHandleType.Annotation)
+            if (handle.HandleType == PlotElementHandleType.Label)
             {
                 return new LabelUpdater(this, handle);
             }
-            else if (handle is MarkerGateHandle && handle.HandleType == PlotElementHandleType.Region)
+            else if (handle is MarkerGateHandle && handle.HandleType == PlotElementHandleType.Vertex)
             {
                 return new MarkerGateUpdater(this, handle, true);
             }
@@ -102,9 +102,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             base.OnPlotAxisHit(e);
             if (!e.Handled)
             {
-                if (e.Location == HitAxisLocation.Tick)
+                if (e.Location == HitAxisLocation.Label)
                 {
-                    if (e.Axis == HitAxis.Y)
+                    if (e.Axis == PlotAxis.Y1)
                     {
                         ScaleMenu.SelectedHistogramScale = Presenter.Item.YAxisScale;
                         ScaleMenu.HistogramScaleSelected = Scale ?? (Scale = new BinScaleSelection(selectedScale => {

@@ -154,13 +154,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             switch (this.Item.OverlayGraphicType)
             {
                 case OverlayGraphicType.Histogram:
-                    plot.PlotType = PlotType.OverlayHistogram;
+                    plot.PlotType = PlotType.Overlay;
                     break;
                 case OverlayGraphicType.PercentileGraph:
-                    plot.PlotType = PlotType.OverlayPercentileGraph;
+                    plot.PlotType = PlotType.Overlay_2D;
                     break;
                 case OverlayGraphicType.DensityPlot:
-                    plot.PlotType = PlotType.OverlayDensityPlot;
+                    plot.PlotType = PlotType.Overlay_Density;
                     break;
             }
             plot.PlotSurface.UpdatePlotSurfaceDisplay(this.IsUsingBlackBackground, this.ContentFormat);
@@ -211,7 +211,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             {
                 plot.PlotSurface.Legend.ShowLabels = true;
                 plot.PlotSurface.Legend.Label.Text = Properties.Resources.Sheet_AddOverlayLayer;
-                plot.PlotSurface.Legend.LabelOrientation = LabelOrientation.Right;
+                plot.PlotSurface.Legend.LabelOrientation = LabelOrientation.Bottom;
                 plot.PlotSurface.Legend.Label.Highlight = plot.Highlight;
                 plot.PlotSurface.Legend.Label.IsRolloverEnabled = plot.IsRolloverEnabled;
             }

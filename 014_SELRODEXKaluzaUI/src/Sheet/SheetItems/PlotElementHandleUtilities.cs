@@ -53,10 +53,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                     // vertex 1; otherwise the whole element moves by a constant offset.
                     if (trackDefinitionPoint)
                     {
-                        return new KP.MarkerGateHandle(marker, KP.PlotElementHandleType.WorldLocation, 1);                        
+                        return new KP.MarkerGateHandle(marker, KP.PlotElementHandleType.Vertex, 1);                        
                     }
 
-                    return new KP.MarkerGateHandle(marker, KP.PlotElementHandleType.Constant);
+                    return new KP.MarkerGateHandle(marker, KP.PlotElementHandleType.Center);
                 }
             }
 
@@ -77,10 +77,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 {
                     if (trackDefinitionPoint)
                     {
-                        return new KP.PlotAnnotationHandle(plotAnnotation, KP.PlotElementHandleType.WorldLocation, 3);
+                        return new KP.PlotAnnotationHandle(plotAnnotation, KP.PlotElementHandleType.Vertex, 3);
                     }
 
-                    return new KP.PlotAnnotationHandle(plotAnnotation, KP.PlotElementHandleType.Constant);
+                    return new KP.PlotAnnotationHandle(plotAnnotation, KP.PlotElementHandleType.Center);
                 }
             }
 
@@ -105,10 +105,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                     // 1, always by world location.
                     if (plotMarker is KP.PlotRectZoomInMarker)
                     {
-                        return new KP.RectZoomInMarkerHandle(plotMarker as KP.PlotRectZoomInMarker, KP.PlotElementHandleType.WorldLocation, 3);                        
+                        return new KP.RectZoomInMarkerHandle(plotMarker as KP.PlotRectZoomInMarker, KP.PlotElementHandleType.Vertex, 3);                        
                     }
 
-                    return new KP.ZoomInMarkerHandle(plotMarker, KP.PlotElementHandleType.WorldLocation, 1);
+                    return new KP.ZoomInMarkerHandle(plotMarker, KP.PlotElementHandleType.Vertex, 1);
                 }
             }
 
@@ -129,10 +129,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 {
                     if (trackDefinitionPoint)
                     {
-                        return new KP.PlotLineShapeHandle(plotLine, KP.PlotElementHandleType.WorldLocation, 1);
+                        return new KP.PlotLineShapeHandle(plotLine, KP.PlotElementHandleType.Vertex, 1);
                     }
 
-                    return new KP.PlotLineShapeHandle(plotLine, KP.PlotElementHandleType.Constant);
+                    return new KP.PlotLineShapeHandle(plotLine, KP.PlotElementHandleType.Center);
                 }
             }
 
@@ -148,10 +148,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             {
                 if (trackDefinitionPoint)
                 {
-                    return new KP.CellCyclePeakMarkerHandle(peakMarker, KP.PlotElementHandleType.WorldLocation, 1);
+                    return new KP.CellCyclePeakMarkerHandle(peakMarker, KP.PlotElementHandleType.Vertex, 1);
                 }
 
-                return new KP.CellCyclePeakMarkerHandle(peakMarker, KP.PlotElementHandleType.Constant);
+                return new KP.CellCyclePeakMarkerHandle(peakMarker, KP.PlotElementHandleType.Center);
             }
 
             return null;
@@ -232,11 +232,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
                 if (this.ForItemDefinition)
                 {
-                    this.Result = new KP.EllipsePlotGateHandle(ellipse, KP.PlotElementHandleType.WorldLocation, Default_Elliptical_Vertex);
+                    this.Result = new KP.EllipsePlotGateHandle(ellipse, KP.PlotElementHandleType.Vertex, Default_Elliptical_Vertex);
                 }
                 else
                 {
-                    this.Result = new KP.EllipsePlotGateHandle(ellipse, KP.PlotElementHandleType.Constant);
+                    this.Result = new KP.EllipsePlotGateHandle(ellipse, KP.PlotElementHandleType.Center);
                 }
             }
 
@@ -249,15 +249,15 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 if (gate.VerticalConstraint != null)
                 {
                     int index = KP.LinearGateVisual.GetVerticalIndex(linearGate.Segment);
-                    this.Result = new KP.LinearPlotGateHandle(linearGate, KP.PlotElementHandleType.WorldLocation, index);
+                    this.Result = new KP.LinearPlotGateHandle(linearGate, KP.PlotElementHandleType.Vertex, index);
                 }
                 else if (this.ForItemDefinition)
                 {
-                    this.Result = new KP.LinearPlotGateHandle(linearGate, KP.PlotElementHandleType.WorldLocation, Default_Linear_Vertex);
+                    this.Result = new KP.LinearPlotGateHandle(linearGate, KP.PlotElementHandleType.Vertex, Default_Linear_Vertex);
                 }
                 else
                 {
-                    this.Result = new KP.LinearPlotGateHandle(linearGate, KP.PlotElementHandleType.Constant);
+                    this.Result = new KP.LinearPlotGateHandle(linearGate, KP.PlotElementHandleType.Center);
                 }
             }
 
@@ -269,21 +269,21 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 // snap to the quadrant handle by nearest neighbour.
                 if (gate.HingedGateConstraint != null)
                 {
-                    this.Result = new KP.PolygonPlotGateHandle(polygon, KP.PlotElementHandleType.NearestNeighbour, polygon.QuadrantHandleIndex);
+                    this.Result = new KP.PolygonPlotGateHandle(polygon, KP.PlotElementHandleType.Intersection, polygon.QuadrantHandleIndex);
                 }
                 else if (gate.StaggeredGateConstraint != null)
                 {
-                    this.Result = new KP.PolygonPlotGateHandle(polygon, KP.PlotElementHandleType.NearestNeighbour, polygon.QuadrantHandleIndex);
+                    this.Result = new KP.PolygonPlotGateHandle(polygon, KP.PlotElementHandleType.Intersection, polygon.QuadrantHandleIndex);
                 }
                 else if(this.ForItemDefinition)
                 {
                     // During definition the last vertex is dragged; with 4 points that is index 3.
                     // An empty point list gives index -1.
-                    this.Result = new KP.PolygonPlotGateHandle(polygon, KP.PlotElementHandleType.WorldLocation, gate.Points.Count - 1);
+                    this.Result = new KP.PolygonPlotGateHandle(polygon, KP.PlotElementHandleType.Vertex, gate.Points.Count - 1);
                 }
                 else
                 {
-                    this.Result = new KP.PolygonPlotGateHandle(polygon, KP.PlotElementHandleType.Constant);
+                    this.Result = new KP.PolygonPlotGateHandle(polygon, KP.PlotElementHandleType.Center);
                 }
             }
 
@@ -293,11 +293,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
                 if (this.ForItemDefinition)
                 {
-                    this.Result = new KP.EllipsePlotGateHandle(ellipse, KP.PlotElementHandleType.WorldLocation, Default_Elliptical_Vertex);
+                    this.Result = new KP.EllipsePlotGateHandle(ellipse, KP.PlotElementHandleType.Vertex, Default_Elliptical_Vertex);
                 }
                 else
                 {
-                    this.Result = new KP.EllipsePlotGateHandle(ellipse, KP.PlotElementHandleType.Constant);
+                    this.Result = new KP.EllipsePlotGateHandle(ellipse, KP.PlotElementHandleType.Center);
                 }
             }
 
@@ -307,11 +307,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
                 if (this.ForItemDefinition)
                 {
-                    this.Result = new KP.PolygonPlotGateHandle(polygon, KP.PlotElementHandleType.WorldLocation, gate.Points.Count - 1);
+                    this.Result = new KP.PolygonPlotGateHandle(polygon, KP.PlotElementHandleType.Vertex, gate.Points.Count - 1);
                 }
                 else
                 {
-                    this.Result = new KP.PolygonPlotGateHandle(polygon, KP.PlotElementHandleType.Constant);
+                    this.Result = new KP.PolygonPlotGateHandle(polygon, KP.PlotElementHandleType.Center);
                 }
             }
 
@@ -321,11 +321,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
                 if (this.ForItemDefinition)
                 {
-                    this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.WorldLocation, Default_Rectangle_Vertex);
+                    this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Vertex, Default_Rectangle_Vertex);
                 }
                 else
                 {
-                    this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Constant);
+                    this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Center);
                 }
             }
 
@@ -341,29 +341,29 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                     switch (rectangle.Quadrant)
                     {
                         case KP.Quadrant.Upper_Left:
-                            this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.WorldLocation, 2);
+                            this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Vertex, 2);
                             break;
 
                         case KP.Quadrant.Lower_Left:
-                            this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.WorldLocation, 1);
+                            this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Vertex, 1);
                             break;
 
                         case KP.Quadrant.Lower_Right:
-                            this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.WorldLocation, 3);
+                            this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Vertex, 3);
                             break;
 
                         case KP.Quadrant.Upper_Right:
-                            this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.WorldLocation, 0);
+                            this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Vertex, 0);
                             break;
                     }
                 }
                 else if (this.ForItemDefinition)
                 {
-                    this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.WorldLocation, Default_Rectangle_Vertex);
+                    this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Vertex, Default_Rectangle_Vertex);
                 }
                 else
                 {
-                    this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Constant);
+                    this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Center);
                 }
             }
 

@@ -51,7 +51,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems {
     public PlotElementHandle Handle { get; private set; }
 
     public bool IsTrackable {
-      get { return !Handle.IsEmpty && Handle.HandleType != PlotElementHandleType.DangleHandle; }
+      get { return !Handle.IsEmpty && Handle.HandleType != PlotElementHandleType.Bar; }
     }
 
     public bool DeferSelectionUpdate { get; set; }

@@ -698,8 +698,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 line.LineType = PlotLineType.BasicLine;
             else if (source.LineType == LineItemType.ArrowLine)
                 line.LineType = PlotLineType.ArrowLine;
-            else if (source.LineType == LineItemType.ArrowOnlyLine)
-                line.LineType = PlotLineType.ArrowOnlyLine;
+            else if (source.LineType == LineItemType.Rectangle)
+                line.LineType = PlotLineType.RectangleFrame;
             // Line fill is always fully opaque (alpha 255), whatever the model colour is.
             line.Fill = ColorPalette.BrushFromPatternColorAndAlpha(source.FillColor, 255);
             line.LineStyle = ConvertLineStyleToDashStyle(source.LineStyle);

@@ -92,7 +92,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems {
       view.ClearValue(LayoutTransformProperty);
       view.SelectionAdorner = null;
       view.PlotDisplay.AutoScale = true;
-      view.PlotDisplay.PlotType = PlotType.Unknown;
+      view.PlotDisplay.PlotType = PlotType.Undefined;
       view.PlotDisplay.ShowBorder = false;
       view.PlotDisplay.ShowPlot = true;
       view.PlotDisplay.ShowStats = false;
@@ -340,8 +340,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems {
       if (PlotDisplay.PlotSurface.PlotType == PlotType.Overlay) {
         var overlay = PlotDisplay.PlotSurface.PlotLayer as OverlayPlot;
         overlay.PlotViewInteractionMode = Presenter.Host.InteractionMode != InteractionMode.Print
-                                            ? PlotViewInteractionMode.AllowPnanning
-                                            : PlotViewInteractionMode.AllowAcutal;
+                                            ? PlotViewInteractionMode.Interactive
+                                            : PlotViewInteractionMode.Print;
       }
       // Settings are applied before the gate check below, since they may change status visibility
       // or the gate layer.

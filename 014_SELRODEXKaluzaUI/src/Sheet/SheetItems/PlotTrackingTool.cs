@@ -153,7 +153,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 		/// </summary>
 		protected virtual IPlotElementUpdater CreatePlotElementTracker(PlotElementHandle handle, Boolean newItem)
 		{
-			if (handle.HandleType == PlotElementHandleType.Whole)
+			if (handle.HandleType == PlotElementHandleType.Center)
 			{
 				SelectionHandles selectionHandles = this.GetSelectionHandles();
 
@@ -209,7 +209,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 		/// </summary>
 		protected static Boolean MultipleHandlesCanBeTracked(PlotElementHandle handle)
 		{
-			return (handle.HandleType == PlotElementHandleType.Whole);
+			return (handle.HandleType == PlotElementHandleType.Center);
 		}
 
 		#region Overrides of PlotInteractionTool
@@ -971,8 +971,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 				// Cancel and Complete always clear the tracker and return to Idle, including when
 				// the update threw. This ensures a failed track never leaves the tool stuck
 				// mid-interaction.
-				if ((e.EventType == TrackEventType.Cancel) ||
-					(e.EventType == TrackEventType.Complete))
+				if ((e.EventType == TrackEventType.AbortTracking) ||
+					(e.EventType == TrackEventType.EndTracking))
 				{
 					this.Tracker = null;
 					this.CurrentInteraction = PlotInteractionInfo.Idle;

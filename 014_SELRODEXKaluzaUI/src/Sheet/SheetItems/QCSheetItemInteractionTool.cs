@@ -145,7 +145,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         {
             UpdateSheetItemSelection(false);
 
-            if (e.Axis == LJAxisHit.YAxis)
+            if (e.Axis == PlotAxis.Y1)
             {
                 // The menu is rebuilt on every open so the custom section follows the current
                 // protocol. Clearing first keeps items from being added twice.
@@ -224,7 +224,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 this.StatisticsMenu.PlacementTarget = axis.Labels[0];
                 StatisticsMenu.IsOpen = true;
             }
-            else if (e.Axis == LJAxisHit.XAxis)
+            else if (e.Axis == PlotAxis.X2)
             {
                 var axis = (LabeledAxis)View.PlotDisplay.PlotSurface.XAxis2;
                 var label = axis.Labels[0];

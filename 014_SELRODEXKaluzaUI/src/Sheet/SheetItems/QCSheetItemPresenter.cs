@@ -361,7 +361,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
             QCSheetItem qcPlotModel = Node.Item as QCSheetItem;
 
-            plot.PlotType = PlotType.QC;
+            plot.PlotType = PlotType.LeveyJennings;
 
             //get corresponding layer : leveyJenningsplot instance
             LeveyJenningsPlot leveyJenningsPlot = plot.PlotSurface.PlotLayer as LeveyJenningsPlot;

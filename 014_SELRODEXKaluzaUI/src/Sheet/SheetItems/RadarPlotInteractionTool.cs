@@ -105,16 +105,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
             switch (handle.HandleType)
             {
-                case PlotElementHandleType.Axis:
+                case PlotElementHandleType.Center:
                     return base.CreatePlotElementTracker(handle, newItem);
                 case PlotElementHandleType.Label:
                     return new LabelUpdater(this, handle);
-                case PlotElementHandleType.PolygonCenter:
-                case PlotElementHandleType.PolygonRadius:
+                case PlotElementHandleType.ScaleEdge:
+                case PlotElementHandleType.ScaleVertex:
                     return new PolygonScaleUpdater(this, handle);
-                case PlotElementHandleType.EllipticalGateCenter:
-                case PlotElementHandleType.EllipticalGateRadius:
-                case PlotElementHandleType.RectangularGateCenter:
+                case PlotElementHandleType.Pivot:
+                case PlotElementHandleType.Edge:
+                case PlotElementHandleType.Vertex:
                     // Gate handles whose tag is not a radar gate fall through to the base tracker
                     // instead of throwing.
                     var gate = handle.Element.Tag as Gate;

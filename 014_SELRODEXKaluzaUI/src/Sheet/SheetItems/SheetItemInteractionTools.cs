@@ -145,24 +145,24 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 {
                     // Start only records the axis and selects the item; no operation is created
                     // until the thumb actually moves.
-                    case TrackEventType.Start:
+                    case TrackEventType.BeginTracking:
                         TrackedAxis = axis;
                         UpdateSheetItemSelection(true);
                         Host.ResetToDefaultTool();
                         break;
-                    case TrackEventType.Moving:
+                    case TrackEventType.Tracking:
                         TrackedAxis = axis;
                         ExecuteCancellableOperation(CreateAxisTrackingAction(axis, e.NegativeWidth, !InteractionStarted));
                         InteractionStarted = true;
                         break;
                     // A Step event applies one change and then ends thumb tracking straight away.
-                    case TrackEventType.Step:
+                    case TrackEventType.TrackingButtonUp:
                         TrackedAxis = axis;
                         ExecuteCancellableOperation(CreateAxisTrackingAction(axis, e.NegativeWidth, !InteractionStarted));
                         InteractionStarted = true;
                         axis.StopThumbTracking();
                         break;
-                    case TrackEventType.Finish:
+                    case TrackEventType.EndTracking:
                         TrackedAxis = null;
                         // If the thumb never moved, nothing is committed: a started operation is
                         // cancelled, otherwise the host goes back to its default tool.
@@ -180,7 +180,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
                         InteractionStarted = false;
                         break;
-                    case TrackEventType.Abort:
+                    case TrackEventType.AbortTracking:
                         TrackedAxis = null;
                         if (InteractionStarted)
                             CancelCurrentOperation();
@@ -345,10 +345,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
             // The base call may already have handled a thumb hit; only a left-location hit opens
             // the parameter menu.
-            if (e.Handled || e.Location != HitAxisLocation.Left)
+            if (e.Handled || e.Location != HitAxisLocation.Label)
                 return;
 
-            BivariateAxis axis = e.Axis == PlotAxis.X ? BivariateAxis.X : BivariateAxis.Y;
+            BivariateAxis axis = e.Axis == PlotAxis.X1 ? BivariateAxis.X : BivariateAxis.Y;
             DisplayAxisTransformMenu(axis);
 
             e.Handled = true;
@@ -565,11 +565,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 case PlotElementHandleType.Label:
                     result = new LabelUpdater(this, handle);
                     break;
-                case PlotElementHandleType.PolygonScale:
-                case PlotElementHandleType.PolygonScaleAngle:
+                case PlotElementHandleType.ScaleEdge:
+                case PlotElementHandleType.ScaleVertex:
                     result = new PolygonScaleUpdater(this, handle);
                     break;
-                case PlotElementHandleType.Unknown:
+                case PlotElementHandleType.Center:
                     result = base.CreatePlotElementTracker(handle, newItem);
                     break;
                 default:
@@ -598,7 +598,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                             else
                             {
                                 // New Polygon gate render/track all plot elements
-                                if (PlotElementHandleType.PolygonScaleBounds == handle.HandleType)
+                                if (PlotElementHandleType.Pivot == handle.HandleType)
                                 {
                                     // Scale-bounds handles on a plain polygon gate are tracked by
                                     // the scale updater and returned directly.

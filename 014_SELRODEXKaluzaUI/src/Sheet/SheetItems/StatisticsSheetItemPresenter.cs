@@ -166,7 +166,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
         protected internal override void ApplyPlotSettings(PlotControl plot)
         {
-            plot.PlotType = PlotType.TabularPlot;
+            plot.PlotType = PlotType.Legend;
             var sp = (LegendPlot)plot.PlotSurface.PlotLayer;
             sp.EvenRowBackground = null;
             sp.OddRowBackground = null;

@@ -184,11 +184,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         {
             SelectedBarIndex = -1;
             UpdateSheetItemSelection(true);
-            if (e.Location == HitLegendLocation.Band)
+            if (e.Location == HitLegendLocation.Label)
             {
                 DisplayLeafGatePopup(e.Element, PlacementMode.Bottom);
             }
-            else if (e.Location == HitLegendLocation.Entry)
+            else if (e.Location == HitLegendLocation.Color)
             {
                 // The legend entry index selects the colour, so it must be within BarColors.
                 ColorPattern color = Presenter.BarColors[e.Index];

@@ -207,7 +207,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             plot.Highlight = HighlightLabels;
             plot.IsRolloverEnabled = IsRolloverHighlightingEnabled;
             plot.PlotSurface.ShowGrid = DisplayGridLines;
-            plot.PlotSurface.GridLayer.HorizontalGridType = PlotGridType.Tick;
+            plot.PlotSurface.GridLayer.HorizontalGridType = PlotGridType.Coarse;
             plot.PlotSurface.ShowLegend = ShowLegend;
             plot.PlotSurface.UpdatePlotSurfaceDisplay(IsUsingBlackBackground, null);
             plot.PlotSurface.YAxis1.ApplyAxisTextFormat(AxisFormat);

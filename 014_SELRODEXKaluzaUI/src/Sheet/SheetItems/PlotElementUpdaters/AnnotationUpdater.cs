@@ -42,23 +42,23 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case TrackEventType.MouseDown:
+                case TrackEventType.BeginTracking:
                     // The first step only takes the flag as true when editing an existing
                     // annotation; later steps always pass false.
                     this.Tool.ExecuteCancellableOperation(new ModifyAnnotationPositionAction(this.SelectedAnnotation, !this.DefiningNewItem, plotAnnotation.X0, plotAnnotation.Y0, plotAnnotation.X1, plotAnnotation.Y1));
                     break;
 
-                case TrackEventType.MouseMove:
+                case TrackEventType.Tracking:
                     this.Tool.ExecuteCancellableOperation(new ModifyAnnotationPositionAction(this.SelectedAnnotation, false, plotAnnotation.X0, plotAnnotation.Y0, plotAnnotation.X1, plotAnnotation.Y1));                   
                     break;
 
-                case TrackEventType.MouseUp:
-                case TrackEventType.MouseUpExplicit:
+                case TrackEventType.TrackingButtonUp:
+                case TrackEventType.TrackingButtonDown:
                     this.Tool.ExecuteCancellableOperation(new ModifyAnnotationPositionAction(this.SelectedAnnotation, false, plotAnnotation.X0, plotAnnotation.Y0, plotAnnotation.X1, plotAnnotation.Y1));                    
                     e.Layer.StopTrackingElementHandle();
                     break;
 
-                case TrackEventType.KeyDown:
+                case TrackEventType.EndTracking:
                     // A new annotation that is ended by a key press before any movement is dropped
                     // rather than committed.
                     if (this.DefiningNewItem && !e.HasMoved)
@@ -71,7 +71,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                     }
                     break;
 
-                case TrackEventType.Escape:
+                case TrackEventType.AbortTracking:
                     this.Tool.CancelCurrentOperation();
                     break;
 

@@ -38,23 +38,23 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case KP.TrackEventType.MouseDown:
+                case KP.TrackEventType.BeginTracking:
                     this.Tool.ExecuteCancellableOperation(new ModifyCellCyclePeakAction(Selection, cellCyclePeakMarker.X0, cellCyclePeakMarker.X1, cellCyclePeakMarker.Y, true));
                     break;
-                case KP.TrackEventType.MouseMove:
+                case KP.TrackEventType.Tracking:
                     this.Tool.ExecuteCancellableOperation(new ModifyCellCyclePeakAction(Selection, cellCyclePeakMarker.X0, cellCyclePeakMarker.X1, cellCyclePeakMarker.Y, true));
                     break;
-                case KP.TrackEventType.MouseUp:
-                    this.Tool.ExecuteCancellableOperation(new ModifyCellCyclePeakAction(Selection, cellCyclePeakMarker.X0, cellCyclePeakMarker.X1, cellCyclePeakMarker.Y, true));
-                    e.Layer.StopTrackingElementHandle();
-                    cellCyclePeakMarker.IsVisible = false;
-                    break;
-                case KP.TrackEventType.MouseUpExplicit:
+                case KP.TrackEventType.TrackingButtonUp:
                     this.Tool.ExecuteCancellableOperation(new ModifyCellCyclePeakAction(Selection, cellCyclePeakMarker.X0, cellCyclePeakMarker.X1, cellCyclePeakMarker.Y, true));
                     e.Layer.StopTrackingElementHandle();
                     cellCyclePeakMarker.IsVisible = false;
                     break;
-                case KP.TrackEventType.KeyDown:
+                case KP.TrackEventType.TrackingButtonDown:
+                    this.Tool.ExecuteCancellableOperation(new ModifyCellCyclePeakAction(Selection, cellCyclePeakMarker.X0, cellCyclePeakMarker.X1, cellCyclePeakMarker.Y, true));
+                    e.Layer.StopTrackingElementHandle();
+                    cellCyclePeakMarker.IsVisible = false;
+                    break;
+                case KP.TrackEventType.EndTracking:
                     // Unlike other updaters, an unmoved key press cancels whether or not the item
                     // is new.
                     if (e.HasMoved)
@@ -67,7 +67,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                     }
                     break;
 
-                case KP.TrackEventType.Escape:
+                case KP.TrackEventType.AbortTracking:
                     this.Tool.CancelCurrentOperation();
                     break;
 

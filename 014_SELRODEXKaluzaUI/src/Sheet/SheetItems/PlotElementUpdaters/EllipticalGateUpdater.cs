@@ -47,23 +47,23 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case TrackEventType.MouseDown:
+                case TrackEventType.BeginTracking:
                     // The first step only takes the flag as true when editing an existing gate;
                     // later steps always pass false.
                     this.Tool.ExecuteCancellableOperation(new ModifyEllipseGateAction(this.SelectedGate, !this.DefiningNewItem, gate.X, gate.Y, gate.A, gate.B, gate.Angle));
                     break;
 
-                case TrackEventType.MouseMove:
+                case TrackEventType.Tracking:
                     this.Tool.ExecuteCancellableOperation(new ModifyEllipseGateAction(this.SelectedGate, false,gate.X, gate.Y, gate.A, gate.B, gate.Angle));                   
                     break;
 
-                case TrackEventType.MouseUp:
-                case TrackEventType.MouseUpExplicit:
+                case TrackEventType.TrackingButtonUp:
+                case TrackEventType.TrackingButtonDown:
                     this.Tool.ExecuteCancellableOperation(new ModifyEllipseGateAction(this.SelectedGate,false,gate.X, gate.Y, gate.A, gate.B, gate.Angle));
                     e.Layer.StopTrackingElementHandle();
                     break;
 
-                case TrackEventType.KeyDown:
+                case TrackEventType.EndTracking:
                     if (this.DefiningNewItem && !e.HasMoved)
                     {
                         this.Tool.CancelCurrentOperation();
@@ -76,7 +76,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                     }
                     break;
 
-                case TrackEventType.Escape:
+                case TrackEventType.AbortTracking:
                     this.Tool.CancelCurrentOperation();
                     break;
 

@@ -71,8 +71,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case KP.TrackEventType.MouseDown:
-                case KP.TrackEventType.MouseMove:
+                case KP.TrackEventType.BeginTracking:
+                case KP.TrackEventType.Tracking:
                     // A vertex is appended only if the point moved and at least 5 ms passed; for
                     // example, events at 100 and 103 ms give one vertex.
                     if (!AreClose(point, this.PreviousPoint) && e.Timestamp - this.PreviousTimestamp >= Minimum_Timestamp_Difference)
@@ -92,8 +92,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                     }
                     break;
 
-                case KP.TrackEventType.MouseUp:
-                case KP.TrackEventType.MouseUpExplicit:
+                case KP.TrackEventType.TrackingButtonUp:
+                case KP.TrackEventType.TrackingButtonDown:
                     // Mouse up appends a final vertex without the time check, then always stops
                     // tracking.
                     if (!AreClose(e.TrackingPosition, this.PreviousPoint) && handle.Element.Points.Count < KM.GatePointList.MaximumCount)
@@ -106,7 +106,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                     e.Layer.StopTrackingElementHandle();
                     break;
 
-                case KP.TrackEventType.KeyDown:
+                case KP.TrackEventType.EndTracking:
                     // Committing needs movement and at least 3 vertices; otherwise the whole
                     // definition is cancelled.
                     if (e.HasMoved && handle.Element.Points.Count >= Minimum_Vertex_Count)
@@ -121,7 +121,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                     }
                     break;
 
-                case KP.TrackEventType.Escape:
+                case KP.TrackEventType.AbortTracking:
                     this.Tool.CancelCurrentOperation();
                     break;
 

@@ -152,31 +152,31 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case TrackEventType.Move:
+                case TrackEventType.BeginTracking:
                     // The first Move step passes true only when an existing gate is being edited.
                     // For a new gate it passes false, like every later step.
                     Tool.ExecuteCancellableOperation(GenerateHingedGateUpdateAction(plotGate, SelectedGate, !DefiningNewItem));
                     break;
 
-                case TrackEventType.Track:
+                case TrackEventType.Tracking:
                     Tool.ExecuteCancellableOperation(GenerateHingedGateUpdateAction(plotGate, SelectedGate, false));
                     break;
 
                 // Both MouseUp and Deselected record the current shape and end tracking. Neither
                 // finishes the operation; only Place does that.
-                case TrackEventType.MouseUp:
-                case TrackEventType.Deselected:
+                case TrackEventType.TrackingButtonUp:
+                case TrackEventType.TrackingButtonDown:
                     Tool.ExecuteCancellableOperation(GenerateHingedGateUpdateAction(plotGate, SelectedGate, false));
                     e.Layer.StopTrackingElementHandle();
                     break;
 
-                case TrackEventType.Place:
+                case TrackEventType.EndTracking:
                     // Place commits the cancellable operation. Cancel discards everything recorded
                     // since the gesture began.
                     Tool.FinishCancellableOperation(GenerateHingedGateUpdateAction(plotGate, SelectedGate, false));
                     break;
 
-                case TrackEventType.Cancel:
+                case TrackEventType.AbortTracking:
                     Tool.CancelCurrentOperation();
                     break;
 

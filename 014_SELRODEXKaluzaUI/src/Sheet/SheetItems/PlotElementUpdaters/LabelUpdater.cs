@@ -62,25 +62,25 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case TrackEventType.Move:
+                case TrackEventType.BeginTracking:
                     // A label only ever moves and is never created here, so the first step always
                     // passes true.
                     Tool.ExecuteCancellableOperation(new ModifyGateLabelPositionAction(SelectedItem, true, plotGate.LabelOffsetX, plotGate.LabelOffsetY));
                     break;
-                case TrackEventType.Track:
+                case TrackEventType.Tracking:
                     Tool.ExecuteCancellableOperation(new ModifyGateLabelPositionAction(SelectedItem, false, plotGate.LabelOffsetX, plotGate.LabelOffsetY));
                     break;
-                case TrackEventType.MouseUp:
-                case TrackEventType.Deselected:
+                case TrackEventType.TrackingButtonUp:
+                case TrackEventType.TrackingButtonDown:
                     Tool.ExecuteCancellableOperation(new ModifyGateLabelPositionAction(SelectedItem, false, plotGate.LabelOffsetX, plotGate.LabelOffsetY));
                     e.Layer.StopTrackingElementHandle();
                     break;
                 // Place commits the final offsets. Unlike the gate updaters, a label is committed
                 // even if it never moved.
-                case TrackEventType.Place:
+                case TrackEventType.EndTracking:
                     Tool.FinishCancellableOperation(new ModifyGateLabelPositionAction(SelectedItem, false, plotGate.LabelOffsetX, plotGate.LabelOffsetY));
                     break;
-                case TrackEventType.Cancel:
+                case TrackEventType.AbortTracking:
                     Tool.CancelCurrentOperation();
                     break;
                 default:

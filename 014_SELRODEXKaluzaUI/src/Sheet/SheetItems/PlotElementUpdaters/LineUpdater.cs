@@ -54,25 +54,25 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case TrackEventType.Move:
+                case TrackEventType.BeginTracking:
                     // Both end points are sent on every step, whichever end was dragged, so each
                     // action fully describes the line.
                     Tool.ExecuteCancellableOperation(new ModifyLineItemVertexAction(SelectedLine, !DefiningNewItem, plotLine.X0, plotLine.Y0, plotLine.X1, plotLine.Y1));
                     break;
 
-                case TrackEventType.Track:
+                case TrackEventType.Tracking:
                     Tool.ExecuteCancellableOperation(new ModifyLineItemVertexAction(SelectedLine, false, plotLine.X0, plotLine.Y0, plotLine.X1, plotLine.Y1));
                     break;
 
                 // Recording on MouseUp or Deselected keeps the last position in the pending
                 // operation. Only Place commits it.
-                case TrackEventType.MouseUp:
-                case TrackEventType.Deselected:
+                case TrackEventType.TrackingButtonUp:
+                case TrackEventType.TrackingButtonDown:
                     Tool.ExecuteCancellableOperation(new ModifyLineItemVertexAction(SelectedLine, false, plotLine.X0, plotLine.Y0, plotLine.X1, plotLine.Y1));
                     e.Layer.StopTrackingElementHandle();
                     break;
 
-                case TrackEventType.Place:
+                case TrackEventType.EndTracking:
                     // A new line placed without moving would have no length from a drag, so it is
                     // cancelled. Edits to an existing line are always committed.
                     if ( (!DefiningNewItem) || e.HasMoved)
@@ -85,7 +85,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                     }
                     break;
 
-                case TrackEventType.Cancel:
+                case TrackEventType.AbortTracking:
                     Tool.CancelCurrentOperation();
                     break;
 

@@ -54,27 +54,27 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case TrackEventType.Move:
+                case TrackEventType.BeginTracking:
                     // The action carries absolute X0, X1 and Y values taken after the handle
                     // moved. Later steps replace earlier ones instead of adding up.
                     Tool.ExecuteCancellableOperation(new ModifyLinearGateAction(SelectedGate, plotGate.X0, plotGate.X1, plotGate.Y, !DefiningNewItem));
                     break;
 
-                case TrackEventType.Track:
+                case TrackEventType.Tracking:
                     Tool.ExecuteCancellableOperation(new ModifyLinearGateAction(SelectedGate, plotGate.X0, plotGate.X1, plotGate.Y, false));
                     break;
 
-                case TrackEventType.MouseUp:
-                case TrackEventType.Deselected:
+                case TrackEventType.TrackingButtonUp:
+                case TrackEventType.TrackingButtonDown:
                     Tool.ExecuteCancellableOperation(new ModifyLinearGateAction(SelectedGate, plotGate.X0, plotGate.X1, plotGate.Y, false));
                     e.Layer.StopTrackingElementHandle();
                     break;
 
-                case TrackEventType.Place:
+                case TrackEventType.EndTracking:
                     // A new full-height gate that was placed without any drag is cancelled, so a
                     // bare click leaves no empty gate behind. An existing gate, a moved gate or a
                     // partial segment is always committed.
-                    if ((!DefiningNewItem) || e.HasMoved || (plotGate.Segment != VerticalSegment.Full))
+                    if ((!DefiningNewItem) || e.HasMoved || (plotGate.Segment != VerticalSegment.None))
                     {
                         // Normalize is requested only on the committed action. Intermediate
                         // tracking steps keep the raw X0 and X1 order while dragging.
@@ -86,7 +86,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                     }
                     break;
 
-                case TrackEventType.Cancel:
+                case TrackEventType.AbortTracking:
                     Tool.CancelCurrentOperation();
                     break;
 

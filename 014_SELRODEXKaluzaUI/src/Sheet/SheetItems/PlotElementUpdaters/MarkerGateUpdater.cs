@@ -54,23 +54,23 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case TrackEventType.Move:
+                case TrackEventType.BeginTracking:
                     // The first Move step passes true only for an existing marker. A new marker
                     // passes false, like the steps after it.
                     Tool.ExecuteCancellableOperation(new ModifyMarkerAction(SelectedMarker, plotGate.X0, plotGate.X1, plotGate.Y, !DefiningNewItem));
                     break;
 
-                case TrackEventType.Track:
+                case TrackEventType.Tracking:
                     Tool.ExecuteCancellableOperation(new ModifyMarkerAction(SelectedMarker, plotGate.X0, plotGate.X1, plotGate.Y, false));
                     break;
 
-                case TrackEventType.MouseUp:
-                case TrackEventType.Deselected:
+                case TrackEventType.TrackingButtonUp:
+                case TrackEventType.TrackingButtonDown:
                     Tool.ExecuteCancellableOperation(new ModifyMarkerAction(SelectedMarker, plotGate.X0, plotGate.X1, plotGate.Y, false));
                     e.Layer.StopTrackingElementHandle();
                     break;
 
-                case TrackEventType.Place:
+                case TrackEventType.EndTracking:
                     // A new marker placed without a drag is discarded. Otherwise the final range
                     // is committed with Normalize, which intermediate steps leave off.
                     if ((!DefiningNewItem) || e.HasMoved)
@@ -83,7 +83,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                     }
                     break;
 
-                case TrackEventType.Cancel:
+                case TrackEventType.AbortTracking:
                     Tool.CancelCurrentOperation();
                     break;
 

@@ -69,25 +69,25 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
         {
             switch (e.EventType)
             {
-                case TrackEventType.Move:
+                case TrackEventType.BeginTracking:
                     // Only the first Move step passes true. Later steps pass false, so the whole
                     // drag forms one operation.
                     this.Tool.ExecuteCancellableOperation(GenerateTrackingAction(true, e.TrackingPosition));
                     break;
-                case TrackEventType.Track:
+                case TrackEventType.Tracking:
                     this.Tool.ExecuteCancellableOperation(GenerateTrackingAction(false, e.TrackingPosition));
                     break;
-                case TrackEventType.MouseUp:
-                case TrackEventType.Deselected:
+                case TrackEventType.TrackingButtonUp:
+                case TrackEventType.TrackingButtonDown:
                     this.Tool.ExecuteCancellableOperation(GenerateTrackingAction(false, e.TrackingPosition));
                     e.Layer.StopTrackingElementHandle();
                     break;
-                case TrackEventType.Place:
+                case TrackEventType.EndTracking:
                     // Place commits the combined action for every handle at once. Cancel discards
                     // the moves for all of them.
                     this.Tool.FinishCancellableOperation(GenerateTrackingAction(false, e.TrackingPosition));
                     break;
-                case TrackEventType.Cancel:
+                case TrackEventType.AbortTracking:
                     this.Tool.CancelCurrentOperation();
                     break;
                 default:
@@ -117,7 +117,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                 Vector moveAmount = handle.CalculateMoveAmount(new Vector(xDisplayOffset, yDisplayOffset));
                 // Any handle type other than Move reshapes a quadrant, hinged, staggered or linear
                 // gate. Its selection must then be a GateSelection, or the cast throws.
-                if (handle.HandleType != PlotElementHandleType.Move)
+                if (handle.HandleType != PlotElementHandleType.Center)
                 {
                     actions.Add(GenerateQuadMoveAction(handle, (GateSelection)this.ItemSelections[i], moveAmount, newInteraction));
                 }
@@ -155,7 +155,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                 // The move amount comes from the drag origin, the current point and that handle's
                 // starting bounds. The handle can therefore limit or snap its own movement.
                 Vector moveAmount = handle.CalculateMoveAmount(this.LogicalOrigin, trackingPoint, this.StartingBounds[i]);
-                if (handle.HandleType != PlotElementHandleType.Move)
+                if (handle.HandleType != PlotElementHandleType.Center)
                 {
                     actions.Add(GenerateQuadMoveAction(handle, (GateSelection)this.ItemSelections[i], moveAmount, newInteraction));
                 }
@@ -222,7 +222,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
             LinearPlotGate linearGate = handle.Element as LinearPlotGate;
             // A full-height linear gate does not split the plot, so it is not handled here and
             // falls through to the exception.
-            if ((linearGate != null) && (linearGate.Segment != VerticalSegment.Full))
+            if ((linearGate != null) && (linearGate.Segment != VerticalSegment.None))
             {
                 handle.Move(logicalOffset);
 

@@ -46,7 +46,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
             // The element is cast to PolygonPlotGate because this updater is also used for
             // staggered gates.
             PolygonPlotGate plotGate = e.Handle.Element as PolygonPlotGate;
-            if (e.Handle.HandleType != PlotElementHandleType.RegionRotation)
+            if (e.Handle.HandleType != PlotElementHandleType.Pivot)
             {
                 // A rotation keeps its pivot. Any other scale resets it so later rotations centre
                 // on the new shape.
@@ -55,25 +55,25 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case TrackEventType.Pressed:
+                case TrackEventType.BeginTracking:
                     // Only the press starts a new interaction, so a whole drag becomes one undo
                     // entry.
                     Tool.ExecuteCancellableOperation(new ScalePolygonGateAction(Selection, true, plotGate.Points, plotGate.Angle, plotGate.Center));
                     break;
 
-                case TrackEventType.Moved:
+                case TrackEventType.Tracking:
                     Tool.ExecuteCancellableOperation(new ScalePolygonGateAction(Selection, false, plotGate.Points, plotGate.Angle, plotGate.Center));
                     break;
 
-                case TrackEventType.DoubleClicked:
-                case TrackEventType.DragStart:
+                case TrackEventType.TrackingButtonDown:
+                case TrackEventType.TrackingButtonUp:
                     // The final shape is pushed before tracking stops, so nothing from the last
                     // move is lost.
                     Tool.ExecuteCancellableOperation(new ScalePolygonGateAction(Selection, false, plotGate.Points, plotGate.Angle, plotGate.Center));
                     e.Layer.StopTrackingElementHandle();
                     break;
 
-                case TrackEventType.Tapped:
+                case TrackEventType.EndTracking:
                     // A press and release without movement cancels the operation, so a plain click
                     // leaves no undo entry.
                     if (e.HasMoved)
@@ -92,7 +92,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
                     break;
 
-                case TrackEventType.Cancelled:
+                case TrackEventType.AbortTracking:
                     Tool.CancelCurrentOperation();
                     break;
 

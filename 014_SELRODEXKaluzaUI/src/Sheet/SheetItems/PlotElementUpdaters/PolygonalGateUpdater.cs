@@ -138,7 +138,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
             double? gateX = null, gateY = null;
             // Any edit other than a rotation resets the rotated centre, so a later rotation pivots
             // on the reshaped polygon.
-            if (e.Handle.HandleType != PlotElementHandleType.RegionRotation)
+            if (e.Handle.HandleType != PlotElementHandleType.Pivot)
             {
                 polyGate.ResetRotatedCenter();
             }
@@ -150,7 +150,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case TrackEventType.Pressed:
+                case TrackEventType.BeginTracking:
 
                     if (!polyHandle.SpecificHandleIsSpecified)
                     {
@@ -180,11 +180,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
                     break;
 
-                case TrackEventType.Moved:
+                case TrackEventType.Tracking:
                     Tool.ExecuteCancellableOperation(new ModifyPolygonGateVertexAction(SelectedGate, false, polyHandle.Index, handlePosition.X, handlePosition.Y, gateX, gateY));
                     break;
 
-                case TrackEventType.DoubleClicked:
+                case TrackEventType.TrackingButtonDown:
                     // Reaching GatePointList.MaximumCount ends tracking and keeps the tracking
                     // vertex, because no further point can be added.
                     if (polyGate.Points.Count == GatePointList.MaximumCount)
@@ -215,7 +215,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
                     break;
 
-                case TrackEventType.DragStart:
+                case TrackEventType.TrackingButtonUp:
                     // Skip double click when defining new gate in order to avoid adding too many entries
                     // in the undo/redo operation when the user quickly applies a number of clicks on the plot.
                     if (!DefiningNewItem)
@@ -225,7 +225,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
                     break;
 
-                case TrackEventType.Tapped:
+                case TrackEventType.EndTracking:
                     polyGate.IsShowRotationBand = true;
 
                     if (DefiningNewItem && ClearPolygonTrackingHandle)
@@ -257,7 +257,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
                     break;
 
-                case TrackEventType.Cancelled:
+                case TrackEventType.AbortTracking:
                     Tool.CancelCurrentOperation();
                     break;
 

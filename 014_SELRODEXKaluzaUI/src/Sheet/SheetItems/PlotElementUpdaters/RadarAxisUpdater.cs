@@ -40,29 +40,29 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
         {
             switch (e.EventType)
             {
-                case TrackEventType.Pressed:
+                case TrackEventType.BeginTracking:
                     // The first action opens the undoable interaction. Later moves update it, and
                     // the tap finishes it.
                     Tool.ExecuteCancellableOperation(CreateUpdateAction(true, e, false));
                     break;
 
-                case TrackEventType.Moved:
+                case TrackEventType.Tracking:
                     Tool.ExecuteCancellableOperation(CreateUpdateAction(false, e, false));
                     break;
 
-                case TrackEventType.DoubleClicked:
-                case TrackEventType.DragStart:
+                case TrackEventType.TrackingButtonDown:
+                case TrackEventType.TrackingButtonUp:
                     Tool.ExecuteCancellableOperation(CreateUpdateAction(false, e, false));
                     e.Layer.StopTrackingElementHandle();
                     break;
 
-                case TrackEventType.Tapped:
+                case TrackEventType.EndTracking:
                     // Only the committed action asks for the angle to be normalised into 0 to 360
                     // degrees. Intermediate moves keep the raw angle so dragging stays continuous.
                     Tool.FinishCancellableOperation(CreateUpdateAction(false, e, true));
                     break;
 
-                case TrackEventType.Cancelled:
+                case TrackEventType.AbortTracking:
                     Tool.CancelCurrentOperation();
                     break;
 

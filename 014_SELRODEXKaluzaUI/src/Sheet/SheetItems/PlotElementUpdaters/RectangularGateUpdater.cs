@@ -60,26 +60,26 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case TrackEventType.Pressed:
+                case TrackEventType.BeginTracking:
                     // An existing gate opens a new undo entry on press. A new gate's press
                     // continues the operation already started by its creation.
                     Tool.ExecuteCancellableOperation(new ModifyRectangularGateAction(SelectedGate, rectanglePlotHandle.X0, rectanglePlotHandle.Y0,
                         rectanglePlotHandle.X1, rectanglePlotHandle.Y1, !DefiningNewItem));
                     break;
 
-                case TrackEventType.Moved:
+                case TrackEventType.Tracking:
                     Tool.ExecuteCancellableOperation(new ModifyRectangularGateAction(SelectedGate, rectanglePlotHandle.X0, rectanglePlotHandle.Y0,
                         rectanglePlotHandle.X1, rectanglePlotHandle.Y1, false));
                     break;
 
-                case TrackEventType.DoubleClicked:
-                case TrackEventType.DragStart:
+                case TrackEventType.TrackingButtonDown:
+                case TrackEventType.TrackingButtonUp:
                     Tool.ExecuteCancellableOperation(new ModifyRectangularGateAction(SelectedGate, rectanglePlotHandle.X0, rectanglePlotHandle.Y0,
                         rectanglePlotHandle.X1, rectanglePlotHandle.Y1, false));
                     e.Layer.StopTrackingElementHandle();
                     break;
 
-                case TrackEventType.Tapped:
+                case TrackEventType.EndTracking:
                     // A click that never moves while defining a plain rectangle cancels creation
                     // instead of leaving a gate with no area. Quadrant gates are committed even
                     // without movement.
@@ -94,7 +94,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                     }
                     break;
 
-                case TrackEventType.Cancelled:
+                case TrackEventType.AbortTracking:
                     Tool.CancelCurrentOperation();
                     break;
 

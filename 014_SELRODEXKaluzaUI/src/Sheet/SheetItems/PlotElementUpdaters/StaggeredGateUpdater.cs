@@ -84,7 +84,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             if (handle != null)
             {
-                if (handle.HandleType == PlotElementHandleType.RegionMove)
+                if (handle.HandleType == PlotElementHandleType.Intersection)
                 {
                     mode = UpdateMode.Whole;
                 }
@@ -241,29 +241,29 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
             switch (e.EventType)
             {
-                case TrackEventType.Pressed:
+                case TrackEventType.BeginTracking:
                     // The action is built from the gate's points after the move above, so it
                     // carries the dragged position.
                     Tool.ExecuteCancellableOperation(GenerateStaggeredGateUpdateAction(polyGate, SelectedGate, !DefiningNewItem, e.Handle));
                     break;
 
-                case TrackEventType.Moved:
+                case TrackEventType.Tracking:
                     Tool.ExecuteCancellableOperation(GenerateStaggeredGateUpdateAction(polyGate, SelectedGate, false, e.Handle));
                     break;
 
-                case TrackEventType.DoubleClicked:
-                case TrackEventType.DragStart:
+                case TrackEventType.TrackingButtonDown:
+                case TrackEventType.TrackingButtonUp:
                     Tool.ExecuteCancellableOperation(GenerateStaggeredGateUpdateAction(polyGate, SelectedGate, false, e.Handle));
                     e.Layer.StopTrackingElementHandle();
                     break;
 
-                case TrackEventType.Tapped:
+                case TrackEventType.EndTracking:
                     // The tap always commits, even with no movement, unlike the rectangular and
                     // polygon updaters.
                     Tool.FinishCancellableOperation(GenerateStaggeredGateUpdateAction(polyGate, SelectedGate, false, e.Handle));
                     break;
 
-                case TrackEventType.Cancelled:
+                case TrackEventType.AbortTracking:
                     Tool.CancelCurrentOperation();
                     break;
 

@@ -57,16 +57,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
             {
                 switch (e.EventType)
                 {
-                    case TrackEventType.Begin:
+                    case TrackEventType.BeginTracking:
                         // Only the first action of a drag receives the flag, and only when an
                         // existing marker is being edited. Every Update passes false.
                         Tool.ExecuteCancellableOperation(new ModifyLinearZoomInMarkerAction(SelectedZoomInMarker, marker.X0, marker.X1, marker.Y, !DefiningNewItem));
                         break;
-                    case TrackEventType.Update:
+                    case TrackEventType.Tracking:
                         Tool.ExecuteCancellableOperation(new ModifyLinearZoomInMarkerAction(SelectedZoomInMarker, marker.X0, marker.X1, marker.Y, false));
                         break;
-                    case TrackEventType.Commit:
-                    case TrackEventType.Finalise:
+                    case TrackEventType.TrackingButtonUp:
+                    case TrackEventType.TrackingButtonDown:
                         {
                             // Commit and Finalise share this path. The selection and the one-name
                             // measurement list are passed to whichever zoom action is chosen
@@ -76,7 +76,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
                             // The zoom is applied only for the three histogram plot types. For any
                             // other plot, tracking stops and the marker is hidden with no zoom.
-                            if (this.Tool.View.PlotDisplay.PlotType == PlotType.HistogramGrid || this.Tool.View.PlotDisplay.PlotType == PlotType.HistogramHorizontal || this.Tool.View.PlotDisplay.PlotType == PlotType.HistogramVertical)
+                            if (this.Tool.View.PlotDisplay.PlotType == PlotType.Histogram || this.Tool.View.PlotDisplay.PlotType == PlotType.Scatter || this.Tool.View.PlotDisplay.PlotType == PlotType.Density)
                             {
                                 LinearZoomInMarker linearZoomInMarker = marker.Tag as LinearZoomInMarker;
                                 // Normalize runs before the logical values are read, so the world
@@ -167,7 +167,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                         e.Layer.StopTrackingElementHandle();
                         (e.Handle.Element as PlotZoomInMarker).IsVisible = false;
                         break;
-                    case TrackEventType.Cancel:
+                    case TrackEventType.EndTracking:
                         // A new marker that was never moved has its operation cancelled. If it was
                         // moved, the operation is left open.
                         if (DefiningNewItem == true)
@@ -179,7 +179,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                                 Tool.CancelCurrentOperation();
                         }
                         break;
-                    case TrackEventType.Reset:
+                    case TrackEventType.AbortTracking:
                         // Reset always abandons the operation, whether the marker is new or
                         // existing.
                         Tool.CancelCurrentOperation();
@@ -196,23 +196,23 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
                 switch (e.EventType)
                 {
-                    case TrackEventType.Begin:
+                    case TrackEventType.BeginTracking:
                         // The rectangle follows the same flag rule as the range marker: the flag
                         // is set only on Begin and only when editing an existing marker.
                         Tool.ExecuteCancellableOperation(new ModifyRectZoomInMarkerAction(SelectedRectZoomInMarker, !DefiningNewItem, rectMarker.X0, rectMarker.Y0, rectMarker.X1, rectMarker.Y1));
                         break;
-                    case TrackEventType.Update:
+                    case TrackEventType.Tracking:
                         Tool.ExecuteCancellableOperation(new ModifyRectZoomInMarkerAction(SelectedRectZoomInMarker, false, rectMarker.X0, rectMarker.Y0, rectMarker.X1, rectMarker.Y1));
                         break;
-                    case TrackEventType.Commit:
-                    case TrackEventType.Finalise:
+                    case TrackEventType.TrackingButtonUp:
+                    case TrackEventType.TrackingButtonDown:
                         {
                             SheetItemSelection ss = new SheetItemSelection(Tool.Host.WorklistEntryIndex, Tool.Host.Sheet);
                             List<string> ol = new List<string>();
 
                             // Rectangle zoom is applied only to vertical and horizontal
                             // histograms, not to the histogram grid.
-                            if (this.Tool.View.PlotDisplay.PlotType == PlotType.HistogramVertical || this.Tool.View.PlotDisplay.PlotType == PlotType.HistogramHorizontal)
+                            if (this.Tool.View.PlotDisplay.PlotType == PlotType.Density || this.Tool.View.PlotDisplay.PlotType == PlotType.Scatter)
                             {
                                 RectangleZoomInMarker rmarker = marker.Tag as RectangleZoomInMarker;
                                 // Both axes are converted from the normalized logical corners
@@ -380,7 +380,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
                             break;
                         }
-                    case TrackEventType.Cancel:
+                    case TrackEventType.EndTracking:
                         // As with the range marker, a new rectangle that was never moved has its
                         // operation cancelled.
                         if (DefiningNewItem == true)
@@ -392,7 +392,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                                 Tool.CancelCurrentOperation();
                         }
                         break;
-                    case TrackEventType.Reset:
+                    case TrackEventType.AbortTracking:
                         // Reset always abandons the operation.
                         Tool.CancelCurrentOperation();
                         break;
