@@ -319,7 +319,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 NameGenerator.DetermineUniqueSheetDocumentName(entry, sheet));
         }
 
-        protected void ExecuteExportSheet(AnalysisModel model, WorklistEntry entry, SELRODEX.Kaluza.Model.Sheet sheet, string userSpecifiedFileName)
+        protected void ExecuteExportSheet(AnalysisModel model, WorklistEntry entry, SELRODEX.Kaluza.Model.Sheet sheet, string userSpecifiedFileName = null)
         {
             // With no name given, a unique PDF name is generated inside the chosen output folder,
             // which must already be set.
