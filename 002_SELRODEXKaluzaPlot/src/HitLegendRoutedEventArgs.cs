@@ -12,13 +12,13 @@ namespace SELRODEX.Kaluza.Plot
         public HitLegendRoutedEventArgs(object element, MouseButtonEventArgs buttonEventArgs, HitLegendLocation location, int index)
             : base(Legend.HitLegendEvent)
         {
-            this.Element = element as UIElement;
+            this.Element = element as FrameworkElement;
             this.ButtonEventArgs = buttonEventArgs;
             this.Location = location;
             this.Index = index;
         }
 
-        public UIElement Element
+        public FrameworkElement Element
         {
             get;
             private set;

@@ -62,7 +62,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
         private void DisplayAxisTransformMenu(BivariateAxis axis)
         {
-            System.Windows.FrameworkElement target = View.PlotDisplay.PlotSurface.XAxis1.Labels[0];
+            System.Windows.FrameworkElement target = ((LabeledAxis)View.PlotDisplay.PlotSurface.XAxis1).Labels[0];
 
             System.Windows.Controls.Primitives.PlacementMode placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
             Rect region = Rect.Empty;

@@ -362,7 +362,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 			if (Host.Sheet.IsQCPlotSheet)
 			{
 				var plotArea = (InformationExPlot)plot.PlotSurface.PlotLayer;
-				plotArea.TextHandlingMode = Layers.InformationExPlot.TextHandlingModes.Raw;
+				plotArea.TextHandlingMode = Layers.InformationExPlot.TextHandlingModes.PlainText;
 			}
 
 			// Data settings come after context settings so the rows are loaded while the

@@ -59,10 +59,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             switch (mode)
             {
                 case ColorMode.OldColor:
-                    return PlotColorMode.OldColor;
+                    return PlotColorMode.Solid;
 
                 case ColorMode.NewColor:
-                    return PlotColorMode.NewColor;
+                    return PlotColorMode.Event;
 
                 default:
                     throw new NotSupportedException();
@@ -93,13 +93,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             switch (display)
             {
                 case EventDisplayMode.DotPlot:
-                    return DensityImageMode.DotPlot;
+                    return DensityImageMode.Outliers;
 
                 case EventDisplayMode.ContourPlot:
-                    return DensityImageMode.ContourPlot;
+                    return DensityImageMode.None;
 
                 case EventDisplayMode.DensityPlot:
-                    return DensityImageMode.DensityPlot;
+                    return DensityImageMode.Density;
 
                 default:
                     throw new NotSupportedException();

@@ -220,11 +220,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
             // Upward axes collect Y measurements and rightward axes collect X measurements. Any
             // other orientation yields an empty set.
-            if (axis.Orientation == AxisOrientation.Upward_UDI)
+            if (axis.Orientation == AxisOrientation.Left)
             {
                 AddMeasurementNameY(layerNames);
             }
-            else if (axis.Orientation == AxisOrientation.Rightward_UDI)
+            else if (axis.Orientation == AxisOrientation.Bottom)
             {
                 AddMeasurementName(layerNames);
             }

@@ -340,19 +340,19 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 {
                     switch (rectangle.Quadrant)
                     {
-                        case KP.Quadrant.Upper_Left:
+                        case KP.Quadrant.TopLeft:
                             this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Vertex, 2);
                             break;
 
-                        case KP.Quadrant.Lower_Left:
+                        case KP.Quadrant.BottomLeft:
                             this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Vertex, 1);
                             break;
 
-                        case KP.Quadrant.Lower_Right:
+                        case KP.Quadrant.BottomRight:
                             this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Vertex, 3);
                             break;
 
-                        case KP.Quadrant.Upper_Right:
+                        case KP.Quadrant.TopRight:
                             this.Result = new KP.RectanglePlotGateHandle(rectangle, KP.PlotElementHandleType.Vertex, 0);
                             break;
                     }

@@ -149,7 +149,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
             double? minY = null, maxY = null, minX = null, maxX = null;
             switch (plotGate.Quadrant)
             {
-                case Quadrant.NorthEast:
+                case Quadrant.TopRight:
                     if (mode == UpdateMode.Whole)
                     {
                         // In Whole mode the north-east gate also takes its lower Y bound from the
@@ -160,7 +160,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                     Point firstPointSingleGate = plotGate.Points[1];
                     minX = firstPointSingleGate.X;
                     break;
-                case Quadrant.NorthWest:
+                case Quadrant.TopLeft:
                     {
                         Point thirdPoint = plotGate.Points[2];
                         maxY = thirdPoint.Y;
@@ -171,7 +171,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                         }
                     }
                     break;
-                case Quadrant.SouthEast:
+                case Quadrant.BottomRight:
                     {
                         Point firstPoint = plotGate.Points[0];
                         minY = firstPoint.Y;
@@ -184,7 +184,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                         }
                     }
                     break;
-                case Quadrant.SouthWest:
+                case Quadrant.BottomLeft:
                     if (mode == UpdateMode.Whole)
                     {
                         Point thirdPointFinal = plotGate.Points[plotGate.Points.Count - 3];
