@@ -210,7 +210,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             {
                 Gate gate = gates.GetGateAt(datasetref, i);
                 string gatename = gate.Name;
-                int gateid = gate.EngineID;
+                int gateid = gate.EngineID ?? -1;
 
                 GateStatisticItem node = new GateStatisticItem(gatename);
                 node.GateId = gateid;
@@ -242,7 +242,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             {
                 Gate gate = gates.GetGateAt(datasetref, i);
                 gatename = gate.Name;
-                gateid = gate.EngineID;
+                gateid = gate.EngineID ?? -1;
 
                 GateStatisticItem node = new GateStatisticItem(gatename);
                 node.GateId = gateid;
