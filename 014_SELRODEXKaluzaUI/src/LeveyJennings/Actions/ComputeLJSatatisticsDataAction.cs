@@ -265,7 +265,7 @@ namespace SELRODEX.Kaluza.UI.LeveyJennings.Actions
                     Model.Worklist[0].SetCurrentProtocol(this.Model.Worklist[0].Children[dataSetIndex].UnLockedProtocol, Model.Worklist[0].Protocol, plotSheetList, currentSheetIndex);
 
                 }
-                Model.PerformChange(new ModelChangedEventArgs() { TriggerAfterChanged = false });
+                Model.PerformChange(new ModelChangedEventArgs(null) { TriggerAfterChanged = false });
 
                 //1. UpdateStatisticsDefinition
                 foreach (QCStatisticsCalculateParameter Param in statisticsParameterList)

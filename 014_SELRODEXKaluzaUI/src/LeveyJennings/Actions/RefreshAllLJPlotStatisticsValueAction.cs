@@ -59,14 +59,14 @@ namespace SELRODEX.Kaluza.UI.LeveyJennings.Actions
         {
             var action = new RefreshAllLJPlotStatisticsValueAction(model);
                     action.Perform(model);
-                    model.PerformChange(new ModelChangedEventArgs());
+                    model.PerformChange(new ModelChangedEventArgs(null));
         }
 
         public static void Execute(AnalysisModel model, List<SheetItem> sheetItemList)
         {
             var action = new RefreshAllLJPlotStatisticsValueAction(sheetItemList);
             action.Perform(model);
-                    model.PerformChange(new ModelChangedEventArgs());
+                    model.PerformChange(new ModelChangedEventArgs(null));
         }
    
         public static string Description
