@@ -368,7 +368,7 @@ namespace SELRODEX.Kaluza.UI.Pane
                     sheetToShowIn = nodeToShowIn.Sheet;
                 }
                 SelectedEntry.Protocol.Sheets.SelectedSheet = sheetToShowIn;
-                sheetToShowIn.ReplaceSheetItemSelection(nodeToShowIn, g);
+                sheetToShowIn.ReplaceSheetItemSelection(nodeToShowIn, g, null);
                 if (sheetToShowIn is ReportSheet)
                 {
                     // On report sheets the node's layer may need adjusting; a null action means no

@@ -365,7 +365,7 @@ namespace SELRODEX.Kaluza.Plugin.Management
                 {
                     return null;
                 }
-                foreach (string entryName in s.Entries.Keys)
+                foreach (string entryName in s.Entries.Select(e => e.Key))
                 {
                     if (!IsEntryInsideFolder(PluginDir, entryName))
                     {
@@ -406,7 +406,7 @@ namespace SELRODEX.Kaluza.Plugin.Management
 
                 // Every entry is checked before any entry is extracted, so a rejected package
                 // writes no files.
-                foreach (string entryName in s.Entries.Keys)
+                foreach (string entryName in s.Entries.Select(e => e.Key))
                 {
                     if (!IsEntryInsideFolder(PluginDir, entryName))
                     {
