@@ -736,7 +736,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                         title = Resources.Worklist_ExportSheet_DialogTitle;
                     }
                     FileDialogUtilities.Result fileResult = FileDialogUtilities.ShowSaveDialog(title,
-                        Path.GetFileName(defaultFileName), fileTypes, FileDialogUtilities.Method.Kaluza_Pc);
+                        Path.GetFileName(defaultFileName), fileTypes);
                     OutputFileName = (fileResult.OK ? fileResult.Paths[0] : null);
 
                     // NameGenerator is reset on every exit path so unique-name state from this

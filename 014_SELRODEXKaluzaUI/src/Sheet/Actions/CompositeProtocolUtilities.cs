@@ -201,7 +201,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                 if (!CopiedGates.ContainsKey(gate.Name))
                 {
                     HingedGateConstraint sourceConstraint = null;
-                    GateName newGateName = null;
+                    GateName newGateName = default(GateName);
                     HingedGateConstraint destinationConstraint = null;
                     if (gate.HingedGateConstraint != null)
                     {

@@ -121,7 +121,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
             }
             else if (host is ComparedSheetPresenter)
             {
-                dWidth = (host as ComparedSheetPresenter).Sheet.PageSize.Width;
+                dWidth = ((ReportSheetPresenter)(host as ComparedSheetPresenter)).Sheet.PageSize.Width;
             }
             // Items are rendered at 200 DPI, then saved in the raster format the user chose.
             Metafile bmpSource = GetMetafileImage(nodes, dWidth);

@@ -176,7 +176,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             ILinearCoordinatesSelection selection;
             if (IsOverlayMarker)
             {
-                var result = OverlayMarkerSelection.CreateOverlayMarkerSelection(SelectionState.Host, SelectionState.Markers);
+                var result = OverlayMarkerSelection.CreateOverlayMarkerSelection((IPresenter)SelectionState.Host, SelectionState.Markers);
                 selection = result;
             }
             else

@@ -1,4 +1,5 @@
 using System.Windows;
+using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Sheet.Actions;
 
@@ -73,7 +74,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             _CurrentState.Host.Model.Execute(
                 new SetOverlayMarkerNameAction(
                     OverlayMarkerSelection.CreateOverlayMarkerSelection(
-                        _CurrentState.Host, _CurrentState.Markers[0])
+                        (IPresenter)_CurrentState.Host, _CurrentState.Markers[0])
                         , _MarkerName.Value));
         }
 
@@ -86,7 +87,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             _CurrentState.Host.Model.Execute(
                 new SetOverlayMarkerNameVisibleAction(
                     OverlayMarkerSelection.CreateOverlayMarkerSelection(
-                        _CurrentState.Host, _CurrentState.Markers),
+                        (IPresenter)_CurrentState.Host, _CurrentState.Markers),
                     _ShowMarkerName.IsChecked));
         }
 
