@@ -6,7 +6,7 @@ using SELRODEX.Kaluza.Core;
 
 namespace SELRODEX.Kaluza.Model
 {
-	public class OverlayLayer : IDisplaysGatedEvents, IEquatable<OverlayLayer> {
+	public class OverlayLayer : IDisplaysGatedEvents, IDisplaysEvents, IEquatable<OverlayLayer> {
         private readonly BitField _BitField;
 		private DataSetRef _DataSetRef;
 		private ColorPattern _FillColor;
