@@ -1037,7 +1037,7 @@ namespace SELRODEX.Kaluza.Plot
 
             Debug.WriteLine("colorEvent => " + _colorEventEnabled);
             Debug.WriteLine("disabledGatesList => " + _disabledGatesList);
-            // Population mode sends nothing and any other ColorMode throws, so a new ColorMode
+            // Solid mode sends nothing and any other ColorMode throws, so a new ColorMode
             // value needs a case here before it reaches this switch.
             switch (this.ColorMode) {
                 case ColorMode.Event:
@@ -1056,7 +1056,7 @@ namespace SELRODEX.Kaluza.Plot
                     histogramPlot.ColorAlgorithm.SetColorEvent(_colorEventEnabled,_disabledGatesList.Count, disabledGateList); 
                     break;
                     
-                case ColorMode.Population:
+                case ColorMode.Solid:
                     // Do nothing for the moment
                     break;
                 default:

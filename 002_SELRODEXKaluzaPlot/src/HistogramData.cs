@@ -346,9 +346,9 @@ namespace SELRODEX.Kaluza.Plot {
                 Brush drawingBrush = null;
                 Pen drawingPen = null;
 
-                // In NonColors mode every gate uses the caller's brush and pen; otherwise each
+                // In Solid mode every gate uses the caller's brush and pen; otherwise each
                 // gate's own colours take priority.
-                if (this.ColorMode == ColorMode.NonColors)
+                if (this.ColorMode == ColorMode.Solid)
                 {
                     drawingBrush = brush;
                     drawingPen = pen;

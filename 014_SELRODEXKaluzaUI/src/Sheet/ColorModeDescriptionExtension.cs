@@ -15,10 +15,10 @@ namespace SELRODEX.Kaluza.UI.Sheet
         /// <returns>The description.</returns>
         public static string Description(this ColorMode value)
         {
-            // Any value other than Banded, Event or Solid gives an empty label.
+            // Any value other than Density, Event or Solid gives an empty label.
             switch (value)
             {
-                case ColorMode.Banded:
+                case ColorMode.Density:
                     return Resources.EnumLabel_ColoringMode_Banded;
 
                 case ColorMode.Event:

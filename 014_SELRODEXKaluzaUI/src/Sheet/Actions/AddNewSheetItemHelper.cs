@@ -306,13 +306,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 					return new CellCyclePlotSheetItem();
 
 				case SheetItemType.Dot:
-					return new ScatterPlotSheetItem { ColorMode = ColorMode.RankDensity, ShowContours = false, EventDisplayMode = EventDisplayMode.AllEvents };
+					return new ScatterPlotSheetItem { ColorMode = ColorMode.Event, ShowContours = false, EventDisplayMode = EventDisplayMode.AllEvents };
 
 				case SheetItemType.Contour:
-					return new ScatterPlotSheetItem { ColorMode = ColorMode.ContinuousByDensity, ShowContours = true, EventDisplayMode = EventDisplayMode.BackgroundDots };
+					return new ScatterPlotSheetItem { ColorMode = ColorMode.Density, ShowContours = true, EventDisplayMode = EventDisplayMode.BackgroundDots };
 
 				case SheetItemType.Density:
-					return new ScatterPlotSheetItem { ColorMode = ColorMode.ContinuousByDensity, ShowContours = false, EventDisplayMode = EventDisplayMode.AllEvents };
+					return new ScatterPlotSheetItem { ColorMode = ColorMode.Density, ShowContours = false, EventDisplayMode = EventDisplayMode.AllEvents };
 
 				case SheetItemType.Image:
 					return new ImageSheetItem();

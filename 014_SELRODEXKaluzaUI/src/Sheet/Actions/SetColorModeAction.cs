@@ -71,10 +71,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
         {
             if (_ColorMode.HasValue)
             {
-                // Histograms accept only Color and IntensityMapColor; any other mode returns
+                // Histograms accept only Event and Solid; any other mode returns
                 // early, so opacity is not applied either.
-                if (_ColorMode.Value != ColorMode.Color &&
-                _ColorMode.Value != ColorMode.IntensityMapColor)
+                if (_ColorMode.Value != ColorMode.Event &&
+                _ColorMode.Value != ColorMode.Solid)
                 {
                     return;
                 }
@@ -91,8 +91,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
             if (_ColorMode.HasValue)
             {
                 // Radar plots follow the same two-mode limit as histograms.
-                if (_ColorMode != ColorMode.Color &&
-                _ColorMode != ColorMode.IntensityMapColor)
+                if (_ColorMode != ColorMode.Event &&
+                _ColorMode != ColorMode.Solid)
                 {
                     return;
                 }

@@ -263,8 +263,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                             kvp.Value.CopyTransformationPlotSheetItemValues( hist );
                             hist.ShowGrid = kvp.Value.YAxis.ShowGrid;
                             hist.ShowTickMarks = kvp.Value.YAxis.ShowTicks;
-                            // Any colour mode other than General becomes Population.
-                            hist.ColorMode = kvp.Value.ColorMode == ColorMode.General ? ColorMode.General : ColorMode.Population;
+                            // Any colour mode other than Event becomes Solid.
+                            hist.ColorMode = kvp.Value.ColorMode == ColorMode.Event ? ColorMode.Event : ColorMode.Solid;
                             // The scatter's X axis becomes the histogram's only axis. Grid and
                             // tick settings come from the scatter's Y axis.
                             kvp.Value.XAxis.CopyTo( hist.Axis );

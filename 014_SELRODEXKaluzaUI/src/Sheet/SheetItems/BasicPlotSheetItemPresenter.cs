@@ -291,7 +291,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
       TitleSettings.Visit(item);
 
       IsUsingBlackBackground = item.IsHighContrast;
-      bool colorHistEvents = item.ColorMode == SELRODEX.Kaluza.Model.ColorMode.Color && item.InputGate != null && item.InputGate.IsColorEnabled;
+      bool colorHistEvents = item.ColorMode == SELRODEX.Kaluza.Model.ColorMode.Event && item.InputGate != null && item.InputGate.IsColorEnabled;
 
       Brush pStackedFillBrush = ColorPalette.BrushFromPatternColor(colorHistEvents ? item.InputGate.Color : Protocol.DefaultEventColor);
 
@@ -342,16 +342,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
       Voltage.Update(XAxisSettings, YAxisSettings);
 
-      // Band mode produces a density plot; gradient and colour modes produce a scatter plot. Any
+      // Density mode produces a density plot; solid and event modes produce a scatter plot. Any
       // other mode throws before the settings that follow are updated.
       switch (item.ColorMode)
       {
-        case SELRODEX.Kaluza.Model.ColorMode.Band:
+        case SELRODEX.Kaluza.Model.ColorMode.Density:
           PlotType = PlotType.Density;
           ColorBandConfiguration.Update(item);
           break;
-        case SELRODEX.Kaluza.Model.ColorMode.Gradient:
-        case SELRODEX.Kaluza.Model.ColorMode.Color:
+        case SELRODEX.Kaluza.Model.ColorMode.Solid:
+        case SELRODEX.Kaluza.Model.ColorMode.Event:
           PlotType = PlotType.Scatter;
           ColorMode = item.ColorMode.AsPlotColorMode();
           break;

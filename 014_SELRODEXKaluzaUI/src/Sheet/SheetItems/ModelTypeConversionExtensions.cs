@@ -58,10 +58,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         {
             switch (mode)
             {
-                case ColorMode.OldColor:
+                case ColorMode.Solid:
                     return PlotColorMode.Solid;
 
-                case ColorMode.NewColor:
+                case ColorMode.Event:
                     return PlotColorMode.Event;
 
                 default:
