@@ -50,7 +50,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             ScaleMenu = new AxisParameterSelectionMenu();
             // Only one histogram scale can be chosen at a time. Axis items are hidden because this
             // menu only picks a scale.
-            ScaleMenu.SelectionMode = Sheet.SelectionMode.SingleSelection;
+            ScaleMenu.SelectionMode = SELRODEX.Kaluza.UI.Sheet.SelectionMode.SingleSelection;
             ScaleMenu.ShowHistogramScale = true;
             ScaleMenu.ShowOverlayHistogramScale = true;
             ScaleMenu.ShowAxes = false;

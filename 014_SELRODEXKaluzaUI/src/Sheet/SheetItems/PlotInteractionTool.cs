@@ -101,7 +101,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
             if (Model.CanUndo())
             {
-                Model.Undo(updateATState: false);
+                Model.Undo(false);
             }
         }
 
@@ -168,7 +168,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             return tag != null && tag.IsSelected;
         }
 
-        protected internal void SelectPlotItem(PlotElementHandle handle, bool forceSingleSelection)
+        protected internal void SelectPlotItem(PlotElementHandle handle, bool forceSingleSelection = false)
         {
             var tag = handle.Element.Tag as ISelectable;
             // Alt-clicking toggles only gates, and only when single selection is not forced.
@@ -228,7 +228,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
             // The menu is kept in a field so Update can refresh it while it is open; clearing it
             // on close stops updates to a menu that has closed.
-            ActiveGatingMenu = new SingleSelectionGateMenu(View.Presenter.Protocol, ungatedEntry: true, includeMultipleSamplesMode: false);
+            ActiveGatingMenu = new SingleSelectionGateMenu(View.Presenter.Protocol, true, false);
             ActiveGatingMenu.SelectedDataSet = View.Presenter.DataSetRef;
             ActiveGatingMenu.SelectedGate = View.Presenter.InputGate;
             ActiveGatingMenu.ShowDataSets = !Host.Sheet.IsQCTemplatePlotSheet && View.Presenter.IsCompositeProtocol;

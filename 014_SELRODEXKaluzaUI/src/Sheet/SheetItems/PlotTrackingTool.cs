@@ -371,7 +371,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 							if (this.CurrentInteraction.IsTrackable)
 								this.SelectPlotItem(this.CurrentInteraction.Handle);
 							else
-								this.UpdateSheetItemSelection(ignoreHandle: false, keepToolActive: true);
+								this.UpdateSheetItemSelection(false, true);
 						}
 						return;
 					}
@@ -716,7 +716,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 					}
 					else
 					{
-						this.UpdateSheetItemSelection(ignoreHandle: false, keepToolActive: true);
+						this.UpdateSheetItemSelection(false, true);
 					}
 				}
 
@@ -782,7 +782,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 								if (!MultipleHandlesCanBeTracked(this.CurrentInteraction.Handle))
 								{
 									// Prepare for tracking by selecting the plot item and eliminating other selections.
-									this.SelectPlotItem(this.CurrentInteraction.Handle, ignoreHandle: true);
+									this.SelectPlotItem(this.CurrentInteraction.Handle, true);
 								}
 
 								this.Tracker = CreatePlotElementTracker(this.CurrentInteraction.Handle, false);

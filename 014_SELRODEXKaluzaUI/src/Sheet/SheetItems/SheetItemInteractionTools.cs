@@ -426,7 +426,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             AxisSettings settings = axis.Tag as AxisSettings;
             return new SetLogicleTransformOptionsAction(
                 SheetItemSelection.FromActiveSheet(View.Model), 
-                settings.Measurement.Name, 
+                new[] { settings.Measurement.Name }, null,
                 width,
                 newInteraction);
         }
