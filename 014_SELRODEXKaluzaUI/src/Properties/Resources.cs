@@ -1344,5 +1344,212 @@ namespace SELRODEX.Kaluza.UI.Properties {
                 return ResourceManager.GetString("Common_FlowFiles", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Account lockout duration (minutes):.
+        /// </summary>
+        public static string CFR_AccountLockOutDuration {
+            get {
+                return ResourceManager.GetString("CFR_AccountLockOutDuration", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable account lockout.
+        /// </summary>
+        public static string CFR_EnableAccountLockout {
+            get {
+                return ResourceManager.GetString("CFR_EnableAccountLockout", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable password expiration.
+        /// </summary>
+        public static string CFR_EnablePasswordExpire {
+            get {
+                return ResourceManager.GetString("CFR_EnablePasswordExpire", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Maximum invalid login attempts:.
+        /// </summary>
+        public static string CFR_InvalidLoginAttemptMax {
+            get {
+                return ResourceManager.GetString("CFR_InvalidLoginAttemptMax", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Password expires after (days):.
+        /// </summary>
+        public static string CFR_PasswordExpireDays {
+            get {
+                return ResourceManager.GetString("CFR_PasswordExpireDays", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Remind before password expires (days):.
+        /// </summary>
+        public static string CFR_PasswordExpiredReminderDays {
+            get {
+                return ResourceManager.GetString("CFR_PasswordExpiredReminderDays", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Range of password expiration days.
+        /// </summary>
+        public static string CFR_RangePasswordExpireDays {
+            get {
+                return ResourceManager.GetString("CFR_RangePasswordExpireDays", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Change Password.
+        /// </summary>
+        public static string ChangePasswordWindowTitle {
+            get {
+                return ResourceManager.GetString("ChangePasswordWindowTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Confirm password:.
+        /// </summary>
+        public static string ConfirmPasswordMatch {
+            get {
+                return ResourceManager.GetString("ConfirmPasswordMatch", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copy the request code and send it to your administrator to get a response code..
+        /// </summary>
+        public static string CopyRequestCodeAndSendDesription {
+            get {
+                return ResourceManager.GetString("CopyRequestCodeAndSendDesription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Forgot Password.
+        /// </summary>
+        public static string ForgotPasswordWindowTitle {
+            get {
+                return ResourceManager.GetString("ForgotPasswordWindowTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Forgot password?.
+        /// </summary>
+        public static string ForgotPassword_ButtonText {
+            get {
+                return ResourceManager.GetString("ForgotPassword_ButtonText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Login.
+        /// </summary>
+        public static string LoginWindowTitle {
+            get {
+                return ResourceManager.GetString("LoginWindowTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New password:.
+        /// </summary>
+        public static string NewPasswordLabelText {
+            get {
+                return ResourceManager.GetString("NewPasswordLabelText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Password:.
+        /// </summary>
+        public static string Password_labelText {
+            get {
+                return ResourceManager.GetString("Password_labelText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Request code:.
+        /// </summary>
+        public static string RequestCodeLabelText {
+            get {
+                return ResourceManager.GetString("RequestCodeLabelText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reset the password of the user..
+        /// </summary>
+        public static string ResetPasswordDescription {
+            get {
+                return ResourceManager.GetString("ResetPasswordDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Response code:.
+        /// </summary>
+        public static string ResponseCodeLabelText {
+            get {
+                return ResourceManager.GetString("ResponseCodeLabelText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Branch.
+        /// </summary>
+        public static string Sheet_TreeData_Header_Branch {
+            get {
+                return ResourceManager.GetString("Sheet_TreeData_Header_Branch", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Leaf.
+        /// </summary>
+        public static string Sheet_TreeData_Header_Leaf {
+            get {
+                return ResourceManager.GetString("Sheet_TreeData_Header_Leaf", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select.
+        /// </summary>
+        public static string Sheet_TreeData_Select {
+            get {
+                return ResourceManager.GetString("Sheet_TreeData_Select", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Account Policies Setting.
+        /// </summary>
+        public static string UserManagement_AccountPoliciesSetting {
+            get {
+                return ResourceManager.GetString("UserManagement_AccountPoliciesSetting", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to User name:.
+        /// </summary>
+        public static string Username_textboxTitle {
+            get {
+                return ResourceManager.GetString("Username_textboxTitle", resourceCulture);
+            }
+        }
     }
 }
