@@ -1551,5 +1551,14 @@ namespace SELRODEX.Kaluza.UI.Properties {
                 return ResourceManager.GetString("Username_textboxTitle", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Login.
+        /// </summary>
+        public static string ButtonLogin_Text {
+            get {
+                return ResourceManager.GetString("ButtonLogin_Text", resourceCulture);
+            }
+        }
     }
 }

@@ -95,6 +95,27 @@ namespace SELRODEX.Kaluza.UI.Common.Controls
         }
 
 
+        /// <summary>
+        /// The value the box takes while its Value is still null.
+        /// </summary>
+        public static readonly DependencyProperty InitialValueProperty = Register("InitialValue", typeof(double?), typeof(NumericControl), null, OnInitialValueChanged);
+        public double? InitialValue
+        {
+            get { return (double?)GetValue(InitialValueProperty); }
+            set { SetValue(InitialValueProperty, value); }
+        }
+
+        private static void OnInitialValueChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        {
+            NumericControl control = obj as NumericControl;
+
+            if (control == null || control.Value.HasValue)
+                return;
+
+            control.Value = control.InitialValue;
+        }
+
+
         public NumericControl() : base()
         {
             ValueChanged += (sender,e)=> 
