@@ -17,6 +17,17 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
     /// </summary>
     public partial class EventSourceConfigurationComponent
     {
+        /// <summary>
+        /// The sheet items whose data source the component shows, as the radial menu selected them.
+        /// </summary>
+        public static readonly DependencyProperty SourceProperty = DependencyProperty.Register("Source", typeof(IList<SheetItemNode>), typeof(EventSourceConfigurationComponent));
+
+        public IList<SheetItemNode> Source
+        {
+            get { return (IList<SheetItemNode>)GetValue(SourceProperty); }
+            set { SetValue(SourceProperty, value); }
+        }
+
         public static readonly DependencyProperty ShowDataSetProperty = DependencyProperty.Register("ShowDataSet", typeof(Boolean), typeof(EventSourceConfigurationComponent), new UIPropertyMetadata(true, null, CoerceShowDataSet));
 
         public bool ShowDataSet
