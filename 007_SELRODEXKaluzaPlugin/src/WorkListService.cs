@@ -45,7 +45,7 @@ namespace SELRODEX.Kaluza.Plugin
                         {
                             MeasurementName = measurement.Name,
                             MeasurementDescription = measurement.Description,
-                            Type = (MeasurementType)measurement.MeasurementType,
+                            Type = (MeasurementType)Enum.Parse(typeof(MeasurementType), measurement.MeasurementType.ToString()),
                             Range = measurement.Range,
                             AxisScaleCoefficientsMap = AxisScaleCoefficientses(measurement)
                         };
@@ -63,7 +63,7 @@ namespace SELRODEX.Kaluza.Plugin
                         {
                             MeasurementName = measurement.Name,
                             MeasurementDescription = measurement.Description,
-                            Type = (MeasurementType)measurement.MeasurementType,
+                            Type = (MeasurementType)Enum.Parse(typeof(MeasurementType), measurement.MeasurementType.ToString()),
                             Range = measurement.Range,
                             AxisScaleCoefficientsMap = AxisScaleCoefficientses(measurement)
                         };
@@ -161,7 +161,7 @@ namespace SELRODEX.Kaluza.Plugin
                         {
                             MeasurementName = measurement.Name,
                             MeasurementDescription = measurement.Description,
-                            Type = (MeasurementType)measurement.MeasurementType
+                            Type = (MeasurementType)Enum.Parse(typeof(MeasurementType), measurement.MeasurementType.ToString())
                         }); 
                     }
                     // Gates are shared across the composite protocol; each is listed only under
@@ -194,7 +194,7 @@ namespace SELRODEX.Kaluza.Plugin
                     {
                         MeasurementName = measurement.Name,
                         MeasurementDescription = measurement.Description,
-                        Type = (MeasurementType)measurement.MeasurementType
+                        Type = (MeasurementType)Enum.Parse(typeof(MeasurementType), measurement.MeasurementType.ToString())
                     }); 
                 }
                 // Every gate belongs to the single data set, so none is filtered.
