@@ -473,13 +473,13 @@ namespace SELRODEX.Kaluza
                     loginUi.ShowDialog();
                     switch (loginUi.LoginViewResult)
                     {
-                        case NlccLoginViewResult.LoginFail:
+                        case NlccLoginViewResult.Unknown:
                             retry = false;
                             break;
-                        case NlccLoginViewResult.LoginSucceeded:
+                        case NlccLoginViewResult.Success:
                             retry = true;
                             break;
-                        case NlccLoginViewResult.Logout:
+                        case NlccLoginViewResult.ExitApp:
                             retry = true;
                             Close();
                             break;
