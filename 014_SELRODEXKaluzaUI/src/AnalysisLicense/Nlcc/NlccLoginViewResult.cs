@@ -7,9 +7,6 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Nlcc
     {
         Unknown,
         Success,
-        LoginSucceeded,
-        LoginFail,
-        Logout,
         ExitApp,
         ShouldResetApp,
     }
