@@ -46,11 +46,6 @@ namespace CSML
             return new Complex((a.Re * b.Re + a.Im * b.Im) / d, (a.Im * b.Re - a.Re * b.Im) / d);
         }
 
-        public static Complex Conj(Complex a)
-        {
-            return new Complex(a.Re, -a.Im);
-        }
-
         public double Abs()
         {
             return Math.Sqrt(Re * Re + Im * Im);

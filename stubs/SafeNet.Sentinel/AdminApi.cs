@@ -10,10 +10,7 @@ namespace SafeNet.Sentinel
     {
         public VendorCodeType(string vendorCode)
         {
-            this.VendorCode = vendorCode;
         }
-
-        public string VendorCode { get; private set; }
     }
 
     /// <summary>

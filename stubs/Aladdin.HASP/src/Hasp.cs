@@ -7,11 +7,9 @@ namespace Aladdin.HASP
 
     public struct HaspFeature
     {
-        public int FeatureId { get; private set; }
-
         public static HaspFeature FromFeature(int feature)
         {
-            return new HaspFeature { FeatureId = feature };
+            return new HaspFeature();
         }
     }
 
@@ -35,10 +33,7 @@ namespace Aladdin.HASP
 
         public Hasp(HaspFeature feature)
         {
-            this.Feature = feature;
         }
-
-        public HaspFeature Feature { get; private set; }
 
         /// <summary>No key answers any scope, so no query returns information.</summary>
         public static HaspStatus GetInfo(string scope, string format, string vendorCode, ref string info)

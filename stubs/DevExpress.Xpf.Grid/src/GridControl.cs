@@ -137,7 +137,7 @@ namespace DevExpress.Xpf.Grid
         {
             GridControl grid = (GridControl)DataGridOwner;
             ContentPresenter presenter = new ContentPresenter { ContentTemplate = CellTemplate };
-            presenter.Content = new GridCellData(grid.View, new RowData(new RowHandle(grid.Items.IndexOf(dataItem)), dataItem));
+            presenter.Content = new GridCellData(grid.View, new RowData(new RowHandle(grid.Items.IndexOf(dataItem))));
             return presenter;
         }
     }
@@ -160,15 +160,12 @@ namespace DevExpress.Xpf.Grid
 
     public class RowData
     {
-        public RowData(RowHandle rowHandle, object row)
+        public RowData(RowHandle rowHandle)
         {
             RowHandle = rowHandle;
-            Row = row;
         }
 
         public RowHandle RowHandle { get; private set; }
-
-        public object Row { get; private set; }
     }
 
     /// <summary>

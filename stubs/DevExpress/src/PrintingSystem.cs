@@ -21,7 +21,6 @@ namespace DevExpress.XtraPrinting
     [Flags]
     public enum MarginSide
     {
-        None = 0,
         Left = 1,
         Top = 2,
         Right = 4,
@@ -74,7 +73,6 @@ namespace DevExpress.XtraPrinting
 
     public enum CommandVisibility
     {
-        All,
         None
     }
 

@@ -11,9 +11,7 @@ namespace DevExpress.XtraReports.UI
 
     public enum ReportUnit
     {
-        HundredthsOfAnInch,
-        TenthsOfAMillimeter,
-        Pixels
+        HundredthsOfAnInch
     }
 
     public static class ReportUnitExtensions
@@ -21,15 +19,7 @@ namespace DevExpress.XtraReports.UI
         /// <summary>Dots per inch of one report unit.</summary>
         public static float ToDpi(this ReportUnit unit)
         {
-            switch (unit)
-            {
-                case ReportUnit.TenthsOfAMillimeter:
-                    return 254f;
-                case ReportUnit.Pixels:
-                    return 96f;
-                default:
-                    return 100f;
-            }
+            return 100f;
         }
     }
 
