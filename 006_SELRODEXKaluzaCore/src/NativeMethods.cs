@@ -34,11 +34,7 @@ namespace SELRODEX.Kaluza.Core
 
         public enum CreationDisposition : uint
         {
-            CreateNew = 1,
-            CreateAlways = 2,
-            OpenExisting = 3,
-            OpenAlways = 4,
-            TruncateExisting = 5
+            CreateAlways = 2
         }
 
         [StructLayout(LayoutKind.Sequential)]

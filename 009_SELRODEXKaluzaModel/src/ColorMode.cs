@@ -8,17 +8,5 @@ namespace SELRODEX.Kaluza.Model
         Solid,
         Event,
         Density,
-        Banded,
-        Color,
-        ColorPatterns,
-        Colors,
-        ContinuousByDensity,
-        General,
-        IntensityMapColor,
-        NewColor,
-        NonColors,
-        OldColor,
-        Population,
-        RankDensity,
     }
 }

@@ -12,15 +12,10 @@ namespace SELRODEX.Kaluza.Model
         internal enum CopyProgressResult : uint
         {
             Continue = 0,
-            Cancel = 1,
-            Stop = 2,
-            Quiet = 3,
         }
 
         internal enum CopyProgressCallbackReason : uint
         {
-            ChunkFinished = 0,
-            StreamSwitch = 1,
         }
 
         [Flags]
