@@ -1,17 +1,15 @@
 namespace SELRODEX.Kaluza.Model
 {
     /// <summary>
-    /// A data set segment paired with its position in the data set.
+    /// A data set segment, made with its position in the data set; nothing reads the position, so
+    /// it is not kept.
     /// </summary>
     internal sealed class ok<TIndex, TSegment>
     {
         public ok(TIndex index, TSegment segment)
         {
-            Index = index;
             Segment = segment;
         }
-
-        public TIndex Index { get; private set; }
 
         public TSegment Segment { get; private set; }
     }

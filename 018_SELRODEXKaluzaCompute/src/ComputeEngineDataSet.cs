@@ -17,7 +17,6 @@ namespace SELRODEX.Kaluza.Compute
         private volatile int _EventCount;
         private bool _IsCircular;
         private int _CircularSize;
-        private double[] _Resolutions;
         private double[,] _ReverseCompensation;
         private readonly Dictionary<int, double[]> _ReverseTransformations = new Dictionary<int, double[]>();
         private readonly Dictionary<string, int> _EngineMap = new Dictionary<string, int>();
@@ -80,10 +79,12 @@ namespace SELRODEX.Kaluza.Compute
             _Analysis.AppendData(ComputeEngineUtilities.ToFloat(data));
         }
 
+        /// <summary>
+        /// Nothing in the engine reads the resolutions, so they are not kept.
+        /// </summary>
         public virtual void SetParameterResolutions(IList<double> values)
         {
             CheckNotDisposed();
-            _Resolutions = new List<double>(values).ToArray();
         }
 
         /// <summary>
