@@ -30,14 +30,6 @@ namespace SELRODEX.Kaluza.Plot
             private set;
         }
 
-        public MouseButton Button
-        {
-            get
-            {
-                return this.ButtonEventArgs.ChangedButton;
-            }
-        }
-
         public HitLegendLocation Location { get; private set; }
 
         public int Index { get; private set; }

@@ -86,18 +86,6 @@ namespace SELRODEX.Kaluza.Plot
 			Dispose(false);
 		}
 
-		public event EventHandler<RoutedEventArgs> PlotError
-		{
-			add { AddHandler(PlotErrorEvent, value); }
-			remove { RemoveHandler(PlotErrorEvent, value); }
-		}
-
-		public event EventHandler<RoutedEventArgs> ResetPlotError
-		{
-			add { AddHandler(ResetPlotErrorEvent, value); }
-			remove { RemoveHandler(ResetPlotErrorEvent, value); }
-		}
-
 		public PlotSurface PlotSurface
 		{
 			get { return _PlotSurface; }

@@ -13,11 +13,6 @@ namespace SELRODEX.Kaluza.Plot.Utilities
 			"PassthroughMouseWheel", typeof(bool), typeof(PassthroughMouseWheelAttachedProperty),
 			new FrameworkPropertyMetadata(false, PassthroughMouseWheelPropertyChangedCallback));
 
-		public static bool GetPassthroughMouseWheel(DependencyObject element)
-		{
-			return (bool)element.GetValue(PassthroughMouseWheelProperty);
-		}
-
 		public static void SetPassthroughMouseWheel(DependencyObject element, bool value)
 		{
 			element.SetValue(PassthroughMouseWheelProperty, value);
