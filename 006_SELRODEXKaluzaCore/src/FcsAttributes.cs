@@ -8,7 +8,6 @@ namespace SELRODEX.Kaluza.Core
     [Flags]
     public enum FcsAttributes
     {
-        None = 0,
         HasProtocol = 0x1,
         HasAutofluorescence = 0x2,
         HasDfcSpillover = 0x4,
