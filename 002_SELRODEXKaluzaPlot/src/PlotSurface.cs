@@ -245,12 +245,6 @@ namespace SELRODEX.Kaluza.Plot
 			set { SetValue(ScaleProperty, value); }
 		}
 
-		public bool ShowBorder
-		{
-			get { return (bool)GetValue(ShowBorderProperty); }
-			set { SetValue(ShowBorderProperty, value); }
-		}
-
 		public bool ShowPlot
 		{
 			get { return (bool)GetValue(ShowPlotProperty); }
