@@ -90,27 +90,7 @@ namespace SELRODEX.Kaluza
         {
             if (disposing)
             {
-                Factory.Unlink(View, Presenter);
-
-                if (View != null)
-                {
-                    View.Dispose();
-                    View = null;
-                }
-
-                if (ComputeEngineNotifierProxy != null)
-                {
-                    ComputeEngineNotifierProxy.Dispose();
-                    ComputeEngineNotifierProxy = null;
-                }
-
-                if (Model != null)
-                {
-                    Model.Dispose();
-                    Model = null;
-                }
-
-                Presenter = null;
+                DisposeLinkedParts();
             }
             base.Dispose(disposing);
         }

@@ -137,6 +137,35 @@ namespace SELRODEX.Kaluza.UI.Common
         }
 
         /// <summary>
+        /// Unlinks the view from the presenter, then disposes the view, the notifier proxy and the
+        /// model, in that order, and drops the presenter.
+        /// </summary>
+        protected void DisposeLinkedParts()
+        {
+            Factory.Unlink(View, Presenter);
+
+            if (View != null)
+            {
+                ((IDisposable)View).Dispose();
+                View = null;
+            }
+
+            if (ComputeEngineNotifierProxy != null)
+            {
+                ComputeEngineNotifierProxy.Dispose();
+                ComputeEngineNotifierProxy = null;
+            }
+
+            if (Model != null)
+            {
+                ((IDisposable)Model).Dispose();
+                Model = null;
+            }
+
+            Presenter = null;
+        }
+
+        /// <summary>
         /// If disposing equals true, the method has been called directly or indirectly by a user's code. Managed and unmanaged resources can be disposed.
         /// If disposing equals false, the method has been called by the runtime from inside the finalizer and you should not reference other objects.
         /// Only unmanaged resources can be disposed.
