@@ -14,29 +14,14 @@ namespace SELRODEX.Kaluza.UI.Common.DragDropUtilities
         Point GetPosition(Visual relativeTo);
 
         /// <summary>
-        /// Gets the effects that the drag source allows.
-        /// </summary>
-        DragDropEffects AllowedEffects { get; }
-
-        /// <summary>
         /// Gets or sets the effects of the drop.
         /// </summary>
         DragDropEffects Effects { get; set; }
 
         /// <summary>
-        /// Gets the mouse buttons and modifier keys pressed.
-        /// </summary>
-        DragDropKeyStates KeyStates { get; }
-
-        /// <summary>
         /// Gets the data of the drag.
         /// </summary>
         IDataObject Data { get; }
-
-        /// <summary>
-        /// Gets the original source of the event.
-        /// </summary>
-        object OriginalSource { get; }
 
         /// <summary>
         /// Gets or sets the tag that marks which part of the drop target is used.
