@@ -99,12 +99,24 @@ namespace SELRODEX.Kaluza.Core {
 	/// <summary>
 	/// The renaming rules for FCS parameter names, tried in order; the first rule whose pattern
 	/// matches a name gives its new name, detector, signal and source. Name and detector may
-	/// refer to the groups of the pattern ($1). No rule table came with the program, so the
-	/// list is empty and names stay as the file gives them.
+	/// refer to the groups of the pattern ($1). Scatter, fluorescence, time and ratio parameters
+	/// keep their name and get their source; a signal suffix (-A, -H, -W) gives the signal, and
+	/// the name without it is the detector. A name no rule matches stays as the file gives it.
 	/// </summary>
 	public static class FcsRenamingRules {
 
-		private static readonly FcsRenamingRule[] _Rules = new FcsRenamingRule[0];
+		private static readonly FcsRenamingRule[] _Rules = new FcsRenamingRule[] {
+			new FcsRenamingRule(@"^(FSC?|SSC?)-A$", "$0", "$1", SignalMeasurement.Area, SourceType.Scatter),
+			new FcsRenamingRule(@"^(FSC?|SSC?)-H$", "$0", "$1", SignalMeasurement.Height, SourceType.Scatter),
+			new FcsRenamingRule(@"^(FSC?|SSC?)-W$", "$0", "$1", SignalMeasurement.Width, SourceType.Scatter),
+			new FcsRenamingRule(@"^(FSC?|SSC?)( Lin| Log)?$", "$0", "$1", SignalMeasurement.Unknown, SourceType.Scatter),
+			new FcsRenamingRule(@"^(FL\d+)-A$", "$0", "$1", SignalMeasurement.Area, SourceType.Fluorescence),
+			new FcsRenamingRule(@"^(FL\d+)-H$", "$0", "$1", SignalMeasurement.Height, SourceType.Fluorescence),
+			new FcsRenamingRule(@"^(FL\d+)-W$", "$0", "$1", SignalMeasurement.Width, SourceType.Fluorescence),
+			new FcsRenamingRule(@"^(FL\d+)( Lin| Log)?$", "$0", "$1", SignalMeasurement.Unknown, SourceType.Fluorescence),
+			new FcsRenamingRule(@"^Time( MSW| LSW)?$", "$0", "Time", SignalMeasurement.Time, SourceType.Time),
+			new FcsRenamingRule(@"^Ratio$", "$0", "$0", SignalMeasurement.Unknown, SourceType.Ratio),
+		};
 
 		public static FcsRenamingMatch Match(string name) {
 			foreach (var rule in _Rules) {
