@@ -6,13 +6,14 @@ using System.Windows;
 namespace SELRODEX.Kaluza.Compute
 {
     /// <summary>
-    /// The engine side of a plot's colouring: the gates a histogram draws in colour, and the
-    /// colour bands of a density plot.
+    /// The engine side of a plot's colouring: the algorithm the plot set, the gates a histogram
+    /// draws in colour, and the colour bands of a density plot.
     /// </summary>
     internal partial class ComputeEngineColorAlgorithm
     {
         private readonly List<int> _BandColors = new List<int>();
         private readonly List<float> _BandThresholds = new List<float>();
+        private ComputeEngineColorAlgorithmType _Algorithm;
         private bool _AutoMode;
         private bool _ContourMode;
         private int[] _ColorEventGates = new int[0];
@@ -20,12 +21,21 @@ namespace SELRODEX.Kaluza.Compute
         internal ComputeEngineColorAlgorithm(ComputeEnginePlot plot)
         {
             _Plot = plot;
-            _SetColorAlgorithmTypeAction = a => plot.Change(() => { });
+            _SetColorAlgorithmTypeAction = a => plot.Change(() => _Algorithm = (ComputeEngineColorAlgorithmType)a[0]);
             _SetAutoModeAction = a => plot.Change(() => _AutoMode = (bool)a[0]);
             _SetContourModeAction = a => plot.Change(() => _ContourMode = (bool)a[0]);
             _SetBackgroundTypeAction = a => plot.Change(() => { });
             _SetColorEventAction = a => plot.Change(() => _ColorEventGates = (bool)a[0] ? Take((int[])a[2], (int)a[1]) : new int[0]);
             _ColorBands = new ComputeEngineColorBandContainer(this);
+        }
+
+        /// <summary>
+        /// How a dot or radar plot colours its events: White in one colour, the others by gate (a
+        /// density plot always by its density bands).
+        /// </summary>
+        internal ComputeEngineColorAlgorithmType Algorithm
+        {
+            get { return _Algorithm; }
         }
 
         /// <summary>

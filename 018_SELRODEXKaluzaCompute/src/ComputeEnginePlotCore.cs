@@ -187,14 +187,15 @@ namespace SELRODEX.Kaluza.Compute
 
         /// <summary>
         /// The colour of the first gate in the protocol's colour precedence that holds the event,
-        /// else the plot's ungated colour, else the protocol's default event colour.
+        /// else (and always in the solid colour mode, White) the plot's ungated colour, else the
+        /// protocol's default event colour.
         /// </summary>
         private int EventColor(ComputeEngineGating gating, int eventIndex)
         {
             foreach (var id in _Protocol.ColorPrecedence)
             {
                 ComputeEngineGate gate;
-                if (gating.TryGetGate(id, out gate) && gate.PrecedenceColor.HasValue && gating.Contains(id, eventIndex))
+                if (_ColorAlgorithm.Algorithm != ComputeEngineColorAlgorithmType.White && gating.TryGetGate(id, out gate) && gate.PrecedenceColor.HasValue && gating.Contains(id, eventIndex))
                 {
                     return gate.PrecedenceColor.Value;
                 }

@@ -30,7 +30,7 @@ namespace SELRODEX.Kaluza.Compute.Tests
             return analysis;
         }
 
-        private static void SetAxes(IComputeEngineProtocolItem item)
+        internal static void SetAxes(IComputeEngineProtocolItem item)
         {
             for (int i = 0; i < item.Axes.Count; i++)
             {
@@ -47,7 +47,7 @@ namespace SELRODEX.Kaluza.Compute.Tests
             return gate;
         }
 
-        private static ComputeEngineGetDataCompletedEventArgs GetData(IComputeEngineProtocolDataItem item)
+        internal static ComputeEngineGetDataCompletedEventArgs GetData(IComputeEngineProtocolDataItem item)
         {
             ComputeEngineGetDataCompletedEventArgs result = null;
             item.GetDataCompleted += (sender, e) => result = e;

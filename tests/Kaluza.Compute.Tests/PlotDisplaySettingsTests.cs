@@ -1,0 +1,67 @@
+using System.Linq;
+using SELRODEX.Kaluza.Compute;
+using Xunit;
+
+namespace SELRODEX.Kaluza.Compute.Tests
+{
+    /// <summary>
+    /// The display settings that the plots hand the engine (colour algorithm, first events shown,
+    /// rare events), applied to the pixels of a dot plot of 256 pixels, 4 logical units each.
+    /// </summary>
+    public class PlotDisplaySettingsTests
+    {
+        private const int Red = unchecked((int)0xFFFF0000), Blue = unchecked((int)0xFF0000FF);
+
+        // The pixel of each event: ten events on the diagonal, at 10, 110, ... 910.
+        private static readonly int[] Pixels = Enumerable.Range(0, 10).Select(i => (255 - (i * 100 + 10) / 4) * 256 + (i * 100 + 10) / 4).ToArray();
+
+        /// <summary>
+        /// A dot plot of the ten events and a red gate of colour precedence holding the first two.
+        /// </summary>
+        private static IComputeEnginePlot CreatePlot(out IComputeEngineGate gate)
+        {
+            KaluzaComputeEngine.Open(ComputeEngineAccelerationHint.Host);
+            var analysis = KaluzaComputeEngine.Current.CreateAnalysis(2, 100);
+            var events = new double[10, 2];
+            for (int i = 0; i < 10; i++)
+            {
+                events[i, 0] = events[i, 1] = i * 100 + 10;
+            }
+
+            analysis.DataSet.AppendData(events);
+            var protocol = analysis.Protocol;
+            gate = protocol.CreateGate(ComputeEngineGateType.RectangleGate, false);
+            ComputeEngineTests.SetAxes(gate);
+            gate.SetGeometry(0, 150, 0, 150);
+            gate.Color = Red;
+            gate.IsColorPrecedenceEnabled = true;
+            protocol.SetColorPrecedence(new[] { gate.Id });
+            var plot = protocol.CreatePlot(ComputeEnginePlotType.ScatterPlot, 256);
+            ComputeEngineTests.SetAxes(plot);
+            plot.SetCustomizedUngatedEventColor(unchecked((uint)Blue));
+            return plot;
+        }
+
+        [Fact]
+        public void SolidColourModeDrawsEveryEventInTheUngatedColourAndADensityOverlayItsBands()
+        {
+            IComputeEngineGate gate;
+            var plot = CreatePlot(out gate);
+
+            plot.ColorAlgorithm.SetAlgorithm(ComputeEngineColorAlgorithmType.Color);
+            Assert.Equal(Red, ComputeEngineTests.GetData(plot).GetData()[Pixels[0]]);
+            plot.ColorAlgorithm.SetAlgorithm(ComputeEngineColorAlgorithmType.White);
+            var data = ComputeEngineTests.GetData(plot).GetData();
+            Assert.All(Pixels, p => Assert.Equal(Blue, data[p]));
+
+            // a density overlay's plot
+            var overlay = plot.Protocol.CreatePlot(ComputeEnginePlotType.DensityPlot, 256);
+            ComputeEngineTests.SetAxes(overlay);
+            overlay.ColorAlgorithm.SetAlgorithm(ComputeEngineColorAlgorithmType.UserDefined);
+            overlay.ColorAlgorithm.ColorBands.Size = 1;
+            overlay.ColorAlgorithm.ColorBands[0].SetColor(unchecked((int)0xFF00FF00));
+            data = ComputeEngineTests.GetData(overlay).GetData();
+            Assert.All(Pixels, p => Assert.Equal(unchecked((int)0xFF00FF00), data[p]));
+        }
+    }
+}
