@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Threading;
@@ -16,6 +17,8 @@ namespace SELRODEX.Kaluza.Compute
         private int _CoreBaseGate = ComputeEngineConstants.Ungated;
         private int[] _TreeGates = new int[0];
         private int? _UngatedEventColor;
+        private int _DisplayType, _DisplayCount;
+        private double _DisplayPercentage;
 
         /// <summary>
         /// Applies a change on the engine thread and marks the plot for an update. Nothing happens
@@ -68,7 +71,12 @@ namespace SELRODEX.Kaluza.Compute
 
         private void SetEventDisplayInfoCore(object[] arguments)
         {
-            Change(() => { });
+            Change(() =>
+            {
+                _DisplayType = (int)arguments[0];
+                _DisplayCount = (int)arguments[1];
+                _DisplayPercentage = (double)arguments[2];
+            });
         }
 
         /// <summary>
@@ -122,13 +130,9 @@ namespace SELRODEX.Kaluza.Compute
                 default:
                     height = new int[size * size];
                     data = new int[size * size];
-                    for (int i = 0; i < events.Count; i++)
+                    var drawn = Enumerable.Range(0, events.Count).Where(i => gating.Contains(_CoreBaseGate, i)).ToArray();
+                    foreach (int i in drawn.Take(DisplayedEventCount(drawn.Length)))
                     {
-                        if (!gating.Contains(_CoreBaseGate, i))
-                        {
-                            continue;
-                        }
-
                         Point point = _PlotType == ComputeEnginePlotType.RadarPlot
                             ? Project(events[i])
                             : new Point(_AxisStates[0].ToLogical(events[i]), _AxisStates[1].ToLogical(events[i]));
@@ -183,6 +187,21 @@ namespace SELRODEX.Kaluza.Compute
 
             double bin = Math.Floor(logical * size / ComputeEngineConstants.LogicalRange);
             return (int)Math.Min(Math.Max(bin, 0), size - 1);
+        }
+
+        /// <summary>
+        /// How many of its events a two-parameter plot draws: the first count for the model's
+        /// fixed-number display type (1), the first percentage percent for its percentage type
+        /// (2), all for All (0).
+        /// </summary>
+        private int DisplayedEventCount(int total)
+        {
+            switch (_DisplayType)
+            {
+                case 1: return _DisplayCount;
+                case 2: return (int)Math.Round(total * _DisplayPercentage / 100);
+                default: return total;
+            }
         }
 
         /// <summary>

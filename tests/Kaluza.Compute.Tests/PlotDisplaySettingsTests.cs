@@ -63,5 +63,23 @@ namespace SELRODEX.Kaluza.Compute.Tests
             data = ComputeEngineTests.GetData(overlay).GetData();
             Assert.All(Pixels, p => Assert.Equal(unchecked((int)0xFF00FF00), data[p]));
         }
+
+        [Fact]
+        public void AFixedNumberOrPercentageOfTheFirstEventsIsDrawn()
+        {
+            IComputeEngineGate gate;
+            var plot = CreatePlot(out gate);
+
+            // the model's DisplayEventType: All 0, FixNumber 1, Percentage 2
+            plot.SetEventDisplayInfo(1, 3, 100);
+            var counts = ComputeEngineTests.GetData(plot).GetDataHeight();
+            Assert.Equal(3, counts.Sum());
+            Assert.Equal(new[] { 1, 1, 1 }, Pixels.Take(3).Select(p => counts[p]));
+
+            plot.SetEventDisplayInfo(2, 3, 50);
+            Assert.Equal(5, ComputeEngineTests.GetData(plot).GetDataHeight().Sum());
+            plot.SetEventDisplayInfo(0, 3, 50);
+            Assert.Equal(10, ComputeEngineTests.GetData(plot).GetDataHeight().Sum());
+        }
     }
 }
