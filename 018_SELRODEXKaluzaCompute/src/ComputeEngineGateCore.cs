@@ -39,6 +39,15 @@ namespace SELRODEX.Kaluza.Compute
         }
 
         /// <summary>
+        /// The pixels by which events of this gate are drawn enlarged on plots while rare events
+        /// are shown, else 0.
+        /// </summary>
+        internal int RareEventExtendSize
+        {
+            get { return _IsShowRareEventEnabled ? (int)_ExtendEventSize : 0; }
+        }
+
+        /// <summary>
         /// One flag per event of the gating: in the base gate, inside the geometry after clamping
         /// and matching one of the minterms. A boolean gate is its minterms alone.
         /// </summary>

@@ -131,6 +131,8 @@ namespace SELRODEX.Kaluza.Compute
                     height = new int[size * size];
                     data = new int[size * size];
                     var drawn = Enumerable.Range(0, events.Count).Where(i => gating.Contains(_CoreBaseGate, i)).ToArray();
+                    var rareGates = _Protocol.CoreGates.Where(g => g.Value.RareEventExtendSize > 0).ToArray();
+                    var rareEvents = new List<KeyValuePair<int, int>>();
                     foreach (int i in drawn.Take(DisplayedEventCount(drawn.Length)))
                     {
                         Point point = _PlotType == ComputeEnginePlotType.RadarPlot
@@ -142,6 +144,11 @@ namespace SELRODEX.Kaluza.Compute
                             int pixel = (size - 1 - y) * size + x;
                             height[pixel]++;
                             data[pixel] = EventColor(gating, i);
+                            int extend = rareGates.Where(g => gating.Contains(g.Key, i)).Select(g => g.Value.RareEventExtendSize).DefaultIfEmpty().Max();
+                            if (extend > 0)
+                            {
+                                rareEvents.Add(new KeyValuePair<int, int>(pixel, extend));
+                            }
                         }
                     }
 
@@ -150,6 +157,8 @@ namespace SELRODEX.Kaluza.Compute
                         _ColorAlgorithm.ApplyDensity(height, data, _Protocol.DefaultEventColor);
                         edges = _ColorAlgorithm.Contours(height, size);
                     }
+
+                    ExtendRareEvents(data, rareEvents, size);
 
                     break;
             }
@@ -201,6 +210,26 @@ namespace SELRODEX.Kaluza.Compute
                 case 1: return _DisplayCount;
                 case 2: return (int)Math.Round(total * _DisplayPercentage / 100);
                 default: return total;
+            }
+        }
+
+        /// <summary>
+        /// Gives the pixels within the extend size of each rare event's pixel (pixel, extend size)
+        /// that pixel's colour, after all events are drawn, so that rare events stay visible.
+        /// </summary>
+        private static void ExtendRareEvents(int[] pixels, IList<KeyValuePair<int, int>> rareEvents, int size)
+        {
+            var colors = (int[])pixels.Clone();
+            foreach (var rare in rareEvents)
+            {
+                int row = rare.Key / size, column = rare.Key % size, extend = rare.Value;
+                for (int y = Math.Max(row - extend, 0); y <= Math.Min(row + extend, size - 1); y++)
+                {
+                    for (int x = Math.Max(column - extend, 0); x <= Math.Min(column + extend, size - 1); x++)
+                    {
+                        pixels[y * size + x] = colors[rare.Key];
+                    }
+                }
             }
         }
 

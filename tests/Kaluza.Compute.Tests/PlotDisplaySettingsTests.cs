@@ -81,5 +81,21 @@ namespace SELRODEX.Kaluza.Compute.Tests
             plot.SetEventDisplayInfo(0, 3, 50);
             Assert.Equal(10, ComputeEngineTests.GetData(plot).GetDataHeight().Sum());
         }
+
+        [Fact]
+        public void TheEventsOfARareEventGateColourThePixelsAroundThemByTheExtendSize()
+        {
+            IComputeEngineGate gate;
+            var plot = CreatePlot(out gate);
+            gate.SetShowRareEvent(true);
+            gate.SetExtendSize(1);
+
+            var e = ComputeEngineTests.GetData(plot);
+
+            int[] around = { -257, -256, -255, -1, 1, 255, 256, 257 };
+            Assert.All(around, d => Assert.Equal(Red, e.GetData()[Pixels[1] + d]));
+            Assert.Equal(0, e.GetData()[Pixels[2] + 257]);
+            Assert.Equal(10, e.GetDataHeight().Sum());
+        }
     }
 }
