@@ -1364,15 +1364,13 @@ namespace SELRODEX.Kaluza.UI.Properties {
             }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("@ABSCALFACTOR")]
+        /// <summary>The absolute count keyword under the name the cytometer options write; one setting with User_Options_AbsCntFactorKeyword.</summary>
         public string User_Options_CytoAbsCntCalibrationFactor {
             get {
-                return ((string)(this["User_Options_CytoAbsCntCalibrationFactor"]));
+                return User_Options_AbsCntFactorKeyword;
             }
             set {
-                this["User_Options_CytoAbsCntCalibrationFactor"] = value;
+                User_Options_AbsCntFactorKeyword = value;
             }
         }
 
