@@ -239,6 +239,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 		private void UpdateGateVisibleCheckboxes()
 		{
 			var list = statisticsPageVM.GatesList;
+			// The checkboxes bind the UI flag, which the action copies into the model's flag.
+			foreach (var gate in list)
+			{
+				gate.IsShownInStatsPaneForUIBinding = gate.IsShownInStatsPane;
+			}
 
 			// Before the containers are generated ContainerFromIndex returns null, so nothing is
 			// set until generation has finished.
