@@ -708,6 +708,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             // event reads them back.
             UpdateLeveyJenningsParameter(leveyJenningsPlot);
             SortLJPlotAnalysisByWorkListOrder(qcPlotModel.Protocol.DataSetRefs, leveyJenningsPlot);
+            UpdateLeveyJenningsAnalysisError(leveyJenningsPlot);
             leveyJenningsPlot.UpdateAnalysisAxisValue();
             UpdateQCSheetItemFilterTime(leveyJenningsPlot);
 
@@ -1007,6 +1008,33 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 {
                     UpdateLeveyJenningsStatisticsParameter(plotLayer);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Marks each analysis whose QC value lies outside the alarm limits, the test the plot
+        /// uses to draw a point in the alarm colour, so that its axis label is shown as an error.
+        /// </summary>
+        private void UpdateLeveyJenningsAnalysisError(LeveyJenningsPlot plotLayer)
+        {
+            QCSheetItem objInfo = Node.Item as QCSheetItem;
+            DataSetRefCollection dataSetRefList = this.Model.Worklist[0].Protocol.DataSetRefs;
+            List<double> values = new List<double>();
+            foreach (LeveyJenningsAnalysis plotLayerAnalysis in plotLayer.LJPlotAnalyses)
+            {
+                DataSetRef dataSetRef = dataSetRefList.Find(plotLayerAnalysis.QCWorklistIndex);
+                double? value = dataSetRef.DataSet.QCResult == null ? null : dataSetRef.DataSet.QCResult.GetValue(dataSetRef, objInfo.EvaluatedIndex);
+                values.Add(value.HasValue ? value.Value : double.NaN);
+            }
+            LeveyJenningsBoundaryCalculate boundaryCalculate = new LeveyJenningsBoundaryCalculate(values, AlarmType);
+            boundaryCalculate.AlarmStandard = AlarmStandard;
+            boundaryCalculate.AlarmBoundary = AlarmBoundary;
+            double lowerValue;
+            double upperValue;
+            boundaryCalculate.CalculateBoundaryValue(out lowerValue, out upperValue);
+            for (int i = 0; i < values.Count; i++)
+            {
+                plotLayer.LJPlotAnalyses[i].IsError = values[i] > upperValue || values[i] < lowerValue;
             }
         }
 
