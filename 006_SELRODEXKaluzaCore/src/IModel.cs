@@ -26,8 +26,6 @@ namespace SELRODEX.Kaluza.Core
 
         event EventHandler<ModelChangedEventArgs> Changed;
 
-        event EventHandler BeforeChanged;
-
         event EventHandler AfterChanged;
 
         event EventHandler<LowMemoryResourcesEventArgs> LowMemoryResources;

@@ -31,14 +31,6 @@ namespace SELRODEX.Kaluza.Compute
             _MaxEventCount = maxEventCount;
         }
 
-        /// <summary>
-        /// The stored rows; read and changed on the engine thread only.
-        /// </summary>
-        internal IList<float[]> Events
-        {
-            get { return _Events; }
-        }
-
         public virtual IComputeEngineAnalysis Analysis
         {
             get { return _Analysis; }
