@@ -151,7 +151,7 @@ namespace SELRODEX.Kaluza.Model
                 SHOW_S_Phase,
                 SHOW_STATISTIC,
                 SHOW_ALGORITHMNAME,
-                IS_HIGH_CONTRAST
+                DefaultIsHighContrast ? IS_HIGH_CONTRAST : 0
             );
 
             _ColorMode = ColorMode.Event;
