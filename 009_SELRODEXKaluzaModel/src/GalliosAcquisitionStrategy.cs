@@ -23,7 +23,8 @@ namespace SELRODEX.Kaluza.Model
 		/// Number of SignalMeasurement values, used as the stride between detectors in
 		/// GenerateMeasurementID, so adding an enum value shifts every ID after detector 1.
 		/// </summary>
-		private static readonly int MeasurementCount = Enum.GetValues(typeof(SignalMeasurement)).Length;
+		// Customized, which GenerateMeasurementID does not number, is not counted.
+		private static readonly int MeasurementCount = Enum.GetValues(typeof(SignalMeasurement)).Length - 1;
 
 		#region IAcquisitionStrategy Members
 
@@ -44,8 +45,8 @@ namespace SELRODEX.Kaluza.Model
 		//Emulate the current MeasurementID scheme
 		private static int GenerateMeasurementID(int detectorID, SignalMeasurement measurementType)
 		{
-			// Detector IDs are taken as 1-based: detector 1 starts at 0, and with six measurement
-			// types detector 3 starts at 12, so its Area is 14.
+			// Detector IDs are taken as 1-based: detector 1 starts at 0, and with five measurement
+			// types detector 3 starts at 10, so its Area is 12.
 			int idoffset = (detectorID-1)*MeasurementCount;
 
 			switch (measurementType)
