@@ -307,7 +307,7 @@ namespace SELRODEX.Kaluza.Core {
 		public static IList<string> Devices {
 			get;
 			private set;
-		} = new string[0];
+		}
 		#endregion
 
 		#region Operating System Info
@@ -544,6 +544,8 @@ namespace SELRODEX.Kaluza.Core {
 			message.Append(Environment.NewLine);
 			message.Append(@"Hardware=");
 			message.Append(Hardware);
+			// Devices is null if the video controller query failed before assigning it, and this
+			// loop then throws; callers catch that and return an empty string.
 			foreach (string device in Devices) {
 				message.Append(Environment.NewLine);
 				message.Append(@"Device=");

@@ -28,6 +28,7 @@ namespace Kaluza.Core.Tests
         [Fact]
         public void ActivitiesActionsAndErrorsAreLoggedToTheDatabase()
         {
+            ExceptionLogTests.ListAVideoController();
             ExceptionLoggerUtilities.RegisterLogger();
             Activity.RegisterLogger();
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());

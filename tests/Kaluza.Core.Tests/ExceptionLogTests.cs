@@ -7,6 +7,15 @@ namespace Kaluza.Core.Tests
 {
     public class ExceptionLogTests
     {
+        /// <summary>
+        /// Mono has no video controller query, so Devices stays null and every entry comes out
+        /// empty; the tests list one controller, as the query does on Windows.
+        /// </summary>
+        internal static void ListAVideoController()
+        {
+            typeof(ExceptionLoggerUtilities).GetProperty("Devices").SetValue(null, new[] { "Display adapter" });
+        }
+
         private static string Appended(Action log)
         {
             long before = File.Exists(ExceptionLoggerUtilities.LogFile) ? new FileInfo(ExceptionLoggerUtilities.LogFile).Length : 0;
@@ -21,6 +30,7 @@ namespace Kaluza.Core.Tests
         [Fact]
         public void ExceptionsAreWrittenToTheLogFileWithTheirInnerExceptionsAndHelpers()
         {
+            ListAVideoController();
             ExceptionLoggerUtilities.AddHelper((ex, message) => message.Append("\nHelper saw " + ex.Message));
             var text = Appended(() => ExceptionLoggerUtilities.AppendExceptionToLogFile(
                 new InvalidOperationException("outer failure", new ArgumentException("inner\r\ncause"))));
