@@ -1055,7 +1055,7 @@ namespace SELRODEX.Kaluza.Model
     {
         /// <summary>
         /// Array positions match the Linear, Log and Logicle constants below. The "Log" entry uses
-        /// the Logarithmic scale type.
+        /// the HYPERLOG scale type.
         /// </summary>
         public ScaleStatisticItem[] ScaleList = new ScaleStatisticItem[]{
             new ScaleStatisticItem("Linear",0,SELRODEX.Kaluza.Core.Scale.Linear),

@@ -549,7 +549,7 @@ namespace SELRODEX.Kaluza.UI.LIS
 
         /// <summary>
         /// Any change in link status ends the session. The failure message is shown only for
-        /// Inactive, the status a link that drops or fails to connect reports.
+        /// Disconnected.
         /// </summary>
         private void OnConnectHandler(object sender, LISLinkStatusArgs e)
         {

@@ -437,8 +437,8 @@ namespace SELRODEX.Kaluza.UI.Sheet
         /// <returns>The same reference as a report sheet or null if it could not be converted.</returns>
         public static ReportSheet ConvertToReportSheet(this Sheet sheet)
         {
-            // Plot sheets never convert. A compared sheet gives its active report sheet, and any
-            // other sheet type gives null.
+            // Plot sheets never convert. A compared sheet is returned as itself, which is a report
+            // sheet, and any other sheet type gives null.
             if (sheet is PlotSheet)
                 return null;
             else if (sheet is ReportSheet)

@@ -29,7 +29,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 case SignalMeasurement.Time:
                     return Resources.SourceType_Time;
 
-                // Customized has no label of its own here and is shown the same way as Unknown.
+                // Customized has no label of its own and is shown the same way as Unknown.
                 case SignalMeasurement.Unknown:
                 case SignalMeasurement.Customized:
                     return Resources.SignalMeasurement_Unknown;

@@ -81,7 +81,7 @@ namespace SELRODEX.Kaluza.CFR.AuditReport.ViewModel
 
             AuditReportSearchResult searchResult = await this.AuditTrailReportRepository.SearchProtocolAuditReportAsync(searchCriteria);
 
-            // No worker is passed to the interpreter here, so it reports no progress.
+            // No view interaction is passed to the interpreter here.
             this.AuditReportList = RawAuditRecordInterpreter.BuildFrom(searchResult.Records, worker: null);
         }
 
