@@ -306,12 +306,12 @@ namespace SELRODEX.Kaluza.Model
 							}
 							else
 							{
-								value.SignalMeasurement = SignalMeasurement.Unknown;
+								value.SignalMeasurement = SignalMeasurement.Time;
 							}
 						}
 						else
 						{
-							value.SignalMeasurement = SignalMeasurement.Time;
+							value.SignalMeasurement = SignalMeasurement.Unknown;
 						}
 					}
 					else
@@ -2132,9 +2132,9 @@ namespace SELRODEX.Kaluza.Model
 			case "H":
 				return SignalMeasurement.Height;
 			case "T":
-				return SignalMeasurement.Time;
-			case "U":
 				return SignalMeasurement.Unknown;
+			case "U":
+				return SignalMeasurement.Time;
 			case "W":
 				return SignalMeasurement.Width;
 			}

@@ -30,10 +30,10 @@ namespace Kaluza.Model.Tests
                 Serializer.Create(model, SerializerMode.File, new MemoryStream(Encoding.UTF8.GetBytes(xml))).Load(analysis);
                 DataSet dataSet = analysis.Worklist.Single().DataSet;
 
-                // U is the unknown measurement, as the writer and every other version write it; the
-                // file lists the five measurements of its version, each once.
-                Assert.Equal(SignalMeasurement.Unknown, dataSet.Columns.Single().SignalMeasurement);
-                Assert.Equal(new[] { SignalMeasurement.Area, SignalMeasurement.Height, SignalMeasurement.Width, SignalMeasurement.Time, SignalMeasurement.Unknown },
+                // Version 198 writes the time measurement as U; its T (symmetry) has no measurement
+                // now, so the file lists its five measurements, each once.
+                Assert.Equal(SignalMeasurement.Time, dataSet.Columns.Single().SignalMeasurement);
+                Assert.Equal(new[] { SignalMeasurement.Area, SignalMeasurement.Height, SignalMeasurement.Width, SignalMeasurement.Unknown, SignalMeasurement.Time },
                     dataSet.SignalPriority.Take(5).ToArray());
             }
         }
