@@ -7,8 +7,10 @@ namespace SELRODEX.Kaluza.Model
     {
         Bar,
         Line,
-        BarChart,
-        Histogram,
-        QuickHistogram,
+        // The names the display page and a new comparison plot give the bars that the plot draws
+        // for every chart but Line.
+        BarChart = Bar,
+        Histogram = Bar,
+        QuickHistogram = Bar,
     }
 }

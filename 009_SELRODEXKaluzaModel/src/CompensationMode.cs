@@ -8,13 +8,16 @@ namespace SELRODEX.Kaluza.Model
         None,
         Autocompensation,
         QuickCompensation,
-        Advanced,
-        Apply,
-        AutoCompensate,
-        Compensated,
-        Slider,
-        Spillover,
-        Uncompensated,
-        Visual,
+        // The names the views give the modes the analysis file saves: the compensation toggle sets
+        // Compensated and Uncompensated, the report page's toggle reads Apply, and the compensation
+        // sliders (the sliders button read as AutoCompensate and as Slider) show while it is on.
+        Uncompensated = None,
+        Compensated = Autocompensation,
+        Apply = Autocompensation,
+        AutoCompensate = Autocompensation,
+        Slider = Autocompensation,
+        Visual = Autocompensation,
+        Spillover = Autocompensation,
+        Advanced = Autocompensation,
     }
 }

@@ -8,8 +8,9 @@ namespace SELRODEX.Kaluza.Model
         unconstraints,
         ratio,
         range,
-        Unconstrained,
-        Ratio,
-        Range,
+        // The names the cell-cycle data page gives the three constraints the analysis file saves.
+        Unconstrained = unconstraints,
+        Ratio = ratio,
+        Range = range,
     }
 }

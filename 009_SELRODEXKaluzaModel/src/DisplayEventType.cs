@@ -8,12 +8,13 @@ namespace SELRODEX.Kaluza.Model
         All,
         FixNumber,
         Percentage,
-        DisplayAll,
-        DisplayFirstNEvents,
-        DisplayFirstPercentOfEvents,
-        FixCount,
-        FixPercentage,
-        X1,
-        X2,
+        // The names the views and actions give the three displays the analysis file saves.
+        DisplayAll = All,
+        DisplayFirstNEvents = FixNumber,
+        FixCount = FixNumber,
+        X1 = FixNumber,
+        DisplayFirstPercentOfEvents = Percentage,
+        FixPercentage = Percentage,
+        X2 = Percentage,
     }
 }

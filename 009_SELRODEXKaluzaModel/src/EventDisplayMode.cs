@@ -8,12 +8,16 @@ namespace SELRODEX.Kaluza.Model
         None,
         All,
         Outliers,
-        AllEvents,
-        BackgroundDots,
-        Contour,
-        ContourOutliers,
-        ContourPlot,
-        DensityPlot,
-        DotPlot,
+        // The names the views give the three modes the analysis file saves: the colouring page and its
+        // action pair Contour and ContourOutliers with None and Outliers, the density image mode reads
+        // DensityPlot, DotPlot and ContourPlot as all, outliers and none, and a new contour plot draws
+        // its outliers as dots behind the contours.
+        AllEvents = All,
+        DensityPlot = All,
+        ContourOutliers = Outliers,
+        DotPlot = Outliers,
+        BackgroundDots = Outliers,
+        Contour = None,
+        ContourPlot = None,
     }
 }

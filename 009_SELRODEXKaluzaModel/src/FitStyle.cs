@@ -7,7 +7,8 @@ namespace SELRODEX.Kaluza.Model
     {
         Fit,
         MaintainAspectRatio,
-        AspectFit,
-        Maintain,
+        // The names the image page and the stretch conversion give the style the analysis file saves.
+        AspectFit = MaintainAspectRatio,
+        Maintain = MaintainAspectRatio,
     }
 }

@@ -8,12 +8,14 @@ namespace SELRODEX.Kaluza.Model
         Hierarchical,
         Alphabetical,
         ColorPrecedence,
-        AlphabeticalOrder,
-        AlternativeOrder,
-        ColorPrecedenceOrder,
-        Color_Precedence,
-        Gate_Hierarchy,
-        Name,
-        Named,
+        // The names the legend page, the statistics presenter and a new statistics item give the three
+        // orders the analysis file saves.
+        AlternativeOrder = Hierarchical,
+        Gate_Hierarchy = Hierarchical,
+        AlphabeticalOrder = Alphabetical,
+        Name = Alphabetical,
+        Named = Alphabetical,
+        ColorPrecedenceOrder = ColorPrecedence,
+        Color_Precedence = ColorPrecedence,
     }
 }

@@ -74,5 +74,62 @@ namespace Kaluza.Model.Tests
             }
             Assert.False(Directory.Exists(Path.GetDirectoryName(missing)));
         }
+    
+
+        /// <summary>
+        /// The analysis written and read back as the undo snapshot does, whole, with the values
+        /// the views set under their own names.
+        /// </summary>
+        private static Analysis SaveAndLoad(AnalysisModel model)
+        {
+            var stream = new MemoryStream();
+            Serializer.Create(model, SerializerMode.Undo, stream).Dump(model.Analysis);
+            stream.Position = 0;
+            var analysis = new Analysis(model);
+            Serializer.Create(model, SerializerMode.Undo, stream).Load(analysis);
+            return analysis;
+        }
+
+        [Fact]
+        public void TheSettingsTheViewsNameAreSavedAndLoadedBackAsTheOnesTheyMean()
+        {
+            using (var model = new AnalysisModel())
+            {
+                model.Analysis.CompensationMode = CompensationMode.Compensated;
+                Sheet sheet = model.Worklist.AddNew().Protocol.Sheets.AddNewPlotSheet("Panel");
+                var dot = new ScatterPlotSheetItem { EventDisplayMode = EventDisplayMode.AllEvents };
+                dot.DisplayEventInfo = new DisplayEventInfo { Type = DisplayEventType.DisplayFirstNEvents, Count = 500 };
+                sheet.Append(dot);
+                sheet.Append(new ScatterPlotSheetItem { EventDisplayMode = EventDisplayMode.BackgroundDots });
+                sheet.Append(new StatisticsSheetItem { GateOrder = GateOrder.Named });
+                sheet.Append(new CellCyclePlotSheetItem { ConstraintType = ConstraintsType.Range });
+                sheet.Append(new ImageSheetItem { FitStyle = FitStyle.Maintain });
+                sheet.Append(new CorrelationSheetItem { ChartType = ChartType.BarChart });
+
+                using (Analysis analysis = SaveAndLoad(model))
+                {
+                    SheetItem[] items = analysis.Worklist.Single().Protocol.Sheets.Single().Select(n => n.Item).ToArray();
+                    Assert.Equal(CompensationMode.Compensated, analysis.CompensationMode);
+                    Assert.Equal(EventDisplayMode.AllEvents, ((ScatterPlotSheetItem)items[0]).EventDisplayMode);
+                    Assert.Equal(DisplayEventType.DisplayFirstNEvents, ((ScatterPlotSheetItem)items[0]).DisplayEventInfo.Type);
+                    Assert.Equal(500, ((ScatterPlotSheetItem)items[0]).DisplayEventInfo.Count);
+                    Assert.Equal(EventDisplayMode.BackgroundDots, ((ScatterPlotSheetItem)items[1]).EventDisplayMode);
+                    Assert.Equal(GateOrder.Named, ((StatisticsSheetItem)items[2]).GateOrder);
+                    Assert.Equal(ConstraintsType.Range, ((CellCyclePlotSheetItem)items[3]).ConstraintType);
+                    Assert.Equal(FitStyle.Maintain, ((ImageSheetItem)items[4]).FitStyle);
+                    Assert.Equal(ChartType.BarChart, ((CorrelationSheetItem)items[5]).ChartType);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheWriterRefusesAValueNoNameStandsFor()
+        {
+            using (var model = new AnalysisModel())
+            {
+                model.Worklist.AddNew().Protocol.Sheets.AddNewPlotSheet("Panel").Append(new StatisticsSheetItem { GateOrder = (GateOrder)99 });
+                Assert.Throws<NotSupportedException>(() => Serializer.Create(model, SerializerMode.Undo, new MemoryStream()).Dump(model.Analysis));
+            }
+        }
     }
 }
