@@ -8,8 +8,5 @@ namespace SELRODEX.Kaluza.Model
         None,
         ReferenceDataSet,
         ReferenceSeries,
-        DataSet,
-        Dataset,
-        Series,
     }
 }

@@ -20,9 +20,9 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 // None reuses the same "none" label as the gate statistics.
                 case CorrelationNormalizationMethod.None:
                     return Resources.Sheet_StatNone;
-                case CorrelationNormalizationMethod.Dataset:
+                case CorrelationNormalizationMethod.ReferenceDataSet:
                     return Resources.Sheet_ComparisonPlotNormalization_DataSet;
-                case CorrelationNormalizationMethod.Series:
+                case CorrelationNormalizationMethod.ReferenceSeries:
                     return Resources.Sheet_ComparisonPlotNormalization_Series;
                 default:
                     //// Many places do use this extension on null values.

@@ -562,7 +562,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         NormalizationOption.Items.Clear();
                         break;
 
-                    case CorrelationNormalizationMethod.DataSet:
+                    case CorrelationNormalizationMethod.ReferenceDataSet:
                         NormalizationOptionPanel.Visibility = Visibility.Visible;
                         NormalizationOption.Items.Clear();
                         // The template is cleared because data-set entries are plain title
@@ -579,7 +579,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         NormalizationOption.SelectedIndex = normalizationIndex.Value;
                         break;
 
-                    case CorrelationNormalizationMethod.Series:
+                    case CorrelationNormalizationMethod.ReferenceSeries:
                         NormalizationOptionPanel.Visibility = Visibility.Visible;
                         NormalizationOption.Items.Clear();
                         NormalizationOption.ItemTemplate = AllStyles.FindResource<DataTemplate>(NormalizationOption, "SeriesTemplate");
