@@ -857,7 +857,7 @@ namespace SELRODEX.Kaluza.Plot
             // settings changes clear it elsewhere.
             var isPercentScale = axisScale == BinScale.Percent;
 
-            var isPercentMaxScale = axisScale == BinScale.PercentOfMax;
+            var isPercentMaxScale = axisScale == BinScale.PercentMax;
 
             // With no raw data there is nothing to draw, so any stale histogram is dropped and
             // null is returned.

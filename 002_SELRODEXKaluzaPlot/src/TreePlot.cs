@@ -161,7 +161,7 @@ namespace SELRODEX.Kaluza.Plot
             Histogram.AxisScaleProperty.AddOwner(
                 typeof(TreePlot),
                 new FrameworkPropertyMetadata(
-                    BinScale.Linear,
+                    BinScale.Count,
                     FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsRender,
                     AxisScalePropertyChangedCallback)
             );

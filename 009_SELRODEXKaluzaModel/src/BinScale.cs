@@ -8,14 +8,6 @@ namespace SELRODEX.Kaluza.Model
         Count,
         Percent,
         PercentMax,
-        Linear,
-        LinearBinning,
-        LogarithmicBinning,
-        PercentOfMax,
-        Percentage,
-        PercentageMax,
-        PercentageMaximum,
-        Relative,
         UniformBinnning,
     }
 }

@@ -82,9 +82,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 countScaleItem.Tag = BinScale.Count;
                 var percentScaleItem = new MenuItem();
                 percentScaleItem.Header = (Properties.Resources.EnumLabel_BinScale_Percent);
-                percentScaleItem.IsChecked = (SelectedHistogramScale.HasValue && (SelectedHistogramScale.Value == BinScale.Percentage));
+                percentScaleItem.IsChecked = (SelectedHistogramScale.HasValue && (SelectedHistogramScale.Value == BinScale.Percent));
                 percentScaleItem.PreviewMouseLeftButtonUp += MenuItemMouseUp;
-                percentScaleItem.Tag = BinScale.Percentage;
+                percentScaleItem.Tag = BinScale.Percent;
                 menu.Items.Add(countScaleItem);
                 menu.Items.Add(percentScaleItem);
             }
@@ -92,9 +92,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             {
                 var percentMaxScaleItem = new MenuItem();
                 percentMaxScaleItem.Header = (Properties.Resources.EnumLabel_BinScale_PercentMax);
-                percentMaxScaleItem.IsChecked = (SelectedHistogramScale.HasValue && (SelectedHistogramScale.Value == BinScale.PercentageMax));
+                percentMaxScaleItem.IsChecked = (SelectedHistogramScale.HasValue && (SelectedHistogramScale.Value == BinScale.PercentMax));
                 percentMaxScaleItem.PreviewMouseLeftButtonUp += MenuItemMouseUp;
-                percentMaxScaleItem.Tag = BinScale.PercentageMax;
+                percentMaxScaleItem.Tag = BinScale.PercentMax;
 
                 menu.Items.Add(percentMaxScaleItem);
                 

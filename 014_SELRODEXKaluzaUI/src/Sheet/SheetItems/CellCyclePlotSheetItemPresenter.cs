@@ -287,7 +287,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             ConfigureAxis(BivariateAxis.X, cellCyclePlot.AxisParameters[0]);
             plot.PlotSurface.YAxis1.ApplyAxisTextFormat(AxisFormat);
 
-            (cellCyclePlot as Histogram).AxisScale = BinScale.Linear;
+            (cellCyclePlot as Histogram).AxisScale = BinScale.Count;
             (cellCyclePlot as Histogram).AutoScale = true;
             (cellCyclePlot as Histogram).ScaleMaximum = YMaximum;
             (cellCyclePlot as Histogram).ClipChannels = false;

@@ -1344,7 +1344,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             // The first combo entries are the histogram bin scales, so an index equal to one of
             // them changes the binning instead of the parameter.
-            if (_YParameterComboBox.SelectedIndex == (int)BinScale.LinearBinning || _YParameterComboBox.SelectedIndex == (int)BinScale.LogarithmicBinning)
+            if (_YParameterComboBox.SelectedIndex == (int)BinScale.Count || _YParameterComboBox.SelectedIndex == (int)BinScale.Percent || _YParameterComboBox.SelectedIndex == (int)BinScale.PercentMax)
             {
                 this.currentState.Host.Model.Execute(new SetHistogramScaleAction(this.currentState.SheetItemSelection, (BinScale)_YParameterComboBox.SelectedIndex));
             }

@@ -52,7 +52,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             {
                 _Updating = true;
                 // Mixed scales merge to null, and then neither button is checked.
-                _PercentRadioButton.IsChecked = (scale.GetValueOrDefault() == BinScale.Relative) && scale.HasValue;
+                _PercentRadioButton.IsChecked = (scale.GetValueOrDefault() == BinScale.Percent) && scale.HasValue;
                 _CountRadioButton.IsChecked = (scale.GetValueOrDefault() == BinScale.Count) && scale.HasValue; ;
             }
             finally
@@ -84,7 +84,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             else if (_PercentRadioButton.IsChecked.HasValue)
             {
                 if (_PercentRadioButton.IsChecked.Value)
-                    scale = BinScale.Relative;
+                    scale = BinScale.Percent;
             }
             // When neither button is checked no action is executed and the plots keep their
             // current scale.

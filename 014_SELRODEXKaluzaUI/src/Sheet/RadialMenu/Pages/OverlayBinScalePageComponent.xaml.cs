@@ -59,9 +59,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 // The flag stops the Checked handlers raised by these assignments from running the
                 // scale action again.
                 this._Updating = true;
-                this._PercentRadioButton.IsChecked = binScale == BinScale.Percentage;
+                this._PercentRadioButton.IsChecked = binScale == BinScale.Percent;
                 this._CountRadioButton.IsChecked = binScale == BinScale.Count;
-                this._PercentMaxRadioButton.IsChecked = binScale == BinScale.PercentageMaximum;
+                this._PercentMaxRadioButton.IsChecked = binScale == BinScale.PercentMax;
             }
             finally
             {
@@ -89,11 +89,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             }
             else if (this._PercentRadioButton.IsChecked != null && (bool)this._PercentRadioButton.IsChecked)
             {
-                binScale = BinScale.Percentage;
+                binScale = BinScale.Percent;
             }
             else if (this._PercentMaxRadioButton.IsChecked != null && this._PercentMaxRadioButton.IsChecked == true)
             {
-                binScale = BinScale.PercentageMaximum;
+                binScale = BinScale.PercentMax;
             }
 
             // Execute an action that sets the histogram scale.
