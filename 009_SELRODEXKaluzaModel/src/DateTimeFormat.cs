@@ -15,6 +15,7 @@ namespace SELRODEX.Kaluza.Model
         Milliseconds,
         Number,
         Seconds,
-        TimeOnly,
+        // The name the sheet item's text gives the time that the label and the analysis file call Time.
+        TimeOnly = Time,
     }
 }

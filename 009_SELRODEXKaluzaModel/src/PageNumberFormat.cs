@@ -10,7 +10,8 @@ namespace SELRODEX.Kaluza.Model
         CurrentPageOnly,
         AbsoluteEntryPosition,
         AbsoluteWorklistPosition,
-        CurrentPageOf,
         RelativeEntryPosition,
+        // The name the sheet item's text gives the page number alone (the current-page text).
+        CurrentPageOf = CurrentPageOnly,
     }
 }
