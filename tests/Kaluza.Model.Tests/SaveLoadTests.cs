@@ -105,10 +105,14 @@ namespace Kaluza.Model.Tests
                 sheet.Append(new CellCyclePlotSheetItem { ConstraintType = ConstraintsType.Range });
                 sheet.Append(new ImageSheetItem { FitStyle = FitStyle.Maintain });
                 sheet.Append(new CorrelationSheetItem { ChartType = ChartType.BarChart });
+                WorklistEntry compensation = model.Worklist.AddNew();
+                compensation.ContainerType = ContainerType.Matrix;
+                compensation.Children.AddNew().ComponentType = ComponentType.SingleControl;
+                model.Worklist.WorkListSort = SortStatus.DataSetAscending;
 
                 using (Analysis analysis = SaveAndLoad(model))
                 {
-                    SheetItem[] items = analysis.Worklist.Single().Protocol.Sheets.Single().Select(n => n.Item).ToArray();
+                    SheetItem[] items = analysis.Worklist[0].Protocol.Sheets.Single().Select(n => n.Item).ToArray();
                     Assert.Equal(CompensationMode.Compensated, analysis.CompensationMode);
                     Assert.Equal(EventDisplayMode.AllEvents, ((ScatterPlotSheetItem)items[0]).EventDisplayMode);
                     Assert.Equal(DisplayEventType.DisplayFirstNEvents, ((ScatterPlotSheetItem)items[0]).DisplayEventInfo.Type);
@@ -118,6 +122,10 @@ namespace Kaluza.Model.Tests
                     Assert.Equal(ConstraintsType.Range, ((CellCyclePlotSheetItem)items[3]).ConstraintType);
                     Assert.Equal(FitStyle.Maintain, ((ImageSheetItem)items[4]).FitStyle);
                     Assert.Equal(ChartType.BarChart, ((CorrelationSheetItem)items[5]).ChartType);
+                    Assert.Equal(ContainerType.None, analysis.Worklist[0].ContainerType);
+                    Assert.Equal(ContainerType.Matrix, analysis.Worklist[1].ContainerType);
+                    Assert.Equal(ComponentType.SingleControl, analysis.Worklist[1].Children.Single().ComponentType);
+                    Assert.Equal(SortStatus.DataSetAscending, analysis.Worklist.WorkListSort);
                 }
             }
         }
