@@ -360,11 +360,11 @@ namespace SELRODEX.Kaluza.Plot
             // Exactly one compute flag is enabled, which matches the priority read in Value.
             statistics.ComputeCount = statistic == Kaluza.Model.CorrelationStatistic.Count;
             statistics.ComputePctTotal = statistic == Kaluza.Model.CorrelationStatistic.PercentTotal;
-            statistics.ComputePctGated = statistic == Kaluza.Model.CorrelationStatistic.PercentParent;
-            statistics.ComputeMax = statistic == Kaluza.Model.CorrelationStatistic.Max;
-            statistics.ComputeArithmeticMean = statistic == Kaluza.Model.CorrelationStatistic.Mean;
+            statistics.ComputePctGated = statistic == Kaluza.Model.CorrelationStatistic.PercentGated;
+            statistics.ComputeMax = statistic == Kaluza.Model.CorrelationStatistic.Maximum;
+            statistics.ComputeArithmeticMean = statistic == Kaluza.Model.CorrelationStatistic.ArithmeticMean;
             statistics.ComputeMode = statistic == Kaluza.Model.CorrelationStatistic.Mode;
-            statistics.ComputeMin = statistic == Kaluza.Model.CorrelationStatistic.Min;
+            statistics.ComputeMin = statistic == Kaluza.Model.CorrelationStatistic.Minimum;
             statistics.ComputeMedian = statistic == Kaluza.Model.CorrelationStatistic.Median;
             statistics.ComputeMedianBin = statistic == Kaluza.Model.CorrelationStatistic.MedianBin;
             statistics.ComputeStdDev = statistic == Kaluza.Model.CorrelationStatistic.StdDev;

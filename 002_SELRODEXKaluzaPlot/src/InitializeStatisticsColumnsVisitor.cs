@@ -95,8 +95,8 @@ namespace SELRODEX.Kaluza.Plot
             StatisticsFormatProvider provider;
             switch (layer.CorrelationStatistic)
             {
-                case CorrelationStatistic.Number: provider = new StatisticsFormatProvider(StatisticsFormatProviders.GetWholeNumberColumnFormat); break;
-                case CorrelationStatistic.PercentOfTotal:
+                case CorrelationStatistic.Count: provider = new StatisticsFormatProvider(StatisticsFormatProviders.GetWholeNumberColumnFormat); break;
+                case CorrelationStatistic.PercentTotal:
                 case CorrelationStatistic.PercentGated: provider = new StatisticsFormatProvider(StatisticsFormatProviders.GetPercentValueColumnFormat); break;
                 default: provider = new StatisticsFormatProvider(StatisticsFormatProviders.GetFractionalNumberColumnFormat); break;
             }
@@ -199,10 +199,10 @@ namespace SELRODEX.Kaluza.Plot
         private void InitializeStatisticTablePopulationStatColumns()
         {
             // Initialize the count column.
-            Columns.Add(new StatisticsValueColumn(PlotConstants.NumberColumnTitle, new StatisticsVisibleReader(StatisticsVisibleReaders.ShowCount), ColumnJustification.Right, 0, new LegendStatisticsValueReader(LegendStatisticsValueReaders.GetPopulationStatistic), new StatisticsFormatProvider(StatisticsFormatProviders.GetWholeNumberColumnFormat), true, true, true, string.Empty, Scale.Linear, CorrelationStatistic.Number));
+            Columns.Add(new StatisticsValueColumn(PlotConstants.NumberColumnTitle, new StatisticsVisibleReader(StatisticsVisibleReaders.ShowCount), ColumnJustification.Right, 0, new LegendStatisticsValueReader(LegendStatisticsValueReaders.GetPopulationStatistic), new StatisticsFormatProvider(StatisticsFormatProviders.GetWholeNumberColumnFormat), true, true, true, string.Empty, Scale.Linear, CorrelationStatistic.Count));
 
             // Initialize the '% of total' column.
-            Columns.Add(new StatisticsValueColumn(PlotConstants.PctTotalColumnTitle, new StatisticsVisibleReader(StatisticsVisibleReaders.ShowPctTotal), ColumnJustification.Right, 0, new LegendStatisticsValueReader(LegendStatisticsValueReaders.GetPopulationStatistic), new StatisticsFormatProvider(StatisticsFormatProviders.GetPercentValueColumnFormat), true, true, true, string.Empty, Scale.Linear, CorrelationStatistic.PercentOfTotal));
+            Columns.Add(new StatisticsValueColumn(PlotConstants.PctTotalColumnTitle, new StatisticsVisibleReader(StatisticsVisibleReaders.ShowPctTotal), ColumnJustification.Right, 0, new LegendStatisticsValueReader(LegendStatisticsValueReaders.GetPopulationStatistic), new StatisticsFormatProvider(StatisticsFormatProviders.GetPercentValueColumnFormat), true, true, true, string.Empty, Scale.Linear, CorrelationStatistic.PercentTotal));
 
             // Initialize the '% gated' column.
             Columns.Add(new StatisticsValueColumn(PlotConstants.PctGatedColumnTitle, new StatisticsVisibleReader(StatisticsVisibleReaders.ShowPctGated), ColumnJustification.Right, 0, new LegendStatisticsValueReader(LegendStatisticsValueReaders.GetPopulationStatistic), new StatisticsFormatProvider(StatisticsFormatProviders.GetPercentValueColumnFormat), true, true, true, string.Empty, Scale.Linear, CorrelationStatistic.PercentGated));
@@ -290,8 +290,8 @@ namespace SELRODEX.Kaluza.Plot
 
                     if (stat.ShowStdDev)
                     {
-                        string statName = layer.GenerateParamStatName(parameter, scale, CorrelationStatistic.StandardDeviation);
-                        Columns.Add(new StatisticsValueColumn(statName, new StatisticsVisibleReader(StatisticsVisibleReaders.SetTrue), ColumnJustification.Right, 0, new LegendStatisticsValueReader(LegendStatisticsValueReaders.GetParameterStatistic), new StatisticsFormatProvider(StatisticsFormatProviders.GetFractionalNumberColumnFormat), true, true, false, parameter, scale, CorrelationStatistic.StandardDeviation));
+                        string statName = layer.GenerateParamStatName(parameter, scale, CorrelationStatistic.StdDev);
+                        Columns.Add(new StatisticsValueColumn(statName, new StatisticsVisibleReader(StatisticsVisibleReaders.SetTrue), ColumnJustification.Right, 0, new LegendStatisticsValueReader(LegendStatisticsValueReaders.GetParameterStatistic), new StatisticsFormatProvider(StatisticsFormatProviders.GetFractionalNumberColumnFormat), true, true, false, parameter, scale, CorrelationStatistic.StdDev));
                     }
                 }
             }

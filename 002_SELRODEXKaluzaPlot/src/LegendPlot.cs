@@ -2294,7 +2294,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.CoefficientOfVariance && scale == Kaluza.Core.Scale.Linear)
+            if (statisticsType == CorrelationStatistic.CV && scale == Kaluza.Core.Scale.Linear)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2302,7 +2302,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.CoefficientOfVariance && scale == Kaluza.Core.Scale.Logarithmic)
+            if (statisticsType == CorrelationStatistic.CV && scale == Kaluza.Core.Scale.Logarithmic)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2310,7 +2310,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.CoefficientOfVariance && scale == Kaluza.Core.Scale.Logicle)
+            if (statisticsType == CorrelationStatistic.CV && scale == Kaluza.Core.Scale.Logicle)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2318,7 +2318,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.HalfPeakCoefficientOfVariance && scale == Kaluza.Core.Scale.Linear)
+            if (statisticsType == CorrelationStatistic.HPCV && scale == Kaluza.Core.Scale.Linear)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2326,7 +2326,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.HalfPeakCoefficientOfVariance && scale == Kaluza.Core.Scale.Logarithmic)
+            if (statisticsType == CorrelationStatistic.HPCV && scale == Kaluza.Core.Scale.Logarithmic)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2334,7 +2334,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.HalfPeakCoefficientOfVariance && scale == Kaluza.Core.Scale.Logicle)
+            if (statisticsType == CorrelationStatistic.HPCV && scale == Kaluza.Core.Scale.Logicle)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2342,7 +2342,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.Max && scale == Kaluza.Core.Scale.Linear)
+            if (statisticsType == CorrelationStatistic.Maximum && scale == Kaluza.Core.Scale.Linear)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2350,7 +2350,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.Max && scale == Kaluza.Core.Scale.Logarithmic)
+            if (statisticsType == CorrelationStatistic.Maximum && scale == Kaluza.Core.Scale.Logarithmic)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2358,7 +2358,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.Max && scale == Kaluza.Core.Scale.Logicle)
+            if (statisticsType == CorrelationStatistic.Maximum && scale == Kaluza.Core.Scale.Logicle)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2366,7 +2366,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.Min && scale == Kaluza.Core.Scale.Linear)
+            if (statisticsType == CorrelationStatistic.Minimum && scale == Kaluza.Core.Scale.Linear)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2374,7 +2374,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.Min && scale == Kaluza.Core.Scale.Logarithmic)
+            if (statisticsType == CorrelationStatistic.Minimum && scale == Kaluza.Core.Scale.Logarithmic)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2382,7 +2382,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.Min && scale == Kaluza.Core.Scale.Logicle)
+            if (statisticsType == CorrelationStatistic.Minimum && scale == Kaluza.Core.Scale.Logicle)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2390,7 +2390,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.StandardDeviation && scale == Kaluza.Core.Scale.Linear)
+            if (statisticsType == CorrelationStatistic.StdDev && scale == Kaluza.Core.Scale.Linear)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2398,7 +2398,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.StandardDeviation && scale == Kaluza.Core.Scale.Logarithmic)
+            if (statisticsType == CorrelationStatistic.StdDev && scale == Kaluza.Core.Scale.Logarithmic)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,
@@ -2406,7 +2406,7 @@ namespace SELRODEX.Kaluza.Plot
                     parameterName);
             }
 
-            if (statisticsType == CorrelationStatistic.StandardDeviation && scale == Kaluza.Core.Scale.Logicle)
+            if (statisticsType == CorrelationStatistic.StdDev && scale == Kaluza.Core.Scale.Logicle)
             {
                 statisticsName = string.Format(
                     CultureInfo.CurrentCulture,

@@ -32,13 +32,13 @@ namespace SELRODEX.Kaluza.Plot
                 switch (statType)
                 {
                     case CorrelationStatistic.ArithmeticMean: if (gsValues.Values.ComputeArithmeticMean) { ret = gsValues.Values.ArithmeticMean; } break;
-                    case CorrelationStatistic.Cv: if (gsValues.Values.ComputeCv) { ret = gsValues.Values.Cv; } break;
+                    case CorrelationStatistic.CV: if (gsValues.Values.ComputeCv) { ret = gsValues.Values.Cv; } break;
                     case CorrelationStatistic.GeometricMean: if (gsValues.Values.ComputeGeometricMean) { ret = gsValues.Values.GeometricMean; } break;
-                    case CorrelationStatistic.Hpcv: if (gsValues.Values.ComputeHpcv) { ret = gsValues.Values.Hpcv; } break;
-                    case CorrelationStatistic.Max: if (gsValues.Values.ComputeMax) { ret = gsValues.Values.Max; } break;
+                    case CorrelationStatistic.HPCV: if (gsValues.Values.ComputeHpcv) { ret = gsValues.Values.Hpcv; } break;
+                    case CorrelationStatistic.Maximum: if (gsValues.Values.ComputeMax) { ret = gsValues.Values.Max; } break;
                     case CorrelationStatistic.Median: if (gsValues.Values.ComputeMedian) { ret = gsValues.Values.Median; } break;
                     case CorrelationStatistic.MedianBin: if (gsValues.Values.ComputeMedianBin) { ret = gsValues.Values.MedianBin; } break;
-                    case CorrelationStatistic.Min: if (gsValues.Values.ComputeMin) { ret = gsValues.Values.Min; } break;
+                    case CorrelationStatistic.Minimum: if (gsValues.Values.ComputeMin) { ret = gsValues.Values.Min; } break;
                     case CorrelationStatistic.Mode: if (gsValues.Values.ComputeMode) { ret = gsValues.Values.Mode; } break;
                     case CorrelationStatistic.StdDev: if (gsValues.Values.ComputeStdDev) { ret = gsValues.Values.StdDev; } break;
                 }
@@ -59,8 +59,8 @@ namespace SELRODEX.Kaluza.Plot
                 switch (statType)
                 {
                     case CorrelationStatistic.Count: if (gsValues.Values.ComputeCount) { ret = gsValues.Values.Count; } break;
-                    case CorrelationStatistic.PctTotal: if (gsValues.Values.ComputePctTotal) { ret = gsValues.Values.PctTotal; } break;
-                    case CorrelationStatistic.PctGated: if (gsValues.Values.ComputePctGated) { ret = gsValues.Values.PctGated; } break;
+                    case CorrelationStatistic.PercentTotal: if (gsValues.Values.ComputePctTotal) { ret = gsValues.Values.PctTotal; } break;
+                    case CorrelationStatistic.PercentGated: if (gsValues.Values.ComputePctGated) { ret = gsValues.Values.PctGated; } break;
                     case CorrelationStatistic.AbsCnt:
                         if (gsValues.Values.ComputeAbsCnt)
                         {

@@ -352,10 +352,10 @@ namespace SELRODEX.Kaluza.Plot
             // describes values of a measured parameter.
             switch (correlationStatistic)
             {
-                case CorrelationStatistic.Number:
-                case CorrelationStatistic.PercentOfTotal:
+                case CorrelationStatistic.Count:
+                case CorrelationStatistic.PercentTotal:
                 case CorrelationStatistic.RelativePercent:
-                case CorrelationStatistic.PercentParent:
+                case CorrelationStatistic.PercentGated:
                 case CorrelationStatistic.GatedEvents:
                     return true;
                 case CorrelationStatistic.Median:
@@ -365,8 +365,8 @@ namespace SELRODEX.Kaluza.Plot
                 case CorrelationStatistic.Maximum:
                 case CorrelationStatistic.ArithmeticMean:
                 case CorrelationStatistic.GeometricMean:
-                case CorrelationStatistic.Standard_Deviation:
-                case CorrelationStatistic.CoefficientOfVariance:
+                case CorrelationStatistic.StdDev:
+                case CorrelationStatistic.CV:
                 case CorrelationStatistic.Peak_Position:
                     return false;
             }

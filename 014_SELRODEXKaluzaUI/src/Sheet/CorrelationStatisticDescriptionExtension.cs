@@ -20,16 +20,16 @@ namespace SELRODEX.Kaluza.UI.Sheet
             // header and export function name for the same member.
             switch (value)
             {
-                case CorrelationStatistic.Mean:
+                case CorrelationStatistic.ArithmeticMean:
                     return Resources.Sheet_StatMean;
 
-                case CorrelationStatistic.Number:
+                case CorrelationStatistic.Count:
                     return Resources.Sheet_StatNumber;
 
-                case CorrelationStatistic.PctGated:
+                case CorrelationStatistic.PercentGated:
                     return Resources.Sheet_StatPctGated;
 
-                case CorrelationStatistic.PctTotal:
+                case CorrelationStatistic.PercentTotal:
                     return Resources.Sheet_StatPctTotal;
 
                 case CorrelationStatistic.CV:
@@ -38,17 +38,16 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 case CorrelationStatistic.PctPrtGated:
                     return Resources.Sheet_StatPctPrtGated;
 
-                case CorrelationStatistic.RawCount:
-                    // RawCount uses the absolute-count label for display.
+                case CorrelationStatistic.AbsCnt:
                     return Resources.Sheet_StatAbsCnt;
 
-                case CorrelationStatistic.GeoMean:
+                case CorrelationStatistic.GeometricMean:
                     return Resources.Sheet_StatGeoMean;
 
-                case CorrelationStatistic.HalfCV:
+                case CorrelationStatistic.HPCV:
                     return Resources.Sheet_StatHalfCV;
 
-                case CorrelationStatistic.Max:
+                case CorrelationStatistic.Maximum:
                     return Resources.Sheet_StatMax;
 
                 case CorrelationStatistic.Median:
@@ -57,7 +56,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 case CorrelationStatistic.MedianBin:
                     return Resources.Sheet_StatMedianBin;
 
-                case CorrelationStatistic.Min:
+                case CorrelationStatistic.Minimum:
                     return Resources.Sheet_StatMin;
 
                 case CorrelationStatistic.Mode:
@@ -81,16 +80,16 @@ namespace SELRODEX.Kaluza.UI.Sheet
         {
             switch (value)
             {
-                case CorrelationStatistic.Mean:
+                case CorrelationStatistic.ArithmeticMean:
                     return Resources.StatisticsTitleArithmeticMean;
 
-                case CorrelationStatistic.Number:
+                case CorrelationStatistic.Count:
                     return PlotResources.StatisticsColumnTitleNumber;
 
-                case CorrelationStatistic.PctGated:
+                case CorrelationStatistic.PercentGated:
                     return PlotResources.StatisticsColumnTitlePctGated;
 
-                case CorrelationStatistic.PctTotal:
+                case CorrelationStatistic.PercentTotal:
                     return PlotResources.StatisticsColumnTitlePctTotal;
 
                 case CorrelationStatistic.CV:
@@ -98,17 +97,17 @@ namespace SELRODEX.Kaluza.UI.Sheet
 
                 // PctPrtGated has no case here, so it exports with an empty title even though it
                 // has a display label.
-                case CorrelationStatistic.RawCount:
-                    // RawCount uses the same absolute-count resource on screen and in export.
+                case CorrelationStatistic.AbsCnt:
+                    // The absolute count uses the same absolute-count resource on screen and in export.
                     return Resources.Sheet_StatAbsCnt;
 
-                case CorrelationStatistic.GeoMean:
+                case CorrelationStatistic.GeometricMean:
                     return Resources.StatisticsTitleGeometricMean;
 
-                case CorrelationStatistic.HalfCV:
+                case CorrelationStatistic.HPCV:
                     return Resources.StatisticsTitleHPCV;
 
-                case CorrelationStatistic.Max:
+                case CorrelationStatistic.Maximum:
                     return Resources.StatisticsTitleMax;
 
                 case CorrelationStatistic.Median:
@@ -117,7 +116,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 case CorrelationStatistic.MedianBin:
                     return Resources.StatisticsTitleMedBin;
 
-                case CorrelationStatistic.Min:
+                case CorrelationStatistic.Minimum:
                     return Resources.StatisticsTitleMin;
 
                 case CorrelationStatistic.Mode:
@@ -141,32 +140,32 @@ namespace SELRODEX.Kaluza.UI.Sheet
             // PctPrtGated is absent, so it maps to an empty function name.
             switch (value)
             {
-                case CorrelationStatistic.Mean:
+                case CorrelationStatistic.ArithmeticMean:
                     return "ARITHMETICMEAN";
 
-                case CorrelationStatistic.Number:
-                    // Number maps to COUNT, while RawCount maps to ABSCNT; the two are distinct.
+                case CorrelationStatistic.Count:
+                    // Count maps to COUNT, while AbsCnt maps to ABSCNT; the two are distinct.
                     return "COUNT";
 
-                case CorrelationStatistic.PctGated:
+                case CorrelationStatistic.PercentGated:
                     return "PCTGATED";
 
-                case CorrelationStatistic.PctTotal:
+                case CorrelationStatistic.PercentTotal:
                     return "PCTTOTAL";
 
                 case CorrelationStatistic.CV:
                     return "CV";
 
-                case CorrelationStatistic.RawCount:
+                case CorrelationStatistic.AbsCnt:
                     return "ABSCNT";
 
-                case CorrelationStatistic.GeoMean:
+                case CorrelationStatistic.GeometricMean:
                     return "GEOMETRICMEAN";
 
-                case CorrelationStatistic.HalfCV:
+                case CorrelationStatistic.HPCV:
                     return "HPCV";
 
-                case CorrelationStatistic.Max:
+                case CorrelationStatistic.Maximum:
                     return "MAX";
 
                 case CorrelationStatistic.Median:
@@ -175,7 +174,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 case CorrelationStatistic.MedianBin:
                     return "MEDIANBIN";
 
-                case CorrelationStatistic.Min:
+                case CorrelationStatistic.Minimum:
                     return "MIN";
 
                 case CorrelationStatistic.Mode:

@@ -66,15 +66,15 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 StatArithmeticMean.IsChecked = current.HasValue && current.Value == CorrelationStatistic.ArithmeticMean && current.HasValue;
                 StatCV.IsChecked = current.HasValue && current.Value == CorrelationStatistic.CV && current.HasValue;
                 StatGeometricMean.IsChecked = current.HasValue && current.Value == CorrelationStatistic.GeometricMean && current.HasValue;
-                StatHalfCV.IsChecked = current.HasValue && current.Value == CorrelationStatistic.HalfCV && current.HasValue;
-                StatMax.IsChecked = current.HasValue && current.Value == CorrelationStatistic.Max && current.HasValue;
+                StatHalfCV.IsChecked = current.HasValue && current.Value == CorrelationStatistic.HPCV && current.HasValue;
+                StatMax.IsChecked = current.HasValue && current.Value == CorrelationStatistic.Maximum && current.HasValue;
                 StatMedian.IsChecked = current.HasValue && current.Value == CorrelationStatistic.Median && current.HasValue;
                 StatMedianBin.IsChecked = current.HasValue && current.Value == CorrelationStatistic.MedianBin && current.HasValue;
-                StatMin.IsChecked = current.HasValue && current.Value == CorrelationStatistic.Min && current.HasValue;
+                StatMin.IsChecked = current.HasValue && current.Value == CorrelationStatistic.Minimum && current.HasValue;
                 StatMode.IsChecked = current.HasValue && current.Value == CorrelationStatistic.Mode && current.HasValue;
-                StatNumber.IsChecked = current.HasValue && current.Value == CorrelationStatistic.Number && current.HasValue;
-                StatPctGated.IsChecked = current.HasValue && current.Value == CorrelationStatistic.PctGated && current.HasValue;
-                StatPctTotal.IsChecked = current.HasValue && current.Value == CorrelationStatistic.PctTotal && current.HasValue;
+                StatNumber.IsChecked = current.HasValue && current.Value == CorrelationStatistic.Count && current.HasValue;
+                StatPctGated.IsChecked = current.HasValue && current.Value == CorrelationStatistic.PercentGated && current.HasValue;
+                StatPctTotal.IsChecked = current.HasValue && current.Value == CorrelationStatistic.PercentTotal && current.HasValue;
                 StatStdDev.IsChecked = current.HasValue && current.Value == CorrelationStatistic.StdDev && current.HasValue;
             }
             finally
