@@ -9,8 +9,11 @@ namespace SELRODEX.Kaluza.Model
         PositiveOnly,
         PositiveNegative,
         PositiveWithAutofluorescence,
-        LogMedian,
-        PeakAlign,
-        NewPeakAlign,
+        // The names the compensation protocol action gives the algorithms the analysis file saves:
+        // the new peak alignment builds positive and negative gates, the other two the positive
+        // gate alone.
+        NewPeakAlign = PositiveNegative,
+        PeakAlign = PositiveOnly,
+        LogMedian = PositiveWithAutofluorescence,
     }
 }

@@ -9,11 +9,13 @@ namespace SELRODEX.Kaluza.Model
         StatisticItem,
         KeyWordItem,
         Information,
-        KEYWORD,
-        KeyWord,
-        OTHER,
-        PLOT,
-        STATISTICS,
-        Statistics,
+        // The names the LIS export window and its presenter give the kinds the data source adds
+        // and the analysis file saves; the window's other items are the information items.
+        PLOT = PlotItem,
+        STATISTICS = StatisticItem,
+        Statistics = StatisticItem,
+        KEYWORD = KeyWordItem,
+        KeyWord = KeyWordItem,
+        OTHER = Information,
     }
 }
