@@ -586,19 +586,19 @@ namespace SELRODEX.Kaluza.Plot {
 
             switch (overlayHistogramType)
             {
-                case OverlayHistogramType.AngledOverlay:
+                case OverlayHistogramType.Stagger:
                     xShift = overlayLayerIndex * angledXOffsetSize;
                     yShift = overlayLayerIndex * angledYOffsetSize;
                     // Angled layers shift right and up by their index and are narrowed so the last
                     // shifted layer still fits.
                     w = width * (1 - PlotConstants.DefaultOverlayAngledViewWidthPercentage); // leave some right room on right edge
                     break;
-                case OverlayHistogramType.ToplessOverlay:
+                case OverlayHistogramType.Offset:
                     // Topless view stacks the layers in equal bands; with height 400 and 4 layers,
                     // layer 1 has its baseline at 199.
                     h = ((height / layerCount) * (overlayLayerIndex + 1)) - 1.0;
                     break;
-                case OverlayHistogramType.ToplineOverlay:
+                case OverlayHistogramType.HalfOffset:
                     // Topline bands are one layer-height shorter, and each curve is drawn at twice
                     // the band scale so it overlaps the band above.
                     h = ((height / (layerCount + 1)) * (overlayLayerIndex + 2)) - 1.0;
@@ -627,10 +627,10 @@ namespace SELRODEX.Kaluza.Plot {
 
                     switch (overlayHistogramType)
                     {
-                        case OverlayHistogramType.BasicOverlay:
+                        case OverlayHistogramType.Overlaid:
                             p0.Y = displayPositions[i];
                             break;
-                        case OverlayHistogramType.AngledOverlay:
+                        case OverlayHistogramType.Stagger:
                             // The first angled point is pinned to the baseline so the curve starts
                             // from the floor of its layer.
                             if (i == 0)
@@ -642,11 +642,11 @@ namespace SELRODEX.Kaluza.Plot {
                                 p0.Y = (displayPositions[i] * x) + (angledYOffsetSize * (layerCount - overlayLayerIndex));
                             }
                             break;
-                        case OverlayHistogramType.ToplessOverlay:
+                        case OverlayHistogramType.Offset:
                             offset = (height / layerCount) * overlayLayerIndex;
                             p0.Y = (displayPositions[i] / layerCount) + offset;
                             break;
-                        case OverlayHistogramType.ToplineOverlay:
+                        case OverlayHistogramType.HalfOffset:
                             offset = (height / (layerCount + 1)) * overlayLayerIndex;
                             p0.Y = ((displayPositions[i] / (layerCount + 1)) * 2) + offset;
                             break;

@@ -9,13 +9,5 @@ namespace SELRODEX.Kaluza.Model
         Offset,
         HalfOffset,
         Stagger,
-        Angled,
-        AngledOverlay,
-        BasicOverlay,
-        Distribution,
-        Modified,
-        Overlay,
-        ToplessOverlay,
-        ToplineOverlay,
     }
 }

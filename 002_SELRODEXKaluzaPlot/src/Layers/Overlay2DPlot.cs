@@ -28,7 +28,7 @@ namespace SELRODEX.Kaluza.Plot.Layers
 
         public Overlay2DPlot()
         {
-            _OverlayGraphicType = OverlayGraphicType.OverlayLine;
+            _OverlayGraphicType = OverlayGraphicType.Dot;
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace SELRODEX.Kaluza.Plot.Layers
         /// </summary>
         protected override void UpdateImages(int index)
         {
-            if (OverlayGraphicType == OverlayGraphicType.OverlayLine)
+            if (OverlayGraphicType == OverlayGraphicType.Dot)
             {
                 foreach (OverlayParameter p in OverlayParameters)
                 {

@@ -23,7 +23,7 @@ namespace SELRODEX.Kaluza.Plot.Layers
 
         public OverlayDensityPlot()
         {
-            _OverlayGraphicType = OverlayGraphicType.OverlayDensity;            
+            _OverlayGraphicType = OverlayGraphicType.Density;            
         }
 
         public override OverlayParameter AddOverlayParameter(int index)

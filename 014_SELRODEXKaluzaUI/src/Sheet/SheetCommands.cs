@@ -1737,13 +1737,13 @@ namespace SELRODEX.Kaluza.UI.Sheet
       {
         // Annotations, lines, or markers onto a true overlay make the paste acceptable at once.
         if ((PendingItems.AnnotationCount > 0 || PendingItems.LineCount > 0
-          || (PendingItems.OverlayMarkerCount > 0 && item.OverlayGraphicType == OverlayGraphicType.Overlay)))
+          || (PendingItems.OverlayMarkerCount > 0 && item.OverlayGraphicType == OverlayGraphicType.Histogram)))
         {
           Result = true;
           return;
         }
 
-        if ((item.OverlayGraphicType != OverlayGraphicType.Overlay || PendingItems.AxesType != GateAxesType.Univariate))
+        if ((item.OverlayGraphicType != OverlayGraphicType.Histogram || PendingItems.AxesType != GateAxesType.Univariate))
         {
           Result = false;
           return;

@@ -273,7 +273,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
             VisitLines(item);
             // Annotations and lines are always pasted, but markers are added only to overlays
             // whose graphic type is OverlayMarker.
-            if (item.OverlayGraphicType != OverlayGraphicType.OverlayMarker)
+            if (item.OverlayGraphicType != OverlayGraphicType.Histogram)
             {
                 return;
             }

@@ -238,7 +238,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu
 						_Result |= SelectionType.Overlay_Dot;
 						break;
 
-					case OverlayGraphicType.Contour:
+					case OverlayGraphicType.Density:
 						_Result |= SelectionType.Overlay_Density;
 						break;
 

@@ -187,7 +187,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             OverlayHistogramType OverlayHistType = Presenter.Item.OverlayHistogramType;
             // Handle drags only change the model for angled histogram overlays. All other overlays
             // ignore them.
-            if (OverlayTodraw == OverlayGraphicType.Histogram && OverlayHistType == OverlayHistogramType.Angled)
+            if (OverlayTodraw == OverlayGraphicType.Histogram && OverlayHistType == OverlayHistogramType.Stagger)
             {
                 var angleFactors = new PointM(e.OffsetX, e.OffsetY);
                 // StartsNewInteraction is passed through so the action can tell the start of a

@@ -56,7 +56,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         {
             get
             {
-                if (Item.OverlayHistogramType == OverlayHistogramType.Distribution && Item.OverlayGraphicType == OverlayGraphicType.Histogram)
+                if (Item.OverlayHistogramType == OverlayHistogramType.Overlaid && Item.OverlayGraphicType == OverlayGraphicType.Histogram)
                 {
                     return this.SupportedTools.Contains(this.Host.CurrentSheetToolType);
                 }
@@ -137,7 +137,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 layer.ImageSize = this.Item.ImageSize.AsValue();
                 layer.OverlayGraphicType = Item.OverlayGraphicType;
                 OverlayLayerSettings parameter = new OverlayLayerSettings(layer,this.Item.Alpha);
-                if (this.Item.OverlayGraphicType == OverlayGraphicType.DensityPlot)
+                if (this.Item.OverlayGraphicType == OverlayGraphicType.Density)
                 {
                     parameter.UpdateForDensityLayer();
                 }
@@ -156,10 +156,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 case OverlayGraphicType.Histogram:
                     plot.PlotType = PlotType.Overlay;
                     break;
-                case OverlayGraphicType.PercentileGraph:
+                case OverlayGraphicType.Dot:
                     plot.PlotType = PlotType.Overlay_2D;
                     break;
-                case OverlayGraphicType.DensityPlot:
+                case OverlayGraphicType.Density:
                     plot.PlotType = PlotType.Overlay_Density;
                     break;
             }
@@ -170,7 +170,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             // The plot layer is expected to be an OverlayPlot here; its members are used without a
             // null check.
             OverlayPlot plotModel = plot.PlotSurface.PlotLayer as OverlayPlot;
-            if (Item.OverlayHistogramType == OverlayHistogramType.AngledOverlay)
+            if (Item.OverlayHistogramType == OverlayHistogramType.Stagger)
             {
                 plot.PlotSurface.ShowGrid = false;
                 plotModel.ThumbChangeXOffsetRatio = Item.AngledThumbOffsetRatio.X;
@@ -287,7 +287,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                     p = plotModel.OverlayParameters[i];
                 }
                 this.OverlayParameters[i].ApplySettings(p);
-                if (Item.OverlayGraphicType == OverlayGraphicType.DensityPlot)
+                if (Item.OverlayGraphicType == OverlayGraphicType.Density)
                 {
                     this.OverlayParameters[i].ApplyForDensitySettings(p);
                 }

@@ -307,17 +307,17 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 				Result = new AxisOptions()
 				{
 					ShowYAxisLabel = item.ShowYAxisLabel,
-					LabelOptionsVisible = ((item.OverlayGraphicType == OverlayGraphicType.Histogram) && !(item.OverlayHistogramType == OverlayHistogramType.Modified)),
+					LabelOptionsVisible = ((item.OverlayGraphicType == OverlayGraphicType.Histogram) && !(item.OverlayHistogramType == OverlayHistogramType.Stagger)),
 					ShowTickMarks = item.ShowTickMarks,
-					ShowGridLines = item.ShowGrid && !(item.OverlayHistogramType == OverlayHistogramType.Modified),
-					GridLinesOptionsVisible = (item.OverlayHistogramType != OverlayHistogramType.Modified) &&
+					ShowGridLines = item.ShowGrid && !(item.OverlayHistogramType == OverlayHistogramType.Stagger),
+					GridLinesOptionsVisible = (item.OverlayHistogramType != OverlayHistogramType.Stagger) &&
 						(item.OverlayGraphicType == OverlayGraphicType.Histogram),
 					GridOptionsVisible = true,
 					ShowLegend = item.ShowLegend,
 					ShowLegendInPlot = item.ShowLegendInPlot,
 					LegendOptionsVisible = true,
 					LegendInPlotOptionsVisible = (item.OverlayGraphicType == OverlayGraphicType.Histogram &&
-						(item.OverlayHistogramType != OverlayHistogramType.Overlay)),
+						(item.OverlayHistogramType != OverlayHistogramType.Overlaid)),
 					ShowUseCustom = (item.OverlayGraphicType == OverlayGraphicType.Histogram),
 					UseCustom = item.UseCustomXAxisLabel
 				};

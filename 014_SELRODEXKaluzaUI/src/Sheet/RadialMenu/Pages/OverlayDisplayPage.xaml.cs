@@ -122,7 +122,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages {
 		        Visibility.Collapsed;
 		
 		    //display custom axis Y label
-		    ShowYCustomAxisLabelInput(item.OverlayGraphicType != Model.OverlayGraphicType.OverlayHistogram);
+		    ShowYCustomAxisLabelInput(item.OverlayGraphicType != Model.OverlayGraphicType.Histogram);
 		
 		    // The custom title block and the show-name/description/scale block are mutually
 		    // exclusive. When UseCustomTitle is mixed (neither true nor false), both are
@@ -133,8 +133,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages {
 		    _LayerTitleBlock.Visibility = options.AnyLayers ? Visibility.Visible : Visibility.Collapsed;
 		    // The stacking style only applies to histogram overlays that have layers. This
 		    // overrides the Visible set in UpdateHistogramTypeOptions.
-		    _LayerHistogramTypeBlock.Visibility = (item.OverlayGraphicType == Model.OverlayGraphicType.OverlayHistogram && options.AnyLayers) ? Visibility.Visible : Visibility.Collapsed;
-		    PlotResolutionBlock.Visibility = item.OverlayGraphicType == Model.OverlayGraphicType.OverlayHistogram ? Visibility.Collapsed : Visibility.Visible;
+		    _LayerHistogramTypeBlock.Visibility = (item.OverlayGraphicType == Model.OverlayGraphicType.Histogram && options.AnyLayers) ? Visibility.Visible : Visibility.Collapsed;
+		    PlotResolutionBlock.Visibility = item.OverlayGraphicType == Model.OverlayGraphicType.Histogram ? Visibility.Collapsed : Visibility.Visible;
 		}
 		
 		private void ShowYCustomAxisLabelInput(bool isVisiblity)
@@ -170,7 +170,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages {
 		    // i is the layer's row in _LayerTitleNameGrid and its index in the parallel lists.
 		    foreach (var overlayLayer in osi.OverlayLayers)
 		    {
-		        if (osi.OverlayGraphicType == Model.OverlayGraphicType.OverlayHistogram)
+		        if (osi.OverlayGraphicType == Model.OverlayGraphicType.Histogram)
 		        {
 		            AddCustomerTitleGrid(i, overlayLayer);
 		
@@ -396,7 +396,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages {
 		        titles = _CustomBoxes.ConvertAll(a => a.Value);
 		
 		        // Y titles are collected only for 2D overlays, since histogram rows have no Y box.
-		        if (item.OverlayGraphicType != Model.OverlayGraphicType.OverlayHistogram)
+		        if (item.OverlayGraphicType != Model.OverlayGraphicType.Histogram)
 		        {
 		            titlesY = _CustomBoxesY.ConvertAll(a => a.Value);
 		        }
