@@ -27,7 +27,7 @@ namespace SELRODEX.Kaluza
             {
                 CreateMenuItem(UI.Properties.Resources.Main_NewHeader, null, null,
                     CreateMenuItem(Properties.Resources.Main_NewAnalysisListDescription, ApplicationCommands.New, ApplicationMenuParameter.AnalysisList),
-                    CreateMenuItem(Properties.Resources.Main_NewProtocolDescription, ApplicationCommands.New, ApplicationMenuParameter.Protocol),
+                    CreateMenuItem(Properties.Resources.Main_NewProtocolDescription, ApplicationCommands.New, ApplicationMenuParameter.Analysis),
                     CreateMenuItem(Properties.Resources.Main_NewCompositeDescription, ApplicationCommands.New, ApplicationMenuParameter.Composite),
                     CreateMenuItem(Properties.Resources.Main_NewCompensationDescription, ApplicationCommands.New, ApplicationMenuParameter.Compensation)),
                 CreateMenuItem(UI.Properties.Resources.Common_Open, ApplicationCommands.Open, null),

@@ -21,10 +21,9 @@ namespace SELRODEX.Kaluza
             AddToOutputColumn(BatchErrorView);
             AddToOutputColumn(CompletedBatchAssistiveView);
 
-            // The application menu saves the batch input as a protocol or a composite, and
-            // prints the processed sheets.
-            _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_Batch_Save_Protocol, ApplicationCommands.SaveAs, ApplicationMenuParameter.Protocol));
-            _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_Batch_Save_Composite, ApplicationCommands.SaveAs, ApplicationMenuParameter.Composite));
+            // The application menu saves the batch template (its protocol or composite, as the
+            // save handler reads the Protocol parameter), and prints the processed sheets.
+            _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_Batch_Save_Template, ApplicationCommands.SaveAs, ApplicationMenuParameter.Protocol));
             _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_PrintHeader, ApplicationCommands.Print, null));
         }
 

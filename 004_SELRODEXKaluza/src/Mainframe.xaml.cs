@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
 using SELRODEX.Kaluza.CFR.UserMgnt.ViewModels;
@@ -50,6 +51,15 @@ namespace SELRODEX.Kaluza
         {
             Name = "MainframeWindow";
             InitializeComponent();
+            // The application menu lists the selected activity's items, then the recent files,
+            // Options and Exit that Mainframe.xaml places in it.
+            var activityMenuItems = new CollectionContainer();
+            BindingOperations.SetBinding(activityMenuItems, CollectionContainer.CollectionProperty, new Binding("ApplicationMenuItems") { Source = this });
+            var menuItems = new CompositeCollection { activityMenuItems };
+            foreach (var item in _ApplicationMenu.Items.Cast<object>().ToList())
+                menuItems.Add(item);
+            _ApplicationMenu.Items.Clear();
+            _ApplicationMenu.ItemsSource = menuItems;
             HelpFilePath = Kaluza.UI.Properties.Resources.Common_AnalysisHelpFile_Path;
 
             RibbonMain.ChangeColorScheme(DevComponents.WpfRibbon.eRibbonVisualStyle.ExpressionDark);
@@ -77,6 +87,8 @@ namespace SELRODEX.Kaluza
 
             var menuExitHeader = resourceManager.GetString("Common_Exit");
             ExitButton.Header = menuExitHeader;
+
+            RecentFilesButton.Header = resourceManager.GetString("Main_RecentlyUsedItems");
 
             var menuViewHelpToolTip = resourceManager.GetString("Main_QAT_Help_Tooltip");
             ViewHelpButton.ToolTip = menuViewHelpToolTip;
@@ -610,6 +622,9 @@ namespace SELRODEX.Kaluza
                 // changes.
                 if (SelectedActivity != null)
                     SelectedActivity.Deactivate(this);
+                // The leaving activity's menu items no longer reach this window, where the next
+                // activity's bindings would answer them.
+                ClearCommandTargets(ApplicationMenu.Items);
                 Notifier = null;
                 if (Model != null)
                     Model.LowMemoryResources -= ModelLowMemoryResources;
@@ -649,6 +664,15 @@ namespace SELRODEX.Kaluza
                         SelectedActivity.HandleActivitySelectionError(kaluzaException);
                     }
                 }));
+            }
+        }
+
+        private static void ClearCommandTargets(IEnumerable items)
+        {
+            foreach (var item in items.OfType<ButtonDropDown>())
+            {
+                item.CommandTarget = null;
+                ClearCommandTargets(item.Items);
             }
         }
 
