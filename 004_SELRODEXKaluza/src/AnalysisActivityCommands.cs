@@ -67,6 +67,9 @@ namespace SELRODEX.Kaluza
 		private static List<InputBinding> _LocalInputBindings = new List<InputBinding>(new InputBinding[]
 		{
 			new InputBinding(ApplicationCommands.New, new KeyGesture(Key.N, ModifierKeys.Control)) { CommandParameter = ApplicationMenuParameter.Convert },
+			// Page Up and Page Down select the previous and next worklist entry.
+			new InputBinding(NavigationCommands.PreviousPage, new KeyGesture(Key.PageUp)),
+			new InputBinding(NavigationCommands.NextPage, new KeyGesture(Key.PageDown)),
 		});
 
 		/// <summary>

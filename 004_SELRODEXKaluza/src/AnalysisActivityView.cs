@@ -21,8 +21,8 @@ namespace SELRODEX.Kaluza
             AddToOutputColumn(_EmptySelectionView);
             AddToOutputColumn(_MultiSelectionView);
 
-            // The application menu of the analysis tab, which also opens the batch and QC report
-            // tabs and the plug-in manager.
+            // The application menu of the analysis tab, which also exports sheets, to LIS and
+            // compensation, and opens the batch and QC report tabs and the plug-in manager.
             _AppMenuItems = new List<object>
             {
                 CreateMenuItem(UI.Properties.Resources.Main_NewHeader, null, null,
@@ -39,7 +39,14 @@ namespace SELRODEX.Kaluza
                     CreateMenuItem(Properties.Resources.Main_SaveAsCompensationDescription, ApplicationCommands.SaveAs, ApplicationMenuParameter.Compensation)),
                 CreateMenuItem(Properties.Resources.Main_ExportHeader, null, null,
                     CreateMenuItem(UI.Properties.Resources.Common_ExportStatistics, CommonCommands.ExportStatisticsCommand, StatisticExportType.AllSheets),
-                    CreateMenuItem(UI.Properties.Resources.Common_ExportStatisticsInCurrentSheet, CommonCommands.ExportStatisticsInCurrentSheetCommand, StatisticExportType.CurrentSheet)),
+                    CreateMenuItem(UI.Properties.Resources.Common_ExportStatisticsInCurrentSheet, CommonCommands.ExportStatisticsInCurrentSheetCommand, StatisticExportType.CurrentSheet),
+                    CreateMenuItem(UI.Properties.Resources.Common_ExportCurrentSheet, CommonCommands.ExportSheetToFile, PrintJobType.CurrentSheet),
+                    CreateMenuItem(UI.Properties.Resources.Common_ExportAllSheets, CommonCommands.ExportSheetToFile, PrintJobType.AllSheets),
+                    CreateMenuItem(UI.Properties.Resources.Common_ExportAllSheetsToOnePdf, CommonCommands.ExportSheetToFile, PrintJobType.Combined),
+                    CreateMenuItem(UI.Properties.Resources.Common_ExportReportSheets, CommonCommands.ExportSheetToFile, PrintJobType.ReportSheets),
+                    CreateMenuItem(UI.Properties.Resources.Add_To_LIS, CommonCommands.ExportToLIS, PrintJobType.ExportToLIS)),
+                CreateMenuItem(UI.Properties.Resources.Worklist_DialogTitle_ImportCompensation, CommonCommands.ImportCompensation, null),
+                CreateMenuItem(UI.Properties.Resources.Worklist_DialogTitle_SaveCompensation, CommonCommands.ExportCompensation, null),
                 CreateMenuItem(Properties.Resources.Main_PrintHeader, ApplicationCommands.Print, null),
                 CreateMenuItem(Properties.Resources.Main_Batch_ActivityName, AnalysisActivityCommands.OpenActivity, ActivityType.Batch),
                 CreateMenuItem(Properties.Resources.Main_QCReport_ActivityName, AnalysisActivityCommands.OpenActivity, ActivityType.QCReport),
