@@ -24,6 +24,8 @@ namespace SELRODEX.Kaluza
             // The same binding instances are shared by every element, which lets
             // RemoveLocalBindings find and remove them later.
             uiElement.CommandBindings.AddRange(_LocalCommandBindings);
+            // F5 processes the batch inputs; RemoveLocalBindings takes this gesture off again.
+            CommonCommands.ProcessBatchInputs.InputGestures.Add(new KeyGesture(Key.F5));
         }
 
         /// <summary>

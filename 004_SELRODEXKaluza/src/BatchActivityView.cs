@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
 
+using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.Pane;
 using SELRODEX.Kaluza.UI.Worklist;
 using SELRODEX.Kaluza.UI.Worklist.Batch;
@@ -21,8 +22,9 @@ namespace SELRODEX.Kaluza
             AddToOutputColumn(BatchErrorView);
             AddToOutputColumn(CompletedBatchAssistiveView);
 
-            // The application menu saves the batch template (its protocol or composite, as the
-            // save handler reads the Protocol parameter), and prints the processed sheets.
+            // The application menu opens and saves the batch template (its protocol or composite,
+            // as the save handler reads the Protocol parameter), and prints the processed sheets.
+            _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_Batch_OpenTemplate, CommonCommands.OpenBatchAnalysisTemplate, null));
             _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_Batch_Save_Template, ApplicationCommands.SaveAs, ApplicationMenuParameter.Protocol));
             _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_PrintHeader, ApplicationCommands.Print, null));
         }
@@ -63,6 +65,9 @@ namespace SELRODEX.Kaluza
             ShowInOutputColumn(state == BatchActivityState.Unconfigured ? UnconfiguredBatchAssistiveView
                              : state == BatchActivityState.Complete ? CompletedBatchAssistiveView
                              : (UIElement)SheetManagerView);
+            // The errors of the batch show at the foot of the output column; their text is hidden
+            // while the batch has none.
+            BatchErrorView.Visibility = Visibility.Visible;
         }
 
         protected override void Dispose(bool disposing)

@@ -358,5 +358,14 @@ namespace SELRODEX.Kaluza.Properties {
                 return ResourceManager.GetString("Main_SaveAsProtocolDescription", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open Template....
+        /// </summary>
+        public static string Main_Batch_OpenTemplate {
+            get {
+                return ResourceManager.GetString("Main_Batch_OpenTemplate", resourceCulture);
+            }
+        }
     }
 }
