@@ -28,7 +28,10 @@ namespace SELRODEX.Kaluza
             {
                 CreateMenuItem(Properties.Resources.Main_QCReport_MruDescription, CommonCommands.NewQCReport, null),
                 CreateMenuItem(UI.Properties.Resources.Common_Open, CommonCommands.OpenQCDataFiles, null),
+                CreateMenuItem(UI.Properties.QCReportResources.QCReport_OpenProtocol, CommonCommands.OpenQCProtocolTemplate, null),
                 CreateMenuItem(Properties.Resources.Main_QCReport_Save, CommonCommands.SaveQCR, null),
+                CreateMenuItem(UI.Properties.QCReportResources.QCReport_SaveQCR, CommonCommands.SaveAsQCR, null),
+                CreateMenuItem(UI.Properties.QCReportResources.QCReport_SaveQCProtocol, CommonCommands.SaveAsQCProtocol, null),
                 CreateMenuItem(Properties.Resources.Main_PrintCurrentDescription, ApplicationCommands.Print, null)
             };
         }
