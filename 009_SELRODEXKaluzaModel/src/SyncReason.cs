@@ -6,12 +6,14 @@ namespace SELRODEX.Kaluza.Model
     public enum SyncReason
     {
         None,
-        Undefined,
         ProtocolChanged,
         DataSetChanged,
         WorklistEntryChanged,
         DisableUpdates,
-        Other,
-        Protocol,
+        // The names the callers give: no session is Undefined to the protocol, the UI's protocol
+        // copies change the protocol and its other batch updates change the worklist entry.
+        Undefined = None,
+        Protocol = ProtocolChanged,
+        Other = WorklistEntryChanged,
     }
 }
