@@ -10,13 +10,15 @@ namespace SELRODEX.Kaluza.Model
         Dot,
         DashDot,
         DashDotDot,
-        DashDotLine,
-        DashDotLineDuo,
-        DashLine,
-        Dashed,
-        DotDash,
-        DotLine,
-        Dotted,
-        SolidLine,
+        // The names the line, overlay and plot views give the five styles the analysis file saves by
+        // number, as the dash styles they draw show.
+        SolidLine = Solid,
+        DashLine = Dash,
+        Dashed = Dash,
+        DotLine = Dot,
+        Dotted = Dot,
+        DashDotLine = DashDot,
+        DotDash = DashDot,
+        DashDotLineDuo = DashDotDot,
     }
 }

@@ -15,14 +15,5 @@ namespace SELRODEX.Kaluza.Model
         HPCV,
         Minimum,
         Maximum,
-        CoefficientOfVariation,
-        GeoMean,
-        HalfCV,
-        HalfPeakCV,
-        Max,
-        Mean,
-        MedianCenterOfBin,
-        Min,
-        StandardDeviation,
     }
 }

@@ -9,12 +9,14 @@ namespace SELRODEX.Kaluza.Model
         Hatch,
         Crosshatch,
         Dot,
-        Circled,
-        Hatched,
-        None,
-        PlaceHolder,
-        SOLID,
-        SolidColor,
-        XHatched,
+        // The names the palette and the option pages give the patterns the analysis file saves: the
+        // circled, hatched and cross-hatched brushes, and the plain colours they set.
+        Circled = Dot,
+        Hatched = Hatch,
+        XHatched = Crosshatch,
+        SOLID = Solid,
+        SolidColor = Solid,
+        PlaceHolder = Solid,
+        None = Solid,
     }
 }

@@ -79,7 +79,6 @@ namespace SELRODEX.Kaluza.UI.Common
             // raise a change.
             ColorPattern cp_title = new ColorPattern();
             cp_title.Color = Properties.Settings.Default.Default_Options_TitleFontColor;
-            // Pattern is set to 0 here, while the constructor uses Pattern.PlaceHolder.
             cp_title.Pattern = 0;
             this.TitleFontColor = cp_title;  //property changed will work
             ColorPattern cp_axis = new ColorPattern();

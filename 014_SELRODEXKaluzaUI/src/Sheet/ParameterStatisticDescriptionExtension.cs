@@ -19,19 +19,19 @@ namespace SELRODEX.Kaluza.UI.Sheet
             // statistics are labeled here.
             switch (value)
             {
-                case ParameterStatistic.Mean:
+                case ParameterStatistic.ArithmeticMean:
                     return Resources.Sheet_StatMean;
 
                 case ParameterStatistic.CV:
                     return Resources.Sheet_StatCV;
 
-                case ParameterStatistic.GeoMean:
+                case ParameterStatistic.GeometricMean:
                     return Resources.Sheet_StatGeoMean;
 
-                case ParameterStatistic.HalfCV:
+                case ParameterStatistic.HPCV:
                     return Resources.Sheet_StatHalfCV;
 
-                case ParameterStatistic.Max:
+                case ParameterStatistic.Maximum:
                     return Resources.Sheet_StatMax;
 
                 case ParameterStatistic.Median:
@@ -40,7 +40,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 case ParameterStatistic.MedianBin:
                     return Resources.Sheet_StatMedianBin;
 
-                case ParameterStatistic.Min:
+                case ParameterStatistic.Minimum:
                     return Resources.Sheet_StatMin;
 
                 case ParameterStatistic.Mode:
@@ -64,19 +64,19 @@ namespace SELRODEX.Kaluza.UI.Sheet
         {
             switch (value)
             {
-                case ParameterStatistic.Mean:
+                case ParameterStatistic.ArithmeticMean:
                     return Resources.StatisticsTitleArithmeticMean;
 
                 case ParameterStatistic.CV:
                     return Resources.StatisticsTitleCV;
 
-                case ParameterStatistic.GeoMean:
+                case ParameterStatistic.GeometricMean:
                     return Resources.StatisticsTitleGeometricMean;
 
-                case ParameterStatistic.HalfCV:
+                case ParameterStatistic.HPCV:
                     return Resources.StatisticsTitleHPCV;
 
-                case ParameterStatistic.Max:
+                case ParameterStatistic.Maximum:
                     return Resources.StatisticsTitleMax;
 
                 case ParameterStatistic.Median:
@@ -85,7 +85,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 case ParameterStatistic.MedianBin:
                     return Resources.StatisticsTitleMedBin;
 
-                case ParameterStatistic.Min:
+                case ParameterStatistic.Minimum:
                     return Resources.StatisticsTitleMin;
 
                 case ParameterStatistic.Mode:
@@ -108,19 +108,19 @@ namespace SELRODEX.Kaluza.UI.Sheet
         {
             switch (value)
             {
-                case ParameterStatistic.Mean:
+                case ParameterStatistic.ArithmeticMean:
                     return "ARITHMETICMEAN";
 
                 case ParameterStatistic.CV:
                     return "CV";
 
-                case ParameterStatistic.GeoMean:
+                case ParameterStatistic.GeometricMean:
                     return "GEOMETRICMEAN";
 
-                case ParameterStatistic.HalfCV:
+                case ParameterStatistic.HPCV:
                     return "HPCV";
 
-                case ParameterStatistic.Max:
+                case ParameterStatistic.Maximum:
                     return "MAX";
 
                 case ParameterStatistic.Median:
@@ -129,7 +129,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 case ParameterStatistic.MedianBin:
                     return "MEDIANBIN";
 
-                case ParameterStatistic.Min:
+                case ParameterStatistic.Minimum:
                     return "MIN";
 
                 case ParameterStatistic.Mode:

@@ -123,13 +123,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     case ParameterStatistic.ArithmeticMean:
                         paramStat.ShowArithmeticMean = newAxisIsChecked;
                         break;
-                    case ParameterStatistic.CoefficientOfVariation:
+                    case ParameterStatistic.CV:
                         paramStat.ShowCV = newAxisIsChecked;
                         break;
                     case ParameterStatistic.GeometricMean:
                         paramStat.ShowGeometricMean = newAxisIsChecked;
                         break;
-                    case ParameterStatistic.HalfPeakCV:
+                    case ParameterStatistic.HPCV:
                         paramStat.ShowHPCV = newAxisIsChecked;
                         break;
                     case ParameterStatistic.Maximum:
@@ -138,7 +138,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     case ParameterStatistic.Median:
                         paramStat.ShowMedian = newAxisIsChecked;
                         break;
-                    case ParameterStatistic.MedianCenterOfBin:
+                    case ParameterStatistic.MedianBin:
                         paramStat.ShowMedianBin = newAxisIsChecked;
                         break;
                     case ParameterStatistic.Minimum:
@@ -147,7 +147,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     case ParameterStatistic.Mode:
                         paramStat.ShowMode = newAxisIsChecked;
                         break;
-                    case ParameterStatistic.StandardDeviation:
+                    case ParameterStatistic.StdDev:
                         paramStat.ShowStdDev = newAxisIsChecked;
                         break;
                     default:
