@@ -8,7 +8,9 @@ namespace SELRODEX.Kaluza.Model
         None,
         G1,
         G2,
-        G1Peak,
-        G2Peak,
+        // The names the peak selection and the cell-cycle presenter give the peaks the move
+        // action reads.
+        G1Peak = G1,
+        G2Peak = G2,
     }
 }

@@ -6,15 +6,18 @@ namespace SELRODEX.Kaluza.Model
     public enum LJPlotAlarmType
     {
         Mean,
-        SD,
         TargetMean,
         CalMean,
         CustomOffset,
         MeanOffset,
         MeanPercentage,
-        LJFixedAbsolute,
-        LJFixedRelativePct,
-        LJFixedSigma,
-        LJFreeRangeAbsolute,
+        // The names the LJ data page and the boundary calculation give the alarms a new QC plot
+        // and the analysis file keep: SD lines (sigma), a percentage of the mean, an offset from
+        // it and a free range.
+        SD = Mean,
+        LJFixedSigma = Mean,
+        LJFixedRelativePct = MeanPercentage,
+        LJFixedAbsolute = MeanOffset,
+        LJFreeRangeAbsolute = CustomOffset,
     }
 }

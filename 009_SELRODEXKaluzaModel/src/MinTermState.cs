@@ -9,9 +9,12 @@ namespace SELRODEX.Kaluza.Model
         Everything,
         Partial,
         Invalid,
-        Complete,
-        Incomplete,
-        Sparse,
-        Unused,
+        // The names the compute notifier gives the states the terms take: all gates unused accepts
+        // everything, a complete exclusion nothing, sparse terms are partial, and the incomplete
+        // terms of a new gate invalid.
+        Unused = Everything,
+        Complete = Nothing,
+        Sparse = Partial,
+        Incomplete = Invalid,
     }
 }

@@ -8,10 +8,6 @@ namespace SELRODEX.Kaluza.Model
         Default,
         Linear,
         Rectangle,
-        HistogramSIMarker,
         None,
-        Point,
-        Range,
-        ScatterSIMarker,
     }
 }

@@ -351,7 +351,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 					previousX1 = previousLinearMarker.WorldX1;
 				}
 
-				LinearZoomInMarker newLinearMarker = histogramPlotSheetItem.ZoomMarkers.Create(ZoomInMarkerType.HistogramSIMarker) as LinearZoomInMarker;
+				LinearZoomInMarker newLinearMarker = histogramPlotSheetItem.ZoomMarkers.Create(ZoomInMarkerType.Linear) as LinearZoomInMarker;
 				// Null is returned if the collection does not create a linear marker for this
 				// type. This can happen after Create has already run.
 				if (newLinearMarker == null)
@@ -421,7 +421,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 					previousY1 = previousRectangleMarker.WorldY1;
 				}
 
-				RectangleZoomInMarker newRectangleMarker = siPlotItem.ZoomMarkers.Create(ZoomInMarkerType.ScatterSIMarker) as RectangleZoomInMarker;
+				RectangleZoomInMarker newRectangleMarker = siPlotItem.ZoomMarkers.Create(ZoomInMarkerType.Rectangle) as RectangleZoomInMarker;
 				if (newRectangleMarker == null)
 					return null;
 

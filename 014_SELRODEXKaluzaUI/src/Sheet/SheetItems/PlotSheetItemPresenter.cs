@@ -568,13 +568,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
                 if (oldZoomInMarker == null)
                 {
-                    // A marker whose type is neither rectangle nor point adds a null entry here,
+                    // A marker whose type is neither rectangle nor linear adds a null entry here,
                     // because the list must stay aligned with the model.
                     if (marker.Type == ZoomInMarkerType.Rectangle)
                     {
                         oldZoomInMarker = plotDisplay.PlotSurface.GateLayer.CreateRecZoomInMarker();
                     }
-                    else if (marker.Type == ZoomInMarkerType.Point)
+                    else if (marker.Type == ZoomInMarkerType.Linear)
                     {
                         oldZoomInMarker = plotDisplay.PlotSurface.GateLayer.CreateLinearZoomInMarker();
                     }
@@ -600,9 +600,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         private static void ConfigureZoomInMarker(ZoomInMarker source, PlotZoomInMarker markerDisp)
         {
             markerDisp.Tag = source;
-            if (source.Type == ZoomInMarkerType.Point)
+            if (source.Type == ZoomInMarkerType.Linear)
             {
-                // If a point type marker is not a LinearZoomInMarker, only the tag is set and the
+                // If a linear type marker is not a LinearZoomInMarker, only the tag is set and the
                 // coordinates stay as they were.
                 var litm = source as LinearZoomInMarker;
                 if (litm == null)

@@ -23,7 +23,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
 
         /// <summary>
         /// The marker type is fixed here from the handle's model. A model that is neither Rectangle
-        /// nor Range leaves MarkerType at None, and tracking then does nothing beyond moving the
+        /// nor Linear leaves MarkerType at None, and tracking then does nothing beyond moving the
         /// handle and showing it.
         /// </summary>
         public ZoomMarkerUpdater(PlotInteractionTool tool, PlotElementHandle handle, bool definingNewMarker)
@@ -38,9 +38,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
                 this.MarkerType = ZoomInMarkerType.Rectangle;
                 this.SelectedRectZoomInMarker = ZoomMarkerSelection.CreateMarkerSelection(this.Tool.View.Presenter, zoomModel);
             }
-            else if (zoomModel.Type == ZoomInMarkerType.Range)
+            else if (zoomModel.Type == ZoomInMarkerType.Linear)
             {
-                this.MarkerType = ZoomInMarkerType.Range;
+                this.MarkerType = ZoomInMarkerType.Linear;
                 this.SelectedZoomInMarker = LinearZoomMarkerSelection.CreateMarkerSelection(this.Tool.View.Presenter, zoomModel);
             }
         }
@@ -53,7 +53,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.PlotElementUpdaters
             PlotZoomInMarker marker = e.Handle.Element as PlotZoomInMarker;
             marker.IsVisible = true;
 
-            if (this.MarkerType == ZoomInMarkerType.Range)
+            if (this.MarkerType == ZoomInMarkerType.Linear)
             {
                 switch (e.EventType)
                 {
