@@ -7,11 +7,13 @@ namespace SELRODEX.Kaluza.Model
     {
         UseABSCalFactor,
         UseVolumn,
-        AutoIncludeBeads,
-        BeadsGate,
-        BeadsMode,
-        Factor,
-        Fluorescence,
-        Volumetric,
+        // The names the protocol options page, the statistics and the LIS and plug-in services give
+        // the two modes the analysis file saves: a calibration factor on a beads gate, or a volume.
+        Fluorescence = UseABSCalFactor,
+        BeadsMode = UseABSCalFactor,
+        BeadsGate = UseABSCalFactor,
+        AutoIncludeBeads = UseABSCalFactor,
+        Factor = UseABSCalFactor,
+        Volumetric = UseVolumn,
     }
 }

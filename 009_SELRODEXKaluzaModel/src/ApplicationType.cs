@@ -8,10 +8,12 @@ namespace SELRODEX.Kaluza.Model
         Analysis,
         GalliosAcquisition,
         FACSCanto,
-        Acquisition,
-        Cytometer,
-        Fcs,
         Overlay,
         Reporter,
+        // The names the sheet and drag-drop code give this analysis program, in which every item
+        // may be added and dragged, and the acquisition program that restricts them.
+        Cytometer = Analysis,
+        Fcs = Analysis,
+        Acquisition = GalliosAcquisition,
     }
 }

@@ -16,6 +16,8 @@ namespace SELRODEX.Kaluza.Model
         NotYetAcquired,
         QCCube,
         Result,
-        Sample,
+        // The name the QC list's drag code gives the data set content where the worklist's names
+        // DataSet.
+        Sample = DataSet,
     }
 }

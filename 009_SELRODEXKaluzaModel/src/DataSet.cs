@@ -757,7 +757,7 @@ namespace SELRODEX.Kaluza.Model
 					{
 						for (int col = 0; col < visible.Count; col++)
 						{
-							if (visible[col].SortType != SortIndexType.NoSortParam)
+							if (visible[col].SortType != SortIndexType.None)
 							{
 								UpdateIndexSortingValue(values,offset,visible,i,col,visible[col].SortType);
 							}

@@ -8,8 +8,6 @@ namespace SELRODEX.Kaluza.Model
         None,
         SortIndexX,
         SortIndexY,
-        NoSortParam,
-        FCS,
         GateId,
         Population,
         SortLabel,

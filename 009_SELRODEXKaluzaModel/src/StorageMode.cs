@@ -11,12 +11,15 @@ namespace SELRODEX.Kaluza.Model
         TextCompensation,
         NaviosCompensation,
         QCP,
-        CSV,
         Database,
-        NaviosPRO,
-        ProtocolComponentOnly,
-        QCProtocol,
-        Template,
-        XML,
+        // The names the save dialogs give the modes the repository writes: the analysis (XML),
+        // the protocol and composite templates and the compensation's protocol, the QC protocol,
+        // and the compensation as text or for Navios.
+        XML = Analysis,
+        Template = Protocol,
+        ProtocolComponentOnly = Protocol,
+        QCProtocol = QCP,
+        CSV = TextCompensation,
+        NaviosPRO = NaviosCompensation,
     }
 }

@@ -38,7 +38,7 @@ namespace Kaluza.Model.Tests
                 gate.Color = new ColorPattern(200, 30, 40);
                 plot.VisibleGates.Add(gate);
 
-                model.Repository.Store(new[] { entry }, path, StorageMode.Analysis);
+                model.Repository.Store(new[] { entry }, path, StorageMode.XML);
             }
             using (var model = new AnalysisModel())
             using (Analysis analysis = model.Repository.Retrieve(path))

@@ -165,7 +165,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems.Pan
             IAction transformAction = null;
             if (axis.Scale == Scale.Linear)
             {
-                if (measurement.SortType == SortIndexType.FCS)
+                if (measurement.SortType == SortIndexType.None)
                 {
                     transformAction = new SetLinearTransformOptionsAction(sel, listMeasurementName, displayOrigin, displayMax, firstAction);
                 }
