@@ -13,9 +13,11 @@ namespace SELRODEX.Kaluza.Model
         ArithmeticMeans = 8,
         CvOfForwardScatter = 16,
         Median = 32,
-        Number = 64,
-        PctGated = 128,
-        PctTotal = 256,
-        Percent = 512,
+        // The names the gate page and its labels give the statistics the analysis file saves and
+        // the plot shows by the same bits; the page's percent is the percent gated.
+        Number = Count,
+        PctGated = PercentGated,
+        PctTotal = PercentTotal,
+        Percent = PercentGated,
     }
 }

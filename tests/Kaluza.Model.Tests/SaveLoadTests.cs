@@ -36,6 +36,7 @@ namespace Kaluza.Model.Tests
                 var plot = (ScatterPlotSheetItem)protocol.Sheets.AddNewPlotSheet("Lymphocytes").Append(new ScatterPlotSheetItem()).Item;
                 RectangularGate gate = protocol.Gates.AddRectangularGate(dataSet, "CD4");
                 gate.Color = new ColorPattern(200, 30, 40);
+                gate.GateStatistics = GateStatistics.Count | GateStatistics.Percent;
                 plot.VisibleGates.Add(gate);
 
                 model.Repository.Store(new[] { entry }, path, StorageMode.XML);
@@ -51,6 +52,7 @@ namespace Kaluza.Model.Tests
                 Assert.Equal("Lymphocytes", sheet.Name);
                 Assert.IsType<RectangularGate>(gate);
                 Assert.Equal(new ColorPattern(200, 30, 40), gate.Color);
+                Assert.Equal(GateStatistics.Count | GateStatistics.PercentGated, gate.GateStatistics);
                 Assert.Same(gate, plot.VisibleGates.Single());
             }
         }
