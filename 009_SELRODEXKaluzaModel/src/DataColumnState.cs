@@ -12,9 +12,11 @@ namespace SELRODEX.Kaluza.Model
         Disabled = 4,
         Compensation = 8,
         CompensationHidden = 16,
-        Enabled = 32,
         Normal = 64,
         Withdrawn = 128,
-        Deleted = 256,
+        // The names the protocol's customized parameter and the cyto settings give the shown and
+        // the disabled (final, left out) states the analysis file saves.
+        Enabled = Visible,
+        Deleted = Disabled,
     }
 }
