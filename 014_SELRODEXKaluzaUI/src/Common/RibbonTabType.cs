@@ -7,10 +7,11 @@ namespace SELRODEX.Kaluza.UI.Common
     {
         None,
         Plots,
-        Plot,
         Gates,
         Edit,
         Report,
         QCReport,
+        // The name the plug-in's plot service gives the plots tab the sheet manager selects.
+        Plot = Plots,
     }
 }

@@ -8,8 +8,10 @@ namespace SELRODEX.Kaluza.UI.Sheet
         None,
         Normal,
         Interactive,
-        Select,
         Template,
         Print,
+        // The name the gate configuration gives the interactive mode in which selected items are
+        // highlighted.
+        Select = Interactive,
     }
 }

@@ -11,12 +11,13 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Wizard
         PageSelectActivationMode,
         PageOfflineActivationSelectMode,
         PageOfflineGenerateFingerprint,
-        PageOfflineActivationExportFingerprint,
         PageOfflineImportLicenseFile,
-        PageOfflineActivationImportLicenseFile,
         PageConfigSiteLicense,
         PageConfigNlccAccount,
         PageSaveLicense,
         PageFinish,
+        // The names the offline activation's mode page gives the pages the wizard frame creates.
+        PageOfflineActivationExportFingerprint = PageOfflineGenerateFingerprint,
+        PageOfflineActivationImportLicenseFile = PageOfflineImportLicenseFile,
     }
 }
