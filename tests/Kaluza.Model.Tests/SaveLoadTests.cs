@@ -76,7 +76,6 @@ namespace Kaluza.Model.Tests
             }
             Assert.False(Directory.Exists(Path.GetDirectoryName(missing)));
         }
-    
 
         /// <summary>
         /// The analysis written and read back as the undo snapshot does, whole, with the values
@@ -99,10 +98,11 @@ namespace Kaluza.Model.Tests
             {
                 model.Analysis.CompensationMode = CompensationMode.Compensated;
                 Sheet sheet = model.Worklist.AddNew().Protocol.Sheets.AddNewPlotSheet("Panel");
-                var dot = new ScatterPlotSheetItem { EventDisplayMode = EventDisplayMode.AllEvents };
+                var dot = new ScatterPlotSheetItem { ColorMode = ColorMode.Event, EventDisplayMode = EventDisplayMode.AllEvents };
                 dot.DisplayEventInfo = new DisplayEventInfo { Type = DisplayEventType.DisplayFirstNEvents, Count = 500 };
                 sheet.Append(dot);
-                sheet.Append(new ScatterPlotSheetItem { EventDisplayMode = EventDisplayMode.BackgroundDots });
+                sheet.Append(new ScatterPlotSheetItem { ColorMode = ColorMode.Density, EventDisplayMode = EventDisplayMode.AllEvents });
+                sheet.Append(new ScatterPlotSheetItem { ColorMode = ColorMode.Density, ShowContours = true, EventDisplayMode = EventDisplayMode.BackgroundDots });
                 sheet.Append(new StatisticsSheetItem { GateOrder = GateOrder.Named });
                 sheet.Append(new CellCyclePlotSheetItem { ConstraintType = ConstraintsType.Range });
                 sheet.Append(new ImageSheetItem { FitStyle = FitStyle.Maintain });
@@ -119,11 +119,13 @@ namespace Kaluza.Model.Tests
                     Assert.Equal(EventDisplayMode.AllEvents, ((ScatterPlotSheetItem)items[0]).EventDisplayMode);
                     Assert.Equal(DisplayEventType.DisplayFirstNEvents, ((ScatterPlotSheetItem)items[0]).DisplayEventInfo.Type);
                     Assert.Equal(500, ((ScatterPlotSheetItem)items[0]).DisplayEventInfo.Count);
-                    Assert.Equal(EventDisplayMode.BackgroundDots, ((ScatterPlotSheetItem)items[1]).EventDisplayMode);
-                    Assert.Equal(GateOrder.Named, ((StatisticsSheetItem)items[2]).GateOrder);
-                    Assert.Equal(ConstraintsType.Range, ((CellCyclePlotSheetItem)items[3]).ConstraintType);
-                    Assert.Equal(FitStyle.Maintain, ((ImageSheetItem)items[4]).FitStyle);
-                    Assert.Equal(ChartType.BarChart, ((CorrelationSheetItem)items[5]).ChartType);
+                    Assert.Equal(EventDisplayMode.AllEvents, ((ScatterPlotSheetItem)items[1]).EventDisplayMode);
+                    Assert.Equal(ColorMode.Density, ((ScatterPlotSheetItem)items[1]).ColorMode);
+                    Assert.Equal(EventDisplayMode.BackgroundDots, ((ScatterPlotSheetItem)items[2]).EventDisplayMode);
+                    Assert.Equal(GateOrder.Named, ((StatisticsSheetItem)items[3]).GateOrder);
+                    Assert.Equal(ConstraintsType.Range, ((CellCyclePlotSheetItem)items[4]).ConstraintType);
+                    Assert.Equal(FitStyle.Maintain, ((ImageSheetItem)items[5]).FitStyle);
+                    Assert.Equal(ChartType.BarChart, ((CorrelationSheetItem)items[6]).ChartType);
                     Assert.Equal(ContainerType.None, analysis.Worklist[0].ContainerType);
                     Assert.Equal(ContainerType.Matrix, analysis.Worklist[1].ContainerType);
                     Assert.Equal(ComponentType.SingleControl, analysis.Worklist[1].Children.Single().ComponentType);
