@@ -28,6 +28,7 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
         private string _ErrorImageSource;
         private bool _IsAccountLocked;
         private bool _IsNotUnitTest;
+        private int _LoginAttemptCounter;
 
         public int PasswordWillExpireInDays { get; private set; }
 
@@ -182,6 +183,27 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
             }
         }
 
+        /// <summary>
+        /// The sign-ins of this dialog that the repository refused; the forgot-password button
+        /// shows once one has failed.
+        /// </summary>
+        public int LoginAttemptCounter
+        {
+            get
+            {
+                return _LoginAttemptCounter;
+            }
+
+            set
+            {
+                if (_LoginAttemptCounter != value)
+                {
+                    _LoginAttemptCounter = value;
+                    this.RaisePropertyChanged("LoginAttemptCounter");
+                }
+            }
+        }
+
         #region fields
 
         internal IUserRepository UserRepo
@@ -274,12 +296,14 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
             switch (result)
             {
                 case LoginResult.UserIsDisabled:
+                    LoginAttemptCounter++;
                     this.ErrorMesage = Resources.FailedToLoginAccountDisabled;
                     break;
                 case LoginResult.UserIsLocked:
                     // Set once here and never cleared in this class, so it stays true after a
                     // later successful or failed attempt.
                     IsAccountLocked = true;
+                    LoginAttemptCounter++;
                     int lockedMinutes = UserRepo.GetRemainingLockedDurationInMinutes(this.UserName);
                     this.ErrorMesage = string.Format(Resources.FailedToLoginAccountLocked,lockedMinutes);
                     break;
@@ -292,6 +316,7 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
                         UserManagementAuditTrail.AddAuditTrailForFailedLogin(user);
                     }
 
+                    LoginAttemptCounter++;
                     ErrorMesage = Resources.FailedToLoginInvalidUserNameOrPassword;
                     break;
                 case LoginResult.Successful:
