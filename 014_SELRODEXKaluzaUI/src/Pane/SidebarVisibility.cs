@@ -7,6 +7,7 @@ namespace SELRODEX.Kaluza.UI.Pane
     {
         Always,
         Auto,
-        SingleExpandedElement,
+        // The name the activity views give the mode other than the default Always.
+        SingleExpandedElement = Auto,
     }
 }
