@@ -61,7 +61,7 @@ namespace SELRODEX.Kaluza
         {
             base.UpdateVisibilitiesAndSizes();
 
-            var state = BatchView.Presenter == null ? BatchActivityState.Unconfigured : BatchView.Presenter.BatchActivityState;
+            var state = !BatchView.IsMVPLinked ? BatchActivityState.Unconfigured : BatchView.Presenter.BatchActivityState;
             ShowInOutputColumn(state == BatchActivityState.Unconfigured ? UnconfiguredBatchAssistiveView
                              : state == BatchActivityState.Complete ? CompletedBatchAssistiveView
                              : (UIElement)SheetManagerView);
