@@ -10,11 +10,6 @@ namespace SELRODEX.Kaluza.Model
         ShortDateTime,
         LongDateTime,
         Time,
-        DateTime,
-        ExcelDateTime,
-        Milliseconds,
-        Number,
-        Seconds,
         // The name the sheet item's text gives the time that the label and the analysis file call Time.
         TimeOnly = Time,
     }

@@ -8,9 +8,6 @@ namespace SELRODEX.Kaluza.Model
         Short,
         Long,
         CurrentPageOnly,
-        AbsoluteEntryPosition,
-        AbsoluteWorklistPosition,
-        RelativeEntryPosition,
         // The name the sheet item's text gives the page number alone (the current-page text).
         CurrentPageOf = CurrentPageOnly,
     }

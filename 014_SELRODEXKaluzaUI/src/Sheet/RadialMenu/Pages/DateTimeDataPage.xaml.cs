@@ -20,11 +20,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             AddHandler(Button.ClickEvent, new RoutedEventHandler(ButtonClicked));
             // Each item pairs the enum value, used as SelectedValue through Key, with its
             // description, shown through Value. Items are added in code rather than bound.
-            _DateTimeFormatCombo.Items.Add(new KeyValuePair<DateTimeFormat, string>(DateTimeFormat.DateTime, DateTimeFormat.DateTime.Description()));
-            _DateTimeFormatCombo.Items.Add(new KeyValuePair<DateTimeFormat, string>(DateTimeFormat.ExcelDateTime, DateTimeFormat.ExcelDateTime.Description()));
-            _DateTimeFormatCombo.Items.Add(new KeyValuePair<DateTimeFormat, string>(DateTimeFormat.Number, DateTimeFormat.Number.Description()));
-            _DateTimeFormatCombo.Items.Add(new KeyValuePair<DateTimeFormat, string>(DateTimeFormat.Seconds, DateTimeFormat.Seconds.Description()));
-            _DateTimeFormatCombo.Items.Add(new KeyValuePair<DateTimeFormat, string>(DateTimeFormat.Milliseconds, DateTimeFormat.Milliseconds.Description()));
+            _DateTimeFormatCombo.Items.Add(new KeyValuePair<DateTimeFormat, string>(DateTimeFormat.ShortDate, DateTimeFormat.ShortDate.Description()));
+            _DateTimeFormatCombo.Items.Add(new KeyValuePair<DateTimeFormat, string>(DateTimeFormat.LongDate, DateTimeFormat.LongDate.Description()));
+            _DateTimeFormatCombo.Items.Add(new KeyValuePair<DateTimeFormat, string>(DateTimeFormat.ShortDateTime, DateTimeFormat.ShortDateTime.Description()));
+            _DateTimeFormatCombo.Items.Add(new KeyValuePair<DateTimeFormat, string>(DateTimeFormat.LongDateTime, DateTimeFormat.LongDateTime.Description()));
+            _DateTimeFormatCombo.Items.Add(new KeyValuePair<DateTimeFormat, string>(DateTimeFormat.Time, DateTimeFormat.Time.Description()));
             _DateTimeFormatCombo.DisplayMemberPath = "Value";
             _DateTimeFormatCombo.SelectedValuePath = "Key";
         }

@@ -27,13 +27,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             _PageNumberFormatCombo.Items.Add(
                 new KeyValuePair<PageNumberFormat, string>(
-                    PageNumberFormat.AbsoluteWorklistPosition, PageNumberFormat.AbsoluteWorklistPosition.Description()));
+                    PageNumberFormat.Short, PageNumberFormat.Short.Description()));
             _PageNumberFormatCombo.Items.Add(
                 new KeyValuePair<PageNumberFormat, string>(
-                    PageNumberFormat.AbsoluteEntryPosition, PageNumberFormat.AbsoluteEntryPosition.Description()));
+                    PageNumberFormat.Long, PageNumberFormat.Long.Description()));
             _PageNumberFormatCombo.Items.Add(
                 new KeyValuePair<PageNumberFormat, string>(
-                    PageNumberFormat.RelativeEntryPosition, PageNumberFormat.RelativeEntryPosition.Description()));
+                    PageNumberFormat.CurrentPageOnly, PageNumberFormat.CurrentPageOnly.Description()));
 
             _PageNumberFormatCombo.DisplayMemberPath = "Value";
             _PageNumberFormatCombo.SelectedValuePath = "Key";
