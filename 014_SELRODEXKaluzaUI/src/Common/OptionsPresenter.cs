@@ -67,6 +67,8 @@ namespace SELRODEX.Kaluza.UI.Common
             {
                 SelectedCytIndex = 0;
             }
+            // The list box's selected item is bound too, so it has to name the same cytometer.
+            _SelectedCyt = displayText[SelectedCytIndex];
         }
 
         /// <summary>
@@ -284,6 +286,10 @@ namespace SELRODEX.Kaluza.UI.Common
             AddPage(View.StatisticsCytView, new StatisticsCytOptionsPagePresenter(), CytometerPages, true);
 
             AddPage(View.LisCytView, new LISCytOptionsPagePresenter(), CytometerPages, !isAcquisition);
+
+            // The list box handed over its selection at the link, before any page existed, so the
+            // pages get the selected cytometer now.
+            SelectedCyt = _SelectedCyt;
         }
 
         /// <summary>
