@@ -536,7 +536,7 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("Full Range")]
+        [global::System.Configuration.DefaultSettingValueAttribute("FullRange")]
         public string Default_Options_ScaleMode {
             get {
                 return ((string)(this["Default_Options_ScaleMode"]));
