@@ -104,7 +104,7 @@ namespace SELRODEX.Kaluza.UI.Common
             set
             {
                 // Clearing the formula box restores the default formula rather than storing an
-                // empty one; other values are ignored here.
+                // empty one; other values become the page's formula.
                 if (string.IsNullOrEmpty(value))
                 {
                     var presenter = this.Host.Presenter;
@@ -112,6 +112,10 @@ namespace SELRODEX.Kaluza.UI.Common
                     {
                         presenter.RestoreDefaults();
                     }
+                }
+                else
+                {
+                    this.Host.Presenter.DataSetIdentifier = value;
                 }
             }
         }

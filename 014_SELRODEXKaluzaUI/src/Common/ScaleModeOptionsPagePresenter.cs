@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Windows;
+using System.Windows.Data;
 using SELRODEX.Kaluza.UI.Properties;
 using CytUtility = SELRODEX.Kaluza.Core.Utilities.CytKeyWords;
 using Res = SELRODEX.Kaluza.UI.Properties.Resources;
@@ -236,6 +238,24 @@ namespace SELRODEX.Kaluza.UI.Common
                     ScaleModeStrings = list;
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Shows a scale mode as the text the page lists, and reads the chosen text back; a cleared
+    /// selection, as while the list is rebuilt, changes nothing.
+    /// </summary>
+    [ValueConversion(typeof(EnumType), typeof(string))]
+    class ScaleModeToTextConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return ScaleModeOptionsPagePresenter.ConvertToTextFromScaleMode((EnumType)value);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value == null ? Binding.DoNothing : ScaleModeOptionsPagePresenter.ConvertToScaleModeFromText((string)value);
         }
     }
 }
