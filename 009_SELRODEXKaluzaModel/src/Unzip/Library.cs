@@ -34,7 +34,9 @@ namespace SELRODEX.Kaluza.Unzip
             using (ZipArchive zip = Open(session, zipFile))
             {
                 ZipArchiveEntry entry = Find(session, zip, zipFile, entryName);
-                entry.ExtractToFile(Path.Combine(folder, entryName), true);
+                string target = Path.Combine(folder, entryName);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                entry.ExtractToFile(target, true);
             }
         }
 
