@@ -231,6 +231,19 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
 
         #endregion
 
+        /// <summary>
+        /// Closes the window without saving.
+        /// </summary>
+        public RelayCommand ButtonCancelCommand
+        {
+            get
+            {
+                return _ButtonCancelCommand
+                    ?? (_ButtonCancelCommand = new RelayCommand(() => this.ViewInteraction.CloseOwnerWindow()));
+            }
+        }
+        private RelayCommand _ButtonCancelCommand;
+
         #region IDataErrorInfo support
         public string Error
         {
