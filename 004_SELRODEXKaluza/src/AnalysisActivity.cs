@@ -5,6 +5,7 @@ using System.Windows.Input;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.Common;
+using SELRODEX.Kaluza.UI.Common.DragDropUtilities;
 
 namespace SELRODEX.Kaluza
 {
@@ -73,6 +74,7 @@ namespace SELRODEX.Kaluza
         public override void Activate(Window mainWindow)
         {
             AnalysisActivityCommands.AddLocalBindings(mainWindow);
+            DragDropManager.RegisterDropTargetAdvisor(View, Presenter);
             base.Activate(mainWindow);
         }
 
@@ -83,6 +85,7 @@ namespace SELRODEX.Kaluza
             View.SheetManagerView.Presenter.CommitBooleanGateChangesAndCloseView();
             View.SheetManagerView.Presenter.FlushSheetItems();
             AnalysisActivityCommands.RemoveLocalBindings(mainWindow);
+            DragDropManager.UnregisterDropTargetAdvisor(View);
             base.Deactivate(mainWindow);
         }
 
