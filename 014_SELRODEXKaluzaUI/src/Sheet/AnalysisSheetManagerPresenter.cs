@@ -75,7 +75,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                     _SingleViewInstance.CommonToolsGroup.TabsVisibility = Visibility.Collapsed;
                     _SingleViewInstance.PluginRibbonTab.Visibility = Visibility.Collapsed;
 
-                    _SingleViewInstance.SheetRibbon.SelectedValue = _SingleViewInstance.SheetRibbon.Items[7];
+                    _SingleViewInstance.SheetRibbon.SelectedValue = _SingleViewInstance.SheetRibbon.Items[6];
                     _SingleViewInstance.SetQCReportTabControl();
                 }
                 else
@@ -94,7 +94,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                     _SingleViewInstance.CommonToolsGroup.TabsVisibility = Visibility.Collapsed;
                     _SingleViewInstance.PluginRibbonTab.Visibility = Visibility.Collapsed;
                     _SingleViewInstance.ReportToolsGroup.TabsVisibility = Visibility.Collapsed;
-                    _SingleViewInstance.SheetRibbon.SelectedValue = _SingleViewInstance.SheetRibbon.Items[7];
+                    _SingleViewInstance.SheetRibbon.SelectedValue = _SingleViewInstance.SheetRibbon.Items[6];
                     _SingleViewInstance.SetQCReportTabControl();
                 }
                 else
@@ -704,7 +704,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 
         /// <summary>
         /// A gate selection with a true Hint reveals the selected gate. Boolean gates open their
-        /// editor on the gates tab; other gates are scrolled into view and focused.
+        /// editor on the Plots tab; other gates are scrolled into view and focused.
         /// </summary>
         private void ModelChanged(object sender, ModelChangedEventArgs e)
         {
@@ -719,8 +719,8 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 {                    
                     if (selection.GetSingleGate(Model) is BooleanGate)
                     {
-                        _SingleViewInstance.SheetRibbon.SelectedValue = _SingleViewInstance.SheetRibbon.Items[1];
-                        // The editor is opened at Render priority, so the gates tab switch is laid
+                        _SingleViewInstance.SheetRibbon.SelectedValue = _SingleViewInstance.SheetRibbon.Items[0];
+                        // The editor is opened at Render priority, so the Plots tab switch is laid
                         // out before the editor appears.
                         Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Render, (Action)(() => _SingleViewInstance.OpenBooleanGateEditor(selection)));
                     }
@@ -761,7 +761,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                         }
                         else if (plotSheet != null && plotSheet.IsQCTemplatePlotSheet)
                         {
-                            _SingleViewInstance.SheetRibbon.SelectedValue = _SingleViewInstance.SheetRibbon.Items[7];
+                            _SingleViewInstance.SheetRibbon.SelectedValue = _SingleViewInstance.SheetRibbon.Items[6];
                         }
                         else
                         {
