@@ -8,16 +8,24 @@ namespace SELRODEX.Kaluza.Model
         Protocol,
         Composite,
         Compensation,
-        Batch,
-        Container,
-        DataSet,
-        DataSetCollection,
-        Group,
-        Overlay,
-        Plate,
-        QCReport,
-        RunningList,
-        Tube,
+        // The pairs the batch, QC, export and print switches name beside the plain entry, both
+        // for an entry with children. The QC list's container is the composite (built as QCReport
+        // and given a composite's children, saved as a QC report only when composite), so Batch
+        // is the compensation. The batch template's DataSet, whose worklist label is edited on the
+        // entry as a whole as the worklist commands treat a compensation, is the compensation and
+        // DataSetCollection the composite. The other pairs share one case and keep the enum's
+        // order: Container, Group and Plate are the composite, Overlay, RunningList and Tube the
+        // compensation.
+        Batch = Compensation,
+        Container = Composite,
+        DataSet = Compensation,
+        DataSetCollection = Composite,
+        Group = Composite,
+        Overlay = Compensation,
+        Plate = Composite,
+        QCReport = Composite,
+        RunningList = Compensation,
+        Tube = Compensation,
         WKML,
         WKMP,
         Worklist,
