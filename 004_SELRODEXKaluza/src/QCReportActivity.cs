@@ -17,7 +17,7 @@ namespace SELRODEX.Kaluza
     {
         public QCReportActivity()
         {
-            Model = new AnalysisModel(false);
+            Model = new AnalysisModel(false, true);
             ComputeEngineNotifierProxy = new ComputeEngineNotifierProxy(Model);
             View = new QCReportActivityView();
             Presenter = new QCReportActivityPresenter();

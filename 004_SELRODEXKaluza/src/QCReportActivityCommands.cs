@@ -198,10 +198,12 @@ namespace SELRODEX.Kaluza {
         }
         /// <summary>
         /// The activity lookup still throws when the sender or selected activity is not a QC
-        /// report. Beyond that, the event is only marked handled.
+        /// report.
         /// </summary>
         private static void ExecuteNewQCReport(object sender, ExecutedRoutedEventArgs e) {
             QCReportActivity activity = GetQCReportActivity(sender); ;
+            SELRODEX.Kaluza.UI.Worklist.QCReport.QCReportCommands.ExecuteNew(activity.View.WorklistView, SELRODEX.Kaluza.UI.Worklist.ApplicationMenuParameter.Convert);
+            WindowUtilities.FocusMainframeWindow();
             e.Handled = true;
         }
         #endregion

@@ -886,6 +886,14 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
         /// </summary>
         public static void ExecuteNew(QCReportView wv, ApplicationMenuParameter amp)
         {
+            // The QC report goes back to its factory setting: the QC list is cleared as
+            // ClearWorklist clears it and, once it is empty, the template goes with the worklist.
+            ExecuteClearWorklist(wv, new RoutedEventArgs());
+            if (wv.Presenter.QCInputList.Count == 0)
+            {
+                new ClearWorklistAction().Perform(wv.Model);
+                wv.Model.PerformChange();
+            }
         }
 
 		/// <summary>
