@@ -51,6 +51,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 				return;
 			}
 
+			_SelectG1PeaklTool.IsChecked = state.Host.CurrentSheetToolType == SheetTool.CellCycleG1Peak;
+			_SelectG2PeaklTool.IsChecked = state.Host.CurrentSheetToolType == SheetTool.CellCycleG2Peak;
 			UpdateXParameterOptions(state);
 		}
 	

@@ -30,9 +30,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             // so this check applies even when state is null.
             if (ApplicationState.CurrentState.IsAcquisition)
             {
-                // Hide the annotation and marker tools and their separator line while in the acquisition mode
+                // Hide the annotation, marker and line tools and their separator line while in the acquisition mode
                 _AnnotationTool.Visibility = Visibility.Collapsed;
                 _MarkerTool.Visibility = Visibility.Collapsed;
+                _BasicLineTool.Visibility = Visibility.Collapsed;
+                _ArrowLineTool.Visibility = Visibility.Collapsed;
+                _RectangleFrameTool.Visibility = Visibility.Collapsed;
                 // The separator is collapsed with the two tools so that no divider is left
                 // dangling at the end of the panel.
                 _Line.Visibility = Visibility.Collapsed;
@@ -51,6 +54,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             _QuadrantTool.IsChecked = state != null && state.Host.CurrentSheetToolType == SheetTool.Quadrant;
             _RectangleTool.IsChecked = state != null && state.Host.CurrentSheetToolType == SheetTool.Rectangle;
             _AutoGateTool.IsChecked = state != null && state.Host.CurrentSheetToolType == SheetTool.AutoGate;
+            _FreehandTool.IsChecked = state != null && state.Host.CurrentSheetToolType == SheetTool.Freehand;
+            _ZoomInTool.IsChecked = state != null && state.Host.CurrentSheetToolType == SheetTool.ZoomIn;
+            _ZoomOutTool.IsChecked = state != null && state.Host.CurrentSheetToolType == SheetTool.ZoomOut;
+            _PanTool.IsChecked = state != null && state.Host.CurrentSheetToolType == SheetTool.PanTool;
+            _BasicLineTool.IsChecked = state != null && state.Host.CurrentSheetToolType == SheetTool.BasicLine;
+            _ArrowLineTool.IsChecked = state != null && state.Host.CurrentSheetToolType == SheetTool.ArrowLine;
+            _RectangleFrameTool.IsChecked = state != null && state.Host.CurrentSheetToolType == SheetTool.RectangleFrame;
         }
 
         /// <summary>
