@@ -12,12 +12,13 @@ namespace SELRODEX.Kaluza.Model
         PercentTotal = 4,
         ArithmeticMeans = 8,
         CvOfForwardScatter = 16,
-        Median = 32,
         // The names the gate page and its labels give the statistics the analysis file saves and
-        // the plot shows by the same bits; the page's percent is the percent gated.
+        // the plot shows by the same bits; the page's percent is the percent gated and its median,
+        // the third statistic it offers, the percent total.
         Number = Count,
         PctGated = PercentGated,
         PctTotal = PercentTotal,
         Percent = PercentGated,
+        Median = PercentTotal,
     }
 }
