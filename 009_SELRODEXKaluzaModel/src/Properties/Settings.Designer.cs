@@ -717,7 +717,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("400")]
+        [global::System.Configuration.DefaultSettingValueAttribute("500")]
         public int MaximumSheetZoom {
             get {
                 return ((int)(this["MaximumSheetZoom"]));

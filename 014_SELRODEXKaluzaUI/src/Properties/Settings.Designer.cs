@@ -311,7 +311,7 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("PolygonGate")]
+        [global::System.Configuration.DefaultSettingValueAttribute("EllipticalGate")]
         public global::SELRODEX.Kaluza.UI.Common.Actions.PlotItemType Default_Options_GatingPlotGateType {
             get {
                 return ((global::SELRODEX.Kaluza.UI.Common.Actions.PlotItemType)(this["Default_Options_GatingPlotGateType"]));
@@ -860,7 +860,7 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("localhost")]
+        [global::System.Configuration.DefaultSettingValueAttribute("127.0.0.1")]
         public string LIS_Config_NetWorAddress {
             get {
                 return ((string)(this["LIS_Config_NetWorAddress"]));
@@ -1532,7 +1532,7 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("PolygonGate")]
+        [global::System.Configuration.DefaultSettingValueAttribute("EllipticalGate")]
         public global::SELRODEX.Kaluza.UI.Common.Actions.PlotItemType User_Options_GatingPlotGateType {
             get {
                 return ((global::SELRODEX.Kaluza.UI.Common.Actions.PlotItemType)(this["User_Options_GatingPlotGateType"]));

@@ -1,0 +1,24 @@
+using SELRODEX.Kaluza.Model;
+using Xunit;
+
+namespace Kaluza.Model.Tests
+{
+    /// <summary>
+    /// The zoom a sheet keeps, within the 50 to 500 percent the sheet's zoom control offers.
+    /// </summary>
+    public class SheetZoomTests
+    {
+        [Fact]
+        public void ASheetTakesTheLargestZoomTheZoomControlAllows()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Sheet sheet = model.Worklist.AddNew().Protocol.Sheets.AddNewPlotSheet("Sheet");
+
+                sheet.Zoom = 500;
+
+                Assert.Equal(500, sheet.Zoom);
+            }
+        }
+    }
+}
