@@ -20,8 +20,8 @@ namespace SELRODEX.Kaluza.Plugin.Management
         public string PluginDir { get; set; }
 
         /// <summary>
-        /// Key is the id the add-on reports. Only add-ons that ended up Enabled after loading are
-        /// added here. A second add-on with the same id makes Add throw, and LoadPlugin then
+        /// Key is the id the add-on reports. Only add-ons that ended up Enabled after loading, or
+        /// that the config file disables, are added here. A second add-on with the same id makes Add throw, and LoadPlugin then
         /// reports INSTALL_PACKAGE_ERROR.
         /// </summary>
         public Dictionary<string, HostPlugin> pluginList = new Dictionary<string, HostPlugin>();
@@ -212,9 +212,19 @@ namespace SELRODEX.Kaluza.Plugin.Management
                             pluginInfo.Version = pluginVersion;
 
                             // Enable decides the final status. An add-on that is not Enabled
-                            // afterwards is not listed and the load counts as failed.
-                            pluginInfo.Enable(HostData);
-                            if (pluginInfo.UsageStatus == PluginUsageStatus.Enabled)
+                            // afterwards is not listed and the load counts as failed. An add-on
+                            // disabled in the config file is not created: it is listed as
+                            // Disabled, for the manager's Enable button.
+                            bool forbidden = _ForbiddenPluginIdList.ContainsKey(pluginID);
+                            if (forbidden)
+                            {
+                                pluginInfo.UsageStatus = PluginUsageStatus.Disabled;
+                            }
+                            else
+                            {
+                                pluginInfo.Enable(HostData);
+                            }
+                            if (forbidden || pluginInfo.UsageStatus == PluginUsageStatus.Enabled)
                             {
                                 // Registers the assembly so that later resolve requests for it
                                 // return this instance instead of loading a second copy.
