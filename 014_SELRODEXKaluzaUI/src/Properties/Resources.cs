@@ -1418,7 +1418,7 @@ namespace SELRODEX.Kaluza.UI.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Confirm password:.
+        ///   Looks up a localized string similar to The confirmation must match the new password..
         /// </summary>
         public static string ConfirmPasswordMatch {
             get {

@@ -58,8 +58,12 @@ namespace SELRODEX.Kaluza.UI.UserMgnt
 
         private void PasswordTextBoxContentChanged(object sender, RoutedEventArgs e)
         {
-            // Any edit in one of the three password boxes clears the previous error.
+            // Any edit in one of the three password boxes clears the previous error. A password box
+            // cannot be bound, so each edit copies the three boxes into the view model.
             ChangePwdVM.ErrorMsg = string.Empty;
+            ChangePwdVM.Password = _OldPasswordBoxText.Password;
+            ChangePwdVM.NewPassword = _NewPasswordBoxText.Password;
+            ChangePwdVM.ConfirmNewPassword = _ConfirmPasswordBoxText.Password;
         }
 
         #endregion Event Handling.

@@ -32,6 +32,16 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.Properties
             get { return (Bitmap)ResourceManager.GetObject("UserDefaultPhoto", Culture); }
         }
 
+        public static string ChangePasswordConfirmPasswordTitle
+        {
+            get { return ResourceManager.GetString("ChangePasswordConfirmPasswordTitle", Culture); }
+        }
+
+        public static string ChangePasswordDescription
+        {
+            get { return ResourceManager.GetString("ChangePasswordDescription", Culture); }
+        }
+
         public static string ChangePasswordInputPasswordFirst
         {
             get { return ResourceManager.GetString("ChangePasswordInputPasswordFirst", Culture); }
@@ -45,6 +55,16 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.Properties
         public static string ChangePasswordNewPasswordNotSame
         {
             get { return ResourceManager.GetString("ChangePasswordNewPasswordNotSame", Culture); }
+        }
+
+        public static string ChangePasswordNewPasswordTitle
+        {
+            get { return ResourceManager.GetString("ChangePasswordNewPasswordTitle", Culture); }
+        }
+
+        public static string ChangePasswordOldPasswordTitle
+        {
+            get { return ResourceManager.GetString("ChangePasswordOldPasswordTitle", Culture); }
         }
 
         public static string ChangePasswordPasswordCannotBeEmpty

@@ -165,6 +165,21 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels {
             }
         }
         public LoginViewResult ChangeInitialPasswordResult { get; set; }
+        public string Description { get { return Properties.Resources.ChangePasswordDescription; } }
+        public string OldPasswordTitle { get { return Properties.Resources.ChangePasswordOldPasswordTitle; } }
+        public string NewPasswordTitle { get { return Properties.Resources.ChangePasswordNewPasswordTitle; } }
+        public string ConfirmPasswordTitle { get { return Properties.Resources.ChangePasswordConfirmPasswordTitle; } }
+        // The two rules that ValidatePasswordInput checks on the new password.
+        public string PolicyPasswordLengthOrNot { get { return Properties.Resources.PasswordCannontBeShorterThanSix; } }
+        public string PolicyPasswordComplex { get { return Properties.Resources.PasswordContainsAtLeastTwoKindCharactors; } }
+        /// <summary>
+        /// Closes the window without a change, so ChangeInitialPasswordResult keeps its value.
+        /// </summary>
+        public RelayCommand ButtonCancelCommand
+        {
+            get { return _ButtonCancelCommand ?? (_ButtonCancelCommand = new RelayCommand(() => ViewInteraction.CloseOwnerWindow())); }
+        }
+        private RelayCommand _ButtonCancelCommand;
         public RelayCommand SubmitCommand
         {
             get
