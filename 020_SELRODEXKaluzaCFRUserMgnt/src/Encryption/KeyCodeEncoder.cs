@@ -6,17 +6,18 @@ using System.Text;
 namespace SELRODEX.Kaluza.CFR.UserMgnt.Encryption
 {
     /// <summary>
-    /// Request and response codes of the administrator password reset: five groups of five
-    /// letters or digits joined by hyphens. The request code comes from a GUID, and the response
-    /// code from the request code.
+    /// Request and response codes of the administrator password reset: two groups of four
+    /// letters or digits joined by a hyphen, nine characters, which fit the reset window's response
+    /// box (ten at most). The request code comes from a GUID, and the response code from the
+    /// request code.
     /// </summary>
     public static class KeyCodeEncoder
     {
         public const string KeyHyphen = "-";
 
-        private const int GroupLength = 5;
+        private const int GroupLength = 4;
 
-        private const int GroupCount = 5;
+        private const int GroupCount = 2;
 
         // No I, O, 0 or 1, which are easily read one for another.
         private const string Alphabet = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";

@@ -111,6 +111,15 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
             return _newGuid;
         }
 
+        /// <summary>
+        /// Closes the window; the password stays as it is.
+        /// </summary>
+        public RelayCommand ButtonCancelCommand
+        {
+            get { return _ButtonCancelCommand ?? (_ButtonCancelCommand = new RelayCommand(() => ViewInteraction.CloseOwnerWindow())); }
+        }
+        private RelayCommand _ButtonCancelCommand;
+
         public void Submit()
         {
             if (string.IsNullOrEmpty(ResponseCode))
