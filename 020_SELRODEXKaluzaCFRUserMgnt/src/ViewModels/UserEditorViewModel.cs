@@ -85,6 +85,9 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels {
                 // RoleId is 0 when the user's role name matches the first repository role
                 // (ignoring case), otherwise 1.
                 RoleId = user.Role.Name.EqualOrdinal(Roles.First().Name, true) ? 0 : 1;
+                // The role combo lists this repository's roles, so the user's role is taken from
+                // among them.
+                _SelectedRole = Roles.First(role => role.Id.EqualOrdinal(user.Role.Id, true));
             }
         }
 
@@ -344,10 +347,11 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels {
             }
 
             // Full name is trimmed before comparing, matching what BuildUser saves, so padding
-            // alone is not counted as a change. Role is compared by reference.
+            // alone is not counted as a change. Role is compared by id, as the listed roles are
+            // other instances than the user's.
             if (!UserToBeModified.Username.EqualOrdinal(UserName, true) ||
                 !UserToBeModified.FullName.EqualOrdinal(trimmedFullName, true) ||
-                UserToBeModified.Role != SelectedRole ||
+                !UserToBeModified.Role.Id.EqualOrdinal(SelectedRole.Id, true) ||
                 UserToBeModified.Status != Status) {
                 return true;
             }
