@@ -763,7 +763,9 @@ namespace SELRODEX.Kaluza.UI.Worklist
 
         private static void CanExecuteImportCompensation(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = HasSelectedItems(GetView(sender).Model);
+            // The view's binding is reached first, so it answers as the main window's would: one
+            // selected singleton or composite, never a compensation alone.
+            e.CanExecute = CanExecuteImportCompensation(GetView(sender).Model);
             e.Handled = true;
         }
 
