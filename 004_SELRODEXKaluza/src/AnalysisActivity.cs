@@ -71,6 +71,18 @@ namespace SELRODEX.Kaluza
             Presenter.SaveState();
         }
 
+        /// <summary>
+        /// Yields one concern while an entry of the worklist is modified; its save action saves
+        /// the worklist as the Clear Worklist prompt's Save does.
+        /// </summary>
+        public override IEnumerable<ActivityCloseConcern> CloseConcerns()
+        {
+            if (UI.Worklist.WorklistUtilities.ContainsModifiedEntries(Model))
+            {
+                yield return new ActivityCloseConcern(UI.Properties.Resources.Worklist_Confirm_Header, null, () => View.WorklistView.Presenter.FileInteraction.Save(Model));
+            }
+        }
+
         public override void Activate(Window mainWindow)
         {
             AnalysisActivityCommands.AddLocalBindings(mainWindow);

@@ -59,6 +59,27 @@ namespace SELRODEX.Kaluza
             get { return CommonCommands.OpenQCDataFiles; }
         }
 
+        /// <summary>
+        /// As the batch tab does: a single modified QC report or QC template is offered its save;
+        /// modified entries otherwise save the whole QC report.
+        /// </summary>
+        public override IEnumerable<ActivityCloseConcern> CloseConcerns()
+        {
+            UI.Worklist.FileInteraction fileInteraction = View.WorklistView.Presenter.FileInteraction;
+            if (Model.Worklist.Count == 1 && Model.Worklist[0].IsModified && Model.Worklist[0].IsComposite())
+            {
+                yield return new ActivityCloseConcern(UI.Properties.QCReportResources.QCReport_ConfirmClose_UnsavedComposite, UI.Properties.Resources.Worklist_DialogTitle_SaveQCReport, () => fileInteraction.SaveQCR(Model, View.WorklistView.Presenter.QCInputList));
+            }
+            else if (Model.Worklist.Count == 1 && Model.Worklist[0].IsModified && Model.Worklist[0].IsProtocol())
+            {
+                yield return new ActivityCloseConcern(UI.Properties.QCReportResources.QCReport_ConfirmClose_UnsavedProtocol, UI.Properties.Resources.Worklist_DialogTitle_SaveProtocol, () => fileInteraction.SaveAsProtocol(Model, true));
+            }
+            else if (UI.Worklist.WorklistUtilities.ContainsModifiedEntries(Model))
+            {
+                yield return new ActivityCloseConcern(UI.Properties.QCReportResources.QCReport_ConfirmClose_UnsavedQC, UI.Properties.Resources.Worklist_DialogTitle_SaveQCReport, () => fileInteraction.SaveQCR(Model, View.WorklistView.Presenter.QCInputList));
+            }
+        }
+
         public override bool AllowsActivityClose
         {
             get { return true; }
