@@ -23,6 +23,10 @@ namespace SELRODEX.Kaluza
             Presenter = new AnalysisActivityPresenter();
             Factory.Link(Model, View, Presenter);
             MruManager.MruDescription = Properties.Resources.Main_NewAnalysisListDescription;
+            // The analysis tab's saved analyses, protocols and compensations join its recent files.
+            MruManager.StorageModesToAccept.Add(StorageMode.Analysis);
+            MruManager.StorageModesToAccept.Add(StorageMode.Protocol);
+            MruManager.StorageModesToAccept.Add(StorageMode.Compensation);
             Presenter.Run(this);
         }
 
@@ -61,14 +65,17 @@ namespace SELRODEX.Kaluza
 
         public override void LoadState()
         {
+            MruManager.InitializeFromStringCollection(Properties.AnalysisActivityState.Default.MRU);
             View.LoadState();
             Presenter.LoadState();
         }
 
         public override void SaveState()
         {
+            Properties.AnalysisActivityState.Default.MRU = MruManager.ConvertToStringCollection();
             View.SaveState();
             Presenter.SaveState();
+            Properties.AnalysisActivityState.Default.Save();
         }
 
         /// <summary>
