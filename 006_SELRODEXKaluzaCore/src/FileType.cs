@@ -13,7 +13,8 @@ namespace SELRODEX.Kaluza.Core
         public static readonly FileType Protocol = new FileType(Resources.FileType_Protocol, ".protocol");
         public static readonly FileType Compensation = new FileType(Resources.FileType_Compensation, ".compensation");
         public static readonly FileType Composite = new FileType(Resources.FileType_Composite, ".composite");
-        public static readonly FileType Worklist = new FileType(Resources.FileType_Worklist, ".worklist");
+        // The file the worklist's Save writes (AnalysisList) under the name the Open dialog offers.
+        public static readonly FileType Worklist = new FileType(Resources.FileType_Worklist, ".analysislist");
         public static readonly FileType FCS = new FileType(Resources.FileType_FCS, ".fcs");
         public static readonly FileType LMD = new FileType(Resources.FileType_LMD, ".lmd");
         public static readonly FileType NaviosPRO = new FileType(Resources.FileType_NaviosPro, ".pro");
