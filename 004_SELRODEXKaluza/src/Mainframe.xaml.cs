@@ -203,9 +203,8 @@ namespace SELRODEX.Kaluza
                     if (list != null && list.Count > 0 && list[0].EndsWith(".qcr", StringComparison.OrdinalIgnoreCase))
                     {
                         OpenActivity(ActivityType.QCReport);
-                        // This relies on the QC activity being the last item, which holds when
-                        // GetQCActivity has just added it.
-                        var qc = Activities[Activities.Count - 1] as QCReportActivity;
+                        // The activity just opened: the single QC activity, wherever its tab is.
+                        var qc = GetQCActivity() as QCReportActivity;
                         qc.Presenter.ProcessCommandLineFiles(list);
                     }
                     else
