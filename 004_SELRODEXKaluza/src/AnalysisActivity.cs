@@ -23,6 +23,10 @@ namespace SELRODEX.Kaluza
             Presenter = new AnalysisActivityPresenter();
             Factory.Link(Model, View, Presenter);
             MruManager.MruDescription = Properties.Resources.Main_NewAnalysisListDescription;
+            // The analysis tab's saved analyses, protocols and compensations join its recent files.
+            MruManager.StorageModesToAccept.Add(StorageMode.Analysis);
+            MruManager.StorageModesToAccept.Add(StorageMode.Protocol);
+            MruManager.StorageModesToAccept.Add(StorageMode.Compensation);
             Presenter.Run(this);
         }
 
@@ -61,14 +65,29 @@ namespace SELRODEX.Kaluza
 
         public override void LoadState()
         {
+            MruManager.InitializeFromStringCollection(Properties.AnalysisActivityState.Default.MRU);
             View.LoadState();
             Presenter.LoadState();
         }
 
         public override void SaveState()
         {
+            Properties.AnalysisActivityState.Default.MRU = MruManager.ConvertToStringCollection();
             View.SaveState();
             Presenter.SaveState();
+            Properties.AnalysisActivityState.Default.Save();
+        }
+
+        /// <summary>
+        /// Yields one concern while an entry of the worklist is modified; its save action saves
+        /// the worklist as the Clear Worklist prompt's Save does.
+        /// </summary>
+        public override IEnumerable<ActivityCloseConcern> CloseConcerns()
+        {
+            if (UI.Worklist.WorklistUtilities.ContainsModifiedEntries(Model))
+            {
+                yield return new ActivityCloseConcern(UI.Properties.Resources.Worklist_Confirm_Header, null, () => View.WorklistView.Presenter.FileInteraction.Save(Model));
+            }
         }
 
         public override void Activate(Window mainWindow)
