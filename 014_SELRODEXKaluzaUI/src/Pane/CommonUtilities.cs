@@ -48,7 +48,8 @@ namespace SELRODEX.Kaluza.UI.Pane
 
         /// <summary>
         /// Gets the index of the selected child of the single selected composite or compensation
-        /// entry; -1 when there is none.
+        /// entry; 0 for a single selected plain entry, whose one data set its callers find at 0;
+        /// -1 when there is none.
         /// </summary>
         public static int GetSelectedChildIndex(this IModel model)
         {
@@ -58,7 +59,7 @@ namespace SELRODEX.Kaluza.UI.Pane
 
             WorklistEntry entry = analysisModel.Worklist[analysisModel.Worklist.SelectedEntryIndex];
             if (!entry.IsComposite() && !entry.IsCompensation())
-                return -1;
+                return 0;
 
             return entry.Children.SelectedEntryCount == 1 ? entry.Children.SelectedEntryIndex : -1;
         }
