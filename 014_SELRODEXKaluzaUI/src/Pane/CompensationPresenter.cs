@@ -454,8 +454,15 @@ namespace SELRODEX.Kaluza.UI.Pane
         /// Additional treatment on unlinking.
         /// </summary>
         /// <param name="e">Not used.</param>
+        protected override void OnLinked(EventArgs e)
+        {
+            Model.AfterChanged += Model_AfterChanged;
+            base.OnLinked(e);
+        }
+
         protected override void OnUnlinked(EventArgs e)
         {
+            Model.AfterChanged -= Model_AfterChanged;
             if (_Calculator != null)
             {
                 _Calculator.Dispose();
@@ -547,8 +554,33 @@ namespace SELRODEX.Kaluza.UI.Pane
             // Else continue to use the same instance for efficiency.
             if (!IsCompensation || InAssignmentMode || SelectedEntry == null)
                 DisposeCalculator();
+            else if (Updating)
+                // A Changed handler may not change the model: the calculation, which applies its
+                // matrix, runs once the notification is over.
+                _CalculationPending = true;
             else
                 Calculator.PrepareCalculation();
+        }
+
+        /// <summary>
+        /// Runs the calculation that a model change asked for; the changes it makes itself ask
+        /// for none.
+        /// </summary>
+        private void Model_AfterChanged(object sender, EventArgs e)
+        {
+            if (!_CalculationPending || InAfterChanged)
+                return;
+
+            try
+            {
+                InAfterChanged = true;
+                Calculator.PrepareCalculation();
+            }
+            finally
+            {
+                InAfterChanged = false;
+                _CalculationPending = false;
+            }
         }
 
         #endregion
@@ -717,6 +749,7 @@ namespace SELRODEX.Kaluza.UI.Pane
 
         private void DisposeCalculator()
         {
+            _CalculationPending = false;
             if (_Calculator == null)
                 return;
 
@@ -883,7 +916,10 @@ namespace SELRODEX.Kaluza.UI.Pane
         private SELRODEX.Kaluza.Model.CompensationAlgorithm _Algorithm;
         private WorklistEntry _CalculatorEntry;
         private CompensationCalculation _Calculator;
+        private bool _CalculationPending;
+        private bool InAfterChanged;
         private bool HadErrors;
+
 
         #endregion
     }
