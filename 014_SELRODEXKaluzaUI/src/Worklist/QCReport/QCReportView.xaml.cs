@@ -852,6 +852,18 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
 
         internal void DoMouseLeftButtonDown(MouseButtonEventArgs e, Point mousePosition)
         {
+            int rowIndex = RowIndexFromMousePosition(mousePosition, QCReportPresenter.DataColumnIndex, true);
+            // As in the worklist, a click arms editing only on the Data column of the one
+            // selected entry: the first click selects it, and a later click on it edits.
+            var selectedList = Presenter.QCInputList.SelectedList;
+            if (rowIndex < 0 || selectedList.Count != 1 || selectedList[0] != Presenter.QCInputList[rowIndex])
+            {
+                EditRowIndex = -1;
+            }
+            else
+            {
+                EditRowIndex = rowIndex;
+            }
         }
 
         private int RowIndexFromMousePosition(Point mousePosition, int columnIndex, bool bColumnIndexNeed)
