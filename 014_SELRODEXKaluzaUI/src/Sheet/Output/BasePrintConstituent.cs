@@ -169,15 +169,26 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
         {
             ReportProgress(0);
             XpsDocumentFile = Path.Combine(TempXpsDirectory, Path.GetRandomFileName() + ".xps");
+            // The recoverable PDF error keeps the file, which its Recover converts again.
+            bool keepFile = false;
             try
             {
                 bool canceled;
                 using (var document = new XpsDocument(XpsDocumentFile, FileAccess.ReadWrite, CompressionOption.Maximum))
                 {
                     XpsDocumentWriter writer = XpsDocument.CreateXpsDocumentWriter(document);
-                    using (_Writer = new CancelableXpsDocumentWriter(writer))
+                    SheetPaginator paginator = CreatePaginator();
+                    try
                     {
-                        canceled = _Writer.Write(CreatePaginator());
+                        using (_Writer = new CancelableXpsDocumentWriter(writer))
+                        {
+                            canceled = _Writer.Write(paginator);
+                        }
+                    }
+                    finally
+                    {
+                        // The last page's plot views are released once it is written.
+                        paginator.UnloadPages();
                     }
                     _Writer = null;
                 }
@@ -187,10 +198,18 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
                     OutputDocument();
                 }
             }
+            catch (PdfBatchRecoverableKaluzaException)
+            {
+                keepFile = true;
+                throw;
+            }
             finally
             {
                 string file = XpsDocumentFile;
-                SafeExecute(() => File.Delete(file));
+                if (!keepFile)
+                {
+                    SafeExecute(() => File.Delete(file));
+                }
             }
             OnComplete();
         }
@@ -228,7 +247,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
 
         private SheetPaginator CreatePaginator(Model.Sheet sheet, WorklistEntry entry, AnalysisModel model, bool isComposite)
         {
-            var reportSheet = sheet as ReportSheet;
+            // A compared sheet is output as its active report sheet, as the sheet commands take it.
+            var reportSheet = sheet is ComparedSheet ? (ReportSheet)(ComparedSheet)sheet : sheet as ReportSheet;
             if (reportSheet != null)
             {
                 return new ReportPaginator(reportSheet, entry, model, ReportProgress, DocumentName, isComposite);
