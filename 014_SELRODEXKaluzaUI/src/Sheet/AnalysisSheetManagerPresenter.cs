@@ -51,6 +51,9 @@ namespace SELRODEX.Kaluza.UI.Sheet
             else
                 _SingleViewInstance.CompositeGroupingButtons.Visibility = Visibility.Collapsed;
 
+            // The QC export bar exports a QC plot sheet, so it shows only while one is current.
+            _SingleViewInstance.QCExportBar.Visibility = plotSheet != null && plotSheet.IsQCPlotSheet ? Visibility.Visible : Visibility.Collapsed;
+
             if (reportSheet == null)
             {
                 _SingleViewInstance.ReportToolsGroup.TabsVisibility = Visibility.Collapsed;
