@@ -37,13 +37,14 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Nlcc
             };
             licenseCfgView.ShowDialog();
            
-            // A new licence configuration means the app must restart, so the dialog is left open.
-            // Otherwise the login counts as successful and the dialog closes.
-            LoginViewResult = licenseCfgView.IsConfigChangedToNew ? NlccLoginViewResult.ShouldResetApp : NlccLoginViewResult.Success;
-            if (LoginViewResult == NlccLoginViewResult.Success)
+            // A wizard closed without a new licence signs nobody in: the login stays open as it was.
+            if (!licenseCfgView.IsConfigChangedToNew)
             {
-                DialogResult = true;
+                return;
             }
+
+            // A new licence configuration means the app must restart, so the dialog is left open.
+            LoginViewResult = NlccLoginViewResult.ShouldResetApp;
         }
 
         private void ButtonExit_Click(object sender, RoutedEventArgs e)
