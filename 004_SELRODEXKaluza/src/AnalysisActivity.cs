@@ -103,6 +103,8 @@ namespace SELRODEX.Kaluza
             Keyboard.Focus(View);
             View.SheetManagerView.Presenter.CommitBooleanGateChangesAndCloseView();
             View.SheetManagerView.Presenter.FlushSheetItems();
+            // The LIS export window belongs to this tab; it does not stay open over the others.
+            AnalysisActivityCommands.CloseLISWindow();
             AnalysisActivityCommands.RemoveLocalBindings(mainWindow);
             DragDropManager.UnregisterDropTargetAdvisor(View);
             base.Deactivate(mainWindow);

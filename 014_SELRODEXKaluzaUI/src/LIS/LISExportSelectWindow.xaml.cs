@@ -332,16 +332,18 @@ namespace SELRODEX.Kaluza.UI.LIS
             win.ShowDialog();
         }
         /// <summary>
-        /// With the FCS sample ID in use, the text box shows that ID read-only; unchecking restores
-        /// the item's own sample ID for editing.
+        /// The box sets the presenter's UseFCSSampleID. With the FCS sample ID in use, the text box
+        /// shows that ID read-only; unchecking restores the item's own sample ID for editing.
         /// </summary>
         private void _UserFCSSampleIDCheckBox_Checked(object sender, RoutedEventArgs e)
         {
+            _Presenter.UseFCSSampleID = true;
             _SimpleIDTexBox.Text = _Presenter.LoadSampleID();
             _SimpleIDTexBox.IsEnabled = false;
         }
         private void _UserFCSSampleIDCheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
+            _Presenter.UseFCSSampleID = false;
             _SimpleIDTexBox.IsEnabled = true;
             _SimpleIDTexBox.Text = _ExportItem.SampleID;
         }

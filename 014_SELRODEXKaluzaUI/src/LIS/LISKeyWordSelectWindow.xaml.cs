@@ -110,7 +110,7 @@ namespace SELRODEX.Kaluza.UI.LIS
                 return;
             }
 
-            // Tag is bound to the row's Index and must be a boxed int, or the cast throws.
+            // Tag is bound to the row's ID, the int the presenter finds the keyword by.
             int index = (int)checkBox.Tag;
             var keyWord = _Presenter.GetKeyWordItem(index);
             keyWord.IsSelected = true;
