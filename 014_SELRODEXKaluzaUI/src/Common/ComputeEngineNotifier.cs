@@ -579,7 +579,7 @@ namespace SELRODEX.Kaluza.UI.Common {
                     WorklistEntry entry = FindContainerEntry(entryRef);
                     // Time gates are positioned from the loaded data only for plain data-set
                     // containers whose time gate has not been loaded yet.
-                    if (entry.ContainerType == ContainerType.DataSet && !entry.Protocol.IsTimeGateLoaded) {
+                    if (entry.ContainerType == ContainerType.Protocol && !entry.Protocol.IsTimeGateLoaded) {
                         foreach (var sheetItem in entry.Protocol.Sheets.AllNodes.Select(a => a.Item)) {
                             var trPlot = sheetItem as TransformationPlotSheetItem;
                             if (trPlot != null) {

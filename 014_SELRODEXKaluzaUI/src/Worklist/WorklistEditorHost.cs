@@ -22,7 +22,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
 
             // Only plain data set entries use the cell's own canvas and label; all other container
             // types are treated as composite plots.
-            if (entry.ContainerType == ContainerType.DataSet)
+            if (entry.ContainerType == ContainerType.Protocol)
             {
                 // Not a composite plot, so the properties of the grid can be used.
                 Canvas = cell.FindVisualChild<Canvas>();
