@@ -920,7 +920,6 @@ namespace SELRODEX.Kaluza.UI.Pane
         private bool InAfterChanged;
         private bool HadErrors;
 
-
         #endregion
     }
 

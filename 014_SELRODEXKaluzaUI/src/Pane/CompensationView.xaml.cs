@@ -69,6 +69,12 @@ namespace SELRODEX.Kaluza.UI.Pane
             Loaded += CompensationView_Loaded;
 
             CopyPanePopup = AllStyles.FindResource<Popup>(this, "popupCopyToDataSets");
+            CopyPane copyPane = (CopyPane)CopyPanePopup.Child;
+            copyPane.HideClick += ButtonHide_Click;
+            copyPane.SelectAllClick += SelectAll_Click;
+            copyPane.SelectNoneClick += SelectNone_Click;
+            copyPane.DoCopyClick += DoCopy_Click;
+            copyPane.CancelCopyClick += ButtonHide_Click;
         }
 
 
