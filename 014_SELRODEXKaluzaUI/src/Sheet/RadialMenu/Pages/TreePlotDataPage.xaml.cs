@@ -132,6 +132,19 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             get { return _LeafGatesCollection; }
         }
 
+        /// <summary>
+        /// Gets or sets whether the gate lists and their buttons take input; true unless the host
+        /// turns them off.
+        /// </summary>
+        public bool ToggleableControlEnabled
+        {
+            get { return (bool)GetValue(ToggleableControlEnabledProperty); }
+            set { SetValue(ToggleableControlEnabledProperty, value); }
+        }
+
+        public static readonly DependencyProperty ToggleableControlEnabledProperty = DependencyProperty.Register(
+            "ToggleableControlEnabled", typeof(bool), typeof(TreePlotDataPage), new PropertyMetadata(true));
+
         /// Up and Down Button Events
         void LeafButtonClick(object sender,RoutedEventArgs e)
         {

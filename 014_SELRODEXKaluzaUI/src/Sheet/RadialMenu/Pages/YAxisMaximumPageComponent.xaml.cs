@@ -21,6 +21,19 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             ManualValueBox.Maximum = 1e9;
         }
 
+        /// <summary>
+        /// Gets or sets whether the manual maximum's check box and value box take input; true
+        /// unless the host turns them off.
+        /// </summary>
+        public bool ToggleableControlEnabled
+        {
+            get { return (bool)GetValue(ToggleableControlEnabledProperty); }
+            set { SetValue(ToggleableControlEnabledProperty, value); }
+        }
+
+        public static readonly DependencyProperty ToggleableControlEnabledProperty = DependencyProperty.Register(
+            "ToggleableControlEnabled", typeof(bool), typeof(YAxisMaximumPageComponent), new PropertyMetadata(true));
+
         public void Update(SelectionState state)
         {
             CurrentState = state;
