@@ -10,7 +10,6 @@ namespace SELRODEX.Kaluza.Model
         Characteristic,
         CustomizedParameter,
         Raw,
-        Standard,
 
         /// <summary>
         /// A column of the data set's own, read from its file, as the engine loader names it.
@@ -21,5 +20,10 @@ namespace SELRODEX.Kaluza.Model
         /// A customized column, computed from its formula, as the engine loader names it.
         /// </summary>
         Signal = Customized,
+
+        /// <summary>
+        /// A column of the data set's own, as the loaded parameters dialog names it.
+        /// </summary>
+        Standard = Normal,
     }
 }

@@ -10,6 +10,10 @@ namespace SELRODEX.Kaluza.Model
         Size512,
         Size1024,
         Size2048,
-        ThumbnailIcon,
+
+        /// <summary>
+        /// The smallest size, which a resolution slider shows before it is given a plot's size.
+        /// </summary>
+        ThumbnailIcon = Size128,
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -19,8 +20,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             // The slider has one step per ImageSize value, from 0 to count-1. The converter maps
             // each position to an enum value by its number, so the enum values must be 0..count-1
-            // with no gaps.
-            ResolutionSlider.Maximum = Enum.GetValues(typeof(ImageSize)).Length - 1;
+            // with no gaps; a name that shares a size's value is no step of its own.
+            ResolutionSlider.Maximum = Enum.GetValues(typeof(ImageSize)).Cast<ImageSize>().Distinct().Count() - 1;
             // Two-way binding of Slider.Value to PlotResolution, so that dragging the thumb
             // updates the property and raises PlotResolutionChanged.
             Binding binding = new Binding();
