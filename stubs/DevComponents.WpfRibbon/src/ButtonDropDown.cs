@@ -3,6 +3,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 
 namespace DevComponents.WpfRibbon
 {
@@ -48,6 +49,27 @@ namespace DevComponents.WpfRibbon
         public Popup Popup
         {
             get { return GetTemplateChild("PART_Popup") as Popup; }
+        }
+
+        /// <summary>
+        /// The width, at the right end of a split button, that opens its drop-down.
+        /// </summary>
+        private const double DropDownArrowWidth = 16;
+
+        /// <summary>
+        /// A button with both a command and a drop-down is a split button: a click runs its
+        /// command, and a click on its right end opens the drop-down, as the arrow of a split
+        /// button does. A menu item with items would only open them.
+        /// </summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            if (HasItems && Command != null && e.GetPosition(this).X < ActualWidth - DropDownArrowWidth)
+            {
+                OnClick();
+                e.Handled = true;
+                return;
+            }
+            base.OnMouseLeftButtonDown(e);
         }
     }
 
