@@ -450,16 +450,16 @@ namespace SELRODEX.Kaluza.UI.Pane
 
         #region Overridden methods
 
-        /// <summary>
-        /// Additional treatment on unlinking.
-        /// </summary>
-        /// <param name="e">Not used.</param>
         protected override void OnLinked(EventArgs e)
         {
             Model.AfterChanged += Model_AfterChanged;
             base.OnLinked(e);
         }
 
+        /// <summary>
+        /// Additional treatment on unlinking.
+        /// </summary>
+        /// <param name="e">Not used.</param>
         protected override void OnUnlinked(EventArgs e)
         {
             Model.AfterChanged -= Model_AfterChanged;
