@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Windows.Threading;
 
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
@@ -563,24 +564,25 @@ namespace SELRODEX.Kaluza.UI.Pane
         }
 
         /// <summary>
-        /// Runs the calculation that a model change asked for; the changes it makes itself ask
-        /// for none.
+        /// Runs the calculation that a model change asked for once the model has run what it
+        /// queued: an action executed during a notification is only queued, and the calculated
+        /// matrix is applied to the verification child after the calculation's own action.
         /// </summary>
         private void Model_AfterChanged(object sender, EventArgs e)
         {
-            if (!_CalculationPending || InAfterChanged)
+            if (!_CalculationPending || _CalculationScheduled)
                 return;
 
-            try
-            {
-                InAfterChanged = true;
-                Calculator.PrepareCalculation();
-            }
-            finally
-            {
-                InAfterChanged = false;
+            _CalculationScheduled = true;
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => {
+                _CalculationScheduled = false;
+                // A calculator disposed in the meantime clears the pending calculation.
+                if (!_CalculationPending)
+                    return;
+
                 _CalculationPending = false;
-            }
+                Calculator.PrepareCalculation();
+            }));
         }
 
         #endregion
@@ -917,7 +919,7 @@ namespace SELRODEX.Kaluza.UI.Pane
         private WorklistEntry _CalculatorEntry;
         private CompensationCalculation _Calculator;
         private bool _CalculationPending;
-        private bool InAfterChanged;
+        private bool _CalculationScheduled;
         private bool HadErrors;
 
         #endregion
