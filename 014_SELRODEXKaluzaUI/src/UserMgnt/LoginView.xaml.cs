@@ -57,6 +57,8 @@ namespace SELRODEX.Kaluza.UI.UserMgnt
 
         private void PasswordTextBoxContentChanged(object sender, RoutedEventArgs e)
         {
+            // A password box cannot be bound, so each edit copies it into the view model.
+            _LoginVM.Password = _PasswordBoxLogin.Password;
             ClearErrorMsg();
         }
 
