@@ -251,7 +251,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
             var reportSheet = sheet is ComparedSheet ? (ReportSheet)(ComparedSheet)sheet : sheet as ReportSheet;
             if (reportSheet != null)
             {
-                return new ReportPaginator(reportSheet, entry, model, ReportProgress, DocumentName, isComposite);
+                // A single sheet's paginator knows its page count; a composite's part does not.
+                return isComposite ? new ReportPaginator(reportSheet, entry, model, ReportProgress, DocumentName, true)
+                    : new ReportPaginator(reportSheet, entry, model, ReportProgress, DocumentName);
             }
             return new FlowPaginator((PlotSheet)sheet, entry, model, ReportProgress, TicketPageSize(), DocumentName, isComposite);
         }
