@@ -17,8 +17,8 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
     public class QCReportEditorHost : IFormulaEditorHost
     {
         /// <summary>
-        /// Stays -1 in the code shown, so DataSet, Position and Formula always refer to the entry
-        /// itself and not to a child.
+        /// The row's child of the QC container, whose data set DataSet, Position and Formula
+        /// refer to; -1 for an entry without children, which refers to the entry itself.
         /// </summary>
         private int EditChildIndex;
         public QCReportEditorHost(WorklistEntry entry, DataGridCell cell, int compositeChildIndex)
@@ -30,7 +30,10 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
             // the font properties then throw.
             Canvas = cell.FindVisualChild<Canvas>();
             Label = cell.FindVisualChild<TextBlock>();
-            EditChildIndex = -1;
+            // Each row of the QC list is a child of the container, so the row's child index is
+            // stored as the worklist stores a composite's.
+            CompositeChildIndex = Math.Min(compositeChildIndex, entry.Children.Count - 1);
+            EditChildIndex = CompositeChildIndex;
             if (Canvas != null)
             {
                 // Handlers are only attached when a canvas exists, so a host without one never
@@ -46,7 +49,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
         public TextBlock Label { get; private set; }
 
         /// <summary>
-        /// The constructor never stores compositeChildIndex, so this always reads 0.
+        /// The edited row's child index, which the label action edits.
         /// </summary>
         public int CompositeChildIndex { get; private set; }
         public DataSet DataSet
