@@ -22,8 +22,11 @@ namespace SELRODEX.Kaluza
             AddToOutputColumn(BatchErrorView);
             AddToOutputColumn(CompletedBatchAssistiveView);
 
-            // The application menu opens and saves the batch template (its protocol or composite,
-            // as the save handler reads the Protocol parameter), and prints the processed sheets.
+            // The application menu opens data sets into the batch list (Open, which the empty
+            // list's prompt calls Browse), opens and saves the batch template (its protocol or
+            // composite, as the save handler reads the Protocol parameter), and prints the
+            // processed sheets.
+            _AppMenuItems.Add(CreateMenuItem(UI.Properties.Resources.Common_Open, ApplicationCommands.Open, null));
             _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_Batch_OpenTemplate, CommonCommands.OpenBatchAnalysisTemplate, null));
             _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_Batch_Save_Template, ApplicationCommands.SaveAs, ApplicationMenuParameter.Protocol));
             _AppMenuItems.Add(CreateMenuItem(Properties.Resources.Main_PrintHeader, ApplicationCommands.Print, null));
