@@ -33,6 +33,7 @@ namespace SELRODEX.Kaluza
                 CreateMenuItem(UI.Properties.Resources.Common_Open, ApplicationCommands.Open, null),
                 CreateMenuItem(UI.Properties.Resources.Common_Save, ApplicationCommands.Save, null),
                 CreateMenuItem(UI.Properties.Resources.Main_SaveAsHeader, null, null,
+                    CreateMenuItem(UI.Properties.Resources.Common_SaveAsAnalysisListDescription, ApplicationCommands.SaveAs, ApplicationMenuParameter.AnalysisList),
                     CreateMenuItem(Properties.Resources.Main_SaveAsAnalysisDescription, ApplicationCommands.SaveAs, ApplicationMenuParameter.Analysis),
                     CreateMenuItem(Properties.Resources.Main_SaveAsProtocolDescription, ApplicationCommands.SaveAs, ApplicationMenuParameter.Protocol),
                     CreateMenuItem(Properties.Resources.Main_SaveAsCompositeDescription, ApplicationCommands.SaveAs, ApplicationMenuParameter.Composite),
