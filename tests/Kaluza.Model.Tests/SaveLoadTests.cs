@@ -135,6 +135,21 @@ namespace Kaluza.Model.Tests
         }
 
         [Fact]
+        public void TheCompensationProtocolsLymphsGateIsSavedWithTheCountAndPercentGatedItsPlotShows()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Protocol protocol = model.Worklist.AddNew().Protocol;
+                protocol.Gates.AddEllipticalGate(protocol.DataSetRefs.Default, "Lymphs").GateStatistics = GateStatistics.ArithmeticMeans | GateStatistics.CvOfForwardScatter;
+                using (Analysis analysis = SaveAndLoad(model))
+                {
+                    protocol = analysis.Worklist[0].Protocol;
+                    Assert.Equal(GateStatistics.Count | GateStatistics.PercentGated, protocol.Gates.Find(protocol.DataSetRefs.Default, "Lymphs").GateStatistics);
+                }
+            }
+        }
+
+        [Fact]
         public void TheWriterRefusesAValueNoNameStandsFor()
         {
             using (var model = new AnalysisModel())
