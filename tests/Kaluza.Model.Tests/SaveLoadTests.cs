@@ -57,6 +57,30 @@ namespace Kaluza.Model.Tests
             }
         }
 
+        /// <summary>
+        /// The QC list's container, built under the QC report's name, saved as the analysis file saves
+        /// a composite.
+        /// </summary>
+        [Fact]
+        public void AnAnalysisHoldingAQCReportContainerSavesAndLoadsBack()
+        {
+            string path = Path.Combine(_Folder, "QC.analysis");
+            using (var model = new AnalysisModel())
+            {
+                WorklistEntry entry = model.Worklist.AddNew();
+                entry.ContainerType = ContainerType.QCReport;
+                entry.Children.AddNew();
+                entry.Children.AddNew();
+                model.Repository.Store(new[] { entry }, path, StorageMode.Analysis);
+            }
+            using (var model = new AnalysisModel())
+            using (Analysis analysis = model.Repository.Retrieve(path))
+            {
+                Assert.Equal(ContainerType.QCReport, analysis.Worklist[0].ContainerType);
+                Assert.Equal(2, analysis.Worklist[0].Children.Count);
+            }
+        }
+
         [Fact]
         public void ANonArchiveFileAtTheTargetIsReplacedAndAMissingFolderIsReported()
         {
