@@ -6,8 +6,8 @@ using System.Windows;
 namespace SELRODEX.Kaluza.Compute
 {
     /// <summary>
-    /// The engine side of a plot's colouring: the algorithm the plot set, the gates a histogram
-    /// draws in colour, and the colour bands of a density plot.
+    /// The engine side of a plot's colouring: the algorithm the plot set, the gates the plot leaves
+    /// out of its event colours, and the colour bands and contour background of a density plot.
     /// </summary>
     internal partial class ComputeEngineColorAlgorithm
     {
@@ -16,6 +16,7 @@ namespace SELRODEX.Kaluza.Compute
         private ComputeEngineColorAlgorithmType _Algorithm;
         private bool _AutoMode;
         private bool _ContourMode;
+        private ComputeEngineContourBackground _Background = ComputeEngineContourBackground.Density;
         private int[] _ColorEventGates = new int[0];
 
         internal ComputeEngineColorAlgorithm(ComputeEnginePlot plot)
@@ -24,7 +25,7 @@ namespace SELRODEX.Kaluza.Compute
             _SetColorAlgorithmTypeAction = a => plot.Change(() => _Algorithm = (ComputeEngineColorAlgorithmType)a[0]);
             _SetAutoModeAction = a => plot.Change(() => _AutoMode = (bool)a[0]);
             _SetContourModeAction = a => plot.Change(() => _ContourMode = (bool)a[0]);
-            _SetBackgroundTypeAction = a => plot.Change(() => { });
+            _SetBackgroundTypeAction = a => plot.Change(() => _Background = (ComputeEngineContourBackground)a[0]);
             _SetColorEventAction = a => plot.Change(() => _ColorEventGates = (bool)a[0] ? Take((int[])a[2], (int)a[1]) : new int[0]);
             _ColorBands = new ComputeEngineColorBandContainer(this);
         }
@@ -39,7 +40,8 @@ namespace SELRODEX.Kaluza.Compute
         }
 
         /// <summary>
-        /// The gates whose events a histogram also counts apart, to draw them in their colour.
+        /// The gates whose events the plot does not colour: the disabled gates that the plots send
+        /// with SetColorEvent.
         /// </summary>
         internal int[] ColorEventGates
         {
@@ -77,8 +79,9 @@ namespace SELRODEX.Kaluza.Compute
 
         /// <summary>
         /// Colours each pixel that holds events by its count in percent of the fullest pixel: it
-        /// takes the last band whose threshold that percent reaches. With no bands every such
-        /// pixel takes the default colour.
+        /// takes the last band whose lower bound that percent reaches. With no bands every such
+        /// pixel takes the default colour. In contour mode the background decides: White leaves
+        /// no event pixels, Special keeps the event pixels below the lowest contour level.
         /// </summary>
         internal void ApplyDensity(int[] counts, int[] pixels, int defaultColor)
         {
@@ -96,6 +99,13 @@ namespace SELRODEX.Kaluza.Compute
                 }
 
                 double percent = 100.0 * counts[p] / max;
+                if (_ContourMode && _Background != ComputeEngineContourBackground.Density)
+                {
+                    bool outlier = _Background == ComputeEngineContourBackground.Special && (_BandColors.Count < 2 || percent < Threshold(1));
+                    pixels[p] = outlier ? pixels[p] : 0;
+                    continue;
+                }
+
                 int color = defaultColor;
                 for (int band = 0; band < _BandColors.Count; band++)
                 {
@@ -110,9 +120,9 @@ namespace SELRODEX.Kaluza.Compute
         }
 
         /// <summary>
-        /// In contour mode, the lines where the pixel counts cross the threshold of each band
+        /// In contour mode, the lines where the pixel counts cross the lower bound of each band
         /// after the first (marching squares between pixel centres, in pixels); level n is the
-        /// line of band n + 1. Otherwise no lines.
+        /// upper bound of band n. Otherwise no lines.
         /// </summary>
         internal unsafe IComputeEngineContourEdge[] Contours(int[] counts, int size)
         {
@@ -157,12 +167,13 @@ namespace SELRODEX.Kaluza.Compute
         }
 
         /// <summary>
-        /// A band's threshold in percent of the fullest pixel; in auto mode the bands split 0 to
-        /// 100 evenly.
+        /// A band's lower bound in percent of the fullest pixel; in auto mode the bands split 0 to
+        /// 100 evenly, else each band starts at the threshold of the band before it, as the plots
+        /// set each band's upper bound.
         /// </summary>
         private double Threshold(int band)
         {
-            return _AutoMode ? 100.0 * band / _BandColors.Count : _BandThresholds[band];
+            return _AutoMode ? 100.0 * band / _BandColors.Count : band == 0 ? 0 : _BandThresholds[band - 1];
         }
 
         private static int[] Take(int[] values, int count)

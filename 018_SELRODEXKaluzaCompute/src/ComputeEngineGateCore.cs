@@ -124,21 +124,32 @@ namespace SELRODEX.Kaluza.Compute
             switch (_GateType)
             {
                 case ComputeEngineGateType.LinearGate:
-                    return _MinX <= x && x <= _MaxX;
+                    return Within(x, _MinX, _MaxX, _ClampMaxX);
                 case ComputeEngineGateType.RectangleGate:
                 case ComputeEngineGateType.RadarRectangleGate:
-                    return _MinX <= x && x <= _MaxX && _MinY <= y && y <= _MaxY;
+                    return Within(x, _MinX, _MaxX, _ClampMaxX) && Within(y, _MinY, _MaxY, _ClampMaxY);
                 case ComputeEngineGateType.EllipticalGate:
                 case ComputeEngineGateType.RadarEllipticalGate:
                     {
+                        // turned clockwise by its angle, as the plots draw it (RotateTransform by
+                        // minus the angle, y up)
                         double dx = x - _CenterX, dy = y - _CenterY;
-                        double u = (dx * Math.Cos(_Rotation) + dy * Math.Sin(_Rotation)) / _Horizontal;
-                        double v = (dy * Math.Cos(_Rotation) - dx * Math.Sin(_Rotation)) / _Vertical;
+                        double u = (dx * Math.Cos(_Rotation) - dy * Math.Sin(_Rotation)) / _Horizontal;
+                        double v = (dy * Math.Cos(_Rotation) + dx * Math.Sin(_Rotation)) / _Vertical;
                         return u * u + v * v <= 1;
                     }
                 default:
                     return InPolygon(x, y);
             }
+        }
+
+        /// <summary>
+        /// From the minimum up to the maximum, which is left out unless it is the clamp maximum,
+        /// so that gates sharing an edge (a quadrant's, for one) do not both count an event on it.
+        /// </summary>
+        private static bool Within(double value, float min, float max, float clampMax)
+        {
+            return min <= value && (value < max || (value == max && value >= clampMax));
         }
 
         /// <summary>

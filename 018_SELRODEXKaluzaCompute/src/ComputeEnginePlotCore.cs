@@ -81,8 +81,9 @@ namespace SELRODEX.Kaluza.Compute
 
         /// <summary>
         /// Computes the plot over the events of its base gate and posts the result to
-        /// GetDataCompleted: a histogram's bins (and the bins of its coloured gates), a tree
-        /// plot's count per gate, or a two-parameter plot's pixels and pixel counts.
+        /// GetDataCompleted: a histogram's bins (and the bins of its base gate and of its coloured
+        /// gates), a tree plot's count per combination of its gates (the first gate the highest
+        /// bit, a set bit inside), or a two-parameter plot's pixels and pixel counts.
         /// </summary>
         private void GetDataCore(object[] arguments)
         {
@@ -97,11 +98,15 @@ namespace SELRODEX.Kaluza.Compute
             int[] data, height = null;
             int[][] gateData = null;
             IComputeEngineContourEdge[] edges = null;
+            var colorGates = ColorGates(gating);
             switch (_PlotType)
             {
                 case ComputeEnginePlotType.Histogram:
                     data = CountBins(gating, _CoreBaseGate);
-                    gateData = Array.ConvertAll(_ColorAlgorithm.ColorEventGates, id =>
+                    // a gated histogram draws its base gate's bins; the coloured gates follow,
+                    // the first in precedence last, so that it is drawn on top
+                    var ids = colorGates.Select(g => g.Id).Reverse();
+                    gateData = (_CoreBaseGate == ComputeEngineConstants.Ungated ? ids : new[] { _CoreBaseGate }.Concat(ids)).Select(id =>
                     {
                         var bins = CountBins(gating, id);
                         var gate = new int[bins.Length + 2];
@@ -110,22 +115,18 @@ namespace SELRODEX.Kaluza.Compute
                         gate[1] = gating.TryGetGate(id, out coloured) ? coloured.CoreColor : _Protocol.DefaultEventColor;
                         bins.CopyTo(gate, 2);
                         return gate;
-                    });
+                    }).ToArray();
                     break;
                 case ComputeEnginePlotType.TreePlot:
-                    data = Array.ConvertAll(_TreeGates, id =>
+                    data = new int[1 << _TreeGates.Length];
+                    for (int i = 0; i < events.Count; i++)
                     {
-                        int count = 0;
-                        for (int i = 0; i < events.Count; i++)
+                        if (gating.Contains(_CoreBaseGate, i))
                         {
-                            if (gating.Contains(_CoreBaseGate, i) && gating.Contains(id, i))
-                            {
-                                count++;
-                            }
+                            data[_TreeGates.Aggregate(0, (bin, id) => bin * 2 + (gating.Contains(id, i) ? 1 : 0))]++;
                         }
+                    }
 
-                        return count;
-                    });
                     break;
                 default:
                     height = new int[size * size];
@@ -135,15 +136,26 @@ namespace SELRODEX.Kaluza.Compute
                     var rareEvents = new List<KeyValuePair<int, int>>();
                     foreach (int i in drawn.Take(DisplayedEventCount(drawn.Length)))
                     {
-                        Point point = _PlotType == ComputeEnginePlotType.RadarPlot
-                            ? Project(events[i])
-                            : new Point(_AxisStates[0].ToLogical(events[i]), _AxisStates[1].ToLogical(events[i]));
-                        int x = Bin(point.X, size), y = Bin(point.Y, size);
-                        if (x >= 0 && y >= 0)
+                        // a radar projection is in image pixels, y up; rows run from the top
+                        int x, row;
+                        if (_PlotType == ComputeEnginePlotType.RadarPlot)
                         {
-                            int pixel = (size - 1 - y) * size + x;
+                            Point point = Project(events[i]);
+                            x = Pixel(point.X, size);
+                            row = Pixel(size - point.Y, size);
+                        }
+                        else
+                        {
+                            x = Bin(_AxisStates[0].ToLogical(events[i]), size);
+                            int y = Bin(_AxisStates[1].ToLogical(events[i]), size);
+                            row = y < 0 ? -1 : size - 1 - y;
+                        }
+
+                        if (x >= 0 && row >= 0)
+                        {
+                            int pixel = row * size + x;
                             height[pixel]++;
-                            data[pixel] = EventColor(gating, i);
+                            data[pixel] = EventColor(colorGates, gating, i);
                             int extend = rareGates.Where(g => gating.Contains(g.Key, i)).Select(g => g.Value.RareEventExtendSize).DefaultIfEmpty().Max();
                             if (extend > 0)
                             {
@@ -199,6 +211,14 @@ namespace SELRODEX.Kaluza.Compute
         }
 
         /// <summary>
+        /// The pixel of a position in pixels, or -1 off the image (and for NaN).
+        /// </summary>
+        private static int Pixel(double position, int size)
+        {
+            return position >= 0 && position < size ? (int)position : -1;
+        }
+
+        /// <summary>
         /// How many of its events a two-parameter plot draws: the first count for the model's
         /// fixed-number display type (1), the first percentage percent for its percentage type
         /// (2), all for All (0).
@@ -234,16 +254,34 @@ namespace SELRODEX.Kaluza.Compute
         }
 
         /// <summary>
-        /// The colour of the first gate in the protocol's colour precedence that holds the event,
-        /// else (and always in the solid colour mode, White) the plot's ungated colour, else the
-        /// protocol's default event colour.
+        /// The gates of the protocol's colour precedence, in its order, that colour the plot's
+        /// events: those with colour precedence on, less the gates the plot disabled.
         /// </summary>
-        private int EventColor(ComputeEngineGating gating, int eventIndex)
+        private ComputeEngineGate[] ColorGates(ComputeEngineGating gating)
         {
+            var gates = new List<ComputeEngineGate>();
             foreach (var id in _Protocol.ColorPrecedence)
             {
                 ComputeEngineGate gate;
-                if (_ColorAlgorithm.Algorithm != ComputeEngineColorAlgorithmType.White && gating.TryGetGate(id, out gate) && gate.PrecedenceColor.HasValue && gating.Contains(id, eventIndex))
+                if (gating.TryGetGate(id, out gate) && gate.PrecedenceColor.HasValue && Array.IndexOf(_ColorAlgorithm.ColorEventGates, id) < 0)
+                {
+                    gates.Add(gate);
+                }
+            }
+
+            return gates.ToArray();
+        }
+
+        /// <summary>
+        /// The colour of the first of the colour gates that holds the event, else (and always in
+        /// the solid colour mode, White) the plot's ungated colour, else the protocol's default
+        /// event colour.
+        /// </summary>
+        private int EventColor(ComputeEngineGate[] colorGates, ComputeEngineGating gating, int eventIndex)
+        {
+            foreach (var gate in colorGates)
+            {
+                if (_ColorAlgorithm.Algorithm != ComputeEngineColorAlgorithmType.White && gating.Contains(gate.Id, eventIndex))
                 {
                     return gate.PrecedenceColor.Value;
                 }

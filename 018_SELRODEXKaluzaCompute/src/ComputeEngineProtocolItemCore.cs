@@ -34,8 +34,9 @@ namespace SELRODEX.Kaluza.Compute
 
         /// <summary>
         /// Places an event on a radar plot or gate: each axis pulls the point along its angle by
-        /// its radius times the event's fraction of the logical range; the sum is scaled, then
-        /// moved to the center plus the offset.
+        /// its radius times the event's fraction of the logical range; the sum plus the offset,
+        /// whose y grows downward as on the plot, is scaled and moved to the center. The point is
+        /// in the units of the center (a plot's image pixels, a gate's logical units), y up.
         /// </summary>
         protected Point Project(float[] values)
         {
@@ -50,7 +51,7 @@ namespace SELRODEX.Kaluza.Compute
                 }
             }
 
-            return new Point(_RadarCenter.X + _RadarOffset.X + _RadarScale * x, _RadarCenter.Y + _RadarOffset.Y + _RadarScale * y);
+            return new Point(_RadarCenter.X + _RadarScale * (_RadarOffset.X + x), _RadarCenter.Y + _RadarScale * (y - _RadarOffset.Y));
         }
 
         internal void CreateAxisCore(object[] arguments)

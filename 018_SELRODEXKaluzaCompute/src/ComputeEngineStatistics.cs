@@ -8,9 +8,10 @@ namespace SELRODEX.Kaluza.Compute
 {
     /// <summary>
     /// Statistics of the events of a base gate: population figures, and for the parameter of its
-    /// axis the values that the Compute flags ask for, in the parameter's own units. Mode, median
-    /// bin and half-peak CV bin the values in LogicalRange bins of the display transformation,
-    /// else of the axis's.
+    /// axis the values that the Compute flags ask for, in the parameter's own units times the
+    /// axis's unit scale (a Time parameter's time step). Mode, median bin (the value of the
+    /// median's bin) and half-peak CV bin the values in LogicalRange bins of the display
+    /// transformation, else of the axis's.
     /// </summary>
     internal class ComputeEngineStatistics : ComputeEngineProtocolDataItem, IComputeEngineStatistics
     {
@@ -19,6 +20,7 @@ namespace SELRODEX.Kaluza.Compute
         private float _AbsoluteCountFactor;
         private int _BeadsGate = ComputeEngineConstants.Ungated;
         private ComputeEngineAxisState _Display;
+        private double _UnitScale = ComputeEngineConstants.DefaultUnitScale;
 
         internal ComputeEngineStatistics(ComputeEngineProtocol protocol, int id)
             : base(protocol, id)
@@ -176,7 +178,7 @@ namespace SELRODEX.Kaluza.Compute
                     : count * _AbsoluteCountFactor / gating.Count(_BeadsGate),
             };
 
-            var data = members.Select(i => (double)events[i][Math.Max(_AxisStates[0].Parameter, 0)]).OrderBy(v => v).ToArray();
+            var data = members.Select(i => events[i][Math.Max(_AxisStates[0].Parameter, 0)] * _UnitScale).OrderBy(v => v).ToArray();
             if (_AxisStates[0].Parameter < 0 || data.Length == 0)
             {
                 result.ArithmeticMean = result.Mode = result.Max = result.Min = result.FilterMax = result.FilterMin = double.NaN;
@@ -210,8 +212,8 @@ namespace SELRODEX.Kaluza.Compute
             }
 
             int peak = Array.IndexOf(bins, bins.Max());
-            result.Mode = scale.ToValue(peak + 0.5);
-            result.MedianBin = ComputeEnginePlot.Bin(scale.ToLogical(MedianRow(result.Median)), bins.Length);
+            result.Mode = scale.ToValue(peak + 0.5) * _UnitScale;
+            result.MedianBin = scale.ToValue(ComputeEnginePlot.Bin(scale.ToLogical(MedianRow(result.Median / _UnitScale)), bins.Length)) * _UnitScale;
             int left = peak, right = peak;
             while (left > 0 && bins[left - 1] * 2 >= bins[peak])
             {
@@ -223,7 +225,7 @@ namespace SELRODEX.Kaluza.Compute
                 right++;
             }
 
-            result.Hpcv = 100 * (scale.ToValue(right + 1) - scale.ToValue(left)) / (2.3548 * result.Mode);
+            result.Hpcv = 100 * (scale.ToValue(right + 1) - scale.ToValue(left)) * _UnitScale / (2.3548 * result.Mode);
             return result;
         }
 
@@ -232,6 +234,11 @@ namespace SELRODEX.Kaluza.Compute
             var row = new float[_AxisStates[0].Parameter + 1];
             row[row.Length - 1] = (float)median;
             return row;
+        }
+
+        internal void SetUnitScaleCore(object[] arguments)
+        {
+            Change(() => _UnitScale = (double)arguments[0]);
         }
 
         private int InputGateOf(int gateId)

@@ -68,6 +68,7 @@ namespace SELRODEX.Kaluza.Compute
         public override void SetUnitScale(double value)
         {
             CheckNotDisposed();
+            ComputeEngineTask.ExecuteAsync(ComputeEngineConstants.NormalTaskPriority, _Statistics.SetUnitScaleCore, value);
         }
     }
 }

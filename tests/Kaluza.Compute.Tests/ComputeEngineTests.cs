@@ -22,12 +22,19 @@ namespace SELRODEX.Kaluza.Compute.Tests
 
         private static readonly double[] Identity = { 1, 0 };
 
-        private static IComputeEngineAnalysis CreateAnalysis()
+        private static IComputeEngineAnalysis CreateAnalysis(double[,] events = null)
         {
             KaluzaComputeEngine.Open(ComputeEngineAccelerationHint.Host);
             var analysis = KaluzaComputeEngine.Current.CreateAnalysis(2, 100);
-            analysis.DataSet.AppendData(Events);
+            analysis.DataSet.AppendData(events ?? Events);
             return analysis;
+        }
+
+        private static int Count(IComputeEngineGate gate)
+        {
+            var statistics = gate.Protocol.CreateStatistics();
+            statistics.SetBaseGate(gate.Id);
+            return GetData(statistics).Values.Count;
         }
 
         internal static void SetAxes(IComputeEngineProtocolItem item)
@@ -71,6 +78,120 @@ namespace SELRODEX.Kaluza.Compute.Tests
             Assert.Equal(1024, bins.Length);
             Assert.Equal(5, bins.Sum());
             Assert.Equal(new[] { 2, 1, 1, 1 }, new[] { bins[20], bins[30], bins[40], bins[50] });
+        }
+
+        [Fact]
+        public void GatedHistogramReturnsItsGatesBinsAndPlotsColourByTheColourGatesLessTheDisabled()
+        {
+            var protocol = CreateAnalysis().Protocol;
+            var gate = CreateRectangle(protocol);
+            var low = protocol.CreateGate(ComputeEngineGateType.LinearGate, false);
+            var middle = protocol.CreateGate(ComputeEngineGateType.LinearGate, false);
+            SetAxes(low);
+            SetAxes(middle);
+            low.SetGeometry(0, 25);
+            middle.SetGeometry(25, 45);
+            low.Color = unchecked((int)0xFFFF0000);
+            middle.Color = unchecked((int)0xFF00FF00);
+            low.IsColorPrecedenceEnabled = middle.IsColorPrecedenceEnabled = true;
+            protocol.SetColorPrecedence(new[] { low.Id, middle.Id });
+            var histogram = protocol.CreatePlot(ComputeEnginePlotType.Histogram, 1024);
+            var plot = protocol.CreatePlot(ComputeEnginePlotType.ScatterPlot, 256);
+            foreach (var item in new[] { histogram, plot })
+            {
+                SetAxes(item);
+                item.ColorAlgorithm.SetColorEvent(true, 1, new[] { low.Id });
+            }
+
+            histogram.SetBaseGate(gate.Id);
+
+            // the base gate's five events, then the two of the one colour gate left (x = 30, 40)
+            var gateData = GetData(histogram).GetRawGateData();
+            Assert.Equal(new[] { gate.Id, middle.Id }, gateData.Select(g => g[0]));
+            Assert.Equal(new[] { 5, 2 }, gateData.Select(g => g.Skip(2).Sum()));
+            Assert.Equal(2, gateData[0][2 + 20]);
+            var pixels = GetData(plot).GetData();
+            Func<int, int, int> pixel = (x, y) => (255 - y / 4) * 256 + x / 4;
+            Assert.Equal(unchecked((int)0xFF00FF00), pixels[pixel(30, 400)]);
+            Assert.Equal(protocol.DefaultEventColor, pixels[pixel(10, 10)]);
+        }
+
+        [Fact]
+        public void TreePlotCountsTheEventsOfEachCombinationOfItsGates()
+        {
+            var protocol = CreateAnalysis().Protocol;
+            var left = protocol.CreateGate(ComputeEngineGateType.LinearGate, false);
+            SetAxes(left);
+            left.SetGeometry(0, 35);
+            var low = protocol.CreateGate(ComputeEngineGateType.RectangleGate, false);
+            SetAxes(low);
+            low.SetGeometry(0, 1024, 0, 450);
+            var tree = protocol.CreatePlot(ComputeEnginePlotType.TreePlot, 7);
+            tree.SetTreeGates(new[] { left.Id, low.Id });
+
+            // neither, low only, left only, both
+            Assert.Equal(new[] { 4, 0, 0, 4 }, GetData(tree).GetData());
+        }
+
+        [Fact]
+        public void EllipseGateHoldsTheEllipseAsDrawnTurnedClockwise()
+        {
+            var protocol = CreateAnalysis(new double[,] { { 612, 412 }, { 612, 612 } }).Protocol;
+            var gate = protocol.CreateGate(ComputeEngineGateType.EllipticalGate, false);
+            SetAxes(gate);
+            gate.SetGeometry(new Point(512, 512), 200, 20, 45);
+            var statistics = protocol.CreateStatistics();
+            statistics.Axes[0].SetParameter(1);
+            statistics.SetBaseGate(gate.Id);
+
+            // (612, 412) lies on the drawn major axis, its mirror (612, 612) off the ellipse
+            var values = GetData(statistics).Values;
+            Assert.Equal(1, values.Count);
+            Assert.Equal(412, values.Max);
+        }
+
+        [Fact]
+        public void AnEventOnASharedGateEdgeCountsOnceAndTheClampMaximumIsInside()
+        {
+            var protocol = CreateAnalysis(new double[,] { { 512, 100 }, { 511.5, 100 }, { 600, 100 }, { 2000, 100 } }).Protocol;
+            var gates = new[] { protocol.CreateGate(ComputeEngineGateType.RectangleGate, false), protocol.CreateGate(ComputeEngineGateType.RectangleGate, false) };
+            foreach (var gate in gates)
+            {
+                SetAxes(gate);
+                gate.SetClamp(0, 1023, 0, 1023);
+            }
+
+            gates[0].SetGeometry(0, 512, 0, 512);
+            gates[1].SetGeometry(512, 1023, 0, 512);
+
+            Assert.Equal(new[] { 1, 3 }, gates.Select(Count));
+        }
+
+        [Fact]
+        public void RadarPlotAndGatePlaceTheProjectionAsTheRadarPlotDrawsItsAxes()
+        {
+            var protocol = CreateAnalysis(new double[,] { { 0, 0 }, { 512, 0 } }).Protocol;
+            var plot = protocol.CreatePlot(ComputeEnginePlotType.RadarPlot, 256);
+            var gate = protocol.CreateGate(ComputeEngineGateType.RadarRectangleGate, false);
+            foreach (var item in new IComputeEngineProtocolItem[] { plot, gate })
+            {
+                item.CreateAxis(0);
+                item.Axes[0].SetRadius(1024);
+                SetAxes(item);
+            }
+
+            // as the radar plot sets them: centre size / 2, scale size / (2 zoom 1024)
+            plot.SetCenter(new Point(128, 128));
+            plot.SetScale(0.125);
+            gate.SetCenter(new Point(512, 512));
+            gate.SetScale(0.5);
+            gate.SetOffset(new Vector(0, 100));
+            gate.SetGeometry(502, 522, 452, 472);
+
+            var counts = GetData(plot).GetDataHeight();
+            Assert.Equal(1, counts[128 * 256 + 128]);
+            Assert.Equal(1, counts[128 * 256 + 192]);
+            Assert.Equal(1, Count(gate));
         }
 
         [Fact]
@@ -137,6 +258,31 @@ namespace SELRODEX.Kaluza.Compute.Tests
             Assert.Equal(30, values.Median, 6);
             Assert.Equal(100 * Math.Sqrt(680.0 / 4) / 32, values.Cv, 6);
             Assert.True(values.ComputeCv);
+        }
+
+        [Fact]
+        public void MedianBinIsADataValueAndTimeStatisticsAreInTimeUnits()
+        {
+            var protocol = CreateAnalysis(new double[,] { { 100000, 0 }, { 131072, 0 }, { 200000, 0 } }).Protocol;
+            var statistics = protocol.CreateStatistics();
+            SetAxes(statistics);
+            statistics.SetDisplayTransformation(ComputeEngineTransformationType.Linear, new[] { 1024.0 / 262144, 0 }, 262144);
+            statistics.ComputeMedianBin = true;
+            Assert.Equal(131072, GetData(statistics).Values.MedianBin, 3);
+
+            var ticks = new double[100, 2];
+            for (int i = 0; i < 100; i++)
+            {
+                ticks[i, 0] = i;
+            }
+
+            var time = CreateAnalysis(ticks).Protocol.CreateStatistics();
+            SetAxes(time);
+            time.Axes[0].SetUnitScale(0.01);
+            time.ComputeArithmeticMean = time.ComputeMax = true;
+            var values = GetData(time).Values;
+            Assert.Equal(0.495, values.ArithmeticMean, 6);
+            Assert.Equal(0.99, values.Max, 6);
         }
 
         [Fact]

@@ -6,7 +6,8 @@ namespace SELRODEX.Kaluza.Compute.Tests
 {
     /// <summary>
     /// The display settings that the plots hand the engine (colour algorithm, first events shown,
-    /// rare events), applied to the pixels of a dot plot of 256 pixels, 4 logical units each.
+    /// rare events, density bands and contour background), applied to the pixels of a dot or
+    /// density plot of 256 pixels, 4 logical units each.
     /// </summary>
     public class PlotDisplaySettingsTests
     {
@@ -40,6 +41,69 @@ namespace SELRODEX.Kaluza.Compute.Tests
             ComputeEngineTests.SetAxes(plot);
             plot.SetCustomizedUngatedEventColor(unchecked((uint)Blue));
             return plot;
+        }
+
+        // The pixels of the peak (ten events), of one event (10% of the peak) and of nine (90%).
+        private static readonly int[] DensityPixels = new[] { 10, 110, 210 }.Select(v => (255 - v / 4) * 256 + v / 4).ToArray();
+
+        private static IComputeEngineColorAlgorithm CreateDensityPlot(int bands, out IComputeEnginePlot plot)
+        {
+            KaluzaComputeEngine.Open(ComputeEngineAccelerationHint.Host);
+            var analysis = KaluzaComputeEngine.Current.CreateAnalysis(2, 100);
+            var events = new double[20, 2];
+            for (int i = 0; i < 20; i++)
+            {
+                events[i, 0] = events[i, 1] = i < 10 ? 10 : i < 11 ? 110 : 210;
+            }
+
+            analysis.DataSet.AppendData(events);
+            analysis.Protocol.DefaultEventColor = Blue;
+            plot = analysis.Protocol.CreatePlot(ComputeEnginePlotType.DensityPlot, 256);
+            ComputeEngineTests.SetAxes(plot);
+            var coloring = plot.ColorAlgorithm;
+            coloring.SetAlgorithm(ComputeEngineColorAlgorithmType.Density);
+            coloring.ColorBands.Size = bands;
+            for (int band = 0; band < bands; band++)
+            {
+                coloring.ColorBands[band].SetColor(band + 1);
+            }
+
+            return coloring;
+        }
+
+        [Fact]
+        public void ManualBandThresholdsAreTheUpperBoundsOfTheirBands()
+        {
+            IComputeEnginePlot plot;
+            var coloring = CreateDensityPlot(5, out plot);
+            coloring.SetAutoMode(false);
+            for (int band = 0; band < 5; band++)
+            {
+                coloring.ColorBands[band].SetThreshold(20 * (band + 1));
+            }
+
+            var data = ComputeEngineTests.GetData(plot).GetData();
+            Assert.Equal(new[] { 5, 1, 5 }, DensityPixels.Select(p => data[p]));
+        }
+
+        [Fact]
+        public void TheContourBackgroundDecidesWhichEventPixelsStayBehindTheContours()
+        {
+            IComputeEnginePlot plot;
+            var coloring = CreateDensityPlot(2, out plot);
+            coloring.SetAutoMode(true);
+            coloring.SetContourMode(true);
+
+            // two bands in auto mode: the lowest contour at half the peak
+            coloring.SetBackground(ComputeEngineContourBackground.Density);
+            var e = ComputeEngineTests.GetData(plot);
+            Assert.Equal(new[] { 2, 1, 2 }, DensityPixels.Select(p => e.GetData()[p]));
+            Assert.NotEmpty(e.GetEdges());
+            coloring.SetBackground(ComputeEngineContourBackground.Special);
+            var data = ComputeEngineTests.GetData(plot).GetData();
+            Assert.Equal(new[] { 0, Blue, 0 }, DensityPixels.Select(p => data[p]));
+            coloring.SetBackground(ComputeEngineContourBackground.White);
+            Assert.All(ComputeEngineTests.GetData(plot).GetData(), pixel => Assert.Equal(0, pixel));
         }
 
         [Fact]
