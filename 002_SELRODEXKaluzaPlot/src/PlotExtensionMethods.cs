@@ -367,6 +367,7 @@ namespace SELRODEX.Kaluza.Plot
                 case CorrelationStatistic.GeometricMean:
                 case CorrelationStatistic.StdDev:
                 case CorrelationStatistic.CV:
+                case CorrelationStatistic.HPCV:
                 case CorrelationStatistic.Peak_Position:
                     return false;
             }
