@@ -222,7 +222,7 @@ namespace SELRODEX.Kaluza.Plot
         public static readonly double DefaultImageDpi = Settings.Default.ImagePlotDpi;
 
         /// <summary>
-        /// Specifies default bit depth for the image plot.
+        /// Specifies default depth, in bytes per pixel, for the image plot.
         /// </summary>
         public static readonly int DefaultImageDepth = Settings.Default.ImagePlotDepth;
 

@@ -60,7 +60,7 @@ namespace SELRODEX.Kaluza.Plot.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("10")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20")]
         public int MaxDataBands {
             get {
                 return ((int)(this["MaxDataBands"]));
@@ -168,7 +168,7 @@ namespace SELRODEX.Kaluza.Plot.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("32")]
+        [global::System.Configuration.DefaultSettingValueAttribute("4")]
         public int ImagePlotDepth {
             get {
                 return ((int)(this["ImagePlotDepth"]));
