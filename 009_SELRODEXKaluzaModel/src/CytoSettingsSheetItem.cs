@@ -187,9 +187,9 @@ namespace SELRODEX.Kaluza.Model
             {
                 ReportSheet reportSheet = (ReportSheet)Owner.Sheet;
                 SizeM pageSize = reportSheet.PageSize;
-                // The page size is in inches and is converted to sheet units.
-                maxSize.Width = SELRODEX.Kaluza.Core.UnitConverter.InchesToUnits(pageSize.Width);
-                maxSize.Height = SELRODEX.Kaluza.Core.UnitConverter.InchesToUnits(reportSheet.PageSize.Height);
+                // The page size is in inches, as the item's size is.
+                maxSize.Width = pageSize.Width;
+                maxSize.Height = reportSheet.PageSize.Height;
             }
 
             return maxSize;

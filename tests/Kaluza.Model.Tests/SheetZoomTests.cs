@@ -20,5 +20,19 @@ namespace Kaluza.Model.Tests
                 Assert.Equal(500, sheet.Zoom);
             }
         }
+
+        [Fact]
+        public void ASheetRefusesAZoomBelowTheZoomControlsSmallest()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Sheet sheet = model.Worklist.AddNew().Protocol.Sheets.AddNewPlotSheet("Sheet");
+
+                sheet.Zoom = 50;
+
+                Assert.Equal(50, sheet.Zoom);
+                Assert.Throws<System.ArgumentOutOfRangeException>(() => sheet.Zoom = 49);
+            }
+        }
     }
 }

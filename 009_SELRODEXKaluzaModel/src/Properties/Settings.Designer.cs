@@ -15,7 +15,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultCellCycleSheetItemWidth {
             get {
                 return ((double)(this["DefaultCellCycleSheetItemWidth"]));
@@ -24,7 +24,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultCorrelationSheetItemHeight {
             get {
                 return ((double)(this["DefaultCorrelationSheetItemHeight"]));
@@ -33,7 +33,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultCorrelationSheetItemWidth {
             get {
                 return ((double)(this["DefaultCorrelationSheetItemWidth"]));
@@ -51,7 +51,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double DefaultDateTimeSheetItemHeight {
             get {
                 return ((double)(this["DefaultDateTimeSheetItemHeight"]));
@@ -60,7 +60,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("200")]
+        [global::System.Configuration.DefaultSettingValueAttribute("2.0833")]
         public double DefaultDateTimeSheetItemWidth {
             get {
                 return ((double)(this["DefaultDateTimeSheetItemWidth"]));
@@ -87,7 +87,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultHistogramPlotSheetItemHeight {
             get {
                 return ((double)(this["DefaultHistogramPlotSheetItemHeight"]));
@@ -96,7 +96,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultHistogramPlotSheetItemWidth {
             get {
                 return ((double)(this["DefaultHistogramPlotSheetItemWidth"]));
@@ -105,7 +105,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultImageSheetItemHeight {
             get {
                 return ((double)(this["DefaultImageSheetItemHeight"]));
@@ -114,7 +114,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultImageSheetItemWidth {
             get {
                 return ((double)(this["DefaultImageSheetItemWidth"]));
@@ -123,7 +123,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultInformationSheetItemHeight {
             get {
                 return ((double)(this["DefaultInformationSheetItemHeight"]));
@@ -132,7 +132,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultInformationSheetItemWidth {
             get {
                 return ((double)(this["DefaultInformationSheetItemWidth"]));
@@ -141,7 +141,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultOverlaySheetItemHeight {
             get {
                 return ((double)(this["DefaultOverlaySheetItemHeight"]));
@@ -150,7 +150,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultOverlaySheetItemWidth {
             get {
                 return ((double)(this["DefaultOverlaySheetItemWidth"]));
@@ -159,7 +159,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double DefaultPageNumberSheetItemHeight {
             get {
                 return ((double)(this["DefaultPageNumberSheetItemHeight"]));
@@ -168,7 +168,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("150")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1.5625")]
         public double DefaultPageNumberSheetItemWidth {
             get {
                 return ((double)(this["DefaultPageNumberSheetItemWidth"]));
@@ -177,7 +177,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultQCSheetItemHeight {
             get {
                 return ((double)(this["DefaultQCSheetItemHeight"]));
@@ -186,7 +186,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultQCSheetItemWidth {
             get {
                 return ((double)(this["DefaultQCSheetItemWidth"]));
@@ -195,7 +195,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultRadarPlotSheetItemHeight {
             get {
                 return ((double)(this["DefaultRadarPlotSheetItemHeight"]));
@@ -204,7 +204,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultRadarPlotSheetItemWidth {
             get {
                 return ((double)(this["DefaultRadarPlotSheetItemWidth"]));
@@ -213,7 +213,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultScatterPlotSheetItemHeight {
             get {
                 return ((double)(this["DefaultScatterPlotSheetItemHeight"]));
@@ -222,7 +222,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultScatterPlotSheetItemWidth {
             get {
                 return ((double)(this["DefaultScatterPlotSheetItemWidth"]));
@@ -231,7 +231,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultStatisticsSheetItemHeight {
             get {
                 return ((double)(this["DefaultStatisticsSheetItemHeight"]));
@@ -240,7 +240,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultStatisticsSheetItemWidth {
             get {
                 return ((double)(this["DefaultStatisticsSheetItemWidth"]));
@@ -249,7 +249,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("60")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.625")]
         public double DefaultTextSheetItemHeight {
             get {
                 return ((double)(this["DefaultTextSheetItemHeight"]));
@@ -258,7 +258,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("200")]
+        [global::System.Configuration.DefaultSettingValueAttribute("2.0833")]
         public double DefaultTextSheetItemWidth {
             get {
                 return ((double)(this["DefaultTextSheetItemWidth"]));
@@ -267,7 +267,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultTreePlotSheetItemHeight {
             get {
                 return ((double)(this["DefaultTreePlotSheetItemHeight"]));
@@ -276,7 +276,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double DefaultTreePlotSheetItemWidth {
             get {
                 return ((double)(this["DefaultTreePlotSheetItemWidth"]));
@@ -348,7 +348,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double InformationExSheetItemHeight {
             get {
                 return ((double)(this["InformationExSheetItemHeight"]));
@@ -357,7 +357,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3.125")]
         public double InformationExSheetItemWidth {
             get {
                 return ((double)(this["InformationExSheetItemWidth"]));
@@ -384,7 +384,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumCellCycleSheetItemHeight {
             get {
                 return ((double)(this["MaximumCellCycleSheetItemHeight"]));
@@ -393,7 +393,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumCellCycleSheetItemWidth {
             get {
                 return ((double)(this["MaximumCellCycleSheetItemWidth"]));
@@ -411,7 +411,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumCorrelationSheetItemHeight {
             get {
                 return ((double)(this["MaximumCorrelationSheetItemHeight"]));
@@ -420,7 +420,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumCorrelationSheetItemWidth {
             get {
                 return ((double)(this["MaximumCorrelationSheetItemWidth"]));
@@ -429,7 +429,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumDateTimeSheetItemHeight {
             get {
                 return ((double)(this["MaximumDateTimeSheetItemHeight"]));
@@ -438,7 +438,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumDateTimeSheetItemWidth {
             get {
                 return ((double)(this["MaximumDateTimeSheetItemWidth"]));
@@ -483,7 +483,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumHistogramPlotSheetItemHeight {
             get {
                 return ((double)(this["MaximumHistogramPlotSheetItemHeight"]));
@@ -492,7 +492,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumHistogramPlotSheetItemWidth {
             get {
                 return ((double)(this["MaximumHistogramPlotSheetItemWidth"]));
@@ -501,7 +501,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumImageSheetItemHeight {
             get {
                 return ((double)(this["MaximumImageSheetItemHeight"]));
@@ -510,7 +510,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumImageSheetItemWidth {
             get {
                 return ((double)(this["MaximumImageSheetItemWidth"]));
@@ -519,7 +519,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumInformationExSheetItemHeight {
             get {
                 return ((double)(this["MaximumInformationExSheetItemHeight"]));
@@ -528,7 +528,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumInformationExSheetItemWidth {
             get {
                 return ((double)(this["MaximumInformationExSheetItemWidth"]));
@@ -537,7 +537,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumInformationSheetItemHeight {
             get {
                 return ((double)(this["MaximumInformationSheetItemHeight"]));
@@ -546,7 +546,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumInformationSheetItemWidth {
             get {
                 return ((double)(this["MaximumInformationSheetItemWidth"]));
@@ -573,7 +573,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumOverlaySheetItemHeight {
             get {
                 return ((double)(this["MaximumOverlaySheetItemHeight"]));
@@ -582,7 +582,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumOverlaySheetItemWidth {
             get {
                 return ((double)(this["MaximumOverlaySheetItemWidth"]));
@@ -591,7 +591,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumPageNumberSheetItemHeight {
             get {
                 return ((double)(this["MaximumPageNumberSheetItemHeight"]));
@@ -600,7 +600,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumPageNumberSheetItemWidth {
             get {
                 return ((double)(this["MaximumPageNumberSheetItemWidth"]));
@@ -618,7 +618,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumQCSheetItemHeight {
             get {
                 return ((double)(this["MaximumQCSheetItemHeight"]));
@@ -627,7 +627,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumQCSheetItemWidth {
             get {
                 return ((double)(this["MaximumQCSheetItemWidth"]));
@@ -645,7 +645,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumRadarPlotSheetItemHeight {
             get {
                 return ((double)(this["MaximumRadarPlotSheetItemHeight"]));
@@ -654,7 +654,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumRadarPlotSheetItemWidth {
             get {
                 return ((double)(this["MaximumRadarPlotSheetItemWidth"]));
@@ -672,7 +672,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumScatterPlotSheetItemHeight {
             get {
                 return ((double)(this["MaximumScatterPlotSheetItemHeight"]));
@@ -681,7 +681,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumScatterPlotSheetItemWidth {
             get {
                 return ((double)(this["MaximumScatterPlotSheetItemWidth"]));
@@ -753,7 +753,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumStatisticsSheetItemHeight {
             get {
                 return ((double)(this["MaximumStatisticsSheetItemHeight"]));
@@ -762,7 +762,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumStatisticsSheetItemWidth {
             get {
                 return ((double)(this["MaximumStatisticsSheetItemWidth"]));
@@ -771,7 +771,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumTextSheetItemHeight {
             get {
                 return ((double)(this["MaximumTextSheetItemHeight"]));
@@ -780,7 +780,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumTextSheetItemWidth {
             get {
                 return ((double)(this["MaximumTextSheetItemWidth"]));
@@ -789,7 +789,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumTreePlotSheetItemHeight {
             get {
                 return ((double)(this["MaximumTreePlotSheetItemHeight"]));
@@ -798,7 +798,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20.8333")]
         public double MaximumTreePlotSheetItemWidth {
             get {
                 return ((double)(this["MaximumTreePlotSheetItemWidth"]));
@@ -807,7 +807,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumCellCycleSheetItemHeight {
             get {
                 return ((double)(this["MinimumCellCycleSheetItemHeight"]));
@@ -816,7 +816,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumCellCycleSheetItemWidth {
             get {
                 return ((double)(this["MinimumCellCycleSheetItemWidth"]));
@@ -825,7 +825,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumCorrelationSheetItemHeight {
             get {
                 return ((double)(this["MinimumCorrelationSheetItemHeight"]));
@@ -834,7 +834,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumCorrelationSheetItemWidth {
             get {
                 return ((double)(this["MinimumCorrelationSheetItemWidth"]));
@@ -843,7 +843,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.05")]
         public double MinimumDateTimeSheetItemHeight {
             get {
                 return ((double)(this["MinimumDateTimeSheetItemHeight"]));
@@ -852,7 +852,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.05")]
         public double MinimumDateTimeSheetItemWidth {
             get {
                 return ((double)(this["MinimumDateTimeSheetItemWidth"]));
@@ -861,7 +861,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumHistogramPlotSheetItemHeight {
             get {
                 return ((double)(this["MinimumHistogramPlotSheetItemHeight"]));
@@ -870,7 +870,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumHistogramPlotSheetItemWidth {
             get {
                 return ((double)(this["MinimumHistogramPlotSheetItemWidth"]));
@@ -879,7 +879,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumImageSheetItemHeight {
             get {
                 return ((double)(this["MinimumImageSheetItemHeight"]));
@@ -888,7 +888,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumImageSheetItemWidth {
             get {
                 return ((double)(this["MinimumImageSheetItemWidth"]));
@@ -897,7 +897,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumInformationExSheetItemHeight {
             get {
                 return ((double)(this["MinimumInformationExSheetItemHeight"]));
@@ -906,7 +906,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumInformationExSheetItemWidth {
             get {
                 return ((double)(this["MinimumInformationExSheetItemWidth"]));
@@ -915,7 +915,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumInformationSheetItemHeight {
             get {
                 return ((double)(this["MinimumInformationSheetItemHeight"]));
@@ -924,7 +924,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumInformationSheetItemWidth {
             get {
                 return ((double)(this["MinimumInformationSheetItemWidth"]));
@@ -933,7 +933,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumOverlaySheetItemHeight {
             get {
                 return ((double)(this["MinimumOverlaySheetItemHeight"]));
@@ -942,7 +942,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumOverlaySheetItemWidth {
             get {
                 return ((double)(this["MinimumOverlaySheetItemWidth"]));
@@ -951,7 +951,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.05")]
         public double MinimumPageNumberSheetItemHeight {
             get {
                 return ((double)(this["MinimumPageNumberSheetItemHeight"]));
@@ -960,7 +960,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.05")]
         public double MinimumPageNumberSheetItemWidth {
             get {
                 return ((double)(this["MinimumPageNumberSheetItemWidth"]));
@@ -969,7 +969,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumQCSheetItemHeight {
             get {
                 return ((double)(this["MinimumQCSheetItemHeight"]));
@@ -978,7 +978,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumQCSheetItemWidth {
             get {
                 return ((double)(this["MinimumQCSheetItemWidth"]));
@@ -996,7 +996,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumRadarPlotSheetItemHeight {
             get {
                 return ((double)(this["MinimumRadarPlotSheetItemHeight"]));
@@ -1005,7 +1005,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumRadarPlotSheetItemWidth {
             get {
                 return ((double)(this["MinimumRadarPlotSheetItemWidth"]));
@@ -1023,7 +1023,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumScatterPlotSheetItemHeight {
             get {
                 return ((double)(this["MinimumScatterPlotSheetItemHeight"]));
@@ -1032,7 +1032,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumScatterPlotSheetItemWidth {
             get {
                 return ((double)(this["MinimumScatterPlotSheetItemWidth"]));
@@ -1041,7 +1041,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("10")]
+        [global::System.Configuration.DefaultSettingValueAttribute("50")]
         public int MinimumSheetZoom {
             get {
                 return ((int)(this["MinimumSheetZoom"]));
@@ -1059,7 +1059,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumStatisticsSheetItemHeight {
             get {
                 return ((double)(this["MinimumStatisticsSheetItemHeight"]));
@@ -1068,7 +1068,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumStatisticsSheetItemWidth {
             get {
                 return ((double)(this["MinimumStatisticsSheetItemWidth"]));
@@ -1077,7 +1077,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumTextSheetItemHeight {
             get {
                 return ((double)(this["MinimumTextSheetItemHeight"]));
@@ -1086,7 +1086,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumTextSheetItemWidth {
             get {
                 return ((double)(this["MinimumTextSheetItemWidth"]));
@@ -1095,7 +1095,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumTreePlotSheetItemHeight {
             get {
                 return ((double)(this["MinimumTreePlotSheetItemHeight"]));
@@ -1104,7 +1104,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("40")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.4167")]
         public double MinimumTreePlotSheetItemWidth {
             get {
                 return ((double)(this["MinimumTreePlotSheetItemWidth"]));

@@ -181,7 +181,7 @@ namespace SELRODEX.Kaluza.UI.Common
             // restrict width to the allowed paper width
 
             double estWidth = numCols * cellWidth;
-            double pageWidth = model.GetMaximumWidth();
+            double pageWidth = model.GetMaximumWidth().InchesToUnits();
             // Shrinks cells so the table fits the page width. For example, 6 columns at 80 units
             // make 480; on a 400-unit page each cell becomes 66.67. The column check avoids
             // dividing by zero.
@@ -193,7 +193,7 @@ namespace SELRODEX.Kaluza.UI.Common
             // restrict height to the allowed paper height
 
             double estHeight = numRows * cellHeight;
-            double pageHeight = model.GetMaximumHeight();
+            double pageHeight = model.GetMaximumHeight().InchesToUnits();
             if (estHeight > pageHeight && numCols > 0)
             {
                 // Cells are shrunk to fit the page height in the same way. For example, 10 rows at
