@@ -1153,7 +1153,7 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("1")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3")]
         public int Smooth_Data_Level_1_Value {
             get {
                 return ((int)(this["Smooth_Data_Level_1_Value"]));
@@ -1162,7 +1162,7 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2")]
+        [global::System.Configuration.DefaultSettingValueAttribute("5")]
         public int Smooth_Data_Level_2_Value {
             get {
                 return ((int)(this["Smooth_Data_Level_2_Value"]));
@@ -1171,7 +1171,7 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("3")]
+        [global::System.Configuration.DefaultSettingValueAttribute("7")]
         public int Smooth_Data_Level_3_Value {
             get {
                 return ((int)(this["Smooth_Data_Level_3_Value"]));
@@ -1180,7 +1180,7 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("4")]
+        [global::System.Configuration.DefaultSettingValueAttribute("9")]
         public int Smooth_Data_Level_4_Value {
             get {
                 return ((int)(this["Smooth_Data_Level_4_Value"]));
@@ -1189,7 +1189,7 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("5")]
+        [global::System.Configuration.DefaultSettingValueAttribute("11")]
         public int Smooth_Data_Level_5_Value {
             get {
                 return ((int)(this["Smooth_Data_Level_5_Value"]));
