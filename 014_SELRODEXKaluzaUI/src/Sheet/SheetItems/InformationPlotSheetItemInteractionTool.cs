@@ -41,9 +41,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
         public override void OnPlotAxisHit(HitAxisRoutedEventArgs e)
         {
-            // Only the X axis on the opposite side is handled here; any other axis hit keeps the
-            // base behaviour.
-            if (e.Axis != PlotAxis.X2 || e.Location != HitAxisLocation.Label)
+            // Only the labels of the bottom X axis, where the table shows its links, are handled
+            // here; any other axis hit keeps the base behaviour.
+            if (e.Axis != PlotAxis.X1 || e.Location != HitAxisLocation.Label)
             {
                 base.OnPlotAxisHit(e);
                 return;
