@@ -92,9 +92,11 @@ namespace SELRODEX.Kaluza
 
             var menuViewHelpToolTip = resourceManager.GetString("Main_QAT_Help_Tooltip");
             ViewHelpButton.ToolTip = menuViewHelpToolTip;
+            ViewHelpButton.Header = menuViewHelpToolTip;
 
             var menuViewAboutToolTip = resourceManager.GetString("Main_QAT_About_Tooltip");
             ViewAboutButton.ToolTip = menuViewAboutToolTip;
+            ViewAboutButton.Header = menuViewAboutToolTip;
 
 
             var rm = global::SELRODEX.Kaluza.CFR.UserMgnt.Properties.Resources.ResourceManager;

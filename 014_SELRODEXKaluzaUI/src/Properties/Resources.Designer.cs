@@ -1153,6 +1153,12 @@ namespace SELRODEX.Kaluza.UI.Properties {
             }
         }
         
+        public static string Common_ShowHidePanes {
+            get {
+                return ResourceManager.GetString("Common_ShowHidePanes", resourceCulture);
+            }
+        }
+        
         public static string Common_SignatureItem {
             get {
                 return ResourceManager.GetString("Common_SignatureItem", resourceCulture);
