@@ -87,5 +87,21 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.Tests
             manager.SelectedUser.Status = AccountStatus.Locked;
             Assert.True(manager.UnlockCommand.CanExecute(null));
         }
+
+        [Fact]
+        public void ManagerSearchNarrowsTheListByUserNameOrFullName()
+        {
+            TempDatabase.AddUser("searched", "pass12");
+            var manager = new UserManagerViewModel(null) { TextToSearch = "SEARCH" };
+            Assert.Equal("searched", manager.UsersList.Single().Username);
+
+            // The built-in administrator's full name is Administrator.
+            manager.TextToSearch = "administrator";
+            Assert.Equal("admin", manager.UsersList.Single().Username);
+
+            manager.TextToSearch = string.Empty;
+            Assert.Contains(manager.UsersList, u => u.IsBuiltin);
+            Assert.Contains(manager.UsersList, u => u.Username == "searched");
+        }
     }
 }

@@ -35,6 +35,7 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
 				}
 				_TextToSearch = value;
 				RaisePropertyChanged(nameof(TextToSearch));
+				RefreshUsersList();
 			}
 		}
 
@@ -119,9 +120,19 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
 			var users = UserRepo.GetAllUsers();
 			foreach (var user in users)
 			{
+				// The search keeps the users whose user name or full name holds the text, in any case.
+				if (!string.IsNullOrEmpty(TextToSearch) && !IsFound(user.Username) && !IsFound(user.FullName))
+				{
+					continue;
+				}
 				var userViewModel = new UserViewModel(user);
 				UsersList.Add(userViewModel);
 			}
+		}
+
+		private bool IsFound(string text)
+		{
+			return text != null && text.IndexOf(TextToSearch, StringComparison.OrdinalIgnoreCase) >= 0;
 		}
 		#endregion
 
