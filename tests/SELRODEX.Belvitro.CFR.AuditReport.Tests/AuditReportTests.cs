@@ -56,6 +56,11 @@ namespace SELRODEX.Kaluza.CFR.AuditReport.Tests
             Query(users, view);
             Assert.Contains(users.AuditReportList, r => r.RecordDescription == "Login succeeded" && r.UserFullName == "Administrator");
             Assert.All(users.AuditReportList, r => Assert.Equal("admin", r.Username));
+
+            // The look-up's clear button brings back the query over all users.
+            users.ClearUserCriteriaCmd.Execute(null);
+            Query(users, view);
+            Assert.Contains(users.AuditReportList, r => r.RecordDescription == "Login failed");
             Assert.Null(view.EmptyResultCategory);
         }
 
