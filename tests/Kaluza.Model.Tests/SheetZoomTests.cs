@@ -9,27 +9,15 @@ namespace Kaluza.Model.Tests
     public class SheetZoomTests
     {
         [Fact]
-        public void ASheetTakesTheLargestZoomTheZoomControlAllows()
+        public void ASheetKeepsTheZoomsTheZoomControlAllowsAndRefusesOneBelowItsSmallest()
         {
             using (var model = new AnalysisModel())
             {
                 Sheet sheet = model.Worklist.AddNew().Protocol.Sheets.AddNewPlotSheet("Sheet");
 
                 sheet.Zoom = 500;
-
                 Assert.Equal(500, sheet.Zoom);
-            }
-        }
-
-        [Fact]
-        public void ASheetRefusesAZoomBelowTheZoomControlsSmallest()
-        {
-            using (var model = new AnalysisModel())
-            {
-                Sheet sheet = model.Worklist.AddNew().Protocol.Sheets.AddNewPlotSheet("Sheet");
-
                 sheet.Zoom = 50;
-
                 Assert.Equal(50, sheet.Zoom);
                 Assert.Throws<System.ArgumentOutOfRangeException>(() => sheet.Zoom = 49);
             }
