@@ -5,6 +5,8 @@ using System.Reflection;
 using SELRODEX.Kaluza.Core;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SELRODEX.Kaluza.Plot.Tests
 {
     /// <summary>
