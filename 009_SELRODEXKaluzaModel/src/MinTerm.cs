@@ -111,12 +111,11 @@ namespace SELRODEX.Kaluza.Model {
          // available to ID Sets.
          List<Int32> patterns = new List<Int32>();
          List<Int32> masks = new List<Int32>();
-         // Patterns[k] and Masks[k] form one term; the two lists stay parallel and equal in
-         // length.
+         // Each term is a row of one entry per gate: Masks[t * Gates.Count + i] is 1 where term t
+         // tests gate i, Patterns[t * Gates.Count + i] 1 where it wants the event inside it.
          optimized.CollectPatternsAndMasks(ref patterns, ref masks);
          State = MinTermState.Partial;
-         // Gates stays parallel to the bit positions used by the patterns and masks, so index i in
-         // Gates corresponds to bit i.
+         // Gates stays parallel to the entries of each row, so gate i is entry i of every term.
          Gates = original.AsReadOnly();
          Patterns = patterns.AsReadOnly();
          Masks = masks.AsReadOnly();

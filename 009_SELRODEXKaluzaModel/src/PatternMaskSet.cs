@@ -138,12 +138,19 @@ namespace SELRODEX.Kaluza.Model
             return new PatternMaskSet(Width - 1, _Pairs.Select(pair => new PatternMaskPair(remove(pair.Pattern), remove(pair.Mask))));
         }
 
+        /// <summary>
+        /// Adds one row a term, one entry a terminal: the mask entry is 1 where the term tests the
+        /// terminal, the pattern entry 1 where it wants the event inside it.
+        /// </summary>
         public void CollectPatternsAndMasks(ref List<int> patterns, ref List<int> masks)
         {
             foreach (PatternMaskPair pair in _Pairs)
             {
-                patterns.Add(unchecked((int)pair.Pattern));
-                masks.Add(unchecked((int)pair.Mask));
+                for (int bit = 0; bit < Width; bit++)
+                {
+                    patterns.Add((int)((pair.Pattern >> bit) & 1));
+                    masks.Add((int)((pair.Mask >> bit) & 1));
+                }
             }
         }
 

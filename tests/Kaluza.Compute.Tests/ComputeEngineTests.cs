@@ -311,6 +311,24 @@ namespace SELRODEX.Kaluza.Compute.Tests
         }
 
         [Fact]
+        public void ABooleanGateCountsTheEventsMatchingARowOfOneEntryPerTermGate()
+        {
+            var protocol = CreateAnalysis().Protocol;
+            var a = CreateRectangle(protocol);
+            var b = protocol.CreateGate(ComputeEngineGateType.LinearGate, false);
+            SetAxes(b);
+            b.SetGeometry(25, 45);
+            var aNotB = protocol.CreateGate(ComputeEngineGateType.BooleanGate, false);
+
+            // A AND NOT B as the notifier sends the model's row: masks 1, 1 and patterns 1, 0,
+            // widened by the Ungated column
+            aNotB.SetMinTerms(new[] { a.Id, b.Id, ComputeEngineConstants.Ungated }, new[] { 1, 1, 1 }, new[] { 1, 0, 1 }, false, 1);
+
+            // A holds x = 20, 20, 30, 40, 50; B takes 30 and 40 of them.
+            Assert.Equal(3, Count(aNotB));
+        }
+
+        [Fact]
         public void AppendingPastTheEventLimitReachesTheAnalysisAsAnUnhandledError()
         {
             KaluzaComputeEngine.Open(ComputeEngineAccelerationHint.Host);

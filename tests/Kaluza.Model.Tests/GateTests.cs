@@ -33,6 +33,29 @@ namespace Kaluza.Model.Tests
         }
 
         [Fact]
+        public void ABooleanGatesTermsAreRowsOfOneEntryPerGate()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Protocol protocol = model.Worklist.AddNew().Protocol;
+                DataSetRef dataSet = protocol.DataSetRefs.Default;
+                Measurement fl1 = protocol.AddMeasurement("FL1");
+                LinearGate a = protocol.Gates.AddLinearGate(dataSet, "A");
+                LinearGate b = protocol.Gates.AddLinearGate(dataSet, "B");
+                a.Axes[0].Measurement = b.Axes[0].Measurement = fl1;
+                BooleanGate aNotB = protocol.Gates.AddBooleanGate(dataSet, "C");
+                aNotB.ExpressionText = "A AND NOT B";
+
+                MinTerms terms = aNotB.Terms;
+
+                Assert.Equal(MinTermState.Partial, terms.State);
+                Assert.Equal(new Gate[] { a, b }, terms.Gates.ToArray());
+                Assert.Equal(new[] { 1, 1 }, terms.Masks.ToArray());
+                Assert.Equal(new[] { 1, 0 }, terms.Patterns.ToArray());
+            }
+        }
+
+        [Fact]
         public void AGateNameIsTakenOncePerDataSet()
         {
             using (var model = new AnalysisModel())
