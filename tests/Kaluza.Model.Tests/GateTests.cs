@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Windows;
+using SELRODEX.Kaluza.Compute;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using Xunit;
@@ -53,6 +55,15 @@ namespace Kaluza.Model.Tests
                 Assert.Equal(new[] { 1, 1 }, terms.Masks.ToArray());
                 Assert.Equal(new[] { 1, 0 }, terms.Patterns.ToArray());
             }
+        }
+
+        [Fact]
+        public void TheEngineTakesAPolygonOfTheMostPointsAGateHolds()
+        {
+            KaluzaComputeEngine.Open(ComputeEngineAccelerationHint.Host);
+            var gate = KaluzaComputeEngine.Current.CreateAnalysis(2, 10).Protocol.CreateGate(ComputeEngineGateType.PolygonGate, false);
+
+            gate.SetGeometry(Enumerable.Range(0, GatePointList.MaximumCount).Select(i => new Point(i, i % 2)).ToArray());
         }
 
         [Fact]

@@ -609,7 +609,7 @@ namespace SELRODEX.Kaluza.Model.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("256")]
+        [global::System.Configuration.DefaultSettingValueAttribute("128")]
         public int MaximumPointsPerGate {
             get {
                 return ((int)(this["MaximumPointsPerGate"]));
