@@ -27,6 +27,9 @@ namespace SELRODEX.Kaluza.Plot
 	                    IComputeEngineGate gate = ConstructEngineGate(parameter.AnalysisId, ComputeEngineGateType.Range,
 	                                                                  parameter.Gate);
 	                    parameter.AxisParameter.UpdateAxis(gate, 0);
+	                    // Clamped to the axis as a linear gate is, so a marker at an edge takes the
+	                    // events that the histogram draws in its edge bin.
+	                    gate.SetClamp((float)Constants.MinimumLogicalValue, (float)Constants.MaximumLogicalValue - 1, float.MinValue, float.MaxValue);
 	                    // The bounds are sorted, so a marker dragged right to left still gives a
 	                    // valid range.
 	                    gate.SetGeometry(Math.Min(markerGate.X0, markerGate.X1),
