@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Windows;
+using SELRODEX.Kaluza.Compute;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using Xunit;
@@ -30,6 +32,38 @@ namespace Kaluza.Model.Tests
                 Assert.Equal(new Gate[] { cd4 }, plot.VisibleGates.ToArray());
                 Assert.Null(cd4.InputGate);
             }
+        }
+
+        [Fact]
+        public void ABooleanGatesTermsAreRowsOfOneEntryPerGate()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Protocol protocol = model.Worklist.AddNew().Protocol;
+                DataSetRef dataSet = protocol.DataSetRefs.Default;
+                Measurement fl1 = protocol.AddMeasurement("FL1");
+                LinearGate a = protocol.Gates.AddLinearGate(dataSet, "A");
+                LinearGate b = protocol.Gates.AddLinearGate(dataSet, "B");
+                a.Axes[0].Measurement = b.Axes[0].Measurement = fl1;
+                BooleanGate aNotB = protocol.Gates.AddBooleanGate(dataSet, "C");
+                aNotB.ExpressionText = "A AND NOT B";
+
+                MinTerms terms = aNotB.Terms;
+
+                Assert.Equal(MinTermState.Partial, terms.State);
+                Assert.Equal(new Gate[] { a, b }, terms.Gates.ToArray());
+                Assert.Equal(new[] { 1, 1 }, terms.Masks.ToArray());
+                Assert.Equal(new[] { 1, 0 }, terms.Patterns.ToArray());
+            }
+        }
+
+        [Fact]
+        public void TheEngineTakesAPolygonOfTheMostPointsAGateHolds()
+        {
+            KaluzaComputeEngine.Open(ComputeEngineAccelerationHint.Host);
+            var gate = KaluzaComputeEngine.Current.CreateAnalysis(2, 10).Protocol.CreateGate(ComputeEngineGateType.PolygonGate, false);
+
+            gate.SetGeometry(Enumerable.Range(0, GatePointList.MaximumCount).Select(i => new Point(i, i % 2)).ToArray());
         }
 
         [Fact]
