@@ -82,6 +82,22 @@ namespace Kaluza.Model.Tests
         }
 
         [Fact]
+        public void AnAnalysisSavedTwiceToOneFileOpensWithTheSecondSave()
+        {
+            string path = Path.Combine(_Folder, "Twice.analysis");
+            using (var model = new AnalysisModel())
+            {
+                WorklistEntry entry = model.Worklist.AddNew();
+                model.Repository.Store(new[] { entry }, path, StorageMode.XML);
+                entry.Protocol.Sheets.AddNewPlotSheet("Second");
+                model.Repository.Store(new[] { entry }, path, StorageMode.XML);
+            }
+            using (var model = new AnalysisModel())
+            using (Analysis analysis = model.Repository.Retrieve(path))
+                Assert.Equal("Second", analysis.Worklist.Single().Protocol.Sheets.Single().Name);
+        }
+
+        [Fact]
         public void ANonArchiveFileAtTheTargetIsReplacedAndAMissingFolderIsReported()
         {
             string path = Path.Combine(_Folder, "notes.analysis");

@@ -5,8 +5,8 @@ using System.IO.Compression;
 namespace SELRODEX.Kaluza.Zip
 {
     /// <summary>
-    /// Writes zip archives. An existing archive is updated: entries of the same name are replaced
-    /// and the others kept. On failure the error is printed to the archive and an
+    /// Writes zip archives. An existing archive is written anew: it holds the files listed and no
+    /// entry of its older content. On failure the error is printed to the archive and an
     /// <see cref="IOException"/> thrown.
     /// </summary>
     public sealed class Library
@@ -44,14 +44,12 @@ namespace SELRODEX.Kaluza.Zip
 
             try
             {
-                using (var stream = new FileStream(zipPath, exists ? FileMode.Open : FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None))
-                using (var zip = new ZipArchive(stream, exists ? ZipArchiveMode.Update : ZipArchiveMode.Create))
+                using (var stream = new FileStream(zipPath, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+                using (var zip = new ZipArchive(stream, ZipArchiveMode.Create))
                 {
                     foreach (string file in archive.Files)
                     {
                         string name = archive.JunkPathNames ? Path.GetFileName(file) : file.Replace('\\', '/');
-                        if (exists)
-                            zip.GetEntry(name)?.Delete();
                         zip.CreateEntryFromFile(Path.Combine(archive.RootPath ?? string.Empty, file), name, archive.Compress ? CompressionLevel.Optimal : CompressionLevel.NoCompression);
                         archive.Print(".");
                     }
