@@ -358,6 +358,8 @@ namespace SELRODEX.Kaluza.Model
 
 			this._Lines.CopyTo(other._Lines);
 
+			this.ZoomMarkers.CopyTo(other.ZoomMarkers);
+
 			this._AxisFormat.CopyTo(other._AxisFormat);
 
 			this._BitField.CopyTo(other._BitField);
@@ -771,6 +773,8 @@ namespace SELRODEX.Kaluza.Model
 			this._Annotations.CopyTo(clone._Annotations);
 
 			this._Lines.CopyTo(clone._Lines);
+
+			this.ZoomMarkers.CopyTo(clone.ZoomMarkers);
 
 			this._AxisFormat.CopyTo(clone._AxisFormat);
 

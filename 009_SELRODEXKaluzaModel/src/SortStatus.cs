@@ -10,7 +10,6 @@ namespace SELRODEX.Kaluza.Model
         TimeDescending,
         DateSetNameAscending,
         DateSetNameDescending,
-        RuntimeSorted,
         // The names the QC report's view, list and rows give the five sorts the analysis file
         // saves: the list in its own order, by data set name (the Data Set column) and by date
         // (the Assay column, whose header holds the date arrow).
@@ -29,5 +28,7 @@ namespace SELRODEX.Kaluza.Model
         AssayDescending = TimeDescending,
         DateDesc = TimeDescending,
         ByDateDescending = TimeDescending,
+        // A drop on the QC report sorts the runs just dropped by date, ascending.
+        RuntimeSorted = TimeAscending,
     }
 }

@@ -97,6 +97,36 @@ namespace Kaluza.Model.Tests
                 Assert.Equal("Second", analysis.Worklist.Single().Protocol.Sheets.Single().Name);
         }
 
+        /// <summary>
+        /// The QC list sorted as a drop sorts it, and a dot plot zoomed in once.
+        /// </summary>
+        [Fact]
+        public void TheQCSortOfADropAndADotPlotsZoomMarkerAreSavedAndLoadedBack()
+        {
+            string path = Path.Combine(_Folder, "Zoomed.analysis");
+            using (var model = new AnalysisModel())
+            {
+                WorklistEntry entry = model.Worklist.AddNew();
+                model.Worklist.WorkListSort = SortStatus.RuntimeSorted;
+                var plot = (ScatterPlotSheetItem)entry.Protocol.Sheets.AddNewPlotSheet("Zoomed").Append(new ScatterPlotSheetItem()).Item;
+                var marker = (RectangleZoomInMarker)plot.ZoomMarkers.Create(ZoomInMarkerType.Rectangle);
+                marker.SetXAxisInformation(plot.XAxis);
+                marker.SetYAxisInformation(plot.YAxis);
+                marker.WorldX1 = 200;
+                marker.WorldY1 = 300;
+                model.Repository.Store(new[] { entry }, path, StorageMode.XML);
+            }
+            using (var model = new AnalysisModel())
+            using (Analysis analysis = model.Repository.Retrieve(path))
+            {
+                var plot = (ScatterPlotSheetItem)analysis.Worklist.Single().Protocol.Sheets.Single().Single().Item;
+                var marker = (RectangleZoomInMarker)plot.ZoomMarkers.Single();
+                Assert.Equal(SortStatus.TimeAscending, analysis.Worklist.WorkListSort);
+                Assert.Equal(200, marker.WorldX1);
+                Assert.Equal(300, marker.WorldY1);
+            }
+        }
+
         [Fact]
         public void ANonArchiveFileAtTheTargetIsReplacedAndAMissingFolderIsReported()
         {
