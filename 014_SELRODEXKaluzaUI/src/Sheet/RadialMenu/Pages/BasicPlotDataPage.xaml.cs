@@ -1343,10 +1343,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 return;
 
             // The first combo entries are the histogram bin scales, so an index equal to one of
-            // them changes the binning instead of the parameter.
-            if (_YParameterComboBox.SelectedIndex == (int)BinScale.Count || _YParameterComboBox.SelectedIndex == (int)BinScale.Percent || _YParameterComboBox.SelectedIndex == (int)BinScale.PercentMax)
+            // them changes the binning instead of the parameter. A single histogram draws and
+            // saves Count and Percent only; % Max belongs to overlays, so choosing it puts the
+            // list back on the plot's own scale.
+            if (_YParameterComboBox.SelectedIndex == (int)BinScale.Count || _YParameterComboBox.SelectedIndex == (int)BinScale.Percent)
             {
                 this.currentState.Host.Model.Execute(new SetHistogramScaleAction(this.currentState.SheetItemSelection, (BinScale)_YParameterComboBox.SelectedIndex));
+            }
+            else if (_YParameterComboBox.SelectedIndex == (int)BinScale.PercentMax)
+            {
+                UpdateYParameterOptions(this.currentState);
             }
             else
             {
