@@ -249,6 +249,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
             InformationCsvAccumulator.Reset();
             ComparisonCsvAccumulator.Reset();
             CellCycleCsvAccumulator.Reset();
+            InformationSheetCsvAccumulator.Reset();
             this.OutputNameGenerator.Reset();
         }
 
