@@ -7,6 +7,7 @@ using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.UI.AuditTrail;
 using SELRODEX.Kaluza.UI.Common;
 using SELRODEX.Kaluza.UI.LIS;
+using SELRODEX.Kaluza.UI.Sheet;
 
 namespace SELRODEX.Kaluza.UI.Worklist
 {
@@ -111,6 +112,13 @@ namespace SELRODEX.Kaluza.UI.Worklist
                     }
 
                     SynchLISItemToModel(worklistEntry);
+
+                    // Date/time items, on the pages and the master page, show the time of the save;
+                    // the model's change after this action redraws them.
+                    foreach (var sheet in worklistEntry.Protocol.Sheets)
+                    {
+                        sheet.UpdateDateTimeItems(null);
+                    }
                 }
 
                 switch (WorklistUnit)
