@@ -98,7 +98,7 @@ namespace SELRODEX.Kaluza.Compute
             int[] data, height = null;
             int[][] gateData = null;
             IComputeEngineContourEdge[] edges = null;
-            var colorGates = ColorGates(gating);
+            var colorGates = _ColorAlgorithm == null ? new ComputeEngineGate[0] : ColorGates(gating);
             switch (_PlotType)
             {
                 case ComputeEnginePlotType.Histogram:

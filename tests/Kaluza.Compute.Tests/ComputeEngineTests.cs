@@ -123,6 +123,9 @@ namespace SELRODEX.Kaluza.Compute.Tests
             var left = protocol.CreateGate(ComputeEngineGateType.LinearGate, false);
             SetAxes(left);
             left.SetGeometry(0, 35);
+            left.Color = unchecked((int)0xFFFF0000);
+            left.IsColorPrecedenceEnabled = true;
+            protocol.SetColorPrecedence(new[] { left.Id });
             var low = protocol.CreateGate(ComputeEngineGateType.RectangleGate, false);
             SetAxes(low);
             low.SetGeometry(0, 1024, 0, 450);
