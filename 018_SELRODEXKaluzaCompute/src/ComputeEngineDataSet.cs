@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Windows.Threading;
 
 namespace SELRODEX.Kaluza.Compute
 {
@@ -167,7 +168,8 @@ namespace SELRODEX.Kaluza.Compute
         }
 
         /// <summary>
-        /// Reads the named parameter over the events from iStartIndex up to iEndIndex.
+        /// Reads the named parameter over the events from iStartIndex up to iEndIndex, with the
+        /// values the engine bins and gates (see GetEvents).
         /// </summary>
         public virtual ParameterData GetParameterData(string paramName, uint iStartIndex, uint iEndIndex)
         {
@@ -175,7 +177,7 @@ namespace SELRODEX.Kaluza.Compute
             var values = new double[iEndIndex - iStartIndex];
             for (int i = 0; i < values.Length; i++)
             {
-                values[i] = _Events[(int)iStartIndex + i][index];
+                values[i] = Restore(_Events[(int)iStartIndex + i])[index];
             }
 
             return new ParameterData(iStartIndex, iEndIndex, values);
@@ -269,35 +271,44 @@ namespace SELRODEX.Kaluza.Compute
             var events = new List<float[]>(_Events.Count);
             foreach (var stored in _Events)
             {
-                var row = (float[])stored.Clone();
-                foreach (var pair in _ReverseTransformations)
-                {
-                    double decades = pair.Value[0], range = pair.Value[2];
-                    row[pair.Key] = (float)(range * Math.Pow(10, decades * (stored[pair.Key] / range - 1)));
-                }
-
-                if (_ReverseCompensation != null)
-                {
-                    var linear = (float[])row.Clone();
-                    for (int i = 0; i < _ReverseCompensation.GetLength(0); i++)
-                    {
-                        if (_ReverseCompensation[i, i] != 0)
-                        {
-                            double sum = 0;
-                            for (int j = 0; j < _ReverseCompensation.GetLength(1); j++)
-                            {
-                                sum += _ReverseCompensation[i, j] * linear[j];
-                            }
-
-                            row[i] = (float)sum;
-                        }
-                    }
-                }
-
+                var row = Restore(stored);
                 events.Add(compensation == null ? row : compensation.Apply(row));
             }
 
             return events;
+        }
+
+        /// <summary>
+        /// A stored row with its log decades reversed and the list mode's compensation undone.
+        /// </summary>
+        private float[] Restore(float[] stored)
+        {
+            var row = (float[])stored.Clone();
+            foreach (var pair in _ReverseTransformations)
+            {
+                double decades = pair.Value[0], range = pair.Value[2];
+                row[pair.Key] = (float)(range * Math.Pow(10, decades * (stored[pair.Key] / range - 1)));
+            }
+
+            if (_ReverseCompensation != null)
+            {
+                var linear = (float[])row.Clone();
+                for (int i = 0; i < _ReverseCompensation.GetLength(0); i++)
+                {
+                    if (_ReverseCompensation[i, i] != 0)
+                    {
+                        double sum = 0;
+                        for (int j = 0; j < _ReverseCompensation.GetLength(1); j++)
+                        {
+                            sum += _ReverseCompensation[i, j] * linear[j];
+                        }
+
+                        row[i] = (float)sum;
+                    }
+                }
+            }
+
+            return row;
         }
 
         /// <summary>
@@ -332,7 +343,9 @@ namespace SELRODEX.Kaluza.Compute
                     CalculateCustomizedParameterEventData(index, (uint)start, (uint)_Events.Count);
                 }
 
-                _Analysis.UpdateDataRange(this);
+                // as UpdateDataRangeCore reports it: this thread takes no append slot, which only
+                // it frees
+                ComputeEngineHostDispatcher.BeginInvoke(DispatcherPriority.Normal, _Analysis.UpdatePlotRequiredCore, this);
             }
 
             if (_IsCircular && _Events.Count > _CircularSize)
