@@ -273,12 +273,18 @@ namespace SELRODEX.Kaluza.Compute
         }
 
         /// <summary>
-        /// The colour of the first of the colour gates that holds the event, else (and always in
-        /// the solid colour mode, White) the plot's ungated colour, else the protocol's default
-        /// event colour.
+        /// The plot's ungated colour when it has one: an Ungated2D plot, a 2D overlay's layer,
+        /// draws every event in its layer's colour. Else the colour of the first of the colour
+        /// gates that holds the event (none in the solid colour mode, White), else the protocol's
+        /// default event colour.
         /// </summary>
         private int EventColor(ComputeEngineGate[] colorGates, ComputeEngineGating gating, int eventIndex)
         {
+            if (_UngatedEventColor.HasValue)
+            {
+                return _UngatedEventColor.Value;
+            }
+
             foreach (var gate in colorGates)
             {
                 if (_ColorAlgorithm.Algorithm != ComputeEngineColorAlgorithmType.White && gating.Contains(gate.Id, eventIndex))
@@ -287,7 +293,7 @@ namespace SELRODEX.Kaluza.Compute
                 }
             }
 
-            return _UngatedEventColor ?? _Protocol.DefaultEventColor;
+            return _Protocol.DefaultEventColor;
         }
     }
 }

@@ -37,9 +37,9 @@ namespace SELRODEX.Kaluza.Compute.Tests
             gate.Color = Red;
             gate.IsColorPrecedenceEnabled = true;
             protocol.SetColorPrecedence(new[] { gate.Id });
+            protocol.DefaultEventColor = Blue;
             var plot = protocol.CreatePlot(ComputeEnginePlotType.ScatterPlot, 256);
             ComputeEngineTests.SetAxes(plot);
-            plot.SetCustomizedUngatedEventColor(unchecked((uint)Blue));
             return plot;
         }
 
@@ -125,6 +125,18 @@ namespace SELRODEX.Kaluza.Compute.Tests
             overlay.ColorAlgorithm.ColorBands.Size = 1;
             overlay.ColorAlgorithm.ColorBands[0].SetColor(unchecked((int)0xFF00FF00));
             data = ComputeEngineTests.GetData(overlay).GetData();
+            Assert.All(Pixels, p => Assert.Equal(unchecked((int)0xFF00FF00), data[p]));
+        }
+
+        [Fact]
+        public void AnUngated2DPlotDrawsEveryEventInItsUngatedColourWhateverTheGateColours()
+        {
+            IComputeEngineGate gate;
+            var layer = CreatePlot(out gate).Protocol.CreatePlot(ComputeEnginePlotType.Ungated2D, 256);
+            ComputeEngineTests.SetAxes(layer);
+            layer.SetCustomizedUngatedEventColor(0xFF00FF00);
+
+            var data = ComputeEngineTests.GetData(layer).GetData();
             Assert.All(Pixels, p => Assert.Equal(unchecked((int)0xFF00FF00), data[p]));
         }
 
