@@ -172,7 +172,9 @@ namespace SELRODEX.Kaluza.Compute
                 Count = count,
                 PctTotal = 100.0 * count / events.Count,
                 PctGated = 100.0 * count / gating.Count(parent),
-                GptPctGated = 100.0 * count / gating.Count(InputGateOf(parent)),
+                // Of all events, for every gate alike: the statistics table divides a grandson's
+                // value by its grandparent's, which gives the grandson's share of its grandparent.
+                GptPctGated = 100.0 * count / events.Count,
                 AbsCnt = _BeadsGate == ComputeEngineConstants.Ungated
                     ? count * _AbsoluteCountFactor
                     : count * _AbsoluteCountFactor / gating.Count(_BeadsGate),

@@ -311,6 +311,32 @@ namespace SELRODEX.Kaluza.Compute.Tests
         }
 
         [Fact]
+        public void GrandparentPercentGatedOfAGrandsonOverThatOfItsGrandparentIsItsShareOfTheGrandparent()
+        {
+            var protocol = CreateAnalysis().Protocol;
+            var a = CreateRectangle(protocol);
+            var b = protocol.CreateGate(ComputeEngineGateType.LinearGate, false);
+            SetAxes(b);
+            b.SetGeometry(15, 45);
+            b.SetBaseGate(a.Id);
+            var c = protocol.CreateGate(ComputeEngineGateType.LinearGate, false);
+            SetAxes(c);
+            c.SetGeometry(25, 45);
+            c.SetBaseGate(b.Id);
+            Func<IComputeEngineGate, double> gptPctGated = gate =>
+            {
+                var statistics = protocol.CreateStatistics();
+                statistics.SetBaseGate(gate.Id);
+                statistics.ComputeGptPctGated = true;
+                return GetData(statistics).Values.GptPctGated;
+            };
+
+            // a holds x = 20, 20, 30, 40, 50, b four of them, c x = 30 and 40: 2 of a's 5. The
+            // statistics table shows c's value divided by a's, times 100.
+            Assert.Equal(40, gptPctGated(c) / gptPctGated(a) * 100, 6);
+        }
+
+        [Fact]
         public void AppendingPastTheEventLimitReachesTheAnalysisAsAnUnhandledError()
         {
             KaluzaComputeEngine.Open(ComputeEngineAccelerationHint.Host);
