@@ -21,18 +21,15 @@ namespace SELRODEX.Kaluza.Model
         AbsCnt,
         AbsDiff,
         AbsDiff2,
-        AbsoluteCount,
         Correlation,
         Frequency,
         GatedEvents,
         LinearFit,
         MSE,
         PctGptGated,
-        PctPrtGated,
         Peak_Position,
         Pearson,
         PearsonR2,
-        PercentGpg,
         Percentage,
         QuartileThirdQ3,
         RME,
@@ -43,5 +40,9 @@ namespace SELRODEX.Kaluza.Model
         SpearmanR2,
         Tanimoto,
         Tanimoto2,
+        // Other names of one statistic share its value.
+        AbsoluteCount = AbsCnt,
+        PercentGpg = PctGptGated,
+        PctPrtGated = PctGptGated,
     }
 }
