@@ -80,9 +80,9 @@ namespace SELRODEX.Kaluza.Core
         }
 
         /// <summary>
-        /// The value as a cell: quoted, with its quotes doubled, when it holds the separator, a
-        /// quote, a line break or outer spaces. A label (wrapQuotes) that reads as a number is kept as text
-        /// (="0123") when the options ask for it.
+        /// The value as a cell: quoted, with its quotes doubled, when it is a label (wrapQuotes) or
+        /// holds the separator, a quote, a line break or outer spaces. A label that reads as a
+        /// number is kept as text (="0123") when the options ask for it.
         /// </summary>
         public static string FormatExportString(string value, bool wrapQuotes)
         {
@@ -92,7 +92,7 @@ namespace SELRODEX.Kaluza.Core
             if (wrapQuotes && Properties.Settings.Default.ExportEscapeNumericLabels
                 && double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out number))
                 return AsText(value);
-            if (value.Contains(Separator) || value.IndexOfAny(new[] { '"', '\r', '\n' }) >= 0 || value.Trim() != value)
+            if (wrapQuotes || value.Contains(Separator) || value.IndexOfAny(new[] { '"', '\r', '\n' }) >= 0 || value.Trim() != value)
                 return "\"" + value.Replace("\"", "\"\"") + "\"";
             return value;
         }

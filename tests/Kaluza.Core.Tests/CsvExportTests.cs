@@ -37,5 +37,16 @@ namespace Kaluza.Core.Tests
                 Thread.CurrentThread.CurrentCulture = culture;
             }
         }
+
+        /// <summary>
+        /// The statistics export writes its column titles as labels in quotes, and finds its
+        /// Logic column by the title in quotes to move it last.
+        /// </summary>
+        [Fact]
+        public void ALabelAskedForInQuotesIsWrittenInQuotesWithItsQuotesDoubled()
+        {
+            Assert.Equal("\"Logic\"", CsvFormatter.FormatExportString("Logic", true));
+            Assert.Equal("\"Gate \"\"A\"\"\"", CsvFormatter.FormatExportString("Gate \"A\"", true));
+        }
     }
 }
