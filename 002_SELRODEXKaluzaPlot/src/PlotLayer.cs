@@ -34,9 +34,10 @@ namespace SELRODEX.Kaluza.Plot {
 		private bool _ShowBorder;
 
 		/// <summary>
-		///		show "All channels" item
+		///		show "All channels" item; a change is reported through Changed, so the statistics rows follow
 		/// </summary>
-		public bool ShowTheAllItem { get; set; }
+		public bool ShowTheAllItem { get { return _ShowTheAllItem; } set { if (_ShowTheAllItem != value) { _ShowTheAllItem = value; OnChanged(); } } }
+		private bool _ShowTheAllItem;
 
 		/// <summary>
 		/// Shares the property with PlotControl through AddOwner, so the one-way bindings in
