@@ -457,9 +457,11 @@ namespace SELRODEX.Kaluza.Plot
 			MeasureAround(plotSize);
 			if (_Parent != null)
 			{
-				plotSize = new Size(
-					FitSize(_Parent.PlotWidth, _Layout.W1 + _Layout.W3, plotSize.Width),
-					FitSize(_Parent.PlotHeight, _Layout.H1 + _Layout.H3, plotSize.Height));
+				plotSize.Width = FitSize(_Parent.PlotWidth, _Layout.W1 + _Layout.W3, plotSize.Width);
+				// The title and a legend below the plot wrap at the plot's width, so the height
+				// they take is measured at the width fitted.
+				MeasureAround(plotSize);
+				plotSize.Height = FitSize(_Parent.PlotHeight, _Layout.H1 + _Layout.H3, plotSize.Height);
 			}
 			if (_PlotLayer != null)
 			{
@@ -502,7 +504,7 @@ namespace SELRODEX.Kaluza.Plot
 			double legendHeight = 0.0;
 			if (_Legend != null)
 			{
-				_Legend.Measure(new Size(double.PositiveInfinity, plotSize.Height));
+				_Legend.Measure(IsLegendBelow ? new Size(plotSize.Width, double.PositiveInfinity) : new Size(double.PositiveInfinity, plotSize.Height));
 				if (!IsLegendInPlot)
 				{
 					legendWidth = MeasuredWidth(_Legend);
@@ -512,11 +514,11 @@ namespace SELRODEX.Kaluza.Plot
 
 			_Layout.W1 = left;
 			_Layout.W2 = plotSize.Width;
-			_Layout.W3 = right + legendWidth;
+			_Layout.W3 = right + (IsLegendBelow ? 0.0 : legendWidth);
 			_Layout.W0 = _Layout.W1 + _Layout.W2 + _Layout.W3;
 			_Layout.H1 = titleHeight + top;
 			_Layout.H2 = plotSize.Height;
-			_Layout.H3 = bottom;
+			_Layout.H3 = bottom + (IsLegendBelow ? legendHeight : 0.0);
 			_Layout.H0 = Math.Max(_Layout.H1 + _Layout.H2 + _Layout.H3, _Layout.H1 + legendHeight);
 		}
 
@@ -553,7 +555,13 @@ namespace SELRODEX.Kaluza.Plot
 			if (_Legend != null)
 			{
 				double legendLeft = IsLegendInPlot ? plotRect.Right - MeasuredWidth(_Legend) : plotRect.Right + Outside(_YAxis2, a => a.DesiredSize.Width - LeftOverhang(a));
-				_Legend.Arrange(new Rect(new Point(legendLeft, plotTop), _Legend.DesiredSize));
+				double legendTop = plotTop;
+				if (IsLegendBelow)
+				{
+					legendLeft = plotLeft;
+					legendTop = plotRect.Bottom + _Layout.H3 - MeasuredHeight(_Legend);
+				}
+				_Legend.Arrange(new Rect(new Point(legendLeft, legendTop), _Legend.DesiredSize));
 			}
 			return new Size(Math.Max(arrangeSize.Width, _Layout.W0), Math.Max(arrangeSize.Height, _Layout.H0));
 		}
@@ -606,6 +614,15 @@ namespace SELRODEX.Kaluza.Plot
 				var overlayPlot = _PlotLayer as OverlayPlot;
 				return overlayPlot != null && overlayPlot.ShowLegendInPlot;
 			}
+		}
+
+		/// <summary>
+		/// A bottom legend (a tree plot's) lies below the plot and its bottom axis, at the plot's
+		/// width; any other beside the plot, at its height.
+		/// </summary>
+		private bool IsLegendBelow
+		{
+			get { return _Legend != null && _Legend.Orientation == LegendOrientation.Bottom && !IsLegendInPlot; }
 		}
 
 		private static double MeasuredWidth(UIElement element)
