@@ -446,14 +446,15 @@ namespace SELRODEX.Kaluza.Plot
 		/// <summary>
 		/// The axes, title and legend are measured around the nominal plot size first; when the
 		/// control sets a plot size, the plot area is what that size leaves beside them. The plot
-		/// layer is measured within the plot area (a tabular layer takes the size of its content),
-		/// the other layers take its size and the axes its side lengths. An axis line starts where
-		/// the plot does: what an axis box holds beyond its line (the overhangs, e.g. half an end
-		/// label) is room taken outside the plot.
+		/// layer is measured within the plot area (a tabular layer takes the size of its content
+		/// on a side that the control leaves unset), the other layers take its size and the axes
+		/// its side lengths. An axis line starts where the plot does: what an axis box holds
+		/// beyond its line (the overhangs, e.g. half an end label) is room taken outside the plot.
 		/// </summary>
 		protected override Size MeasureOverride(Size constraint)
 		{
 			Size plotSize = new Size(NominalPlotWidth, NominalPlotHeight);
+			Size tableSize = new Size(double.PositiveInfinity, double.PositiveInfinity);
 			MeasureAround(plotSize);
 			if (_Parent != null)
 			{
@@ -462,10 +463,11 @@ namespace SELRODEX.Kaluza.Plot
 				// they take is measured at the width fitted.
 				MeasureAround(plotSize);
 				plotSize.Height = FitSize(_Parent.PlotHeight, _Layout.H1 + _Layout.H3, plotSize.Height);
+				tableSize = new Size(IsSet(_Parent.PlotWidth) ? plotSize.Width : tableSize.Width, IsSet(_Parent.PlotHeight) ? plotSize.Height : tableSize.Height);
 			}
 			if (_PlotLayer != null)
 			{
-				_PlotLayer.Measure(_PlotLayer.IsContentSizeVariable ? new Size(double.PositiveInfinity, double.PositiveInfinity) : plotSize);
+				_PlotLayer.Measure(_PlotLayer.IsContentSizeVariable ? tableSize : plotSize);
 				plotSize = _PlotLayer.DesiredSize;
 			}
 			foreach (PlotLayer layer in Layers)
@@ -528,11 +530,16 @@ namespace SELRODEX.Kaluza.Plot
 		/// </summary>
 		private static double FitSize(double size, double around, double nominal)
 		{
-			if (double.IsNaN(size) || double.IsInfinity(size) || size <= 0.0)
+			if (!IsSet(size))
 			{
 				return nominal;
 			}
 			return Math.Max(1.0, Math.Floor(size - around));
+		}
+
+		private static bool IsSet(double size)
+		{
+			return !double.IsNaN(size) && !double.IsInfinity(size) && size > 0.0;
 		}
 
 		protected override Size ArrangeOverride(Size arrangeSize)
