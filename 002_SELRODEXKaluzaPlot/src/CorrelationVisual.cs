@@ -46,8 +46,9 @@ namespace SELRODEX.Kaluza.Plot
 		}
 
 		/// <summary>
-		/// Lines the grid axis up with the analysis slots, so that the vertical grid lines fall
-		/// between two analyses.
+		/// Gives each analysis a whole slot, centred on its value of the X axis (-0.5 to n - 0.5
+		/// for n analyses), and lines the grid axis up with the slot edges, so that the grid draws
+		/// its vertical lines from it between two analyses.
 		/// </summary>
 		public void UpdateGrid()
 		{
@@ -57,9 +58,15 @@ namespace SELRODEX.Kaluza.Plot
 			{
 				return;
 			}
-			gridAxis.Line.WorldMin = xAxis.Line.WorldMin - 0.5;
+			xAxis.Line.WorldMin = -0.5;
+			xAxis.Line.WorldMax = xAxis.Line.DiscreteValues.Count - 0.5;
+			gridAxis.Line.WorldMin = xAxis.Line.WorldMin + 0.5;
 			gridAxis.Line.WorldMax = xAxis.Line.WorldMax + 0.5;
 			gridAxis.Line.LargeTickStep = 1.0;
+			if (Plot.GridLayer != null)
+			{
+				Plot.GridLayer.GridXAxis = PlotGridXAxis.Top;
+			}
 		}
 
 		public void Draw(DrawingContext dc)
