@@ -34,7 +34,8 @@ namespace SELRODEX.Kaluza.Plot {
 		private bool _ShowBorder;
 
 		/// <summary>
-		///		show "All channels" item; a change is reported through Changed, so the statistics rows follow
+		///		show "All channels" item
+		///		(a change is reported through Changed, so that the statistics rows follow it)
 		/// </summary>
 		public bool ShowTheAllItem { get { return _ShowTheAllItem; } set { if (_ShowTheAllItem != value) { _ShowTheAllItem = value; OnChanged(); } } }
 		private bool _ShowTheAllItem;
