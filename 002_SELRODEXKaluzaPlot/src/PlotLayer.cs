@@ -35,8 +35,10 @@ namespace SELRODEX.Kaluza.Plot {
 
 		/// <summary>
 		///		show "All channels" item
+		///		(a change is reported through Changed, so that the statistics rows follow it)
 		/// </summary>
-		public bool ShowTheAllItem { get; set; }
+		public bool ShowTheAllItem { get { return _ShowTheAllItem; } set { if (_ShowTheAllItem != value) { _ShowTheAllItem = value; OnChanged(); } } }
+		private bool _ShowTheAllItem;
 
 		/// <summary>
 		/// Shares the property with PlotControl through AddOwner, so the one-way bindings in

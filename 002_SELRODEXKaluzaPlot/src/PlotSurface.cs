@@ -446,24 +446,28 @@ namespace SELRODEX.Kaluza.Plot
 		/// <summary>
 		/// The axes, title and legend are measured around the nominal plot size first; when the
 		/// control sets a plot size, the plot area is what that size leaves beside them. The plot
-		/// layer is measured within the plot area (a tabular layer takes the size of its content),
-		/// the other layers take its size and the axes its side lengths. An axis line starts where
-		/// the plot does: what an axis box holds beyond its line (the overhangs, e.g. half an end
-		/// label) is room taken outside the plot.
+		/// layer is measured within the plot area (a tabular layer takes the size of its content
+		/// on a side that the control leaves unset), the other layers take its size and the axes
+		/// its side lengths. An axis line starts where the plot does: what an axis box holds
+		/// beyond its line (the overhangs, e.g. half an end label) is room taken outside the plot.
 		/// </summary>
 		protected override Size MeasureOverride(Size constraint)
 		{
 			Size plotSize = new Size(NominalPlotWidth, NominalPlotHeight);
+			Size tableSize = new Size(double.PositiveInfinity, double.PositiveInfinity);
 			MeasureAround(plotSize);
 			if (_Parent != null)
 			{
-				plotSize = new Size(
-					FitSize(_Parent.PlotWidth, _Layout.W1 + _Layout.W3, plotSize.Width),
-					FitSize(_Parent.PlotHeight, _Layout.H1 + _Layout.H3, plotSize.Height));
+				plotSize.Width = FitSize(_Parent.PlotWidth, _Layout.W1 + _Layout.W3, plotSize.Width);
+				// The title and a legend below the plot wrap at the plot's width, so the height
+				// they take is measured at the width fitted.
+				MeasureAround(plotSize);
+				plotSize.Height = FitSize(_Parent.PlotHeight, _Layout.H1 + _Layout.H3, plotSize.Height);
+				tableSize = new Size(IsSet(_Parent.PlotWidth) ? plotSize.Width : tableSize.Width, IsSet(_Parent.PlotHeight) ? plotSize.Height : tableSize.Height);
 			}
 			if (_PlotLayer != null)
 			{
-				_PlotLayer.Measure(_PlotLayer.IsContentSizeVariable ? new Size(double.PositiveInfinity, double.PositiveInfinity) : plotSize);
+				_PlotLayer.Measure(_PlotLayer.IsContentSizeVariable ? tableSize : plotSize);
 				plotSize = _PlotLayer.DesiredSize;
 			}
 			foreach (PlotLayer layer in Layers)
@@ -502,7 +506,7 @@ namespace SELRODEX.Kaluza.Plot
 			double legendHeight = 0.0;
 			if (_Legend != null)
 			{
-				_Legend.Measure(new Size(double.PositiveInfinity, plotSize.Height));
+				_Legend.Measure(IsLegendBelow ? new Size(plotSize.Width, double.PositiveInfinity) : new Size(double.PositiveInfinity, plotSize.Height));
 				if (!IsLegendInPlot)
 				{
 					legendWidth = MeasuredWidth(_Legend);
@@ -512,11 +516,11 @@ namespace SELRODEX.Kaluza.Plot
 
 			_Layout.W1 = left;
 			_Layout.W2 = plotSize.Width;
-			_Layout.W3 = right + legendWidth;
+			_Layout.W3 = right + (IsLegendBelow ? 0.0 : legendWidth);
 			_Layout.W0 = _Layout.W1 + _Layout.W2 + _Layout.W3;
 			_Layout.H1 = titleHeight + top;
 			_Layout.H2 = plotSize.Height;
-			_Layout.H3 = bottom;
+			_Layout.H3 = bottom + (IsLegendBelow ? legendHeight : 0.0);
 			_Layout.H0 = Math.Max(_Layout.H1 + _Layout.H2 + _Layout.H3, _Layout.H1 + legendHeight);
 		}
 
@@ -526,11 +530,16 @@ namespace SELRODEX.Kaluza.Plot
 		/// </summary>
 		private static double FitSize(double size, double around, double nominal)
 		{
-			if (double.IsNaN(size) || double.IsInfinity(size) || size <= 0.0)
+			if (!IsSet(size))
 			{
 				return nominal;
 			}
 			return Math.Max(1.0, Math.Floor(size - around));
+		}
+
+		private static bool IsSet(double size)
+		{
+			return !double.IsNaN(size) && !double.IsInfinity(size) && size > 0.0;
 		}
 
 		protected override Size ArrangeOverride(Size arrangeSize)
@@ -553,7 +562,13 @@ namespace SELRODEX.Kaluza.Plot
 			if (_Legend != null)
 			{
 				double legendLeft = IsLegendInPlot ? plotRect.Right - MeasuredWidth(_Legend) : plotRect.Right + Outside(_YAxis2, a => a.DesiredSize.Width - LeftOverhang(a));
-				_Legend.Arrange(new Rect(new Point(legendLeft, plotTop), _Legend.DesiredSize));
+				double legendTop = plotTop;
+				if (IsLegendBelow)
+				{
+					legendLeft = plotLeft;
+					legendTop = plotRect.Bottom + _Layout.H3 - MeasuredHeight(_Legend);
+				}
+				_Legend.Arrange(new Rect(new Point(legendLeft, legendTop), _Legend.DesiredSize));
 			}
 			return new Size(Math.Max(arrangeSize.Width, _Layout.W0), Math.Max(arrangeSize.Height, _Layout.H0));
 		}
@@ -606,6 +621,15 @@ namespace SELRODEX.Kaluza.Plot
 				var overlayPlot = _PlotLayer as OverlayPlot;
 				return overlayPlot != null && overlayPlot.ShowLegendInPlot;
 			}
+		}
+
+		/// <summary>
+		/// A bottom legend (a tree plot's) lies below the plot and its bottom axis, at the plot's
+		/// width; any other beside the plot, at its height.
+		/// </summary>
+		private bool IsLegendBelow
+		{
+			get { return _Legend != null && _Legend.Orientation == LegendOrientation.Bottom && !IsLegendInPlot; }
 		}
 
 		private static double MeasuredWidth(UIElement element)
