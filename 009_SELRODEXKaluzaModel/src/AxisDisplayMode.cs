@@ -7,7 +7,8 @@ namespace SELRODEX.Kaluza.Model
     {
         Index,
         Date,
-        Time,
-        DataSetNumber,
+        // The LJ page sets Date and DataSetNumber; the presenter and the X axis read Time and Index.
+        Time = Date,
+        DataSetNumber = Index,
     }
 }

@@ -1,0 +1,20 @@
+using SELRODEX.Kaluza.Model;
+using Xunit;
+
+namespace Kaluza.Model.Tests
+{
+    /// <summary>
+    /// What the Levey-Jennings page and Y-axis menu set, as the plot's readers test it.
+    /// </summary>
+    public class LeveyJenningsTests
+    {
+        [Fact]
+        public void TheDateThePageWritesIsTheTimeTheAxisTests()
+        {
+            // The page writes Date or DataSetNumber; the presenter and the X axis test Time and Index.
+            Assert.Equal(AxisDisplayMode.Time, AxisDisplayMode.Date);
+            Assert.Equal(AxisDisplayMode.Index, AxisDisplayMode.DataSetNumber);
+            Assert.NotEqual(AxisDisplayMode.Time, AxisDisplayMode.Index);
+        }
+    }
+}
