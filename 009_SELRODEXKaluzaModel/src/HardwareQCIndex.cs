@@ -5,7 +5,9 @@ namespace SELRODEX.Kaluza.Model
     /// </summary>
     public enum HardwareQCIndex
     {
-        Voltage,
+        // The LJ Y-axis menu compares a hardware index with the statistics entries by number, so
+        // no value may be one that StatisticsQCIndex has.
+        Voltage = 100,
         Gain,
         Cv,
         Mad,

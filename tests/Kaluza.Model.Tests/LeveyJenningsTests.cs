@@ -1,3 +1,4 @@
+using System;
 using SELRODEX.Kaluza.Model;
 using Xunit;
 
@@ -9,12 +10,17 @@ namespace Kaluza.Model.Tests
     public class LeveyJenningsTests
     {
         [Fact]
-        public void TheDateThePageWritesIsTheTimeTheAxisTests()
+        public void TheDateThePageWritesIsTheTimeTheAxisTestsAndNoHardwareIndexTakesAStatisticsValue()
         {
             // The page writes Date or DataSetNumber; the presenter and the X axis test Time and Index.
             Assert.Equal(AxisDisplayMode.Time, AxisDisplayMode.Date);
             Assert.Equal(AxisDisplayMode.Index, AxisDisplayMode.DataSetNumber);
             Assert.NotEqual(AxisDisplayMode.Time, AxisDisplayMode.Index);
+            // The menu checks the entry whose tag equals the plot's index as a number.
+            foreach (HardwareQCIndex hardware in Enum.GetValues(typeof(HardwareQCIndex)))
+            {
+                Assert.False(Enum.IsDefined(typeof(StatisticsQCIndex), (int)hardware), hardware.ToString());
+            }
         }
     }
 }
