@@ -743,7 +743,7 @@ namespace SELRODEX.Kaluza.UI.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool FollowByDataSetRange {
             get {
                 return ((bool)(this["FollowByDataSetRange"]));
