@@ -5,9 +5,11 @@ namespace SELRODEX.Kaluza.Model
     /// </summary>
     public enum FlexDirection
     {
-        Left,
-        Right,
-        Upper,
-        Lower,
+        // Flex.RelationBetween tells the axis by shared bits: a pair on one axis shares bits, the
+        // horizontal pair's shared bits are Left's, and perpendicular directions share none.
+        Left = 1,
+        Right = 3,
+        Upper = 4,
+        Lower = 12,
     }
 }

@@ -13,7 +13,8 @@ namespace SELRODEX.Kaluza.Model
         Lassoed = 8,
         Rapier = 16,
         Back = 32,
-        Separate = 64,
+        // Perpendicular flexes that do not touch; the staggered outline steps around the centre.
+        Separate = None,
         Equal = 128,
     }
 }

@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Text;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using Xunit;
@@ -45,6 +47,34 @@ namespace Kaluza.Model.Tests
                 KaluzaMessage message = e.Messages.Single();
                 Assert.Equal(ModelMessages.GateAlreadyExistsInProtocolCode, message.ErrorCode);
                 Assert.Equal("Gate A already exists", message.Message);
+            }
+        }
+
+        [Fact]
+        public void AStaggeredQuadrantsDividersOnOneAxisMoveTogetherAtOnePositionAndStopEachOtherWhenTheyOverlap()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Protocol protocol = model.Worklist.AddNew().Protocol;
+                StaggeredGateConstraint quadrant = protocol.GateConstraints.AddStaggeredGateConstraint(protocol.DataSetRefs.Default, 50, 50, 0, 100, 0, 100);
+                Assert.Equal(FlexRelation.Relying, quadrant.LeftRightRelation);
+                quadrant.LeftFlexPosition = 70;
+                Assert.Equal(70, quadrant.RightFlexPosition);
+
+                // The same quadrant read from a file whose left divider reaches past the right one's end.
+                var stream = new MemoryStream();
+                Serializer.Create(model, SerializerMode.Undo, stream).Dump(model.Analysis);
+                string text = Encoding.UTF8.GetString(stream.ToArray()).Replace("LT=\"50\" RT=\"50\"", "LT=\"60\" RT=\"60\"");
+                using (var analysis = new Analysis(model))
+                {
+                    Serializer.Create(model, SerializerMode.Undo, new MemoryStream(Encoding.UTF8.GetBytes(text))).Load(analysis);
+                    quadrant = analysis.Worklist[0].Protocol.GateConstraints.OfType<StaggeredGateConstraint>().Single();
+                    Assert.Equal(FlexRelation.Impeding, quadrant.LeftRightRelation);
+                    quadrant.LeftFlexPosition = 90;
+                    quadrant.LeftFlexPosition = 20;
+                    Assert.Equal(70, quadrant.RightFlexPosition);
+                    Assert.InRange(quadrant.LeftFlexPosition, 70.5, 72);
+                }
             }
         }
     }
