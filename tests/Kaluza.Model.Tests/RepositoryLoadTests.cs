@@ -109,5 +109,39 @@ namespace Kaluza.Model.Tests
 
             Assert.Equal(ModelMessages.UnexpectedLoadErrorCode, LoadError(damaged));
         }
+
+        private static string OldColumn(int version, string name, bool shown)
+        {
+            return "<Column Name='" + name + "'><Description>" + name + "</Description><Detector>" + name + "</Detector><Gain>1</Gain>" + (version == 174 ? "<HighBits>10</HighBits>" : "")
+                + "<IsCompensationShown>" + (shown ? "true" : "false") + "</IsCompensationShown><LogBase>10</LogBase><LogDecades>4</LogDecades><MaximumValue>1024</MaximumValue>"
+                + "<OriginalName>" + name + "</OriginalName><Range>1024</Range><Scale>Linear</Scale><SignalMeasurement>Area</SignalMeasurement>"
+                + "<SourceColumnIndex>0</SourceColumnIndex><SourceType>Fluorescence</SourceType><Voltage>0</Voltage></Column>";
+        }
+
+        /// <summary>
+        /// Versions 170 and 174 read a column's state from its IsCompensationShown, each in its own
+        /// reader and under its own names.
+        /// </summary>
+        [Theory, InlineData(170), InlineData(174)]
+        public void AnOldAnalysisShowsItsShownColumnsHidesTheOthersAndSavesAgain(int version)
+        {
+            string xml = "<Analysis Version='" + version + "'><CompensationMode>None</CompensationMode><Worklist><Entry>"
+                + "<ComponentType>Sample</ComponentType><ControlNumber>0</ControlNumber><ContainerType>None</ContainerType>"
+                + "<DataSet><Columns>" + OldColumn(version, "FL1", true) + OldColumn(version, "FL2", false) + "</Columns><Compensation><Autofluorescence /><Spillover /></Compensation>"
+                + "<Metadata /><Name>Tube</Name><Segments /><SourceCompensation><Autofluorescence /><Spillover /></SourceCompensation></DataSet><Children />"
+                + "<Protocol><DataSetRefs /><DefaultEventColor><Color>0</Color><Pattern>Solid</Pattern></DefaultEventColor><IsCompensationLinked>false</IsCompensationLinked>"
+                + "<Name>Panel</Name><Transformations /><Gates /><GateConstraints /><GateHistory /><Sheets NextID='0' /><SheetItemConstraints /></Protocol>"
+                + "</Entry></Worklist></Analysis>";
+            using (var model = new AnalysisModel())
+            using (var analysis = new Analysis(model))
+            {
+                Serializer.Create(model, SerializerMode.File, new MemoryStream(Encoding.UTF8.GetBytes(xml))).Load(analysis);
+                DataColumn[] columns = analysis.Worklist.Single().DataSet.Columns.ToArray();
+
+                Assert.Equal(new[] { DataColumnState.Visible, DataColumnState.Hidden }, columns.Select(c => c.State).ToArray());
+                Assert.Equal(new[] { true, false }, columns.Select(c => c.IsEnabled).ToArray());
+                Serializer.Create(model, SerializerMode.Undo, new MemoryStream()).Dump(analysis);
+            }
+        }
     }
 }
