@@ -6,10 +6,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
     public enum SheetItemComposeType
     {
         Align_Left,
-        Align_Center,
         Align_Right,
         Align_Top,
         Align_Bottom,
+        Align_Center,
         Same_Width,
         Same_Height,
         Same_Size,
