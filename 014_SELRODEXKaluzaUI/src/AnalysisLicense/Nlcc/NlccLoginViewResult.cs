@@ -8,6 +8,7 @@ namespace SELRODEX.Kaluza.UI.AnalysisLicense.Nlcc
         Unknown,
         Success,
         ExitApp,
-        ShouldResetApp,
+        // A new licence was configured: the software exits, as for every result but Success.
+        ShouldResetApp = ExitApp,
     }
 }
