@@ -5,9 +5,9 @@ namespace SELRODEX.Kaluza.Compute
 {
     /// <summary>
     /// A protocol's compensation as the engine applies it. The spillover map has one row and
-    /// column per valid signal but the time, in the protocol's measurement order, which is the
-    /// order of the engine's parameter indices: signal i is taken as parameter i, as it is when
-    /// the time, whose index the engine is not given, follows the signals. A map entry from 100
+    /// column per engine parameter from parameter 0 on, as the notifier places the protocol's
+    /// signals on their parameters: row i is parameter i, and a parameter that takes no part,
+    /// such as the time, has 1 on its diagonal. A map entry from 100
     /// on names the spillover matrix cell 100 + row * size + column; a smaller entry is the
     /// coefficient itself. Row r, column c is the share of signal c's light that signal r
     /// receives, so an event's values of those parameters, less their autofluorescence, are

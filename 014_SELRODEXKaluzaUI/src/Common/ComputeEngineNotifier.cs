@@ -803,10 +803,30 @@ namespace SELRODEX.Kaluza.UI.Common {
                 return;
             }
 
+            // The model's map and autofluorescence have a row per valid signal but the time, in
+            // measurement order. The engine's parameter of a measurement is its ID, so each row
+            // goes to its signal's parameter, wherever the time sits, and the time is left as it is.
+            int[] parameters = entry.Protocol.Measurements.Where(m => m.IsValid && m.MeasurementType != SignalMeasurement.Time).Select(m => m.ID).ToArray();
+            int[,] signalMap = entry.Protocol.Compensation.GetSpilloverMap();
+            double[] signalAutofluorescence = entry.Protocol.Compensation.GetAutofluorescenceVector();
+            int size = parameters.Length == 0 ? 0 : parameters.Max() + 1;
+            var map = new int[size, size];
+            var autofluorescence = new double[size];
+            for (int p = 0; p < size; p++) {
+                map[p, p] = 1;
+            }
+
+            for (int r = 0; r < parameters.Length; r++) {
+                autofluorescence[parameters[r]] = signalAutofluorescence[r];
+                for (int c = 0; c < parameters.Length; c++) {
+                    map[parameters[r], parameters[c]] = signalMap[r, c];
+                }
+            }
+
             engineAnalysis.Protocol.SetSpilloverData(
                 entry.Protocol.Compensation.GetSpilloverMatrix(),
-                entry.Protocol.Compensation.GetAutofluorescenceVector(),
-                entry.Protocol.Compensation.GetSpilloverMap(),
+                autofluorescence,
+                map,
                 entry.Protocol.Compensation.Revision);
         }
 
