@@ -36,7 +36,6 @@ namespace SELRODEX.Kaluza.UI.Pane
             public CompensationStatistics(int detectorIndex)
             {
                 DetectorIndex = detectorIndex;
-                DisplayRange = StatisticsDisplayRange;
             }
 
             /// <summary>
@@ -55,9 +54,10 @@ namespace SELRODEX.Kaluza.UI.Pane
             public IComputeEngineStatisticsValues Values { get; set; }
 
             /// <summary>
-            /// Gets the range that the statistics values are scaled to.
+            /// Gets or sets the range of the measurement read, the unit of the engine's mean: a
+            /// share of it, such as the autofluorescence, is in the mean's unit.
             /// </summary>
-            public double DisplayRange { get; private set; }
+            public double DisplayRange { get; set; }
         }
 
         #endregion
@@ -330,7 +330,8 @@ namespace SELRODEX.Kaluza.UI.Pane
             statistics.SetBaseGate(gateId);
             statistics.Axes[0].SetParameter(measurement.ID);
             statistics.Axes[0].SetTransformation(ComputeEngineTransformationType.LinearScale,
-                new[] { DoubleUtilities.IsZero(measurement.Range) ? 0.0 : compensationStatistics.DisplayRange / measurement.Range, 0.0 });
+                new[] { DoubleUtilities.IsZero(measurement.Range) ? 0.0 : StatisticsDisplayRange / measurement.Range, 0.0 });
+            compensationStatistics.DisplayRange = measurement.Range;
             compensationStatistics.Values = null;
             return statistics;
         }
