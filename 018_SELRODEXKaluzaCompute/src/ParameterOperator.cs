@@ -1,4 +1,5 @@
 using System;
+using SELRODEX.Kaluza.Core;
 
 namespace SELRODEX.Kaluza.Compute
 {
@@ -39,9 +40,13 @@ namespace SELRODEX.Kaluza.Compute
             return Combine(left, right, (a, b) => a * b);
         }
 
+        /// <summary>
+        /// Each quotient by the rule of the formulas' scalar division: capped at 2^32, which a
+        /// zero divisor gives too.
+        /// </summary>
         public static ParameterData Divide(ParameterData left, ParameterData right)
         {
-            return Combine(left, right, (a, b) => a / b);
+            return Combine(left, right, (a, b) => DoubleUtilities.IsZero(b) ? 4294967296.0 : Math.Min(a / b, 4294967296.0));
         }
 
         public static ParameterData Min(ParameterData left, ParameterData right)
