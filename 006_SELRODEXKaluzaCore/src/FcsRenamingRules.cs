@@ -101,15 +101,16 @@ namespace SELRODEX.Kaluza.Core {
 	/// matches a name gives its new name, detector, signal and source. Name and detector may
 	/// refer to the groups of the pattern ($1). Scatter, fluorescence, time and ratio parameters
 	/// keep their name and get their source; a signal suffix (-A, -H, -W) gives the signal, and
-	/// the name without it is the detector. A name no rule matches stays as the file gives it.
+	/// the name without it is the detector, FSC and SSC signals being on the scatter detectors FS
+	/// and SS. A name no rule matches stays as the file gives it.
 	/// </summary>
 	public static class FcsRenamingRules {
 
 		private static readonly FcsRenamingRule[] _Rules = new FcsRenamingRule[] {
-			new FcsRenamingRule(@"^(FSC?|SSC?)-A$", "$0", "$1", SignalMeasurement.Area, SourceType.Scatter),
-			new FcsRenamingRule(@"^(FSC?|SSC?)-H$", "$0", "$1", SignalMeasurement.Height, SourceType.Scatter),
-			new FcsRenamingRule(@"^(FSC?|SSC?)-W$", "$0", "$1", SignalMeasurement.Width, SourceType.Scatter),
-			new FcsRenamingRule(@"^(FSC?|SSC?)( Lin| Log)?$", "$0", "$1", SignalMeasurement.Unknown, SourceType.Scatter),
+			new FcsRenamingRule(@"^(FS|SS)C?-A$", "$0", "$1", SignalMeasurement.Area, SourceType.Scatter),
+			new FcsRenamingRule(@"^(FS|SS)C?-H$", "$0", "$1", SignalMeasurement.Height, SourceType.Scatter),
+			new FcsRenamingRule(@"^(FS|SS)C?-W$", "$0", "$1", SignalMeasurement.Width, SourceType.Scatter),
+			new FcsRenamingRule(@"^(FS|SS)C?( Lin| Log)?$", "$0", "$1", SignalMeasurement.Unknown, SourceType.Scatter),
 			new FcsRenamingRule(@"^(FL\d+)-A$", "$0", "$1", SignalMeasurement.Area, SourceType.Fluorescence),
 			new FcsRenamingRule(@"^(FL\d+)-H$", "$0", "$1", SignalMeasurement.Height, SourceType.Fluorescence),
 			new FcsRenamingRule(@"^(FL\d+)-W$", "$0", "$1", SignalMeasurement.Width, SourceType.Fluorescence),

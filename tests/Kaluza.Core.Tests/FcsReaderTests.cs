@@ -166,5 +166,25 @@ namespace Kaluza.Core.Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void ScatterSignalsAreRenamedOntoTheScatterDetectorsWithTheirSignal()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".fcs");
+            File.WriteAllBytes(path, MakeFcs("FCS3.0", Keywords("I", "1,2", 16, "FSC-A", "SSC-H", "FL3-W"), Values<ushort>(BitConverter.GetBytes, false, 1, 2, 3, 4, 5, 6)));
+            try
+            {
+                using (var file = new FcsFile(path))
+                {
+                    Assert.Equal(new[] { "FSC-A", "SSC-H", "FL3-W" }, file.Parameters.Select(p => p.Name));
+                    Assert.Equal(new[] { "FS", "SS", "FL3" }, file.Parameters.Select(p => p.Detector));
+                    Assert.Equal(new[] { SignalMeasurement.Area, SignalMeasurement.Height, SignalMeasurement.Width }, file.Parameters.Select(p => p.Signal).ToArray());
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
