@@ -436,7 +436,7 @@ namespace SELRODEX.Kaluza.Plot
 
 		/// <summary>
 		/// Gets the sizes of the last layout: W1, W2 and W3 are the left axis, plot and right side
-		/// widths, H1, H2 and H3 the top side, plot and bottom axis heights, W0 and H0 the whole.
+		/// widths, H1, H2 and H3 the top side, plot and bottom side heights, W0 and H0 the whole.
 		/// </summary>
 		public PlotSurfaceLayout GetLayout()
 		{
