@@ -240,7 +240,8 @@ namespace SELRODEX.Kaluza.UI.Sheet {
 			StatisticComboBox.Items.Clear();
 			StatisticComboBox.DisplayMemberPath = "Description";
 			StatisticComboBox.SelectedValuePath = "Value";
-			foreach (CorrelationStatistic item in Enum.GetValues(typeof(CorrelationStatistic))) {
+			// Names that share a value (AbsoluteCount = AbsCnt) give one item.
+			foreach (CorrelationStatistic item in Enum.GetValues(typeof(CorrelationStatistic)).Cast<CorrelationStatistic>().Distinct()) {
 				// LinearFit is never offered as a statistic here.
 				if (item != CorrelationStatistic.LinearFit) {
 					StatisticComboBox.Items.Add(new EnumDescriptionWrapper(item, item.Description()));
