@@ -211,7 +211,8 @@ namespace SELRODEX.Kaluza.UI.Sheet
 
             // Every other CorrelationStatistic value is offered, in enum declaration order, and
             // shown by its Description.
-            foreach ( CorrelationStatistic value in Enum.GetValues( typeof( CorrelationStatistic ) ) )
+            // Names that share a value (AbsoluteCount = AbsCnt) give one item.
+            foreach ( CorrelationStatistic value in Enum.GetValues( typeof( CorrelationStatistic ) ).Cast<CorrelationStatistic>().Distinct() )
             {
                 // CorrelationStatistic.Correlation is not available as
                 // it is meant for Pearson's CC and Spearman's RCC, which are pairs of statistics
