@@ -227,9 +227,9 @@ namespace SELRODEX.Kaluza.UI.Worklist
             return string.Empty;
         }
         /// <summary>
-        /// Disposes the locked directory and the print queue it holds, then clears the counters so
-        /// names start fresh. The information sheet collector is not reset here, although Dispose
-        /// does release it.
+        /// Disposes the locked directory and the print queue it holds, then empties every CSV
+        /// collector, the information sheet's among them, and clears the counters so names start
+        /// fresh.
         /// </summary>
         public void Reset()
         {
