@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using SELRODEX.Kaluza.Compute;
 using Xunit;
@@ -6,15 +7,18 @@ namespace SELRODEX.Kaluza.Compute.Tests
 {
     /// <summary>
     /// A calculated parameter C of a data set of three parameters A, B and C, registered as the
-    /// worklist's notifier registers them; its formula is a sum of parameter names.
+    /// worklist's notifier registers them; its formula is a sum of parameter names or a ratio of
+    /// two, handed to ParameterOperator as the formula interpreter's Add and Divide hand them (the
+    /// interpreter itself needs PresentationCore, which Mono lacks).
     /// </summary>
     public class CalculatedParameterTests
     {
-        private class SumEvaluator : IParameterFormulaEvaluate
+        private class FormulaEvaluator : IParameterFormulaEvaluate
         {
             public object Evaluate(ParameterOperator paramOperator, string plainFormula)
             {
-                return plainFormula.Split('+').Select(paramOperator.GetParameterData).Aggregate(ParameterOperator.Add);
+                var parameters = plainFormula.Split('+', '/').Select(paramOperator.GetParameterData);
+                return plainFormula.Contains("/") ? parameters.Aggregate(ParameterOperator.Divide) : parameters.Aggregate(ParameterOperator.Add);
             }
         }
 
@@ -22,7 +26,7 @@ namespace SELRODEX.Kaluza.Compute.Tests
         {
             KaluzaComputeEngine.Open(ComputeEngineAccelerationHint.Host);
             var dataSet = KaluzaComputeEngine.Current.CreateAnalysis(3, maxEventCount).DataSet;
-            dataSet.RegisterCustomizedParameterCallBack(new SumEvaluator(), null);
+            dataSet.RegisterCustomizedParameterCallBack(new FormulaEvaluator(), null);
             dataSet.AddCustomizedParameters(new object[,] { { "C", formula } }, new object[,] { { "A", 0 }, { "B", 1 }, { "C", 2 } });
             return dataSet;
         }
@@ -77,6 +81,23 @@ namespace SELRODEX.Kaluza.Compute.Tests
             var values = StatisticsOfC(dataSet);
             Assert.Equal(102.4, values.Min, 3);
             Assert.Equal(1024, values.Max, 3);
+        }
+
+        [Fact]
+        public void ARatioOverAZeroDivisorGivesTheCapOfTheFormulasScalarDivision()
+        {
+            var dataSet = CreateDataSet("A/B", 10);
+            dataSet.AppendData(new double[,] { { 600, 0, 0 }, { 600, 3, 0 }, { 0, 0, 0 } });
+
+            var ratios = new List<float>();
+            dataSet.Analysis.ExportDataAsync(ComputeEngineConstants.Ungated, false, block =>
+            {
+                ratios.AddRange(Enumerable.Range(0, block.GetLength(0)).Select(i => block[i, 2]));
+                return true;
+            }, null);
+            dataSet.Analysis.Engine.Wait();
+
+            Assert.Equal(new[] { 4294967296f, 200, 4294967296f }, ratios);
         }
     }
 }
