@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Threading;
 
 namespace SELRODEX.Kaluza.Compute
@@ -17,7 +18,11 @@ namespace SELRODEX.Kaluza.Compute
         private readonly ComputeEngineStatisticsContainer _Statistics;
         private readonly ComputeEngineGateContainer _Gates;
         private readonly Dictionary<int, ComputeEngineGate> _CoreGates = new Dictionary<int, ComputeEngineGate>();
-        private int _NextId = 1;
+        /// <summary>
+        /// Plots, gates and statistics take ids unique across every analysis: callers name one item
+        /// by its id alone.
+        /// </summary>
+        private static int _LastId;
         private int _DefaultEventColor = ComputeEngineConstants.DefaultGateColor;
         private int[] _ColorPrecedence = new int[0];
         private int _SpilloverRevision = -1;
@@ -63,7 +68,7 @@ namespace SELRODEX.Kaluza.Compute
         public virtual IComputeEnginePlot CreatePlot(ComputeEnginePlotType plotType, int size)
         {
             CheckNotDisposed();
-            var plot = new ComputeEnginePlot(this, _NextId++, plotType, size);
+            var plot = new ComputeEnginePlot(this, Interlocked.Increment(ref _LastId), plotType, size);
             _Plots.Add(plot);
             return plot;
         }
@@ -76,7 +81,7 @@ namespace SELRODEX.Kaluza.Compute
         public virtual IComputeEngineStatistics CreateStatistics()
         {
             CheckNotDisposed();
-            var statistics = new ComputeEngineStatistics(this, _NextId++);
+            var statistics = new ComputeEngineStatistics(this, Interlocked.Increment(ref _LastId));
             _Statistics.Add(statistics);
             return statistics;
         }
@@ -89,7 +94,7 @@ namespace SELRODEX.Kaluza.Compute
         public virtual IComputeEngineGate CreateGate(ComputeEngineGateType gateType, [MarshalAs(UnmanagedType.U1)] bool isMarker)
         {
             CheckNotDisposed();
-            var gate = new ComputeEngineGate(this, _NextId++, gateType, isMarker);
+            var gate = new ComputeEngineGate(this, Interlocked.Increment(ref _LastId), gateType, isMarker);
             _Gates.Add(gate);
             return gate;
         }

@@ -375,6 +375,21 @@ namespace SELRODEX.Kaluza.Compute.Tests
         }
 
         [Fact]
+        public void GatesAndStatisticsOfTwoAnalysesGetIdsThatNameOneItemInTheWholeEngine()
+        {
+            var first = CreateAnalysis().Protocol;
+            var second = CreateAnalysis().Protocol;
+
+            // auto-compensation matches each control's statistics by its id alone
+            var ids = new[]
+            {
+                first.CreateGate(ComputeEngineGateType.LinearGate, false).Id, first.CreateStatistics().Id,
+                second.CreateGate(ComputeEngineGateType.LinearGate, false).Id, second.CreateStatistics().Id,
+            };
+            Assert.Equal(4, ids.Distinct().Count());
+        }
+
+        [Fact]
         public void PlotSizesOtherThanPowersOfTwoFrom128To2048AreRefused()
         {
             var protocol = CreateAnalysis().Protocol;
