@@ -395,7 +395,7 @@ namespace SELRODEX.Kaluza.Model {
       _AxisFormat.CopyTo(other._AxisFormat);
       _BitField.CopyTo(other._BitField);
       _Lines.CopyTo(other._Lines);
-      ZoomMarkers.CopyTo(other.ZoomMarkers);
+      ZoomMarkers.CloneTo(other.ZoomMarkers);
       other._ColorMode = _ColorMode;
       other._DataSetRef = destinationDataSet;
       other._Geometry = _Geometry;
@@ -570,7 +570,7 @@ namespace SELRODEX.Kaluza.Model {
       _AxisFormat.CopyTo(sheetItem._AxisFormat);
       _BitField.CopyTo(sheetItem._BitField);
       _Lines.CopyTo(sheetItem._Lines);
-      ZoomMarkers.CopyTo(sheetItem.ZoomMarkers);
+      ZoomMarkers.CloneTo(sheetItem.ZoomMarkers);
       sheetItem._ColorMode = _ColorMode;
       sheetItem._Geometry = _Geometry;
 

@@ -259,6 +259,40 @@ namespace SELRODEX.Kaluza.Model
 
        
         /// <summary>
+        /// Gives another plot's collection a marker of its own for each of these, with the same id,
+        /// type, flags, bounds, previous and world values and measurement names, bound to that
+        /// plot's axes as the loader binds them.
+        /// </summary>
+        internal void CloneTo(ZoomInMarkerCollection other)
+        {
+            other.Clear();
+            foreach (ZoomInMarker item in this._List)
+            {
+                ZoomInMarker marker = other.Add(item.ID, item.Type);
+                if (marker == null)
+                    continue;
+                marker.MeasurementName = item.MeasurementName;
+                marker.PreviousX0 = item.PreviousX0;
+                marker.PreviousX1 = item.PreviousX1;
+                marker.WorldX0 = item.WorldX0;
+                marker.WorldX1 = item.WorldX1;
+                marker.CurrentAxis = other.Owner.GetXAxis();
+                if (item is LinearZoomInMarker)
+                    ((LinearZoomInMarker)item).CopyTo((LinearZoomInMarker)marker);
+                RectangleZoomInMarker rectangle = item as RectangleZoomInMarker, target = marker as RectangleZoomInMarker;
+                if (rectangle == null)
+                    continue;
+                rectangle.CopyTo(target);
+                target.YAxisMeasurementName = rectangle.YAxisMeasurementName;
+                target.PreviousY0 = rectangle.PreviousY0;
+                target.PreviousY1 = rectangle.PreviousY1;
+                target.WorldY0 = rectangle.WorldY0;
+                target.WorldY1 = rectangle.WorldY1;
+                target.CurrentYAxis = other.Owner.GetYAxis();
+            }
+        }
+
+        /// <summary>
         /// Removes all of the <see cref="Marker"/> objects from the collection.
         /// </summary>
         public void Clear()

@@ -98,32 +98,60 @@ namespace Kaluza.Model.Tests
         }
 
         /// <summary>
-        /// The QC list sorted as a drop sorts it, and a dot plot zoomed in once.
+        /// The QC list sorted as a drop sorts it, and a dot plot zoomed in once, opened as a file
+        /// opens: loaded in a session of its own, its entry copied into the worklist, the session
+        /// closed.
         /// </summary>
         [Fact]
-        public void TheQCSortOfADropAndADotPlotsZoomMarkerAreSavedAndLoadedBack()
+        public void TheQCSortOfADropAndADotPlotsZoomMarkerAreSavedAndOpenedIntoTheWorklistWithTheirOwnPlot()
         {
             string path = Path.Combine(_Folder, "Zoomed.analysis");
             using (var model = new AnalysisModel())
             {
                 WorklistEntry entry = model.Worklist.AddNew();
                 model.Worklist.WorkListSort = SortStatus.RuntimeSorted;
-                var plot = (ScatterPlotSheetItem)entry.Protocol.Sheets.AddNewPlotSheet("Zoomed").Append(new ScatterPlotSheetItem()).Item;
+                Sheet sheet = entry.Protocol.Sheets.AddNewPlotSheet("Zoomed");
+                var plot = (ScatterPlotSheetItem)sheet.Append(new ScatterPlotSheetItem()).Item;
+                var histogram = (HistogramPlotSheetItem)sheet.Append(new HistogramPlotSheetItem()).Item;
+                plot.XAxis.Measurement = entry.Protocol.AddMeasurement("FS");
+                histogram.Axis.Measurement = entry.Protocol.AddMeasurement("FL1");
                 var marker = (RectangleZoomInMarker)plot.ZoomMarkers.Create(ZoomInMarkerType.Rectangle);
                 marker.SetXAxisInformation(plot.XAxis);
                 marker.SetYAxisInformation(plot.YAxis);
                 marker.WorldX1 = 200;
                 marker.WorldY1 = 300;
+                var linearMarker = (LinearZoomInMarker)histogram.ZoomMarkers.Create(ZoomInMarkerType.Linear);
+                linearMarker.SetXAxisInformation(histogram.Axis);
+                linearMarker.WorldX1 = 400;
                 model.Repository.Store(new[] { entry }, path, StorageMode.XML);
             }
             using (var model = new AnalysisModel())
-            using (Analysis analysis = model.Repository.Retrieve(path))
             {
-                var plot = (ScatterPlotSheetItem)analysis.Worklist.Single().Protocol.Sheets.Single().Single().Item;
+                using (RepositorySession session = model.Repository.PrepareLoad(new[] { path }))
+                {
+                    session.Execute();
+                    Assert.Equal(SortStatus.TimeAscending, session.Analysis.Worklist.WorkListSort);
+                    model.Worklist.InsertCopy(0, session.Analysis.Worklist.Single());
+                }
+                SheetItem[] items = model.Worklist.Single().Protocol.Sheets.Single().Select(node => node.Item).ToArray();
+                var plot = (ScatterPlotSheetItem)items[0];
                 var marker = (RectangleZoomInMarker)plot.ZoomMarkers.Single();
-                Assert.Equal(SortStatus.TimeAscending, analysis.Worklist.WorkListSort);
+                ZoomInMarker linear = items[1].ZoomMarkers.Single();
+                Assert.Same(plot.ZoomMarkers, marker.Owner);
+                Assert.Same(plot.XAxis, marker.CurrentAxis);
+                Assert.Same(plot.YAxis, marker.CurrentYAxis);
+                Assert.Equal("FS", marker.Measurement.Name);
                 Assert.Equal(200, marker.WorldX1);
                 Assert.Equal(300, marker.WorldY1);
+                Assert.Equal("FL1", linear.Measurement.Name);
+                Assert.Equal(400, linear.WorldX1);
+
+                // An entry copied in the worklist gets markers of its own, bounds included.
+                marker.X0 = 100;
+                var copy = (RectangleZoomInMarker)model.Worklist.InsertCopy(1, model.Worklist[0]).Protocol.Sheets.Single().First().Item.ZoomMarkers.Single();
+                Assert.Equal(100, copy.X0);
+                copy.X0 = 333;
+                Assert.Equal(100, marker.X0);
             }
         }
 
