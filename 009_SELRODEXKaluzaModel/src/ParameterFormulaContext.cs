@@ -250,7 +250,7 @@ namespace SELRODEX.Kaluza.Model
                 // quotients are not limited here.
                 if (args[0] is double && args[1] is double)
                 {
-                    return DoubleUtilities.IsZero((double)args[1]) ? 4294967296.0 : Math.Min((double)args[0] / (double)args[1], 4294967296.0);
+                    return ParameterOperator.Divide((double)args[0], (double)args[1]);
                 }
                 if (args[0] is ParameterData && args[1] is double)
                 {

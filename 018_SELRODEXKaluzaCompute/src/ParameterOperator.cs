@@ -41,12 +41,19 @@ namespace SELRODEX.Kaluza.Compute
         }
 
         /// <summary>
-        /// Each quotient by the rule of the formulas' scalar division: capped at 2^32, which a
-        /// zero divisor gives too.
+        /// Each quotient by the rule of the formulas' scalar division.
         /// </summary>
         public static ParameterData Divide(ParameterData left, ParameterData right)
         {
-            return Combine(left, right, (a, b) => DoubleUtilities.IsZero(b) ? 4294967296.0 : Math.Min(a / b, 4294967296.0));
+            return Combine(left, right, Divide);
+        }
+
+        /// <summary>
+        /// The formulas' scalar division: capped at 2^32, which a zero divisor gives too.
+        /// </summary>
+        public static double Divide(double left, double right)
+        {
+            return DoubleUtilities.IsZero(right) ? 4294967296.0 : Math.Min(left / right, 4294967296.0);
         }
 
         public static ParameterData Min(ParameterData left, ParameterData right)
