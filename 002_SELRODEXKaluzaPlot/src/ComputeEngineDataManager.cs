@@ -176,6 +176,12 @@ namespace SELRODEX.Kaluza.Plot
             item.Changed -= ComputeEngineDataItemChanged;
             item.GetDataCompleted -= ComputeEngineGetDataCompleted;
             item.UnhandledError -= ComputeEngineUnhandledError;
+            EventHandler<ComputeEngineGetDataCompletedEventArgs> replacedEventHandle;
+            if (_ItemEventRelation.TryGetValue(item, out replacedEventHandle))
+            {
+                item.GetDataCompleted -= replacedEventHandle;
+                _ItemEventRelation.Remove(item);
+            }
             // The host's errors are cleared and a redraw is queued, so the removed item's data and
             // errors no longer show.
             host.ClearErrors();
@@ -379,7 +385,7 @@ namespace SELRODEX.Kaluza.Plot
                             {
                                 Remove(deleteItem);
                             }
-                            else
+                            else if (_Items.ContainsKey(deleteItem))
                             {
                                 IComputeEngineDataHost host = _Items[deleteItem];
                                 if (host.IsExport ||
@@ -395,9 +401,9 @@ namespace SELRODEX.Kaluza.Plot
 
         private static void RefreshComputeEngineData(IComputeEngineDataHost host)
         {
-            // Lazy enumeration over _Items. The item overload does not change _Items until a
-            // posted callback runs, so this loop is not disturbed.
-            foreach (KeyValuePair<IComputeEngineProtocolDataItem, IComputeEngineDataHost> pair in _Items.Where(pair => object.ReferenceEquals(pair.Value, host)))
+            // A snapshot of _Items is enumerated, because the item overload can remove items
+            // synchronously while this loop runs.
+            foreach (KeyValuePair<IComputeEngineProtocolDataItem, IComputeEngineDataHost> pair in _Items.Where(pair => object.ReferenceEquals(pair.Value, host)).ToList())
             {
                 RefreshComputeEngineData(pair.Key);
             }
