@@ -248,7 +248,7 @@ namespace SELRODEX.Kaluza.Plot {
                         gateMax = v;
                     }
                 }
-                for(int i = 0; i < tmpbins.Count; i++) {
+                for(int i = 0; i < tmpbins.Count && gateMax > 0d; i++) {
                     // Rescales so the tallest unclipped bin equals the percent-max limit; all
                     // bins, including the clipped end bins, are scaled by the same factor.
                     tmpbins[i] = tmpbins[i] * (newMax / gateMax);
@@ -282,7 +282,9 @@ namespace SELRODEX.Kaluza.Plot {
             } else {
                 // Maximum is combined with its previous value, so gate loads can only raise the
                 // maximum left by the main load.
-                this.Maximum = Math.Max(this.Maximum, tmpbins[firstIndex]);
+                if(firstIndex < tmpbins.Count) {
+                    this.Maximum = Math.Max(this.Maximum, tmpbins[firstIndex]);
+                }
                 for(int i = (firstIndex + 1); i < lastIndex; i++) {
                     double v = tmpbins[i];
                     if(this.Maximum < v) {
