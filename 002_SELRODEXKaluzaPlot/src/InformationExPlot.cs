@@ -262,11 +262,18 @@ namespace SELRODEX.Kaluza.Plot
                 }
                 else
                 {
-                    // Width.Value is read as pixels, so a star or auto width would be taken as its
-                    // raw number.
-                    double currentColumnWidth = InnerDataGrid.Columns[i].Width.Value;
-                    InnerDataGrid.Columns[i].Width = currentColumnWidth;
-                    columnsWidth += currentColumnWidth;
+                    // An absolute width is kept in pixels; a star or auto width is left as it is
+                    // and its rendered width is counted instead.
+                    if (InnerDataGrid.Columns[i].Width.IsAbsolute)
+                    {
+                        double currentColumnWidth = InnerDataGrid.Columns[i].Width.Value;
+                        InnerDataGrid.Columns[i].Width = currentColumnWidth;
+                        columnsWidth += currentColumnWidth;
+                    }
+                    else
+                    {
+                        columnsWidth += InnerDataGrid.Columns[i].ActualWidth;
+                    }
                 }
             }
         }
@@ -507,6 +514,12 @@ namespace SELRODEX.Kaluza.Plot
             // The incoming list is cloned so that later changes by the caller cannot alter the
             // cache it is compared against.
             _CachedColumnsDefinition = InformationExUtils.CloneNewCollection(columnsDefinition);
+            var actualWidthDescriptor = DependencyPropertyDescriptor.FromProperty(DataGridColumn.ActualWidthProperty, typeof(DataGridColumn));
+            foreach (var oldColumn in InnerDataGrid.Columns)
+            {
+                actualWidthDescriptor.RemoveValueChanged(oldColumn, ColumnWidthPropertyChanged);
+            }
+
             InnerDataGrid.Columns.Clear();
             // Clearing table columns leaves existing rows without cells; the caller is expected to
             // follow with ApplyRowsData(true, ...) so the rows are rebuilt.
