@@ -64,9 +64,9 @@ namespace SELRODEX.Kaluza.Plot
                     case CorrelationStatistic.AbsCnt:
                         if (gsValues.Values.ComputeAbsCnt)
                         {
-                            // Unlike the axis reader, NaN is not tested first, so a NaN AbsCnt
-                            // fails both comparisons and reaches the cast.
-                            if (Math.Round(gsValues.Values.AbsCnt) > (double)Int64.MaxValue || Math.Round(gsValues.Values.AbsCnt) < (double)Int64.MinValue) { ret = double.NaN; break; }
+                            // Like the axis reader, NaN is tested first, so a NaN AbsCnt
+                            // never reaches the cast.
+                            if (double.IsNaN(gsValues.Values.AbsCnt) || Math.Round(gsValues.Values.AbsCnt) > (double)Int64.MaxValue || Math.Round(gsValues.Values.AbsCnt) < (double)Int64.MinValue) { ret = double.NaN; break; }
                             ret = (Int64)(Math.Round(gsValues.Values.AbsCnt));
                         }
                         break;
