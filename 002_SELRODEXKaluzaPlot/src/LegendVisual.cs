@@ -45,6 +45,7 @@ namespace SELRODEX.Kaluza.Plot {
 
 			SetLabelProperties();
 			SetColorProperties();
+			EntryVisibleChanged(_Entry, EventArgs.Empty);
 
 			// One ScaleTransform instance is shared by the swatch and the label so both scale by
 			// the same legend factor.
@@ -73,6 +74,7 @@ namespace SELRODEX.Kaluza.Plot {
 			// Foreground is set once here and is not bound, so a later change of the legend's
 			// Foreground reaches the label only when SetLabelProperties runs again.
 			_Label.SetForegroundColor(_Legend.Foreground);
+			SetLabelProperties();
 
 			PlotUtilities.BindOneWay(_Label, PlotText.HighlightProperty, _Legend, Legend.HighlightProperty.Name);
 			PlotUtilities.BindOneWay(_Label, PlotText.IsRolloverEnabledProperty, _Legend, Legend.IsRolloverEnabledProperty.Name);
