@@ -579,11 +579,12 @@ namespace SELRODEX.Kaluza.Plot
             get { return _LineStyle; }
             set
             {
-                // A changed dash style raises Changed but does not clear the cached pen, so an
-                // existing pen keeps its old dash style.
+                // A changed dash style clears the cached pen and raises Changed, so the next pen
+                // uses the new dash style.
                 if (Equals(_LineStyle, value))
                     return;
                 _LineStyle = value;
+                _Pen = null; // invalidate pen
                 OnChanged();
             }
         }
