@@ -439,9 +439,8 @@ namespace SELRODEX.Kaluza.Plot
 			logicleAxis.Line.NegativeWidth = negativeWidth;
 
 			logicleAxis.Line.Mode = parameter.ModeType;
-			// Range.Value is read here before the null check below, so a logicle parameter with no
-			// Range throws at this line.
-			logicleAxis.Line.Range = parameter.Range.Value;
+			// Range is copied only when set; otherwise the axis keeps its previous Range.
+			if (parameter.Range != null) logicleAxis.Line.Range = parameter.Range.Value;
 
 			if (parameter.Range != null)
 			{
