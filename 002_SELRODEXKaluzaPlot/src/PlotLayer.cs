@@ -749,6 +749,7 @@ namespace SELRODEX.Kaluza.Plot {
 			// While panning, the release is marked handled even if no element was hit.
 			if (IsPanning) {
 				e.Handled = true;
+				IsPanning = false;
 			}
 		}
 
