@@ -25,6 +25,8 @@ namespace SELRODEX.Kaluza.Plot
 
 		private bool _IsError;
 
+		private bool _HasNormalForeground;
+
 		/// <summary>
 		/// Shares PlotControl's property through AddOwner, so PlotText gets its own default and
 		/// callback while keeping the same identity.
@@ -234,6 +236,7 @@ namespace SELRODEX.Kaluza.Plot
 			if (!object.Equals(NormalForeground, brush))
 			{
 				NormalForeground = brush;
+				_HasNormalForeground = true;
 				UpdateHighlights();
 			}
 		}
@@ -256,9 +259,13 @@ namespace SELRODEX.Kaluza.Plot
 			{
 				Foreground = RolloverHighlight;
 			}
-			else
+			else if (_HasNormalForeground)
 			{
 				Foreground = NormalForeground;
+			}
+			else
+			{
+				ClearValue(ForegroundProperty);
 			}
 		}
 
