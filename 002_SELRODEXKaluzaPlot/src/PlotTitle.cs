@@ -600,10 +600,10 @@ namespace SELRODEX.Kaluza.Plot
             base.OnMouseLeave(e);
 
             // On leaving, UpdateRollover finds no part under the mouse and clears the cursor; the
-            // next line then sets the hand cursor again.
+            // next line makes sure the cursor stays cleared.
             this.UpdateRollover();
 
-            PlotControl.CursorProvider.SetCursor(this, PlotConstants.HandCursor);
+            PlotControl.CursorProvider.ClearCursor(this);
         }
 
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
