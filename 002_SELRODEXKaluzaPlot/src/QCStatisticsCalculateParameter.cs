@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using SELRODEX.Kaluza.Compute;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
@@ -289,9 +290,9 @@ namespace SELRODEX.Kaluza.Plot
 				if (qcIndex.IndexType.CustomQcIndex != null)
 				{
 					var expression = qcIndex.IndexType.CustomQcIndex.Expression;
-					// Every "all" in the expression is replaced by the one-based dataset number,
+					// Every standalone word "all" in the expression is replaced by the one-based dataset number,
 					// so dataset index 2 turns "all" into "3".
-					expression = expression.Replace("all", (datasetRef.Index + 1).ToString());
+					expression = Regex.Replace(expression, @"\ball\b", (datasetRef.Index + 1).ToString());
 
 					var context = new QCSheetItemContext(protocol);
 					var engine = new StatisticsInterpreterEngine();
