@@ -39,6 +39,10 @@ namespace SELRODEX.Kaluza.Plot
             _ErrorContainer = new PlotErrorContainer();
             _Values = ComputeEngineConstants.EmptyStatisticsValues;
 
+            // GetGateId checks the analysis id and the gate before anything is registered, so an
+            // unknown analysis or an invalid gate leaves no registration or statistics behind.
+            int gateId = GetGateId(_AnalysisId, gate);
+
             // Registered as a host before the statistics exist, so Dispose must remove this
             // registration even when no statistics were ever created.
             ComputeEngineDataManager.Add(this);
@@ -56,9 +60,7 @@ namespace SELRODEX.Kaluza.Plot
             // same object that is configured below.
             setComputeStatistic(statistics);
             ComputeEngineDataManager.Add(statistics, this);
-            // GetGateId throws on an invalid gate, after the statistics are already registered;
-            // only a later Dispose releases them.
-            statistics.SetBaseGate(GetGateId(_AnalysisId, gate));
+            statistics.SetBaseGate(gateId);
 
             if ( displayAxisParameter != null )
             {
