@@ -331,8 +331,12 @@ namespace SELRODEX.Kaluza.Plot
 
             // The label is capped at four lines and at the plot height, and its width is the plot
             // width less a margin on each side.
-            labelText.MaxTextHeight = Math.Min(4.0 * labelText.Height, Layer.MeasuredSize.Height); //Set max height to 4 lines.
-            labelText.MaxTextWidth = Layer.MeasuredSize.Width - 2.0 * margin;
+            double maxTextHeight = Math.Min(4.0 * labelText.Height, Layer.MeasuredSize.Height); //Set max height to 4 lines.
+            if (maxTextHeight > 0.0)
+            {
+                labelText.MaxTextHeight = maxTextHeight;
+            }
+            labelText.MaxTextWidth = Math.Max(0.0, Layer.MeasuredSize.Width - 2.0 * margin);
             labelText.Trimming = TextTrimming.CharacterEllipsis;
 
             double offset = Layer.LabelOffset * Layer.Scale;
