@@ -43,8 +43,12 @@ namespace SELRODEX.Kaluza.Plot
 
             _Values = ComputeEngineConstants.EmptyStatisticsValues;
 
+            // GetGateId checks the analysis id and the gate before anything is registered, so an
+            // unknown analysis or an invalid gate leaves no handler or engine object behind.
+            int gateId = GetGateId(_AnalysisId, gate);
+
             // Registration and the VisibleChanged subscription happen before the statistics
-            // request is created, so a throw below leaves them in place until Dispose runs.
+            // request is created.
             ComputeEngineDataManager.Add(this);
             _Formula.Plot.VisibleChanged += PlotVisibleChanged;
 
@@ -56,9 +60,7 @@ namespace SELRODEX.Kaluza.Plot
             _StatisticsId = statistics.Id;
             ComputeEngineDataManager.Add(statistics, this);
 
-            // GetGateId throws for an invalid gate, after the statistics request already exists in
-            // the engine.
-            statistics.SetBaseGate(GetGateId(_AnalysisId, gate));
+            statistics.SetBaseGate(gateId);
             if (displayAxisParameter != null)
                 displayAxisParameter.UpdateAxis(statistics);
             Parameter = displayAxisParameter;
