@@ -422,7 +422,7 @@ namespace SELRODEX.Kaluza.Plot
 		private void DeleteExcessStatisticsRows(int rowIndex)
 		{
 			while (rowIndex < Host.Rows.Count)
-				DeleteStatisticsRow(rowIndex--);
+				DeleteStatisticsRow(rowIndex);
 		}
 
 		private void UpdateComputeEngineOverlayStatisticsRowDefinitions(OverlayPlot plot)
