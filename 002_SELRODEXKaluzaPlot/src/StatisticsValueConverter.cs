@@ -394,8 +394,8 @@ namespace SELRODEX.Kaluza.Plot
         }
 
         /// <summary>
-        /// Returns a = b = 0 when the range is null. The caller still applies it, so mode, median
-        /// and geometric mean become zero.
+        /// Returns a = 1 and b = 0 when the range is null, so mode, median and geometric mean stay
+        /// unscaled, like the other values.
         /// </summary>
         private void ComputeStatisticABCoeffLin(out double a, out double b)
         {
@@ -404,7 +404,7 @@ namespace SELRODEX.Kaluza.Plot
             double? range = Parameter.Range;
             if (range == null)
             {
-                a = 0;
+                a = 1;
                 b = 0;
                 return;
             }
