@@ -155,6 +155,7 @@ namespace SELRODEX.Kaluza.Plot
         private void HostMouseDown(object sender, MouseButtonEventArgs e)
         {
             StopMouseHoverTimer();
+            LastLocation = null;
         }
 
         private void HostMouseUp(object sender, MouseButtonEventArgs e)
