@@ -25,7 +25,6 @@ namespace SELRODEX.License.Admin.Internal
                                                                     "<config>" +
                                                                     "<serveraddrs_clear/>" +
                                                                     "{0}" +
-                                                                    "</config>" +
                                                                     "<writeconfig />" +
                                                                     "</config>";
 
@@ -34,7 +33,6 @@ namespace SELRODEX.License.Admin.Internal
         public const string ClearAllRemoteServersWithoutScan = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
                                                                "<config>" +
                                                                "<serveraddrs_clear/>" +
-                                                               "</config>" +
                                                                "<writeconfig />" +
                                                                "</config>";
 
