@@ -367,7 +367,11 @@ namespace SELRODEX.License.Admin.Internal
             //at first, reset all settings to defaul
             AdminSet(ConfigSetXmlTemplate.DeleteAllSettings);
             //then, configuration from the output
-            AdminSet(config);
+            var status = AdminSet(config);
+            if (status != SafeNet.Sentinel.AdminStatus.ADMIN_OK)
+            {
+                throw AdminStatus2LicenseExceptionConverter.ToException(status);
+            }
         }
 
         /// <summary>
