@@ -544,9 +544,9 @@ namespace SELRODEX.Kaluza.Core {
 			message.Append(Environment.NewLine);
 			message.Append(@"Hardware=");
 			message.Append(Hardware);
-			// Devices is null if the video controller query failed before assigning it, and this
-			// loop then throws; callers catch that and return an empty string.
-			foreach (string device in Devices) {
+			// Devices is null if the video controller query failed before assigning it, and no
+			// device lines are written then.
+			foreach (string device in Devices ?? new string[0]) {
 				message.Append(Environment.NewLine);
 				message.Append(@"Device=");
 				message.Append(device);
