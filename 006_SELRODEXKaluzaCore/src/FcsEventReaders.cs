@@ -70,12 +70,15 @@ namespace SELRODEX.Kaluza.Core
         }
 
         /// <summary>
-        /// Makes a single Stream.Read call. Read may return fewer bytes than asked for, and any
-        /// such short read is reported as false.
+        /// Calls Stream.Read until length bytes have arrived or the stream ends. If the stream
+        /// ends first, the short read is reported as false.
         /// </summary>
         protected bool ReadStream(Stream stream, int offset, int length)
         {
-            return stream.Read(this.Buffer, offset, length) == length;
+            var total = 0;
+            int read;
+            while (total < length && (read = stream.Read(this.Buffer, offset + total, length - total)) > 0) total += read;
+            return total == length;
         }
 
         protected bool ReadStream(Stream stream)
