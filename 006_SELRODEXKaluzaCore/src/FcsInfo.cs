@@ -711,8 +711,8 @@ namespace SELRODEX.Kaluza.Core
             if (value != 0 && value < FcsInfo.MinimumHeaderLength)
                 throw new KaluzaException(FcsMessages.HeaderBeginDataTooSmall());
             // The stored value includes the base offset, so a base of 1000 and a text of "256"
-            // give 1256; even a text of "0" resolves to the base offset.
-            this._HeaderDataBegin = this._BaseOffset + value;
+            // give 1256; a text of "0" resolves to 0, meaning no segment.
+            this._HeaderDataBegin = value == 0 ? 0 : this._BaseOffset + value;
         }
 
         /// <summary>
