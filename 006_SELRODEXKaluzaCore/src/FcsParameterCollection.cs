@@ -458,7 +458,7 @@ namespace SELRODEX.Kaluza.Core {
 			if (_ParametersByDataSet.Count == 2) {
 				if (dataset == 1) {
 					if ((data == null) && (address != null)) {
-						data = _ParametersByDataSet[0].Where(p => GalliosAddresses.AddressComparer.Equals(p.Address.Value, address.Value)).ToArray();
+						data = _ParametersByDataSet[0].Where(p => (p.Address != null) && GalliosAddresses.AddressComparer.Equals(p.Address.Value, address.Value)).ToArray();
 					}
 					if ((data == null) && (detector != null)) {
 						data = _ParametersByDataSet[0].Where(p => p.Detector == detector).ToArray();
