@@ -25,7 +25,7 @@ namespace SELRODEX.Kaluza.Core
             // Masks are signed here to match ExtractInt; a range of 256 gives a mask of 255, and
             // the AND clears the sign bit of any negative value whenever the range is below 2^31.
             Masks = (from r in ranges
-                     select (int)(NextPowerOfTwo(r) - 1.0)).ToArray();
+                     select unchecked((int)(long)(NextPowerOfTwo(r) - 1.0))).ToArray();
         }
 
         /// <summary>
