@@ -258,7 +258,7 @@ namespace SELRODEX.Kaluza.Core.Protocol
 
             var text = cytoInfo[0];
             var length = (text.Length + 1) / 2;
-            var bytes = new Byte[length];
+            var bytes = new Byte[Math.Max(length, Marshal.SizeOf(typeof(CrsCytoSettings)))];
             for (int charIndex = 0, byteIndex = 0; byteIndex < length; byteIndex++)
             {
                 Byte byte1;
