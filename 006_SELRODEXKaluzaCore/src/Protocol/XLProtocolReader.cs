@@ -248,9 +248,9 @@ namespace SELRODEX.Kaluza.Core.Protocol
 				UInt32 bit = 1;
 				while (pattern > 0)
 				{
-					// Bits for unknown region indices are skipped. A -1 entry from an excluded
-					// region still passes this check and would then index _Regions with -1.
-					if (((pattern & 1) == 1) && _RegionMap.ContainsKey(bit))
+					// Bits for unknown region indices are skipped, as are -1 entries from excluded
+					// regions.
+					if (((pattern & 1) == 1) && _RegionMap.ContainsKey(bit) && _RegionMap[bit] >= 0)
 					{
 						if (formula.Length > 0)
 							formula += "&";
