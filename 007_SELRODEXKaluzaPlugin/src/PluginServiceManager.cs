@@ -81,11 +81,11 @@ namespace SELRODEX.Kaluza.Plugin
                 {
                     return null;
                 }
-                // An entry that has children takes the protocol of its owner's owner rather than
-                // its own.
+                // An entry that has children takes the protocol of its owner's owner, or its own
+                // when it is a top-level entry.
                 if (CurrentWorkListEntry.Children.Count > 0)
                 {
-                    return CurrentWorkListEntry.Owner.Owner.Protocol;
+                    return GetSelectedTopWorkListEntry().Protocol;
                 }
                 else
                 {
