@@ -330,9 +330,11 @@ namespace SELRODEX.Kaluza.Model
           yield return (int)entry.DataSet.EngineID;
         }
 
-        // The result of this recursive call is discarded, so engine IDs of child entries are never
-        // yielded.
-        DataSetEngineIds(entry.Children);
+        // Engine IDs of child entries are yielded as well.
+        foreach (int childId in DataSetEngineIds(entry.Children))
+        {
+          yield return childId;
+        }
       }
     }
 
