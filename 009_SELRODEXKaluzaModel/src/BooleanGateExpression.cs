@@ -41,9 +41,10 @@ namespace SELRODEX.Kaluza.Model
             if (other == null)
                 return false;
 
-            // Text is not compared, so expressions differing only in operator spelling or in gate
-            // name text are treated as equal; GetHashCode ignores it too, staying consistent.
-            return _Expressions.SequenceEqual(other._Expressions) && _Operator == other._Operator && _Position == other._Position;
+            // Text is compared only for leaves, so expressions differing only in operator spelling
+            // are treated as equal; GetHashCode ignores it, staying consistent.
+            return _Expressions.SequenceEqual(other._Expressions) && _Operator == other._Operator && _Position == other._Position
+                && (_Operator != BooleanGateOperator.None || _Text == other._Text);
         }
 
         public override bool Equals(object obj)
