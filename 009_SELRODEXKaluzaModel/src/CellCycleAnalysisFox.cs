@@ -43,7 +43,10 @@ namespace SELRODEX.Kaluza.Model
             this.EstimateG2();
             this.ComputeG2();
             // S is fitted last because its data is the histogram minus both fitted Gaussians.
-            this.ComputeS();
+            if (!this.ComputeS())
+            {
+                return false;
+            }
             // Rejects fits whose G2/G1 ratio falls outside 1.5..3, or where any phase count is
             // negative, since the S parabola can go below zero.
             if (m_G2Mean / m_G1Mean < 1.5 || m_G2Mean / m_G1Mean > 3)
