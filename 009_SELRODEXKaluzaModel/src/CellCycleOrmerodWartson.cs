@@ -162,7 +162,7 @@ namespace SELRODEX.Kaluza.Model
         {
             // G1 fit 
             int length = m_FrequencyData.Length;
-            int low = (int)(m_G1Mean - 3 * m_G1Stdev);
+            int low = (int)System.Math.Max(0, m_G1Mean - 3 * m_G1Stdev);
             int high = (int)(m_G1Mean + 3 * m_G1Stdev);
             if (m_Constraints.Type == ConstraintsType.range)
             {
@@ -187,7 +187,7 @@ namespace SELRODEX.Kaluza.Model
             // G2 fit 
             int length = m_FrequencyData.Length;
             int low = (int)(m_G2Mean - 3 * m_G2Stdev);
-            int high = (int)(m_G2Mean + 3 * m_G2Stdev);
+            int high = (int)System.Math.Min(length, m_G2Mean + 3 * m_G2Stdev);
             if (m_Constraints.Type == ConstraintsType.range)
             {
                 low = (int)System.Math.Max(0, m_Constraints.G2Min);
