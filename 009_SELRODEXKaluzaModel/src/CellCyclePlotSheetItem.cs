@@ -946,17 +946,12 @@ namespace SELRODEX.Kaluza.Model
 
         public override int GetHashCode()
         {
-            // The hash also mixes in the base hash, axis, colour mode and text format, which
-            // Equals does not compare. Two items that Equals reports as equal can therefore hash
-            // differently.
-            return base.GetHashCode() ^ _Axis.GetHashCode() ^
-                _AxisFormat.GetHashCode() ^
+            // The hash mixes in only fields that Equals compares, so equal items hash alike.
+            return _AxisFormat.GetHashCode() ^
                 _BitField.GetHashCode() ^
-                _ColorMode.GetHashCode() ^
                 (_DataSetRef == null ? 0 : _DataSetRef.Index.GetHashCode()) ^
                 _Geometry.GetHashCode() ^
                 (_InputGate == null ? 0 : _InputGate.GetHashCode()) ^
-                _TextFormat.GetHashCode() ^
                 _Title.GetHashCode() ^
                 _TitleFormat.GetHashCode() ^
                 _YAxisMaximum.GetHashCode() ^
@@ -1134,7 +1129,8 @@ namespace SELRODEX.Kaluza.Model
 
             _Axis.CopyTo(other._Axis);
 
-            // If this item has no input gate, other keeps the gate it already had.
+            // Cleared first so other never keeps a gate from its previous data set.
+            other._InputGate = null;
             if (_InputGate != null)
             {
                 other._InputGate = protocol.Gates.Find(destinationDataSet, _InputGate.Name);
