@@ -47,9 +47,9 @@ namespace SELRODEX.Kaluza.Model
             int zeroPaddingLength = (int)this.maxRadius(length);
             int newlength = capa + 2 * zeroPaddingLength;
             double[] smoothData = new double[newlength + 2];
-            for (int i = zeroPaddingLength + start; i < zeroPaddingLength + capa; i++)
+            for (int i = zeroPaddingLength; i < zeroPaddingLength + capa; i++)
             {
-                double val_y = m_UnSmoothFrequencyData[i - zeroPaddingLength];
+                double val_y = m_UnSmoothFrequencyData[i - zeroPaddingLength + start];
                 if (val_y == 0)
                 { continue; } //优化过
                 else
@@ -71,7 +71,7 @@ namespace SELRODEX.Kaluza.Model
                 int centerPos = zeroPaddingLength;
                 int tailPos = zeroPaddingLength + capa;
                 smoothData[centerPos + k - 1] += smoothData[centerPos - k];
-                smoothData[tailPos - k + 1] += smoothData[tailPos + k];
+                smoothData[tailPos - k] += smoothData[tailPos + k - 1];
             }
             double[] retArray = new double[capa];
             for (int j = 0; j < capa; j++)
