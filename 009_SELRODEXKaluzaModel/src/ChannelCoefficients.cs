@@ -68,12 +68,14 @@ namespace SELRODEX.Kaluza.Model
     }
 
     /// <summary>
-    /// Copies only Min and Max. Offset and DisplayRange on the target keep their own values.
+    /// Copies Min, Max, DisplayRange and Offset from the source.
     /// </summary>
     internal void Copy(LinearScaleCoefficients source)
     {
       Min = source.Min;
+      DisplayRange = source.DisplayRange;
       Max = source.Max;
+      _Offset = source.Offset;
     }
     #endregion Public Implementation
 
