@@ -379,7 +379,7 @@ namespace SELRODEX.Kaluza.Model
             System.Func<ValueSource, DataColumn, bool> cond = null;
             if (this.Sources == null)
             {
-                return null;
+                return Enumerable.Empty<SourceToColumnMapping>();
             }
 
             // Once any source knows its column, every source is matched by data set and column
@@ -1108,6 +1108,11 @@ namespace SELRODEX.Kaluza.Model
             {
                 this.LogIgnoredSpillover("inconsistent sizes identified for compensation.");
                 return;
+            }
+
+            for (Int32 i = 0; i < size; i++)
+            {
+                this.Sources[i] = new ValueSource(i, file.Parameters[i]);
             }
 
             foreach (FcsCompensationTriple tuple in file.DfcSpillover)
