@@ -80,15 +80,17 @@ namespace SELRODEX.Kaluza.Model
           _List[i].CopyTo(other.Add());
         }
       }
-      // The target is sized to the protocol's data set references, not to this instance, so
-      // surplus source entries are dropped and missing ones are added with default settings.
-      var dataSetRefs = other._Owner.Owner.Sheet._Owner._Owner.DataSetRefs;
-      while (other._List.Count < dataSetRefs.Count)
+      // The target is sized to the protocol's data set references (or to this instance when the
+      // target has no protocol), so surplus source entries are dropped and missing ones are added
+      // with default settings.
+      var protocol = other.Protocol;
+      var targetCount = protocol != null ? protocol.DataSetRefs.Count : _List.Count;
+      while (other._List.Count < targetCount)
       {
         // Padding adds directly to the list without taking the sheet lock, unlike Add.
         other._List.Add(new CorrelationDataSet(other));
       }
-      while (other._List.Count > dataSetRefs.Count)
+      while (other._List.Count > targetCount)
       {
         // Trailing entries are removed first, so any source entries beyond the data set reference
         // count are lost.
