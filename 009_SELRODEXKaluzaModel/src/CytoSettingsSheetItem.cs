@@ -490,6 +490,9 @@ namespace SELRODEX.Kaluza.Model
 			other._DataSetRef = destinationDataSet;
 			other._Geometry = _Geometry;
 			_TextFormat.CopyTo(other._TextFormat);
+			_StatisticsFormat.CopyTo(other._StatisticsFormat);
+			other._Title = _Title;
+			_TitleFormat.CopyTo(other._TitleFormat);
 		}
 
 		/// <summary>
