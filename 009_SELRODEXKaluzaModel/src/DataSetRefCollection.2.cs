@@ -420,7 +420,7 @@ namespace SELRODEX.Kaluza.Model
             }
 
             // Each element of order picks an existing position, so an index out of range throws.
-            // The count must match, but duplicates are not rejected, and indexes are not
+            // The count must match, but duplicates are not rejected, and indexes are
             // renumbered afterwards.
             List<DataSetRef> newList = order.Select(index => _List[index]).ToList();
 
@@ -431,6 +431,11 @@ namespace SELRODEX.Kaluza.Model
 
             _List.Clear();
             _List.AddRange(newList);
+
+            for (int index = 0; index < _List.Count; index++)
+            {
+                _List[index].Adjust(index);
+            }
         }
 
         /// <summary>
