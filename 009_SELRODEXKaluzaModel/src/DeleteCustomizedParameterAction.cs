@@ -47,7 +47,7 @@ namespace SELRODEX.Kaluza.Model
                         {
                             dataSet.Columns.Remove(customizedParameter.Name);
                         }
-                        if (protocol.CustomizedParameters.ContainsKey(customizedParameter.Name))
+                        if (customizedParameter != null && protocol.CustomizedParameters.ContainsKey(customizedParameter.Name))
                         {
                             protocol.CustomizedParameters.Remove(customizedParameter.Name);
                         }
