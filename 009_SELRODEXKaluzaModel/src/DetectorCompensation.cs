@@ -168,7 +168,6 @@ namespace SELRODEX.Kaluza.Model
             return new HashCodeAccumulator()
                 .CombineHashCode(this.AutofluorescenceValues)
                 .CombineHashCode(this.SpilloverValues)
-                .CombineHashCode(this.IsFrozen)
                 .Result;
         }
 
