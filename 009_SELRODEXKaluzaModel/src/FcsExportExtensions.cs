@@ -143,7 +143,7 @@ namespace SELRODEX.Kaluza.Model
         throw new ArgumentNullException("protocol");
 
       // Get the valid measurements.
-      var measurements = protocol.Measurements.TakeWhile(a => a.IsValid).ToList().AsReadOnly();
+      var measurements = protocol.Measurements.Where(a => a.IsValid).ToList().AsReadOnly();
 
       // Set $PnN, $PnS, $PnR    
       // Also set $PnV, $PnG
