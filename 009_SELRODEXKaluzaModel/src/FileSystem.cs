@@ -113,7 +113,9 @@ namespace SELRODEX.Kaluza.Model
 			IntPtr progressCallback = Marshal.GetFunctionPointerForDelegate(progress);
 			// FailIfExists makes an existing target an error, which CheckWin32Error reports as
 			// ERROR_FILE_EXISTS.
-			if (SafeNativeMethods.CopyFileEx(from, to, CopyFileExCallback, progressCallback, ref cancelled, SafeNativeMethods.CopyFileFlags.FailIfExists))
+			bool copied = SafeNativeMethods.CopyFileEx(from, to, CopyFileExCallback, progressCallback, ref cancelled, SafeNativeMethods.CopyFileFlags.FailIfExists);
+			GC.KeepAlive(progress);
+			if (copied)
 			{
 				return null;
 			}
