@@ -193,7 +193,7 @@ namespace SELRODEX.Kaluza.Model
                 .CombineHashCode(EnabledMeasurements, m => Measurement.NameComparer.GetHashCode(m.Name))
                 .CombineHashCode(FlowRate)
                 .CombineHashCode(StopCount)
-                .CombineHashCode(StopGate != null ? StopGate.Name : null)
+                .CombineHashCode(StopGate != null ? StopGate.Name : null, Gate.NameComparer)
                 .CombineHashCode(StopTime)
                 .Result;
         }
