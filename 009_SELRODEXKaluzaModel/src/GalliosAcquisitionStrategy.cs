@@ -158,7 +158,7 @@ namespace SELRODEX.Kaluza.Model
 				timeMeasurement = protocol.AddMeasurement("Time", SourceType.Time, "Time", SignalMeasurement.Time);
 				// Takes the Time range from the first hardware detector that lists it; First
 				// throws if no detector supports Time, or if there are no detectors at all.
-				timeMeasurement.Range = HardwareConfiguration.Current.Detectors.First().SupportedMeasurements.Where(m => HardwareConfiguration.ToSignalMeasurement(m.MeasurementType) == SignalMeasurement.Time).First().Range;
+				timeMeasurement.Range = HardwareConfiguration.Current.Detectors.SelectMany(d => d.SupportedMeasurements).Where(m => HardwareConfiguration.ToSignalMeasurement(m.MeasurementType) == SignalMeasurement.Time).First().Range;
 			}
 			// Scale coefficients are set up only when Time is newly enabled, so an existing Time
 			// measurement keeps its scaling.
