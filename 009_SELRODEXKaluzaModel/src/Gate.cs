@@ -903,6 +903,9 @@ namespace SELRODEX.Kaluza.Model
                     }
                 }
 
+                if (newPoints.Count == 0)
+                    return;
+
                 // New points are appended before the old ones are removed, so the list never
                 // becomes empty partway through. The first oldCount entries are exactly the old
                 // points.
@@ -919,8 +922,8 @@ namespace SELRODEX.Kaluza.Model
                 for (int i = 0; i < oldCount; i++)
                     Points.RemoveAt(0);
 
-                // The centre becomes the mean of the new points. If the tool returned no points,
-                // Points is empty, this divides by zero, and the centre becomes NaN.
+                // The centre becomes the mean of the new points. The tool returned at least one
+                // point, so Points is never empty here.
                 CenterX = sumX / Points.Count;
                 CenterY = sumY / Points.Count;
             }
