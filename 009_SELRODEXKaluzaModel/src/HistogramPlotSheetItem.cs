@@ -415,6 +415,7 @@ namespace SELRODEX.Kaluza.Model {
 
       _Axis.CopyTo(other._Axis);
 
+      other._InputGate = null;
       if (_InputGate != null) {
         // The input gate is matched by name in the destination data set; if it has no counterpart
         // the copy stops here, leaving the target partly updated.
