@@ -155,6 +155,8 @@ namespace SELRODEX.Kaluza.Model
         public bool DeleteInformationItem(int ID)
         {
             LISNodeItem item = _ExportInformations.FirstOrDefault(I => I.ID == ID);
+            if (item == null)
+                return false;
             bool result = _ExportInformations.Remove(item);
             // The event reports the removed item's own type rather than a fixed Information type.
             _ItemDeleted(item.LISItemType);
