@@ -462,7 +462,7 @@ namespace SELRODEX.Kaluza.Model
         /// </summary>
         private static Dictionary<string, InterpreterFunctionDefinition> _Functions
             = (from a in (typeof(InterpreterContext).GetNestedTypes(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
-                      .Union(typeof(InformationSheetItemContext).GetNestedTypes(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+                      .Union(typeof(Load192InformationSheetItemContext).GetNestedTypes(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
                select new InterpreterFunctionDefinition(a))
                .ToDictionary(a => a.Name, StringComparer.OrdinalIgnoreCase);
 
