@@ -994,7 +994,7 @@ namespace SELRODEX.Kaluza.Model
             LinkMultiQuadrantGatesConstraint linkedConstraint = value.AddLinkedGateQuadrantConstraint(
                 gateConstraints[0], gateConstraints[1], sameConstraintType);
 
-            for (int index = 2; index < gates.Count; index++)
+            for (int index = 2; index < gateConstraints.Count; index++)
             {
                 linkedConstraint.Link(gateConstraints[index]);
             }
@@ -1530,6 +1530,7 @@ namespace SELRODEX.Kaluza.Model
             // If we already have loaded one of the loaded zoom markers we can bail
             if (value.GetZoomMarker(zoomInLevel) != null)
             {
+                _Serializer.ReadStartElement(tag);
                 return;
             }
 
