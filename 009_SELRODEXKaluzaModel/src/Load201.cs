@@ -871,13 +871,13 @@ namespace SELRODEX.Kaluza.Model
             var ABSCalMode = ABSCalModeEnum(this._Serializer.GetAttribute("M"));
             this._Serializer.ReadStartElement(tag);
             var backgroundGateName = this.String("BG");
-            var factor = (float)Convert.ToDouble(this.String("Factor"));
+            var factor = (float)Convert.ToDouble(this.String("Factor"), CultureInfo.InvariantCulture);
             var volumn = this.String("Volumn");
             float? volumns = null;
             // Volume stays null when the element is absent.
             if (volumn != null)
             {
-                volumns = (float)Convert.ToDouble(volumn);
+                volumns = (float)Convert.ToDouble(volumn, CultureInfo.InvariantCulture);
             }
 
             var absoluteCountSetting = new AbsoluteCountSetting(ds, ABSCalMode, dataSetRef.Index, backgroundGateName, factor, volumns, true);
@@ -2129,10 +2129,11 @@ namespace SELRODEX.Kaluza.Model
         {
             int id = int.Parse(this._Serializer.GetAttribute("I"));
             ZoomInMarkerType markerType = Load201.GetZoomInMarkerType(this._Serializer.GetAttribute("T"));
-            // An id already present is skipped, but its element is still consumed below so reading
+            // An id already present is skipped, but its element is still consumed so reading
             // continues.
             if (value.GetZoomMarker(id) != null)
             {
+                this._Serializer.ReadStartElement(tag);
                 return;
             }
 
