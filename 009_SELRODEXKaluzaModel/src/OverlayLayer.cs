@@ -479,7 +479,7 @@ namespace SELRODEX.Kaluza.Model
 		public override int GetHashCode() {
 			return new HashCodeAccumulator()
 				.CombineHashCode(_BitField)
-				.CombineHashCode(_DataSetRef.Index)
+				.CombineHashCode(_DataSetRef == null ? (object)null : _DataSetRef.Index)
 				.CombineHashCode(_FillColor)
 				.CombineHashCode(_InputGate)
 				.CombineHashCode(_Title)
