@@ -147,7 +147,13 @@ namespace SELRODEX.Kaluza.Model
                 if (marker != null && marker != this) { throw new KaluzaException(ModelMessages.ValidationValueAlreadyExists()); }
                 // The map is keyed by name, so the entry is removed under the old name and
                 // re-added under the new one.
-                Constrained(a => { a._Owner.Remove(this); a._Name = value; a._Owner.Add(this); });
+                // The markers after it are re-added in turn so the list keeps its order.
+                Constrained(a =>
+                {
+                    var later = a._Owner.Skip(a._Owner.FindInstance(a) + 1).ToList();
+                    a._Owner.Remove(a); a._Name = value; a._Owner.Add(a);
+                    foreach (var next in later) { a._Owner.Remove(next); a._Owner.Add(next); }
+                });
             }
         }
         public bool ShowName
