@@ -1376,10 +1376,9 @@ namespace SELRODEX.Kaluza.Model
                }
             }
             // import acquisition settings
-            if (other.AcquisitionSettings != null)
+            if (other.AcquisitionSettings != null && AcquisitionSettings != null)
             {
-               // This assumes that this protocol already has AcquisitionSettings whenever other
-               // has them.
+               // This applies only when both protocols have AcquisitionSettings.
                AcquisitionSettings.DiscriminatorDetectorName = other.AcquisitionSettings.DiscriminatorDetectorName;
                AcquisitionSettings.DiscriminatorValue = other.AcquisitionSettings.DiscriminatorValue;
             }
