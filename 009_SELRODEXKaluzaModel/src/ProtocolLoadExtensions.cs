@@ -611,6 +611,9 @@ namespace SELRODEX.Kaluza.Model {
 				if (reader.IsSystemTwo && i < reader.Parameters.Count) {
 					IParameter p = reader.Parameters[i];
 					FcsParameterData fp = parameters.FirstOrDefault(q => Gate.NameComparer.Equals(q.Name, p.Name));
+					if (fp == null) {
+						return false;
+					}
 					if (fp.Promotion != null) {
 						fp = fp.Promotion;
 					}
