@@ -240,9 +240,8 @@ namespace SELRODEX.Kaluza.Model
 
         /// <summary>
         /// The hardware flag decides which field is compared. For non-hardware types, a custom
-        /// index on the other side makes the result depend only on the custom Ids. If only this
-        /// side has a custom index and the other has none, StatisticIndex alone is compared, so
-        /// a.Equals(b) and b.Equals(a) can differ.
+        /// index on either side makes the result depend only on the custom Ids, and both sides
+        /// must have one. If neither side has a custom index, StatisticIndex alone is compared.
         /// </summary>
         public bool Equals(QCIndexType other)
         {
@@ -259,9 +258,9 @@ namespace SELRODEX.Kaluza.Model
 
                 if (IsHardwareIndex)
                     return (HardwareIndex == other.HardwareIndex);
-                else if (other.CustomQcIndex != null)
+                else if (other.CustomQcIndex != null || CustomQcIndex != null)
                 {
-                    if (CustomQcIndex != null)
+                    if (CustomQcIndex != null && other.CustomQcIndex != null)
                     {
                         // Id.Equals here is ordinal and case-sensitive, unlike the Id setter.
                         if (CustomQcIndex.Id.Equals(other.CustomQcIndex.Id))
@@ -278,7 +277,7 @@ namespace SELRODEX.Kaluza.Model
 
         /// <summary>
         /// The custom index is deep-copied as a new CustomQCIndex with the same Id. If this has
-        /// none, other keeps whatever custom index it already held.
+        /// none, other's custom index is cleared.
         /// </summary>
         public void CopyTo(QCIndexType other)
         {
@@ -287,18 +286,19 @@ namespace SELRODEX.Kaluza.Model
             other.StatisticIndex = StatisticIndex;
             if (CustomQcIndex != null)
                 other.CustomQcIndex = new CustomQCIndex(CustomQcIndex);
+            else
+                other.CustomQcIndex = null;
         }
 
         public override int GetHashCode()
         {
-            int hash2 = 0;
+            if (IsHardwareIndex)
+                return HardwareIndex.GetHashCode() ^ IsHardwareIndex.GetHashCode();
             if (CustomQcIndex != null)
-                hash2 = CustomQcIndex.GetHashCode();
+                return CustomQcIndex.GetHashCode();
 
-            // Every field is mixed into the hash, even those that Equals ignores for the given
-            // kind of index. Two equal instances whose unused fields differ can therefore hash
-            // differently.
-            return StatisticIndex.GetHashCode() ^ HardwareIndex.GetHashCode() ^ IsHardwareIndex.GetHashCode() ^ hash2;
+            // Only the fields that Equals compares for the given kind of index are hashed.
+            return StatisticIndex.GetHashCode();
         }
     }
 
