@@ -202,9 +202,9 @@ namespace SELRODEX.Kaluza.Model {
             //
             // remove any duplicates of non-zero detector entries:
             //
-            String[] duplicates = temp.GroupBy(a => a.Detector).Where(a => a.Count() > 1).Select(a => a.Key).ToArray();
+            String[] duplicates = temp.GroupBy(a => a.Detector, StringComparer.OrdinalIgnoreCase).Where(a => a.Count() > 1).Select(a => a.Key).ToArray();
 
-            var data = temp.Where(a => !duplicates.Contains(a.Detector)).ToDictionary(a => a.Detector, a => a.Value, StringComparer.OrdinalIgnoreCase);
+            var data = temp.Where(a => a.Detector != null && !duplicates.Contains(a.Detector, StringComparer.OrdinalIgnoreCase)).ToDictionary(a => a.Detector, a => a.Value, StringComparer.OrdinalIgnoreCase);
             //
             // now perform the inner action:
             //
