@@ -442,7 +442,7 @@ namespace SELRODEX.Kaluza.Model
                 if (analysis.Model.Worklist.Count > 0)
                 {
                     int srIndex = analysis.Model.Worklist[0].Children.SelectedEntryIndex;
-                    WorklistEntry srEntry = analysis.Worklist[0].Children[srIndex];
+                    WorklistEntry srEntry = analysis.Model.Worklist[0].Children[srIndex];
                     localEntry.Protocol.SetupQcpMeasurement(srEntry);
                 }
                 // The name is set last, after the protocol has been copied over, so the copy
