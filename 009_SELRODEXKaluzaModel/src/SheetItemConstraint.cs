@@ -186,7 +186,11 @@ namespace SELRODEX.Kaluza.Model {
         public void Clear() {
             foreach (var constraint in _List) {
                 foreach (var sheet in Owner.Sheets) {
-                    foreach (var node in sheet) {
+                    var nodes = sheet.AsEnumerable();
+                    var report = sheet as ReportSheet;
+                    if (report != null)
+                        nodes = sheet.Union( report.MasterNodes );
+                    foreach (var node in nodes) {
                         node.Item.RemoveConstraint( constraint );
                     }
                 }
