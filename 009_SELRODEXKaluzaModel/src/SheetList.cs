@@ -138,7 +138,7 @@ namespace SELRODEX.Kaluza.Model
         {
             // The count limit is checked before the name, so a full list reports TooManySheets
             // even when the name is also taken.
-            if (_List.Count >= 1024)
+            if (_List.Count >= MaximumSheetCount)
             {
                 return ModelMessages.TooManySheets();
             }
