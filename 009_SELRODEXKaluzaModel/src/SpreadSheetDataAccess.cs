@@ -1,6 +1,7 @@
 using SELRODEX.Kaluza.Model.Properties;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 
@@ -137,7 +138,7 @@ namespace SELRODEX.Kaluza.Model
                             if (format == "0%")
                             {
                                 format = "{0}%";
-                                value = string.Format(format, double.Parse(value) * 100);
+                                value = string.Format(format, double.Parse(value, CultureInfo.InvariantCulture) * 100);
                             }
                         }
                         // Values are stored as strings in columns made from the caption row, with
