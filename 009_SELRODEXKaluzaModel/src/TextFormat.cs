@@ -36,8 +36,9 @@ namespace SELRODEX.Kaluza.Model {
         return _Core.Canonical;
       }
       set {
-        // Bypasses the constraint hook, so the owner is not notified.
-        _Core = TextFormatCore.CreateFromCanonical(value);
+        // Goes through the constraint hook, so the owner is notified.
+        var core = TextFormatCore.CreateFromCanonical(value);
+        Constrained(a => a._Core = core);
       }
     }
 
