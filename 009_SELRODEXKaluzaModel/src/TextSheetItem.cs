@@ -259,7 +259,7 @@ namespace SELRODEX.Kaluza.Model {
         public override int GetHashCode() {
             // Item hashes are combined with XOR, so two fields that swap values give the same
             // hash.
-            return base.GetHashCode() ^ _AxisFormat.GetHashCode() ^ _BitField.GetHashCode() ^ _Geometry.GetHashCode() ^ _Text.GetHashCode() ^ _TextFormat.GetHashCode() ^ _Title.GetHashCode() ^ _titleFormat.GetHashCode() ^ _signatureBy.GetHashCode() ^ _StatisticsFormat.GetHashCode();
+            return base.GetHashCode() ^ _AxisFormat.GetHashCode() ^ _BitField.GetHashCode() ^ _Geometry.GetHashCode() ^ _Text.GetHashCode() ^ _TextFormat.GetHashCode() ^ _Title.GetHashCode() ^ _titleFormat.GetHashCode() ^ (_signatureBy == null ? 0 : _signatureBy.GetHashCode()) ^ _StatisticsFormat.GetHashCode();
         }
 
         /// <inheritdoc/>
