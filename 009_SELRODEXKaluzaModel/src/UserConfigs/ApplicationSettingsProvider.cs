@@ -104,8 +104,8 @@ namespace SELRODEX.Kaluza.Model.UserConfigs
                 foreach (SettingsProperty propertyDef in collection)
                 {
                     var propertyValue = new SettingsPropertyValue(propertyDef);
-                    // A value that fails to decode is logged and left out of the result instead of
-                    // stopping the other properties.
+                    // A value that fails to decode is logged and the property keeps its default
+                    // value instead of stopping the other properties.
                     try
                     {
                         if (loginUser != null)
@@ -121,6 +121,7 @@ namespace SELRODEX.Kaluza.Model.UserConfigs
                     catch (Exception ex)
                     {
                         ExceptionLoggerUtilities.AppendExceptionToLogFile(ex);
+                        result.Add(new SettingsPropertyValue(propertyDef));
                         continue;
                     }
 
@@ -130,6 +131,13 @@ namespace SELRODEX.Kaluza.Model.UserConfigs
             catch (Exception ex)
             {
                 ExceptionLoggerUtilities.AppendExceptionToLogFile(ex);
+                foreach (SettingsProperty propertyDef in collection)
+                {
+                    if (result[propertyDef.Name] == null)
+                    {
+                        result.Add(new SettingsPropertyValue(propertyDef));
+                    }
+                }
             }
 
             return result;
@@ -152,12 +160,12 @@ namespace SELRODEX.Kaluza.Model.UserConfigs
             {
                 string configId = this.GetConfigId(context);
                 List<UserConfiguration> configs = new List<UserConfiguration>();
+                List<SettingsPropertyValue> savedValues = new List<SettingsPropertyValue>();
 
                 foreach (SettingsPropertyValue propertyValue in collection)
                 {
-                    // Only dirty values are saved, and each one is marked clean before the save.
-                    // If the save then fails, they stay clean and are not written again until they
-                    // change.
+                    // Only dirty values are saved, and each one is marked clean after the save
+                    // succeeds. If the save fails, they stay dirty.
                     if (propertyValue.IsDirty)
                     {
                         string serializedValue = string.Empty;
@@ -176,13 +184,18 @@ namespace SELRODEX.Kaluza.Model.UserConfigs
                             UserId = UserSession.CurrentLoginUser.Id
                         };
                         configs.Add(config);
-                        propertyValue.IsDirty = false;
+                        savedValues.Add(propertyValue);
                     }
                 }
 
                 using (IUserConfigRepository configRepository = RepositoryFactory.CreateUserConfigRepository())
                 {
                     configRepository.SaveUserConfigurations(configs);
+                }
+
+                foreach (SettingsPropertyValue savedValue in savedValues)
+                {
+                    savedValue.IsDirty = false;
                 }
             }
             catch (Exception ex)
@@ -319,8 +332,8 @@ namespace SELRODEX.Kaluza.Model.UserConfigs
             }
 
             string typeString = serializedString.Substring(0, 1);
-            // int.Parse throws on a non-digit prefix. GetPropertyValues catches this and skips the
-            // property.
+            // int.Parse throws on a non-digit prefix. GetPropertyValues catches this and uses the
+            // property's default value.
             SettingSerializeType type = (SettingSerializeType)int.Parse(typeString);
             string realValueStr = serializedString.Substring(1);
 
