@@ -67,9 +67,9 @@ namespace SELRODEX.Kaluza.Model.Utility
             CytInformation objCytInformation;
             foreach (string strGUID in CytometerList.Keys)
             {
-                // Decoding with the system default code page must agree with the encoding the
-                // serializer wrote, or non-ASCII text can be corrupted.
-                byte[] jsonByte = Encoding.Default.GetBytes(CytometerList[strGUID].ToString());
+                // Encoding with UTF-8 agrees with the encoding the serializer wrote, so non-ASCII
+                // text is preserved.
+                byte[] jsonByte = Encoding.UTF8.GetBytes(CytometerList[strGUID].ToString());
                 using (MemoryStream stream = new MemoryStream(jsonByte))
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(CytInformation));
@@ -110,7 +110,7 @@ namespace SELRODEX.Kaluza.Model.Utility
             // Save, so callers must call SaveSettings to persist the change.
             foreach (object strGUID in CytometerList.Keys)
             {
-                byte[] jsonByte = Encoding.Default.GetBytes(CytometerList[strGUID].ToString());
+                byte[] jsonByte = Encoding.UTF8.GetBytes(CytometerList[strGUID].ToString());
                 using (MemoryStream stream = new MemoryStream(jsonByte))
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(CytInformation));
@@ -155,7 +155,7 @@ namespace SELRODEX.Kaluza.Model.Utility
                 bool bFound = false;
                 foreach (object value in CytometerList.Values)
                 {
-                    byte[] jsonByte = Encoding.Default.GetBytes(value.ToString());
+                    byte[] jsonByte = Encoding.UTF8.GetBytes(value.ToString());
                     using (MemoryStream stream = new MemoryStream(jsonByte))
                     {
                         DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(CytInformation));
@@ -190,7 +190,7 @@ namespace SELRODEX.Kaluza.Model.Utility
             bool bFound = false;
             foreach (object value in CytometerList.Values)
             {
-                byte[] jsonByte = Encoding.Default.GetBytes(value.ToString());
+                byte[] jsonByte = Encoding.UTF8.GetBytes(value.ToString());
                 using (MemoryStream stream = new MemoryStream(jsonByte))
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(CytInformation));
@@ -221,7 +221,7 @@ namespace SELRODEX.Kaluza.Model.Utility
 
             foreach (object value in CytometerList.Values)
             {
-                byte[] jsonByte = Encoding.Default.GetBytes(value.ToString());
+                byte[] jsonByte = Encoding.UTF8.GetBytes(value.ToString());
                 using (MemoryStream stream = new MemoryStream(jsonByte))
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(CytInformation));
