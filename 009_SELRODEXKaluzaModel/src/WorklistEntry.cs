@@ -907,8 +907,12 @@ namespace SELRODEX.Kaluza.Model
 						{
 							if (sOther.Max > detectorMax)
 								s.Max = detectorMax;
+							else
+								s.Max = sOther.Max;
 							if (sOther.Min < computedMin)
 								s.Min = computedMin;
+							else
+								s.Min = sOther.Min;
 						}
 						else
 						{
