@@ -221,8 +221,8 @@ namespace SELRODEX.Kaluza.Model
 
 
         /// <summary>
-        /// Parses the text after the first "=", as in ToString's "ID = 5", and uses it as a list
-        /// index, not as a marker ID. Text with no number there makes Int32.Parse throw.
+        /// Parses the text after the first "=", as in ToString's "ID = 5", and looks up the marker
+        /// with that ID. Text with no number there makes Int32.Parse throw.
         /// </summary>
         public ZoomInMarker FindByName(string sName)
         {
@@ -230,9 +230,7 @@ namespace SELRODEX.Kaluza.Model
                     return null ;
             int index = sName.IndexOf("=");
            int iRealID = Int32.Parse(sName.Substring(index + 1));
-            if(iRealID >= _List.Count  || iRealID < 0)
-                return null;
-            return _List[iRealID]; 
+            return Find(iRealID); 
 
        }
  
