@@ -691,9 +691,12 @@ namespace DravoTia
         /// <remarks>Return x and y co-ordinates of a bounding box of a given text string with text size and glyph line height in system coordinates. All parameters are returned in XPS system coordinates. NOTE: sX1,sY1 is in top-left and sX2,sY2 is in bottom-right. They are not in left-top and right-bottom anymore.  x3 refers to  the x value of the line above line 1. (default line width * 0.2) x4 refers to the x value of the line above line 2. (default line width * 0.2) pSize_Max refers to the text size in XPS units.</remarks>
         public void getTextProperties(uint pTextObjectID, ref double pX1, ref double pY1, ref double pX2, ref double pY2, ref double pX3, ref double pY3, ref double pX4, ref double pY4, ref double pSize)
         {
-            // All outputs are written in XPS coordinates. mError is not checked here, so a failure
-            // leaves the ref values unchanged and does not throw.
+            // All outputs are written in XPS coordinates. A failure reported through mError throws.
             NOPage_getTextProperties(ref mHandler, pTextObjectID, ref pX1, ref pY1, ref pX2, ref pY2, ref pX3, ref pY3, ref pX4, ref pY4, ref pSize);
+            if (mHandler.mError != (uint)0)
+            {
+                throw new NOException(mHandler);
+            }
         }
 
         /// <summary>Flatten transparency of the current checkpoint.</summary>
