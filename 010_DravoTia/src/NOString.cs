@@ -2,6 +2,7 @@ namespace DravoTia
 {
     using System;
     using System.Runtime.InteropServices;
+    using System.Text;
 
     /// <summary>String handle wrapper as input/output for some API calls.</summary>
     public class NOString : DLLAPI
@@ -18,9 +19,16 @@ namespace DravoTia
         /// <summary>Return the contents of the string object as a string.</summary>
         public String getUTF8String()
         {
-            // The native string is read as ANSI, so non-ASCII UTF-8 content may be decoded
-            // differently from what the method name suggests.
-            return Marshal.PtrToStringAnsi(NOString_c_str(ref mHandler));
+            // The native string is read as null-terminated UTF-8 bytes.
+            IntPtr ptr = NOString_c_str(ref mHandler);
+            if (ptr == IntPtr.Zero)
+                return null;
+            int len = 0;
+            while (Marshal.ReadByte(ptr, len) != 0)
+                len++;
+            byte[] bytes = new byte[len];
+            Marshal.Copy(ptr, bytes, 0, len);
+            return Encoding.UTF8.GetString(bytes);
         }
 
         /// <summary>Return the length of the contents of the string object.</summary>
