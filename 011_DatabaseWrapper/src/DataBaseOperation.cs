@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 
 namespace DatabaseWrapper
 {
@@ -249,10 +251,36 @@ namespace DatabaseWrapper
         // SELECT * from MESSAGE
         public static List<Row> Read(string sql)
         {
-            State state = Worker.State;
+            List<Row> results = null;
+            Exception error = null;
 
-            state = Update(state, true);
-            return Query(state, sql);                
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                Worker.EnqueueRequest((State state) =>
+                {
+                    try
+                    {
+                        state = Update(state, true);
+                        results = Query(state, sql);
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+                    finally
+                    {
+                        done.Set();
+                    }
+                    return state;
+                });
+
+                done.WaitOne();
+            }
+
+            if (error != null)
+                ExceptionDispatchInfo.Capture(error).Throw();
+
+            return results;
         }
 
         /// <summary>
