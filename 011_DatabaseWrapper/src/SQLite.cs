@@ -205,10 +205,10 @@ namespace DatabaseWrapper
 
 
         /// <summary>
-        /// Column names are taken from the first row. If the first step returns anything other than
-        /// SQLITE_ROW, including DONE or an error, an empty DataTable with no columns is returned
-        /// and no exception is thrown. The reset in finally leaves the statement reusable either
-        /// way.
+        /// Column names are taken from the first row. If the first step returns SQLITE_DONE, an
+        /// empty DataTable with no columns is returned. Any step result other than SQLITE_ROW or
+        /// SQLITE_DONE throws a SQLiteException. The reset in finally leaves the statement reusable
+        /// either way.
         /// </summary>
         internal static DataTable ExecuteQuery(IntPtr /*sqlite3_stmt*/ stmtHandle, object[] bindings)
         {
@@ -262,7 +262,7 @@ namespace DatabaseWrapper
                                     IntPtr pBlob = sqlite3_column_blob(stmtHandle, column);
                                     int lenBlob = sqlite3_column_bytes(stmtHandle, column);
                                     byte[] bytesBlob = new byte[lenBlob];
-                                    Marshal.Copy(pBlob, bytesBlob, 0, lenBlob);
+                                    if (lenBlob > 0) Marshal.Copy(pBlob, bytesBlob, 0, lenBlob);
                                     value = bytesBlob;
                                     break;
                             }
@@ -273,6 +273,7 @@ namespace DatabaseWrapper
                     }
                     while (SQLITE_ROW == status);
                 }
+                if (status != SQLITE_DONE) throw new SQLiteException("sqlite3_step", status);
                 return dataTable;
             }
             finally
@@ -305,9 +306,9 @@ namespace DatabaseWrapper
         private SQLiteStatement Prepare(string sql)
         {
             IntPtr stmt;
-            // The byte count passed is sql.Length in UTF-16 characters, but the string is
-            // marshalled as ANSI/UTF-8. The two only match for single-byte text.
-            int status = SQLite.sqlite3_prepare_v2(this.Handle, sql, sql.Length, out stmt, IntPtr.Zero);
+            // A negative byte count makes SQLite read the marshalled string up to its NUL
+            // terminator, so the length does not depend on the encoding.
+            int status = SQLite.sqlite3_prepare_v2(this.Handle, sql, -1, out stmt, IntPtr.Zero);
             if (status != SQLite.SQLITE_OK) throw new SQLiteException("sqlite3_prepare_v2", status);
             return new SQLiteStatement(this, stmt);
         }
