@@ -74,9 +74,9 @@ namespace SELRODEX.Kaluza.AutoClustering
             //summing up events from binsmap to m_bin
             for (int t = 0; t < dataSize; ++t)
             {
-                // Each bin sums dataSize / 128 channels, e.g. 1024 channels give a step of 8;
-                // dataSize must be at least 128, or the step is 0 and the division throws.
-                m_step = dataSize / BINRESOLUTION;
+                // Each bin sums dataSize / 128 channels, rounded up, e.g. 1024 channels give a step of 8;
+                // the step is at least 1, so fewer than 128 channels use one channel per bin.
+                m_step = Math.Max(1, (dataSize + BINRESOLUTION - 1) / BINRESOLUTION);
                 m_bins[t / m_step] = m_bins[t / m_step] + binsMap[t];
 
             }
