@@ -21,7 +21,7 @@ namespace SELRODEX.Kaluza.AutoClustering
 			m_numBinsX = bins.GetLength(0);
 			m_numBinsY = bins.GetLength(1);
 
-			if (m_numBinsX < 1 || m_numBinsY < 1)
+			if (m_numBinsX < 3 || m_numBinsY < 3)
 				return;
 
 			double[,] doubleBins = new double[m_numBinsX, m_numBinsY];
@@ -137,9 +137,8 @@ namespace SELRODEX.Kaluza.AutoClustering
 			midBins[1] = core * doubleBins[index, 1] + templateArray[1] * midBins[0] / templateArray[0];
 			midBins[2] = core * doubleBins[index, 2] + (templateArray[1] * midBins[1] + templateArray[2] * midBins[0]) / templateArray[0];
 
-			// Bound by GetLength(0), so this is correct only for square grids, as Cluster2D
-			// builds.
-			for (int i = 3; i < doubleBins.GetLength(0); i++)
+			// Bound by GetLength(1), so each full column along Y is filtered.
+			for (int i = 3; i < doubleBins.GetLength(1); i++)
 			{
 				midBins[i] = 0.0;
 
@@ -155,16 +154,16 @@ namespace SELRODEX.Kaluza.AutoClustering
 
 		void BackwardFilterForYAxis(double[,] doubleBins, int index, double[] templateArray, double core, double[] midBins)
 		{
-			doubleBins[index, doubleBins.GetLength(0) - 1] = core * midBins[doubleBins.GetLength(0) - 1];
+			doubleBins[index, doubleBins.GetLength(1) - 1] = core * midBins[doubleBins.GetLength(1) - 1];
 
-			doubleBins[index, doubleBins.GetLength(0) - 2] = core * midBins[doubleBins.GetLength(0) - 2] +
-				templateArray[1] * doubleBins[index, doubleBins.GetLength(0) - 1] / templateArray[0];
+			doubleBins[index, doubleBins.GetLength(1) - 2] = core * midBins[doubleBins.GetLength(1) - 2] +
+				templateArray[1] * doubleBins[index, doubleBins.GetLength(1) - 1] / templateArray[0];
 
-			doubleBins[index, doubleBins.GetLength(0) - 3] = core * midBins[doubleBins.GetLength(0) - 3] +
-				(templateArray[1] * doubleBins[index, doubleBins.GetLength(0) - 2] +
-				templateArray[2] * doubleBins[index, doubleBins.GetLength(0) - 1]) / templateArray[0];
+			doubleBins[index, doubleBins.GetLength(1) - 3] = core * midBins[doubleBins.GetLength(1) - 3] +
+				(templateArray[1] * doubleBins[index, doubleBins.GetLength(1) - 2] +
+				templateArray[2] * doubleBins[index, doubleBins.GetLength(1) - 1]) / templateArray[0];
 
-			for (int i = doubleBins.GetLength(0) - 4; i >= 0; i--)
+			for (int i = doubleBins.GetLength(1) - 4; i >= 0; i--)
 			{
 				double tempVal = 0.0;
 
