@@ -145,7 +145,7 @@ namespace SELRODEX.Kaluza.UI.AuditLogArchive
 
 		/// <summary>
 		/// SynchronizationContext.Current is non-null here only on the GUI thread. Send then runs
-		/// the update synchronously; otherwise the bar is set directly.
+		/// the update synchronously; otherwise the update is marshalled through the Dispatcher.
 		/// </summary>
 		public void ReportProgressForCurrentTask(int progressPercentage)
 		{
@@ -158,7 +158,7 @@ namespace SELRODEX.Kaluza.UI.AuditLogArchive
 			}
 			else
 			{
-				this.OnReportProgress(progressPercentage);
+				base.Dispatcher.Invoke(() => this.OnReportProgress(progressPercentage));
 			}
 		}
 
