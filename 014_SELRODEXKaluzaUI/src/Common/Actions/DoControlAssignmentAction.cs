@@ -256,6 +256,10 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
                 entryStatistics.Add(we, results);
                 return true;
             }
+            catch (Exception)
+            {
+                return false;
+            }
             finally
             {
                 DisposeDetectorStatistics();
