@@ -88,6 +88,8 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
                 
                 // Histogram points are passed and read back without the resolution factor.
                 PointM[] autoPoints = gate.AutoTool.GetGatePointsForHistCluster(logicalCenter, gate.CenterY.Value);
+                if (autoPoints == null || autoPoints.Length == 0)
+                    return;
 
                 foreach (PointM p in autoPoints)
                 {
