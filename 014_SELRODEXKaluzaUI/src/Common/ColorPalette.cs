@@ -823,12 +823,12 @@ namespace SELRODEX.Kaluza.UI.Common
             {
                 // Among equally used entries, any entry whose colour int equals the default gate
                 // colour comes first, whatever its pattern.
-                if (a.Key.Color.Equals(ColorPalette.DefaultGateColor))
+                if (a.Key.Color.Equals(ColorPalette.DefaultGateColor) && !b.Key.Color.Equals(ColorPalette.DefaultGateColor))
                 {
                     return -1;
                 }
 
-                if (b.Key.Color.Equals(ColorPalette.DefaultGateColor))
+                if (b.Key.Color.Equals(ColorPalette.DefaultGateColor) && !a.Key.Color.Equals(ColorPalette.DefaultGateColor))
                 {
                     return 1;
                 }
