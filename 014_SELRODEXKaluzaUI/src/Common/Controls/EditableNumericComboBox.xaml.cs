@@ -108,20 +108,40 @@ namespace SELRODEX.Kaluza.UI.Common.Controls
             InitializeComponent();
             
             // These properties are registered on NumericControl with their own callbacks, so a
-            // descriptor listener is added to rebuild the shortcuts when any of them changes as
-            // well.
-            var attributes = new[] 
+            // descriptor listener is added while the control is loaded to rebuild the shortcuts
+            // when any of them changes as well.
+            _ShortcutSourceChanged = (s, e) => 
             {
-                DecimalPlacesProperty, MaximumProperty, MinimumProperty
+                SetupShortcuts();
             };
+            Loaded += (s, e) => SetShortcutListeners(true);
+            Unloaded += (s, e) => SetShortcutListeners(false);
+        }
 
-            foreach (var r in attributes)
+        private static readonly DependencyProperty[] ShortcutSourceProperties = new[] 
+        {
+            DecimalPlacesProperty, MaximumProperty, MinimumProperty
+        };
+        private EventHandler _ShortcutSourceChanged;
+        private bool _ShortcutListenersAttached;
+
+        private void SetShortcutListeners(bool attach)
+        {
+            if (attach == _ShortcutListenersAttached)
+                return;
+            _ShortcutListenersAttached = attach;
+
+            foreach (var r in ShortcutSourceProperties)
             {
-                DependencyPropertyDescriptor.FromProperty(r, typeof(NumericControl)).AddValueChanged(this, (s, e) => 
-                {
-                    SetupShortcuts();
-                });
+                var descriptor = DependencyPropertyDescriptor.FromProperty(r, typeof(NumericControl));
+                if (attach)
+                    descriptor.AddValueChanged(this, _ShortcutSourceChanged);
+                else
+                    descriptor.RemoveValueChanged(this, _ShortcutSourceChanged);
             }
+
+            if (attach)
+                SetupShortcuts();
         }
 
         private void ComboBox_CommitHandler(object sender, EventArgs e)
