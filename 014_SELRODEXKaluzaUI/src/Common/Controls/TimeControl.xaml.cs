@@ -278,7 +278,7 @@ namespace SELRODEX.Kaluza.UI.Common.Controls
         {
             // Text is written with the invariant culture but parsed with the current one; "N0"
             // puts group separators on minutes of 1000 or more.
-            MinutesBox.Text = Value.Minutes.ToString(MinutesFormatString, System.Globalization.CultureInfo.InvariantCulture);
+            MinutesBox.Text = ((int)Value.TotalMinutes).ToString(MinutesFormatString, System.Globalization.CultureInfo.InvariantCulture);
             SecondsBox.Text = Value.Seconds.ToString(SecondsFormatString, System.Globalization.CultureInfo.InvariantCulture);
         }
 
