@@ -167,15 +167,18 @@ namespace SELRODEX.Kaluza.UI.Common
                 // once overall.
                 this.CytInfoListManager.UpdateCytoInfo(cytInfo);
                 this.CytInfoListManager.SaveSettings();
-                // Quadrant names are written to the core settings for every entry, so the last
-                // cytometer in the list decides the final values.
-                this.SaveforCore(cytInfo);
+                // Quadrant names are written to the core settings only for the default cytometer,
+                // so they match the UI settings.
+                if (cytInfo.CytometerType.Equals(Constants.DefaultCytoName))
+                {
+                    this.SaveforCore(cytInfo);
+                }
             }
         }
 
         /// <summary>
-        /// Copies quadrant naming into the core project's settings; unlike the UI settings, these
-        /// are written for every cytometer.
+        /// Copies quadrant naming into the core project's settings; like the UI settings, these
+        /// are written for the default cytometer only.
         /// </summary>
         private void SaveforCore(CytInformation cytInfo)
         {
