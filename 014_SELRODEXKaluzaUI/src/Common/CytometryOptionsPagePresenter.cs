@@ -1242,9 +1242,8 @@ namespace SELRODEX.Kaluza.UI.Common
             _LogDecades = tmpDecades;
             var tmpValue = DoubleUtilities.IsZero(this.CurrentCyto.LogParameterRange) ? this.CurrentCyto.ParameterRange : this.CurrentCyto.LogParameterRange;
             this._LogMax = Math.Round(tmpValue, Constants.DefaultLogMinFractionalDigits);
-            // The minimum uses the reference cytometer's decade count, not tmpDecades, so the two
-            // can differ in Astrios mode.
-            var tmpMin = tmpValue / Math.Pow(10, tmpCytometry.LogAxis.Decades);
+            // The minimum uses the same decade count that is stored in _LogDecades.
+            var tmpMin = tmpValue / Math.Pow(10, tmpDecades);
             this._LogMin = Math.Round(tmpMin, Constants.DefaultLogMinFractionalDigits);
 
             if (this.CurrentCyto.IsCytExpert)
