@@ -618,6 +618,7 @@ namespace SELRODEX.Kaluza.UI.Common.DragDropUtilities
             _DragStartPoint = new Point( 0.0, 0.0 );
             _CurrentlyDragging = false;
             _CancelDrag = false;
+            _Effects = DragDropEffects.None;
         }
         /// <summary>
         /// Determins if the distance between two points exceeds the tolerance set by Windows.
