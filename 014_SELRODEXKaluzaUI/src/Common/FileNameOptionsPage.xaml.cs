@@ -44,7 +44,7 @@ namespace SELRODEX.Kaluza.UI.Common
         {
             // This runs even when a button is unchecked, so the binding should fire only on
             // checking.
-            return parameter;
+            return value is bool && (bool)value ? parameter : Binding.DoNothing;
         }
     }
 
