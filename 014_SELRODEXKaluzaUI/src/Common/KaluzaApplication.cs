@@ -127,6 +127,7 @@ namespace SELRODEX.Kaluza.UI.Common
                 if (!loginSuccess)
                 {
                     Shutdown(-1);
+                    return;
                 }
 
                 // Control text is reloaded after login because logging in loads the user's
