@@ -1,5 +1,6 @@
 using SELRODEX.Kaluza.Core;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
@@ -60,13 +61,16 @@ namespace SELRODEX.Kaluza.UI.Common
 
         private static bool IsShowingExceptionMessage { get; set; }
 
+        private static readonly Queue<Exception> PendingExceptionMessages = new Queue<Exception>();
+
         private static void ShowExceptionMessage(Exception ex)
         {
-            // Re-entry means showing a message raised an error that came back through here, so
-            // this escalates instead of stacking message boxes.
+            // Re-entry while a message is showing is queued and shown after the current box
+            // closes, instead of stacking message boxes.
             if (IsShowingExceptionMessage)
             {
-                throw new KaluzaFatalException("Unhandled exception while showing an exception message!", ex);
+                PendingExceptionMessages.Enqueue(ex);
+                return;
             }
 
             IsShowingExceptionMessage = true;
@@ -91,6 +95,10 @@ namespace SELRODEX.Kaluza.UI.Common
                 // This is reset in finally so a failed or closed box does not leave the guard
                 // stuck.
                 IsShowingExceptionMessage = false;
+                if (PendingExceptionMessages.Count > 0)
+                {
+                    Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action<Exception>(e => ShowExceptionMessage(e)), PendingExceptionMessages.Dequeue());
+                }
             }
         }
     }
