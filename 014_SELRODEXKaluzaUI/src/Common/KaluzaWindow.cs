@@ -53,8 +53,8 @@ namespace SELRODEX.Kaluza.UI.Common
             DragDropManager.RegisterDropWindow(this);
             KaluzaCursors.CurrentCursors.SetCursor(this, "Arrow");
             PlotControl.CursorProvider = KaluzaCursors.CurrentCursors;
-            // Gestures are collected from CommandBindings at this point, so bindings added after
-            // construction are never logged as shortcuts.
+            // Gestures are collected from CommandBindings at each key press, so bindings added by
+            // derived windows and activities are logged as shortcuts.
             HookActivityLogging();
         }
 
@@ -614,10 +614,13 @@ namespace SELRODEX.Kaluza.UI.Common
 
             // Find out which keys can start commands we're authorized to log.
             var validGestures = new List<Pair<KeyGesture, string>>();
+            Action collectValidGestures = () =>
+            {
+            validGestures.Clear();
             foreach (CommandBinding binding in this.CommandBindings)
             {
                 // Every binding is cast to RoutedCommand, so a binding with any other ICommand
-                // throws here during construction.
+                // throws here.
                 RoutedCommand command = (RoutedCommand)binding.Command;
 
                 foreach (var gesture in command.InputGestures)
@@ -630,6 +633,7 @@ namespace SELRODEX.Kaluza.UI.Common
                     }
                 }
             }
+            };
 
             // Log keyboard shortcuts.
             this.AddHandler(Keyboard.PreviewKeyDownEvent, new RoutedEventHandler((sender, e) =>
@@ -643,6 +647,7 @@ namespace SELRODEX.Kaluza.UI.Common
                     return;
                 }
 
+                collectValidGestures();
                 // SingleOrDefault throws if two commands register the same key and modifiers.
                 var matchingGesture = validGestures.SingleOrDefault(g =>
                     g.First.Key == keyEvent.Key &&
