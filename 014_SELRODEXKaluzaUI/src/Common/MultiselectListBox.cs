@@ -104,7 +104,9 @@ namespace SELRODEX.Kaluza.UI.Common
                 // keeps all of it, and releasing without a drag selects only this item.
                 base.OnMouseLeftButtonDown(TempArgs);
 
-                // ShortCircuiting is not reset here; the next mouse down sets it again.
+                // ShortCircuiting is reset here so a later release cannot replay this press again.
+                ShortCircuiting = false;
+                TempArgs = null;
                 base.OnMouseLeftButtonUp(e);
             }
             else
