@@ -35,7 +35,7 @@ namespace SELRODEX.Kaluza.UI.Common
 	/// A <see cref="ListViewItem"/> that behaves a smidgeon better than the standard <see cref="ListViewItem"/> in a
 	/// multi-select <see cref="ListView"/>.
 	/// </summary>
-	public class MultiselectListViewItem : ListBoxItem
+	public class MultiselectListViewItem : ListViewItem
 	{
 		/// <summary>
 		/// Overriden.
@@ -80,6 +80,7 @@ namespace SELRODEX.Kaluza.UI.Common
 				// The stored press is replayed to the base class before the release, so the item
 				// gets a full down and up and the selection collapses to it on click.
 				base.OnMouseLeftButtonDown(MouseDownArgs);
+				MouseDownArgs = null;
 			}
 
 			base.OnMouseLeftButtonUp(e);
