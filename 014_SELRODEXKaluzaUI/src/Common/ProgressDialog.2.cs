@@ -529,8 +529,10 @@ namespace SELRODEX.Kaluza.UI.Common
 
                                 // The window may already exist when the error occurs, so it is
                                 // closed here; CloseProgressDialogWindow runs the close inline
-                                // because this is not the main thread.
+                                // because this is the dialog thread. The blocking window is closed
+                                // too so the main thread leaves its modal loop.
                                 CloseProgressDialogWindow();
+                                CloseMainThreadBlockingWindow();
                             }
                         });
 
@@ -727,10 +729,9 @@ namespace SELRODEX.Kaluza.UI.Common
                         }
                     };
 
-            // On the dialog thread, or any thread other than the main one, the close runs inline;
-            // from the main thread it is posted to the dialog thread, and dropped when no dialog
-            // thread dispatcher is set.
-            if (Dispatcher.CurrentDispatcher != MainThreadDispatcher)
+            // On the dialog thread the close runs inline; from any other thread it is posted to the
+            // dialog thread, and dropped on the main thread when no dialog thread dispatcher is set.
+            if (Dispatcher.CurrentDispatcher != MainThreadDispatcher && (DialogThreadDispatcher == null || DialogThreadDispatcher.CheckAccess()))
             {
                 a();
             }
