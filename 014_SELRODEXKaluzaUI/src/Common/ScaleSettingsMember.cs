@@ -55,10 +55,9 @@ namespace SELRODEX.Kaluza.UI.Common
                     string.Equals(this.Type, Properties.Resources.EnumLabel_TransformationType_Logicle, StringComparison.CurrentCulture))
                     _val = Math.Round(value);
 
-                // The change check uses the rounded value but the callback receives the unrounded
-                // one, so a handler may see 2.6 while Min holds 3.
+                // The change check and the callback both use the rounded value.
                 if (!DoubleUtilities.AreClose(_val, this._Min) && this.MinValueChangedEvent != null)
-                    this.MinValueChangedEvent(value);
+                    this.MinValueChangedEvent(_val);
 
                 this._Min = _val;
 
@@ -78,10 +77,9 @@ namespace SELRODEX.Kaluza.UI.Common
                     string.Equals(this.Type, Properties.Resources.EnumLabel_TransformationType_Logicle, StringComparison.CurrentCulture))
                     _val = Math.Round(value);
 
-                // As with Min, the check uses the rounded value and the callback gets the value as
-                // entered.
+                // As with Min, the check and the callback both use the rounded value.
                 if (!DoubleUtilities.AreClose(_val, this._Max) && this.MaxValueChangedEvent != null)
-                    this.MaxValueChangedEvent(value);
+                    this.MaxValueChangedEvent(_val);
 
                 this._Max = _val;
 
