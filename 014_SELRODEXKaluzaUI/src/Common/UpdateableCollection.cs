@@ -186,8 +186,8 @@ namespace SELRODEX.Kaluza.UI.Common
                         // We have something that needs to be updated.
 
                         // Get the indexes of the difference.
-                        int indexOfNewInToUpdate = IndexOf(updated, a => equiv(a, toUpdate[i]));
-                        int indexOfOldInToUpdate = IndexOf(toUpdate, a => equiv(newItem, a));
+                        int indexOfNewInToUpdate = IndexOf(updated, i, a => equiv(a, toUpdate[i]));
+                        int indexOfOldInToUpdate = IndexOf(toUpdate, i, a => equiv(newItem, a));
 
                         // If both items don't exist in the other collection, consider it a replacement.
                         if (indexOfOldInToUpdate == -1 && indexOfNewInToUpdate == -1)
@@ -276,6 +276,23 @@ namespace SELRODEX.Kaluza.UI.Common
             foreach (T item in collection)
             {
                 if (predicate(item))
+                {
+                    return i;
+                }
+                i++;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// As IndexOf, but skips the items before start, which already match the source.
+        /// </summary>
+        private static int IndexOf<T>(IEnumerable<T> collection, int start, Predicate<T> predicate)
+        {
+            int i = 0;
+            foreach (T item in collection)
+            {
+                if (i >= start && predicate(item))
                 {
                     return i;
                 }
