@@ -222,7 +222,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             // The plot image bytes are decoded as JPEG and only the first frame is shown.
             using (MemoryStream imageContainer = new MemoryStream(imageBuffer, false))
             {
-                JpegBitmapDecoder decoder = new JpegBitmapDecoder(imageContainer, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                JpegBitmapDecoder decoder = new JpegBitmapDecoder(imageContainer, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                 BitmapSource bitmapSource = decoder.Frames[0];
                 _PlotReviewImage.Source = bitmapSource;
             }
