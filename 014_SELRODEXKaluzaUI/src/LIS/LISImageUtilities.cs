@@ -74,10 +74,12 @@ namespace SELRODEX.Kaluza.UI.LIS
             }
             catch (IOException exception)
             {
+                MouseUtilities.EndLongOperation();
                 throw new KaluzaException(SheetMessages.SaveAsImageError, exception);
             }
             catch (UnauthorizedAccessException exception)
             {
+                MouseUtilities.EndLongOperation();
                 throw new KaluzaException(SheetMessages.SaveAsImageError, exception);
             }
             imageEncoder.Save(outfile);
