@@ -171,8 +171,8 @@ namespace SELRODEX.Kaluza.UI.LIS
             }
         }
         /// <summary>
-        /// Plain auto-properties raise no PropertyChanged event. A value assigned after the
-        /// bindings have read it is not pushed to the check box.
+        /// Plain auto-properties raise no PropertyChanged event, so LoadSerialPortConfigure raises
+        /// it after assigning them, and the check boxes show the stored values.
         /// </summary>
         public bool CRCChecked{ get; set;}
 
@@ -250,8 +250,10 @@ namespace SELRODEX.Kaluza.UI.LIS
             SetupParity();
             // CRC
             this.CRCChecked = _configData.SerialPort.UseCRC16;
+            OnPropertyChanged("CRCChecked");
 
             this.RTSChecked = _configData.SerialPort.RTSEnable;
+            OnPropertyChanged("RTSChecked");
         }
 
         #region Serial Port
