@@ -96,6 +96,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             // would empty the lists that were just fetched.
             _presenter.UnSelectAllParameterStatistics();
             _presenter.UnSelectAllPopulationStatistics();
+            ReBindPopulationStatisticCheckBox();
         }
 
         private void _DataSetComboBox_SelectionChanged(
