@@ -192,10 +192,10 @@ namespace SELRODEX.Kaluza.UI.LIS
                if (!rsltValid)// result is not valid
                {
                   item.IsValid = false;
-                  // When the result is invalid, Value is set to NaN here. However,
-                  // FillComputePopulationResult below still runs and overwrites Value from
-                  // populationStat, which holds stale or empty data.
+                  // When the result is invalid, Value is set to NaN here. Skipping the fill
+                  // keeps Value as NaN, so the invalid item is shown as a dash.
                   item.Value = Double.NaN;
+                  continue;// continue for drawing dash
                }
                else
                {
