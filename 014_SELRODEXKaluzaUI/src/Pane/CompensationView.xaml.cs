@@ -280,6 +280,12 @@ namespace SELRODEX.Kaluza.UI.Pane
                 return;
             }
 
+            // With no data set selected there are no detector rows to locate.
+            if (Presenter.CurrentDataSetIndex < 0)
+            {
+                return;
+            }
+
             if (HighlightTimer == null)
             {
                 HighlightTimer = new DispatcherTimer();
