@@ -147,8 +147,9 @@ namespace SELRODEX.Kaluza.UI.Pane
                 }
             }
 
-            // The OK state is checked before the related parameters change, so it can lag behind
-            // the final count until the next update.
+            // The OK state is checked again once the related parameters have changed, so it follows
+            // the final count.
+            UpdateOkButton();
             this.OnPropertyChanged(string.Empty);
         }
 
@@ -219,8 +220,8 @@ namespace SELRODEX.Kaluza.UI.Pane
         }
 
         /// <summary>
-        /// The Unload handlers and LoadAll do not call UpdateOkButton, so the OK state refreshes
-        /// only on the next check or label click.
+        /// The Unload handlers and LoadAll call UpdateOkButton, so the OK state follows the new
+        /// count.
         /// </summary>
         private void UnloadArea_Click(object sender, RoutedEventArgs e)
         {
@@ -228,6 +229,7 @@ namespace SELRODEX.Kaluza.UI.Pane
                                   where C.SignalMeasurement == SignalMeasurement.Area
                                   select C)
                 param.IsLoaded = false;
+            UpdateOkButton();
             OnPropertyChanged(string.Empty);
         }
 
@@ -237,6 +239,7 @@ namespace SELRODEX.Kaluza.UI.Pane
                                   where C.SignalMeasurement == SignalMeasurement.Height
                                   select C)
                 param.IsLoaded = false;
+            UpdateOkButton();
             OnPropertyChanged(string.Empty);
         }
 
@@ -246,6 +249,7 @@ namespace SELRODEX.Kaluza.UI.Pane
                                   where C.SignalMeasurement == SignalMeasurement.Width
                                   select C)
                 param.IsLoaded = false;
+            UpdateOkButton();
             OnPropertyChanged(string.Empty);
         }
 
@@ -255,6 +259,7 @@ namespace SELRODEX.Kaluza.UI.Pane
                                   where C.SignalMeasurement == SignalMeasurement.Unknown
                                   select C)
                 param.IsLoaded = false;
+            UpdateOkButton();
             OnPropertyChanged(string.Empty);
         }
 
@@ -262,6 +267,7 @@ namespace SELRODEX.Kaluza.UI.Pane
         {
             foreach (var param in Parameters)
                 param.IsLoaded = true;
+            UpdateOkButton();
             OnPropertyChanged(string.Empty);
         }
 
@@ -283,6 +289,7 @@ namespace SELRODEX.Kaluza.UI.Pane
                     param.IsLoaded = true;
             }
 
+            UpdateOkButton();
             this.OnPropertyChanged(string.Empty);
         }
     }
