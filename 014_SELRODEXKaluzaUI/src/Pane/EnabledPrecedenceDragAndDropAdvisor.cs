@@ -210,11 +210,25 @@ namespace SELRODEX.Kaluza.UI.Pane
             // Counts the items the pointer is past, giving the index the dragged gates will be
             // inserted at.
             _DropAtIndex = 0;
+            bool realizedSeen = false;
 
             foreach (ObservableGate gate in _EnabledListBox.Items)
             {
                 ListBoxItem item = _EnabledListBox.ItemContainerGenerator.ContainerFromItem(gate)
                     as ListBoxItem;
+
+                // Rows without a container are virtualized: those before the visible rows are
+                // passed, those after them end the count.
+                if (item == null)
+                {
+                    if (realizedSeen)
+                    {
+                        return;
+                    }
+                    _DropAtIndex++;
+                    continue;
+                }
+                realizedSeen = true;
 
                 Point pointAtBottom =
                     item.TranslatePoint(new Point(0, item.RenderSize.Height), _EnabledListBox);
