@@ -322,6 +322,7 @@ namespace SELRODEX.Kaluza.UI.Pane
             finally
             {
                 InitializeState();
+                InitializeElements();
                 EndUpdate();
             }
         }
