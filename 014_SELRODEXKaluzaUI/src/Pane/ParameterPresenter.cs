@@ -136,6 +136,7 @@ namespace SELRODEX.Kaluza.UI.Pane {
         // Without an entry to operate on, every cached list is emptied so the pane shows nothing.
         _DataSets.Clear();
         _Parameters.Clear();
+        _UpdateableParameters.Update();
         SignalMeasurementPriority.Clear();
         return;
       }
