@@ -66,7 +66,15 @@ namespace SELRODEX.Kaluza.UI.Pane
             // The view binds to itself, which is why it implements INotifyPropertyChanged.
             this.DataContext = this;
             this.DataSetBox.AttributesPresenter = this.Presenter;
-            UpdateACSettingView();
+            try
+            {
+                this.Updating = true;
+                UpdateACSettingView();
+            }
+            finally
+            {
+                this.Updating = false;
+            }
         }
 
         /// <summary>
@@ -325,7 +333,7 @@ namespace SELRODEX.Kaluza.UI.Pane
                     double value;
                     // A value that fails to parse yields 0, not null, so the button still appears
                     // showing 0.
-                    double.TryParse(dataSet.Metadata[this.fcsKeywordName], out value);
+                    double.TryParse(dataSet.Metadata[this.fcsKeywordName], NumberStyles.Float, CultureInfo.InvariantCulture, out value);
                     result = value;
                 }
 
@@ -350,7 +358,7 @@ namespace SELRODEX.Kaluza.UI.Pane
                 if (dataSet.Metadata.ContainsKey(fcsVolumnKeywordName))
                 {
                     double value;
-                    double.TryParse(dataSet.Metadata[fcsVolumnKeywordName], out value);
+                    double.TryParse(dataSet.Metadata[fcsVolumnKeywordName], NumberStyles.Float, CultureInfo.InvariantCulture, out value);
                     result = value;
                 }
 
