@@ -47,9 +47,9 @@ namespace SELRODEX.Kaluza
                 builderString = StringBuilder.ToString();
                 StringBuilder.Length = 0;
 
-                // OnCaught runs inside the lock and is not null-checked; a listener with no
-                // callback throws here, and a slow callback blocks other writers.
-                OnCaught(builderString);
+                // OnCaught runs inside the lock and is skipped when not set; a slow
+                // callback blocks other writers.
+                OnCaught?.Invoke(builderString);
             }
         }
 
