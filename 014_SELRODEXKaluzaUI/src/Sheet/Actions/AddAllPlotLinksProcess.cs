@@ -57,11 +57,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                 // Only the first gate of the vertical constraint becomes the action's selection,
                 // which is used to find the protocol. The constraint must hold at least one gate.
                 var vertGates = new GateSelection(new List<Gate> { verticalGateConstraint.Gates.ToArray()[0] });
-                // One action is added per matching constraint, and each one links the whole
+                // One action is added when any constraint matches, and it links the whole
                 // matching list.
                 foreach (var gateConstraint in staggerdConstratints)
                 {
                     compoundAction.Add(new AddAllNewPlotLinkAction(vertGates, staggerdConstratints, vGateConstraint, this));
+                    break;
                 }
             }
             compoundAction.Perform(model);
