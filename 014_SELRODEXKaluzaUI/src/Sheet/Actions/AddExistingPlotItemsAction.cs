@@ -50,12 +50,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                 DataSetRef externalDataSet = externalEntry.Protocol.DataSetRefs.Find(_PlotItemData.SourceDataSetIndex);
 
                 // Each gate name is looked up in the source data set; a name that cannot be found
-                // may leave a null in the list.
+                // is left out of the list.
                 _Gates = _PlotItemData.GateNames.ConvertAll<string, Gate>(
                     (string name) =>
                     {
                         return externalEntry.Protocol.Gates.Find(externalDataSet, name);
-                    });
+                    }).Where(gate => gate != null).ToList();
                 _Annotations = new List<Annotation>();
                 _Markers = new List<OverlayMarker>();
                 _Lines = new List<LineItem>();
