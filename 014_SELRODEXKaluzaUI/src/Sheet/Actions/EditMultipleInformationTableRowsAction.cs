@@ -103,14 +103,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions {
           else {
             // delete whatever was placed before
             for (Int32 i = 0; i < this.PreviousNumberOfRows; i++) {
-              // When the counts differ, the earlier rows are removed and only the first pair is
-              // added back, not all of the new pairs.
+              // When the counts differ, the earlier rows are removed and all of the new pairs are
+              // added back.
               item.RemoveAt(rowCount - 1);
               rowCount = item.RowCount;
             }
 
-            // get the first one
-            item.AddRow(this.Names[0], this.Values[0]);
+            // add every new pair
+            for (Int32 i = 0; i < this.Names.Count; i++) {
+              item.AddRow(this.Names[i], this.Values[i]);
+            }
           }
         }
       }
