@@ -77,11 +77,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
         }
 
         /// <summary>
-        /// Merges with any following action, whatever its type or selection.
+        /// Merges with a following peak edit on the same selection when coalescing is enabled.
         /// </summary>
         public override bool Coalesce(IAction action)
         {
-            return true;
+            var other = action as ModifyCellCyclePeakAction;
+            return _Coalesce && other != null && Equals(Selection, other.Selection);
         }
 
         public override string Description
