@@ -102,9 +102,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
             var correlationPlots = Selection.GetSheetItems(analysisModel).OfType<CorrelationSheetItem>();
             var correlationPlot = correlationPlots.Single();
 
-            // The target is clamped to the range 0 to Count, for example index 2 moved by -5 goes
+            // The target is clamped to the range 0 to Count - 1, for example index 2 moved by -5 goes
             // to 0. Count itself is one past the last index.
-            int newPosition = Math.Max(0, Math.Min(correlationPlot.CorrelationSeries.Count, this.SeriesIndex + this.MoveAmount));
+            int newPosition = Math.Max(0, Math.Min(correlationPlot.CorrelationSeries.Count - 1, this.SeriesIndex + this.MoveAmount));
             // SeriesIndex is not clamped, so it must already be a valid index into
             // CorrelationSeries.
             correlationPlot.CorrelationSeries.Move(this.SeriesIndex, newPosition);
