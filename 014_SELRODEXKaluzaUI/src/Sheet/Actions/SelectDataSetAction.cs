@@ -96,9 +96,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
                     if (sheet != null)
                     {
-                        // A fresh list replaces any earlier one on each pass, so only the owning
-                        // sheet of the last item that defines gates stays recorded.
-                        protocol.DataChangedPlotIDList = new List<int>();
+                        // The list is created once and kept, so the owning sheet of every item
+                        // that defines gates stays recorded.
+                        if (protocol.DataChangedPlotIDList == null)
+                        {
+                            protocol.DataChangedPlotIDList = new List<int>();
+                        }
                         protocol.DataChangedPlotIDList.Add(sheet.ID);
                     }
 
