@@ -183,9 +183,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                                 verLink.Unlink(nonLinkConstraint, linkGate);
                             }
                         }
-                        // Only the first link constraint found on a gate is processed, then the
-                        // gate is left.
-                        break;
+                        // Each link constraint found on a gate is processed, so the next one is
+                        // checked as well.
+                        continue;
                     }
                     else if (temp is LinkMultiQuadrantGatesConstraint)
                     {
@@ -200,7 +200,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                                 quadrantLink.Unlink(nonLinkConstraint);
                             }
                         }
-                        break;
+                        continue;
                     }
                 }
             }
