@@ -40,7 +40,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
          Boolean hasBatch = Selection.Entry.Owner.Owner != null;
          // When the entry is inside a batch with unlinked compensation, only this entry is left
          // selected, since the change applies just to it.
-         if (hasBatch && !Selection.Entry.Children.LinkCompensation)
+         if (hasBatch && !Selection.Entry.Owner.Owner.Children.LinkCompensation)
          {
             // Set only the selected item as selected
             WorklistEntry batch = Selection.Entry.Owner.Owner;
