@@ -316,7 +316,8 @@ namespace SELRODEX.Kaluza.UI.Sheet
         }
 
         /// <summary>
-        /// Uses the same filter as JudgeDataSourceChanged and clears the flag only where it is set.
+        /// Uses the same filter as JudgeDataSourceChanged, limited to the selected data set, and
+        /// clears the flag only where it is set.
         /// This must run after CalculateQCStat, or the pending change would be lost before it is
         /// used.
         /// </summary>
@@ -325,9 +326,10 @@ namespace SELRODEX.Kaluza.UI.Sheet
             if (Model.Worklist.Count < 1) return;
 
             bool dataChanged = false;
+            int selectedIndex = this.Model.Worklist[0].Children.FirstIndex(c => c.IsSelected == true);
             foreach (var datasetRef in this.Model.Worklist[0].Protocol.DataSetRefs)
             {
-                if (!datasetRef.DataSet.IsQCLocked)
+                if (!datasetRef.DataSet.IsQCLocked && datasetRef.Index == selectedIndex)
                 {
                     if (datasetRef.DataSet.EngineID.HasValue &&
                         KaluzaComputeEngine.Current.Analyses.Contains(datasetRef.DataSet.EngineID.Value))
@@ -692,6 +694,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
         protected override void OnUnlinked(EventArgs e)
         {
             Model.Changed -= ModelChanged;
+            Model.AfterChanged -= Model_AfterChanged;
             _SingleViewInstance.SheetTabControl.SelectionChanged -= SheetTabControlSelectionChanged;
 
             base.OnUnlinked(e);
