@@ -446,10 +446,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
             axisParameter.Coefficients[0] = range.Value;
             axisParameter.Coefficients[1] = 0.0d;
 
-            if (this.Coefficients.Count > 0)
-            {
-                axisParameter.Coefficients.OnChanged();
-            }
+            axisParameter.Coefficients.OnChanged();
         }
 
         private void ConfigureAxisScaleAndRangeForDataSet_Time(DataSet dataSet, ref bool isTime, ref double? timeStep, ref double? range)
