@@ -41,8 +41,8 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 try
                 {
                     // Unboxing a null throws NullReferenceException rather than
-                    // InvalidCastException, so a null value is not caught here.
-                    flag = (bool)value;
+                    // InvalidCastException, so a null value is counted as false before unboxing.
+                    flag = value != null && (bool)value;
                 }
                 catch (InvalidCastException)
                 {
