@@ -99,7 +99,8 @@ namespace SELRODEX.Kaluza.UI.Sheet
         internal override void AddItem(SheetItemType type, MousePosition position)
         {
             // Items go to the active report sheet, not to the compared sheet itself.
-            View.Presenter.AddItem(type, position);
+            if (View.Presenter != this)
+                View.Presenter.AddItem(type, position);
         }
 
         #endregion
