@@ -539,8 +539,11 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 {
                     if (imo.Worklist.Count > 0)
                     {
-                        // The +1 assumes the all-data-sets entry is at index 0.
-                        DataSetComboBox.SelectedIndex = imo.Worklist[0].Children.SelectedEntryIndex + 1;
+                        // The +1 applies only when the all-data-sets entry is at index 0.
+                        var qcIndex = imo.Worklist[0].Children.SelectedEntryIndex;
+                        DataSetComboBox.SelectedIndex =
+                            (_resultCategory == InformationResultCategory.Both) ? qcIndex + 1 : qcIndex;
+                        this.SelectedDataSet = this.DataSetRefs.Find(qcIndex);
                     }
 
                     DataSetComboBox.IsEnabled = false;
