@@ -3,6 +3,7 @@ using SELRODEX.Kaluza.UI.Sheet.RadialMenu;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using SELRODEX.Kaluza.Model;
 using SELRODEX.Kaluza.Plot;
@@ -74,9 +75,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             StatisticsInterpreterEngine engine = new StatisticsInterpreterEngine();
             // "all" is replaced by the one-based position of the selected child entry so the
             // formula can be evaluated against one real entry. For example, selected index 2 gives
-            // "3". Every "all" substring is replaced, including one inside a longer word.
+            // "3". Only the standalone word "all" is replaced, not one inside a longer name.
             int pos = worklistEntry.Children.SelectedEntryIndex + 1;
-            expression = expression.Replace("all", pos.ToString());
+            expression = Regex.Replace(expression, @"\ball\b", pos.ToString());
             using (Interpreter interpreter = new Interpreter(expression, qcContext, engine))
             {
                 interpreter.Prepare();
