@@ -46,5 +46,30 @@ namespace SELRODEX.Kaluza.Plot.Tests
             Assert.Equal(2000L, LegendStatisticsValueReaders.GetPopulationStatistic(list, string.Empty, Scale.Linear, CorrelationStatistic.AbsoluteCount));
             Assert.Equal(100.0 / 3, (double)LegendStatisticsValueReaders.GetPopulationStatistic(list, string.Empty, Scale.Linear, CorrelationStatistic.PercentGpg), 6);
         }
+
+        [Fact]
+        public void AbsCntOfAnEmptyGateWithAnEmptyReferenceGateReadsNaN()
+        {
+            KaluzaComputeEngine.Open(ComputeEngineAccelerationHint.Host);
+            var analysis = KaluzaComputeEngine.Current.CreateAnalysis(1, 100);
+            analysis.DataSet.AppendData(new double[,] { { 1 }, { 2 }, { 3 } });
+            var empty = analysis.Protocol.CreateGate(ComputeEngineGateType.LinearGate, false);
+            empty.Axes[0].SetParameter(0);
+            empty.Axes[0].SetTransformation(ComputeEngineTransformationType.Linear, new[] { 1.0, 0 });
+            empty.SetGeometry(10, 20);
+            var statistics = analysis.Protocol.CreateStatistics();
+            statistics.SetBaseGate(empty.Id);
+            statistics.SetComputeAbsCnt(true, 1000f, empty.Id);
+            IComputeEngineStatisticsValues engineValues = null;
+            statistics.GetDataCompleted += (sender, e) => engineValues = e.Values;
+            statistics.GetDataAsync();
+            analysis.Engine.Wait();
+
+            var values = (GateStatisticsValues)FormatterServices.GetUninitializedObject(typeof(GateStatisticsValues));
+            typeof(GateStatisticsValues).GetField("_Values", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(values, engineValues);
+
+            // 0 events × 1000 / 0 reference events is NaN, shown as no value rather than a count.
+            Assert.Equal(double.NaN, LegendStatisticsValueReaders.GetPopulationStatistic(new[] { values }, string.Empty, Scale.Linear, CorrelationStatistic.AbsoluteCount));
+        }
     }
 }
