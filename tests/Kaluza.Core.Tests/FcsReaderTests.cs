@@ -109,6 +109,16 @@ namespace Kaluza.Core.Tests
                 Assert.Equal(new[] { new[] { 1.0, 5.0 }, new[] { 1023.0, 1023.0 } }, ReadAll(reader));
         }
 
+        [Fact]
+        public void ReadsThirtyTwoBitIntegersWhoseRangeIsAboveTwoToTheThirtyFirst()
+        {
+            var keywords = Keywords("I", "1,2,3,4", 32, "A");
+            keywords["$P1R"] = "4294967295";
+            var data = Values<int>(BitConverter.GetBytes, false, 5, 70000);
+            using (var reader = new FcsReader(new MemoryStream(MakeFcs("FCS3.0", keywords, data))))
+                Assert.Equal(new[] { new[] { 5.0 }, new[] { 70000.0 } }, ReadAll(reader));
+        }
+
         private static int RefusalCode(byte[] file)
         {
             var ex = Assert.Throws<KaluzaException>(() => new FcsReader(new MemoryStream(file)));
