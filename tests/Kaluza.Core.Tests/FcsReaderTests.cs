@@ -119,6 +119,26 @@ namespace Kaluza.Core.Tests
                 Assert.Equal(new[] { new[] { 5.0 }, new[] { 70000.0 } }, ReadAll(reader));
         }
 
+        [Fact]
+        public void ReadsTheEventsOfASecondDataSetWhoseHeaderGivesNoDataOffsets()
+        {
+            // The second data set's HEADER gives 0 for its DATA offsets, which leaves them to
+            // $BEGINDATA and $ENDDATA, counted from the data set's own start.
+            var second = MakeFcs("FCS3.0", Keywords("I", "1,2", 16, "B"), Values<ushort>(BitConverter.GetBytes, false, 7, 8));
+            Encoding.ASCII.GetBytes("0".PadLeft(8) + "0".PadLeft(8)).CopyTo(second, 26);
+            var keywords = Keywords("I", "1,2", 16, "A");
+            keywords["$NEXTDATA"] = "00000000";
+            int firstLength = MakeFcs("FCS3.0", keywords, new byte[4]).Length;
+            keywords["$NEXTDATA"] = firstLength.ToString("D8");
+            var file = MakeFcs("FCS3.0", keywords, Values<ushort>(BitConverter.GetBytes, false, 1, 2)).Concat(second).ToArray();
+            using (var reader = new FcsReader(new MemoryStream(file)))
+            {
+                Assert.True(reader.MoveNextDataSet());
+                Assert.Equal("B", reader.GetParameterName(0));
+                Assert.Equal(new[] { new[] { 7.0 }, new[] { 8.0 } }, ReadAll(reader));
+            }
+        }
+
         private static int RefusalCode(byte[] file)
         {
             var ex = Assert.Throws<KaluzaException>(() => new FcsReader(new MemoryStream(file)));
