@@ -8,8 +8,8 @@ namespace Kaluza.Core.Tests
     public class ExceptionLogTests
     {
         /// <summary>
-        /// Mono has no video controller query, so Devices stays null and every entry comes out
-        /// empty; the tests list one controller, as the query does on Windows.
+        /// Mono has no video controller query, so Devices stays null; the tests list one
+        /// controller, as the query does on Windows.
         /// </summary>
         internal static void ListAVideoController()
         {
@@ -46,6 +46,14 @@ namespace Kaluza.Core.Tests
             Assert.Contains("Warning:", warning);
             Assert.Contains("Message=disk nearly full", warning);
             Assert.Throws<ArgumentNullException>(() => ExceptionLoggerUtilities.AddHelper(null));
+        }
+
+        [Fact]
+        public void ExceptionsAreWrittenWhenNoVideoControllerIsListed()
+        {
+            typeof(ExceptionLoggerUtilities).GetProperty("Devices").SetValue(null, null);
+            var text = Appended(() => ExceptionLoggerUtilities.AppendExceptionToLogFile(new InvalidOperationException("no display")));
+            Assert.Contains("Message=no display", text);
         }
     }
 }
