@@ -72,6 +72,32 @@ namespace DatabaseWrapper.Tests
         }
 
         [Fact]
+        public void QueriesReadNonAsciiTextAndEmptyBlobsAndReportStepErrors()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+            try
+            {
+                DataBaseOperations.Initialize(file);
+                try
+                {
+                    List<Row> rows = DataBaseOperations.Read("SELECT 'Grüße', x''");
+                    Assert.Equal("Grüße", rows[0][0]);
+                    // abs() of the smallest integer fails with an overflow while the query steps.
+                    Assert.ThrowsAny<Exception>(() => DataBaseOperations.Read("SELECT abs(-9223372036854775807 - 1)"));
+                }
+                finally
+                {
+                    DataBaseOperations.Terminate();
+                }
+            }
+            finally
+            {
+                foreach (string f in new[] { file, file + "-wal", file + "-shm" })
+                    if (File.Exists(f)) File.Delete(f);
+            }
+        }
+
+        [Fact]
         public void TimestampsBeforeTheEpochAreClampedToZero()
         {
             Assert.Equal(1000L, DataBaseOperations.WriteTimestamp(new DateTime(1970, 1, 1, 0, 0, 1)));
