@@ -119,6 +119,16 @@ namespace Kaluza.Core.Tests
                 Assert.Equal(new[] { new[] { 5.0 }, new[] { 70000.0 } }, ReadAll(reader));
         }
 
+        /// <summary>
+        /// A first data set of two 16-bit events whose $NEXTDATA points at the second data set.
+        /// </summary>
+        private static byte[] TwoDataSets(Dictionary<string, string> keywords, byte[] second)
+        {
+            keywords["$NEXTDATA"] = "00000000";
+            keywords["$NEXTDATA"] = MakeFcs("FCS3.0", keywords, new byte[4]).Length.ToString("D8");
+            return MakeFcs("FCS3.0", keywords, Values<ushort>(BitConverter.GetBytes, false, 1, 2)).Concat(second).ToArray();
+        }
+
         [Fact]
         public void ReadsTheEventsOfASecondDataSetWhoseHeaderGivesNoDataOffsets()
         {
@@ -126,12 +136,7 @@ namespace Kaluza.Core.Tests
             // $BEGINDATA and $ENDDATA, counted from the data set's own start.
             var second = MakeFcs("FCS3.0", Keywords("I", "1,2", 16, "B"), Values<ushort>(BitConverter.GetBytes, false, 7, 8));
             Encoding.ASCII.GetBytes("0".PadLeft(8) + "0".PadLeft(8)).CopyTo(second, 26);
-            var keywords = Keywords("I", "1,2", 16, "A");
-            keywords["$NEXTDATA"] = "00000000";
-            int firstLength = MakeFcs("FCS3.0", keywords, new byte[4]).Length;
-            keywords["$NEXTDATA"] = firstLength.ToString("D8");
-            var file = MakeFcs("FCS3.0", keywords, Values<ushort>(BitConverter.GetBytes, false, 1, 2)).Concat(second).ToArray();
-            using (var reader = new FcsReader(new MemoryStream(file)))
+            using (var reader = new FcsReader(new MemoryStream(TwoDataSets(Keywords("I", "1,2", 16, "A"), second))))
             {
                 Assert.True(reader.MoveNextDataSet());
                 Assert.Equal("B", reader.GetParameterName(0));
@@ -189,6 +194,30 @@ namespace Kaluza.Core.Tests
                     Assert.True(file.Read());
                     Assert.Equal(6.0, file.GetValue(2));
                     Assert.False(file.Read());
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void OpensAFileWhoseSecondDataSetAloneGivesParameterAddresses()
+        {
+            var keywords = Keywords("I", "1,2", 16, "FS");
+            keywords["@Acquisition Protocol Offset"] = "0";
+            var secondKeywords = Keywords("I", "1,2", 16, "FS");
+            secondKeywords["@P1ADDRESS"] = "3";
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".fcs");
+            File.WriteAllBytes(path, TwoDataSets(keywords, MakeFcs("FCS3.0", secondKeywords, Values<ushort>(BitConverter.GetBytes, false, 7, 8))));
+            try
+            {
+                using (var file = new FcsFile(path))
+                {
+                    Assert.Equal("FS", file.Parameters[0].Name);
+                    Assert.True(file.Read());
+                    Assert.Equal(7.0, file.GetValue(0));
                 }
             }
             finally
