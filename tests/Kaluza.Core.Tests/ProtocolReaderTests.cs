@@ -126,6 +126,24 @@ namespace Kaluza.Core.Tests
         }
 
         [Fact]
+        public void AnXlGateOnAnExcludedRegionLeavesThatRegionOut()
+        {
+            var file = MakeXl(0);
+            BitConverter.GetBytes((short)2).CopyTo(file, 208); // number_of_sections
+            BitConverter.GetBytes((short)4).CopyTo(file, 222 + 54 + 42); // signal 4: the region is excluded
+            var section = new byte[54];
+            BitConverter.GetBytes((short)16).CopyTo(section, 34); // ColorEquationSection
+            BitConverter.GetBytes((short)1).CopyTo(section, 36);
+            BitConverter.GetBytes(8).CopyTo(section, 38);
+            // The first colour is gated on region index 1, the excluded region.
+            var equation = BitConverter.GetBytes(1u).Concat(BitConverter.GetBytes(1u));
+            var reader = Open(file.Concat(section).Concat(equation).ToArray());
+
+            Assert.Empty(reader.Regions);
+            Assert.Single(reader.Gates);
+        }
+
+        [Fact]
         public void RefusesStreamsOfNeitherFormatAndMalformedProtocols()
         {
             Assert.Throws<ArgumentNullException>(() => ProtocolReader.OpenStream(null));
