@@ -1,3 +1,4 @@
+using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using Xunit;
 
@@ -53,6 +54,25 @@ namespace Kaluza.Model.Tests
                 Assert.Null(Detector(model, "CD4"));
                 Assert.False(model.CanUndo());
                 Assert.False(model.CanRedo());
+            }
+        }
+
+        [Fact]
+        public void UndoFromTheInMemorySnapshotKeepsALinearScalesOffsetAndDisplayRange()
+        {
+            using (var model = new AnalysisModel(false))
+            {
+                Measurement fl1 = model.Worklist.AddNew().Protocol.AddMeasurement("FL1");
+                var linear = (LinearScaleCoefficients)fl1.ScaleCoefficients[Scale.Linear];
+                linear.Offset = 10;
+                linear.DisplayRange = 200;
+
+                model.Execute(new SetName(new DetectorSelection(Detector(model, "FL1")), "CD4"));
+                model.Undo(false);
+
+                linear = (LinearScaleCoefficients)model.Worklist[0].Protocol.Measurements["FL1"].ScaleCoefficients[Scale.Linear];
+                Assert.Equal(10, linear.Offset);
+                Assert.Equal(200, linear.DisplayRange);
             }
         }
     }
