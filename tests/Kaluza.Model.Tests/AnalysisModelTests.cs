@@ -28,5 +28,23 @@ namespace Kaluza.Model.Tests
                 AnalysisModel.Terminate();
             }
         }
+
+        [Fact]
+        public void RearrangingACompositesChildrenKeepsEachDataSetReferenceOnItsOwnChild()
+        {
+            using (var model = new AnalysisModel())
+            {
+                WorklistEntry entry = model.Worklist.AddNew();
+                WorklistEntry first = entry.Children.AddNew();
+                WorklistEntry second = entry.Children.AddNew();
+                DataSetRef firstRef = entry.Protocol.DataSetRefs.Find(0);
+
+                entry.Children.Rearrange(new[] { 1, 0 });
+
+                Assert.Same(second, entry.Children[0]);
+                Assert.Same(first.DataSet, firstRef.DataSet);
+                Assert.Same(second.DataSet, entry.Protocol.DataSetRefs.Default.DataSet);
+            }
+        }
     }
 }
