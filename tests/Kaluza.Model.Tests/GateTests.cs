@@ -37,6 +37,24 @@ namespace Kaluza.Model.Tests
         }
 
         [Fact]
+        public void CopyingAHistogramWithoutAnInputGateClearsTheTargetsInputGate()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Protocol protocol = model.Worklist.AddNew().Protocol;
+                DataSetRef dataSet = protocol.DataSetRefs.Default;
+                PlotSheet sheet = protocol.Sheets.AddNewPlotSheet("Sheet");
+                var source = (HistogramPlotSheetItem)sheet.Append(new HistogramPlotSheetItem()).Item;
+                var target = (HistogramPlotSheetItem)sheet.Append(new HistogramPlotSheetItem()).Item;
+                target.InputGate = protocol.Gates.AddLinearGate(dataSet, "A");
+
+                source.CopyTo(target, dataSet);
+
+                Assert.Null(target.InputGate);
+            }
+        }
+
+        [Fact]
         public void ABooleanGatesTermsAreRowsOfOneEntryPerGate()
         {
             using (var model = new AnalysisModel())
