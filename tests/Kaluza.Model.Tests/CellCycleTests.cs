@@ -9,12 +9,12 @@ namespace Kaluza.Model.Tests
         /// <summary>
         /// A DNA histogram of 1024 bins: a G1 peak at 200, a G2 peak at 400 and S phase between.
         /// </summary>
-        private static double[] Histogram()
+        private static double[] Histogram(double g1 = 200, double g2 = 400)
         {
             var bins = new double[1024];
             for (int x = 0; x < bins.Length; x++)
             {
-                bins[x] = 1000 * Gauss(x, 200, 8) + 250 * Gauss(x, 400, 12) + (x > 210 && x < 390 ? 40 : 0);
+                bins[x] = 1000 * Gauss(x, g1, 8) + 250 * Gauss(x, g2, 12) + (x > g1 + 10 && x < g2 - 10 ? 40 : 0);
             }
             return bins;
         }
@@ -59,6 +59,15 @@ namespace Kaluza.Model.Tests
             // reversed G2 bounds are put in order.
             Assert.Equal(189, range.G1Mean);
             Assert.Equal(400, range.G2Mean);
+        }
+
+        [Fact]
+        public void APeakNearTheTopOfTheHistogramIsFittedInsideIt()
+        {
+            CellCycleAnalysis analysis = CellCycleAnalysis.CreateAnalysis(Histogram(505, 1010), CellCycleAnalysis.Alogrithm.OrmerodJVWartson, 1024, new CellCycleConstraints(), false);
+
+            Assert.True(analysis.GenerateDNAHistogram());
+            Assert.InRange(analysis.G2Mean, 1005, 1015);
         }
     }
 }
