@@ -70,8 +70,7 @@ namespace SELRODEX.Kaluza.Model
     public string SignaturePrefix
     {
       get { return _SignaturePrefix; }
-      // There is no null check here. The constructor sets an empty string, but a null assigned
-      // here makes GetHashCode throw.
+      // There is no null check here; the constructor sets an empty string.
       set { _SignaturePrefix = value; }
     }
 
@@ -81,8 +80,7 @@ namespace SELRODEX.Kaluza.Model
     public string SignatureBy
     {
       get { return _signatureBy; }
-      // The same null rule applies as for SignaturePrefix, because GetHashCode calls GetHashCode
-      // on this value.
+      // The same null rule applies as for SignaturePrefix.
       set { _signatureBy = value; }
     }
 
@@ -371,14 +369,13 @@ namespace SELRODEX.Kaluza.Model
     /// <returns>A hash code for this object.</returns>
     public override int GetHashCode()
     {
-      // This uses the same members as Equals. It throws if either signature string has been set to
-      // null.
+      // This uses the same members as Equals.
       return base.GetHashCode()
         ^ _AxisFormat.GetHashCode()
         ^ _BitField.GetHashCode()
         ^ _DateTimeFormat.GetHashCode()
-        ^ _SignaturePrefix.GetHashCode()
-        ^ _signatureBy.GetHashCode()
+        ^ (_SignaturePrefix == null ? 0 : _SignaturePrefix.GetHashCode())
+        ^ (_signatureBy == null ? 0 : _signatureBy.GetHashCode())
         ^ _Geometry.GetHashCode()
         ^ _LastUpdate.GetHashCode()
         ^ _TextFormat.GetHashCode()
