@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using SELRODEX.Kaluza.Core;
 using SELRODEX.Kaluza.Model;
 using Xunit;
@@ -243,6 +246,38 @@ namespace Kaluza.Model.Tests
                 {
                     protocol = analysis.Worklist[0].Protocol;
                     Assert.Equal(GateStatistics.Count | GateStatistics.PercentGated, protocol.Gates.Find(protocol.DataSetRefs.Default, "Lymphs").GateStatistics);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A histogram's zoom markers as a file may list them, with one id twice.
+        /// </summary>
+        [Fact]
+        public void AZoomMarkerListHoldingAnIdTwiceLoadsWithTheFirstMarkerOfThatId()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Protocol protocol = model.Worklist.AddNew().Protocol;
+                var histogram = (HistogramPlotSheetItem)protocol.Sheets.AddNewPlotSheet("Zoomed").Append(new HistogramPlotSheetItem()).Item;
+                histogram.Axis.Measurement = protocol.AddMeasurement("FL1");
+                foreach (double x1 in new[] { 400.0, 500.0 })
+                {
+                    var marker = (LinearZoomInMarker)histogram.ZoomMarkers.Create(ZoomInMarkerType.Linear);
+                    marker.SetXAxisInformation(histogram.Axis);
+                    marker.WorldX1 = x1;
+                }
+                var stream = new MemoryStream();
+                Serializer.Create(model, SerializerMode.Undo, stream).Dump(model.Analysis);
+                string dumped = Encoding.UTF8.GetString(stream.ToArray());
+                string text = Regex.Replace(dumped, "(<ZML [^>]* I=\")1\"", "${1}0\"");
+                Assert.NotEqual(dumped, text);
+                using (var analysis = new Analysis(model))
+                {
+                    var load = Task.Run(() => Serializer.Create(model, SerializerMode.Undo, new MemoryStream(Encoding.UTF8.GetBytes(text))).Load(analysis));
+                    Assert.True(load.Wait(TimeSpan.FromSeconds(30)), "the load does not end");
+                    ZoomInMarker loaded = analysis.Worklist[0].Protocol.Sheets.Single().Single().Item.ZoomMarkers.Single();
+                    Assert.Equal(400, loaded.WorldX1);
                 }
             }
         }
