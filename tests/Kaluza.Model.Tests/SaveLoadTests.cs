@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -278,6 +279,31 @@ namespace Kaluza.Model.Tests
                     Assert.True(load.Wait(TimeSpan.FromSeconds(30)), "the load does not end");
                     ZoomInMarker loaded = analysis.Worklist[0].Protocol.Sheets.Single().Single().Item.ZoomMarkers.Single();
                     Assert.Equal(400, loaded.WorldX1);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A text and a date-time item read from a file that leaves out their signer elements.
+        /// </summary>
+        [Fact]
+        public void TextAndDateTimeItemsReadWithoutTheirSignerCanBeHashed()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Sheet sheet = model.Worklist.AddNew().Protocol.Sheets.AddNewReportSheet("Report");
+                sheet.Append(new TextSheetItem());
+                sheet.Append(new DateTimeSheetItem());
+                var stream = new MemoryStream();
+                Serializer.Create(model, SerializerMode.Undo, stream).Dump(model.Analysis);
+                string text = Regex.Replace(Encoding.UTF8.GetString(stream.ToArray()), "<S[BP] ?/>", "");
+                using (var analysis = new Analysis(model))
+                {
+                    Serializer.Create(model, SerializerMode.Undo, new MemoryStream(Encoding.UTF8.GetBytes(text))).Load(analysis);
+                    SheetItem[] items = analysis.Worklist[0].Protocol.Sheets.Single().Select(n => n.Item).ToArray();
+                    Assert.Null(((TextSheetItem)items[0]).SignatureBy);
+                    Assert.Null(((DateTimeSheetItem)items[1]).SignatureBy);
+                    Assert.Equal(2, new HashSet<SheetItem>(items).Count);
                 }
             }
         }
