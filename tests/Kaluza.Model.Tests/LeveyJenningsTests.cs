@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using SELRODEX.Kaluza.Model;
 using Xunit;
 
@@ -21,6 +22,24 @@ namespace Kaluza.Model.Tests
             {
                 Assert.False(Enum.IsDefined(typeof(StatisticsQCIndex), (int)hardware), hardware.ToString());
             }
+        }
+
+        [Fact]
+        public void AQCIndexTypeEqualsAnotherBothWaysTakesACopyWhollyAndHashesOnlyWhatItCompares()
+        {
+            var statistic = new QCIndexType { StatisticIndex = StatisticsQCIndex.Median };
+            var custom = new QCIndexType { StatisticIndex = StatisticsQCIndex.Median, CustomQcIndex = new CustomQCIndex("Ratio", "A/B") };
+            Assert.False(statistic.Equals(custom));
+            Assert.False(custom.Equals(statistic));
+
+            statistic.CopyTo(custom);
+            Assert.Null(custom.CustomQcIndex);
+            Assert.True(custom.Equals(statistic));
+
+            var voltage = new QCIndexType { IsHardwareIndex = true, HardwareIndex = HardwareQCIndex.Voltage, StatisticIndex = StatisticsQCIndex.Median };
+            var sameVoltage = new QCIndexType { IsHardwareIndex = true, HardwareIndex = HardwareQCIndex.Voltage, StatisticIndex = StatisticsQCIndex.CV };
+            Assert.True(voltage.Equals(sameVoltage));
+            Assert.Single(new HashSet<QCIndexType> { voltage, sameVoltage });
         }
     }
 }
