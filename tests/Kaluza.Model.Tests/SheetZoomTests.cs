@@ -22,5 +22,24 @@ namespace Kaluza.Model.Tests
                 Assert.Throws<System.ArgumentOutOfRangeException>(() => sheet.Zoom = 49);
             }
         }
+
+        /// <summary>
+        /// A plot's zoom markers, looked up by the "ID = n" name a zoom marker selection keeps.
+        /// </summary>
+        [Fact]
+        public void AZoomMarkerIsFoundByItsNameAfterAnEarlierMarkerIsRemoved()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Sheet sheet = model.Worklist.AddNew().Protocol.Sheets.AddNewPlotSheet("Sheet");
+                ZoomInMarkerCollection markers = sheet.Append(new HistogramPlotSheetItem()).Item.ZoomMarkers;
+                var first = (ZoomInMarker)markers.Create(ZoomInMarkerType.Linear);
+                var second = (ZoomInMarker)markers.Create(ZoomInMarkerType.Linear);
+
+                markers.Remove(first);
+
+                Assert.Same(second, markers.FindByName(second.ToString()));
+            }
+        }
     }
 }
