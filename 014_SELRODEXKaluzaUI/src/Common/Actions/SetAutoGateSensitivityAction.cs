@@ -82,6 +82,8 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
                 logicalCenterY *= logicalCoEfficientResolution;
 
                 PointM[] autoPoints = gate.AutoTool.GetGatePointsForDotCluster(logicalCenterY, logicalCenterX);
+                if (autoPoints == null || autoPoints.Length == 0)
+                    return;
 
                 foreach (PointM p in autoPoints)
                 {
@@ -104,6 +106,8 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
                 double logicalCenter = (logicalX0 + logicalX1) / 2;
 
                 PointM[] autoPoints = gate.AutoTool.GetGatePointsForHistCluster(logicalCenter, gate.CenterY.Value);
+                if (autoPoints == null || autoPoints.Length == 0)
+                    return;
 
                 foreach (PointM p in autoPoints)
                 {
