@@ -33,14 +33,7 @@ namespace SELRODEX.Kaluza.Plot.Tests
             statistics.SetBaseGate(b.Id);
             statistics.ComputeGptPctGated = true;
             statistics.SetComputeAbsCnt(true, 1000f, beads.Id);
-            IComputeEngineStatisticsValues engineValues = null;
-            statistics.GetDataCompleted += (sender, e) => engineValues = e.Values;
-            statistics.GetDataAsync();
-            analysis.Engine.Wait();
-
-            var values = (GateStatisticsValues)FormatterServices.GetUninitializedObject(typeof(GateStatisticsValues));
-            typeof(GateStatisticsValues).GetField("_Values", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(values, engineValues);
-            var list = new[] { values };
+            var list = new[] { ValuesOf(analysis, statistics) };
 
             // b holds 2 of 6 events, beads 1: 2 × 1000 / 1.
             Assert.Equal(2000L, LegendStatisticsValueReaders.GetPopulationStatistic(list, string.Empty, Scale.Linear, CorrelationStatistic.AbsoluteCount));
@@ -60,6 +53,17 @@ namespace SELRODEX.Kaluza.Plot.Tests
             var statistics = analysis.Protocol.CreateStatistics();
             statistics.SetBaseGate(empty.Id);
             statistics.SetComputeAbsCnt(true, 1000f, empty.Id);
+
+            // 0 events × 1000 / 0 reference events is NaN, shown as no value rather than a count.
+            Assert.Equal(double.NaN, LegendStatisticsValueReaders.GetPopulationStatistic(new[] { ValuesOf(analysis, statistics) }, string.Empty, Scale.Linear, CorrelationStatistic.AbsoluteCount));
+        }
+
+        /// <summary>
+        /// Computes the statistics and wraps the engine's values as the statistics table holds
+        /// them.
+        /// </summary>
+        private static GateStatisticsValues ValuesOf(IComputeEngineAnalysis analysis, IComputeEngineStatistics statistics)
+        {
             IComputeEngineStatisticsValues engineValues = null;
             statistics.GetDataCompleted += (sender, e) => engineValues = e.Values;
             statistics.GetDataAsync();
@@ -67,9 +71,7 @@ namespace SELRODEX.Kaluza.Plot.Tests
 
             var values = (GateStatisticsValues)FormatterServices.GetUninitializedObject(typeof(GateStatisticsValues));
             typeof(GateStatisticsValues).GetField("_Values", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(values, engineValues);
-
-            // 0 events × 1000 / 0 reference events is NaN, shown as no value rather than a count.
-            Assert.Equal(double.NaN, LegendStatisticsValueReaders.GetPopulationStatistic(new[] { values }, string.Empty, Scale.Linear, CorrelationStatistic.AbsoluteCount));
+            return values;
         }
     }
 }

@@ -616,23 +616,23 @@ namespace SELRODEX.Kaluza.UI.Common
             var validGestures = new List<Pair<KeyGesture, string>>();
             Action collectValidGestures = () =>
             {
-            validGestures.Clear();
-            foreach (CommandBinding binding in this.CommandBindings)
-            {
-                // Every binding is cast to RoutedCommand, so a binding with any other ICommand
-                // throws here.
-                RoutedCommand command = (RoutedCommand)binding.Command;
-
-                foreach (var gesture in command.InputGestures)
+                validGestures.Clear();
+                foreach (CommandBinding binding in this.CommandBindings)
                 {
-                    KeyGesture keyGesture = gesture as KeyGesture;
-                    if (keyGesture != null)
+                    // Every binding is cast to RoutedCommand, so a binding with any other ICommand
+                    // throws here.
+                    RoutedCommand command = (RoutedCommand)binding.Command;
+
+                    foreach (var gesture in command.InputGestures)
                     {
-                        // Credit commands for any key gestures they have registered.
-                        validGestures.Add(new Pair<KeyGesture, string>(keyGesture, command.Name));
+                        KeyGesture keyGesture = gesture as KeyGesture;
+                        if (keyGesture != null)
+                        {
+                            // Credit commands for any key gestures they have registered.
+                            validGestures.Add(new Pair<KeyGesture, string>(keyGesture, command.Name));
+                        }
                     }
                 }
-            }
             };
 
             // Log keyboard shortcuts.

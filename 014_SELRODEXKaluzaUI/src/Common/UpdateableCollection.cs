@@ -267,25 +267,8 @@ namespace SELRODEX.Kaluza.UI.Common
         }
 
         /// <summary>
-        /// This returns the first match only, so with duplicate equivalent items all lookups
-        /// resolve to the earliest one.
-        /// </summary>
-        private static int IndexOf<T>(IEnumerable<T> collection,  Predicate<T> predicate)
-        {
-            int i = 0;
-            foreach (T item in collection)
-            {
-                if (predicate(item))
-                {
-                    return i;
-                }
-                i++;
-            }
-            return -1;
-        }
-
-        /// <summary>
-        /// As IndexOf, but skips the items before start, which already match the source.
+        /// This returns the first match at or after start only; the items before start already
+        /// match the source, so duplicate equivalent items resolve to the one not yet placed.
         /// </summary>
         private static int IndexOf<T>(IEnumerable<T> collection, int start, Predicate<T> predicate)
         {

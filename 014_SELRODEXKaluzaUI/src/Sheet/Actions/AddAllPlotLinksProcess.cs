@@ -59,10 +59,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                 var vertGates = new GateSelection(new List<Gate> { verticalGateConstraint.Gates.ToArray()[0] });
                 // One action is added when any constraint matches, and it links the whole
                 // matching list.
-                foreach (var gateConstraint in staggerdConstratints)
+                if (staggerdConstratints.Count > 0)
                 {
                     compoundAction.Add(new AddAllNewPlotLinkAction(vertGates, staggerdConstratints, vGateConstraint, this));
-                    break;
                 }
             }
             compoundAction.Perform(model);
