@@ -514,6 +514,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
                 }
             }
 
+            metafile.Dispose();
             return targetStream;
         }
 
