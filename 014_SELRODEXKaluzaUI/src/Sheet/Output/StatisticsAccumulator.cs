@@ -30,6 +30,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
         private List<Int32> BlankLinesIndexes = new List<Int32>();
 
         private List<string> TempAccumulationFiles = new List<string>();
+        /// <summary>
+        /// Column order of each spilled chunk, in the same order as TempAccumulationFiles.
+        /// </summary>
+        private List<List<ColumnMetadata>> TempAccumulationColumnOrders = new List<List<ColumnMetadata>>();
         private LockFile _TempStatisticDirectory;
 
         /// <summary>
@@ -290,6 +294,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
                 // The path is recorded only after a successful write, so a failed spill does not
                 // leave a file entry behind.
                 TempAccumulationFiles.Add(outputPath);
+                TempAccumulationColumnOrders.Add(new List<ColumnMetadata>(ColumnMetadataInformation));
             }
             catch (System.Runtime.Serialization.SerializationException ex)
             {
@@ -545,9 +550,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
                     {
                         // A column that exists in metadata but not in this chunk produces an empty
                         // cell, which keeps the other columns aligned.
-                        if (columnIndex < ColumnAccumulators.Count)
+                        Int32 accumulatorIndex = (serializedFileIndex < TempAccumulationColumnOrders.Count)
+                            ? TempAccumulationColumnOrders[serializedFileIndex].IndexOf(ColumnMetadataInformation[columnIndex])
+                            : columnIndex;
+                        if ((accumulatorIndex >= 0) && (accumulatorIndex < ColumnAccumulators.Count))
                         {
-                            line.Append(ColumnAccumulators[columnIndex].GetValue(index));
+                            line.Append(ColumnAccumulators[accumulatorIndex].GetValue(index));
                         }
 
                         line.Append(listSeparator);
@@ -573,6 +581,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
             ColumnAccumulators.Clear();
             BlankLinesIndexes.Clear();
             TempAccumulationFiles.Clear();
+            TempAccumulationColumnOrders.Clear();
 
             this.TempStatisticDirectory = null;
 
