@@ -94,14 +94,16 @@ namespace SELRODEX.Kaluza.UI.Sheet
         protected PdfBatchRecoverableKaluzaException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            this.XpsPath = info.GetString("XpsPath");
+            this.PdfPath = info.GetString("PdfPath");
         }
 
         [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.SerializationFormatter)]
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
-            // Stores the paths so they can be serialized, but the deserialization constructor does
-            // not read them back, so a deserialized instance has null paths.
+            // Stores the paths so they can be serialized; the deserialization constructor reads
+            // them back.
             info.AddValue("XpsPath", XpsPath);
             info.AddValue("PdfPath", PdfPath);
         }
