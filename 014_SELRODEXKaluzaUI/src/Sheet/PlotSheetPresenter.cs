@@ -616,7 +616,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 				QCIndex index = qcindexlist[i].Index;
 				// An index with no stored value leaves an empty cell. A stored NaN is written as
 				// the "not available" text.
-				if (qCResult.ContainsKey(index))
+				if (qCResult != null && qCResult.ContainsKey(index))
 				{
 					double num3 = 0.0;
 					bool flag = qCResult.QCValues.TryGetValue(index, out num3);
@@ -659,6 +659,8 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			array[0, num++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_DateTime, true);
 			array[0, num++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_Flag, true);
 			List<CustomQCIndex> list = new List<CustomQCIndex>();
+			List<QCIndex> addedCustomIndices = new List<QCIndex>();
+			QCIndexComparer eq = new QCIndexComparer();
 			for (int i = 0; i < qcIndexSheetItemList.Count; i++)
 			{
 				QCIndex index = qcIndexSheetItemList[i].Index;
@@ -666,7 +668,11 @@ namespace SELRODEX.Kaluza.UI.Sheet
 				if (index.IndexType.CustomQcIndex != null)
 				{
 					str = index.IndexType.CustomQcIndex.Name;
-					list.Add(index.IndexType.CustomQcIndex);
+					if (!addedCustomIndices.Contains(index, eq))
+					{
+						addedCustomIndices.Add(index);
+						list.Add(index.IndexType.CustomQcIndex);
+					}
 				}
 				else
 				{
