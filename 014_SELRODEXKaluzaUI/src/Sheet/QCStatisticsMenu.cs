@@ -600,7 +600,7 @@ namespace SELRODEX.Kaluza.UI.Sheet {
 				foreach (Gate gate in SourceEntry.Protocol.Gates.AllGates) {
 					if (!GateComboBox.Items.Contains(gate.Name)) {
 						GateComboBox.Items.Add(gate.Name);
-						if (SelectedGate != null && SelectedGate.Name.Equals(gate.Name)) {
+						if (SelectedGateName != null && SelectedGateName.Equals(gate.Name)) {
 							currentSelection = gate.Name;
 						}
 					}
@@ -608,8 +608,9 @@ namespace SELRODEX.Kaluza.UI.Sheet {
 				GateComboBox.SelectedItem = currentSelection;
 				// A selected gate that is not found under the current protocol falls back to
 				// Ungated and is cleared.
-				if (currentSelection == Resources.Sheet_Ungated && SelectedGate != null) {
+				if (currentSelection == Resources.Sheet_Ungated && (SelectedGate != null || SelectedGateName != null)) {
 					SelectedGate = null;
+					SelectedGateName = null;
 				}
 			}
 			finally {
@@ -633,9 +634,9 @@ namespace SELRODEX.Kaluza.UI.Sheet {
                 DataSetComboBox.Items.Add(PlotTitleSettings.GenerateDataSetTitleText(dsRef));
             }
             // Index 0 is "all data sets" only when that entry was added, which happens only in
-            // Both mode. In Value or Description mode every index is shifted by one against this
-            // +1 mapping and against DataSetComboBoxSelectionChanged's -1.
-            DataSetComboBox.SelectedIndex = SelectedDataSet == null ? 0 : SelectedDataSet.Index + 1;
+            // Both mode. In Value or Description mode data set indices are not offset.
+            int indexOffset = this._resultCategory == InformationResultCategory.Both ? 1 : 0;
+            DataSetComboBox.SelectedIndex = SelectedDataSet == null ? 0 : SelectedDataSet.Index + indexOffset;
 			}
 			finally {
 				InitializingDataSets = false;
@@ -824,9 +825,14 @@ namespace SELRODEX.Kaluza.UI.Sheet {
 			if (InitializingDataSets) {
 				return;
 			}
-			// Index 0 maps to null, meaning every data set. Other indices map to DataSetRefs at
-			// index - 1. For example, index 2 maps to Find(1), the second data set.
-			this.SelectedDataSet = DataSetComboBox.SelectedIndex == 0 ? null : this.SourceEntry.Protocol.DataSetRefs.Find(DataSetComboBox.SelectedIndex - 1);
+			// In Both mode index 0 maps to null, meaning every data set, and other indices map to
+			// DataSetRefs at index - 1. For example, index 2 maps to Find(1), the second data set.
+			// In Value or Description mode indices map to DataSetRefs directly.
+			if (this._resultCategory == InformationResultCategory.Both) {
+				this.SelectedDataSet = DataSetComboBox.SelectedIndex == 0 ? null : this.SourceEntry.Protocol.DataSetRefs.Find(DataSetComboBox.SelectedIndex - 1);
+			} else {
+				this.SelectedDataSet = this.SourceEntry.Protocol.DataSetRefs.Find(DataSetComboBox.SelectedIndex);
+			}
 			// The gate and parameter lists are rebuilt before the model update so that a selection
 			// that no longer exists is cleared before formulas are generated.
 			PopulateGates();
