@@ -30,6 +30,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         {
             // The click has already toggled the check box, so its new value is the one applied to
             // the whole selection.
+            if (_CurrentState == null)
+                return;
             _CurrentState.Host.Model.Execute(new SetIsUsingBlackBackgroundAction(_CurrentState.SheetItemSelection, _UseBlackBackgrounds.IsChecked.Value));
         }
 
