@@ -128,9 +128,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
 
             // Reached only when there is no measurement or the mode is neither Legacy nor Astrios.
-            // The unconverted value is rounded to two places, e.g. 12.3456 becomes 12.35.
+            // The unconverted value is returned as is, e.g. 12.3456 stays 12.3456.
             // DisplayToWorld returns without rounding in the same cases.
-            value = Math.Round(originalValue, 2);
+            value = originalValue;
             return value;
         }
 
