@@ -574,9 +574,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         {
                             NormalizationOption.Items.Add(PlotTitleSettings.GenerateDataSetTitleText(item));
                         }
-                        // normalizationIndex.Value throws if the plots differ in their reference
-                        // index even when they share a method.
-                        NormalizationOption.SelectedIndex = normalizationIndex.Value;
+                        // If the plots differ in their reference index even when they share a
+                        // method, the option box is left without a selection.
+                        NormalizationOption.SelectedIndex = normalizationIndex ?? -1;
                         break;
 
                     case CorrelationNormalizationMethod.ReferenceSeries:
@@ -587,7 +587,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         {
                             NormalizationOption.Items.Add(new SeriesDisplayInfo(item));
                         }
-                        NormalizationOption.SelectedIndex = normalizationIndex.Value;
+                        NormalizationOption.SelectedIndex = normalizationIndex ?? -1;
                         break;
 
                     default:
