@@ -250,6 +250,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                             this.AddSeriesCustomNameRow(index, series);
                         }
 
+                        this.CustomSeriesTextBoxes[index].Value = series.Title;
+                        this.CustomSeriesTextBoxes[index].ToolTip = ComparisonPlotSheetItemPresenter.CreateSeriesAutoFormattedLabel(series);
+                        this.CustomSeriesRectangles[index].Fill = SELRODEX.Kaluza.UI.Common.ColorPalette.BrushFromPatternColor(series.LineColor);
+
                         index++;
                     }
 
@@ -320,6 +324,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
         private void SeriesCustomNameChanged(object sender, RoutedPropertyChangedEventArgs<string> e)
         {
+            if (this.Updating || this.CurrentState == null)
+            {
+                return;
+            }
+
             List<string> values = new List<string>(this.CustomSeriesTextBoxes.Count);
             foreach (TextBoxEx box in this.CustomSeriesTextBoxes)
             {
@@ -354,7 +363,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             foreach (CorrelationSheetItem selectedSheetItem in this.CurrentState.SheetItems.Select(node => node.Item as CorrelationSheetItem))
             {
                 xAxisLabel = RadialMenuUtilities.MergeValues(xAxisLabel, selectedSheetItem.XAxisLabel);
-                for (int index = 0; index < selectedSheetItem.CorrelationDataSets.Count; index++)
+                for (int index = 0; index < Math.Min(selectedSheetItem.CorrelationDataSets.Count, tickMarkValues.Count); index++)
                 {
                     tickMarkValues[index] = RadialMenuUtilities.MergeValues(tickMarkValues[index], selectedSheetItem.CorrelationDataSets[index].Title);
                 }
