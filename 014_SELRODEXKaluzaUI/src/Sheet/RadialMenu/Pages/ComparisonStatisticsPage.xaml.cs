@@ -101,7 +101,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         private void StatsVisibleChanged(object sender, RoutedEventArgs e)
         {
             // While Updating, the checkbox is only reflecting the model, so no action is sent.
-            if (Updating == false)
+            if (Updating == false && CurrentState != null)
             {
                 // The indeterminate state carries no bool to apply, so it sends nothing.
                 if (StatsVisible.IsChecked != null)
