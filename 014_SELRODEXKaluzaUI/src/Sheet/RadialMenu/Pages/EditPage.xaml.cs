@@ -128,15 +128,15 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     // Data export is only enabled while a compute engine exists for this
                     // histogram; ExportHistogramData returns without writing when none is found.
                     IComputeEngineProtocolDataItem engine = ComputeEngineDataManager.Find(histogram);
-                    // This overrides the IsEnabled value set from EnableDataExport in Update,
-                    // because EnableControls runs after it.
+                    // With no engine this overrides the IsEnabled value set from EnableDataExport
+                    // in Update, because EnableControls runs after it.
                     if (engine == null)
                     {
                         this.ExportDataButton.IsEnabled = false;
                     }
                     else
                     {
-                        this.ExportDataButton.IsEnabled = true;
+                        this.ExportDataButton.IsEnabled = this.EnableDataExport;
                     }
                 }
                 else if (this._CurrentState.SelectionType == SelectionType.Statistics)
