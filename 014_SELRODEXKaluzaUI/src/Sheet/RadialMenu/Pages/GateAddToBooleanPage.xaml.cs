@@ -294,7 +294,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             }
 
             // Each selected gate adds its own " AND " prefix, because the text is appended to an
-            // existing expression, e.g. "A" with gates G1, G2 gives "A AND G1 AND G2".
+            // existing expression, e.g. "A" with gates G1, G2 gives "(A) AND G1 AND G2".
             string addString = string.Empty;
             int dataIndex = -1;
             var worklistEntry = _currentState.Host.Model.Worklist.SelectedEntries.First();
@@ -343,7 +343,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                     GateSelection gateSelection = new GateSelection(null, gate.WorkListIndex, gate.DatasetIndex, gate.GateName);
                     // One action per selected boolean gate, each appending the same suffix to that
                     // gate's stored expression.
-                    _currentState.Host.Model.Execute(new SetBooleanGateLogicAction(gateSelection, gate.GateExpression + addString));
+                    _currentState.Host.Model.Execute(new SetBooleanGateLogicAction(gateSelection, "(" + gate.GateExpression + ")" + addString));
 
                 }
             }
