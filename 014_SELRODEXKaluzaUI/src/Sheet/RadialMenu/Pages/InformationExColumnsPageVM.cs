@@ -170,7 +170,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
         private bool CanInsertColumn()
         {
-            return ColumnsList.Count < MaxColumnCount;
+            return SelectedColumnIndex >= 0 && ColumnsList.Count < MaxColumnCount;
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
         private bool CanMoveDownColumn()
         {
-            return SelectedColumnIndex < (ColumnsList.Count - 1);
+            return SelectedColumnIndex >= 0 && SelectedColumnIndex < (ColumnsList.Count - 1);
         }
 
         private void OnMoveDownColumn()
