@@ -200,6 +200,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
         private void CommitAction()
         {
+            if (_CurrentState == null) return;
             SheetItemSelection sheetItemSelection = SheetItemSelection.FromActiveSheet(this._CurrentState.Host.Model);
 
             double? alarmBoundaryValue = null;
@@ -228,7 +229,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             var autoScale = !ManualYAxisLimits.IsChecked.Value;
             
-            // Both boxes must hold a value; a null NumericUpDown makes .Value throw.
+            // Both boxes must hold a value; nothing is committed while either is empty.
+            if (!YAxisMaximum.Value.HasValue || !YAxisMinimum.Value.HasValue)
+            {
+                return;
+            }
             double maxScale = YAxisMaximum.Value.Value;
             double minScale = YAxisMinimum.Value.Value;
             var ljBoundarySetting = new LJPlotBoundarySetting();
