@@ -129,6 +129,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// </summary>
         private void CommitAction()
         {
+            if (_CurrentState == null) return;
             SheetItemSelection selection = SheetItemSelection.FromActiveSheet(_CurrentState.Host.Model);
 
             StatisticsSummary summary = new StatisticsSummary();
