@@ -98,7 +98,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
                 List<IList<GateConstraint>> linkedList = new List<IList<GateConstraint>>();
                 // For a vertical/staggered link, one list is collected per selected constraint. If
-                // any selected constraint has no links, the whole collection is discarded.
+                // any selected constraint has no links, the collection is replaced by that empty list.
                 if (link != null && link is LinkVerticalAndStaggeredGatesConstraint)
                 {
                     LinkVerticalAndStaggeredGatesConstraint linkVerticalAndStaggeredGates = link as LinkVerticalAndStaggeredGatesConstraint;
@@ -110,6 +110,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         if (linked.Count == 0)
                         {
                             linkedList.Clear();
+                            linkedList.Add(linked);
                             break;
                         }
                         else
@@ -458,7 +459,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                             var verticalConstraint = groupObj.CastObj(new { Name = String.Empty, Count = 0, Constraints = new List<GateConstraint>() });
                             if (verticalConstraint.Count > 1)
                             {
-                                var item = new Common.ClickableParentMenuItem() { Header = verticalConstraint.Name, StaysOpenOnClick = true };
+                                var item = this._Menu.Items.OfType<Common.ClickableParentMenuItem>().FirstOrDefault(m => verticalConstraint.Name.Equals(m.Header) && m.Items.OfType<MenuItem>().Any(c => c.Tag is VerticalGateConstraint))
+                                    ?? new Common.ClickableParentMenuItem() { Header = verticalConstraint.Name, StaysOpenOnClick = true };
                                 foreach (var submenuConstraint in verticalConstraint.Constraints)
                                 {
                                     //vertical link exists
@@ -486,7 +488,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                                     }
 
                                 }
-                                this._Menu.Items.Add(item);
+                                if (!this._Menu.Items.Contains(item))
+                                    this._Menu.Items.Add(item);
 
                             }
                             else
