@@ -297,6 +297,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             for (int i = 1; i < selectedLayers.Count; i++)
             {
                 mergedSmoothData = RadialMenuUtilities.MergeValues<bool>(mergedSmoothData, selectedLayers[i].Layer.SmoothData);
+                mergedIsVisible = RadialMenuUtilities.MergeValues<bool>(mergedIsVisible, selectedLayers[i].Layer.IsVisible);
                 mergedHideHighLowChannels = RadialMenuUtilities.MergeValues<bool>(mergedHideHighLowChannels, selectedLayers[i].Layer.ClipHighLowChannels); 
 
                 mergedX.MergeValues(new AxisInfo(selectedLayers[i].Layer.Measurement, selectedLayers[i].Layer.Scale));
@@ -1397,7 +1398,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             if (e.Key == System.Windows.Input.Key.Delete)
             {
                 e.Handled = true;
-                if (_LayerListBox.SelectedItems.Count > 0)
+                if (this.currentState != null && _LayerListBox.SelectedItems.Count > 0)
                 {
                     this.currentState.Host.Model.Execute(new DeleteOverlayLayerAction(CreateLayerSelection()));
                 }
