@@ -340,6 +340,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages {
 		    // Reads only the first selected item. If it is not an overlay, the radio buttons keep
 		    // their previous state.
 		    var item = state.SheetItems[0].Item as Model.OverlaySheetItem;
+		    var wasUpdating = _Updating;
 		    try
 		    {
 		        _Updating = true;
@@ -357,7 +358,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages {
 		    }
 		    finally
 		    {
-		        _Updating = false;
+		        _Updating = wasUpdating;
 		    }
 		}
 		
