@@ -105,6 +105,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
         private void StatsVisibleChanged(object sender, RoutedEventArgs e)
         {
+            if (_Updating)
+                return;
             if (StatsVisible.IsChecked.HasValue)
             {
                 // A null IsChecked, the indeterminate state, executes no action.
