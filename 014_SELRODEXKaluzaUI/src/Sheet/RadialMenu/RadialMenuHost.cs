@@ -229,6 +229,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu
             }
 
             this.ClearCurrent();
+            base.OnClosed(e);
         }
 
         /// <summary>
@@ -240,6 +241,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu
             if (this._Content != null)
             {
                 this.Child = null;
+                this._Content.Loaded -= this._Content_Loaded;
                 this._Content.ShowPage(null);
 
                 // The cast assumes the content's visual parent, if any, is a Decorator.
