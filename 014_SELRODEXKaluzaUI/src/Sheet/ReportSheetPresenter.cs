@@ -44,12 +44,12 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			// deselected and an anchor on a regular node is cleared, and the reverse otherwise.
 			if (host.EditingMasterPage)
 			{
-				foreach (RegularNodeWrapper node in Items) node.Item.IsSelected = false;
+				foreach (SheetItemNode node in this.Sheet) node.Item.IsSelected = false;
 				if (this.Sheet.Contains(Sheet.AnchorPoint)) Sheet.AnchorPoint = null;
 			}
 			else
 			{
-				foreach (MasterNodeWrapper node in MasterItems) node.Item.IsSelected = false;
+				foreach (SheetItemNode node in this.Sheet.MasterNodes) node.Item.IsSelected = false;
 				if (this.Sheet.MasterNodes.Contains(Sheet.AnchorPoint)) Sheet.AnchorPoint = null;
 			}
 		}
