@@ -71,7 +71,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			// first selected entry with a locked data set.
 			if (Presenter.Sheet.IsQCTemplatePlotSheet && Presenter.View.Model.Worklist.Count > 0)
 			{
-				if (Presenter.View.Model.Worklist[0].Children.SelectedEntries.First().DataSet.IsQCLocked == true)
+				if (Presenter.View.Model.Worklist[0].Children.SelectedEntries.FirstOrDefault()?.DataSet.IsQCLocked == true)
 				{
 					ItemPanel.IsEnabled = false;
 				}
