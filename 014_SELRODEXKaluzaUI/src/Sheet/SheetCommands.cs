@@ -951,50 +951,57 @@ namespace SELRODEX.Kaluza.UI.Sheet
       {
         SheetItemSerializedData data = serializedSheetItems;
         WorklistEntry externalEntry = data.DeserializeWorklistEntry(presenter.Model);
-        
-        // Every copied node is checked before anything is pasted, and one failing node cancels the
-        // whole paste without a message.
-        for (int i = 0; i < serializedSheetItems.NodeIds.Count; i++)
+        try
         {
-          int itemId = serializedSheetItems.NodeIds[i];
-          SheetItemNode node = externalEntry.Protocol.Sheets.FindNode(itemId);
-
-          // If NULL, the clipboard is bogus.
-          if (node == null || node.Item == null)
+          // Every copied node is checked before anything is pasted, and one failing node cancels the
+          // whole paste without a message.
+          for (int i = 0; i < serializedSheetItems.NodeIds.Count; i++)
           {
-            return;
-          }
+            int itemId = serializedSheetItems.NodeIds[i];
+            SheetItemNode node = externalEntry.Protocol.Sheets.FindNode(itemId);
 
-          // A QC plot sheet accepts only QC items and extended information items.
-          if ((presenter.CurrentSheetPresenter.Sheet.IsQCPlotSheet) && (!(node.Item is QCSheetItem) && !(node.Item is InformationExSheetItem)))
-          {
-            return;
-          }
-
-          // Non-QC sheets reject QC items.
-          if ((!(presenter.CurrentSheetPresenter.Sheet.IsQCPlotSheet)) && (node.Item is QCSheetItem))
-          {
-            return;
-          }
-
-          if ((presenter.CurrentSheetPresenter.Sheet.IsQCPlotSheet) && (node.Item is QCSheetItem))
-          {
-            QCSheetItem qc = (QCSheetItem)node.Item;
-            QCIndexType indexTypeSearch = qc.EvaluatedIndex.IndexType;
-            if (indexTypeSearch != null)
+            // If NULL, the clipboard is bogus.
+            if (node == null || node.Item == null)
             {
-              CustomQCIndex copiedCustomQCIndexSearch = indexTypeSearch.CustomQcIndex;
-              if (copiedCustomQCIndexSearch != null)
+              return;
+            }
+
+            // A QC plot sheet accepts only QC items and extended information items.
+            if ((presenter.CurrentSheetPresenter.Sheet.IsQCPlotSheet) && (!(node.Item is QCSheetItem) && !(node.Item is InformationExSheetItem)))
+            {
+              return;
+            }
+
+            // Non-QC sheets reject QC items.
+            if ((!(presenter.CurrentSheetPresenter.Sheet.IsQCPlotSheet)) && (node.Item is QCSheetItem))
+            {
+              return;
+            }
+
+            if ((presenter.CurrentSheetPresenter.Sheet.IsQCPlotSheet) && (node.Item is QCSheetItem))
+            {
+              QCSheetItem qc = (QCSheetItem)node.Item;
+              QCIndexType indexTypeSearch = qc.EvaluatedIndex.IndexType;
+              if (indexTypeSearch != null)
               {
-                // A QC item carrying a custom QC index is pasted only when the first worklist
-                // entry's protocol already lists that index.
-                if (!presenter.CurrentSheetPresenter.Model.Worklist[0].Protocol.CustomQCList.Contains(copiedCustomQCIndexSearch))
+                CustomQCIndex copiedCustomQCIndexSearch = indexTypeSearch.CustomQcIndex;
+                if (copiedCustomQCIndexSearch != null)
                 {
-                  return;
+                  // A QC item carrying a custom QC index is pasted only when the first worklist
+                  // entry's protocol already lists that index.
+                  if (!presenter.CurrentSheetPresenter.Model.Worklist[0].Protocol.CustomQCList.Contains(copiedCustomQCIndexSearch))
+                  {
+                    return;
+                  }
                 }
               }
             }
           }
+        }
+        finally
+        {
+          // The deserialized worklist entry is released on every exit from the validation.
+          BaseSerializedData.DisposeDeserializedWorklistEntry(externalEntry);
         }
       }
 
