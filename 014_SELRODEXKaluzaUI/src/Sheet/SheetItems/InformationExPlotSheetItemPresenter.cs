@@ -62,6 +62,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 				Plot.ColumnWidthChanged -= OnColumnWidthChanged;
 				Plot.DeleteSelectedRows -= OnDeleteSelectedRows;
 				Plot.AppendNewEmptyRow -= OnAppendNewEmptyRow;
+				_Plot = null;
 			}
 
 			base.OnUnlinked(e);
