@@ -348,6 +348,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             bool doNotify = false;
             if (parent != null)
             {
+                bool childFound = false;
                 // Finds the child with the same measurement and scale, so the check mark lands on
                 // a scale entry rather than on the parent.
                 foreach (MenuItem childItem in parent.Items)
@@ -356,9 +357,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                     if (Measurement.NameComparer.Equals(cas.Measurement, axis.Measurement) && cas.Scale == axis.Scale)
                     {
                         doNotify = this.CheckMenuItem(childItem);
+                        childFound = true;
                         break;
                     }
                 }
+                // Without a matching scale entry, a prompt is needed whenever the parameter changes.
+                if (!childFound)
+                    doNotify = !Measurement.NameComparer.Equals(axis.Measurement, _SheetItem.EvaluatedIndex.ParameterName);
             }
             else
             {
