@@ -27,6 +27,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             // The visitor picks the handle type per gate kind; BooleanGate has no handle and makes
             // Accept throw InvalidOperationException.
             var visitor = new CreatePlotGateHandleVisitor(view, trackDefinitionPoint);
+            if (visitor.GetPlotGate(modelGate) == null)
+            {
+                return null;
+            }
+
             modelGate.Accept(visitor);
             return visitor.Result;
         }
@@ -204,8 +209,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             #region Methods
 
             /// <summary>
-            /// Returns null when no plot gate is tagged with this model gate; callers pass the null
-            /// on into the handle.
+            /// Returns null when no plot gate is tagged with this model gate.
             /// </summary>
             internal KP.PlotGate GetPlotGate(KM.Gate modelGate)
             {
