@@ -387,11 +387,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
             //update LJplot statistics
             if (_StatSummary != null && _StatSummary.ShowLJPlotStatistics
-                && !_StatSummary.ShowMean
-                && !_StatSummary.ShowSD
-                && !_StatSummary.ShowCV
-                && !_StatSummary.ShowMin
-                && _StatSummary.ShowMax)
+                && (_StatSummary.ShowMean
+                || _StatSummary.ShowSD
+                || _StatSummary.ShowCV
+                || _StatSummary.ShowMin
+                || _StatSummary.ShowMax))
             {
                 plot.PlotSurface.ShowLegend = true;
             }
@@ -587,14 +587,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                         timeValue = dataSet.Metadata[BeginTimeKeyWords];
                     }
 
-                    // Data sets without a $DATE keyword get no point. A $DATE value that is
-                    // present but cannot be parsed makes DateTime.Parse throw, unlike the TryParse
-                    // used on the filtered path below.
-                    if (dateValue != null)
+                    // Data sets without a $DATE keyword, or with a $DATE value that cannot be
+                    // parsed, get no point, as on the filtered path below.
+                    DateTime time;
+                    if (dateValue != null && DateTime.TryParse(dateValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
                     {
                         int workListIndex = GetWorklistIndex(dataSet);
                         LeveyJenningsAnalysis leveyJenningsAnalysis = leveyJenningsPlot.AddLeveyJenningsAnalysis(workListIndex);
-                        DateTime time = DateTime.Parse(dateValue, CultureInfo.InvariantCulture);
                         string axisLabel = time.ToString();
                         leveyJenningsAnalysis.Date = time;
                         if (_AxisDisplayMode == AxisDisplayMode.Time)
