@@ -121,9 +121,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 						strselectedText = tbExpression.SelectedText.Substring(1);
 					}
 
-					// Replaces every occurrence of the selected text, not only the selection
-					// itself.
-					string sText = tbExpression.Text.Replace(strselectedText, sFunction);
+					// Replaces only the selected text itself.
+					string sText = tbExpression.Text.Remove(iIndex, strselectedText.Length).Insert(iIndex, sFunction);
 
 					tbExpression.Text = sText;
 
@@ -185,7 +184,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 		/// </summary>
 		private void TbExpression_OnTextChanged(object sender, TextChangedEventArgs e)
 		{
-			if (CurrentState.Host == null) return;
+			if (CurrentState == null || CurrentState.Host == null) return;
 
 			string expression = tbExpression.Text;
 			if (e.Changes.Count > 0)
