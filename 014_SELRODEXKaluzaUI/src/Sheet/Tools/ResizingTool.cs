@@ -126,11 +126,19 @@ namespace SELRODEX.Kaluza.UI.Sheet.Tools
                     || _ResizeDirection == ResizeDirections.TopLeft
                     || _ResizeDirection == ResizeDirections.TopRight)
                 {
-                    // Shift on a corner makes both deltas the larger one, so the X and Y changes
-                    // match; an item keeps its aspect ratio only if its width and height are
-                    // equal.
-                    moveVector.X = Math.Max(moveVector.X, moveVector.Y);
-                    moveVector.Y = moveVector.X;
+                    // Shift on a corner makes both deltas the larger one (with Y mirrored for the
+                    // top-right and bottom-left corners), so the X and Y changes match in size; an
+                    // item keeps its aspect ratio only if its width and height are equal.
+                    if (_ResizeDirection == ResizeDirections.TopRight || _ResizeDirection == ResizeDirections.BottomLeft)
+                    {
+                        moveVector.X = Math.Max(moveVector.X, -moveVector.Y);
+                        moveVector.Y = -moveVector.X;
+                    }
+                    else
+                    {
+                        moveVector.X = Math.Max(moveVector.X, moveVector.Y);
+                        moveVector.Y = moveVector.X;
+                    }
                 }
             }
 
