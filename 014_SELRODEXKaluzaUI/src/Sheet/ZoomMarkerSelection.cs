@@ -130,9 +130,10 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 throw new InvalidOperationException(Properties.Resources.Sheet_Exception_InvalidModel);
             }
 
-            // Worklist index and node ID must both still be valid in the given model; this line
-            // dereferences FindNode's result before the null check below.
-            SheetItem _SelectedItem = analysisModel.Worklist[this._WorklistIndex].Protocol.Sheets.FindNode(this._NodeIdentifier).Item;
+            // Worklist index and node ID must both still be valid in the given model; a missing
+            // node leaves the item null for the check below.
+            SheetItemNode _SelectedNode = analysisModel.Worklist[this._WorklistIndex].Protocol.Sheets.FindNode(this._NodeIdentifier);
+            SheetItem _SelectedItem = _SelectedNode == null ? null : _SelectedNode.Item;
 
             if (_SelectedItem == null)
             {
