@@ -208,7 +208,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch {
             // An index of -1 means processing has not started yet, so the user is always prompted
             // for outputs. Later runs go through the base class rules.
             if( this.Presenter.CurrentEntryIndex == -1 )
-                return true;
+                return base.PerformUserPrompting();
 
             return base.PerformUserPrompting();
 		}
