@@ -1141,7 +1141,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
         private DropState GetOverProtocolEntryDropState(IDragDropManagerEventInfo info, DataGridRow row, Visual hit)
         {
             int index = View.AnalysisListGrid.ItemContainerGenerator.IndexFromContainer(row);
-            DropZone dz = GetDropZone(row.ActualHeight, info.GetPosition(hit));
+            DropZone dz = GetDropZone(row.ActualHeight, info.GetPosition(row));
             int idx = index + ((dz == DropZone.A || dz == DropZone.B) ? 0 : 1);
 
             DataGridCell cell = VisualTreeUtilities.FindVisualParent<DataGridCell>(hit);
