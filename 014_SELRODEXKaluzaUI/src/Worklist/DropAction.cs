@@ -199,7 +199,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                     // compositse can those things that can be applied to the row of a composite
                     if (container.IsComposite())
                     {
-                        if ((dropState.ReplaceType == WorklistUnit.Analysis)
+                        if (((dropState.ReplaceType == WorklistUnit.Analysis) && (dropState.ReplaceIndexes.Count > 0))
                             || (dropState.ReplaceType == WorklistUnit.Compensation))
                         {
                             return new Replace(
