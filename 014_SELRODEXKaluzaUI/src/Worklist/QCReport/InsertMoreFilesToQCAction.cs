@@ -124,7 +124,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
                 fileContents.MarkCompensationFilesAsErrors();
 
                 fileContents.ExecuteLoad();
-                // Errors are gathered here but are never shown by this action.
+                // Errors are gathered here and shown once all files have been processed.
                 FileOpenErrors.AddRange(fileContents.ErrorMessages);
 
                 bool isLimitReached = presenter.QCInputList.InsertDragFiles(fileContents, analysisModel);
@@ -147,6 +147,10 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
                         analysisModel.Worklist[0].IsModified = true;
                     }
                 }
+            }
+            if (FileOpenErrors.Count > 0)
+            {
+                DisplayUnloadableFiles(new KaluzaException(FileOpenErrors));
             }
         }
     }
