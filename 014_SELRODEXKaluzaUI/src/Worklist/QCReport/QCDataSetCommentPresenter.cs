@@ -87,8 +87,8 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
             {
                 hasChange = true;
             }
-            // Comment.Equals throws if the stored comment is null.
-            if (_DataSet.QCDataSetSettings.Comment.Equals(_Comment) == false)
+            // A null stored comment is compared without throwing.
+            if (string.Equals(_DataSet.QCDataSetSettings.Comment, _Comment) == false)
             {
                 hasChange = true;
             }
