@@ -477,7 +477,10 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
                             // Runs while every entry is selected, so all dropped files are
                             // unlocked and computed; the selection is then narrowed to the first
                             // row.
-                            SetUnLockAndComputeData();
+                            if (View.Model.Worklist.Count > 0)
+                            {
+                                SetUnLockAndComputeData();
+                            }
                             if (View.Presenter.QCInputList.Count > 0)
                             {
                                 View.Presenter.QCInputList.SelectedList.Clear();
@@ -849,7 +852,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
         private DropState GetOverProtocolEntryDropState(IDragDropManagerEventInfo info, DataGridRow row, Visual hit)
         {
             Int32 rowIndex = View.AnalysisListGrid.ItemContainerGenerator.IndexFromContainer(row);
-            DropZone zone = GetDropZone(row.ActualHeight, info.GetPosition(hit));
+            DropZone zone = GetDropZone(row.ActualHeight, info.GetPosition(row));
             Int32 insertIndex = rowIndex + ((zone == DropZone.A || zone == DropZone.B) ? 0 : 1);
 
             DataGridCell cell = hit.FindVisualParent<DataGridCell>();
