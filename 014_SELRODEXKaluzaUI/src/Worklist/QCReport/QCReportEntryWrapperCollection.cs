@@ -302,7 +302,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
         }
         
         /// <summary>
-        /// Loads the file, then points every later wrapper of the same file at the freshly loaded
+        /// Loads the file, then points every wrapper of the same file at the freshly loaded
         /// entries. The contents then leave the manager, so a later RemoveAt will not find them.
         /// </summary>
         public void ExecuteOpen(int index)
@@ -313,9 +313,9 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
             if (fileContents != null)
             {
                 fileContents.ExecuteLoad();
-                // The scan starts at index, so wrappers of this file placed before it are not
-                // updated.
-                for (int subIndex = index; subIndex < this.Count; subIndex++)
+                // The scan covers the whole list, so wrappers of this file placed before it are
+                // updated too.
+                for (int subIndex = 0; subIndex < this.Count; subIndex++)
                 {
                     QCReportEntryWrapper wrapper = _List[subIndex];
                     if (wrapper.FileContentsRef.UniqueID == fileContentsRef.UniqueID)
