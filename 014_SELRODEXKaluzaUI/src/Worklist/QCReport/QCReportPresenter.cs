@@ -292,6 +292,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
         protected override void OnLinked(EventArgs e)
         {
             this._QCInputList = new QCReportEntryWrapperCollection(this.Model);
+            this._CascadedValuesStore = new Analysis(this.Model);
             this.Model.Changed += ModelChanged;
             base.OnLinked(e);
         }
