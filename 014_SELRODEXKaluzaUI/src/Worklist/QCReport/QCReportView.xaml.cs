@@ -776,7 +776,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
             // when dragging onto a different row. A child index of -1 finds no row container, so
             // no editor opens.
             int mainIndex = Model.Worklist.SelectedEntryIndex;
-            int childIndex = this.EditRowIndex;
+            int childIndex = Presenter.CompositeChildIndex >= 0 ? Presenter.CompositeChildIndex : this.EditRowIndex;
 
             // With several entries selected, SelectedEntryIndex does not tell which one was
             // right-clicked, so the row under the context-menu point is used instead.
