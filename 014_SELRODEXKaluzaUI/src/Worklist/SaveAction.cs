@@ -98,16 +98,22 @@ namespace SELRODEX.Kaluza.UI.Worklist
             var analysisModel = model as AnalysisModel;
             IEnumerable<WorklistEntry> entries = Selection.Entries;
             Analysis exportAnalysis = null;
+            var clearedEntries = new List<WorklistEntry>();
 
             try
             {
                 foreach (WorklistEntry worklistEntry in entries)
                 {
                     // Each entry's modified flag is cleared, and its LIS export data is copied in,
-                    // before anything is written. A save that fails later leaves both changes in
-                    // place.
+                    // before anything is written. A save that fails later restores the modified
+                    // flags but leaves the LIS data in place.
                     if (this.ClearModified)
                     {
+                        if (worklistEntry.IsModified)
+                        {
+                            clearedEntries.Add(worklistEntry);
+                        }
+
                         worklistEntry.IsModified = false;
                     }
 
@@ -200,6 +206,8 @@ namespace SELRODEX.Kaluza.UI.Worklist
                     }
                 }
 
+                clearedEntries.Clear();
+
                 // The path reaches the MRU list and the audit trail only after a save with no
                 // messages, because any message throws first.
                 if (MruManager.ShouldAllowAdd(Mode))
@@ -211,6 +219,15 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 {
                     ProtocolLevelAuditTrail.AddAuditTrailForSaveDocument(Path);
                 }
+            }
+            catch
+            {
+                foreach (WorklistEntry clearedEntry in clearedEntries)
+                {
+                    clearedEntry.IsModified = true;
+                }
+
+                throw;
             }
             finally
             {
