@@ -35,9 +35,9 @@ namespace SELRODEX.Kaluza.UI.Worklist
             {
                 // Composite plot so find the labels in the child array of the free-form plot.
                 CompositeChildIndex = Math.Min(compositeChildIndex, entry.Children.Count - 1);
-                EditChildIndex = Math.Max(0, CompositeChildIndex);
+                EditChildIndex = entry.Children.Count > 0 ? Math.Max(0, CompositeChildIndex) : -1;
                 var ic = cell.FindVisualChild<ItemsControl>();
-                if (ic != null)
+                if (ic != null && EditChildIndex >= 0)
                 {
                     // Composite plot so find the labels in the child array of the free-form plot.
                     var v = ic.ItemContainerGenerator.ContainerFromIndex(EditChildIndex);
