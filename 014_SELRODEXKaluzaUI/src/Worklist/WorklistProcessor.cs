@@ -475,7 +475,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                     case PrintJobType.AllSheets:
                     case PrintJobType.AllSheetsToOne:
                         // AllSheets counts every sheet, including comparison sheets, even though
-                        // printing stops at the first one of those.
+                        // those are skipped when printing.
                         return we.Protocol.Sheets.Count;
 
                     case PrintJobType.CurrentSheet:
@@ -938,13 +938,13 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 case PrintJobType.AllSheets:
                     foreach (Sheet sheet in worklistEntry.Protocol.Sheets)
                     {
-                        // Reaching a comparison sheet ends this entry's pass: this is a return,
-                        // not a skip, so sheets after it in the protocol are not printed or
-                        // exported either.
+                        // A comparison sheet is skipped, but still counts toward progress, and
+                        // sheets after it in the protocol are still printed or exported.
                         if (sheet is ComparedSheet)
                         {
                             // don't print comparison sheets
-                            return;
+                            BroadcastProgressUpdate();
+                            continue;
                         }
 
                         BroadcastProgressUpdate();
