@@ -930,8 +930,8 @@ namespace SELRODEX.Kaluza.UI.Worklist
             foreach (SheetItem sheet in containerEntry.Protocol.Sheets.AllNodes.Select(a => a.Item))
             {
                 TransformationPlotSheetItem plot = sheet as TransformationPlotSheetItem;
-                // Here plot.DataSetRef is dereferenced with no null check, unlike the loop above.
-                if (plot != null && object.ReferenceEquals(plot.DataSetRef.DataSet, containerEntry.Children[childIndex].DataSet))
+                // Plots with no dataset reference are skipped here, unlike the loop above.
+                if (plot != null && plot.DataSetRef != null && object.ReferenceEquals(plot.DataSetRef.DataSet, containerEntry.Children[childIndex].DataSet))
                 {
                     bool validColumns = false;
                     foreach (DataColumn column in containerEntry.Children[childIndex].DataSet.Columns.Where(c => c.IsEnabled))
