@@ -72,7 +72,7 @@ namespace SELRODEX.Kaluza.Database.Internal.DbContexts
 
         /// <summary>
         /// Blocks until the current mode's database is ready. If initialization fails, the event is
-        /// never set, so this waits forever.
+        /// still set, so this returns and later queries report the failure.
         /// </summary>
         public static void WaitForKaluzaDatabaseInitialized()
         {
@@ -104,12 +104,12 @@ namespace SELRODEX.Kaluza.Database.Internal.DbContexts
                     Core.ExceptionLoggerUtilities.AppendExceptionToLogFile(exp);
                     // The exception only faults the unobserved task, so nothing else reports it
                     // besides the log entry above.
+                    KaluzaADbInitlizeEvent.Set();
                     throw SQLiteExceptionUtils.ToDatabaseAccessException(exp);
                 }
 
-                // AutoResetEvent releases one waiter and then resets itself. A waiter that checks
-                // the flag before it is set and then blocks may therefore wait indefinitely when
-                // several threads wait at once.
+                // AutoResetEvent releases one waiter and then resets itself, so each released
+                // waiter sets it again to pass the release on to the next one.
                 KaluzaADbInitlizeEvent.Set();
                 _isKaluzaADatabaseInitialized = true;
             });
@@ -127,6 +127,7 @@ namespace SELRODEX.Kaluza.Database.Internal.DbContexts
                 catch (Exception exp)
                 {
                     Core.ExceptionLoggerUtilities.AppendExceptionToLogFile(exp);
+                    KaluzaCDbInitlizeEvent.Set();
                     throw SQLiteExceptionUtils.ToDatabaseAccessException(exp);
                 }
 
@@ -137,8 +138,8 @@ namespace SELRODEX.Kaluza.Database.Internal.DbContexts
         }
 
         /// <summary>
-        /// The flag lets later callers skip the event, which has already reset after the first
-        /// release.
+        /// The flag lets later callers skip the event; each released waiter sets the event again
+        /// so that other waiters are released too.
         /// </summary>
         private static void WaitForKaluzaADatabaseInitialized()
         {
@@ -146,6 +147,7 @@ namespace SELRODEX.Kaluza.Database.Internal.DbContexts
                 return;
 
             KaluzaADbInitlizeEvent.WaitOne();
+            KaluzaADbInitlizeEvent.Set();
         }
 
         private static void WaitForKaluzaCDatabaseInitialized()
@@ -154,6 +156,7 @@ namespace SELRODEX.Kaluza.Database.Internal.DbContexts
                 return;
 
             KaluzaCDbInitlizeEvent.WaitOne();
+            KaluzaCDbInitlizeEvent.Set();
         }
     }
 }
