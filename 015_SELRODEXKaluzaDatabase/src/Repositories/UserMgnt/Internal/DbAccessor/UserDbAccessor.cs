@@ -570,8 +570,13 @@ namespace SELRODEX.Kaluza.Database.Repositories.UserMgnt.Internal.DbAccessor
         {
             DateTime? locedTimeInUtc = loginUser.LockedTimeInUtc;
             DateTime currentTimeInUtc = DateTime.UtcNow;
-            // This reads LockedTimeInUtc.Value without a null check. It relies on every Locked
-            // user having a lock time, which TryLockUser sets together with the Locked status.
+            // A Locked user without a lock time was locked by hand rather than by TryLockUser, so
+            // it stays locked until UnlockUser is called.
+            if (!locedTimeInUtc.HasValue)
+            {
+                return false;
+            }
+
             double lockoutDurationInMinutes = (currentTimeInUtc - locedTimeInUtc.Value).TotalMinutes;
             // Elapsed time is compared in fractional minutes, so with a 15-minute policy a user
             // locked 14.9 minutes ago stays locked. The caller then treats the account as Enabled
