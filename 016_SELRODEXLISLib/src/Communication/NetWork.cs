@@ -161,9 +161,10 @@ namespace SELRODEX.LISLib.Communication
         {
             // Sends at most one message every 5 s. With 3 queued messages the last one leaves
             // about 10 s after the first.
-            while (null != _Tcp)
+            TcpClient tcp;
+            while (null != (tcp = _Tcp))
             {
-                if (!_Tcp.Connected)
+                if (!tcp.Connected)
                     break;
 
                 SendMessage();
@@ -174,9 +175,10 @@ namespace SELRODEX.LISLib.Communication
         //接收线程
         public void ReceiveThread()
         {
-            while (null != _Tcp)
+            TcpClient tcp;
+            while (null != (tcp = _Tcp))
             {
-                if (!_Tcp.Connected)
+                if (!tcp.Connected)
                     break;
 
                 // Reads only while some sent message is still waiting for its acknowledgement.
