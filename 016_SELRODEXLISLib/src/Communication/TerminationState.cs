@@ -59,10 +59,10 @@ namespace SELRODEX.LISLib.Communication
         }
 
         /// <summary>
-        /// Nothing in this class calls this, so TimeOut never fires and the state never returns to
-        /// Neutral by this path.
+        /// The transmitter starts this once EOT has been written, so TimeOut fires and the state
+        /// returns to Neutral by this path.
         /// </summary>
-        private void StartTimeOutMonitor()
+        public override void StartTimeOutMonitor()
         {
             if (_TerminalTimer == null)
             {
