@@ -105,9 +105,12 @@ namespace SELRODEX.LISLib.HL7Message
         //验证 MSA的一致性
         private int ValidateMSA()
         {
-            // Requires an MSA segment. GetSegment otherwise returns the last segment, or null,
-            // which would throw here.
+            // A reply without an MSA segment is inconsistent.
             Segment seg = GetSegment(SegmentName.MSA);
+            if (seg == null)
+            {
+                return 0;
+            }
             Field acknowledgeCode = seg.GetField(1);//1.MSA.1 确认码
             if (acknowledgeCode == null)
             {

@@ -49,8 +49,7 @@ namespace SELRODEX.LISLib.HL7Message
         /// <returns></returns>
         protected Segment GetSegment(string name)
         {
-            // If no segment matches, the last element of the list is returned instead of null. The
-            // result is null only when the list is empty or its last entry is null.
+            // If no segment matches, null is returned.
             Segment seg = null;
             if (_SegmentList == null)
             {
@@ -61,10 +60,10 @@ namespace SELRODEX.LISLib.HL7Message
                 seg = _SegmentList[i];
                 if (seg != null && seg.Name == name)
                 {
-                    break;
+                    return seg;
                 }
             }
-            return seg;
+            return null;
         }
 
         /// <summary>
