@@ -238,7 +238,7 @@ namespace SELRODEX.LISLib.Tests
             Assert.Equal("Acceptted", _Result.HintMessage);
             Assert.Equal("H-OK", _Result.SampleID);
             Assert.Equal(_Result.ControlID, received[0].Split('|')[9]);
-            Assert.StartsWith("OBX|0|NM|^CD3^L|1|", received[2]);
+            Assert.StartsWith("OBX|1|NM|^CD3^L|1|", received[2]);
 
             List<LogInfoRecord> log = InfoOf("H-OK");
             Assert.Equal(new[] { "CD3 Statistics", "Operator Keyword" }, log.Select(r => r.Item + " " + r.Type));

@@ -72,10 +72,10 @@ namespace SELRODEX.LISLib.Tests
 
             Assert.StartsWith("OBR|1||S-17|CD4|||" + Start + "|" + End + "|", message.SegmentList[1].SegText);
             string[] obx = message.SegmentList.Skip(2).Select(s => s.SegText.Substring(0, s.SegText.IndexOf("|F|") + 2)).ToArray();
-            Assert.Equal("OBX|0|NM|^CD3^L|1|42.5|%|||||F", obx[0]);
-            Assert.Equal("OBX|1|ST|^Operator^L|1|Ann||||||F", obx[1]);
-            Assert.Equal("OBX|2|NM|^CD3^L|2|12|%|||||F", obx[2]);
-            Assert.Equal("OBX|3|ED|^Plot1^L|1|^image^jpg^Base64^AAEC||||||F", obx[3]);
+            Assert.Equal("OBX|1|NM|^CD3^L|1|42.5|%|||||F", obx[0]);
+            Assert.Equal("OBX|2|ST|^Operator^L|1|Ann||||||F", obx[1]);
+            Assert.Equal("OBX|3|NM|^CD3^L|2|12|%|||||F", obx[2]);
+            Assert.Equal("OBX|4|ED|^Plot1^L|1|^image^jpg^Base64^AAEC||||||F", obx[3]);
 
             Assert.Equal(string.Concat(message.SegmentList.Select(s => s.SegText)), message.MsgText);
             Assert.EndsWith("\r", message.MsgText);

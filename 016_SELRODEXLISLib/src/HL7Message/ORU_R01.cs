@@ -37,9 +37,8 @@ namespace SELRODEX.LISLib.HL7Message
                 NodeItem Item = NodeList[i];
                 int subId = GetSubIDInNodeList(NodeList, Item, i);
                 string obValue = BuildObservationId(Item);
-                // The OBX set ID is the loop index, so it starts at 0 while the OBR set ID starts
-                // at 1.
-                Segment SegOBX = SegmentFactory.CreateOBX(i.ToString(), Item.ValueType, obValue, Item.Value, subId.ToString(), Item.Unit);
+                // The OBX set ID is the loop index plus one, so it starts at 1 like the OBR set ID.
+                Segment SegOBX = SegmentFactory.CreateOBX((i + 1).ToString(), Item.ValueType, obValue, Item.Value, subId.ToString(), Item.Unit);
                 AddSegment(SegOBX);
                 SegOBX.Build();
             }
