@@ -212,9 +212,9 @@ namespace SELRODEX.LISLib.Log
                 if (items != null)
                 {
                     // The LIS code is taken from the fourth component, but only when there are at
-                    // least five components; otherwise the code from the previous record is logged
+                    // least four components; otherwise the code from the previous record is logged
                     // again.
-                    if (items.Length > 4)
+                    if (items.Length > 3)
                     {
                         string itemTmp = items[3];
                         liscode = itemTmp;
