@@ -19,13 +19,11 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.Utilities
 
         public static Image FromByteArray(byte[] bytes)
         {
-            // The stream is disposed on return while the Image is still in use; GDI+ may need its
+            // The stream is left open while the Image is still in use; GDI+ may need its
             // source stream for the image's lifetime.
-            using (var ms = new MemoryStream(bytes))
-            {
-                Image image = Image.FromStream(ms);
-                return image;
-            }
+            var ms = new MemoryStream(bytes);
+            Image image = Image.FromStream(ms);
+            return image;
         }
     }
 }
