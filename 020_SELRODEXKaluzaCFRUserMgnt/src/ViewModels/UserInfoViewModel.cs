@@ -68,6 +68,7 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels {
         }
 
         private void UserSession_LoginUserUpdated(object sender, User updatedUser) {
+            UserEntity = updatedUser;
             User = new UserViewModel(updatedUser);
         }
 
