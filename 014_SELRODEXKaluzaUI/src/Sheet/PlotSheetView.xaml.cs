@@ -69,11 +69,11 @@ namespace SELRODEX.Kaluza.UI.Sheet
         protected override void UpdateOverride()
         {
             // The lock is only checked when the worklist is non-empty; the first selected entry of
-            // the first worklist item decides for the whole sheet, and First() throws if that item
-            // has no selected entries.
+            // the first worklist item decides for the whole sheet, and no selected entry leaves it
+            // editable.
             if (this.Presenter.Sheet.IsQCTemplatePlotSheet && this.Presenter.View.Model.Worklist.Count > 0)
             {
-                if ((this.Presenter.View.Model.Worklist[0].Children.SelectedEntries.First().DataSet.IsQCLocked))
+                if (this.Presenter.View.Model.Worklist[0].Children.SelectedEntries.FirstOrDefault()?.DataSet.IsQCLocked == true)
                 {
                     // Disabling the item panel blocks editing of every plot on a QC template sheet
                     // once its data set is QC locked.
