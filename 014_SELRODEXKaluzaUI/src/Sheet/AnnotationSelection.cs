@@ -64,7 +64,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			if(analysisModel == null)
 				throw new InvalidOperationException(SELRODEX.Kaluza.UI.Properties.Resources.Sheet_Exception_InvalidModel);
 
-			IDefinesAnnotations sheetItem = analysisModel.Worklist[WorklistIndex].Protocol.Sheets.FindNode(_NodeIdentifier).Item as IDefinesAnnotations;
+			IDefinesAnnotations sheetItem = analysisModel.Worklist[WorklistIndex].Protocol.Sheets.FindNode(_NodeIdentifier)?.Item as IDefinesAnnotations;
 			if(sheetItem == null)
 				throw new InvalidOperationException(SELRODEX.Kaluza.UI.Properties.Resources.Sheet_Exception_InvalidNodeReference);
 
