@@ -117,8 +117,8 @@ namespace SELRODEX.Kaluza.UI.Sheet
             }
 
             // Resolves through worklist, protocol sheets and node ID; a lookup that finds no node
-            // is not checked here before Item is read.
-            IDefinesLines item = analysis.Worklist[this.WorklistIndex].Protocol.Sheets.FindNode(this._NodeIdentifier).Item as IDefinesLines;
+            // leaves the item null for the check below.
+            IDefinesLines item = analysis.Worklist[this.WorklistIndex].Protocol.Sheets.FindNode(this._NodeIdentifier)?.Item as IDefinesLines;
 
             if (item == null)
             {
