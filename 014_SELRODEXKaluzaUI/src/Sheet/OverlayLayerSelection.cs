@@ -77,9 +77,8 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			if (analysisModel == null)
 				throw new InvalidOperationException(Resources.Sheet_Exception_InvalidModel);
 
-			// FindNode's result is dereferenced directly here, unlike GetOverlay, so a missing
-			// node fails before the null check below.
-			OverlaySheetItem overlay = (analysisModel.Worklist[_WorklistIndex].Protocol.Sheets.FindNode(_NodeIdentifier).Item as OverlaySheetItem);
+			// A missing node leaves the overlay null for the check below.
+			OverlaySheetItem overlay = (analysisModel.Worklist[_WorklistIndex].Protocol.Sheets.FindNode(_NodeIdentifier)?.Item as OverlaySheetItem);
 
 			if (overlay == null)
 				throw new InvalidOperationException(Resources.Sheet_Exception_InvalidNodeReference);
