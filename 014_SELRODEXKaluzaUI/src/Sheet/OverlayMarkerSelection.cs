@@ -71,7 +71,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			if (analysisModel == null)
 				throw new InvalidOperationException(Resources.Sheet_Exception_InvalidModel);
 
-			OverlaySheetItem overlay = (analysisModel.Worklist[_WorklistIndex].Protocol.Sheets.FindNode(_NodeIdentifier).Item as OverlaySheetItem);
+			OverlaySheetItem overlay = (analysisModel.Worklist[_WorklistIndex].Protocol.Sheets.FindNode(_NodeIdentifier)?.Item as OverlaySheetItem);
 
 			if(overlay == null)
 				throw new InvalidOperationException(Resources.Sheet_Exception_InvalidNodeReference);
