@@ -345,7 +345,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
 
                     if (targetWorklistEntry.IsComposite())
                     {
-                        if (dropState.ReplaceType == WorklistUnit.Analysis || dropState.ReplaceType == WorklistUnit.Compensation)
+                        if ((dropState.ReplaceType == WorklistUnit.Analysis && dropState.ReplaceIndexes.Count > 0) || dropState.ReplaceType == WorklistUnit.Compensation)
                         {
                             return new Replace(presenter, dropState.ReplaceType, dropState.ReplaceIndexes, dropState.ContainerIndex, targetWorklistEntry.ContainerType);
                         }
