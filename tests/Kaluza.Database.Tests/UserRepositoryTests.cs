@@ -109,6 +109,12 @@ namespace SELRODEX.Kaluza.Database.Tests
                 users.CreateUser(user, "right-password");
 
                 Assert.Equal(LoginResult.UserIsDisabled, users.Login(userName, "right-password"));
+
+                // Locked when created, so without a lock time.
+                var locked = NewUser("locked-" + userName, users.GetAllRoles().Last());
+                locked.Status = AccountStatus.Locked;
+                users.CreateUser(locked, "right-password");
+                Assert.Equal(LoginResult.UserIsLocked, users.Login(locked.Username, "right-password"));
                 Assert.Equal(LoginResult.InvalidUsernameOrPassword, users.Login("nobody-" + userName, "right-password"));
                 Assert.Equal(LoginResult.InvalidUsernameOrPassword, users.Login(userName, string.Empty));
                 Assert.Null(UserSession.CurrentLoginUser);
