@@ -395,7 +395,7 @@ namespace SELRODEX.Kaluza.Model {
       _AxisFormat.CopyTo(other._AxisFormat);
       _BitField.CopyTo(other._BitField);
       _Lines.CopyTo(other._Lines);
-      ZoomMarkers.CloneTo(other.ZoomMarkers);
+      ZoomMarkers.CopyTo(other.ZoomMarkers);
       other._ColorMode = _ColorMode;
       other._DataSetRef = destinationDataSet;
       other._Geometry = _Geometry;
@@ -571,7 +571,7 @@ namespace SELRODEX.Kaluza.Model {
       _AxisFormat.CopyTo(sheetItem._AxisFormat);
       _BitField.CopyTo(sheetItem._BitField);
       _Lines.CopyTo(sheetItem._Lines);
-      ZoomMarkers.CloneTo(sheetItem.ZoomMarkers);
+      ZoomMarkers.CopyTo(sheetItem.ZoomMarkers);
       sheetItem._ColorMode = _ColorMode;
       sheetItem._Geometry = _Geometry;
 

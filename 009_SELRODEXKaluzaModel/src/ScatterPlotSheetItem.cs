@@ -358,7 +358,7 @@ namespace SELRODEX.Kaluza.Model
 
 			this._Lines.CopyTo(other._Lines);
 
-			this.ZoomMarkers.CloneTo(other.ZoomMarkers);
+			this.ZoomMarkers.CopyTo(other.ZoomMarkers);
 
 			this._AxisFormat.CopyTo(other._AxisFormat);
 
@@ -774,7 +774,7 @@ namespace SELRODEX.Kaluza.Model
 
 			this._Lines.CopyTo(clone._Lines);
 
-			this.ZoomMarkers.CloneTo(clone.ZoomMarkers);
+			this.ZoomMarkers.CopyTo(clone.ZoomMarkers);
 
 			this._AxisFormat.CopyTo(clone._AxisFormat);
 

@@ -240,29 +240,13 @@ namespace SELRODEX.Kaluza.Model
         /// <param name="other">the other collection.</param>
         public void CopyTo(ZoomInMarkerCollection other)
         {
-            // Clears the target first, then shares the same marker instances rather than copying
-            // them. The target's cap still applies.
+            // Clears the target first, then gives it a marker of its own for each of these, with
+            // the same id, type, flags, bounds, previous and world values and measurement names,
+            // bound to the target plot's axes as the loader binds them. The target's cap still
+            // applies.
             if (other == null)
                 throw new ArgumentNullException("other");
 
-            other.Clear();
-            foreach (var item in this._List)
-            {
-
-                other.Add(item);
-
-            }
-
-        }
-
-       
-        /// <summary>
-        /// Gives another plot's collection a marker of its own for each of these, with the same id,
-        /// type, flags, bounds, previous and world values and measurement names, bound to that
-        /// plot's axes as the loader binds them.
-        /// </summary>
-        internal void CloneTo(ZoomInMarkerCollection other)
-        {
             other.Clear();
             foreach (ZoomInMarker item in this._List)
             {
@@ -290,6 +274,7 @@ namespace SELRODEX.Kaluza.Model
             }
         }
 
+       
         /// <summary>
         /// Removes all of the <see cref="Marker"/> objects from the collection.
         /// </summary>
