@@ -105,8 +105,8 @@ namespace SELRODEX.LISLib.ASTMMessage
 
             //record delimit as CR
             sb.Append(Record.Delimiter);
-            byte[] d = MessageConvert.StringToByteASCII(Record.Delimiter);
-            _RecordBytes.AddRange(d);
+            byte[] recordDelimiter = MessageConvert.StringToByteASCII(Record.Delimiter);
+            _RecordBytes.AddRange(recordDelimiter);
 
             _RecordText = sb.ToString();
         }        

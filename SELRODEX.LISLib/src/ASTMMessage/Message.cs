@@ -173,9 +173,9 @@ namespace SELRODEX.LISLib.ASTMMessage
         {
             Record Header = RecordFactory.CreateRecord("H");
 
-            bool b = Header.Analyze(_Header);
+            bool analyzed = Header.Analyze(_Header);
 
-            if (!b)
+            if (!analyzed)
             {
                 return false;
             }
@@ -207,8 +207,8 @@ namespace SELRODEX.LISLib.ASTMMessage
                 // Records with unknown names are skipped, not treated as errors.
                 if (rec != null)
                 {
-                    b = rec.Analyze(strRecord);                                                   //调用该条记录的解析函数，解析该条记录中每一个域
-                    if (!b)                                                                       //记录解析失败
+                    analyzed = rec.Analyze(strRecord);                                            //调用该条记录的解析函数，解析该条记录中每一个域
+                    if (!analyzed)                                                                //记录解析失败
                     {
                         break;
                     }
@@ -219,7 +219,7 @@ namespace SELRODEX.LISLib.ASTMMessage
 
             // False only if the header or some record failed to parse; records parsed before the
             // failure stay in the list.
-            return b;
+            return analyzed;
         }
 
         public virtual int Validate()

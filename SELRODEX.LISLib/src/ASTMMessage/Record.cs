@@ -85,14 +85,14 @@ namespace SELRODEX.LISLib.ASTMMessage
         public virtual bool Analyze(string RecStr)
         {
 	        int pos = 0;
-	        int i = pos;
+	        int fieldStart = pos;
  
 	        int FieldIndex = 1;
 	        int recLen = RecStr.Length;
 
 	        do
 	        {
-                i = pos;
+                fieldStart = pos;
 		        pos =  RecStr.IndexOf(_FieldDelimiter, pos);            //定位当前域在原消息字符串当中的位置
 		        // No further delimiter, so the rest of the string is the last field.
 		        if( -1 == pos )											//当已经进行过一次定位操作，而且返回的值为-1，说明当前域已经是最后一个域了
@@ -100,13 +100,13 @@ namespace SELRODEX.LISLib.ASTMMessage
 			        pos = recLen;						                //将位置定到消息字符串的末尾
 		        }
 
-                int RecordLen = pos - i;								//获取当前域的长度
+                int FieldLen = pos - fieldStart;							//获取当前域的长度
 
 		        Field fld = null;
 
-                if (RecordLen != 0)                                     //当前域有内容
+                if (FieldLen != 0)                                      //当前域有内容
                 {
-                    string strField = RecStr.Substring(i, RecordLen);   //从原消息字符串当中截取出当前域
+                    string strField = RecStr.Substring(fieldStart, FieldLen); //从原消息字符串当中截取出当前域
 
                     fld = new Field(FieldIndex, strField, "");          //形成一个新消息域对象
                     // A field past the array size is dropped silently by AddField.
@@ -164,8 +164,8 @@ namespace SELRODEX.LISLib.ASTMMessage
 
             //record delimit as CR
             sb.Append(Record.Delimiter);
-            byte[] d = MessageConvert.StringToByteASCII(Record.Delimiter);
-            _RecordBytes.AddRange(d);
+            byte[] recordDelimiter = MessageConvert.StringToByteASCII(Record.Delimiter);
+            _RecordBytes.AddRange(recordDelimiter);
 
             _RecordText = sb.ToString();
         }

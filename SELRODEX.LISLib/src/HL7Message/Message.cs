@@ -126,16 +126,16 @@ namespace SELRODEX.LISLib.HL7Message
             _MsgText = MessageConvert.ByteToStringASCII(data);
 
             //第一个分割符的位置
-            int i = _MsgText.IndexOf(Segment.Demiliter) + 1;
-            if (i == 0)
+            int headerLength = _MsgText.IndexOf(Segment.Demiliter) + 1;
+            if (headerLength == 0)
             {
                 return false;
             }
 
             // The header includes its delimiter, so the body starts right after the first segment
             // terminator.
-            _Header = _MsgText.Substring(0, i);
-            _Body = _MsgText.Substring(i, _MsgText.Length - i);
+            _Header = _MsgText.Substring(0, headerLength);
+            _Body = _MsgText.Substring(headerLength, _MsgText.Length - headerLength);
             return true;
         }
 
@@ -170,15 +170,15 @@ namespace SELRODEX.LISLib.HL7Message
                 }
                 int length = last - current;
 
-                string temp = _MsgText.Substring(current, length);
+                string segText = _MsgText.Substring(current, length);
 
-                string segname = Segment.GetSegmentName(temp);
+                string segname = Segment.GetSegmentName(segText);
                 seg = SegmentFactory.CreateSegment(segname);
                 // Segments with unknown names are skipped without affecting success. A segment
                 // that fails to parse stops the loop and makes the whole result false.
                 if (seg != null)
                 {
-                    success = seg.Analyze(temp);
+                    success = seg.Analyze(segText);
                     if (!success)
                         break;
                     AddSegment(seg);

@@ -52,33 +52,33 @@ namespace SELRODEX.LISLib.HL7Message
 
             builder.Append(Name);
 
-            byte[] bytes = MessageConvert.StringToByteASCII(Name);
-            _SegBytes.AddRange(bytes);
+            byte[] nameBytes = MessageConvert.StringToByteASCII(Name);
+            _SegBytes.AddRange(nameBytes);
 
             builder.Append(_FieldDelimiter);
-            byte[] tmpBytes = MessageConvert.StringToByteASCII(_FieldDelimiter);
-            _SegBytes.AddRange(tmpBytes);
+            byte[] delimBytes = MessageConvert.StringToByteASCII(_FieldDelimiter);
+            _SegBytes.AddRange(delimBytes);
 
             int i = 0;
-            Field tempItem = null;
+            Field field = null;
             // Every slot writes a delimiter, including null or trailing slots, so a segment of 3
             // fields with only field 1 set renders as "NAM|v|||\r".
             for (i = 0; i < FieldList.Length; i++)
             {
-                tempItem = FieldList[i];
-                if (tempItem != null)
+                field = FieldList[i];
+                if (field != null)
                 {
-                    builder.Append(tempItem.Value);
+                    builder.Append(field.Value);
                     // Bytes come from the field's own codec, so a field value is not limited to
                     // ASCII even though the name and delimiters are.
-                    _SegBytes.AddRange(tempItem.Bytes);
+                    _SegBytes.AddRange(field.Bytes);
                 }
                 builder.Append(_FieldDelimiter);
-                _SegBytes.AddRange(tmpBytes);
+                _SegBytes.AddRange(delimBytes);
             }
             builder.Append(Demiliter);
-            byte[] tempbytes = MessageConvert.StringToByteASCII(Demiliter);
-            _SegBytes.AddRange(tempbytes);
+            byte[] terminatorBytes = MessageConvert.StringToByteASCII(Demiliter);
+            _SegBytes.AddRange(terminatorBytes);
 
             _SegText = builder.ToString();
 
@@ -268,8 +268,8 @@ namespace SELRODEX.LISLib.HL7Message
             this.AddField(f3.Index, f3);
             Field f4 = new Field(4, this._SendFacility, "SendFacility");
             this.AddField(f4.Index, f4);
-            Field f5 = new Field(7, this._Time, "System Time");
-            this.AddField(f5.Index, f5);
+            Field f7 = new Field(7, this._Time, "System Time");
+            this.AddField(f7.Index, f7);
             Field f9 = new Field(9, this._MessageType, "MessageType");
             this.AddField(f9.Index, f9);
             Field f10 = new Field(10, this._ControlID, "Message Control ID");
@@ -332,29 +332,29 @@ namespace SELRODEX.LISLib.HL7Message
             StringBuilder builder = new StringBuilder();
             builder.Append(Name);
 
-            byte[] bytes = MessageConvert.StringToByteASCII(Name);
-            this.SegBytes.AddRange(bytes);
+            byte[] nameBytes = MessageConvert.StringToByteASCII(Name);
+            this.SegBytes.AddRange(nameBytes);
 
             byte[] delimBytes = MessageConvert.StringToByteASCII(_FieldDelimiter);
             builder.Append(_FieldDelimiter);
             this.SegBytes.AddRange(delimBytes);
 
             int i = 0;
-            Field tempItem = null;
+            Field field = null;
             for (i = 1; i < FieldList.Length; i++)
             {
-                tempItem = FieldList[i];
-                if (tempItem != null)
+                field = FieldList[i];
+                if (field != null)
                 {
-                    builder.Append(tempItem.Value);
-                    SegBytes.AddRange(tempItem.Bytes);
+                    builder.Append(field.Value);
+                    SegBytes.AddRange(field.Bytes);
                 }
                 builder.Append(_FieldDelimiter);
                 this.SegBytes.AddRange(delimBytes);
             }
             builder.Append(Demiliter);
-            byte[] tempbytes = MessageConvert.StringToByteASCII(Demiliter);
-            this.SegBytes.AddRange(tempbytes);
+            byte[] terminatorBytes = MessageConvert.StringToByteASCII(Demiliter);
+            this.SegBytes.AddRange(terminatorBytes);
 
             _SegText = builder.ToString();
 
