@@ -271,9 +271,7 @@ namespace SELRODEX.LISLib.ASTMMessage
 
 
 
-	        string str = sb.ToString();
-
-	        return str;
+	        return sb.ToString();
         }
 
         private string BuildImageObservationId(NodeItem nditem)
@@ -283,8 +281,7 @@ namespace SELRODEX.LISLib.ASTMMessage
 	        sb.Append(nditem.Code);
 	        sb.Append("^^^");
 
-	        string str = sb.ToString();
-	        return str;	        
+	        return sb.ToString();
         }
 
     }

@@ -173,8 +173,7 @@ namespace SELRODEX.LISLib.ASTMMessage
         public static string GetRecordName(string record)
         {
 	        // Throws on an empty string; the name is just the first character.
-	        string str = record.Substring(0, 1);
-	        return str;
+	        return record.Substring(0, 1);
         }
     }
 }

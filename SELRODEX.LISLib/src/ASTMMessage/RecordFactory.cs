@@ -8,26 +8,22 @@ namespace SELRODEX.LISLib.ASTMMessage
     {
         public static H CreateH(string Time, string SendApplication, string SendFacility)
         {
-            H record = new H(Time,SendApplication,SendFacility);
-            return record;
+            return new H(Time,SendApplication,SendFacility);
         }
 
         public static O CreateO(string ID, string SpecimenID, string UniversalIdentifer, string SpecimenDateTime)
         {
-            O rocord = new O(ID,SpecimenID,UniversalIdentifer,SpecimenDateTime);
-            return rocord;
+            return new O(ID,SpecimenID,UniversalIdentifer,SpecimenDateTime);
         }
 
         public static R CreateR(string ID, string TestID, string Value, string Units, string TestCompletedTime,string type)
         {
-            R record = new R(ID,TestID,Value,Units,TestCompletedTime,type);
-            return record;
+            return new R(ID,TestID,Value,Units,TestCompletedTime,type);
         }
 
         public static M CreateM(string ID, string TestCompletedTime, string UniversalTestID, string value,string type)
         {
-            M record = new M(ID, TestCompletedTime, UniversalTestID, value,type);
-            return record;
+            return new M(ID, TestCompletedTime, UniversalTestID, value,type);
         }
 
         /// <summary>

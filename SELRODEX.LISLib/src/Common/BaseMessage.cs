@@ -101,8 +101,7 @@ namespace SELRODEX.LISLib.Common
         {
             // Each call gives a new GUID string, so every built message gets a distinct control
             // ID.
-            string id = String.Format(Guid.NewGuid().ToString());
-            return id;
+            return String.Format(Guid.NewGuid().ToString());
         }
 
         protected string GetSystemTime()
@@ -110,9 +109,7 @@ namespace SELRODEX.LISLib.Common
             // Local time with no zone, for example 2-digit month and day, giving 14 characters
             // like "20240105093000".
             DateTime dt = DateTime.Now.ToLocalTime();
-            string sysTime = dt.ToString("yyyyMMddHHmmss");
-
-            return sysTime;
+            return dt.ToString("yyyyMMddHHmmss");
         }
 
         protected virtual void BuildHeader()

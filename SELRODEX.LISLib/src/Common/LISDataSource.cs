@@ -20,8 +20,7 @@ namespace SELRODEX.LISLib.Common
         public NodeItem TakeItem()
         {
             // Throws when the queue is empty; call IsEmpty first.
-            NodeItem item = _ItemQueue.Dequeue();
-            return item;
+            return _ItemQueue.Dequeue();
         }
 
         //判断是否为空

@@ -14,10 +14,8 @@ namespace SELRODEX.LISLib.Common
         /// </summary>
         public static string ByteToStringASCII(byte[] data)
         {
-            string s = "";
             ASCIIEncoding ascii = new ASCIIEncoding();
-            s = ascii.GetString(data);
-            return s;
+            return ascii.GetString(data);
         }
 
         public static byte[] StringToByteASCII(string msg)
@@ -32,28 +30,24 @@ namespace SELRODEX.LISLib.Common
             // Code page 65001 is UTF-8; the exception fallbacks make invalid text or bytes throw,
             // not be replaced.
             Encoding utf8 = Encoding.GetEncoding(65001, new EncoderExceptionFallback(), new DecoderExceptionFallback());
-            byte[] data = utf8.GetBytes(value);
-            return data;
+            return utf8.GetBytes(value);
         }
 
         public static string ByteToStringUTF8(byte[] data)
         {
             Encoding utf8 = Encoding.GetEncoding(65001, new EncoderExceptionFallback(), new DecoderExceptionFallback());
-            string s = utf8.GetString(data);           
-            return s;
+            return utf8.GetString(data);
         }
 
         public static Encoding GetUTF8Encoding()
         {
-            Encoding utf8 = Encoding.GetEncoding(65001, new EncoderExceptionFallback(), new DecoderExceptionFallback());
-            return utf8;
+            return Encoding.GetEncoding(65001, new EncoderExceptionFallback(), new DecoderExceptionFallback());
         }
 
         public static Encoding GetASCIIEncoding()
         {
             // This returns a strict ASCII encoding that throws on non-ASCII characters.
-            Encoding utf8 = Encoding.GetEncoding("us-ascii", new EncoderExceptionFallback(), new DecoderExceptionFallback());
-            return utf8;
+            return Encoding.GetEncoding("us-ascii", new EncoderExceptionFallback(), new DecoderExceptionFallback());
         }
 
         /// <summary>

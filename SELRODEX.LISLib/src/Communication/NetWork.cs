@@ -394,9 +394,7 @@ namespace SELRODEX.LISLib.Communication
         private int FindSB()
         {
 
-            int index = _Cache.IndexOf(HL7MessageDelimiter.SB);
-
-            return index;
+            return _Cache.IndexOf(HL7MessageDelimiter.SB);
         }
 
         /// <summary>
@@ -438,8 +436,7 @@ namespace SELRODEX.LISLib.Communication
             // count is 6 and bytes 1..3 are copied.
             for (int i = start + 1; i < count - 2; i++)
             {
-                byte b = _Cache[i];
-                cache.Add(b);
+                cache.Add(_Cache[i]);
             }
 
             // Removes everything from index 0 through CR, so any bytes before SB are dropped as

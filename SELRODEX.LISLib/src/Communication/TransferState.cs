@@ -301,9 +301,7 @@ namespace SELRODEX.LISLib.Communication
             temp.Add((byte)ASTMFrameControl.LF);
 
             //返回
-            byte[] b = temp.ToArray();
-
-            return b; ;
+            return temp.ToArray();
         }
 
         /// <summary>
@@ -326,9 +324,7 @@ namespace SELRODEX.LISLib.Communication
             iResult = iResult % 256;
 
             string asic = iResult.ToString("X2");
-            byte[] temp = MessageConvert.StringToByteASCII(asic);
-
-            return temp;
+            return MessageConvert.StringToByteASCII(asic);
         }
 
         private void TimeOut(object state)
@@ -362,9 +358,7 @@ namespace SELRODEX.LISLib.Communication
                 }
 
                 // Only a peek: the frame stays queued so it can be resent after a NAK.
-                byte[] frame = _SendFrameQueue.First();
-
-                return frame;
+                return _SendFrameQueue.First();
             }
         }
 
@@ -376,8 +370,7 @@ namespace SELRODEX.LISLib.Communication
         {
             lock (_FrameLock)
             {
-                int i = 0;
-                _SendFrameQueue.RemoveAt(i);
+                _SendFrameQueue.RemoveAt(0);
             }
         }
 

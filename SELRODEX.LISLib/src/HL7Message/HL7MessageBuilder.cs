@@ -44,8 +44,7 @@ namespace SELRODEX.LISLib.HL7Message
             string startTime = MessageParam.StartTime;
             string endTime = MessageParam.EndTime;
             string universalID = MessageParam.UniversalID;
-            Message msg = new ORU_R01(sampleID, startTime, endTime, universalID);
-            return msg;
+            return new ORU_R01(sampleID, startTime, endTime, universalID);
         }
 
         /// <summary>

@@ -215,8 +215,7 @@ namespace SELRODEX.LISLib.HL7Message
             {
                 Segment seg = _SegmentList[i];
                 seg.Generate();
-                string s = seg.SegText;
-                sb.Append(s);
+                sb.Append(seg.SegText);
                 if (seg.SegBytes.Count > 0)
                     _MsgBytes.AddRange(seg.SegBytes);
             }

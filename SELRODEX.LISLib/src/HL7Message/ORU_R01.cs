@@ -55,8 +55,7 @@ namespace SELRODEX.LISLib.HL7Message
             observationid.Append(nditem.Code);
             observationid.Append("^");
             observationid.Append("L");
-            string strObvID = observationid.ToString();
-            return strObvID;
+            return observationid.ToString();
         }
 
         /// <summary>

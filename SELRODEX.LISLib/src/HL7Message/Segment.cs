@@ -89,8 +89,7 @@ namespace SELRODEX.LISLib.HL7Message
         /// </summary>
         static public string GetSegmentName(string seg)
         {
-            string name = seg.Substring(0, 3);
-            return name;
+            return seg.Substring(0, 3);
         }
 
         public string Name

@@ -13,21 +13,18 @@ namespace SELRODEX.LISLib.HL7Message
                                     string SendApplication, string SendFacility)
         {
 
-            MSH msh = new MSH(MessageType, Time, ControlID, ProcessingID, SendApplication, SendFacility);
-            return msh;
+            return new MSH(MessageType, Time, ControlID, ProcessingID, SendApplication, SendFacility);
 
         }
 
         public static OBR CreateOBR(string ID, string FillOderNumber, string UniversalIdentifier, string StartTime, string EndTime)
         {
-            OBR cOBR = new OBR(ID, FillOderNumber, UniversalIdentifier, StartTime, EndTime);
-            return cOBR;
+            return new OBR(ID, FillOderNumber, UniversalIdentifier, StartTime, EndTime);
         }
 
         public static OBX CreateOBX(string SetID, string ValueType, string ObservationId, string ObservationValue, string ObservationSubID, string Unit)
         {
-            OBX cOBX = new OBX(SetID, ValueType, ObservationId, ObservationValue, ObservationSubID, Unit);
-            return cOBX;
+            return new OBX(SetID, ValueType, ObservationId, ObservationValue, ObservationSubID, Unit);
         }
 
         /// <summary>

@@ -404,9 +404,7 @@ namespace SELRODEX.LISLib.Log
             DateTime dtStart = new DateTime(1970, 1, 1, 0, 0, 0, 0);
 
             // This is the inverse of GetCurrentTime, so the result is a local-time DateTime.
-            DateTime resultTime = dtStart.AddMilliseconds(time);
-
-            return resultTime;
+            return dtStart.AddMilliseconds(time);
 
         }
         #endregion
