@@ -95,7 +95,7 @@ namespace SELRODEX.LISLib.Communication
                 return false;
             }
             //发送ENQ
-            _state.SendCmd((byte)ASTMFrameControl.ENQ);
+            _state.SendCmd(ASTMFrameControl.ENQ);
             return true;
         }
 
@@ -104,22 +104,22 @@ namespace SELRODEX.LISLib.Communication
             // Only a read that is exactly one control byte is recognised. Several bytes arriving
             // in one ReadExisting call, such as ACK followed by EOT, match nothing and are
             // ignored.
-            if (sReceive == Encoding.ASCII.GetString(new byte[1] { (byte)ASTMFrameControl.ACK }))
+            if (sReceive == Encoding.ASCII.GetString(new byte[1] { ASTMFrameControl.ACK }))
             {
                 _state.ACK();
                 return;
             }
-            if (sReceive == Encoding.ASCII.GetString(new byte[1] { (byte)ASTMFrameControl.ENQ }))
+            if (sReceive == Encoding.ASCII.GetString(new byte[1] { ASTMFrameControl.ENQ }))
             {
                 _state.ENQ();
                 return;
             }
-            if (sReceive == Encoding.ASCII.GetString(new byte[1] { (byte)ASTMFrameControl.EOT }))
+            if (sReceive == Encoding.ASCII.GetString(new byte[1] { ASTMFrameControl.EOT }))
             {
                 _state.EOT();
                 return;
             }
-            if (sReceive == Encoding.ASCII.GetString(new byte[1] { (byte)ASTMFrameControl.NAK }))
+            if (sReceive == Encoding.ASCII.GetString(new byte[1] { ASTMFrameControl.NAK }))
             {
                 _state.NAK();
                 return;

@@ -94,7 +94,7 @@ namespace SELRODEX.LISLib.Communication
             // Sleeps on the thread that raised the serial event, so no further received data is
             // handled for 10 s.
             Thread.Sleep(NAKReconnectInterval);
-            SendCmd((byte)ASTMFrameControl.ENQ);
+            SendCmd(ASTMFrameControl.ENQ);
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace SELRODEX.LISLib.Communication
 
             Thread.Sleep(ENQReconnectInterval);
 
-            SendCmd((byte)ASTMFrameControl.ENQ);
+            SendCmd(ASTMFrameControl.ENQ);
         }
 
         public override void EOT()

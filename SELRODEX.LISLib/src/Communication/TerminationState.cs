@@ -33,7 +33,7 @@ namespace SELRODEX.LISLib.Communication
 
         public override void Init()
         {
-            SendCmd((byte)ASTMFrameControl.EOT);
+            SendCmd(ASTMFrameControl.EOT);
         }
 
         private void SendCommand()

@@ -275,7 +275,7 @@ namespace SELRODEX.LISLib.Communication
             // characters, CR LF.
             List<byte> temp = new List<byte>();
             /*start (STX)*/
-            temp.Add((byte)ASTMFrameControl.STX);
+            temp.Add(ASTMFrameControl.STX);
 
             /*frame number*/
             temp.AddRange(MessageConvert.StringToByteASCII(iFrameNumber.ToString()));
@@ -286,19 +286,19 @@ namespace SELRODEX.LISLib.Communication
             /*End of Frame characters (ETX or ETB)*/
             if (isEndFrame)
             {
-                temp.Add((byte)ASTMFrameControl.ETX);
+                temp.Add(ASTMFrameControl.ETX);
             }
             else
             {
-                temp.Add((byte)ASTMFrameControl.ETB);
+                temp.Add(ASTMFrameControl.ETB);
             }
 
             /*Checksum*/
             byte[] ChecksumValue = GetCheckSumValue(temp);
             temp.AddRange(ChecksumValue);
             /*CR & LF: <CR><LF>*/
-            temp.Add((byte)ASTMFrameControl.CR);
-            temp.Add((byte)ASTMFrameControl.LF);
+            temp.Add(ASTMFrameControl.CR);
+            temp.Add(ASTMFrameControl.LF);
 
             //返回
             return temp.ToArray();
@@ -317,7 +317,7 @@ namespace SELRODEX.LISLib.Communication
             int iResult = 0;
             foreach (byte onebyte in frame)
             {
-                if (onebyte != (byte)ASTMFrameControl.STX)
+                if (onebyte != ASTMFrameControl.STX)
                     iResult += onebyte;
             }
 
