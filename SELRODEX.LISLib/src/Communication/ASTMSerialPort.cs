@@ -188,9 +188,9 @@ namespace SELRODEX.LISLib.Communication
         {
             try
             {
-                string sEvent = _serialPort.ReadExisting();
+                string sReceive = _serialPort.ReadExisting();
 
-                Receive(sEvent);
+                Receive(sReceive);
             }
             catch (Exception)
             {

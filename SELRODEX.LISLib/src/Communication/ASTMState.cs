@@ -17,9 +17,9 @@ namespace SELRODEX.LISLib.Communication
         /// The base state does nothing with any event; each concrete state overrides only the
         /// events it handles.
         /// </summary>
-        public ASTMState(IASTMTransmiter serialport)
+        public ASTMState(IASTMTransmiter transmitter)
         {
-            this._Transmitter = serialport;
+            this._Transmitter = transmitter;
         }
 
         public virtual void ACK() { }

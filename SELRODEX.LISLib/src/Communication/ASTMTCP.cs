@@ -263,11 +263,11 @@ namespace SELRODEX.LISLib.Communication
         /// </summary>
         public void LISResponse(int ErrorCode)
         {
-            ResultEventArgs e = new ResultEventArgs();
-            e.ErrorCode = ErrorCode;
-            e.HintMessage = ERRORDescription.ERRTable[ErrorCode];
+            ResultEventArgs arg = new ResultEventArgs();
+            arg.ErrorCode = ErrorCode;
+            arg.HintMessage = ERRORDescription.ERRTable[ErrorCode];
  
-            _LISResponse(e);
+            _LISResponse(arg);
         }
 
         /// <summary>

@@ -431,19 +431,19 @@ namespace SELRODEX.LISLib.Communication
         /// <returns></returns>
         private List<byte> TakenFromCache(int start, int count)
         {
-            List<byte> cache = new List<byte>();
+            List<byte> frame = new List<byte>();
             // Copies from start+1 up to the byte before EB. Example: for SB at 0 and CR at 5,
             // count is 6 and bytes 1..3 are copied.
             for (int i = start + 1; i < count - 2; i++)
             {
-                cache.Add(_Cache[i]);
+                frame.Add(_Cache[i]);
             }
 
             // Removes everything from index 0 through CR, so any bytes before SB are dropped as
             // well.
             _Cache.RemoveRange(0, count);
 
-            return cache;
+            return frame;
         } 
         #endregion  
     }

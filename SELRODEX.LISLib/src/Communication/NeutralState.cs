@@ -23,9 +23,9 @@ namespace SELRODEX.LISLib.Communication
         /// <summary>
         /// 构造函数
         /// </summary>
-        /// <param name="sport"></param>
-        public NeutralState(IASTMTransmiter sport)
-            : base(sport)
+        /// <param name="transmitter"></param>
+        public NeutralState(IASTMTransmiter transmitter)
+            : base(transmitter)
         {
         }
 

@@ -11,8 +11,8 @@ namespace SELRODEX.LISLib.Communication
 
         private Timer _TerminalTimer;
 
-        public TerminationState(IASTMTransmiter sport)
-            : base(sport)
+        public TerminationState(IASTMTransmiter transmitter)
+            : base(transmitter)
         {
 
         }
@@ -25,9 +25,9 @@ namespace SELRODEX.LISLib.Communication
             _data = data;
             // A new thread is started for each command, so the caller is never blocked by the
             // serial write.
-            Thread t = new Thread(SendCommand);
-            t.IsBackground = true;
-            t.Start();
+            Thread commandThread = new Thread(SendCommand);
+            commandThread.IsBackground = true;
+            commandThread.Start();
         }
 
 

@@ -47,8 +47,8 @@ namespace SELRODEX.LISLib.Communication
         /// The frame queue is created here and is not cleared between messages.
         /// DivideMessageIntoFrames only appends to it.
         /// </summary>
-        public TransferState(IASTMTransmiter sport)
-            : base(sport)
+        public TransferState(IASTMTransmiter transmitter)
+            : base(transmitter)
         {
             _SendFrameQueue = new List<byte[]>();
         }
@@ -257,8 +257,8 @@ namespace SELRODEX.LISLib.Communication
                     frameNumb = 0;
                 }
                 //packet a frame
-                byte[] temp = PackageFrame(frame, frameNumb++, isEnd);
-                EnterFrameQueue(temp);
+                byte[] packedFrame = PackageFrame(frame, frameNumb++, isEnd);
+                EnterFrameQueue(packedFrame);
                 current += split;
             }
             _SendTime = DateTime.Now;
@@ -273,35 +273,35 @@ namespace SELRODEX.LISLib.Communication
         {
             // Frame layout: STX, frame-number digit, text, ETX or ETB, two checksum hex
             // characters, CR LF.
-            List<byte> temp = new List<byte>();
+            List<byte> frame = new List<byte>();
             /*start (STX)*/
-            temp.Add(ASTMFrameControl.STX);
+            frame.Add(ASTMFrameControl.STX);
 
             /*frame number*/
-            temp.AddRange(MessageConvert.StringToByteASCII(iFrameNumber.ToString()));
+            frame.AddRange(MessageConvert.StringToByteASCII(iFrameNumber.ToString()));
 
             //text
-            temp.AddRange(framebytes);
+            frame.AddRange(framebytes);
 
             /*End of Frame characters (ETX or ETB)*/
             if (isEndFrame)
             {
-                temp.Add(ASTMFrameControl.ETX);
+                frame.Add(ASTMFrameControl.ETX);
             }
             else
             {
-                temp.Add(ASTMFrameControl.ETB);
+                frame.Add(ASTMFrameControl.ETB);
             }
 
             /*Checksum*/
-            byte[] ChecksumValue = GetCheckSumValue(temp);
-            temp.AddRange(ChecksumValue);
+            byte[] ChecksumValue = GetCheckSumValue(frame);
+            frame.AddRange(ChecksumValue);
             /*CR & LF: <CR><LF>*/
-            temp.Add(ASTMFrameControl.CR);
-            temp.Add(ASTMFrameControl.LF);
+            frame.Add(ASTMFrameControl.CR);
+            frame.Add(ASTMFrameControl.LF);
 
             //返回
-            return temp.ToArray();
+            return frame.ToArray();
         }
 
         /// <summary>
