@@ -147,7 +147,7 @@ namespace SELRODEX.LISLib.Communication
         {
             // Maximum number of text bytes in one ASTM frame. The frame overhead of 7 bytes comes
             // on top of this.
-            get { return 240; }
+            get { return ASTMFrameControl.SerialPortMaxFrameLength; }
         }
 
         public void LISResponse(int ErrorCode)

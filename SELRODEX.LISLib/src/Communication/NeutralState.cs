@@ -135,7 +135,7 @@ namespace SELRODEX.LISLib.Communication
                 LISLog.LogError(txMessage.ControlID, LOGDescription.LISTIMEOUT,
                     LOGDescription.LISTIMEOUT_Detail, txMessage.Message.MsgText, LISLog.GetCurrentTime(), txMessage.SampleID);
             }
-            _Transmitter.LISResponse(0);
+            _Transmitter.LISResponse(ErrorCode.LIS_RESPONSE_TIMEOUT);
             CancelTimer();
         }
 

@@ -55,7 +55,7 @@ namespace SELRODEX.LISLib.Communication
                 return;
             }
             // Result code 2 is reported as soon as EOT is written, without waiting for any reply.
-            _Transmitter.LISResponse(2);
+            _Transmitter.LISResponse(ErrorCode.SUCCESS);
         }
 
         /// <summary>

@@ -252,7 +252,7 @@ namespace SELRODEX.LISLib.Communication
                 List<byte> frame = messagebyte.GetRange(current, split);
                 // Frame numbers go 1..7 and then wrap to 0, so the numbering runs 1,2,…,7,0,1… and
                 // always stays one ASCII digit.
-                if (frameNumb > 7)
+                if (frameNumb > ASTMFrameControl.MaxFrameNumber)
                 {
                     frameNumb = 0;
                 }
@@ -336,7 +336,7 @@ namespace SELRODEX.LISLib.Communication
             }
             // A timeout reports result code 0 to the application before the timer is disposed. The
             // transfer state itself is not changed here.
-            _Transmitter.LISResponse(0);
+            _Transmitter.LISResponse(ErrorCode.LIS_RESPONSE_TIMEOUT);
             CancelTimerOutMonitor();
         }
 

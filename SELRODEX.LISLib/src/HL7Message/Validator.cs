@@ -163,7 +163,7 @@ namespace SELRODEX.LISLib.HL7Message
                 LISLog.UpdateElaspedTime(Item.ControlID, ElaspeTime);
                 // Only code 2 marks the log entry as successful; every other code is logged as a
                 // rejection.
-                if (code == 2)
+                if (code == ErrorCode.SUCCESS)
                 {
                     LISLog.UpdateStatus(Item.ControlID, 0);
                 }
@@ -206,7 +206,7 @@ namespace SELRODEX.LISLib.HL7Message
                 if (nowTime.Subtract(Item.Time).TotalSeconds > _TimeOut)
                 {
                     // Timeouts are reported with code 0.
-                    ResultEventArgs args = FillResultEventArgs(0, Item.ControlID, "", Item.SampleID);
+                    ResultEventArgs args = FillResultEventArgs(ErrorCode.LIS_RESPONSE_TIMEOUT, Item.ControlID, "", Item.SampleID);
                     int ElaspeTime = (int)nowTime.Subtract(Item.Time).TotalMilliseconds;
                     LISLog.UpdateElaspedTime(Item.ControlID, ElaspeTime);
                     LISLog.LogError(Item.ControlID, LOGDescription.LISTIMEOUT,
