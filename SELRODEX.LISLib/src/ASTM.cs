@@ -114,8 +114,8 @@ namespace SELRODEX.LISLib
         /// <param name="text"></param>
         public void Enqueue(string value, string code, string text)
         {
-            NodeItem nd = new NodeItem(code, value, "ST", "", text);
-            _DataSource.AddItem(nd);
+            NodeItem item = new NodeItem(code, value, "ST", "", text);
+            _DataSource.AddItem(item);
         }
 
         /// <summary>
@@ -129,8 +129,8 @@ namespace SELRODEX.LISLib
         {
             // value.ToString() uses the current culture, so the decimal separator can vary by
             // machine (for example "1,5" instead of "1.5").
-            NodeItem nd = new NodeItem(code, value.ToString(), "NM", units, text);
-            _DataSource.AddItem(nd);
+            NodeItem item = new NodeItem(code, value.ToString(), "NM", units, text);
+            _DataSource.AddItem(item);
         }
 
         /// <summary>
@@ -142,8 +142,8 @@ namespace SELRODEX.LISLib
             for (int i = 0; i < exportlist.Count; i++)
             {
                 var node = exportlist[i];
-                NodeItem nd = new NodeItem(node.Item1, node.Item2, "ST", "",node.Item3);
-                _DataSource.AddItem(nd);
+                NodeItem item = new NodeItem(node.Item1, node.Item2, "ST", "",node.Item3);
+                _DataSource.AddItem(item);
             }
             
         }
@@ -157,8 +157,8 @@ namespace SELRODEX.LISLib
             for (int i = 0; i < exportlist.Count; i++)
             {
                 var node = exportlist[i];
-                NodeItem nd = new NodeItem(node.Item1, node.Item2.ToString(), "NM", node.Item3, node.Item4);
-                _DataSource.AddItem(nd);
+                NodeItem item = new NodeItem(node.Item1, node.Item2.ToString(), "NM", node.Item3, node.Item4);
+                _DataSource.AddItem(item);
             }
         }
 
@@ -175,8 +175,8 @@ namespace SELRODEX.LISLib
             // with no type prefix.
             string convertedValue = MessageConvert.FileToEDWithOutPrefix(data);
 
-            NodeItem nd = new NodeItem(code, convertedValue, "ED", "", fileDescription);
-            _DataSource.AddItem(nd);
+            NodeItem item = new NodeItem(code, convertedValue, "ED", "", fileDescription);
+            _DataSource.AddItem(item);
         }
 
         #endregion

@@ -16,23 +16,23 @@ namespace SELRODEX.LISLib
             {
                 return null;
             }
-            LISInterface li = null;
+            LISInterface lisInterface = null;
             switch (conf.Type)
             {
                 case LISTYPE.HL7:
                     {
-                        li = CreateHL7(conf, param, resultHandler, connectHandler);
+                        lisInterface = CreateHL7(conf, param, resultHandler, connectHandler);
                         break;
                     }
                 case LISTYPE.ASTM_TCP:
                 case LISTYPE.ASTM_SERIALPORT:
                     {
-                        li = CreateASTM(conf, param, resultHandler, connectHandler);
+                        lisInterface = CreateASTM(conf, param, resultHandler, connectHandler);
                         break;
                     }
             }
 
-            return li;
+            return lisInterface;
         }
 
         private static LISInterface CreateHL7(Configuration conf, LISMessageParameter param, ResultEventHandler resultHanlder,

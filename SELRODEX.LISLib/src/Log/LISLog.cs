@@ -613,8 +613,8 @@ namespace SELRODEX.LISLib.Log
             String version;
             try
             {
-                var v = assembly.GetName().Version;
-                version = string.Format(CultureInfo.CurrentCulture, "{0}.{1}.{2}.{3}", v.Major, v.Minor, v.Build, v.Revision);
+                var assemblyVersion = assembly.GetName().Version;
+                version = string.Format(CultureInfo.CurrentCulture, "{0}.{1}.{2}.{3}", assemblyVersion.Major, assemblyVersion.Minor, assemblyVersion.Build, assemblyVersion.Revision);
             }
             catch
             {
