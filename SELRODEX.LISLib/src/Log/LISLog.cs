@@ -216,8 +216,7 @@ namespace SELRODEX.LISLib.Log
                     // again.
                     if (items.Length > 3)
                     {
-                        string itemTmp = items[3];
-                        liscode = itemTmp;
+                        liscode = items[3];
                         description = "";
                     }
                     LogSegment(controlid, liscode, description, type);
