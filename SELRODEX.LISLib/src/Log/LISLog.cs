@@ -322,7 +322,7 @@ namespace SELRODEX.LISLib.Log
                 // 4 timestamp, 5 elaspedtime, 6 liscode, 7 description, 8 type.
                 for (int i = 0; i < messages.Count; i++)
                 {
-                    Row row = messages[i] as Row;
+                    Row row = messages[i];
                     record = new LogInfoRecord();
                     record.Controlid = row[1] as string;
                     record.Time = Convert.ToInt64(row[4]);
@@ -369,7 +369,7 @@ namespace SELRODEX.LISLib.Log
             LogErrorRecord record;
             for (int i = 0; i < errors.Count; i++)
             {
-                Row row = errors[i] as Row;
+                Row row = errors[i];
                 record = new LogErrorRecord();
                 record.Controlid = row[1] as string;
                 record.Description = row[2] as string;
