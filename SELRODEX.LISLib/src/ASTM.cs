@@ -216,7 +216,7 @@ namespace SELRODEX.LISLib
                 TxMessage txMessage = new TxMessage(_Message.ControlID, _Message.SampleID, _Message);
                 RxTxManager.GetInstance().EnterTxQueue(txMessage);
                 // The log entry is written only for messages that were queued.
-                LISLog.LogInfoRecord(_Message, 1, LISLog.GetCurrentTime(), 0);
+                LISLog.LogInfoRecord(_Message, (int)TxStatus.UN_SEND, LISLog.GetCurrentTime(), 0);
 
             }
         }
