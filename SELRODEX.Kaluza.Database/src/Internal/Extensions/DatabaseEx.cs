@@ -21,8 +21,7 @@ namespace SELRODEX.Kaluza.Database.Internal.Extensions
         public static bool ExistsTable(this System.Data.Entity.Database database, string tableName)
         {
             var sqlScripts = "SELECT count(*) FROM sqlite_master WHERE type='table' AND name={0}";
-            var existsTable = database.SqlQuery<int>(sqlScripts, tableName).SingleOrDefault() > 0;
-            return existsTable;
+            return database.SqlQuery<int>(sqlScripts, tableName).SingleOrDefault() > 0;
         }
 
         public static void UpdateDatabaseVersion(this System.Data.Entity.Database database, int version)

@@ -105,9 +105,7 @@ namespace SELRODEX.Kaluza.Database.Repositories.AuditReport.Internal.DbAccessor
 
                 _DbContext.Database.SqlQuery<AuditRecordForReport>(finalSql, sqlArgs).ToList();
 
-            var searchResult = new AuditReportSearchResult { Records = auditRecords };
-
-            return searchResult;
+            return new AuditReportSearchResult { Records = auditRecords };
         }
 
         /// <summary>
@@ -193,9 +191,7 @@ namespace SELRODEX.Kaluza.Database.Repositories.AuditReport.Internal.DbAccessor
             // criteria constructor limits the range to one year.
             var whereClauseAndParams = BuildWhereClauseAndParams(criteria);
 
-            var searchResult = this.SearchUserManagementTrailReportInternal(whereClauseAndParams);
-
-            return searchResult;
+            return this.SearchUserManagementTrailReportInternal(whereClauseAndParams);
         }
 
         /// <summary>

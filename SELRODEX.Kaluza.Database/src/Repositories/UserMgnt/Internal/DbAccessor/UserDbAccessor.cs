@@ -102,8 +102,7 @@ namespace SELRODEX.Kaluza.Database.Repositories.UserMgnt.Internal.DbAccessor
         /// </returns>
         public User GetUserById(string userId)
         {
-            User user = this.SearchUserById(userId);
-            return user;
+            return this.SearchUserById(userId);
         }
 
         /// <summary>
@@ -556,8 +555,7 @@ namespace SELRODEX.Kaluza.Database.Repositories.UserMgnt.Internal.DbAccessor
         /// </returns>
         private User SearchUserById(string userId)
         {
-            User user = this._DbContext.Users.FirstOrDefault(x => x.Id == userId);
-            return user;
+            return this._DbContext.Users.FirstOrDefault(x => x.Id == userId);
         }
 
         /// <summary>
