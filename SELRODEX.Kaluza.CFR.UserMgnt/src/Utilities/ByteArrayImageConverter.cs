@@ -22,8 +22,7 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.Utilities
             // The stream is left open while the Image is still in use; GDI+ may need its
             // source stream for the image's lifetime.
             var ms = new MemoryStream(bytes);
-            Image image = Image.FromStream(ms);
-            return image;
+            return Image.FromStream(ms);
         }
     }
 }

@@ -261,8 +261,7 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels
         #region LoginWithNewPassword
         public LoginResult LoginWithNewPassword(string username, string newPassword)
         {
-            LoginResult result = UserRepo.Login(username, newPassword);
-            return result;
+            return UserRepo.Login(username, newPassword);
         }
 
         #endregion

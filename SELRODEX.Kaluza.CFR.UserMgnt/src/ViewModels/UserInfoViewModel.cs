@@ -32,29 +32,25 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.ViewModels {
             get {
                 // Each permission getter queries the repository on every read, by the fixed
                 // permission id passed here.
-                bool isExist = UserRepository.HasPermission(User.Id, "A3596C60F4B946189D4F7C0C6C6E7508");
-                return isExist;
+                return UserRepository.HasPermission(User.Id, "A3596C60F4B946189D4F7C0C6C6E7508");
             }
         }
 
         public bool HasAccountPolicyPermission {
             get {
-                bool isExist = UserRepository.HasPermission(User.Id, "A3596C60F4B946189D4F7C0C6C6E7509");
-                return isExist;
+                return UserRepository.HasPermission(User.Id, "A3596C60F4B946189D4F7C0C6C6E7509");
             }
         }
 
         public bool HasViewAuditReportPermission {
             get {
-                bool isExist = UserRepository.HasPermission(User.Id, "A3596C60F4B946189D4F7C0C6C6E7510");
-                return isExist;
+                return UserRepository.HasPermission(User.Id, "A3596C60F4B946189D4F7C0C6C6E7510");
             }
         }
 
         public bool HasAuditLogArchivePermission {
             get {
-                bool isExist = UserRepository.HasPermission(User.Id, "A3596C60F4B946189D4F7C0C6C6E7511");
-                return isExist;
+                return UserRepository.HasPermission(User.Id, "A3596C60F4B946189D4F7C0C6C6E7511");
             }
         }
 
