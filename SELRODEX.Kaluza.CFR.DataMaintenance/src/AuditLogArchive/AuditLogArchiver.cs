@@ -88,8 +88,7 @@ namespace SELRODEX.Kaluza.CFR.DataMaintenance.AuditLogArchive
         {
             using (var repo = RepositoryFactory.CreateAuditTrailReportRepository())
             {
-                var result = repo.SearchUserManagementAuditReportBefore(ArchiveEndTime, counter);
-                return result;
+                return repo.SearchUserManagementAuditReportBefore(ArchiveEndTime, counter);
             }
         }
 
@@ -97,8 +96,7 @@ namespace SELRODEX.Kaluza.CFR.DataMaintenance.AuditLogArchive
         {
             using (var repo = RepositoryFactory.CreateAuditTrailReportRepository())
             {
-                var result = repo.SearchProtocolAuditReportBefore(ArchiveEndTime, year);
-                return result;
+                return repo.SearchProtocolAuditReportBefore(ArchiveEndTime, year);
             }
         }
 
