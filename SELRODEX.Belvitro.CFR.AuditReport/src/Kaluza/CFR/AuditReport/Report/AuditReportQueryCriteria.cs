@@ -42,9 +42,7 @@ namespace SELRODEX.Kaluza.CFR.AuditReport.Report {
                 // culture.
                 string start = StartTimestamp == null ? Resources.AuditReport_Common_Unspecified : StartTimestamp.Value.ToString("yyyy-MM-dd HH:mm:ss");
                 string end = EndTimestamp == null ? Resources.AuditReport_Common_Unspecified : EndTimestamp.Value.ToString("yyyy-MM-dd HH:mm:ss");
-                string result = string.Format("{0} - {1}", start, end);
-
-                return result;
+                return string.Format("{0} - {1}", start, end);
             }
         }
     }
