@@ -104,17 +104,17 @@ namespace SELRODEX.Kaluza.CFR.UserMgnt.Utilities
         /// Unlike the Validate methods, these throw, and zero is rejected by CheckPositive but
         /// accepted by CheckNonNegative.
         /// </summary>
-        public static void CheckPositive(long l, string variableName)
+        public static void CheckPositive(long value, string variableName)
         {
-            if (l <= 0)
+            if (value <= 0)
             {
                 throw new ArgumentException(Resources.ExceptionArgumentNotPositive, variableName);
             }
         }
 
-        public static void CheckNonNegative(long l, string variableName)
+        public static void CheckNonNegative(long value, string variableName)
         {
-            if (l < 0)
+            if (value < 0)
             {
                 throw new ArgumentException(Resources.ExceptionArgumentNegative, variableName);
             }
