@@ -387,11 +387,11 @@ namespace SELRODEX.Kaluza.CFR.AuditReport.ViewModel
             IReadOnlyList<SELRODEX.Kaluza.Entities.UserMgnt.User> users = null;
             users = this.UserRepository.GetAllUsers();
 
-            UserViewModel tempUser;
+            UserViewModel userViewModel;
             foreach (SELRODEX.Kaluza.Entities.UserMgnt.User item in users)
             {
-                tempUser = new UserViewModel(item);
-                this.UsersList.Add(tempUser);
+                userViewModel = new UserViewModel(item);
+                this.UsersList.Add(userViewModel);
             }
         }
 
