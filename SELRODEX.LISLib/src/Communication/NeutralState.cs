@@ -23,9 +23,9 @@ namespace SELRODEX.LISLib.Communication
         /// <summary>
         /// 构造函数
         /// </summary>
-        /// <param name="sport"></param>
-        public NeutralState(IASTMTransmiter sport)
-            : base(sport)
+        /// <param name="transmitter"></param>
+        public NeutralState(IASTMTransmiter transmitter)
+            : base(transmitter)
         {
         }
 
@@ -94,7 +94,7 @@ namespace SELRODEX.LISLib.Communication
             // Sleeps on the thread that raised the serial event, so no further received data is
             // handled for 10 s.
             Thread.Sleep(NAKReconnectInterval);
-            SendCmd((byte)ASTMFrameControl.ENQ);
+            SendCmd(ASTMFrameControl.ENQ);
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace SELRODEX.LISLib.Communication
 
             Thread.Sleep(ENQReconnectInterval);
 
-            SendCmd((byte)ASTMFrameControl.ENQ);
+            SendCmd(ASTMFrameControl.ENQ);
         }
 
         public override void EOT()
@@ -135,7 +135,7 @@ namespace SELRODEX.LISLib.Communication
                 LISLog.LogError(txMessage.ControlID, LOGDescription.LISTIMEOUT,
                     LOGDescription.LISTIMEOUT_Detail, txMessage.Message.MsgText, LISLog.GetCurrentTime(), txMessage.SampleID);
             }
-            _Transmitter.LISResponse(0);
+            _Transmitter.LISResponse(ErrorCode.LIS_RESPONSE_TIMEOUT);
             CancelTimer();
         }
 

@@ -11,8 +11,8 @@ namespace SELRODEX.LISLib.Communication
 
         private Timer _TerminalTimer;
 
-        public TerminationState(IASTMTransmiter sport)
-            : base(sport)
+        public TerminationState(IASTMTransmiter transmitter)
+            : base(transmitter)
         {
 
         }
@@ -25,15 +25,15 @@ namespace SELRODEX.LISLib.Communication
             _data = data;
             // A new thread is started for each command, so the caller is never blocked by the
             // serial write.
-            Thread t = new Thread(SendCommand);
-            t.IsBackground = true;
-            t.Start();
+            Thread commandThread = new Thread(SendCommand);
+            commandThread.IsBackground = true;
+            commandThread.Start();
         }
 
 
         public override void Init()
         {
-            SendCmd((byte)ASTMFrameControl.EOT);
+            SendCmd(ASTMFrameControl.EOT);
         }
 
         private void SendCommand()
@@ -55,7 +55,7 @@ namespace SELRODEX.LISLib.Communication
                 return;
             }
             // Result code 2 is reported as soon as EOT is written, without waiting for any reply.
-            _Transmitter.LISResponse(2);
+            _Transmitter.LISResponse(ErrorCode.SUCCESS);
         }
 
         /// <summary>

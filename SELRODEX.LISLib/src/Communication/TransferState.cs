@@ -47,8 +47,8 @@ namespace SELRODEX.LISLib.Communication
         /// The frame queue is created here and is not cleared between messages.
         /// DivideMessageIntoFrames only appends to it.
         /// </summary>
-        public TransferState(IASTMTransmiter sport)
-            : base(sport)
+        public TransferState(IASTMTransmiter transmitter)
+            : base(transmitter)
         {
             _SendFrameQueue = new List<byte[]>();
         }
@@ -252,13 +252,13 @@ namespace SELRODEX.LISLib.Communication
                 List<byte> frame = messagebyte.GetRange(current, split);
                 // Frame numbers go 1..7 and then wrap to 0, so the numbering runs 1,2,…,7,0,1… and
                 // always stays one ASCII digit.
-                if (frameNumb > 7)
+                if (frameNumb > ASTMFrameControl.MaxFrameNumber)
                 {
                     frameNumb = 0;
                 }
                 //packet a frame
-                byte[] temp = PackageFrame(frame, frameNumb++, isEnd);
-                EnterFrameQueue(temp);
+                byte[] packedFrame = PackageFrame(frame, frameNumb++, isEnd);
+                EnterFrameQueue(packedFrame);
                 current += split;
             }
             _SendTime = DateTime.Now;
@@ -273,37 +273,35 @@ namespace SELRODEX.LISLib.Communication
         {
             // Frame layout: STX, frame-number digit, text, ETX or ETB, two checksum hex
             // characters, CR LF.
-            List<byte> temp = new List<byte>();
+            List<byte> frame = new List<byte>();
             /*start (STX)*/
-            temp.Add((byte)ASTMFrameControl.STX);
+            frame.Add(ASTMFrameControl.STX);
 
             /*frame number*/
-            temp.AddRange(MessageConvert.StringToByteASCII(iFrameNumber.ToString()));
+            frame.AddRange(MessageConvert.StringToByteASCII(iFrameNumber.ToString()));
 
             //text
-            temp.AddRange(framebytes);
+            frame.AddRange(framebytes);
 
             /*End of Frame characters (ETX or ETB)*/
             if (isEndFrame)
             {
-                temp.Add((byte)ASTMFrameControl.ETX);
+                frame.Add(ASTMFrameControl.ETX);
             }
             else
             {
-                temp.Add((byte)ASTMFrameControl.ETB);
+                frame.Add(ASTMFrameControl.ETB);
             }
 
             /*Checksum*/
-            byte[] ChecksumValue = GetCheckSumValue(temp);
-            temp.AddRange(ChecksumValue);
+            byte[] ChecksumValue = GetCheckSumValue(frame);
+            frame.AddRange(ChecksumValue);
             /*CR & LF: <CR><LF>*/
-            temp.Add((byte)ASTMFrameControl.CR);
-            temp.Add((byte)ASTMFrameControl.LF);
+            frame.Add(ASTMFrameControl.CR);
+            frame.Add(ASTMFrameControl.LF);
 
             //返回
-            byte[] b = temp.ToArray();
-
-            return b; ;
+            return frame.ToArray();
         }
 
         /// <summary>
@@ -319,16 +317,14 @@ namespace SELRODEX.LISLib.Communication
             int iResult = 0;
             foreach (byte onebyte in frame)
             {
-                if (onebyte != (byte)ASTMFrameControl.STX)
+                if (onebyte != ASTMFrameControl.STX)
                     iResult += onebyte;
             }
 
             iResult = iResult % 256;
 
             string asic = iResult.ToString("X2");
-            byte[] temp = MessageConvert.StringToByteASCII(asic);
-
-            return temp;
+            return MessageConvert.StringToByteASCII(asic);
         }
 
         private void TimeOut(object state)
@@ -340,7 +336,7 @@ namespace SELRODEX.LISLib.Communication
             }
             // A timeout reports result code 0 to the application before the timer is disposed. The
             // transfer state itself is not changed here.
-            _Transmitter.LISResponse(0);
+            _Transmitter.LISResponse(ErrorCode.LIS_RESPONSE_TIMEOUT);
             CancelTimerOutMonitor();
         }
 
@@ -362,9 +358,7 @@ namespace SELRODEX.LISLib.Communication
                 }
 
                 // Only a peek: the frame stays queued so it can be resent after a NAK.
-                byte[] frame = _SendFrameQueue.First();
-
-                return frame;
+                return _SendFrameQueue.First();
             }
         }
 
@@ -376,8 +370,7 @@ namespace SELRODEX.LISLib.Communication
         {
             lock (_FrameLock)
             {
-                int i = 0;
-                _SendFrameQueue.RemoveAt(i);
+                _SendFrameQueue.RemoveAt(0);
             }
         }
 

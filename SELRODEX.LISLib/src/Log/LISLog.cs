@@ -216,8 +216,7 @@ namespace SELRODEX.LISLib.Log
                     // again.
                     if (items.Length > 3)
                     {
-                        string itemTmp = items[3];
-                        liscode = itemTmp;
+                        liscode = items[3];
                         description = "";
                     }
                     LogSegment(controlid, liscode, description, type);
@@ -323,7 +322,7 @@ namespace SELRODEX.LISLib.Log
                 // 4 timestamp, 5 elaspedtime, 6 liscode, 7 description, 8 type.
                 for (int i = 0; i < messages.Count; i++)
                 {
-                    Row row = messages[i] as Row;
+                    Row row = messages[i];
                     record = new LogInfoRecord();
                     record.Controlid = row[1] as string;
                     record.Time = Convert.ToInt64(row[4]);
@@ -370,7 +369,7 @@ namespace SELRODEX.LISLib.Log
             LogErrorRecord record;
             for (int i = 0; i < errors.Count; i++)
             {
-                Row row = errors[i] as Row;
+                Row row = errors[i];
                 record = new LogErrorRecord();
                 record.Controlid = row[1] as string;
                 record.Description = row[2] as string;
@@ -404,9 +403,7 @@ namespace SELRODEX.LISLib.Log
             DateTime dtStart = new DateTime(1970, 1, 1, 0, 0, 0, 0);
 
             // This is the inverse of GetCurrentTime, so the result is a local-time DateTime.
-            DateTime resultTime = dtStart.AddMilliseconds(time);
-
-            return resultTime;
+            return dtStart.AddMilliseconds(time);
 
         }
         #endregion
@@ -615,8 +612,8 @@ namespace SELRODEX.LISLib.Log
             String version;
             try
             {
-                var v = assembly.GetName().Version;
-                version = string.Format(CultureInfo.CurrentCulture, "{0}.{1}.{2}.{3}", v.Major, v.Minor, v.Build, v.Revision);
+                var assemblyVersion = assembly.GetName().Version;
+                version = string.Format(CultureInfo.CurrentCulture, "{0}.{1}.{2}.{3}", assemblyVersion.Major, assemblyVersion.Minor, assemblyVersion.Build, assemblyVersion.Revision);
             }
             catch
             {
