@@ -177,14 +177,14 @@ namespace SELRODEX.Kaluza.Core
                 // 52 bytes are the fixed parts: the KZ01 chunk (8 bytes of header and 8 bytes of
                 // padding), KTS1 (8 bytes of header and a 20-byte hash), and KEND (an 8-byte
                 // header). Each optional chunk adds an 8-byte header plus its data.
-                int a = 52;
-                byte[] b = null;
-                if (_Chunks.TryGetValue("KAQL", out b) && b != null)
-                    a += 8 + b.Length;
-                byte[] c = null;
-                if (_Chunks.TryGetValue("KPRO", out c) && c != null)
-                    a += 8 + c.Length;
-                return a;
+                int length = 52;
+                byte[] kaqlChunk = null;
+                if (_Chunks.TryGetValue("KAQL", out kaqlChunk) && kaqlChunk != null)
+                    length += 8 + kaqlChunk.Length;
+                byte[] kproChunk = null;
+                if (_Chunks.TryGetValue("KPRO", out kproChunk) && kproChunk != null)
+                    length += 8 + kproChunk.Length;
+                return length;
             }
         }
 
@@ -197,15 +197,15 @@ namespace SELRODEX.Kaluza.Core
         {
             get
             {
-                var a = 0;
+                var count = 0;
                 string value;
                 if (_Keywords.TryGetValue("$PAR", out value))
                 {
-                    int b;
-                    if (Invariant.TryParse(value, out b))
-                        a = b;
+                    int parsedCount;
+                    if (Invariant.TryParse(value, out parsedCount))
+                        count = parsedCount;
                 }
-                return a;
+                return count;
             }
             set
             {
@@ -326,14 +326,14 @@ namespace SELRODEX.Kaluza.Core
             //
             // Compute initial segment runs:
             //
-            var l1 = FCS_HEADER_LENGTH;
-            var l2 = l1 + ReserveTextSegment() - 1L;
-            var l3 = _Stream.Length - 1L;
+            var textBegin = FCS_HEADER_LENGTH;
+            var textEnd = textBegin + ReserveTextSegment() - 1L;
+            var dataEnd = _Stream.Length - 1L;
             //
             // Update data segment:
             //
             if (_DataEnd.HasValue)
-                l3 = _DataEnd.Value;
+                dataEnd = _DataEnd.Value;
             else if (_DataStart.HasValue)
             {
                 if (finalize == true)
@@ -341,16 +341,16 @@ namespace SELRODEX.Kaluza.Core
                     // The first finalizing flush fixes the end of the data at the current stream
                     // end. Any later flush reuses this value, even if the stream has grown with
                     // the vendor segment.
-                    _DataEnd = l3;
+                    _DataEnd = dataEnd;
                 }
             }
             long dataBytes = 0L;
             // When no data exists, or it was truncated to zero events, the data offsets stay 0.
-            if (_DataStart.HasValue && l3 + 1L >= _DataStart.Value)
+            if (_DataStart.HasValue && dataEnd + 1L >= _DataStart.Value)
             {
                 _Keywords["$BEGINDATA"] = Invariant.ToString(_DataStart.Value);
-                _Keywords["$ENDDATA"] = Invariant.ToString(l3);
-                dataBytes = (l3 - _DataStart.Value + 1L);
+                _Keywords["$ENDDATA"] = Invariant.ToString(dataEnd);
+                dataBytes = (dataEnd - _DataStart.Value + 1L);
             }
             else
             {
@@ -388,12 +388,12 @@ namespace SELRODEX.Kaluza.Core
             //
             // Update Kaluza segment of text segment:
             //
-            var l4 = Math.Max(l3 + (_Bits * parameters) / 8 + 1L, l2 + 1L);
-            var l5 = l4 + arrayKaluzaSegment.Length - 1L;
-            if (l5 >= l4)
+            var kaluzaBegin = Math.Max(dataEnd + (_Bits * parameters) / 8 + 1L, textEnd + 1L);
+            var kaluzaEnd = kaluzaBegin + arrayKaluzaSegment.Length - 1L;
+            if (kaluzaEnd >= kaluzaBegin)
             {
-                _Keywords["@BEGINKALUZA"] = Invariant.ToString(l4);
-                _Keywords["@ENDKALUZA"] = Invariant.ToString(l5);
+                _Keywords["@BEGINKALUZA"] = Invariant.ToString(kaluzaBegin);
+                _Keywords["@ENDKALUZA"] = Invariant.ToString(kaluzaEnd);
             }
             else
             {
@@ -404,11 +404,11 @@ namespace SELRODEX.Kaluza.Core
             // Build text segment:
             //
             var bufferText = BuildTextSegment(_Keywords);
-            l2 = l1 + bufferText.Length - 1L;
+            textEnd = textBegin + bufferText.Length - 1L;
             //
             // Validate text segment size:
             //
-            if (_DataStart <= l2)
+            if (_DataStart <= textEnd)
                 throw new KaluzaException(FcsMessages.TextSegmentTooLarge());
             //
             // Write hash in Kaluza segment:
@@ -431,10 +431,10 @@ namespace SELRODEX.Kaluza.Core
             var headerDataEnd = 0L;
             // The header has 8-character offset fields. Offsets above 99999999 are written as 0,
             // and readers then take them from $BEGINDATA and $ENDDATA in the text segment.
-            if (_DataStart <= FCS_HEADER_OFFSET_MAX && l3 <= FCS_HEADER_OFFSET_MAX)
+            if (_DataStart <= FCS_HEADER_OFFSET_MAX && dataEnd <= FCS_HEADER_OFFSET_MAX)
             {
                 headerDataBegin = _DataStart.GetValueOrDefault();
-                headerDataEnd = l3;
+                headerDataEnd = dataEnd;
             }
             //
             // Write header:
@@ -442,8 +442,8 @@ namespace SELRODEX.Kaluza.Core
             _Stream.Seek(0L, SeekOrigin.Begin);
             WriteFixed("FCS3.1", 6);
             WriteFixed("", 4);
-            WriteFixed(l1, 8);
-            WriteFixed(l2, 8);
+            WriteFixed(textBegin, 8);
+            WriteFixed(textEnd, 8);
             WriteFixed(headerDataBegin, 8);
             WriteFixed(headerDataEnd, 8);
             WriteFixed(0, 8);
@@ -451,8 +451,8 @@ namespace SELRODEX.Kaluza.Core
             //
             // Write segments:
             //
-            WritePad(l1);
-            WriteSegment(bufferText, l1, l2);
+            WritePad(textBegin);
+            WriteSegment(bufferText, textBegin, textEnd);
             if (_DataStart.HasValue)
                 WritePad(_DataStart.GetValueOrDefault());
             //
@@ -462,16 +462,16 @@ namespace SELRODEX.Kaluza.Core
             // Returns the position to the end of the data, so that more events are appended after
             // it rather than over the text segment that was just rewritten.
             if (_DataEnd.HasValue)
-                _Stream.Seek(l3 + 1, SeekOrigin.Begin);
+                _Stream.Seek(dataEnd + 1, SeekOrigin.Begin);
             else
                 _Stream.Seek(0, SeekOrigin.End);
             //
             // Write Kaluza segments:
             //
-            if (finalize == true && l5 >= l4)
+            if (finalize == true && kaluzaEnd >= kaluzaBegin)
             {
-                WritePad(l4);
-                WriteSegment(arrayKaluzaSegment, l4, l5);
+                WritePad(kaluzaBegin);
+                WriteSegment(arrayKaluzaSegment, kaluzaBegin, kaluzaEnd);
             }
         }
 
@@ -493,10 +493,10 @@ namespace SELRODEX.Kaluza.Core
                 //
                 // Gather Kaluza segment:
                 //
-                byte[] b = null;
-                if (_Chunks.TryGetValue("KTS1", out b) == false)
+                byte[] chunk = null;
+                if (_Chunks.TryGetValue("KTS1", out chunk) == false)
                     ExceptionLoggerUtilities.AppendWarningToLogFile(KTS1_NOT_FOUND);
-                else if (b.Length != 20)
+                else if (chunk.Length != 20)
                     ExceptionLoggerUtilities.AppendWarningToLogFile(KTS1_BAD_SIZE);
                 else
                 {
@@ -505,40 +505,40 @@ namespace SELRODEX.Kaluza.Core
                     // chunk length: 20 bytes
                     writer.Write(0x14);
                     // chunk data
-                    writer.Write(b, 0, b.Length);
+                    writer.Write(chunk, 0, chunk.Length);
                 }
-                b = null;
-                if (_Chunks.TryGetValue("KAQL", out b))
+                chunk = null;
+                if (_Chunks.TryGetValue("KAQL", out chunk))
                 {
-                    if (b == null)
+                    if (chunk == null)
                         ExceptionLoggerUtilities.AppendWarningToLogFile(KAQL_IS_NULL);
-                    else if (b.Length < 1)
+                    else if (chunk.Length < 1)
                         ExceptionLoggerUtilities.AppendWarningToLogFile(KAQL_BAD_SIZE);
                     else
                     {
                         // chunk ID: 'K' 'A' 'Q' 'L'
                         writer.Write(0x4c51414b);
                         // chunk length: variable size
-                        writer.Write(b.Length);
+                        writer.Write(chunk.Length);
                         // chunk data
-                        writer.Write(b, 0, b.Length);
+                        writer.Write(chunk, 0, chunk.Length);
                     }
                 }
-                b = null;
-                if (_Chunks.TryGetValue("KPRO", out b))
+                chunk = null;
+                if (_Chunks.TryGetValue("KPRO", out chunk))
                 {
-                    if (b == null)
+                    if (chunk == null)
                         ExceptionLoggerUtilities.AppendWarningToLogFile(KPRO_IS_NULL);
-                    else if (b.Length <= 2)
+                    else if (chunk.Length <= 2)
                         ExceptionLoggerUtilities.AppendWarningToLogFile(KPRO_BAD_SIZE);
                     else
                     {
                         // chunk ID: 'K' 'P' 'R' 'O'
                         writer.Write(0x4f52504b);
                         // chunk length: variable size
-                        writer.Write(b.Length);
+                        writer.Write(chunk.Length);
                         // chunk data
-                        writer.Write(b, 0, b.Length);
+                        writer.Write(chunk, 0, chunk.Length);
                     }
                 }
                 // chunk ID: 'K' 'E' 'N' 'D'
@@ -815,9 +815,9 @@ namespace SELRODEX.Kaluza.Core
 
         private static byte[] ComputeHash(byte[] buffer)
         {
-            using (var h = new SHA1CryptoServiceProvider())
+            using (var sha1 = new SHA1CryptoServiceProvider())
             {
-                return h.ComputeHash(buffer, 0, buffer.Length);
+                return sha1.ComputeHash(buffer, 0, buffer.Length);
             }
         }
 
@@ -842,17 +842,17 @@ namespace SELRODEX.Kaluza.Core
         /// </summary>
         private int GetParameterCount()
         {
-            int params2 = 0;
+            int count = 0;
             for (int i = 0; ; i++)
             {
                 string keyword = FcsParameter.Format(i, "$", "N");
                 if (_Keywords.ContainsKey(keyword) == false)
                 {
-                    params2 = i;
+                    count = i;
                     break;
                 }
             }
-            return params2;
+            return count;
         }
 
         private static bool IsRestrictedKeyword(string keyword)
@@ -872,51 +872,51 @@ namespace SELRODEX.Kaluza.Core
             return false;
         }
 
-        private static int RankKeyword(string a)
+        private static int RankKeyword(string keyword)
         {
-            if (Invariant.Equals(a, "$BEGINSTEXT", true))
+            if (Invariant.Equals(keyword, "$BEGINSTEXT", true))
                 return 1;
-            if (Invariant.Equals(a, "$ENDSTEXT", true))
+            if (Invariant.Equals(keyword, "$ENDSTEXT", true))
                 return 2;
-            if (Invariant.Equals(a, "$BEGINDATA", true))
+            if (Invariant.Equals(keyword, "$BEGINDATA", true))
                 return 3;
-            if (Invariant.Equals(a, "$ENDDATA", true))
+            if (Invariant.Equals(keyword, "$ENDDATA", true))
                 return 4;
-            if (Invariant.Equals(a, "$BEGINANALYSIS", true))
+            if (Invariant.Equals(keyword, "$BEGINANALYSIS", true))
                 return 5;
-            if (Invariant.Equals(a, "$ENDANALYSIS", true))
+            if (Invariant.Equals(keyword, "$ENDANALYSIS", true))
                 return 6;
-            if (Invariant.Equals(a, "@BEGINKALUZA", true))
+            if (Invariant.Equals(keyword, "@BEGINKALUZA", true))
                 return 7;
-            if (Invariant.Equals(a, "@ENDKALUZA", true))
+            if (Invariant.Equals(keyword, "@ENDKALUZA", true))
                 return 8;
-            if (Invariant.Equals(a, "$NEXTDATA", true))
+            if (Invariant.Equals(keyword, "$NEXTDATA", true))
                 return 9;
-            if (Invariant.Equals(a, "$BYTEORD", true))
+            if (Invariant.Equals(keyword, "$BYTEORD", true))
                 return 10;
-            if (Invariant.Equals(a, "$DATATYPE", true))
+            if (Invariant.Equals(keyword, "$DATATYPE", true))
                 return 11;
-            if (Invariant.Equals(a, "$MODE", true))
+            if (Invariant.Equals(keyword, "$MODE", true))
                 return 12;
-            if (Invariant.Equals(a, "$FIL", true))
+            if (Invariant.Equals(keyword, "$FIL", true))
                 return 13;
-            if (Invariant.Equals(a, "$ORIGINALITY", true))
+            if (Invariant.Equals(keyword, "$ORIGINALITY", true))
                 return 14;
-            if (Invariant.Equals(a, "$DATE", true))
+            if (Invariant.Equals(keyword, "$DATE", true))
                 return 15;
-            if (Invariant.Equals(a, "$BTIM", true))
+            if (Invariant.Equals(keyword, "$BTIM", true))
                 return 16;
-            if (Invariant.Equals(a, "$ETIM", true))
+            if (Invariant.Equals(keyword, "$ETIM", true))
                 return 17;
-            if (Invariant.Equals(a, "$TOT", true))
+            if (Invariant.Equals(keyword, "$TOT", true))
                 return 18;
-            if (Invariant.Equals(a, "$TIMESTEP", true))
+            if (Invariant.Equals(keyword, "$TIMESTEP", true))
                 return 19;
-            if (Invariant.Equals(a, "$SPILLOVER", true))
+            if (Invariant.Equals(keyword, "$SPILLOVER", true))
                 return 20;
-            if (Invariant.Equals(a, "@AUTOFLUORESCENCE", true))
+            if (Invariant.Equals(keyword, "@AUTOFLUORESCENCE", true))
                 return 21;
-            if (Invariant.Equals(a, "$PAR", true))
+            if (Invariant.Equals(keyword, "$PAR", true))
                 return 22;
             else
             {
@@ -983,45 +983,45 @@ namespace SELRODEX.Kaluza.Core
         private static int CompareKeywords(string a, string b)
         {
             // Perform an initial comparison:
-            var m5 = Invariant.Compare(a, b, true);
-            if (m5 == 0)
+            var comparison = Invariant.Compare(a, b, true);
+            if (comparison == 0)
                 return 0;
             // Rank all known keywords by a predefined order:
-            var m1 = RankKeyword(a);
-            var m2 = RankKeyword(b);
-            if (m1 != m2)
-                return Math.Sign(m1 - m2);
+            var rankA = RankKeyword(a);
+            var rankB = RankKeyword(b);
+            if (rankA != rankB)
+                return Math.Sign(rankA - rankB);
             // Rank parameter keywords by a predefined order:
-            var m3 = _ParameterRegex.Match(a);
-            var m4 = _ParameterRegex.Match(b);
-            if (m3.Success && !m4.Success) return -1;
-            if (!m3.Success && m4.Success) return 1;
-            if (m3.Success && m4.Success == true)
+            var matchA = _ParameterRegex.Match(a);
+            var matchB = _ParameterRegex.Match(b);
+            if (matchA.Success && !matchB.Success) return -1;
+            if (!matchA.Success && matchB.Success) return 1;
+            if (matchA.Success && matchB.Success == true)
             {
-                int n1 = Invariant.ParseInt(m3.Groups[1].ToString());
-                int n2 = Invariant.ParseInt(m4.Groups[1].ToString());
-                if (n1 != n2)
-                    return Math.Sign(n1 - n2);
-                var value1 = m3.Groups[2].ToString();
-                var value2 = m4.Groups[2].ToString();
+                int numberA = Invariant.ParseInt(matchA.Groups[1].ToString());
+                int numberB = Invariant.ParseInt(matchB.Groups[1].ToString());
+                if (numberA != numberB)
+                    return Math.Sign(numberA - numberB);
+                var value1 = matchA.Groups[2].ToString();
+                var value2 = matchB.Groups[2].ToString();
                 return Invariant.Compare(value1, value2, true);
             }
             // Rank standard keywords before others:
-            var m6 = a.Length > 0 && a[0] == '$';
-            var m7 = b.Length > 0 && b[0] == '$';
-            if (m6 && !m7) return -1;
-            if (!m6 && m7) return 1;
+            var isStandardA = a.Length > 0 && a[0] == '$';
+            var isStandardB = b.Length > 0 && b[0] == '$';
+            if (isStandardA && !isStandardB) return -1;
+            if (!isStandardA && isStandardB) return 1;
             // Rank vendor keywords before others:
-            var m8 = a.Length > 0 && a[0] == '@';
-            var m9 = b.Length > 0 && b[0] == '@';
-            if (m8 && !m9) return -1;
-            if (!m8 && m9) return 1;
+            var isVendorA = a.Length > 0 && a[0] == '@';
+            var isVendorB = b.Length > 0 && b[0] == '@';
+            if (isVendorA && !isVendorB) return -1;
+            if (!isVendorA && isVendorB) return 1;
             // Rank empty keywords last:
-            var m10 = String.IsNullOrEmpty(a);
-            var m11 = String.IsNullOrEmpty(b);
-            if (m10 && !m11) return 1;
-            if (!m10 && m11) return -1;
-            return m5;
+            var isEmptyA = String.IsNullOrEmpty(a);
+            var isEmptyB = String.IsNullOrEmpty(b);
+            if (isEmptyA && !isEmptyB) return 1;
+            if (!isEmptyA && isEmptyB) return -1;
+            return comparison;
         }
 
         private void UpdateParameterKeywords()
@@ -1072,10 +1072,10 @@ namespace SELRODEX.Kaluza.Core
                 Match m = _ParameterRegex.Match(entry.Key);
                 if (m.Success)
                 {
-                    long num;
-                    if (!Invariant.TryParse(m.Groups[1].ToString(), out num))
+                    long parameterNumber;
+                    if (!Invariant.TryParse(m.Groups[1].ToString(), out parameterNumber))
                         keywordsToRemove.Add(entry.Key);
-                    else if (num < 1 || num > parameters)
+                    else if (parameterNumber < 1 || parameterNumber > parameters)
                         keywordsToRemove.Add(entry.Key);
                 }
             }
@@ -1120,12 +1120,12 @@ namespace SELRODEX.Kaluza.Core
             // Write buffer to stream:
             //
             WritePad(begin);
-            var l1 = end - begin + 1L;
-            if (l1 > Int32.MaxValue)
+            var segmentLength = end - begin + 1L;
+            if (segmentLength > Int32.MaxValue)
             {
                 throw new InvalidOperationException("Cannot write buffer because the requested size is too large.");
             }
-            var size = (Int32)l1;
+            var size = (Int32)segmentLength;
             // A buffer that is shorter than the segment is padded with spaces up to the end, and
             // one that is longer throws.
             if (size < buffer.Length)
@@ -1161,7 +1161,7 @@ namespace SELRODEX.Kaluza.Core
                     {
                         for (var i = 0; i < values.Length; i++)
                         {
-                            var bytes = BitConverter.GetBytes((double)values[i]);
+                            var bytes = BitConverter.GetBytes(values[i]);
                             _Stream.Write(bytes, 0, 8);
                         }
                         break;
@@ -1201,7 +1201,7 @@ namespace SELRODEX.Kaluza.Core
                                 throw new ArgumentException("Unexpected byte size");
                             }
                             var bytes = BitConverter.GetBytes(val);
-                            _Stream.Write(bytes, 0, (int)bcnt);
+                            _Stream.Write(bytes, 0, bcnt);
                         }
                         break;
                     }
