@@ -37,21 +37,20 @@ namespace SELRODEX.Kaluza.AutoClustering
 		/// </summary>
 		void Generalize()
 		{
-			int k1 = m_boundaryPoints.Count;
-			m_lineCode = new int[k1];
+			int pointCount = m_boundaryPoints.Count;
+			m_lineCode = new int[pointCount];
 
-			int k2 = k1 - 1;
+			int lastIndex = pointCount - 1;
 			m_lineCode[0] = MAX_GENCODE;
 
 			int k;
-			for (k = 1; k < k2; k++)
+			for (k = 1; k < lastIndex; k++)
 			{
 				m_lineCode[k] = NULL_GENCODE;
 			}
-			m_lineCode[k2] = MAX_GENCODE;
+			m_lineCode[lastIndex] = MAX_GENCODE;
 
-			List<Point> pl = m_boundaryPoints;
-			m_points = pl.ToArray();
+			m_points = m_boundaryPoints.ToArray();
 
 			double dist;
 
@@ -59,9 +58,9 @@ namespace SELRODEX.Kaluza.AutoClustering
 
 			int i = 0;
 			int j;
-			int l;
+			int farthestIndex;
 
-			for (int x = 0; x < k1 - 2; x++)
+			for (int x = 0; x < pointCount - 2; x++)
 			{
 				for (; m_lineCode[i + 1] != NULL_GENCODE; i++) ;
 
@@ -74,7 +73,7 @@ namespace SELRODEX.Kaluza.AutoClustering
 				dist = -1.0;
 				line.SetPoints(m_points[i], m_points[j]);
 
-				l = 0;
+				farthestIndex = 0;
 
 				for (k = i + 1; k < j; k++)
 				{
@@ -84,25 +83,25 @@ namespace SELRODEX.Kaluza.AutoClustering
 		            if (distToLine > dist)
 		            {
 		               dist = distToLine;
-		               l = k;
+		               farthestIndex = k;
 		            }
 				}
 
 				// Codes are integer square-root distances. With a tolerance of 3, points less than
 				// 3 bins off the chord are dropped.
-				m_lineCode[l] = Math.Min(Math.Min(m_lineCode[i], m_lineCode[j]), (int)Math.Sqrt(dist));
+				m_lineCode[farthestIndex] = Math.Min(Math.Min(m_lineCode[i], m_lineCode[j]), (int)Math.Sqrt(dist));
 			}
 		}
 
 		void Update()
 		{
-			int k1;
+			int pointCount;
 
 			m_boundaryPoints.Clear();
 
-			k1 = m_points.GetLength(0);
+			pointCount = m_points.GetLength(0);
 
-			for (int i = 0; i < k1; i++)
+			for (int i = 0; i < pointCount; i++)
 			{
 				if (m_lineCode[i] >= m_distTolerance)
 				{

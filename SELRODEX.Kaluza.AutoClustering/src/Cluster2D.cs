@@ -190,19 +190,19 @@ using System.Windows.Shapes;
 				// uses, over the whole grid.
 				double thresholdVal = threshold * m_maxBinCount;
 
-				int temp = 0;
+				int candidateBinCount = 0;
 				for (int i = 0; i < m_binCount; i++)
 				{
 					for (int j = 0; j < m_binCount; j++)
 					{
 						if (m_bins[j, i] >= thresholdVal)
 						{
-							temp++;
+							candidateBinCount++;
 						}
 					}
 				}
 
-				return (float)temp / (m_binCount * m_binCount);
+				return (float)candidateBinCount / (m_binCount * m_binCount);
 			}
 
 			Cluster2DInfo FindClusterAt(Point worldPoint)
@@ -260,10 +260,10 @@ using System.Windows.Shapes;
 						Point cent = ci.Centroid;
 						double dx = x - cent.X;
 						double dy = y - cent.Y;
-						double t = dx * dx + dy * dy;
-						if (t < minDist)
+						double squaredDistance = dx * dx + dy * dy;
+						if (squaredDistance < minDist)
 						{
-							minDist = t;
+							minDist = squaredDistance;
 							closestCluster = ci;
 						}
 					}
@@ -633,20 +633,20 @@ using System.Windows.Shapes;
 						}
 
 						//find the max in radius
-						int c = m_bins[i, j];
-						if (parentLabelIndex < 0 && c == count)
+						int neighbourCount = m_bins[i, j];
+						if (parentLabelIndex < 0 && neighbourCount == count)
 						{
 							parentLabelIndex = PEAK_FOUND;
 							// The list holds 64 entries. The window is at most 5x5 minus the
 							// centre, so at most 24 peers are added.
 							peerList.AddPeer(tBinLabelIndex);
 						}
-						else if (c > count)
+						else if (neighbourCount > count)
 						{
 							double dx = i - x;
 							double dx2 = dx * dx;
-							double R = dx2 + dy2;
-							double newDist = (c - count) / R;
+							double squaredDistance = dx2 + dy2;
+							double newDist = (neighbourCount - count) / squaredDistance;
 
 							if (newDist > dist)
 							{
@@ -796,13 +796,13 @@ using System.Windows.Shapes;
 			Point GetLastChannelX()
 			{
 				Point boundaryPoint = new Point();
-				int v = m_cluster.BinSize - 1;
+				int lastBinIndex = m_cluster.BinSize - 1;
 
 				short[,] labels = m_cluster.Labels;
 
-				for (int i = v; i >= 0; i--)
+				for (int i = lastBinIndex; i >= 0; i--)
 				{
-					for (int j = v; j >= 0; j--)
+					for (int j = lastBinIndex; j >= 0; j--)
 					{
 						if (labels[i, j] == m_iD)
 						{
@@ -854,15 +854,15 @@ using System.Windows.Shapes;
 				int dir;
 				bool foundPoint;
 
-				double t = currentPoint.X;
+				double currentX = currentPoint.X;
 				// These round-trip through strings to get integer coordinates. Boundary points are
 				// always whole numbers.
-				newX = int.Parse(t.ToString());
+				newX = int.Parse(currentX.ToString());
 				newY = int.Parse(currentPoint.Y.ToString());
 
 				dir = 0;
-				int t1 = -1;
-				int t2 = -1;
+				int neighbourX = -1;
+				int neighbourY = -1;
 
 				// Rotate clockwise two steps
 				int availableDirection = ClockWiseTwoStep(startDirection);
@@ -871,26 +871,26 @@ using System.Windows.Shapes;
 				{
 					switch (availableDirection)
 					{
-						case DIRECTION_E: t1 = newX + 1; t2 = newY; break;
-						case DIRECTION_NE: t1 = newX + 1; t2 = newY + 1; break;
-						case DIRECTION_N: t1 = newX; t2 = newY + 1; break;
-						case DIRECTION_NW: t1 = newX - 1; t2 = newY + 1; break;
-						case DIRECTION_W: t1 = newX - 1; t2 = newY; break;
-						case DIRECTION_SW: t1 = newX - 1; t2 = newY - 1; break;
-						case DIRECTION_S: t1 = newX; t2 = newY - 1; break;
-						case DIRECTION_SE: t1 = newX + 1; t2 = newY - 1; break;
+						case DIRECTION_E: neighbourX = newX + 1; neighbourY = newY; break;
+						case DIRECTION_NE: neighbourX = newX + 1; neighbourY = newY + 1; break;
+						case DIRECTION_N: neighbourX = newX; neighbourY = newY + 1; break;
+						case DIRECTION_NW: neighbourX = newX - 1; neighbourY = newY + 1; break;
+						case DIRECTION_W: neighbourX = newX - 1; neighbourY = newY; break;
+						case DIRECTION_SW: neighbourX = newX - 1; neighbourY = newY - 1; break;
+						case DIRECTION_S: neighbourX = newX; neighbourY = newY - 1; break;
+						case DIRECTION_SE: neighbourX = newX + 1; neighbourY = newY - 1; break;
 					}
 
 					//check if the new point has been found:
 					//outside the bin or no adjacent
-					if (t1 < 0 || t2 < 0 || t1 >= m_cluster.BinSize || t2 >= m_cluster.BinSize)
+					if (neighbourX < 0 || neighbourY < 0 || neighbourX >= m_cluster.BinSize || neighbourY >= m_cluster.BinSize)
 					{
 						//not found
 						availableDirection = CounterClockWiseOneStep(availableDirection);
 					}
 					else
 					{
-						if (m_cluster.Labels[t1, t2] == m_iD)
+						if (m_cluster.Labels[neighbourX, neighbourY] == m_iD)
 						{
 							foundPoint = true;
 						}
@@ -902,8 +902,8 @@ using System.Windows.Shapes;
 				}
 
 				// If none of the eight neighbours matched, the last probed position is used.
-				currentPoint.X = t1;
-				currentPoint.Y = t2;
+				currentPoint.X = neighbourX;
+				currentPoint.Y = neighbourY;
 
 				//Return the new direction
 				return availableDirection;
