@@ -128,10 +128,10 @@ namespace SELRODEX.Kaluza.Compute
 
             // Snapshot and clear first, so a child whose disposal calls back into Remove finds
             // nothing and the loop never walks a dictionary that is changing.
-            var temp = _Analyses.Values.ToArray();
+            var snapshot = _Analyses.Values.ToArray();
             _Analyses.Clear();
 
-            foreach (var item in temp)
+            foreach (var item in snapshot)
             {
                 if (item != null)
                 {

@@ -401,9 +401,9 @@ namespace SELRODEX.Kaluza.Compute
               // later changes to the caller's collection.
               PointF[] PointList = new PointF[points.Count];
               var j = 0;
-              foreach (var i in points)
+              foreach (var point in points)
               {
-                PointList[j++] = new PointF((Single)i.X, (Single)i.Y);
+                PointList[j++] = new PointF((Single)point.X, (Single)point.Y);
               }
               Object[] Arguments = { PointList };
               var task = ComputeEngineTask.ExecuteAsync(ComputeEngineConstants.NormalTaskPriority, _SetPolygonalGeometryAction, Arguments);

@@ -187,11 +187,11 @@ namespace SELRODEX.Kaluza.Compute
 
             // Copy and clear first, so disposal that calls back into this container never changes
             // the collection being walked.
-            var temp = new List<ComputeEngineGate>(_Gates.Count);
-            temp.AddRange(_Gates.Values);
+            var snapshot = new List<ComputeEngineGate>(_Gates.Count);
+            snapshot.AddRange(_Gates.Values);
             _Gates.Clear();
 
-            foreach (var item in temp)
+            foreach (var item in snapshot)
             {
                 if (item != null)
                 {

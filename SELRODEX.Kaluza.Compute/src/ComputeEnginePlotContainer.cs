@@ -167,11 +167,11 @@ namespace SELRODEX.Kaluza.Compute
 
             // Copy and clear first, so disposal that calls back into this container never changes
             // the collection being walked.
-            var temp = new List<ComputeEnginePlot>(_Plots.Count);
-            temp.AddRange(_Plots.Values);
+            var snapshot = new List<ComputeEnginePlot>(_Plots.Count);
+            snapshot.AddRange(_Plots.Values);
             _Plots.Clear();
 
-            foreach (var item in temp)
+            foreach (var item in snapshot)
             {
                 if (item != null)
                 {

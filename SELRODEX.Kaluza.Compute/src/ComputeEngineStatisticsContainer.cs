@@ -167,11 +167,11 @@ namespace SELRODEX.Kaluza.Compute
 
             // Copy and clear first, so disposal that calls back into this container never changes
             // the collection being walked.
-            var temp = new List<ComputeEngineStatistics>(_Statistics.Count);
-            temp.AddRange(_Statistics.Values);
+            var snapshot = new List<ComputeEngineStatistics>(_Statistics.Count);
+            snapshot.AddRange(_Statistics.Values);
             _Statistics.Clear();
 
-            foreach (var item in temp)
+            foreach (var item in snapshot)
             {
                 if (item != null)
                 {
