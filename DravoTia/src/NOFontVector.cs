@@ -6,16 +6,16 @@ namespace DravoTia
         /// <summary>Return an content reference to an NOFont  at a specific index.</summary>
         public NOFont elementAt(uint pIndex)
         {
-            NOFont vector = new NOFont();
+            NOFont font = new NOFont();
             // The handle is built locally rather than from a native lookup. It takes the vector's
             // package, the ID at pIndex, and type 9, which matches Part.Type.Font.
-            vector.mHandler = NOHandler_empty();
-            vector.mHandler.mPackage = mHandler.mPackage;
-            vector.mHandler.mID = getPartIDAtIndex(pIndex);
-            // 9 must stay equal to Part.Type.Font, or the native side will treat the part as a
+            font.mHandler = NOHandler_empty();
+            font.mHandler.mPackage = mHandler.mPackage;
+            font.mHandler.mID = getPartIDAtIndex(pIndex);
+            // The type must stay Part.Type.Font (9), or the native side will treat the part as a
             // different type.
-            vector.mHandler.mType = (uint)9;
-            return vector;
+            font.mHandler.mType = (uint)Part.Type.Font;
+            return font;
         }
     }
 }

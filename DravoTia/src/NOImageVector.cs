@@ -11,8 +11,8 @@ namespace DravoTia
             image.mHandler = NOHandler_empty();
             image.mHandler.mPackage = mHandler.mPackage;
             image.mHandler.mID = getPartIDAtIndex(pIndex);
-            // 10 must stay equal to Part.Type.Image.
-            image.mHandler.mType = (uint)10;
+            // The type must stay Part.Type.Image (10).
+            image.mHandler.mType = (uint)Part.Type.Image;
             return image;
         }
     }
