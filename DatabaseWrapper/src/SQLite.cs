@@ -238,11 +238,11 @@ namespace DatabaseWrapper
                                     break;
 
                                 case SQLITE_INTEGER:
-                                    value = (Int64)sqlite3_column_int64(stmtHandle, column);
+                                    value = sqlite3_column_int64(stmtHandle, column);
                                     break;
 
                                 case SQLITE_FLOAT:
-                                    value = (double)sqlite3_column_double(stmtHandle, column);
+                                    value = sqlite3_column_double(stmtHandle, column);
                                     break;
 
                                 case SQLITE_TEXT:
