@@ -311,7 +311,7 @@ using System.Windows.Shapes;
 			{
 				for (int i = 1; i < m_clusters.Count; i++)
 				{
-					Cluster2DInfo clusterInfo = (Cluster2DInfo)m_clusters[i];
+					Cluster2DInfo clusterInfo = m_clusters[i];
 
 					// These are base-class accumulators and must be zeroed for each region.
 					m_sumX = 0;
@@ -371,7 +371,7 @@ using System.Windows.Shapes;
 
 				for (int i = m_clusterCount, j = 1; j <= i; j++)
 				{
-					Cluster2DInfo clusterInfo = (Cluster2DInfo)m_clusters[j];
+					Cluster2DInfo clusterInfo = m_clusters[j];
 
 					ID = clusterInfo.ID;
 
