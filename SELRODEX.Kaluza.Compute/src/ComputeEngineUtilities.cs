@@ -77,7 +77,7 @@ namespace SELRODEX.Kaluza.Compute
             int[] newValues = new int[count];
             for (int i = 0; i < count; i++)
             {
-                newValues[i] = (int)values[i];
+                newValues[i] = values[i];
             }
 
             return newValues;
