@@ -639,7 +639,7 @@ namespace SELRODEX.Kaluza.Core.Protocol
 			UInt64 bits = (UInt64)pattern;
 			// The low half of the key ends up as the mask value, so LoadGates reads the mask from
 			// the low 32 bits.
-			bits = (UInt64)invert;
+			bits = invert;
 
 			UInt64 key = (invert << 32) | (bits);
 			Int32 gateIndex;
