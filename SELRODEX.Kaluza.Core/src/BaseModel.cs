@@ -871,8 +871,7 @@ namespace SELRODEX.Kaluza.Core
         private bool CanCoalesceTransientAction(IAction action)
         {
             // Short-circuits so that Coalesce is never called on a missing transient action.
-            bool coalesce = TransientAction != null && TransientAction.Coalesce(action);
-            return coalesce;
+            return TransientAction != null && TransientAction.Coalesce(action);
         }
 
         #region Model Events
