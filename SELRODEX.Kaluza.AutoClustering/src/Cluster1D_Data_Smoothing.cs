@@ -66,8 +66,7 @@ namespace SELRODEX.Kaluza.AutoClustering
         protected double CalcCore(double[] templateArray)
         {
             // Gain that makes the weights add up to 1, so the total level of the counts is kept.
-            var core = 1.0 - (templateArray[1] + templateArray[2] + templateArray[3]) / templateArray[0];
-            return core;
+            return 1.0 - (templateArray[1] + templateArray[2] + templateArray[3]) / templateArray[0];
         }
     }
 
