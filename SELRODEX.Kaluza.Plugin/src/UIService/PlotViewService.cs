@@ -84,8 +84,7 @@ namespace SELRODEX.Kaluza.Plugin.UIService
             var plotSurface = this.GetPlotSurface(sheetItemView);
             // Returns null when the view has no plot surface, unlike the drawing methods, which
             // use the surface without checking it.
-            var gateLayer = plotSurface != null ? plotSurface.GateLayer : null;
-            return gateLayer;
+            return plotSurface != null ? plotSurface.GateLayer : null;
         }
     }
 }
