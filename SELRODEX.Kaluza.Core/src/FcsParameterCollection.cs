@@ -72,13 +72,13 @@ namespace SELRODEX.Kaluza.Core {
 			if (description == null) {
 				description = name;
 			}
-			var p = new FcsParameterData(0, index);
-			p.NameText = name;
-			p.DescriptionText = description;
+			var parameter = new FcsParameterData(0, index);
+			parameter.NameText = name;
+			parameter.DescriptionText = description;
 			var parameters = _Parameters.ToList();
-			parameters.Add(p);
+			parameters.Add(parameter);
 			_Parameters = parameters.ToArray();
-			return p;
+			return parameter;
 		}
 
 		public ReadOnlyCollection<FcsParameterData> AsReadOnly() {
@@ -164,9 +164,9 @@ namespace SELRODEX.Kaluza.Core {
 		/// visible.
 		/// </summary>
 		private static void HideParameterByName(FcsParameterData[] data, string name) {
-			var p = data.FirstIndex(p0 => p0.DescriptionText == name);
-			if (p >= 0) {
-				data[p].Hidden = true;
+			var index = data.FirstIndex(p0 => p0.DescriptionText == name);
+			if (index >= 0) {
+				data[index].Hidden = true;
 			}
 		}
 
@@ -176,22 +176,22 @@ namespace SELRODEX.Kaluza.Core {
 		/// </summary>
 		private void LoadParameters(ProtocolReader reader) {
 			for (int i = 1; i < reader.Parameters.Count; i++) {
-				var p = reader.Parameters[i];
-				var q = Add(i, p.Name, p.Description);
-				if (p.Address != null) {
-					q.Address = p.Address.Value;
+				var readerParameter = reader.Parameters[i];
+				var parameter = Add(i, readerParameter.Name, readerParameter.Description);
+				if (readerParameter.Address != null) {
+					parameter.Address = readerParameter.Address.Value;
 				}
-				if (p.Decades != null) {
-					q.LogDecades = p.Decades.Value;
+				if (readerParameter.Decades != null) {
+					parameter.LogDecades = readerParameter.Decades.Value;
 				}
-				if (p.Gain != null) {
-					q.Gain = p.Gain.Value;
+				if (readerParameter.Gain != null) {
+					parameter.Gain = readerParameter.Gain.Value;
 				}
-				if (p.Range != null) {
-					q.Range = p.Range.Value;
+				if (readerParameter.Range != null) {
+					parameter.Range = readerParameter.Range.Value;
 				}
-				if (p.Voltage != null) {
-					q.Voltage = p.Voltage.Value;
+				if (readerParameter.Voltage != null) {
+					parameter.Voltage = readerParameter.Voltage.Value;
 				}
 			}
 		}
@@ -306,24 +306,24 @@ namespace SELRODEX.Kaluza.Core {
 		/// </summary>
 		private void SplitParameterByName(List<FcsParameterData> data,
 			string indexSortingName, string indexSortingXName, string indexSortingYName) {
-			var p = data.FirstIndex(predicate => predicate.DescriptionText == indexSortingName);
-			if (p < 0) {
+			var index = data.FirstIndex(predicate => predicate.DescriptionText == indexSortingName);
+			if (index < 0) {
 				return;
 			}
-			var q0 = data[p];
-			var q1 = new FcsParameterData(q0.DataSet, q0.Position);
-			q1.AddressText = q0.AddressText;
-			q1.GainText = q0.GainText;
-			q1.AmplificationText = q0.AmplificationText;
-			q1.BitsText = q0.BitsText;
-			q1.DescriptionText = indexSortingYName;
-			q1.GainText = q0.GainText;
-			q1.NameText = indexSortingYName;
-			q1.RangeText = q0.RangeText;
-			q1.VoltageText = q0.VoltageText;
-			q0.DescriptionText = indexSortingXName;
-			q0.NameText = indexSortingXName;
-			data.Add(q1);
+			var xParameter = data[index];
+			var yParameter = new FcsParameterData(xParameter.DataSet, xParameter.Position);
+			yParameter.AddressText = xParameter.AddressText;
+			yParameter.GainText = xParameter.GainText;
+			yParameter.AmplificationText = xParameter.AmplificationText;
+			yParameter.BitsText = xParameter.BitsText;
+			yParameter.DescriptionText = indexSortingYName;
+			yParameter.GainText = xParameter.GainText;
+			yParameter.NameText = indexSortingYName;
+			yParameter.RangeText = xParameter.RangeText;
+			yParameter.VoltageText = xParameter.VoltageText;
+			xParameter.DescriptionText = indexSortingXName;
+			xParameter.NameText = indexSortingXName;
+			data.Add(yParameter);
 		}
 
 		/// <summary>
@@ -331,24 +331,24 @@ namespace SELRODEX.Kaluza.Core {
 		/// set half-way.
 		/// </summary>
 		private void LoadRatio(string numerator, string denominator) {
-			var n = 0;
-			if (!int.TryParse(numerator, out n)) {
+			var numeratorIndex = 0;
+			if (!int.TryParse(numerator, out numeratorIndex)) {
 				return;
 			}
-			var d = 0;
-			if (!int.TryParse(denominator, out d)) {
+			var denominatorIndex = 0;
+			if (!int.TryParse(denominator, out denominatorIndex)) {
 				return;
 			}
-			var pn = _HardwareTraits.DetectorName(n);
-			if (pn == null) {
+			var numeratorName = _HardwareTraits.DetectorName(numeratorIndex);
+			if (numeratorName == null) {
 				return;
 			}
-			var pd = _HardwareTraits.DetectorName(d);
-			if (pd == null) {
+			var denominatorName = _HardwareTraits.DetectorName(denominatorIndex);
+			if (denominatorName == null) {
 				return;
 			}
-			_Numerator = pn;
-			_Denominator = pd;
+			_Numerator = numeratorName;
+			_Denominator = denominatorName;
 		}
 
 		/// <summary>
@@ -375,15 +375,15 @@ namespace SELRODEX.Kaluza.Core {
 		/// channel is hidden. Both must be present or nothing changes.
 		/// </summary>
 		private static void MergeParametersByName(FcsParameterData[] data, string name, string name1, string name2) {
-			var p1 = data.FirstIndex(p => p.DescriptionText == name1);
-			var p2 = data.FirstIndex(p => p.DescriptionText == name2);
-			if ((p1 >= 0) && (p2 >= 0)) {
-				data[p2].DescriptionText = name;
-				data[p2].HighBits = data[p1];
+			var mswIndex = data.FirstIndex(p => p.DescriptionText == name1);
+			var lswIndex = data.FirstIndex(p => p.DescriptionText == name2);
+			if ((mswIndex >= 0) && (lswIndex >= 0)) {
+				data[lswIndex].DescriptionText = name;
+				data[lswIndex].HighBits = data[mswIndex];
 				// The combined range is the product of both ranges, capped. For example, 65536 ×
 				// 65536 reaches the cap exactly.
-				data[p2].Range = Math.Min(4.294967296E+9, data[p2].Range * data[p1].Range);
-				data[p1].Hidden = true;
+				data[lswIndex].Range = Math.Min(4.294967296E+9, data[lswIndex].Range * data[mswIndex].Range);
+				data[mswIndex].Hidden = true;
 			}
 		}
 
