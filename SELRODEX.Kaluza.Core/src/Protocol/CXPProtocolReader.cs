@@ -788,13 +788,13 @@ namespace SELRODEX.Kaluza.Core.Protocol
             if (_LabelPositionText == null)
                 return;
 
-            var a = _LabelPositionText.Split(',');
-            if (a.Length != 2)
+            var coordinates = _LabelPositionText.Split(',');
+            if (coordinates.Length != 2)
                 return;
 
             Double x;
             Double y;
-            if (Invariant.TryParse(a[0], out x) && Invariant.TryParse(a[1], out y))
+            if (Invariant.TryParse(coordinates[0], out x) && Invariant.TryParse(coordinates[1], out y))
             {
                 _LabelX = x;
                 _LabelY = y;
@@ -820,22 +820,22 @@ namespace SELRODEX.Kaluza.Core.Protocol
             _XParameter = null;
             _YParameter = null;
 
-            var a = new List<Int32>();
+            var parameterNumbers = new List<Int32>();
             foreach (var item in (_ParameterText ?? "").Split(','))
             {
-                Int32 i;
-                if (Invariant.TryParse(item, out i))
-                    a.Add(i);
+                Int32 number;
+                if (Invariant.TryParse(item, out number))
+                    parameterNumbers.Add(number);
             }
 
-            if (a.Count > 2)
+            if (parameterNumbers.Count > 2)
                 return;
 
-            if (a.Count >= 1)
-                _XParameter = a[0] - 1;
+            if (parameterNumbers.Count >= 1)
+                _XParameter = parameterNumbers[0] - 1;
 
-            if (a.Count >= 2)
-                _YParameter = a[1] - 1;
+            if (parameterNumbers.Count >= 2)
+                _YParameter = parameterNumbers[1] - 1;
         }
 
         // ----------------------------------------------------------------------------------------
