@@ -124,20 +124,20 @@ namespace SELRODEX.Kaluza.Core
 
         protected ushort ExtractUnsignedShort(byte[] buffer, int offset)
         {
-            var temp = this.SubExtract<ushort>(2, buffer, offset);
-            return BitConverter.ToUInt16(temp, 0);
+            var bytes = this.SubExtract<ushort>(2, buffer, offset);
+            return BitConverter.ToUInt16(bytes, 0);
         }
 
         protected int ExtractInt(byte[] buffer, int offset)
         {
-            var temp = this.SubExtract<int>(4, buffer, offset);
-            return BitConverter.ToInt32(temp, 0);
+            var bytes = this.SubExtract<int>(4, buffer, offset);
+            return BitConverter.ToInt32(bytes, 0);
         }
 
         protected uint ExtractUnsignedInt(byte[] buffer, int offset)
         {
-            var temp = this.SubExtract<uint>(4, buffer, offset);
-            return BitConverter.ToUInt32(temp, 0);
+            var bytes = this.SubExtract<uint>(4, buffer, offset);
+            return BitConverter.ToUInt32(bytes, 0);
         }
 
         /// <summary>
@@ -147,9 +147,9 @@ namespace SELRODEX.Kaluza.Core
         protected uint ExtractUnsignedThreeByteInt(byte[] buffer, int offset)
         {
             var three = this.SubExtract<uint>(3, buffer, offset);
-            var temp = new byte[4];
-            three.CopyTo(temp, 0);
-            return BitConverter.ToUInt32(temp, 0);
+            var padded = new byte[4];
+            three.CopyTo(padded, 0);
+            return BitConverter.ToUInt32(padded, 0);
         }
 
         /// <summary>
@@ -183,15 +183,15 @@ namespace SELRODEX.Kaluza.Core
         /// example, length 4 gives limit 1 and swaps pairs 0/3 and 1/2; length 3 swaps only 0/2;
         /// length 0 gives -1 and does nothing.
         /// </summary>
-        protected static void Reverse(byte[] b, int offset, int length)
+        protected static void Reverse(byte[] buffer, int offset, int length)
         {
             var limit = (length - 2)/2;
 
             for (var i = 0; i <= limit; i++)
             {
-                var temp = b[offset + i];
-                b[offset + i] = b[offset + length - i - 1];
-                b[offset + length - i - 1] = temp;
+                var temp = buffer[offset + i];
+                buffer[offset + i] = buffer[offset + length - i - 1];
+                buffer[offset + length - i - 1] = temp;
             }
         }
 
@@ -225,16 +225,16 @@ namespace SELRODEX.Kaluza.Core
 
         protected override void ReadBuffer(byte[] buffer, double[] values, int parameters)
         {
-            var b = new byte[4];
+            var bytes = new byte[4];
 
             for (var i = 0; i < parameters; i++)
             {
-                for (var j = 0; j < 4; j++) b[j] = buffer[(i*4) + j];
+                for (var j = 0; j < 4; j++) bytes[j] = buffer[(i*4) + j];
 
                 // Only BigEndian is reversed, so every other order is read as stored.
-                if (this.ByteOrder == ByteOrder.BigEndian) Reverse(b, 0, b.Length);
+                if (this.ByteOrder == ByteOrder.BigEndian) Reverse(bytes, 0, bytes.Length);
 
-                values[i] = BitConverter.ToSingle(b, 0);
+                values[i] = BitConverter.ToSingle(bytes, 0);
             }
         }
     }
@@ -248,15 +248,15 @@ namespace SELRODEX.Kaluza.Core
 
         protected override void ReadBuffer(byte[] buffer, double[] values, int parameters)
         {
-            var b = new byte[8];
+            var bytes = new byte[8];
 
             for (var i = 0; i < parameters; i++)
             {
-                for (var j = 0; j < 8; j++) b[j] = buffer[(i*8) + j];
+                for (var j = 0; j < 8; j++) bytes[j] = buffer[(i*8) + j];
 
-                if (this.ByteOrder == ByteOrder.BigEndian) Reverse(b, 0, b.Length);
+                if (this.ByteOrder == ByteOrder.BigEndian) Reverse(bytes, 0, bytes.Length);
 
-                values[i] = BitConverter.ToDouble(b, 0);
+                values[i] = BitConverter.ToDouble(bytes, 0);
             }
         }
     }
