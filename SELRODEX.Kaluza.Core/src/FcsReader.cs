@@ -454,10 +454,10 @@ namespace SELRODEX.Kaluza.Core
 
     private static bool TryParseAsciiInt(Byte[] input, int offset, int length, out int result)
     {
-      string s = Encoding.ASCII.GetString(input, offset, length);
+      string text = Encoding.ASCII.GetString(input, offset, length);
 
       result = 0;
-      if (!Invariant.TryParse(s, out result))
+      if (!Invariant.TryParse(text, out result))
         return false;
 
       return true;
