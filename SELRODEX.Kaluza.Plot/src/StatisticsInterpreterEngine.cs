@@ -64,13 +64,13 @@ namespace SELRODEX.Kaluza.Plot
 		}
 		public override InterpreterResource<AbsValue> CreateAbsCntStat(InterpreterContext context, Gate gate, DataSetRef data)
 		{
-			bool flag = data.DataSet.ACSetting != null;
-			if (flag)
+			bool hasAbsoluteCountSetting = data.DataSet.ACSetting != null;
+			if (hasAbsoluteCountSetting)
 			{
 				// Any calibration mode other than Factor is treated as volume-based, so the count
 				// is derived from the sample volume alone.
-				bool flag2 = data.DataSet.ACSetting.CalMode != ABSCalMode.Factor;
-				if (flag2)
+				bool isVolumeMode = data.DataSet.ACSetting.CalMode != ABSCalMode.Factor;
+				if (isVolumeMode)
 				{
 					float? volumn = data.DataSet.ACSetting.VolumnSetting.Volumn;
 					bool hasVolume = volumn.HasValue;
@@ -90,8 +90,8 @@ namespace SELRODEX.Kaluza.Plot
 				{
 					// Factor mode needs both a valid overall setting and a usable factor; if
 					// either check fails, no absolute count is produced.
-					bool flag3 = data.DataSet.ACSetting.AbsoluteCountSettingIsValid() && !data.DataSet.ACSetting.IsInvalidFactor(data.DataSet.ACSetting.FactorSetting.ACFactor);
-					if (flag3)
+					bool isFactorSettingValid = data.DataSet.ACSetting.AbsoluteCountSettingIsValid() && !data.DataSet.ACSetting.IsInvalidFactor(data.DataSet.ACSetting.FactorSetting.ACFactor);
+					if (isFactorSettingValid)
 					{
 						// The bead gate id goes to the compute engine with the factor, so the
 						// absolute count is calculated relative to the events in that bead gate.
@@ -146,9 +146,9 @@ namespace SELRODEX.Kaluza.Plot
 			// QC sheet items get a resource without the formula, so they do not depend on Formula
 			// being set; every other context gets one bound to the current formula.
 			QCSheetItemContext qCSheetItemContext = context as QCSheetItemContext;
-			bool flag = qCSheetItemContext != null;
+			bool isQCSheetItem = qCSheetItemContext != null;
 			InterpreterResource<T> result;
-			if (flag)
+			if (isQCSheetItem)
 			{
 				result = new QCStatisticsInterpreterResource<T>(dataSetRef, gate, displayAxisParameter, setComputeStatistic, valueReader);
 			}
@@ -263,8 +263,8 @@ namespace SELRODEX.Kaluza.Plot
 			// With no formula, the host stays null and formatting falls back to whatever the
 			// provider does without a host.
 			IStatisticsHost host = null;
-			bool flag = this.Formula != null;
-			if (flag)
+			bool hasFormula = this.Formula != null;
+			if (hasFormula)
 			{
 				host = this.Formula.Plot.StatisticsPlot;
 			}
@@ -273,8 +273,8 @@ namespace SELRODEX.Kaluza.Plot
 		public override string ToString(int value)
 		{
 			IStatisticsHost host = null;
-			bool flag = this.Formula != null;
-			if (flag)
+			bool hasFormula = this.Formula != null;
+			if (hasFormula)
 			{
 				host = this.Formula.Plot.StatisticsPlot;
 			}
@@ -288,8 +288,8 @@ namespace SELRODEX.Kaluza.Plot
 		public override string ToString(Percent value)
 		{
 			IStatisticsHost host = null;
-			bool flag = this.Formula != null;
-			if (flag)
+			bool hasFormula = this.Formula != null;
+			if (hasFormula)
 			{
 				host = this.Formula.Plot.StatisticsPlot;
 			}
@@ -306,15 +306,15 @@ namespace SELRODEX.Kaluza.Plot
 		/// </summary>
 		private static AxisParameter GetDisplayAxisParameter(DataSetRef data, Measurement measurement, Scale scale)
 		{
-			bool flag = measurement == null;
-			if (flag)
+			bool isMeasurementMissing = measurement == null;
+			if (isMeasurementMissing)
 			{
 				throw new ArgumentNullException("measurement");
 			}
 			// An invalid measurement is reported with a 1-based data set number, so data set index
 			// 0 appears as 1.
-			bool flag2 = !measurement.IsValid;
-			if (flag2)
+			bool isMeasurementInvalid = !measurement.IsValid;
+			if (isMeasurementInvalid)
 			{
 				throw new KaluzaException(PlotMessages.GetUndefinedFormulaParameterError(measurement.Name, data.Index + 1));
 			}
@@ -340,16 +340,16 @@ namespace SELRODEX.Kaluza.Plot
 		/// </summary>
 		private static void CopyCoefficitentsFromMeasurement(AxisParameter axisParameter, Measurement measurement, Scale scale)
 		{
-			bool flag = scale == Scale.Linear;
-			if (flag)
+			bool isLinear = scale == Scale.Linear;
+			if (isLinear)
 			{
 				axisParameter.Coefficients[0] = measurement.ScaleCoefficients[Scale.Linear].Max - measurement.ScaleCoefficients[Scale.Linear].Min;
 				axisParameter.Coefficients[1] = measurement.ScaleCoefficients[Scale.Linear].Min;
 			}
 			else
 			{
-				bool flag2 = scale == Scale.Log;
-				if (flag2)
+				bool isLog = scale == Scale.Log;
+				if (isLog)
 				{
 					axisParameter.Coefficients[0] = measurement.ScaleCoefficients[Scale.Log].Max;
 					// The cast assumes the Log entry holds logarithmic coefficients. If it does
@@ -360,8 +360,8 @@ namespace SELRODEX.Kaluza.Plot
 				}
 				else
 				{
-					bool flag3 = scale == Scale.Logicle;
-					if (flag3)
+					bool isLogicle = scale == Scale.Logicle;
+					if (isLogicle)
 					{
 						// Slot 0 takes the measurement range, not the scale maximum, unlike the
 						// log branch.
