@@ -22,10 +22,10 @@ namespace SELRODEX.Kaluza.Plot
 			set
 			{
 				int? gateId = _GateId;
-				int? num = value;
+				int? newGateId = value;
 				// Same value, null included, is a no-op; a real change drops values computed for
 				// the old gate.
-				if (gateId.GetValueOrDefault() == num.GetValueOrDefault() && (gateId != null) == (num != null))
+				if (gateId.GetValueOrDefault() == newGateId.GetValueOrDefault() && (gateId != null) == (newGateId != null))
 				{
 					return;
 				}
@@ -231,8 +231,8 @@ namespace SELRODEX.Kaluza.Plot
 			{
 				return;
 			}
-			double? num = PctGated.Value as double?;
-			if (num.HasValue && !DoubleUtilities.IsZero(num.Value))
+			double? pctGated = PctGated.Value as double?;
+			if (pctGated.HasValue && !DoubleUtilities.IsZero(pctGated.Value))
 			{
 				PctGated.Value = 100.0;
 			}
@@ -259,30 +259,30 @@ namespace SELRODEX.Kaluza.Plot
 				return;
 			}
 			object value = this.GptPctGated.Value;
-			Dictionary<int?, double?> dictionary = new Dictionary<int?, double?>(Host.Rows.Count);
-			dictionary.Clear();
-			foreach (StatisticsRow current in Host.Rows)
+			Dictionary<int?, double?> grandparentPctGatedByGateId = new Dictionary<int?, double?>(Host.Rows.Count);
+			grandparentPctGatedByGateId.Clear();
+			foreach (StatisticsRow row in Host.Rows)
 			{
-				GateStatisticsRow gateStatisticsRow = current as GateStatisticsRow;
+				GateStatisticsRow gateStatisticsRow = row as GateStatisticsRow;
 				if (gateStatisticsRow != null && gateStatisticsRow.IsGrandparentGate)
 				{
-					dictionary[gateStatisticsRow.GateId] = new double?(gateStatisticsRow.GptPctGated.Value.ToDouble());
+					grandparentPctGatedByGateId[gateStatisticsRow.GateId] = new double?(gateStatisticsRow.GptPctGated.Value.ToDouble());
 				}
 			}
 			if (this.IsGrandsonGate && !this.IsGrandparentGate)
 			{
 				// With no grandparent entry the divisor stays 0, so the quotient is infinite or
 				// NaN rather than an error.
-				double? value2 = new double?(0.0);
-				double? value3 = new double?(0.0);
-				if (dictionary.ContainsKey(this.GrandparentGateID))
+				double? grandsonPctGated = new double?(0.0);
+				double? grandparentPctGated = new double?(0.0);
+				if (grandparentPctGatedByGateId.ContainsKey(this.GrandparentGateID))
 				{
-					value3 = dictionary[this.GrandparentGateID];
+					grandparentPctGated = grandparentPctGatedByGateId[this.GrandparentGateID];
 				}
-				value2 = (this.GptPctGated.Value as double?);
-				if (value2.HasValue && value3.HasValue)
+				grandsonPctGated = (this.GptPctGated.Value as double?);
+				if (grandsonPctGated.HasValue && grandparentPctGated.HasValue)
 				{
-					GptPctGated.Value = value2.Value / value3.Value * 100.0;
+					GptPctGated.Value = grandsonPctGated.Value / grandparentPctGated.Value * 100.0;
 				}
 				else
 				{

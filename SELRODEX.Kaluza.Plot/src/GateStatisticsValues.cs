@@ -417,9 +417,9 @@ namespace SELRODEX.Kaluza.Plot
 					if (_Row.Host is LegendStatisticsHost)
 					{
 						LegendStatisticsHost legendStatisticsHost = _Row.Host as LegendStatisticsHost;
-						int num = _Parameter.Index.Value;
-						Scale value2 = _Parameter.Scale.Value;
-						ScaleStatistics parameterStatistics = legendStatisticsHost.ParameterStatistics.GetParameterStatistics(num, value2);
+						int parameterIndex = _Parameter.Index.Value;
+						Scale scale = _Parameter.Scale.Value;
+						ScaleStatistics parameterStatistics = legendStatisticsHost.ParameterStatistics.GetParameterStatistics(parameterIndex, scale);
 						if (parameterStatistics == null)
 						{
 							computedPlot.ComputeArithmeticMean = false;

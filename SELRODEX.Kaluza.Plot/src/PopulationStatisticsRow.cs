@@ -16,11 +16,11 @@ namespace SELRODEX.Kaluza.Plot
 			}
 			set
 			{
-				int? num = _AnalysisId;
-				int? num2 = value;
+				int? analysisId = _AnalysisId;
+				int? newAnalysisId = value;
 				// Same value, null included, is a no-op; any change first drops values computed
 				// for the old analysis.
-				if (((num.GetValueOrDefault() == num2.GetValueOrDefault()) & (num.HasValue == num2.HasValue)))
+				if (((analysisId.GetValueOrDefault() == newAnalysisId.GetValueOrDefault()) & (analysisId.HasValue == newAnalysisId.HasValue)))
 				{
 					return;
 				}
