@@ -1519,8 +1519,8 @@ namespace SELRODEX.Kaluza.Plot
                         int paramId = measurement.ID;
                         foreach (var scaleStat in scaleStatistics)
                         {
-                            var item1 = row.GateStatisticsValuesList.Find(i => i.Parameter != null && (i.Parameter.Index == paramId) && (i.Parameter.Scale == scaleStat.Key));
-                            if (item1 == null)
+                            var existingValues = row.GateStatisticsValuesList.Find(i => i.Parameter != null && (i.Parameter.Index == paramId) && (i.Parameter.Scale == scaleStat.Key));
+                            if (existingValues == null)
                             {
                                 GateStatisticsValues gateStatisticsValues = new GateStatisticsValues(row, true);
                                 var scale = scaleStat.Key;
@@ -1536,9 +1536,9 @@ namespace SELRODEX.Kaluza.Plot
                                 gateStatisticsValues.Parameter = axisParameter;
                                 row.InsertGateSatisticsValue(gateStatisticsValues);
                             }
-                            else if(item1.Parameter.ModeType != protocol.CurrentMode)
+                            else if(existingValues.Parameter.ModeType != protocol.CurrentMode)
                             {
-                                item1.Parameter.ModeType = protocol.CurrentMode;
+                                existingValues.Parameter.ModeType = protocol.CurrentMode;
                             }
                         }
                     }

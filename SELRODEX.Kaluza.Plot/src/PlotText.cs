@@ -136,29 +136,29 @@ namespace SELRODEX.Kaluza.Plot
 		{
 			add
 			{
-				EventHandler eventHandler = _TextChanged;
-				EventHandler eventHandler2;
+				EventHandler currentHandler = _TextChanged;
+				EventHandler expectedHandler;
 				// Lock-free subscribe: retries the combine until no other thread has swapped the
 				// delegate in between.
 				do
 				{
-					eventHandler2 = eventHandler;
-					EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-					eventHandler = System.Threading.Interlocked.CompareExchange(ref _TextChanged, value2, eventHandler2);
+					expectedHandler = currentHandler;
+					EventHandler combinedHandler = (EventHandler)Delegate.Combine(expectedHandler, value);
+					currentHandler = System.Threading.Interlocked.CompareExchange(ref _TextChanged, combinedHandler, expectedHandler);
 				}
-				while ((object)eventHandler != eventHandler2);
+				while ((object)currentHandler != expectedHandler);
 			}
 			remove
 			{
-				EventHandler eventHandler = _TextChanged;
-				EventHandler eventHandler2;
+				EventHandler currentHandler = _TextChanged;
+				EventHandler expectedHandler;
 				do
 				{
-					eventHandler2 = eventHandler;
-					EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-					eventHandler = System.Threading.Interlocked.CompareExchange(ref _TextChanged, value2, eventHandler2);
+					expectedHandler = currentHandler;
+					EventHandler remainingHandler = (EventHandler)Delegate.Remove(expectedHandler, value);
+					currentHandler = System.Threading.Interlocked.CompareExchange(ref _TextChanged, remainingHandler, expectedHandler);
 				}
-				while ((object)eventHandler != eventHandler2);
+				while ((object)currentHandler != expectedHandler);
 			}
 		}
 
