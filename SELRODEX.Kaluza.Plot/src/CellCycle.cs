@@ -123,7 +123,7 @@ namespace SELRODEX.Kaluza.Plot {
         }
 
         public String[,] Export(CellCycleResults results, bool includeheaders) {
-            ExportStatisticsValuesVisitor visitor = new ExportStatisticsValuesVisitor((IStatisticsHost)StatisticsPlot, results, includeheaders);
+            ExportStatisticsValuesVisitor visitor = new ExportStatisticsValuesVisitor(StatisticsPlot, results, includeheaders);
             Accept(visitor);
             return visitor.GetExportData();
         }

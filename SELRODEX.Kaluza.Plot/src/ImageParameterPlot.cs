@@ -1112,7 +1112,7 @@ namespace SELRODEX.Kaluza.Plot
                 brush.Freeze();
               }
 
-              pens[i] = new Pen(brush, (double)PlotConstants.DefaultStrokeThickness);
+              pens[i] = new Pen(brush, PlotConstants.DefaultStrokeThickness);
               if (pens[i].CanFreeze)
               {
                 pens[i].Freeze();

@@ -76,7 +76,7 @@ namespace SELRODEX.Kaluza.Plot
       public void Prepare()
       {
          Clear();
-         _Interpreter = new Interpreter(_Text, _Parameter.Plot.Context, (InterpreterEngine)_Parameter.Plot.Engine);
+         _Interpreter = new Interpreter(_Text, _Parameter.Plot.Context, _Parameter.Plot.Engine);
          WithEngineFormula(() => _Interpreter.Prepare());
          if (!_Parameter.Plot.Engine.HasResources)
             Reset();

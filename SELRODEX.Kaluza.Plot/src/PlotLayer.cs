@@ -45,7 +45,7 @@ namespace SELRODEX.Kaluza.Plot {
 		/// InitializeBindings can bind it to the parent under the same name.
 		/// </summary>
 		public static readonly DependencyProperty HighlightProperty = PlotControl.HighlightProperty.AddOwner(
-			typeof(PlotLayer), new FrameworkPropertyMetadata((bool)false,
+			typeof(PlotLayer), new FrameworkPropertyMetadata(false,
 				new PropertyChangedCallback(HighlightPropertyChangedCallback)));
 
 		/// <summary>
@@ -53,7 +53,7 @@ namespace SELRODEX.Kaluza.Plot {
 		/// to true, whereas Highlight and ShowBorder default to false.
 		/// </summary>
 		public static readonly DependencyProperty IsRolloverEnabledProperty = PlotControl.IsRolloverEnabledProperty.AddOwner(
-			typeof(PlotLayer), new FrameworkPropertyMetadata((bool)true,
+			typeof(PlotLayer), new FrameworkPropertyMetadata(true,
 				FrameworkPropertyMetadataOptions.AffectsRender,
 				new PropertyChangedCallback(IsRolloverEnabledPropertyChangedCallback)));
 
@@ -62,7 +62,7 @@ namespace SELRODEX.Kaluza.Plot {
 				new PropertyChangedCallback(ScalePropertyChangedCallback)));
 
 		public static readonly DependencyProperty ShowBorderProperty = PlotControl.ShowBorderProperty.AddOwner(
-			typeof(PlotLayer), new FrameworkPropertyMetadata((bool)false,
+			typeof(PlotLayer), new FrameworkPropertyMetadata(false,
 				new PropertyChangedCallback(ShowBorderPropertyChangedCallback)));
 
 		public static readonly RoutedEvent HitPlotEvent = EventManager.RegisterRoutedEvent("HitPlot", RoutingStrategy.Bubble, typeof(EventHandler<HitPlotRoutedEventArgs>), typeof(PlotLayer));

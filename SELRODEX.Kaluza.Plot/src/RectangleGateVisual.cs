@@ -86,7 +86,7 @@ namespace SELRODEX.Kaluza.Plot
         {
             // Folds any angle, including negative ones, into the range 0 to 180; e.g. -30 becomes
             // 150 and 200 becomes 20.
-            double mod180 = Math.Floor((double)angle / 180);
+            double mod180 = Math.Floor(angle / 180);
             angle -= mod180 * 180;
 
             // The range is split into 45 degree sectors centred on 0, 45, 90 and 135; anything

@@ -2088,7 +2088,7 @@ namespace SELRODEX.Kaluza.Plot
 
             foreach (double tickPos in largeTickPositions)
             {
-                double dMax = (double)tickPos;
+                double dMax = tickPos;
 
                 if (DoubleUtilities.AreClose(dMax, 0.0))
                 {
@@ -2109,7 +2109,7 @@ namespace SELRODEX.Kaluza.Plot
                     dIndex = (((int)(dIndex / 3))) * 3; // consider SELRODEX form(E+XX, E+XXX,E-XX,E-XXX)
                 }
 
-                double dRate = Math.Pow(10.0, (double)dIndex);
+                double dRate = Math.Pow(10.0, dIndex);
                 // Scaled values keep two decimal places. Example: 45000 / 1000 = 45.
                 double dNewMax = Math.Round(dMax / dRate, 2);
                 newLargeTickPositions.Add(dNewMax);

@@ -369,8 +369,8 @@ namespace SELRODEX.Kaluza.Plot
 						axisParameter.Coefficients[0] = measurement.Range;
 						axisParameter.Coefficients[1] = logicleScaleCoefficients.Decades;
 						axisParameter.Coefficients[2] = logicleScaleCoefficients.Width;
-						axisParameter.Coefficients[3] = ((ScaleCoefficients)logicleScaleCoefficients).Min;
-						axisParameter.Coefficients[4] = ((ScaleCoefficients)logicleScaleCoefficients).Max;
+						axisParameter.Coefficients[3] = logicleScaleCoefficients.Min;
+						axisParameter.Coefficients[4] = logicleScaleCoefficients.Max;
 					}
 				}
 			}
