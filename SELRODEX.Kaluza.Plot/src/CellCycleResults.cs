@@ -266,8 +266,7 @@ namespace SELRODEX.Kaluza.Plot {
         }
 
         public FormattedText OutPutMessage(String message, Double fontSize) {
-            FormattedText text = TextUtilities.GetText("{0}", message, fontSize);
-            return text;
+            return TextUtilities.GetText("{0}", message, fontSize);
         }
 
         /// <summary>
@@ -275,56 +274,46 @@ namespace SELRODEX.Kaluza.Plot {
         /// whether the message needs wrapping.
         /// </summary>
         public FormattedText OutPutFailedMessage(Double fontSize) {
-            FormattedText text = TextUtilities.GetText("{0}", Properties.Resources.CellCycleFailedMessage, fontSize);
-            return text;
+            return TextUtilities.GetText("{0}", Properties.Resources.CellCycleFailedMessage, fontSize);
         }
 
         public FormattedText OutPutG1(Double fontSize) {
-            FormattedText text = TextUtilities.GetText(Properties.Resources.CellCycle_G1, "{0}: {1} at {2}", _G1Percentage, _G1Mean, fontSize);
-            return text;
+            return TextUtilities.GetText(Properties.Resources.CellCycle_G1, "{0}: {1} at {2}", _G1Percentage, _G1Mean, fontSize);
         }
 
         public FormattedText OutPutG2(Double fontSize) {
-            FormattedText text = TextUtilities.GetText(Properties.Resources.CellCycle_G2, "{0}: {1} at {2}", _G2Percentage, _G2Mean, fontSize);
-            return text;
+            return TextUtilities.GetText(Properties.Resources.CellCycle_G2, "{0}: {1} at {2}", _G2Percentage, _G2Mean, fontSize);
         }
 
         public FormattedText OutPutS(Double fontSize) {
-            FormattedText text = TextUtilities.GetText(Properties.Resources.CellCycle_S, "{0}: {1}", _SPercentage, fontSize);
-            return text;
+            return TextUtilities.GetText(Properties.Resources.CellCycle_S, "{0}: {1}", _SPercentage, fontSize);
         }
 
         public FormattedText OutPutG1CV(Double fontSize) {
-            FormattedText text = TextUtilities.GetText(Properties.Resources.CellCycle_CV, "{0} : {1}", _G1CV, fontSize);
-            return text;
+            return TextUtilities.GetText(Properties.Resources.CellCycle_CV, "{0} : {1}", _G1CV, fontSize);
         }
 
         public FormattedText OutPutG2CV(Double fontSize) {
             // The only label built from a literal rather than a resource, and no draw path shown
             // here uses it.
-            FormattedText text = TextUtilities.GetText("G2", "{0} CV :{1}", _G2CV, fontSize);
-            return text;
+            return TextUtilities.GetText("G2", "{0} CV :{1}", _G2CV, fontSize);
         }
 
         public FormattedText OutputRatio(Double fontSize) {
-            FormattedText text = TextUtilities.GetText(Properties.Resources.CellCycle_Ratio, "{0} : {1}", _Ratio, fontSize);
-            return text;
+            return TextUtilities.GetText(Properties.Resources.CellCycle_Ratio, "{0} : {1}", _Ratio, fontSize);
         }
 
         public FormattedText OutputAllEvents(Double fontSize) {
-            FormattedText text = TextUtilities.GetText(Properties.Resources.CellCycle_AllEvents, "{0} : {1}", _AllEvents, fontSize);
-            return text;
+            return TextUtilities.GetText(Properties.Resources.CellCycle_AllEvents, "{0} : {1}", _AllEvents, fontSize);
         }
 
         public FormattedText OutputDiploid(Double fontSize) {
-            FormattedText text = TextUtilities.GetText(Properties.Resources.CellCycle_Diploid, "{0} : {1}", _DiploidPercentage, fontSize);
-            return text;
+            return TextUtilities.GetText(Properties.Resources.CellCycle_Diploid, "{0} : {1}", _DiploidPercentage, fontSize);
         }
 
         public FormattedText OutputAlgorithm(Double fontSize) {
             String type = GetAlgorithmText();
-            FormattedText text = TextUtilities.GetText("{0} : {1}", Properties.Resources.CellCycle_Algorithm, type, fontSize);
-            return text;
+            return TextUtilities.GetText("{0} : {1}", Properties.Resources.CellCycle_Algorithm, type, fontSize);
         }
 
         /// <summary>

@@ -1305,8 +1305,7 @@ namespace SELRODEX.Kaluza.Plot
         {
             Point topLeft = this.DisplayToLogical(rect.BottomLeft);
             Point bottomRight = this.DisplayToLogical(rect.TopRight);
-            Rect Res = new Rect(topLeft, bottomRight);
-            return Res;
+            return new Rect(topLeft, bottomRight);
         }
 
         /// <summary>
@@ -1376,8 +1375,7 @@ namespace SELRODEX.Kaluza.Plot
         {
             Point topLeft = this.LogicalToDisplay(rect.TopLeft, round);
             Point bottomRight = this.LogicalToDisplay(rect.BottomRight, round);
-            Rect Res = new Rect(topLeft, bottomRight);
-            return Res;
+            return new Rect(topLeft, bottomRight);
         }
 
         /// <summary>

@@ -121,9 +121,7 @@ namespace SELRODEX.Kaluza.Plot
         {
             FormattedText fmtText = GetLinearTickLabel(position);
 
-            var result = new Size(fmtText.Width, fmtText.Height);
-
-            return result;
+            return new Size(fmtText.Width, fmtText.Height);
         }
 
         private FormattedText GetLinearTickLabel(double position)

@@ -448,8 +448,7 @@ namespace SELRODEX.Kaluza.Plot
         protected override Size ArrangeOverride(Size arrangeSize)
         {
             ArrangeLegend();
-            Size ret = base.ArrangeOverride(arrangeSize);
-            return ret;
+            return base.ArrangeOverride(arrangeSize);
         }
 
         protected override void OnVisualParentChanged(DependencyObject oldParent)

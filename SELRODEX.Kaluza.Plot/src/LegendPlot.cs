@@ -1315,8 +1315,7 @@ namespace SELRODEX.Kaluza.Plot
 
             this.Accept(visitor);
 
-            string[,] ret = visitor.GetExportData();
-            return ret;
+            return visitor.GetExportData();
         }
 
         /// <summary>

@@ -518,8 +518,7 @@ namespace SELRODEX.Kaluza.Plot
             var width = formattedLabel != null ? System.Math.Ceiling(formattedLabel.Width + twiceMargin) : 0.0;
             var height = formattedLabel != null ? System.Math.Ceiling(formattedLabel.Height + twiceMargin) : 0.0;
             Size displaySize = new Size(width, height);
-            Size result = Layer.DisplayToLogical(displaySize);
-            return result;
+            return Layer.DisplayToLogical(displaySize);
         }
 
         private Rect GetFormattedLabelRectangle(FormattedText formattedLabel)

@@ -415,8 +415,7 @@ namespace SELRODEX.Kaluza.Plot
 
 		public static double LegacyToWorld(double legacyValue, double dRange)
 		{
-			double returnValue = Kaluza.Model.CoordinateTransform.LegacyToWorld(legacyValue, dRange);
-			return returnValue;
+			return Kaluza.Model.CoordinateTransform.LegacyToWorld(legacyValue, dRange);
 		}
 
 		public static double LegacyToWorldForLog(double legacyValue, double decadesValue, double rangeValue)
@@ -426,8 +425,7 @@ namespace SELRODEX.Kaluza.Plot
 
 		public static double WorldToLegacy(double worldValue, double dRange)
 		{
-			double returnValue = Kaluza.Model.CoordinateTransform.WorldToLegacy(worldValue, dRange);
-			return returnValue;
+			return Kaluza.Model.CoordinateTransform.WorldToLegacy(worldValue, dRange);
 		}
 
 		public static double WorldToLegacyForLog(double worldValue, double decadesValue, double rangeValue)

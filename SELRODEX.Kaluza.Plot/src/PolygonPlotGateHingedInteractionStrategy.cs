@@ -411,8 +411,7 @@ namespace SELRODEX.Kaluza.Plot
                         // Requires QuadrantTag to be a PolygonPlotGate using the hinged strategy;
                         // otherwise this throws a null reference.
                         var gate = Gate.QuadrantTag as PolygonPlotGate;
-                        var strategy = gate.InteractionStrategy as PolygonGateStrategyHinged;
-                        return strategy;
+                        return gate.InteractionStrategy as PolygonGateStrategyHinged;
                     }
                 }
             }

@@ -249,8 +249,7 @@ namespace SELRODEX.Kaluza.Plot
             public Rect GetLabelBounds(Rect labelRectangle, Point trackingOrigin, Point trackingPosition, Rect previousRect)
             {
                 var helper = new StaggeredPolygonGateHelper(Gate);
-                var rect = helper.GetStaggeredLabelBound(labelRectangle, trackingOrigin, trackingPosition, previousRect);
-                return rect;
+                return helper.GetStaggeredLabelBound(labelRectangle, trackingOrigin, trackingPosition, previousRect);
             }
 
             public override Rect GetLabelBounds(Rect labelRectangle)

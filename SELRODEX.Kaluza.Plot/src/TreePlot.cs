@@ -531,8 +531,7 @@ namespace SELRODEX.Kaluza.Plot
                         continue;
 
                     TreeBarElement barElement = new TreeBarElement(this, iBar, barBoundingBox);
-                    PlotElementHandle handle = barElement.CreateHandle(PlotElementHandleType.Bar);
-                    return handle;
+                    return barElement.CreateHandle(PlotElementHandleType.Bar);
                 }
             }
 

@@ -39,8 +39,7 @@ namespace SELRODEX.Kaluza.Plot.Elements
             // band along the line, so for a diagonal line a click anywhere in that box selects it.
             if (PlotUtilities.IsPointInRectangle(displayPoint, new Rect(handles[0], handles[1]), _PlotLine.Layer.ClickSlop))
             {
-                PlotElementHandle hit = _PlotLine.CreateHandle(PlotElementHandleType.Center);
-                return hit;
+                return _PlotLine.CreateHandle(PlotElementHandleType.Center);
             }
             return PlotElementHandle.Empty;
         }

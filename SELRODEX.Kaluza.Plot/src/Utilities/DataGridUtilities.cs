@@ -61,8 +61,7 @@ namespace SELRODEX.Kaluza.Plot.Utilities
             if (row == null)
                 return null;
 
-            DataGridCell cell = GetCell(host, row, columnIndex);
-            return cell;
+            return GetCell(host, row, columnIndex);
         }
 
         public static DataGridCell GetCell(DataGrid host, DataGridRow row, int columnIndex)
