@@ -120,15 +120,15 @@ namespace SELRODEX.Kaluza.Plot {
 				case VerticalSegment.Left:
 					// X1 is clamped to 0..1024, so the label of a left segment may move only
 					// between the left edge and the gate line.
-					double maxX = Math.Max(Math.Min(X1, 1024d), 0d);
+					double maxX = Math.Max(Math.Min(X1, Constants.MaximumLogicalValue), 0d);
 
 					return new Rect(new Point(0d, 0d),
-						new Point(maxX, 1024d));
+						new Point(maxX, Constants.MaximumLogicalValue));
 				case VerticalSegment.Right:
-					double minX = Math.Max(Math.Min(X0, 1024d), 0d);
+					double minX = Math.Max(Math.Min(X0, Constants.MaximumLogicalValue), 0d);
 
 					return new Rect(new Point(minX, 0d),
-						new Point(1024d, 1024d));
+						new Point(Constants.MaximumLogicalValue, Constants.MaximumLogicalValue));
 				case VerticalSegment.None:
 					return base.GetLabelBounds();
 				default:
@@ -146,11 +146,11 @@ namespace SELRODEX.Kaluza.Plot {
 			if (this.Segment == VerticalSegment.None) {
 				// Visible when either end lies within 0..1024, or when the gate spans the whole
 				// region.
-				if ((x0 >= 0d && x0 <= 1024d) || (x1 >= 0d && x1 <= 1024d)) {
+				if ((x0 >= 0d && x0 <= Constants.MaximumLogicalValue) || (x1 >= 0d && x1 <= Constants.MaximumLogicalValue)) {
 					return true;
 				}
 
-				if (x0 < 0d && x1 > 1024d) {
+				if (x0 < 0d && x1 > Constants.MaximumLogicalValue) {
 					return true;
 				}
 			}

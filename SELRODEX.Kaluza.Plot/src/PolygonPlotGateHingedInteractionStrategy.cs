@@ -1421,7 +1421,7 @@ namespace SELRODEX.Kaluza.Plot
                             // The x value is clamped at 0 and y at 1024 so the top-left label
                             // starts inside the plot.
                             var left = Gate.Points[3].X < 0 ? 0 : Gate.Points[3].X;
-                            var top = (Gate.Points[3].Y > 1024) ? 1024 : Gate.Points[3].Y;
+                            var top = (Gate.Points[3].Y > Constants.MaximumLogicalValue) ? Constants.MaximumLogicalValue : Gate.Points[3].Y;
                             point = new Point(left, top);
                         }
                         break;

@@ -156,7 +156,7 @@ namespace SELRODEX.Kaluza.Plot
             private static double GetLabelPointBound(double coordinate)
             {
                 // Unlike GetLabelPointBound on the gate, this clamps to 1024 itself, not to 1023.
-                var maxValue = 1024.0;
+                var maxValue = Constants.MaximumLogicalValue;
 
                 double pointX = 0;
                 if (coordinate >= 0 && coordinate < maxValue)

@@ -337,8 +337,8 @@ namespace SELRODEX.Kaluza.Plot
                     // axis still maps to an edge channel.
                     if (newmedlog < 0)
                         newmedlog = 0;
-                    if (newmedlog > 1024)
-                        newmedlog = 1024;
+                    if (newmedlog > Constants.MaximumLogicalValue)
+                        newmedlog = Constants.MaximumLogicalValue;
                     MedianBin = newmedlog;
                 }
             }
