@@ -521,9 +521,8 @@ namespace SELRODEX.Kaluza.Plot
         public static readonly double DefaultLogAxisDecades = 4.0;
 
         /// <summary>
-        /// Min value to be displayed in the SiCyto case, this is mainly to keep the Defect fixes for
-        /// for CHNL 141-000-024 and 141-000-028 to be crisp and clearly visible in the same regions as
-        /// of SI Cyto.
+        /// Min value to be displayed in the SiCyto case, this is mainly to keep the display crisp and
+        /// clearly visible in the same regions as of SI Cyto.
         /// </summary>
         public static readonly double DefaultLogAxisMinValueInLegacyMode = DefaultLogAxisMaxValue / Math.Pow(10, DefaultLogAxisDecades);
 
