@@ -386,9 +386,9 @@ namespace SELRODEX.Kaluza.Plot
 
 		private static void OrientationPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs eventArgs)
 		{
-			var a = (Axis)d;
-			a._orientation = (AxisOrientation)eventArgs.NewValue;
-			a.OnOrientationChanged();
+			var axis = (Axis)d;
+			axis._orientation = (AxisOrientation)eventArgs.NewValue;
+			axis.OnOrientationChanged();
 		}
 
 		/// <summary>
@@ -406,9 +406,9 @@ namespace SELRODEX.Kaluza.Plot
 		// Scale handling.
 		private static void ScalePropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs eventArgs)
 		{
-			var a = (Axis)d;
-			a._scale = (double)eventArgs.NewValue;
-			a.OnScaleChanged();
+			var axis = (Axis)d;
+			axis._scale = (double)eventArgs.NewValue;
+			axis.OnScaleChanged();
 		}
 
 		/// <summary>
@@ -481,10 +481,10 @@ namespace SELRODEX.Kaluza.Plot
 		private static void ShowBorderPropertyChangedCallback(DependencyObject d,
 			DependencyPropertyChangedEventArgs eventArgs)
 		{
-			var a = (Axis)d;
+			var axis = (Axis)d;
 			// Only the mirror is updated here, because the border's visibility comes from the
 			// binding set up in the constructor.
-			a._showBorder = (bool)eventArgs.NewValue;
+			axis._showBorder = (bool)eventArgs.NewValue;
 		}
 
 		#endregion // Member Access.

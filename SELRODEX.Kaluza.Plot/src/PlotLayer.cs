@@ -84,10 +84,10 @@ namespace SELRODEX.Kaluza.Plot {
 		/// while adding a changed callback that raises VisibleChanged.
 		/// </summary>
 		static PlotLayer() {
-			PropertyMetadata cvm = UIElement.VisibilityProperty.GetMetadata(typeof(PlotLayer));
+			PropertyMetadata visibilityMetadata = UIElement.VisibilityProperty.GetMetadata(typeof(PlotLayer));
 			UIElement.VisibilityProperty.OverrideMetadata(
 				typeof(PlotLayer),
-				new FrameworkPropertyMetadata(cvm.DefaultValue, new PropertyChangedCallback(VisibilityPropertyChangedCallback)));
+				new FrameworkPropertyMetadata(visibilityMetadata.DefaultValue, new PropertyChangedCallback(VisibilityPropertyChangedCallback)));
 		}
 
 		/// <summary>

@@ -375,7 +375,7 @@ namespace SELRODEX.Kaluza.Plot
 
 				var values = GetValues();
 
-				var range1 = new AxisParameter
+				var axisParameter = new AxisParameter
 				{
 					Index = measurement.ID, 
 					Range = measurement.Range, 
@@ -385,7 +385,7 @@ namespace SELRODEX.Kaluza.Plot
 
 				// Raw engine values are converted into axis units for the chosen scale before they
 				// are stored in _Values.
-				var converter = new StatisticsValueConverter(values, range1);
+				var converter = new StatisticsValueConverter(values, axisParameter);
 				converter.ConvertValues();
 
 				_Values = converter;

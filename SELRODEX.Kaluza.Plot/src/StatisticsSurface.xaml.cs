@@ -292,7 +292,7 @@ namespace SELRODEX.Kaluza.Plot
 					foreach (var statGate in statisticsGates) {
 						foreach (var gateMapPairItem in gateMap) {
 							if (gateMapPairItem.Key == statGate.EngineId) {
-								StatisticsGate grandparentGate1 = new StatisticsGate(PlotConstants.GrandparentGateName, gateMapPairItem.Value);
+								StatisticsGate grandparentGate = new StatisticsGate(PlotConstants.GrandparentGateName, gateMapPairItem.Value);
 								bool canAdd = false;
 								foreach (var gate in gates) {
 									if (gate.EngineId == gateMapPairItem.Value && gate.Label == PlotConstants.GrandparentGateName) {
@@ -302,7 +302,7 @@ namespace SELRODEX.Kaluza.Plot
 								}
 
 								if (!canAdd && gates.Count() > 0) {
-									gates.Insert(1, grandparentGate1);
+									gates.Insert(1, grandparentGate);
 								}
 							}
 						}

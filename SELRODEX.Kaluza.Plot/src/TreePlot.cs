@@ -174,12 +174,12 @@ namespace SELRODEX.Kaluza.Plot
 
         private static void AxisScalePropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs eventArgs)
         {
-            TreePlot c = (TreePlot)d;
-            c._AxisScale = (BinScale)eventArgs.NewValue;
+            TreePlot plot = (TreePlot)d;
+            plot._AxisScale = (BinScale)eventArgs.NewValue;
             // The scaled bar cache depends on the scale mode, so it is dropped here and rebuilt on
             // the next draw.
-            c._BarData = null;
-            c.UpdateValueAxis();
+            plot._BarData = null;
+            plot.UpdateValueAxis();
         }
 
         #endregion
@@ -203,8 +203,8 @@ namespace SELRODEX.Kaluza.Plot
 
         private static void AutoScalePropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs eventArgs)
         {
-            TreePlot c = (TreePlot)d;
-            c._AutoScale = (bool)eventArgs.NewValue;
+            TreePlot plot = (TreePlot)d;
+            plot._AutoScale = (bool)eventArgs.NewValue;
         }
 
         #endregion
@@ -228,8 +228,8 @@ namespace SELRODEX.Kaluza.Plot
 
         private static void ScaleMaximumPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs eventArgs)
         {
-            TreePlot c = (TreePlot)d;
-            c._ScaleMaximum = (double)eventArgs.NewValue;
+            TreePlot plot = (TreePlot)d;
+            plot._ScaleMaximum = (double)eventArgs.NewValue;
         }
 
         #endregion
@@ -253,8 +253,8 @@ namespace SELRODEX.Kaluza.Plot
 
         private static void ScaleMarginPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs eventArgs)
         {
-            TreePlot c = (TreePlot)d;
-            c._ScaleMargin = (double)eventArgs.NewValue;
+            TreePlot plot = (TreePlot)d;
+            plot._ScaleMargin = (double)eventArgs.NewValue;
         }
 
         #endregion
@@ -277,8 +277,8 @@ namespace SELRODEX.Kaluza.Plot
 
         private static void HighlightPathPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs eventArgs)
         {
-            TreePlot c = (TreePlot)d;
-            c._HighlightPath = (int)eventArgs.NewValue;
+            TreePlot plot = (TreePlot)d;
+            plot._HighlightPath = (int)eventArgs.NewValue;
         }
 
         #endregion
