@@ -174,9 +174,8 @@ namespace SELRODEX.Kaluza.Plot {
         public Pen Pen {
             get {
                 if (_Pen == null) {
-                    SolidColorBrush b = new SolidColorBrush(Color.FromRgb(0, 0, 0));
-                    Pen p = new Pen(b, 2);
-                    _Pen = p;
+                    SolidColorBrush blackBrush = new SolidColorBrush(Color.FromRgb(0, 0, 0));
+                    _Pen = new Pen(blackBrush, 2);
                 }
                 return _Pen;
             }

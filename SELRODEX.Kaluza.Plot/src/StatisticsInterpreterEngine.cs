@@ -323,12 +323,10 @@ namespace SELRODEX.Kaluza.Plot
 			axisParameter.Range = new double?(measurement.Range);
 			axisParameter.Measurement = measurement;
 			axisParameter.Scale = new Scale?(scale);
-			bool isTime = measurement.MeasurementType == SignalMeasurement.Time;
-			axisParameter.IsTime = isTime;
+			axisParameter.IsTime = measurement.MeasurementType == SignalMeasurement.Time;
 			// The time step is read here for every measurement, not only time measurements, and is
 			// copied as is, including null.
-			double? timeStep = measurement.GetOrCalculateTimeStepForDataSet(false);
-			axisParameter.TimeStep = timeStep;
+			axisParameter.TimeStep = measurement.GetOrCalculateTimeStepForDataSet(false);
 			StatisticsInterpreterEngine.CopyCoefficitentsFromMeasurement(axisParameter, measurement, scale);
 			return axisParameter;
 		}
