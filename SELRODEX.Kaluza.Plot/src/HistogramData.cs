@@ -262,16 +262,16 @@ namespace SELRODEX.Kaluza.Plot {
                     FilterWidth = PlotConstants.DefaultMeanFilterWidth;
                 }
 				// make a copy of the data collection
-                List<double> tmp = new List<double>(tmpbins.Count);
+                List<double> unsmoothedBins = new List<double>(tmpbins.Count);
                 // The sums read from the unsmoothed copy, so already smoothed bins do not feed
                 // into their neighbours.
-                tmp.AddRange(tmpbins);
+                unsmoothedBins.AddRange(tmpbins);
                 // A centred moving mean; with width 5 and clipping, bins 3 to Count-4 are averaged
                 // over i-2..i+2 and the bins nearer the edges stay raw.
                 for(int i = (firstIndex + FilterWidth / 2); i < (lastIndex - FilterWidth / 2); i++) {
                     double dSum = 0d;
                     for(int j = (i - FilterWidth / 2); j <= (i + FilterWidth / 2); j++) {
-                        dSum += tmp[j];
+                        dSum += unsmoothedBins[j];
                     }
                     tmpbins[i] = dSum / (double)FilterWidth;
                 }
@@ -309,8 +309,8 @@ namespace SELRODEX.Kaluza.Plot {
             // WorldMax 120 the cut is 120*0.8/1.2 = 80, so peaks from 80 to 120 leave the axis
             // alone.
             if(!double.IsNaN(axis.Line.WorldMax) && this.Maximum <= axis.Line.WorldMax && this.AxisScaleMargin <= 1.5d) {
-                double tmp = axis.Line.WorldMax * (2d - this.AxisScaleMargin) / this.AxisScaleMargin;
-                if(this.Maximum > tmp) {
+                double keepAxisThreshold = axis.Line.WorldMax * (2d - this.AxisScaleMargin) / this.AxisScaleMargin;
+                if(this.Maximum > keepAxisThreshold) {
                     return;
                 }
             }

@@ -578,8 +578,7 @@ namespace SELRODEX.Kaluza.Plot
                 }
                 // Rounding to one decimal before combining geometries keeps near-edge points from
                 // producing slivers of tiny area.
-                var temp = new Point(Math.Round(point.X, 1), Math.Round(point.Y, 1));
-                points.Add(temp);
+                points.Add(new Point(Math.Round(point.X, 1), Math.Round(point.Y, 1)));
             }
 
             var segments = new List<PathSegment>();
@@ -618,8 +617,7 @@ namespace SELRODEX.Kaluza.Plot
             IList<Point> points = new List<Point>();
             foreach (var point in Points)
             {
-                var temp = Layer.LogicalToDisplay(point);
-                points.Add(temp);
+                points.Add(Layer.LogicalToDisplay(point));
             }
             var segments = new List<PathSegment>();
             {
@@ -885,9 +883,9 @@ namespace SELRODEX.Kaluza.Plot
 
             // The box center is in the unrotated frame, so it is rotated forward to get the center
             // in plot coordinates.
-            var temp = RotatePointWithAngle(new Point((rect.TopLeft.X + rect.BottomRight.X) * 0.5, (rect.TopLeft.Y + rect.BottomRight.Y) * 0.5), true);
-            _X = temp.X;
-            _Y = temp.Y;
+            var rotatedCenter = RotatePointWithAngle(new Point((rect.TopLeft.X + rect.BottomRight.X) * 0.5, (rect.TopLeft.Y + rect.BottomRight.Y) * 0.5), true);
+            _X = rotatedCenter.X;
+            _Y = rotatedCenter.Y;
         }
 
         private Point[] GetScaleRectHandles(IList<Point> shape)
