@@ -568,7 +568,7 @@ namespace SELRODEX.Kaluza.Plot
                 }
             }
 
-            var rectGeometry0 = new RectangleGeometry(displayBound);
+            var displayBoundGeometry = new RectangleGeometry(displayBound);
             var points = new List<Point>();
             foreach (var point in Points)
             {
@@ -589,7 +589,7 @@ namespace SELRODEX.Kaluza.Plot
             // Reaching this point needs at least one point; an empty list returned false above.
             polygonGeometry.Figures.Add(new PathFigure(points[0], segments, true));
             List<Point> intersectPoints = null;
-            var intersection = Geometry.Combine(rectGeometry0, polygonGeometry, GeometryCombineMode.Intersect,null);
+            var intersection = Geometry.Combine(displayBoundGeometry, polygonGeometry, GeometryCombineMode.Intersect,null);
             if (!intersection.IsEmpty())
             {
                 // Only a first segment that is a polyline counts as a visible intersection; any
@@ -612,7 +612,7 @@ namespace SELRODEX.Kaluza.Plot
             var displayBound = new Rect(new Point(0, 0), new Size(1024, 1024));
 
             var intersectionBound = Layer.LogicalToDisplay(displayBound);
-            var rectGeometry0 = new RectangleGeometry(intersectionBound);
+            var intersectionBoundGeometry = new RectangleGeometry(intersectionBound);
 
             IList<Point> points = new List<Point>();
             foreach (var point in Points)
@@ -626,14 +626,14 @@ namespace SELRODEX.Kaluza.Plot
             var polygonGeometry = new PathGeometry();
             // Throws when Points is empty; callers check the count before asking for the clip.
             polygonGeometry.Figures.Add(new PathFigure(points[0], segments, true));
-            var labelRectGeometry = Geometry.Combine(rectGeometry0, polygonGeometry, GeometryCombineMode.Intersect, null);
+            var labelRectGeometry = Geometry.Combine(intersectionBoundGeometry, polygonGeometry, GeometryCombineMode.Intersect, null);
             return labelRectGeometry;
         }
 
         public Rect GetPolygonBound()
         {
             var displayBound = new Rect(new Point(0, 0), new Size(1024, 1024));
-            var rectGeometry0 = new RectangleGeometry(displayBound);
+            var displayBoundGeometry = new RectangleGeometry(displayBound);
             var segments = new List<PathSegment>();
             {
                 segments.Add(new PolyLineSegment(Points, true));
@@ -641,7 +641,7 @@ namespace SELRODEX.Kaluza.Plot
             var polygonGeometry = new PathGeometry();
             // Bounds of the polygon clipped to the 1024 square; an empty Points list throws here.
             polygonGeometry.Figures.Add(new PathFigure(Points[0], segments, true));
-            var intersectGeo = Geometry.Combine(rectGeometry0, polygonGeometry, GeometryCombineMode.Intersect, null);
+            var intersectGeo = Geometry.Combine(displayBoundGeometry, polygonGeometry, GeometryCombineMode.Intersect, null);
 
             return intersectGeo.Bounds;
         }
