@@ -204,9 +204,9 @@ namespace SELRODEX.Kaluza.Plot
         {
             IEnumerable<IComputeEngineProtocolDataItem> deletedItems
                 = _Items.Keys.Where(delegate(IComputeEngineProtocolDataItem item) { return item.IsDisposed; }).ToList();
-            foreach (IComputeEngineProtocolDataItem deleteItem in deletedItems)
+            foreach (IComputeEngineProtocolDataItem invalidItem in deletedItems)
             {
-                Remove(deleteItem);
+                Remove(invalidItem);
             }
         }
 
@@ -348,24 +348,24 @@ namespace SELRODEX.Kaluza.Plot
                     new Action(delegate
                     {
                         //invoke all sync items to get new data.
-                        foreach (IComputeEngineProtocolDataItem deleteItem in invalidSyncItems)
+                        foreach (IComputeEngineProtocolDataItem invalidItem in invalidSyncItems)
                         {
                             // An item can be disposed between queuing and running, so it is
                             // removed instead of asked for data.
-                            if (deleteItem.IsDisposed)
+                            if (invalidItem.IsDisposed)
                             {
-                                Remove(deleteItem);
+                                Remove(invalidItem);
                             }
                             else
                             {
-                                IComputeEngineDataHost host = _Items[deleteItem];
+                                IComputeEngineDataHost host = _Items[invalidItem];
                                 if (host.IsExport ||
                                     (host.IsComputeEngineVisible && host.IsUserInterfaceVisible))
                                 {
                                     // Hidden, non-export hosts are skipped. Their items are not
                                     // queued again, and the VisibleChanged update refreshes them
                                     // later only if they had errors.
-                                    deleteItem.GetDataAsync();
+                                    invalidItem.GetDataAsync();
                                 }
                             }
                         }
@@ -379,19 +379,19 @@ namespace SELRODEX.Kaluza.Plot
                 Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Render,
                     new Action(delegate
                     {
-                        foreach (IComputeEngineProtocolDataItem deleteItem in invalidAsyncItems)
+                        foreach (IComputeEngineProtocolDataItem invalidItem in invalidAsyncItems)
                         {
-                            if (deleteItem.IsDisposed)
+                            if (invalidItem.IsDisposed)
                             {
-                                Remove(deleteItem);
+                                Remove(invalidItem);
                             }
-                            else if (_Items.ContainsKey(deleteItem))
+                            else if (_Items.ContainsKey(invalidItem))
                             {
-                                IComputeEngineDataHost host = _Items[deleteItem];
+                                IComputeEngineDataHost host = _Items[invalidItem];
                                 if (host.IsExport ||
                                     (host.IsComputeEngineVisible && host.IsUserInterfaceVisible))
                                 {
-                                    deleteItem.GetDataAsync();
+                                    invalidItem.GetDataAsync();
                                 }
                             }
                         }
