@@ -302,25 +302,25 @@ namespace SELRODEX.Kaluza.Plot
 
 		protected bool UpdateColor(Color color)
 		{
-			bool ret = false;
-			SolidColorBrush btSolidColorBrush = Fill as SolidColorBrush;
-			if (btSolidColorBrush == null || btSolidColorBrush.Color != color)
+			bool isChanged = false;
+			SolidColorBrush fillBrush = Fill as SolidColorBrush;
+			if (fillBrush == null || fillBrush.Color != color)
 			{
-				btSolidColorBrush = new SolidColorBrush(color);
-				if (btSolidColorBrush.CanFreeze)
+				fillBrush = new SolidColorBrush(color);
+				if (fillBrush.CanFreeze)
 				{
 					// A frozen brush is immutable and cheaper to render.
-					btSolidColorBrush.Freeze();
+					fillBrush.Freeze();
 				}
-				Fill = btSolidColorBrush;
-				ret = true;
+				Fill = fillBrush;
+				isChanged = true;
 			}
 			if (!ShowColor)
 			{
 				ShowColor = true;
-				ret = true;
+				isChanged = true;
 			}
-			return ret;
+			return isChanged;
 		}
 	}
 }
