@@ -256,7 +256,7 @@ namespace SELRODEX.Kaluza.Plot {
       // from another analysis is rejected before the engine sees it.
       if (plot != null && IsValidGateId(plot.Protocol.Analysis.Id, gateId)) {
         try {
-          ((IComputeEngineProtocolItem)plot).SetBaseGate((int)gateId);
+          plot.SetBaseGate((int)gateId);
           return true;
         } catch (Exception ex) {
           // Only engine exceptions are swallowed and turned into false; every other exception is
