@@ -568,7 +568,7 @@ namespace SELRODEX.Kaluza.Plot
                 }
             }
 
-            var rectGeometry0 = new RectangleGeometry(displayBound);
+            var displayBoundGeometry = new RectangleGeometry(displayBound);
             var points = new List<Point>();
             foreach (var point in Points)
             {
@@ -578,8 +578,7 @@ namespace SELRODEX.Kaluza.Plot
                 }
                 // Rounding to one decimal before combining geometries keeps near-edge points from
                 // producing slivers of tiny area.
-                var temp = new Point(Math.Round(point.X, 1), Math.Round(point.Y, 1));
-                points.Add(temp);
+                points.Add(new Point(Math.Round(point.X, 1), Math.Round(point.Y, 1)));
             }
 
             var segments = new List<PathSegment>();
@@ -590,7 +589,7 @@ namespace SELRODEX.Kaluza.Plot
             // Reaching this point needs at least one point; an empty list returned false above.
             polygonGeometry.Figures.Add(new PathFigure(points[0], segments, true));
             List<Point> intersectPoints = null;
-            var intersection = Geometry.Combine(rectGeometry0, polygonGeometry, GeometryCombineMode.Intersect,null);
+            var intersection = Geometry.Combine(displayBoundGeometry, polygonGeometry, GeometryCombineMode.Intersect,null);
             if (!intersection.IsEmpty())
             {
                 // Only a first segment that is a polyline counts as a visible intersection; any
@@ -613,13 +612,12 @@ namespace SELRODEX.Kaluza.Plot
             var displayBound = new Rect(new Point(0, 0), new Size(1024, 1024));
 
             var intersectionBound = Layer.LogicalToDisplay(displayBound);
-            var rectGeometry0 = new RectangleGeometry(intersectionBound);
+            var intersectionBoundGeometry = new RectangleGeometry(intersectionBound);
 
             IList<Point> points = new List<Point>();
             foreach (var point in Points)
             {
-                var temp = Layer.LogicalToDisplay(point);
-                points.Add(temp);
+                points.Add(Layer.LogicalToDisplay(point));
             }
             var segments = new List<PathSegment>();
             {
@@ -628,14 +626,14 @@ namespace SELRODEX.Kaluza.Plot
             var polygonGeometry = new PathGeometry();
             // Throws when Points is empty; callers check the count before asking for the clip.
             polygonGeometry.Figures.Add(new PathFigure(points[0], segments, true));
-            var labelRectGeometry = Geometry.Combine(rectGeometry0, polygonGeometry, GeometryCombineMode.Intersect, null);
+            var labelRectGeometry = Geometry.Combine(intersectionBoundGeometry, polygonGeometry, GeometryCombineMode.Intersect, null);
             return labelRectGeometry;
         }
 
         public Rect GetPolygonBound()
         {
             var displayBound = new Rect(new Point(0, 0), new Size(1024, 1024));
-            var rectGeometry0 = new RectangleGeometry(displayBound);
+            var displayBoundGeometry = new RectangleGeometry(displayBound);
             var segments = new List<PathSegment>();
             {
                 segments.Add(new PolyLineSegment(Points, true));
@@ -643,7 +641,7 @@ namespace SELRODEX.Kaluza.Plot
             var polygonGeometry = new PathGeometry();
             // Bounds of the polygon clipped to the 1024 square; an empty Points list throws here.
             polygonGeometry.Figures.Add(new PathFigure(Points[0], segments, true));
-            var intersectGeo = Geometry.Combine(rectGeometry0, polygonGeometry, GeometryCombineMode.Intersect, null);
+            var intersectGeo = Geometry.Combine(displayBoundGeometry, polygonGeometry, GeometryCombineMode.Intersect, null);
 
             return intersectGeo.Bounds;
         }
@@ -885,9 +883,9 @@ namespace SELRODEX.Kaluza.Plot
 
             // The box center is in the unrotated frame, so it is rotated forward to get the center
             // in plot coordinates.
-            var temp = RotatePointWithAngle(new Point((rect.TopLeft.X + rect.BottomRight.X) * 0.5, (rect.TopLeft.Y + rect.BottomRight.Y) * 0.5), true);
-            _X = temp.X;
-            _Y = temp.Y;
+            var rotatedCenter = RotatePointWithAngle(new Point((rect.TopLeft.X + rect.BottomRight.X) * 0.5, (rect.TopLeft.Y + rect.BottomRight.Y) * 0.5), true);
+            _X = rotatedCenter.X;
+            _Y = rotatedCenter.Y;
         }
 
         private Point[] GetScaleRectHandles(IList<Point> shape)

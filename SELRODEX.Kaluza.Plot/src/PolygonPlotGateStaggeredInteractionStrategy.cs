@@ -156,7 +156,7 @@ namespace SELRODEX.Kaluza.Plot
             private static double GetLabelPointBound(double coordinate)
             {
                 // Unlike GetLabelPointBound on the gate, this clamps to 1024 itself, not to 1023.
-                var maxValue = 1024.0;
+                var maxValue = Constants.MaximumLogicalValue;
 
                 double pointX = 0;
                 if (coordinate >= 0 && coordinate < maxValue)
@@ -249,8 +249,7 @@ namespace SELRODEX.Kaluza.Plot
             public Rect GetLabelBounds(Rect labelRectangle, Point trackingOrigin, Point trackingPosition, Rect previousRect)
             {
                 var helper = new StaggeredPolygonGateHelper(Gate);
-                var rect = helper.GetStaggeredLabelBound(labelRectangle, trackingOrigin, trackingPosition, previousRect);
-                return rect;
+                return helper.GetStaggeredLabelBound(labelRectangle, trackingOrigin, trackingPosition, previousRect);
             }
 
             public override Rect GetLabelBounds(Rect labelRectangle)
