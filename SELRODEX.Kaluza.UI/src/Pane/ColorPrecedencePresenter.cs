@@ -330,17 +330,17 @@ namespace SELRODEX.Kaluza.UI.Pane
             // cannot be found.
             if (gate == null)
                 return "";
-            Gate g = SelectedEntry.Protocol.Gates.Find(CurrentDataSetRef, gate.Name);
-            if (g == null)
+            Gate modelGate = SelectedEntry.Protocol.Gates.Find(CurrentDataSetRef, gate.Name);
+            if (modelGate == null)
                 return "";
 
-            return g.GetFullGateLogic();
+            return modelGate.GetFullGateLogic();
         }
 
         internal void FindGate(ObservableGate gate)
         {
-            Gate g = SelectedEntry.Protocol.Gates.Find(CurrentDataSetRef, gate.Name);
-            GateSelection selection = new GateSelection(g, true);
+            Gate modelGate = SelectedEntry.Protocol.Gates.Find(CurrentDataSetRef, gate.Name);
+            GateSelection selection = new GateSelection(modelGate, true);
             // Boolean gates are only selected and are never located on a sheet.
             if (gate.GateType == GateType.Boolean)
             {
@@ -349,7 +349,7 @@ namespace SELRODEX.Kaluza.UI.Pane
             }
             // Candidates are nodes whose item defines gates and shows this gate among its visible
             // gates.
-            IEnumerable<SheetItemNode> nodes = SelectedEntry.Protocol.Sheets.AllNodes.Where(N => { var g2 = N.Item as IDefinesGates; return g2 != null && g2.VisibleGates.Contains(g); });
+            IEnumerable<SheetItemNode> nodes = SelectedEntry.Protocol.Sheets.AllNodes.Where(N => { var definesGates = N.Item as IDefinesGates; return definesGates != null && definesGates.VisibleGates.Contains(modelGate); });
             if (nodes.Any())
             {
                 SELRODEX.Kaluza.Model.Sheet sheetToShowIn = null;
@@ -368,7 +368,7 @@ namespace SELRODEX.Kaluza.UI.Pane
                     sheetToShowIn = nodeToShowIn.Sheet;
                 }
                 SelectedEntry.Protocol.Sheets.SelectedSheet = sheetToShowIn;
-                sheetToShowIn.ReplaceSheetItemSelection(nodeToShowIn, g, null);
+                sheetToShowIn.ReplaceSheetItemSelection(nodeToShowIn, modelGate, null);
                 if (sheetToShowIn is ReportSheet)
                 {
                     // On report sheets the node's layer may need adjusting; a null action means no
@@ -381,8 +381,8 @@ namespace SELRODEX.Kaluza.UI.Pane
                 return;
             }
             // When no sheet shows the gate, a plot is created for it instead.
-            CreatePlotForGateAction action2 = new CreatePlotForGateAction(selection);
-            Model.Execute(action2);
+            CreatePlotForGateAction createPlotAction = new CreatePlotForGateAction(selection);
+            Model.Execute(createPlotAction);
         }
     }
 }

@@ -194,13 +194,13 @@ namespace SELRODEX.Kaluza.UI.Pane
             // ignored.
             if (e != null && e.Selection != null && e.Selection.Presenter == this.Presenter)
             {
-                GateSelection g = e.Selection as GateSelection;
-                if (g == null)
+                GateSelection gateSelection = e.Selection as GateSelection;
+                if (gateSelection == null)
                 {
                     return;
                 }
 
-                this.AdjustSelection(g);
+                this.AdjustSelection(gateSelection);
             }
         }
 
@@ -746,9 +746,9 @@ namespace SELRODEX.Kaluza.UI.Pane
         {
             // The control must be inside a ListBoxItem in a ListBox. A null parent here would
             // throw on the next line.
-            DependencyObject d = control as DependencyObject;
-            ListBox box = d.FindVisualParent<ListBox>();
-            ListBoxItem item = d.FindVisualParent<ListBoxItem>();
+            DependencyObject element = control as DependencyObject;
+            ListBox box = element.FindVisualParent<ListBox>();
+            ListBoxItem item = element.FindVisualParent<ListBoxItem>();
             object gate = box.ItemContainerGenerator.ItemFromContainer(item);
             return gate as ObservableGate;
         }
@@ -1081,18 +1081,18 @@ namespace SELRODEX.Kaluza.UI.Pane
                 return;
             }
 
-            Expander obj = expander as Expander;
+            Expander toggledExpander = expander as Expander;
 
             // Expanders report toggles while their template is loading. Only toggles after loading
             // count as user choices.
-            if (!obj.IsLoaded)
+            if (!toggledExpander.IsLoaded)
             {
                 // We don't care about toggles while it's not loaded....
                 // Because it will always be odd!
                 return;
             }
 
-            CollectionViewGroup grp = obj.DataContext as CollectionViewGroup;
+            CollectionViewGroup grp = toggledExpander.DataContext as CollectionViewGroup;
             // Expander states are keyed by group name, so a group keeps its open or closed state
             // when its containers are regenerated.
             this.ExpanderStates[grp.Name] = newValue;
@@ -1112,16 +1112,16 @@ namespace SELRODEX.Kaluza.UI.Pane
 
         private void Expander_Loaded(object sender, RoutedEventArgs e)
         {
-            Expander obj = sender as Expander;
+            Expander expander = sender as Expander;
 
             // Each expander is bound to the same property, so this works.
-            CollectionViewGroup grp = obj.DataContext as CollectionViewGroup;
+            CollectionViewGroup grp = expander.DataContext as CollectionViewGroup;
 
             // Set expanders the way we want them.
             if (!this.ExpanderStates.ContainsKey(grp.Name))
             {
                 // The first time a group is seen, its template default (expanded) is recorded.
-                this.ExpanderStates.Add(grp.Name, obj.IsExpanded);
+                this.ExpanderStates.Add(grp.Name, expander.IsExpanded);
             }
             else
             {
@@ -1131,7 +1131,7 @@ namespace SELRODEX.Kaluza.UI.Pane
 
                 try
                 {
-                    obj.IsExpanded = this.ExpanderStates[grp.Name];
+                    expander.IsExpanded = this.ExpanderStates[grp.Name];
                 }
                 finally
                 {

@@ -76,10 +76,10 @@ namespace SELRODEX.Kaluza.UI.Pane
                     DetectorSelection ds = new DetectorSelection(
                         SelectedEntry.Children[wIndex].Protocol.Detectors[detectorName]);
 
-                    SetAutofluorescenceValueAction a = new SetAutofluorescenceValueAction(
+                    SetAutofluorescenceValueAction action = new SetAutofluorescenceValueAction(
                         ds, autofluorescence);
 
-                    ca.Add(a);
+                    ca.Add(action);
                 }
 
                 Model.Execute(ca);
@@ -90,10 +90,10 @@ namespace SELRODEX.Kaluza.UI.Pane
                 DetectorSelection ds = new DetectorSelection(
                     we.Protocol.Detectors[detectorName]);
 
-                SetAutofluorescenceValueAction a = new SetAutofluorescenceValueAction(
+                SetAutofluorescenceValueAction action = new SetAutofluorescenceValueAction(
                     ds, autofluorescence);
 
-                Model.Execute(a);
+                Model.Execute(action);
             }
 
             return true;
@@ -155,15 +155,15 @@ namespace SELRODEX.Kaluza.UI.Pane
     
                 for (int wIndex = 0; wIndex < DataSets.Count; wIndex++)
                 {
-                    Detector d = SelectedEntry.Children[wIndex].Protocol.Detectors[parameter1];
-                    Detector d2 = SelectedEntry.Children[wIndex].Protocol.Detectors[parameter2];
-                    DetectorSpilloverSelection dss = new DetectorSpilloverSelection(d, d2)
+                    Detector rowDetector = SelectedEntry.Children[wIndex].Protocol.Detectors[parameter1];
+                    Detector columnDetector = SelectedEntry.Children[wIndex].Protocol.Detectors[parameter2];
+                    DetectorSpilloverSelection dss = new DetectorSpilloverSelection(rowDetector, columnDetector)
                     {
                         Presenter = this
                     };
 
-                    SetSpilloverValueAction a = new SetSpilloverValueAction(dss, spillover);
-                    ca.Add(a);
+                    SetSpilloverValueAction action = new SetSpilloverValueAction(dss, spillover);
+                    ca.Add(action);
                 }
 
                 Model.Execute(ca);
@@ -171,15 +171,15 @@ namespace SELRODEX.Kaluza.UI.Pane
             else
             {
                 // Change just the single spillover.
-                Detector d = we.Protocol.Detectors[parameter1];
-                Detector d2 = we.Protocol.Detectors[parameter2];
-                DetectorSpilloverSelection dss = new DetectorSpilloverSelection(d, d2)
+                Detector rowDetector = we.Protocol.Detectors[parameter1];
+                Detector columnDetector = we.Protocol.Detectors[parameter2];
+                DetectorSpilloverSelection dss = new DetectorSpilloverSelection(rowDetector, columnDetector)
                 {
                     Presenter = this
                 };
 
-                SetSpilloverValueAction a = new SetSpilloverValueAction(dss, spillover);
-                Model.Execute(a);
+                SetSpilloverValueAction action = new SetSpilloverValueAction(dss, spillover);
+                Model.Execute(action);
             }
 
             return true;
@@ -192,17 +192,17 @@ namespace SELRODEX.Kaluza.UI.Pane
         {
             // Unlike the edit methods, a compensation control that is not composite clears its own
             // protocol, not the current child's.
-            Protocol p = IsComposite ?
+            Protocol protocol = IsComposite ?
                 SelectedEntry.Children[CurrentDataSetIndex].Protocol : SelectedEntry.Protocol;
             
             // Nothing is executed when compensation is already empty, so no empty undo step is
             // added.
-            if (!p.Compensation.IsEmpty)
+            if (!protocol.Compensation.IsEmpty)
             {
-                ClearCompensationAction a = new ClearCompensationAction(
-                    new ProtocolSelection(p));
+                ClearCompensationAction action = new ClearCompensationAction(
+                    new ProtocolSelection(protocol));
 
-                Model.Execute(a);
+                Model.Execute(action);
             }
         }
 
@@ -221,12 +221,12 @@ namespace SELRODEX.Kaluza.UI.Pane
                 indices.Add(DataSets.IndexOf(ds));
             }
 
-            CopyToDataSetsAction p = new CopyToDataSetsAction(
+            CopyToDataSetsAction action = new CopyToDataSetsAction(
                 new WorklistModelSelection(Model.Worklist[Model.Worklist.SelectedEntryIndex]),
                 CurrentDataSetIndex,
                 indices);
                 
-            Model.Execute(p);
+            Model.Execute(action);
 
             // Always reports a copy, even when copyTo is empty.
             return true;
@@ -257,8 +257,8 @@ namespace SELRODEX.Kaluza.UI.Pane
             if (value && !CanLinkCompensation())
                 return false;
 
-            SetIsCompensationLinkedAction a = new SetIsCompensationLinkedAction(value);
-            Model.Execute(a);
+            SetIsCompensationLinkedAction action = new SetIsCompensationLinkedAction(value);
+            Model.Execute(action);
 
             return true;
         }
@@ -722,8 +722,8 @@ namespace SELRODEX.Kaluza.UI.Pane
 
         internal void Recalculate()
         {
-            RecalculateAction a = new RecalculateAction(new WorklistModelSelection(SelectedEntry));
-            Model.Execute(a);
+            RecalculateAction action = new RecalculateAction(new WorklistModelSelection(SelectedEntry));
+            Model.Execute(action);
         }
 
         internal CompensationCalculation Calculator
@@ -851,15 +851,15 @@ namespace SELRODEX.Kaluza.UI.Pane
         public void AddErrorMessages(IEnumerable<KaluzaMessage> messages, int locus)
         {
             var hasNewErrors = false;
-            string s;
+            string errorText;
             foreach (var message in messages)
             {
-                s = FormatErrorMessage(message);
-                if (!_Errors.ContainsKey(s))
+                errorText = FormatErrorMessage(message);
+                if (!_Errors.ContainsKey(errorText))
                     hasNewErrors = true; // Only need to do this for new errors
                 // The same text reported from another locus moves to that locus, so a later
                 // ClearErrorMessages for the first locus leaves it in place.
-                _Errors[s] = locus;
+                _Errors[errorText] = locus;
             }
             // Moving an existing message to a new locus does not change the text or count, so no
             // change is raised.

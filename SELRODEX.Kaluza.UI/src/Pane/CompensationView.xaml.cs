@@ -822,10 +822,10 @@ namespace SELRODEX.Kaluza.UI.Pane
             // The current data set is filtered out, since it is the copy source.
             view.Filter = IncludeAllButCurrent;
 
-            Binding b = new Binding();
-            b.Source = cvs;
+            Binding binding = new Binding();
+            binding.Source = cvs;
 
-            listbox.SetBinding(ItemsControl.ItemsSourceProperty, b);
+            listbox.SetBinding(ItemsControl.ItemsSourceProperty, binding);
 
             // First open the popup hidden with automatic width, so its content can be measured at
             // natural size before the slide-in animation.
@@ -890,10 +890,10 @@ namespace SELRODEX.Kaluza.UI.Pane
 
         private void CompensationView_Loaded(object sender, RoutedEventArgs e)
         {
-            Window w = Window.GetWindow(this);
+            Window window = Window.GetWindow(this);
 
-            w.PreviewMouseDown += MainWindow_PreviewMouseDown;
-            w.Deactivated += Window_Deactivated;
+            window.PreviewMouseDown += MainWindow_PreviewMouseDown;
+            window.Deactivated += Window_Deactivated;
 
             // Runs only once, so the window handlers aren't attached again on later loads.
             Loaded -= CompensationView_Loaded;
@@ -911,13 +911,13 @@ namespace SELRODEX.Kaluza.UI.Pane
                 return;
             }
 
-            UIPoint p = e.GetPosition(CopyPanePopup);
+            UIPoint popupPoint = e.GetPosition(CopyPanePopup);
 
-            var b = e.GetPosition(btnCopy);
+            var buttonPoint = e.GetPosition(btnCopy);
 
             // A click inside neither the popup nor the Copy button closes the pane. The button is
             // left out so its own toggle does the closing.
-            if (CopyPanePopup.InputHitTest(p) == null && btnCopy.InputHitTest(b) == null)
+            if (CopyPanePopup.InputHitTest(popupPoint) == null && btnCopy.InputHitTest(buttonPoint) == null)
             {
                 CloseCopyPane();
             }

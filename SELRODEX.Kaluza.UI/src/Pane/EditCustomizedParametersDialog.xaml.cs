@@ -146,14 +146,14 @@ namespace SELRODEX.Kaluza.UI.Pane
             }
             else
             {
-                CustomizedParameter p = ParameterList.SelectedItem as CustomizedParameter;
+                CustomizedParameter parameter = ParameterList.SelectedItem as CustomizedParameter;
                 // Saved before the edit dialog opens because the reload clears the list and its
                 // selection.
                 int index = ParameterList.SelectedIndex;
 
-                if (p != null)
+                if (parameter != null)
                 {
-                    bool? result = new NewCustomizedParametersDialog(_Presenter, _DataSets, _CurrentDataSetIndex, p)
+                    bool? result = new NewCustomizedParametersDialog(_Presenter, _DataSets, _CurrentDataSetIndex, parameter)
                     { Owner = System.Windows.Application.Current.MainWindow }.ShowDialog();
 
                     if (result.HasValue && result.Value == true)

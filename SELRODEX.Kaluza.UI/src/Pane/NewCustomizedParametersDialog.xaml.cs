@@ -143,10 +143,10 @@ namespace SELRODEX.Kaluza.UI.Pane
             return true;
         }
 
-        private void ShowErrorMessageBox(ModelMessage m)
+        private void ShowErrorMessageBox(ModelMessage message)
         {
             IList<KaluzaMessage> errors = new List<KaluzaMessage>();
-            errors.Add(m);
+            errors.Add(message);
             ThemedMessageBox.Show(base.Owner, errors);
         }
 
@@ -215,14 +215,14 @@ namespace SELRODEX.Kaluza.UI.Pane
 
         private void AddCustomizedParameterToProtocol(Protocol protocol, ParameterFormulaInterpreter interpreter)
         {
-            CustomizedParameter p = new CustomizedParameter(_ParameterName.Text, _Description.Text, _CustomizedFormular.Text, interpreter.GetReferencedParameters());
+            CustomizedParameter parameter = new CustomizedParameter(_ParameterName.Text, _Description.Text, _CustomizedFormular.Text, interpreter.GetReferencedParameters());
             if (protocol.CustomizedParameters.ContainsKey(_ParameterName.Text))
             {
-                protocol.CustomizedParameters[_ParameterName.Text] = p;
+                protocol.CustomizedParameters[_ParameterName.Text] = parameter;
             }
             else
             {
-                protocol.CustomizedParameters.Add(_ParameterName.Text, p);
+                protocol.CustomizedParameters.Add(_ParameterName.Text, parameter);
             }
         }
 
@@ -237,14 +237,14 @@ namespace SELRODEX.Kaluza.UI.Pane
                     dataSet.Columns.Remove(_CustomizedParameter.Name);
                 }
 
-                var p = new CustomizedParameter(_ParameterName.Text, _Description.Text, _CustomizedFormular.Text, referencedParameters);
+                var parameter = new CustomizedParameter(_ParameterName.Text, _Description.Text, _CustomizedFormular.Text, referencedParameters);
                 if (protocol.CustomizedParameters.ContainsKey(_ParameterName.Text))
                 {
-                    protocol.CustomizedParameters[_ParameterName.Text] = p;
+                    protocol.CustomizedParameters[_ParameterName.Text] = parameter;
                 }
                 else
                 {
-                    protocol.CustomizedParameters.Add(_ParameterName.Text, p);
+                    protocol.CustomizedParameters.Add(_ParameterName.Text, parameter);
                 }
             }
         }

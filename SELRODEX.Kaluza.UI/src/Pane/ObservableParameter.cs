@@ -73,21 +73,21 @@ namespace SELRODEX.Kaluza.UI.Pane {
 				return true;
 			}
 
-			ObservableParameter p = value as ObservableParameter;
-			if (p == null)
+			ObservableParameter other = value as ObservableParameter;
+			if (other == null)
 				return false;
 
-			return p.Description == this.Description
-				&& p.Name == this.Name
-				&& p.IsValid == this.IsValid
-				&& p.IsLoaded == this.IsLoaded
-				&& p.CanEnable == this.CanEnable
-				&& p.SourceType == this.SourceType
-				&& p.Detector == this.Detector
-				&& p.SignalMeasurement == this.SignalMeasurement
-				&& p.ValidationState.InputState == this.ValidationState.InputState
-				&& p.ValidationState.ErrorCase == this.ValidationState.ErrorCase
-				&& p.ParameterType == this.ParameterType;
+			return other.Description == this.Description
+				&& other.Name == this.Name
+				&& other.IsValid == this.IsValid
+				&& other.IsLoaded == this.IsLoaded
+				&& other.CanEnable == this.CanEnable
+				&& other.SourceType == this.SourceType
+				&& other.Detector == this.Detector
+				&& other.SignalMeasurement == this.SignalMeasurement
+				&& other.ValidationState.InputState == this.ValidationState.InputState
+				&& other.ValidationState.ErrorCase == this.ValidationState.ErrorCase
+				&& other.ParameterType == this.ParameterType;
 		}
 
 		public void CopyFrom(ObservableParameter copy) {

@@ -533,20 +533,20 @@ namespace SELRODEX.Kaluza.UI.Pane
 
 
         }
-        private void SwapVisibility(Element e)
+        private void SwapVisibility(Element element)
         {
             // Showing an element opens the pane first, so the element becomes visible on screen.
-            if (e.Visibility != Visibility.Visible && DisplayPaneVisibility != Visibility.Visible)
+            if (element.Visibility != Visibility.Visible && DisplayPaneVisibility != Visibility.Visible)
             {
                 DisplayPaneVisibility = Visibility.Visible;
             }
 
-            int i = Elements.IndexOf(e);
+            int i = Elements.IndexOf(element);
 
-            if (e.Visibility == Visibility.Visible)
+            if (element.Visibility == Visibility.Visible)
             {
                 _State.SetElementVisibility(i, false);
-                e.Visibility = Visibility.Collapsed;
+                element.Visibility = Visibility.Collapsed;
                 // Hiding the last visible element collapses the whole pane.
                 if (!Elements.Any(E => E.Visibility == Visibility.Visible)
                     && DisplayPaneVisibility != Visibility.Collapsed)
@@ -558,7 +558,7 @@ namespace SELRODEX.Kaluza.UI.Pane
             }
             else
             {
-                e.Visibility = Visibility.Visible;
+                element.Visibility = Visibility.Visible;
                 _State.SetElementVisibility(i, true);
             }
 

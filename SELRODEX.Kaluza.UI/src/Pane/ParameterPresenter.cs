@@ -214,14 +214,14 @@ namespace SELRODEX.Kaluza.UI.Pane {
       }
       // A measurement is matched on name, signal type and detector name together, because the name
       // alone may not be unique.
-      var m = prot.Measurements.FirstOrDefault(
+      var measurement = prot.Measurements.FirstOrDefault(
         M => Measurement.NameComparer.Equals(M.Name, param.Name) &&
         M.MeasurementType == param.SignalMeasurement &&
         String.Equals(M.Detector.Name, param.Detector));
-      if (m == null)
+      if (measurement == null)
         throw new InvalidOperationException("No matching measurement found for parameter");
 
-      return new MeasurementSelection(m);
+      return new MeasurementSelection(measurement);
 		}
     #endregion
 
@@ -229,23 +229,23 @@ namespace SELRODEX.Kaluza.UI.Pane {
 
 		#region NameLostFocus
 		internal bool NameLostFocus(object param, string name) {
-			ObservableParameter p = param as ObservableParameter;
+			ObservableParameter parameter = param as ObservableParameter;
 
 			// A warning does not block the rename; only an error or an unchanged name returns
 			// false.
-			if (String.Equals(name, p.Name) || ValidateName(p, name).InputState == InputState.Error)
+			if (String.Equals(name, parameter.Name) || ValidateName(parameter, name).InputState == InputState.Error)
 				return false;
-      SetName set = new SetName(SelectionFromParameter(p), name);
+      SetName set = new SetName(SelectionFromParameter(parameter), name);
       Model.Execute(set);
       return true;
     }
 
     internal ValidationState ValidateName(object param, string name) {
-      ObservableParameter p = param as ObservableParameter;
-      return ValidateName(p, name);
+      ObservableParameter parameter = param as ObservableParameter;
+      return ValidateName(parameter, name);
     }
 
-    private ValidationState ValidateName(ObservableParameter p, string name) {
+    private ValidationState ValidateName(ObservableParameter parameter, string name) {
       var result = Measurement.IsValidName(name);
       ErrorCase errorCase = ErrorCase.None;
       if (result != null) {
@@ -260,7 +260,7 @@ namespace SELRODEX.Kaluza.UI.Pane {
       //second check if its unquie
       bool match = false;
       foreach (ObservableParameter other in Parameters) {
-        if (other == p)
+        if (other == parameter)
           continue;
         string otherName = other.Name.Trim();
         if (String.Equals(otherName, name, StringComparison.CurrentCultureIgnoreCase)) {
@@ -290,19 +290,19 @@ namespace SELRODEX.Kaluza.UI.Pane {
 
     #region DescriptionLostFocus
     internal bool DescriptionLostFocus(object param, string description) {
-      ObservableParameter p = param as ObservableParameter;
-      if (String.Equals(description, p.Description) ||
-        ValidateDescription(p, description) != ErrorCase.None)
+      ObservableParameter parameter = param as ObservableParameter;
+      if (String.Equals(description, parameter.Description) ||
+        ValidateDescription(parameter, description) != ErrorCase.None)
         return false;
-      SetDescription set = new SetDescription(SelectionFromParameter(p), description);
+      SetDescription set = new SetDescription(SelectionFromParameter(parameter), description);
       Model.Execute(set);
       return true;
     }
 
     internal static ErrorCase ValidateDescription(object param, string description) {
-      ObservableParameter p = param as ObservableParameter;
+      ObservableParameter parameter = param as ObservableParameter;
       // An unchanged description counts as valid even if it would fail the description rules.
-      if (String.Equals(p.Description, description)) {
+      if (String.Equals(parameter.Description, description)) {
         return ErrorCase.None;
       }
       var result = Measurement.IsValidDescription(description);
@@ -318,12 +318,12 @@ namespace SELRODEX.Kaluza.UI.Pane {
     }
 
     internal bool DetectorLostFocus(object param, string detector) {
-      ObservableParameter p = param as ObservableParameter;
-      if (String.Equals(detector, p.Detector) ||
+      ObservableParameter parameter = param as ObservableParameter;
+      if (String.Equals(detector, parameter.Detector) ||
         ValidateDetector(detector) != ErrorCase.None)
         return false;
 
-      SetDetector set = new SetDetector(SelectionFromParameter(p), detector);
+      SetDetector set = new SetDetector(SelectionFromParameter(parameter), detector);
 			Model.Execute(set);
       return true;
     }
@@ -331,14 +331,14 @@ namespace SELRODEX.Kaluza.UI.Pane {
 
     #region SourceTypeLostFocus
     internal bool SourceTypeLostFocus(object param, SourceType sourceType) {
-      ObservableParameter p = param as ObservableParameter;
-      if (sourceType == p.SourceType) {
+      ObservableParameter parameter = param as ObservableParameter;
+      if (sourceType == parameter.SourceType) {
         return false;
       }
       
       SetDetectorSourceType set =
         new SetDetectorSourceType(
-          new DetectorSelection(SelectionFromParameter(p).Measurement.Detector), sourceType);
+          new DetectorSelection(SelectionFromParameter(parameter).Measurement.Detector), sourceType);
 
 			Model.Execute(set);
       return true;
@@ -347,12 +347,12 @@ namespace SELRODEX.Kaluza.UI.Pane {
 
     #region SignalMeasurementLostFocus
     internal bool SignalMeasurementLostFocus(object param, SignalMeasurement signalMeasurement) {
-      ObservableParameter p = param as ObservableParameter;
-      if (signalMeasurement == p.SignalMeasurement) {
+      ObservableParameter parameter = param as ObservableParameter;
+      if (signalMeasurement == parameter.SignalMeasurement) {
         return false;
       }
       
-      SetSignalType set = new SetSignalType(SelectionFromParameter(p), signalMeasurement);
+      SetSignalType set = new SetSignalType(SelectionFromParameter(parameter), signalMeasurement);
 			Model.Execute(set);
       return true;
     }

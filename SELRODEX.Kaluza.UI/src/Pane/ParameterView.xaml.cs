@@ -764,8 +764,8 @@ namespace SELRODEX.Kaluza.UI.Pane
         {
             ContentPresenter cpOld = (ContentPresenter)icParams.ItemContainerGenerator.ContainerFromItem(Old);            
             cpOld.BringIntoView();
-            Border b = VisualTreeUtilities.FindVisualChild<Border>(cpOld);
-            var bInner = NamedElementUtilities.FindName<Border>(b, "bInner");
+            Border border = VisualTreeUtilities.FindVisualChild<Border>(cpOld);
+            var bInner = NamedElementUtilities.FindName<Border>(border, "bInner");
             Point ptScreenOld = bInner.PointToScreen(new Point(0, 0));
             var rtb = new RenderTargetBitmap((int)Math.Ceiling(bInner.ActualWidth),
                                              (int)Math.Ceiling(bInner.ActualHeight),

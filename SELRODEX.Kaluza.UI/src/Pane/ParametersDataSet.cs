@@ -21,17 +21,17 @@ namespace SELRODEX.Kaluza.UI.Pane {
 				if (we.Children.Count == 0)
 					dataSetIndex = 0;
 				DataSet ds = we.Children.Count == 0 ? we.DataSet : we.Children[dataSetIndex].DataSet;
-				Protocol p = we.Children.Count == 0 ? we.Protocol : we.Children[dataSetIndex].Protocol;
+				Protocol protocol = we.Children.Count == 0 ? we.Protocol : we.Children[dataSetIndex].Protocol;
 
 				_Parameters = new ObservableCollection<ObservableParameter>();
 
 				// Invalid measurements are added first so they show at the top, followed by valid
 				// ones.
-				foreach (Measurement m in p.Measurements.Where(M => !M.IsValid)) {
+				foreach (Measurement m in protocol.Measurements.Where(M => !M.IsValid)) {
 					_Parameters.Add(new ObservableParameter(m));
 				}
 
-				foreach (Measurement m in p.Measurements.Where(M => M.IsValid)) {
+				foreach (Measurement m in protocol.Measurements.Where(M => M.IsValid)) {
 					_Parameters.Add(new ObservableParameter(m));
 				}
 				// Total counts available parameters while loaded counts enabled columns of the
@@ -44,12 +44,12 @@ namespace SELRODEX.Kaluza.UI.Pane {
 		public override void CopyFrom(ObservableDataSet other) {
 			base.CopyFrom(other);
 
-			ParametersDataSet p = other as ParametersDataSet;
-			if (p != null) {
+			ParametersDataSet otherDataSet = other as ParametersDataSet;
+			if (otherDataSet != null) {
 				// The parameter collection is shared by reference, not copied item by item.
-				this.Parameters = p.Parameters;
-				this.TotalParameters = p.TotalParameters;
-				this.LoadedParameters = p.LoadedParameters;
+				this.Parameters = otherDataSet.Parameters;
+				this.TotalParameters = otherDataSet.TotalParameters;
+				this.LoadedParameters = otherDataSet.LoadedParameters;
 			}
 		}
 
