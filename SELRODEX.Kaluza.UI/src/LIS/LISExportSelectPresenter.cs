@@ -202,29 +202,29 @@ namespace SELRODEX.Kaluza.UI.LIS
         /// </summary>
         public bool DeleteValueItem(int ID)
         {
-            LISNodeItem flagitem = ExportValueItem.FirstOrDefault(item => item.ID == ID);
+            LISNodeItem valueItem = ExportValueItem.FirstOrDefault(item => item.ID == ID);
 
-            if (flagitem == null)
+            if (valueItem == null)
             {
                 return false;
             }
 
-            bool flag = false;
+            bool isDeleted = false;
 
-            switch (flagitem.LISItemType)
+            switch (valueItem.LISItemType)
             {
                 case ItemType.KeyWord:
-                    flag = _ExportItem.DeleteKeyWord(ID);
+                    isDeleted = _ExportItem.DeleteKeyWord(ID);
                     break;
                 case ItemType.Statistics:
-                    flag = _ExportItem.DeleteStatistics(ID);
+                    isDeleted = _ExportItem.DeleteStatistics(ID);
                     break;
                 case ItemType.Information:
-                    flag = _ExportItem.DeleteInformationItem(ID);
+                    isDeleted = _ExportItem.DeleteInformationItem(ID);
                     break;
             }
 
-            return flag;
+            return isDeleted;
         }
 
         public void LoadConfiguration()
@@ -621,16 +621,16 @@ namespace SELRODEX.Kaluza.UI.LIS
             }
 
             ObservableCollection<LISNodeItem> nodeitems = _ExportItem.ExportPlots;
-            LISNodeItem flagitem = nodeitems.FirstOrDefault(item => item.LISSheetItemNodeID == nodeid);
+            LISNodeItem plotItem = nodeitems.FirstOrDefault(item => item.LISSheetItemNodeID == nodeid);
 
-            if (flagitem == null)
+            if (plotItem == null)
             {
                 return false;
             }
 
             string newname = LISImageUtilities.GetPlotName(sheetnode.Item);
 
-            flagitem.Description = newname;
+            plotItem.Description = newname;
 
             return true;
         }
@@ -640,11 +640,11 @@ namespace SELRODEX.Kaluza.UI.LIS
         /// </summary>
         public bool DeletePlotItem(int ID)
         {
-            bool flag = _ExportItem.DeletePlot(ID);
+            bool isDeleted = _ExportItem.DeletePlot(ID);
 
             _ExportItem.SelectPlotNodeId = -1;
 
-            return flag;
+            return isDeleted;
         }
 
         public bool DeleteExportPlotBySheetItemNodeId(int nodeid)

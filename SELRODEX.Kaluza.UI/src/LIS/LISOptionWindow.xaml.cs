@@ -389,8 +389,8 @@ namespace SELRODEX.Kaluza.UI.LIS
                 for (int i = 0; i < IPpart.Length; i++)
                 {
                     string part = IPpart[i];
-                    int num = Convert.ToInt32(part);
-                    if (!(num >= 0 && num <= 255))
+                    int octet = Convert.ToInt32(part);
+                    if (!(octet >= 0 && octet <= 255))
                         return false;
 
                 }

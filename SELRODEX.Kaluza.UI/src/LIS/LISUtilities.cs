@@ -290,14 +290,14 @@ namespace SELRODEX.Kaluza.UI.LIS
       {
          // The gate is looked up by dataset and name. A missing gate and a gate with no engine id
          // both produce -1.
-         Gate g = entry.Protocol.Gates.Find(ds, name);
-         if (g == null)
+         Gate gate = entry.Protocol.Gates.Find(ds, name);
+         if (gate == null)
          {
             return -1;
          }
          // Gates that have not been registered with the engine have a null EngineID. That null is
          // mapped to -1, the same value used for "not found".
-         Int32 gateid = g.EngineID ?? -1;
+         Int32 gateid = gate.EngineID ?? -1;
          return gateid;
       }
 
