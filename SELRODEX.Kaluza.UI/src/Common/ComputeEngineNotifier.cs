@@ -449,8 +449,7 @@ namespace SELRODEX.Kaluza.UI.Common {
                     return mapConstraints.ElementAt(index).Value;
                 }
 
-                var item1 = mapConstraints.ElementAt(index);
-                var linkMultiQuad = item1.Key as LinkMultiQuadrantGatesConstraint;
+                var linkMultiQuad = item.Key as LinkMultiQuadrantGatesConstraint;
                 if (linkMultiQuad != null && linkMultiQuad.LinkGateConstraintList.Contains(constraintNew)) {
                     return mapConstraints.ElementAt(index).Value;
                 }

@@ -159,10 +159,9 @@ namespace SELRODEX.Kaluza.UI.Common
             // Each dimension is rounded up in device units before conversion to inches, then
             // capped at the item's maximum width and height; text longer than the cap is not
             // measured beyond it.
-            SizeM result = new SizeM(
+            return new SizeM(
                 Math.Min(Math.Ceiling(text.Width + padding.Left + padding.Right).UnitsToInches(), DateTimeSheetItem.MaximumWidth),
                 Math.Min(Math.Ceiling(text.Height + padding.Top + padding.Bottom).UnitsToInches(), DateTimeSheetItem.MaximumHeight));
-            return result;
         }
 
         /// <summary>

@@ -248,8 +248,7 @@ namespace SELRODEX.Kaluza.UI.Common
         {
             get
             {
-                var window = VisualTreeUtilities.FindVisualParent<Window>(View);
-                return window;
+                return VisualTreeUtilities.FindVisualParent<Window>(View);
             }
         }
 

@@ -297,8 +297,7 @@ namespace SELRODEX.Kaluza.UI.LIS
          }
          // Gates that have not been registered with the engine have a null EngineID. That null is
          // mapped to -1, the same value used for "not found".
-         Int32 gateid = gate.EngineID ?? -1;
-         return gateid;
+         return gate.EngineID ?? -1;
       }
 
       /// <summary>

@@ -389,8 +389,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 // BaseView instead.
                 if (!View.IsVisible)
                 {
-                    BaseView bv = LogicalTreeUtilities.FindLogicalParent<BaseView>(View.Parent);
-                    return bv;
+                    return LogicalTreeUtilities.FindLogicalParent<BaseView>(View.Parent);
                 }
 
                 return View;
@@ -1745,8 +1744,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
 
             // Rows are matched to list positions by UniqueId rather than by container order. The
             // result is -1 when the entry is no longer in the worklist.
-            int index = FindIndex(wew.Entry.UniqueId);
-            return index;
+            return FindIndex(wew.Entry.UniqueId);
         }
 
         /// <summary>

@@ -182,8 +182,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
             if (info == null)
                 throw new ArgumentNullException("info");
 
-            var dragData = info.Tag as WorklistDragData;
-            return dragData;
+            return info.Tag as WorklistDragData;
         }
 
         #endregion

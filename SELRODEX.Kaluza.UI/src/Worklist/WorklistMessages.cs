@@ -33,25 +33,22 @@ namespace SELRODEX.Kaluza.UI.Worklist
         #region Directory scan errors
         internal static WorklistMessage DirectoryErrorMessage(string name)
         {
-            var result = new WorklistMessage(Worklist_DirectoryErrorCode, Resources.Worklist_DirectoryOpenError, name);
-            return result;
+            return new WorklistMessage(Worklist_DirectoryErrorCode, Resources.Worklist_DirectoryOpenError, name);
         }
         #endregion
 
         #region File open errors
         internal static WorklistMessage OpenCompensationErrorMessage(string name)
         {
-            var result = new WorklistMessage(Worklist_FileOpenCompensationErrorCode, Resources.Worklist_FileOpenCompensationError, name);
-            return result;
+            return new WorklistMessage(Worklist_FileOpenCompensationErrorCode, Resources.Worklist_FileOpenCompensationError, name);
         }
 
         internal static  KaluzaMessage ExportEmptyStatistics()
         {
-            var result = new KaluzaMessage(
+            return new KaluzaMessage(
                 KaluzaMessageType.Warning,
                 Worklist_ExportEmptyStatisticsErrorCode,
                 Resources.Worklist_ExportStatisticsMessage);
-            return result;
         }
 
         /// <summary>
@@ -59,13 +56,11 @@ namespace SELRODEX.Kaluza.UI.Worklist
         /// </summary>
         internal static KaluzaMessage OpenReachedLimitAlready(int capacity)
         {
-            var result = new KaluzaMessage(
+            return new KaluzaMessage(
                 KaluzaMessageType.Warning,
                 Worklist_OpenReachedLimitAlready,
                 Resources.Worklist_OpenReachedLimitAlready, 
                 capacity);
-
-            return result;
         }
         #endregion
     }

@@ -505,8 +505,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 // Returns null when Tool is something else. All the drag and drop members below
                 // then throw NullReferenceException, so they are valid only after ViewLoaded has
                 // installed the tool.
-                var dragAndDropTool = Tool as DragAndDropTool;
-                return dragAndDropTool;
+                return Tool as DragAndDropTool;
             }
         }
 

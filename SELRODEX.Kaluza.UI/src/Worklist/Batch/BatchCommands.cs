@@ -54,9 +54,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch
 
         private static BatchView GetView(object sender)
         {
-            BatchView view = sender as BatchView;
-
-            return view;
+            return sender as BatchView;
         }
 
         /// <summary>

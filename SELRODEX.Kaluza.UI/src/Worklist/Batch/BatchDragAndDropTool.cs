@@ -534,9 +534,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch
             FrameworkElement f = element as FrameworkElement;
             // Assumes a realised container whose DataContext is a BatchEntryWrapper.
             BatchEntryWrapper bew = f.DataContext as BatchEntryWrapper;
-            int index = FindIndex(bew.Entry.UniqueId);
-
-            return index;
+            return FindIndex(bew.Entry.UniqueId);
         }
 
         private int FindIndex(Guid value)

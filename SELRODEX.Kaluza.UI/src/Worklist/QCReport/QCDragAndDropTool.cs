@@ -313,8 +313,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
                 //if view is not visible, add adorner to mainWindow
                 if (View.IsVisible == false)
                 {
-                    var parent = View.Parent.FindLogicalParent<BaseView>();
-                    return parent;
+                    return View.Parent.FindLogicalParent<BaseView>();
                 }
                 return View;
             }

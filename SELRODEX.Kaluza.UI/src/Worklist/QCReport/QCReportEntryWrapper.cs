@@ -559,11 +559,8 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
             get
             {
                 
-                string flag = string.Empty;
                 // Rows left out of the Levey-Jennings plot are flagged with the delete marker.
-                flag = this._ShowInLJPlot ? string.Empty : Properties.QCReportResources.QCCSV_Delete;
-
-                return flag;
+                return this._ShowInLJPlot ? string.Empty : Properties.QCReportResources.QCCSV_Delete;
             }
         }
 

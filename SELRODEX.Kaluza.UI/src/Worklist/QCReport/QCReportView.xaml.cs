@@ -933,9 +933,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
 
         internal bool DoMouseLeftButtonUp(Point mousePosition, int clickCount)
         {
-            bool bResult = false;
-
-            return bResult;
+            return false;
         }
 
         protected override void OnMouseLeave(MouseEventArgs e)
