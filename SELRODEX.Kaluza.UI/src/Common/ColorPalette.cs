@@ -304,7 +304,7 @@ namespace SELRODEX.Kaluza.UI.Common
         /// </summary>
         public static Brush BrushFromPatternColorAndAlpha(ColorPattern color, byte opacity = 255)
         {
-            Brush b = null;
+            Brush brush = null;
 
             Color clr = IntToColor(color.Color);
             clr.A = opacity;
@@ -322,7 +322,7 @@ namespace SELRODEX.Kaluza.UI.Common
                     // A frozen brush cannot be changed afterwards. It can also be shared across
                     // threads and rendered more cheaply.
                     if (solidColorBrush.CanFreeze) solidColorBrush.Freeze();
-                    b = solidColorBrush;
+                    brush = solidColorBrush;
 
                     break;
                 case Pattern.Circled:
@@ -374,7 +374,7 @@ namespace SELRODEX.Kaluza.UI.Common
                     if (visualBrush.CanFreeze)
                         visualBrush.Freeze();
 
-                    b = visualBrush;
+                    brush = visualBrush;
 
                     break;
 
@@ -426,7 +426,7 @@ namespace SELRODEX.Kaluza.UI.Common
                     if (visualBrush2.CanFreeze)
                         visualBrush2.Freeze();
 
-                    b = visualBrush2;
+                    brush = visualBrush2;
 
                     break;
 
@@ -492,14 +492,14 @@ namespace SELRODEX.Kaluza.UI.Common
                     if (visualBrush3.CanFreeze)
                         visualBrush3.Freeze();
 
-                    b = visualBrush3;
+                    brush = visualBrush3;
 
                     break;
                 default:
                     // This is reached for any Pattern value without its own case.
                     throw new NotSupportedException();
             }
-            return b;
+            return brush;
         }
 
         private static Dictionary<ColorPattern, Brush> Brushes = new Dictionary<ColorPattern, Brush>();

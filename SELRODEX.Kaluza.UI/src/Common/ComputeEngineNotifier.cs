@@ -1748,12 +1748,12 @@ namespace SELRODEX.Kaluza.UI.Common {
             }
 
             private static void UpdateRadarGateAxisPosition(IComputeEngineGate engineGate, double size, double zoom, double xOffset, double yOffset) {
-                double s = 0.5 * size;
-                engineGate.SetCenter(new Point(s, s));
+                double halfSize = 0.5 * size;
+                engineGate.SetCenter(new Point(halfSize, halfSize));
                 engineGate.SetOffset(new Vector(xOffset, yOffset));
                 // The radar scale is half the view size over zoom times 1024. Example: a size of
                 // 1024 at zoom 1 gives a scale of 0.5 around the centre (512, 512).
-                engineGate.SetScale(s / (zoom * 1024));
+                engineGate.SetScale(halfSize / (zoom * 1024));
             }
 
             private static void UpdateGateInput(IComputeEngineGate engineGate, Gate inputGate) {

@@ -225,11 +225,11 @@ namespace SELRODEX.Kaluza.UI.Common
 
 			for (int i = 0; i < numVisuals; i++)
 			{
-				Visual v = (Visual)VisualTreeHelper.GetChild(parent, i);
-				child = v as T;
+				Visual visual = (Visual)VisualTreeHelper.GetChild(parent, i);
+				child = visual as T;
 				if (child == null)
 				{
-					child = GetVisualChild<T>(v);
+					child = GetVisualChild<T>(visual);
 				}
 
 				if (child != null)

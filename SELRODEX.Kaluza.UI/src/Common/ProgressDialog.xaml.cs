@@ -225,7 +225,7 @@ namespace SELRODEX.Kaluza.UI.Common
         /// <param name="e">Event data.</param>
         private void ConstituentProgressUpdate(object sender, ProgressDialogEventArgs e)
         {
-            Action a = 
+            Action updateDisplay = 
                 () =>
                 {
                     ProgressConstituent constituent = sender as ProgressConstituent;
@@ -300,7 +300,7 @@ namespace SELRODEX.Kaluza.UI.Common
             // Constituents raise updates on their own thread, so the grid lookup and all control
             // changes are marshalled onto the dialog thread, which owns these controls; Invoke
             // blocks the worker until the change is applied.
-            DialogThreadDispatcher.Invoke(DispatcherPriority.Normal, a);
+            DialogThreadDispatcher.Invoke(DispatcherPriority.Normal, updateDisplay);
         }
 
         /// <summary>
@@ -569,7 +569,7 @@ namespace SELRODEX.Kaluza.UI.Common
             {
                 // this is the state where the dialog is already displayed and we just want
                 // to handle another background thread in the second bar
-                Action a =
+                Action addConstituentDisplay =
                     () =>
                         {
                             Grid presentedDisplay;
@@ -596,7 +596,7 @@ namespace SELRODEX.Kaluza.UI.Common
 
                 // Registration completes on the dialog thread before the work starts, so the first
                 // progress update finds the constituent in the dictionary.
-                DialogThreadDispatcher.Invoke(DispatcherPriority.Normal, a);
+                DialogThreadDispatcher.Invoke(DispatcherPriority.Normal, addConstituentDisplay);
 
                 // start our lengthy operation. Note that this will run on the thread calling this method.
                 constituent.PerformLengthyOperation();
@@ -665,19 +665,19 @@ namespace SELRODEX.Kaluza.UI.Common
         /// </summary>
         private static void CloseMainThreadBlockingWindow()
         {
-            Action a =
+            Action closeWindow =
                 () =>
                     {
                         // The static is read and cleared before closing, so a second close request
                         // finds null and does nothing.
-                        Window w = MainThreadBlockingWindow;
+                        Window window = MainThreadBlockingWindow;
                         MainThreadBlockingWindow = null;
 
-                        if (w != null)
+                        if (window != null)
                         {
                             try
                             {
-                                w.Close();
+                                window.Close();
                             }
                             catch (Exception ex)
                             {
@@ -688,7 +688,7 @@ namespace SELRODEX.Kaluza.UI.Common
 
             // BeginInvoke, because this is reached from the dialog thread and a blocking Invoke
             // onto the main thread could wait on a thread that is itself waiting.
-            MainThreadDispatcher.BeginInvoke(DispatcherPriority.Normal, a);
+            MainThreadDispatcher.BeginInvoke(DispatcherPriority.Normal, closeWindow);
         }
 
         /// <summary>
@@ -696,7 +696,7 @@ namespace SELRODEX.Kaluza.UI.Common
         /// </summary>
         private static void SetDialogThreadDispatcher(Dispatcher dialogThreadDispatcher)
         {
-            Action<Dispatcher> a =
+            Action<Dispatcher> storeDispatcher =
                 (dispatcher) =>
                     {
                         DialogThreadDispatcher = dispatcher;
@@ -705,7 +705,7 @@ namespace SELRODEX.Kaluza.UI.Common
             // Invoke, not BeginInvoke: the dialog thread waits until the main thread has stored
             // the dispatcher, so DialogThreadDispatcher is set before the dialog window is built
             // or shown.
-            MainThreadDispatcher.Invoke(DispatcherPriority.Normal, a, dialogThreadDispatcher);
+            MainThreadDispatcher.Invoke(DispatcherPriority.Normal, storeDispatcher, dialogThreadDispatcher);
         }
 
         /// <summary>
@@ -713,7 +713,7 @@ namespace SELRODEX.Kaluza.UI.Common
         /// </summary>
         private static void CloseProgressDialogWindow()
         {
-            Action a =
+            Action closeDialog =
                 () =>
                     {
                         ProgressDialog dlg = Dialog;
@@ -733,13 +733,13 @@ namespace SELRODEX.Kaluza.UI.Common
             // dialog thread, and dropped on the main thread when no dialog thread dispatcher is set.
             if (Dispatcher.CurrentDispatcher != MainThreadDispatcher && (DialogThreadDispatcher == null || DialogThreadDispatcher.CheckAccess()))
             {
-                a();
+                closeDialog();
             }
             else
             {
                 if (DialogThreadDispatcher != null)
                 {
-                    DialogThreadDispatcher.BeginInvoke(DispatcherPriority.Normal, a);
+                    DialogThreadDispatcher.BeginInvoke(DispatcherPriority.Normal, closeDialog);
                 }
             }
         }
@@ -939,7 +939,7 @@ namespace SELRODEX.Kaluza.UI.Common
             // 50% of the bar.
             GridLength width1 = new GridLength(width, GridUnitType.Star);
             grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = width1 });
-            Brush b = Application.Current.FindResource(SystemColors.GrayTextBrushKey) as Brush;
+            Brush grayTextBrush = Application.Current.FindResource(SystemColors.GrayTextBrushKey) as Brush;
             
             TextBlock number = new TextBlock();
             number.Text = (column + 1).ToString(CultureInfo.CurrentCulture);
@@ -947,12 +947,12 @@ namespace SELRODEX.Kaluza.UI.Common
             number.TextTrimming = TextTrimming.CharacterEllipsis;
             number.TextWrapping = TextWrapping.NoWrap;
             number.Margin = new Thickness(0);
-            number.Foreground = b;
+            number.Foreground = grayTextBrush;
             number.Loaded += new RoutedEventHandler(ProgressSegmentTextBlockLoaded);
             Themes.SetFontTheme(number, FontThemes.Standard);
 
             Border border = new Border();
-            border.BorderBrush = b;
+            border.BorderBrush = grayTextBrush;
             border.Margin = new Thickness(0, .5, 0, .5);
             border.BorderThickness = new Thickness(.25);
             border.CornerRadius = new CornerRadius(2);

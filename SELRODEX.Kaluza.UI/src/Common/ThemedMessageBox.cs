@@ -600,29 +600,29 @@ namespace SELRODEX.Kaluza.UI.Common
 
         private Button BuildButton(MessageBoxResult result, MessageBoxResult defaultResult)
         {
-            string s = "";
+            string caption = "";
             if (result == MessageBoxResult.Cancel)
             {
-                s = Properties.Resources.Common_Cancel;
+                caption = Properties.Resources.Common_Cancel;
             }
             else if (result == MessageBoxResult.No)
             {
-                s = Properties.Resources.Common_No;
+                caption = Properties.Resources.Common_No;
             }
             else if (result == MessageBoxResult.OK)
             {
-                s = Properties.Resources.Common_OK;
+                caption = Properties.Resources.Common_OK;
             }
             else if (result == MessageBoxResult.Yes)
             {
-                s = Properties.Resources.Common_Yes;
+                caption = Properties.Resources.Common_Yes;
             }
             else
             {
                 throw new InvalidOperationException();
             }
 
-            Button button = BuildButton(s);
+            Button button = BuildButton(caption);
             // A MessageBoxResult tag marks a standard button. This is what tells it apart from an
             // int-tagged custom button in ButtonClick.
             button.Tag = result;

@@ -193,11 +193,11 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
                     "Model must not be null");
             }
 
-            Protocol p = GetProtocol(model);
-            DataSetRef dsRefs = p.DataSetRefs.Find(this.DataSetIndex);
+            Protocol protocol = GetProtocol(model);
+            DataSetRef dsRefs = protocol.DataSetRefs.Find(this.DataSetIndex);
             // Only the first name is used. Unlike GetGates, a data set that cannot be found is not
             // rejected here.
-            return p.Gates.Find(dsRefs, this.GateNames[0]);
+            return protocol.Gates.Find(dsRefs, this.GateNames[0]);
         }
 
         /// <summary>

@@ -97,8 +97,8 @@ namespace SELRODEX.Kaluza.UI.Common.Actions
                 throw new ArgumentNullException(nameof(model));
             }
 
-            GateSelection g = Selection as GateSelection;
-            DataSetRef dsRef = g.GetProtocol(analysisModel).DataSetRefs.Find(g.DataSetIndex);
+            GateSelection gateSelection = Selection as GateSelection;
+            DataSetRef dsRef = gateSelection.GetProtocol(analysisModel).DataSetRefs.Find(gateSelection.DataSetIndex);
 
             // Rename looks the gate up by its old name within the data set found from the
             // selection.

@@ -40,26 +40,26 @@ namespace SELRODEX.Kaluza.UI.Common.Utilities
         public static void ExportCompensatedEventData(Gate inputGate)
         {
             // The suggested file name is "<data set> <gate>" built from file-safe identifiers.
-            FileDialogUtilities.Result r =
+            FileDialogUtilities.Result dialogResult =
                 ShowSaveDialog(inputGate.DataSetRef.DataSet.GetFileSafeDataSetIdentifier(),
                                inputGate.Name.GetFileSafeString());
-            if (!r.OK)
+            if (!dialogResult.OK)
             {
                 return;
             }
             // Only the first selected path is used.
-            ExportData(inputGate, r.Paths[0]);
+            ExportData(inputGate, dialogResult.Paths[0]);
         }
 
         public static void ExportCompensatedEventData(DataSetRef dataSet)
         {
 
-            FileDialogUtilities.Result r = ShowSaveDialog(dataSet.DataSet.GetFileSafeDataSetIdentifier(), Resources.Common_Ungated);
-            if (!r.OK)
+            FileDialogUtilities.Result dialogResult = ShowSaveDialog(dataSet.DataSet.GetFileSafeDataSetIdentifier(), Resources.Common_Ungated);
+            if (!dialogResult.OK)
             {
                 return;
             }
-            ExportData(dataSet, r.Paths[0]);
+            ExportData(dataSet, dialogResult.Paths[0]);
         }
 
 
