@@ -72,22 +72,22 @@ namespace SELRODEX.Kaluza.UI.Worklist
         /// </summary>
         public static bool ContainsCompensationInformation(AnalysisModel model)
         {
-            Analysis a = RetrieveEntries(model);
-            if (a == null)
+            Analysis analysis = RetrieveEntries(model);
+            if (analysis == null)
             {
                 return false;
             }
             try
             {
-                return a.Worklist.Count == 1 &&
+                return analysis.Worklist.Count == 1 &&
                     (
-                        (a.Worklist[0].IsProtocol() && a.Worklist[0].HasCompensation) ||
-                        (a.Worklist[0].IsCompensation() && a.Worklist[0].HasCompensation)
+                        (analysis.Worklist[0].IsProtocol() && analysis.Worklist[0].HasCompensation) ||
+                        (analysis.Worklist[0].IsCompensation() && analysis.Worklist[0].HasCompensation)
                     );
             }
             finally
             {
-                a.Dispose();
+                analysis.Dispose();
             }
         }
 
@@ -96,18 +96,18 @@ namespace SELRODEX.Kaluza.UI.Worklist
         /// </summary>
         public static bool Contains1ProtocolEntry(AnalysisModel model)
         {
-            Analysis a = RetrieveEntries(model);
-            if (a == null)
+            Analysis analysis = RetrieveEntries(model);
+            if (analysis == null)
             {
                 return false;
             }
             try
             {
-                return a.Worklist.Count == 1 && a.Worklist[0].IsProtocol();
+                return analysis.Worklist.Count == 1 && analysis.Worklist[0].IsProtocol();
             }
             finally
             {
-                a.Dispose();
+                analysis.Dispose();
             }
         }
     }

@@ -101,22 +101,22 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 return returnValue;
             }
 
-            using (Analysis a = new Analysis(model))
+            using (Analysis analysis = new Analysis(model))
             {
                 int count = 0;
                 foreach (WorklistEntry entry in entries)
                 {
-                    a.Worklist.AddCopy(entry);
+                    analysis.Worklist.AddCopy(entry);
                     count++;
                 }
 
                 System.IO.MemoryStream ms = new MemoryStream();
-                Serializer s = Serializer.Create(model, SerializerMode.Clipboard, ms);
-                s.Dump(a);
+                Serializer serializer = Serializer.Create(model, SerializerMode.Clipboard, ms);
+                serializer.Dump(analysis);
                 // The returned object owns ms. The action runs before the temporary analysis is
                 // disposed, but the result stays usable afterward because it holds only the
                 // stream.
-                returnValue = new WorklistDataObjectContents(ms, count, s.Version);
+                returnValue = new WorklistDataObjectContents(ms, count, serializer.Version);
                 if (action != null)
                 {
                     action(returnValue);
@@ -149,9 +149,9 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 return null;
             }
 
-            Serializer s = Serializer.Create(model, SerializerMode.Clipboard, dataObject.MemoryStream);
+            Serializer serializer = Serializer.Create(model, SerializerMode.Clipboard, dataObject.MemoryStream);
             Analysis returnValue = new Analysis(model);
-            s.Load(returnValue);
+            serializer.Load(returnValue);
             return returnValue;
         }
     }

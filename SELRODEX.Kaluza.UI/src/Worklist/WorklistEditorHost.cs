@@ -40,9 +40,9 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 if (ic != null && EditChildIndex >= 0)
                 {
                     // Composite plot so find the labels in the child array of the free-form plot.
-                    var v = ic.ItemContainerGenerator.ContainerFromIndex(EditChildIndex);
-                    Canvas = v.FindVisualChild<Canvas>();
-                    Label = v.FindVisualChild<TextBlock>();
+                    var container = ic.ItemContainerGenerator.ContainerFromIndex(EditChildIndex);
+                    Canvas = container.FindVisualChild<Canvas>();
+                    Label = container.FindVisualChild<TextBlock>();
                 }
             }
             // When no canvas is found no handlers are attached, and Position and Children must not

@@ -1205,10 +1205,10 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 return;
             }
 
-            Protocol p = source.Protocol;
+            Protocol protocol = source.Protocol;
             double origTimeRange = double.NaN;
             double origTimeStep = double.NaN;
-            foreach (Measurement m in p.Measurements)
+            foreach (Measurement m in protocol.Measurements)
             {
                 if (m.MeasurementType == SignalMeasurement.Time && m.IsValid)
                 {
@@ -1222,8 +1222,8 @@ namespace SELRODEX.Kaluza.UI.Worklist
             // first valid one on each side is used.
             if (!double.IsNaN(origTimeRange) && !double.IsNaN(origTimeStep))
             {
-                p = destination.Protocol;
-                foreach (Measurement m in p.Measurements)
+                protocol = destination.Protocol;
+                foreach (Measurement m in protocol.Measurements)
                 {
                     if (m.MeasurementType == SignalMeasurement.Time && m.IsValid)
                     {

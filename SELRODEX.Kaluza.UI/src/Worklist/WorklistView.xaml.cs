@@ -963,7 +963,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
         /// </summary>
         public override Style SelectStyle(object item, DependencyObject container)
         {
-            Style s = null;
+            Style style = null;
             WorklistEntryWrapper wrapper = item as WorklistEntryWrapper;
             FrameworkElement element = container as FrameworkElement;
 
@@ -974,21 +974,21 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 // NullReferenceException here, because only ObjectDisposedException is caught.
                 if (wrapper.Entry.IsComposite() || wrapper.Entry.IsCompensation())
                 {
-                    s = element.FindResource("st_DataGridRow_CompositeAndCompensation") as Style;
+                    style = element.FindResource("st_DataGridRow_CompositeAndCompensation") as Style;
                 }
                 else
                 {
-                    s = element.FindResource("st_DataGridRow") as Style;
+                    style = element.FindResource("st_DataGridRow") as Style;
                 }
             }
             catch (ObjectDisposedException)
             {
                 // If resource lookup fails with ObjectDisposedException, the container keeps its
                 // current style.
-                s = element.Style;
+                style = element.Style;
             }
 
-            return s;
+            return style;
         }
     }
 

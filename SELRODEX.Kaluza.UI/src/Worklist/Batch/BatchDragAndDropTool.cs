@@ -57,7 +57,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch
 
             // Width function for the insertion marker: zero while hidden, otherwise the dock panel
             // width, falling back to the given width if no dock panel is found.
-            Func<double, double> gl = (double w) =>
+            Func<double, double> getLength = (double w) =>
                 {
                     if (!ShowInsertionMarker)
                         return 0d;
@@ -70,7 +70,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch
                     return w;
                 };
 
-            InsertionMarker = new InsertionMarker(View.BatchInputListView, gl);
+            InsertionMarker = new InsertionMarker(View.BatchInputListView, getLength);
         }
 
         private void ViewGrid_Loaded(object sender, RoutedEventArgs e)
@@ -531,9 +531,9 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch
 
         private int GetIndexFromChild(UIElement element)
         {
-            FrameworkElement f = element as FrameworkElement;
+            FrameworkElement frameworkElement = element as FrameworkElement;
             // Assumes a realised container whose DataContext is a BatchEntryWrapper.
-            BatchEntryWrapper bew = f.DataContext as BatchEntryWrapper;
+            BatchEntryWrapper bew = frameworkElement.DataContext as BatchEntryWrapper;
             return FindIndex(bew.Entry.UniqueId);
         }
 

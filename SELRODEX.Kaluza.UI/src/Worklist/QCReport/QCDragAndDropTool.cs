@@ -954,12 +954,12 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
                 return new Pair<int, ContentPresenter>(-1, null);
             }
 
-            ContentPresenter p = presenter as ContentPresenter;
-            if (p == null)
+            ContentPresenter contentPresenter = presenter as ContentPresenter;
+            if (contentPresenter == null)
             {
-                p = presenter.FindVisualParent<ContentPresenter>();
+                contentPresenter = presenter.FindVisualParent<ContentPresenter>();
             }
-            return new Pair<int, ContentPresenter>(items.ItemContainerGenerator.IndexFromContainer(p), p);
+            return new Pair<int, ContentPresenter>(items.ItemContainerGenerator.IndexFromContainer(contentPresenter), contentPresenter);
         }
 
         public static FileContents GetDraggedFileContent(IDragDropManagerEventInfo info, Kaluza.Model.IRepository repository)
