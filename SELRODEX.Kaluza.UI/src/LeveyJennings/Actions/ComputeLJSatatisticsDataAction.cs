@@ -87,8 +87,8 @@ namespace SELRODEX.Kaluza.UI.LeveyJennings.Actions
             foreach (var qcValue in datasetRef.DataSet.QCResult.QCValues)
             {
                 QCIndex qcIndex = qcValue.Key;
-                 bool b =  IsQCIndexValid(protocol, datasetRef, qcIndex);
-                 if (!b)
+                 bool isValid =  IsQCIndexValid(protocol, datasetRef, qcIndex);
+                 if (!isValid)
                      unUsedIndexList.Add(qcIndex);
             }
 
@@ -242,9 +242,9 @@ namespace SELRODEX.Kaluza.UI.LeveyJennings.Actions
                         {
                             continue;
                         }
-                        QCStatisticsCalculateParameter parameter1 = new QCStatisticsCalculateParameter(datasetRef, index, Model.Worklist[0].Protocol);
+                        QCStatisticsCalculateParameter statisticsParameter = new QCStatisticsCalculateParameter(datasetRef, index, Model.Worklist[0].Protocol);
 
-                        statisticsParameterList.Add(parameter1);
+                        statisticsParameterList.Add(statisticsParameter);
                     }
                 }
                
