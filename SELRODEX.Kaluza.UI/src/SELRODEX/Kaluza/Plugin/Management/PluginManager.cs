@@ -110,9 +110,9 @@ namespace SELRODEX.Kaluza.Plugin.Management
                         byte[] libraryBytes = File.ReadAllBytes(libraryFile.FullName);
                         // Loading from bytes leaves the file unlocked, so the add-on folder can
                         // still be deleted on uninstall.
-                        System.Reflection.Assembly l = System.Reflection.Assembly.Load(libraryBytes);
-                        _PluginAssemblyCache.Add(args.Name, l);
-                        return l;
+                        System.Reflection.Assembly assembly = System.Reflection.Assembly.Load(libraryBytes);
+                        _PluginAssemblyCache.Add(args.Name, assembly);
+                        return assembly;
                     }
                 }
             }
@@ -349,12 +349,12 @@ namespace SELRODEX.Kaluza.Plugin.Management
             string fileName = Path.GetFileName(setupPath);
             try
             {
-                ListContentsSession s = new ListContentsSession();
-                Library.ListContents(s, setupPath);
+                ListContentsSession session = new ListContentsSession();
+                Library.ListContents(session, setupPath);
 
                 long totalSize = 0;
                 string pluginId = string.Empty;
-                foreach (KeyValuePair<string, ZipInfo> info in s.Entries)
+                foreach (KeyValuePair<string, ZipInfo> info in session.Entries)
                 {
                     if (string.IsNullOrEmpty(pluginId))
                     {
@@ -368,14 +368,14 @@ namespace SELRODEX.Kaluza.Plugin.Management
                         }
                     }
 
-                    ZipInfo z = info.Value;
-                    totalSize += z.Length;
+                    ZipInfo zipInfo = info.Value;
+                    totalSize += zipInfo.Length;
                 }
                 if (string.IsNullOrEmpty(pluginId) || !IsEntryInsideFolder(PluginDir, pluginId))
                 {
                     return null;
                 }
-                foreach (string entryName in s.Entries.Select(e => e.Key))
+                foreach (string entryName in session.Entries.Select(e => e.Key))
                 {
                     if (!IsEntryInsideFolder(PluginDir, entryName))
                     {
@@ -409,14 +409,14 @@ namespace SELRODEX.Kaluza.Plugin.Management
             }
             try
             {
-                ListContentsSession s = new ListContentsSession();
-                Library.ListContents(s, setupPath);
+                ListContentsSession session = new ListContentsSession();
+                Library.ListContents(session, setupPath);
 
                 long currentSize = 0;
 
                 // Every entry is checked before any entry is extracted, so a rejected package
                 // writes no files.
-                foreach (string entryName in s.Entries.Select(e => e.Key))
+                foreach (string entryName in session.Entries.Select(e => e.Key))
                 {
                     if (!IsEntryInsideFolder(PluginDir, entryName))
                     {
@@ -424,11 +424,11 @@ namespace SELRODEX.Kaluza.Plugin.Management
                     }
                 }
 
-                foreach (KeyValuePair<string, ZipInfo> info in s.Entries)
+                foreach (KeyValuePair<string, ZipInfo> info in session.Entries)
                 {
-                    ZipInfo z = info.Value;
-                    Library.Extract(s, setupPath, info.Key, PluginDir);
-                    currentSize += z.Length;
+                    ZipInfo zipInfo = info.Value;
+                    Library.Extract(session, setupPath, info.Key, PluginDir);
+                    currentSize += zipInfo.Length;
                     OnProgress(new InstallProgressEventArgs(totalSize, currentSize));
                 }
             }

@@ -128,10 +128,10 @@ namespace SELRODEX.Kaluza.Plugin.UI
 
         private void ShowMessageBox(string msg)
         {
-            IList<KaluzaMessage> m = new List<KaluzaMessage>();
+            IList<KaluzaMessage> messages = new List<KaluzaMessage>();
             ModelMessage message = ModelMessages.PluginErrorMessage(msg);
-            m.Add(message);
-            ThemedMessageBox.Show(this, m);
+            messages.Add(message);
+            ThemedMessageBox.Show(this, messages);
         }
 
         private delegate void ThreadExceptionEventHandler(Exception ex);
@@ -235,7 +235,7 @@ namespace SELRODEX.Kaluza.Plugin.UI
         //select plugin file (*.plugin(zip))
         private void BtnFileSelect(object sender, RoutedEventArgs e)
         {
-            kf.OpenFileDialog s = new kf.OpenFileDialog()
+            kf.OpenFileDialog fileDialog = new kf.OpenFileDialog()
             {
                 InitialDirectory = !string.IsNullOrEmpty(SetupPath) ? SetupPath : string.Empty,
                 Filter = string.Format("{0}", "plugin file (*.plugin)|*.plugin"),
@@ -244,9 +244,9 @@ namespace SELRODEX.Kaluza.Plugin.UI
                 Multiselect = false
             };
 
-            if (s.ShowDialog() == kf.DialogResult.OK)
+            if (fileDialog.ShowDialog() == kf.DialogResult.OK)
             {
-                SetupPath = s.FileName;
+                SetupPath = fileDialog.FileName;
             }
         }
     }
