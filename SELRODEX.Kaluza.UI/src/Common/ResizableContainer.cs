@@ -61,7 +61,7 @@ namespace SELRODEX.Kaluza.UI.Common
         /// </summary>
         private void ResizableContainerLoaded(object sender, RoutedEventArgs e)
         {
-            /* Bug #1156 - Collasped Processing Decision Tree grid display - start */
+            /* Collasped Processing Decision Tree grid display */
             var lParent = VisualTreeUtilities.FindVisualParent<Border>(this);
 
             if (lParent != null)
