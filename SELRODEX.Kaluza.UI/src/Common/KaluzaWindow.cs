@@ -455,7 +455,7 @@ namespace SELRODEX.Kaluza.UI.Common
                 {
                     // A saved position outside the current monitor's work area is reset to 0 so
                     // the window stays visible.
-                    if (Settings.Default.RestoreBounds.X < (int)rectWorkAreaMonitor.Left || Settings.Default.RestoreBounds.X > (int)rectWorkAreaMonitor.Right)
+                    if (Settings.Default.RestoreBounds.X < rectWorkAreaMonitor.Left || Settings.Default.RestoreBounds.X > rectWorkAreaMonitor.Right)
                     {
                         Left = 0;
                     }
@@ -464,7 +464,7 @@ namespace SELRODEX.Kaluza.UI.Common
                         Left = Settings.Default.RestoreBounds.X;
                     }
 
-                    if (Settings.Default.RestoreBounds.Y < (int)rectWorkAreaMonitor.Top || Settings.Default.RestoreBounds.Y > (int)rectWorkAreaMonitor.Bottom)
+                    if (Settings.Default.RestoreBounds.Y < rectWorkAreaMonitor.Top || Settings.Default.RestoreBounds.Y > rectWorkAreaMonitor.Bottom)
                     {
                         Top = 0;
                     }

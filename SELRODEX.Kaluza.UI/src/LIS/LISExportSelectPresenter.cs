@@ -277,7 +277,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             int entryindex = _Model.Worklist.SelectedEntryIndex;
 
             WorklistEntry currententry = entries.FirstOrDefault();
-            SheetItemNode node = currententry.Protocol.Sheets.FindNode(nodeId) as SheetItemNode;
+            SheetItemNode node = currententry.Protocol.Sheets.FindNode(nodeId);
 
             if (node == null)
             {
@@ -385,7 +385,7 @@ namespace SELRODEX.Kaluza.UI.LIS
                 int sheetnodeid = nodeitem.LISSheetItemNodeID;
                 // Every plot is turned into image bytes and queued as "jpg" under the channel and
                 // description of its item.
-                SheetItemNode node = currententry.Protocol.Sheets.FindNode(sheetnodeid) as SheetItemNode;
+                SheetItemNode node = currententry.Protocol.Sheets.FindNode(sheetnodeid);
 
                 byte[] bytearray = LISImageUtilities.GenerateImageBytes(node);
 
@@ -585,7 +585,7 @@ namespace SELRODEX.Kaluza.UI.LIS
                 return false;
             }
 
-            SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(nodeid) as SheetItemNode;
+            SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(nodeid);
 
             if (sheetnode == null)
             {
@@ -613,7 +613,7 @@ namespace SELRODEX.Kaluza.UI.LIS
                 return false;
             }
 
-            SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(nodeid) as SheetItemNode;
+            SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(nodeid);
 
             if (sheetnode == null)
             {
@@ -718,7 +718,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             {
                 LISNodeItem nodeitem = nodeitems[i - 1];
                 int sheetnodeid = nodeitem.LISSheetItemNodeID;
-                SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(sheetnodeid) as SheetItemNode;
+                SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(sheetnodeid);
 
                 if (sheetnode == null)
                 {
@@ -783,7 +783,7 @@ namespace SELRODEX.Kaluza.UI.LIS
 
                 int sheetnodeid = item.LISSheetItemNodeID;
 
-                SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(sheetnodeid) as SheetItemNode;
+                SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(sheetnodeid);
 
                 if (sheetnode!=null&&tobeuseInformationItemList.Exists(el => el.ID == item.ID) == false)
                 {
@@ -795,7 +795,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             {
                 LISNodeItem nodeitem = tobeuseInformationItemList[k];
 
-                SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(nodeitem.LISSheetItemNodeID) as SheetItemNode;
+                SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(nodeitem.LISSheetItemNodeID);
 
                 InformationSheetItem informationitem = sheetnode.Item as InformationSheetItem;
 

@@ -176,14 +176,14 @@ namespace SELRODEX.Kaluza.UI.LIS
          // Ordering the list by dataset and gate therefore reduces the number of engine calls.
          for (int i = 0; i < count; i++)
          {
-            SelectStatisticItem item = (SelectStatisticItem)SelectPopulationStatisticList[i];
+            SelectStatisticItem item = SelectPopulationStatisticList[i];
 
             //fill select options to compute structure
             if (PopulationNeedCompute(DataSetIndexLast, GateIDLast, item))
             {
                DataSetIndexLast = item.DataSetIndex;
                // get the dataset reference
-               DataSetRef ds = entry.Protocol.DataSetRefs.Find((Int32)DataSetIndexLast);
+               DataSetRef ds = entry.Protocol.DataSetRefs.Find(DataSetIndexLast);
                // get the gate id
                GateIDLast = FindGateId(entry, ds, item.GateName);
                FillComputePopulationStatistic(ref populationStat, item);
@@ -242,7 +242,7 @@ namespace SELRODEX.Kaluza.UI.LIS
          Boolean rsltValid;
          for (int i = 0; i < count; i++)
          {
-            SelectStatisticItem item = (SelectStatisticItem)SelectParameterStatisticList[i];
+            SelectStatisticItem item = SelectParameterStatisticList[i];
 
             //fill select options to compute structure
             if (ParameterNeedCompute(DataSetIndexLast, ParameterIndexLast, GateIDLast, scaleLast, item))
@@ -250,7 +250,7 @@ namespace SELRODEX.Kaluza.UI.LIS
                ParameterIndexLast = item.ParameterIndex;
                DataSetIndexLast = item.DataSetIndex;
                // get the dataset reference
-               DataSetRef ds = entry.Protocol.DataSetRefs.Find((Int32)DataSetIndexLast);
+               DataSetRef ds = entry.Protocol.DataSetRefs.Find(DataSetIndexLast);
                // get the gate id
                GateIDLast = FindGateId(entry, ds, item.GateName);
                // get the scale
@@ -316,7 +316,7 @@ namespace SELRODEX.Kaluza.UI.LIS
          }
          // A null GateId on the item always forces a recompute, even when the previous gate id was
          // also -1.
-         if (((Int32)oldgateid) != (st.GateId ?? -1) || st.GateId == null)
+         if (oldgateid != (st.GateId ?? -1) || st.GateId == null)
          {
             return true;
          }
@@ -346,7 +346,7 @@ namespace SELRODEX.Kaluza.UI.LIS
          {
             return true;
          }
-         if (((Int32)oldgateid) != (st.GateId ?? -1) || st.GateId == null)
+         if (oldgateid != (st.GateId ?? -1) || st.GateId == null)
          {
             return true;
          }

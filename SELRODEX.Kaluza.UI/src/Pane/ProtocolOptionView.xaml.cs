@@ -257,7 +257,7 @@ namespace SELRODEX.Kaluza.UI.Pane
             if (dataSetRef == null)
                 return;
 
-            float? volumn = (float?)(this.VolumnFactorTextBox.Value != null ? (float?)this.VolumnFactorTextBox.Value : null);
+            float? volumn = this.VolumnFactorTextBox.Value != null ? (float?)this.VolumnFactorTextBox.Value : null;
             AbsoluteCountSetting acSetting = null;
             ABSCalMode calMode = this.UseCalFactorBtn.IsChecked.Value ? ABSCalMode.Fluorescence : ABSCalMode.Volumetric;
             if (this.FactorTextBox.Value.HasValue && this.beadsGateTextBox.Tag is Gate)
