@@ -143,7 +143,7 @@ namespace SELRODEX.Kaluza.UI.Common
         /// </summary>
         private static ColorPattern[] Generate(Pattern pattern, bool useBlackAndWhite)
         {
-            var colorInts = new int[11 * Rows];
+            var colorInts = new int[Columns * Rows];
 
             var indiciesForWhiteBackground = new List<int>();
             var indiciesForBlackBackground = new List<int>();
