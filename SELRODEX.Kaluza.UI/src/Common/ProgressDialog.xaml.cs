@@ -937,8 +937,8 @@ namespace SELRODEX.Kaluza.UI.Common
         {
             // Star sizing makes each segment's share relative: widths 1, 1 and 2 give 25%, 25% and
             // 50% of the bar.
-            GridLength width1 = new GridLength(width, GridUnitType.Star);
-            grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = width1 });
+            GridLength columnWidth = new GridLength(width, GridUnitType.Star);
+            grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = columnWidth });
             Brush grayTextBrush = Application.Current.FindResource(SystemColors.GrayTextBrushKey) as Brush;
             
             TextBlock number = new TextBlock();
