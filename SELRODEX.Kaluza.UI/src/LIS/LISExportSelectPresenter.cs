@@ -202,29 +202,29 @@ namespace SELRODEX.Kaluza.UI.LIS
         /// </summary>
         public bool DeleteValueItem(int ID)
         {
-            LISNodeItem flagitem = ExportValueItem.FirstOrDefault(item => item.ID == ID);
+            LISNodeItem valueItem = ExportValueItem.FirstOrDefault(item => item.ID == ID);
 
-            if (flagitem == null)
+            if (valueItem == null)
             {
                 return false;
             }
 
-            bool flag = false;
+            bool isDeleted = false;
 
-            switch (flagitem.LISItemType)
+            switch (valueItem.LISItemType)
             {
                 case ItemType.KeyWord:
-                    flag = _ExportItem.DeleteKeyWord(ID);
+                    isDeleted = _ExportItem.DeleteKeyWord(ID);
                     break;
                 case ItemType.Statistics:
-                    flag = _ExportItem.DeleteStatistics(ID);
+                    isDeleted = _ExportItem.DeleteStatistics(ID);
                     break;
                 case ItemType.Information:
-                    flag = _ExportItem.DeleteInformationItem(ID);
+                    isDeleted = _ExportItem.DeleteInformationItem(ID);
                     break;
             }
 
-            return flag;
+            return isDeleted;
         }
 
         public void LoadConfiguration()
@@ -277,7 +277,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             int entryindex = _Model.Worklist.SelectedEntryIndex;
 
             WorklistEntry currententry = entries.FirstOrDefault();
-            SheetItemNode node = currententry.Protocol.Sheets.FindNode(nodeId) as SheetItemNode;
+            SheetItemNode node = currententry.Protocol.Sheets.FindNode(nodeId);
 
             if (node == null)
             {
@@ -385,7 +385,7 @@ namespace SELRODEX.Kaluza.UI.LIS
                 int sheetnodeid = nodeitem.LISSheetItemNodeID;
                 // Every plot is turned into image bytes and queued as "jpg" under the channel and
                 // description of its item.
-                SheetItemNode node = currententry.Protocol.Sheets.FindNode(sheetnodeid) as SheetItemNode;
+                SheetItemNode node = currententry.Protocol.Sheets.FindNode(sheetnodeid);
 
                 byte[] bytearray = LISImageUtilities.GenerateImageBytes(node);
 
@@ -585,7 +585,7 @@ namespace SELRODEX.Kaluza.UI.LIS
                 return false;
             }
 
-            SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(nodeid) as SheetItemNode;
+            SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(nodeid);
 
             if (sheetnode == null)
             {
@@ -613,7 +613,7 @@ namespace SELRODEX.Kaluza.UI.LIS
                 return false;
             }
 
-            SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(nodeid) as SheetItemNode;
+            SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(nodeid);
 
             if (sheetnode == null)
             {
@@ -621,16 +621,16 @@ namespace SELRODEX.Kaluza.UI.LIS
             }
 
             ObservableCollection<LISNodeItem> nodeitems = _ExportItem.ExportPlots;
-            LISNodeItem flagitem = nodeitems.FirstOrDefault(item => item.LISSheetItemNodeID == nodeid);
+            LISNodeItem plotItem = nodeitems.FirstOrDefault(item => item.LISSheetItemNodeID == nodeid);
 
-            if (flagitem == null)
+            if (plotItem == null)
             {
                 return false;
             }
 
             string newname = LISImageUtilities.GetPlotName(sheetnode.Item);
 
-            flagitem.Description = newname;
+            plotItem.Description = newname;
 
             return true;
         }
@@ -640,11 +640,11 @@ namespace SELRODEX.Kaluza.UI.LIS
         /// </summary>
         public bool DeletePlotItem(int ID)
         {
-            bool flag = _ExportItem.DeletePlot(ID);
+            bool isDeleted = _ExportItem.DeletePlot(ID);
 
             _ExportItem.SelectPlotNodeId = -1;
 
-            return flag;
+            return isDeleted;
         }
 
         public bool DeleteExportPlotBySheetItemNodeId(int nodeid)
@@ -718,7 +718,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             {
                 LISNodeItem nodeitem = nodeitems[i - 1];
                 int sheetnodeid = nodeitem.LISSheetItemNodeID;
-                SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(sheetnodeid) as SheetItemNode;
+                SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(sheetnodeid);
 
                 if (sheetnode == null)
                 {
@@ -783,7 +783,7 @@ namespace SELRODEX.Kaluza.UI.LIS
 
                 int sheetnodeid = item.LISSheetItemNodeID;
 
-                SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(sheetnodeid) as SheetItemNode;
+                SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(sheetnodeid);
 
                 if (sheetnode!=null&&tobeuseInformationItemList.Exists(el => el.ID == item.ID) == false)
                 {
@@ -795,7 +795,7 @@ namespace SELRODEX.Kaluza.UI.LIS
             {
                 LISNodeItem nodeitem = tobeuseInformationItemList[k];
 
-                SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(nodeitem.LISSheetItemNodeID) as SheetItemNode;
+                SheetItemNode sheetnode = currententry.Protocol.Sheets.FindNode(nodeitem.LISSheetItemNodeID);
 
                 InformationSheetItem informationitem = sheetnode.Item as InformationSheetItem;
 

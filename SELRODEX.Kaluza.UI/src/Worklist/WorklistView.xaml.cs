@@ -505,8 +505,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 // Returns null when Tool is something else. All the drag and drop members below
                 // then throw NullReferenceException, so they are valid only after ViewLoaded has
                 // installed the tool.
-                var dragAndDropTool = Tool as DragAndDropTool;
-                return dragAndDropTool;
+                return Tool as DragAndDropTool;
             }
         }
 
@@ -964,7 +963,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
         /// </summary>
         public override Style SelectStyle(object item, DependencyObject container)
         {
-            Style s = null;
+            Style style = null;
             WorklistEntryWrapper wrapper = item as WorklistEntryWrapper;
             FrameworkElement element = container as FrameworkElement;
 
@@ -975,21 +974,21 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 // NullReferenceException here, because only ObjectDisposedException is caught.
                 if (wrapper.Entry.IsComposite() || wrapper.Entry.IsCompensation())
                 {
-                    s = element.FindResource("st_DataGridRow_CompositeAndCompensation") as Style;
+                    style = element.FindResource("st_DataGridRow_CompositeAndCompensation") as Style;
                 }
                 else
                 {
-                    s = element.FindResource("st_DataGridRow") as Style;
+                    style = element.FindResource("st_DataGridRow") as Style;
                 }
             }
             catch (ObjectDisposedException)
             {
                 // If resource lookup fails with ObjectDisposedException, the container keeps its
                 // current style.
-                s = element.Style;
+                style = element.Style;
             }
 
-            return s;
+            return style;
         }
     }
 

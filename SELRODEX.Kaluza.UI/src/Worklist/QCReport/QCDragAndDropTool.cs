@@ -313,8 +313,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
                 //if view is not visible, add adorner to mainWindow
                 if (View.IsVisible == false)
                 {
-                    var parent = View.Parent.FindLogicalParent<BaseView>();
-                    return parent;
+                    return View.Parent.FindLogicalParent<BaseView>();
                 }
                 return View;
             }
@@ -955,12 +954,12 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
                 return new Pair<int, ContentPresenter>(-1, null);
             }
 
-            ContentPresenter p = presenter as ContentPresenter;
-            if (p == null)
+            ContentPresenter contentPresenter = presenter as ContentPresenter;
+            if (contentPresenter == null)
             {
-                p = presenter.FindVisualParent<ContentPresenter>();
+                contentPresenter = presenter.FindVisualParent<ContentPresenter>();
             }
-            return new Pair<int, ContentPresenter>(items.ItemContainerGenerator.IndexFromContainer(p), p);
+            return new Pair<int, ContentPresenter>(items.ItemContainerGenerator.IndexFromContainer(contentPresenter), contentPresenter);
         }
 
         public static FileContents GetDraggedFileContent(IDragDropManagerEventInfo info, Kaluza.Model.IRepository repository)
