@@ -486,7 +486,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
             }
         }
 
-        // WinRAID 135335 - force focus status of grid to be initialized for p1 defects
+        // Forces the focus status of the grid to be initialized once its rows are generated.
         private void ItemContainerGeneratorStatusChanged(object sender, EventArgs e)
         {
             // -1 means no focus request is pending. FocusCell resets it to -1 once a cell is
@@ -506,7 +506,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
         {
         }
 
-        // WinRAID 122899 and 91101.  Keep track of which is the anchor index.
+        // Keep track of which is the anchor index.
         // Make sure the 'anchor' index is set correctly (as the first index in the selected range)
         // Handle the rest of directions for highlighting
         private bool FocusCell(int row, int col)
@@ -525,7 +525,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
                         DataGridCell currentCell = Keyboard.FocusedElement as DataGridCell;
                         DataGridRow currentRow = VisualTreeUtilities.FindVisualParent<DataGridRow>(currentCell);
 
-                        // WinRAID 135971 - Don't refocus the same cell if it's already focused
+                        // Don't refocus the same cell if it's already focused
                         if (currentRow != null && qcReportList.ItemContainerGenerator.IndexFromContainer(currentRow) == row)
                         {
                             WorklistIndexToFocus = -1;
@@ -1013,7 +1013,7 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
             }
             catch (ObjectDisposedException)
             {
-                // WinRAID 133258 - resource has been deallocated, return default instead
+                // The resource has been deallocated, return default instead
                 result = row.Style;
             }
             return result;
