@@ -163,25 +163,25 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			}
 			// The hit rectangles are in content coordinates, so the scroll offsets are added to
 			// the mouse point within the panel.
-			Point position2 = position.GetPosition(this.View.ItemPanel);
-			position2.X += this.View.ItemPanel.HorizontalOffset;
-			position2.Y += this.View.ItemPanel.VerticalOffset;
-			int num = -1;
+			Point contentPoint = position.GetPosition(this.View.ItemPanel);
+			contentPoint.X += this.View.ItemPanel.HorizontalOffset;
+			contentPoint.Y += this.View.ItemPanel.VerticalOffset;
+			int hitIndex = -1;
 			if (this.Sheet.GroupingMode == GroupingMode.NoGrouping)
 			{
-				num = FlowPanel.HitTest(position2, this.View.ItemPanel.CurrentItemRectangles, 0);
+				hitIndex = FlowPanel.HitTest(contentPoint, this.View.ItemPanel.CurrentItemRectangles, 0);
 			}
 			else
 			{
-				int num2;
-				num = FlowPanel.HitTest(position2, ((FlowPanel)this.View.ItemPanel).GetItemRectanglesForDataSet(getDataSetId(), out num2), num2);
+				int indexOffset;
+				hitIndex = FlowPanel.HitTest(contentPoint, ((FlowPanel)this.View.ItemPanel).GetItemRectanglesForDataSet(getDataSetId(), out indexOffset), indexOffset);
 			}
 			int result = -1;
 			// The hit index is range-checked against Items because the hit test may return -1 or
 			// an index past the item list.
-			if (num >= 0 && num < this.Items.Count)
+			if (hitIndex >= 0 && hitIndex < this.Items.Count)
 			{
-				result = this.Items[num].Node.ID;
+				result = this.Items[hitIndex].Node.ID;
 			}
 			return result;
 		}
@@ -196,15 +196,15 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			// index has been read.
 			int placementNodeId = this.GetPlacementNodeId(position, () =>
 			{
-				int num = 0;
-				SheetItemSerializedDataSource externalDataType = data.GetExternalDataType(this.WorklistEntry, out num);
+				int dataSetIndex = 0;
+				SheetItemSerializedDataSource externalDataType = data.GetExternalDataType(this.WorklistEntry, out dataSetIndex);
 				if (externalDataType != SheetItemSerializedDataSource.ChildEntry)
 				{
 					WorklistEntry worklistEntry = data.DeserializeWorklistEntry(base.Model);
-					num = worklistEntry.Protocol.Sheets.FindNode(data.NodeIds[0]).Item.GetDataSetIndex();
+					dataSetIndex = worklistEntry.Protocol.Sheets.FindNode(data.NodeIds[0]).Item.GetDataSetIndex();
 					BaseSerializedData.DisposeDeserializedWorklistEntry(worklistEntry);
 				}
-				return num;
+				return dataSetIndex;
 			});
 			if (link)
 			{
@@ -228,24 +228,24 @@ namespace SELRODEX.Kaluza.UI.Sheet
 				originalSheetItemList.Add(node.Item);
 			}
 			base.PasteItems(data, position, link);
-			List<SheetItem> list = new List<SheetItem>();
+			List<SheetItem> currentSheetItemList = new List<SheetItem>();
 			foreach (SheetItemNode node2 in this.Sheet)
 			{
-				list.Add(node2.Item);
+				currentSheetItemList.Add(node2.Item);
 			}
-			List<SheetItem> list2 = new List<SheetItem>();
-			using (List<SheetItem>.Enumerator enumerator3 = list.GetEnumerator())
+			List<SheetItem> newSheetItemList = new List<SheetItem>();
+			using (List<SheetItem>.Enumerator enumerator3 = currentSheetItemList.GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
 				{
 					SheetItem current = enumerator3.Current;
 					if (!originalSheetItemList.Contains(current))
 					{
-						list2.Add(current);
+						newSheetItemList.Add(current);
 					}
 				}
 			}
-			RefreshAllLJPlotStatisticsValueAction.Execute(base.Model, list2);
+			RefreshAllLJPlotStatisticsValueAction.Execute(base.Model, newSheetItemList);
 		}
 		internal override void AddItem(SheetItemType type, MousePosition position)
 		{
@@ -305,22 +305,22 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			// The array is sized once, up front. InitRowAndColumn must count rows exactly as the
 			// export steps below write them.
 			string[,] outputData = this.InitRowAndColumn(qCIndexList.Count, entry, dataSetRefs);
-			int num = 0;
-			this.ExportSignAndInfoSheet(entry, ref num, ref outputData);
+			int rowIndex = 0;
+			this.ExportSignAndInfoSheet(entry, ref rowIndex, ref outputData);
 			// Leaves one blank row between the information block and the header. With no
 			// information rows, the header goes at row 0.
-			if (num > 0)
+			if (rowIndex > 0)
 			{
-				num++;
+				rowIndex++;
 			}
-			this.ExportQCCSVHeader(dataSetRefs, ref outputData, num, qCIndexList);
+			this.ExportQCCSVHeader(dataSetRefs, ref outputData, rowIndex, qCIndexList);
 			foreach (DataSetRef current in dataSetRefs)
 			{
 				int inputIndex = entry.IndexOfDataSet(current.DataSet);
 				DateTime date = default(DateTime);
-				bool date2 = current.DataSet.GetDate(out date);
+				bool hasDate = current.DataSet.GetDate(out date);
 				string dateString = string.Empty;
-				if (date2)
+				if (hasDate)
 				{
 					// The date uses the invariant culture so it does not depend on the user's
 					// locale.
@@ -329,12 +329,12 @@ namespace SELRODEX.Kaluza.UI.Sheet
 					dateString = CsvFormatter.FormatExportDateTimeString(s);
 				}
 				// Pre-increment puts the first data set on the row just below the header.
-				this.ExportQCCSVData(current, inputIndex, dateString, ++num, ref outputData, qCIndexList);
+				this.ExportQCCSVData(current, inputIndex, dateString, ++rowIndex, ref outputData, qCIndexList);
 			}
 			// Skips a blank row. With the header at row 0 and 10 data sets, the data fills rows 1
 			// to 10, row 11 stays empty, and the limits go on rows 12 and 13.
-			num++;
-			this.ExportQCDataBountdary(++num, ref outputData, qCIndexList, dataSetRefs);
+			rowIndex++;
+			this.ExportQCDataBountdary(++rowIndex, ref outputData, qCIndexList, dataSetRefs);
 			try
 			{
 				CsvWriter csvWriter = new CsvWriter();
@@ -355,28 +355,28 @@ namespace SELRODEX.Kaluza.UI.Sheet
 		{
 			outputData[rowIndex, 1] = Resources.QC_ExportCSV_DataBoundary_UpperValue;
 			outputData[rowIndex + 1, 1] = Resources.QC_ExportCSV_DataBoundary_LowerValue;
-			int num = 4;
+			int firstQCColumn = 4;
 			for (int i = 0; i < qcIndexSheetItemList.Count; i++)
 			{
 				QCSheetItem sheetItem = qcIndexSheetItemList[i].SheetItem;
-				double num2;
-				double num3;
-				this.GetQCSheetItemUpperLowerLimit(dataSetRefCollection, sheetItem, out num2, out num3);
-				if (double.IsNaN(num2))
+				double upperValue;
+				double lowerValue;
+				this.GetQCSheetItemUpperLowerLimit(dataSetRefCollection, sheetItem, out upperValue, out lowerValue);
+				if (double.IsNaN(upperValue))
 				{
-					outputData[rowIndex, num + i] = Resources.StatisticsValueNA;
+					outputData[rowIndex, firstQCColumn + i] = Resources.StatisticsValueNA;
 				}
 				else
 				{
-					outputData[rowIndex, num + i] = CsvFormatter.FormatExportString(num2.ToString(), false);
+					outputData[rowIndex, firstQCColumn + i] = CsvFormatter.FormatExportString(upperValue.ToString(), false);
 				}
-				if (double.IsNaN(num3))
+				if (double.IsNaN(lowerValue))
 				{
-					outputData[rowIndex + 1, num + i] = Resources.StatisticsValueNA;
+					outputData[rowIndex + 1, firstQCColumn + i] = Resources.StatisticsValueNA;
 				}
 				else
 				{
-					outputData[rowIndex + 1, num + i] = CsvFormatter.FormatExportString(num3.ToString(), false);
+					outputData[rowIndex + 1, firstQCColumn + i] = CsvFormatter.FormatExportString(lowerValue.ToString(), false);
 				}
 			}
 		}
@@ -411,18 +411,18 @@ namespace SELRODEX.Kaluza.UI.Sheet
 						{
 							outputData[rowIndex++, 0] = CsvFormatter.FormatExportString(informationExSheetItem.Title, true);
 						}
-						int num = 0;
-						foreach (InformationExColumnDefinition current2 in informationExSheetItem.ColumnDefinitions)
+						int columnIndex = 0;
+						foreach (InformationExColumnDefinition columnDefinition in informationExSheetItem.ColumnDefinitions)
 						{
-							if (!string.IsNullOrEmpty(current2.Caption))
+							if (!string.IsNullOrEmpty(columnDefinition.Caption))
 							{
-								outputData[rowIndex, num++] = CsvFormatter.FormatExportString(current2.Caption, true);
+								outputData[rowIndex, columnIndex++] = CsvFormatter.FormatExportString(columnDefinition.Caption, true);
 							}
 							else
 							{
 								// An empty caption or cell still advances the column, so values
 								// stay under their own column.
-								num++;
+								columnIndex++;
 							}
 						}
 						rowIndex++;
@@ -430,26 +430,26 @@ namespace SELRODEX.Kaluza.UI.Sheet
 						{
 							while (enumerator2.MoveNext())
 							{
-								Dictionary<Guid, string> current3 = enumerator2.Current;
-								num = 0;
-								foreach (string current4 in current3.Values)
+								Dictionary<Guid, string> rowData = enumerator2.Current;
+								columnIndex = 0;
+								foreach (string cellValue in rowData.Values)
 								{
-									if (!string.IsNullOrEmpty(current4))
+									if (!string.IsNullOrEmpty(cellValue))
 									{
 										// Cell values starting with "=" are written as expressions
 										// instead of quoted text.
-										if (current4.StartsWith("="))
+										if (cellValue.StartsWith("="))
 										{
-											outputData[rowIndex, num++] = CsvFormatter.FormatExportExpression(current4);
+											outputData[rowIndex, columnIndex++] = CsvFormatter.FormatExportExpression(cellValue);
 										}
 										else
 										{
-											outputData[rowIndex, num++] = CsvFormatter.FormatExportString(current4, true);
+											outputData[rowIndex, columnIndex++] = CsvFormatter.FormatExportString(cellValue, true);
 										}
 									}
 									else
 									{
-										num++;
+										columnIndex++;
 									}
 								}
 								rowIndex++;
@@ -512,12 +512,12 @@ namespace SELRODEX.Kaluza.UI.Sheet
 		/// </summary>
 		private string[,] InitRowAndColumn(int qcIndexListCount, WorklistEntry entry, DataSetRefCollection datasetRefCollection)
 		{
-			int num = 0;
-			int num2 = 1;
-			int num3 = 1;
-			int num4 = 2;
-			int num5 = qcIndexListCount + 5;
-			int num6 = 0;
+			int infoRowCount = 0;
+			int separatorRowCount = 1;
+			int headerRowCount = 1;
+			int limitRowCount = 2;
+			int minColumnCount = qcIndexListCount + 5;
+			int infoColumnCount = 0;
 			using (IEnumerator<SheetItemNode> enumerator = entry.Protocol.Sheets.SelectedSheet.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -525,29 +525,29 @@ namespace SELRODEX.Kaluza.UI.Sheet
 					SheetItemNode current = enumerator.Current;
 					if (current.Item is TextSheetItem)
 					{
-						if (num != 0)
+						if (infoRowCount != 0)
 						{
-							num++;
+							infoRowCount++;
 						}
-						num++;
+						infoRowCount++;
 					}
 					else
 					{
 						if (current.Item is InformationExSheetItem)
 						{
-							if (num != 0)
+							if (infoRowCount != 0)
 							{
-								num++;
+								infoRowCount++;
 							}
 							InformationExSheetItem informationExSheetItem = current.Item as InformationExSheetItem;
 							if (!string.IsNullOrEmpty(informationExSheetItem.Title))
 							{
-								num++;
+								infoRowCount++;
 							}
-							num += informationExSheetItem.RowCount + 1;
-							if (informationExSheetItem.ColumnCount > num6)
+							infoRowCount += informationExSheetItem.RowCount + 1;
+							if (informationExSheetItem.ColumnCount > infoColumnCount)
 							{
-								num6 = informationExSheetItem.ColumnCount;
+								infoColumnCount = informationExSheetItem.ColumnCount;
 							}
 						}
 					}
@@ -555,21 +555,21 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			}
 			List<QCIndex> customIndex = this.getCustomIndex(entry);
 			// Matches the blank row left after the information block.
-			if (num > 0)
+			if (infoRowCount > 0)
 			{
-				num++;
+				infoRowCount++;
 			}
-			int num7 = 0;
+			int rowCount = 0;
 			if (customIndex.Count > 0)
 			{
-				num7 = num + num3 + datasetRefCollection.Count + num2 + num4 + num2 + customIndex.Count;
+				rowCount = infoRowCount + headerRowCount + datasetRefCollection.Count + separatorRowCount + limitRowCount + separatorRowCount + customIndex.Count;
 			}
 			else
 			{
-				num7 = num + num3 + datasetRefCollection.Count + num2 + num4;
+				rowCount = infoRowCount + headerRowCount + datasetRefCollection.Count + separatorRowCount + limitRowCount;
 			}
-			int num8 = (num5 > num6) ? num5 : num6;
-			return new string[num7, num8];
+			int columnCount = (minColumnCount > infoColumnCount) ? minColumnCount : infoColumnCount;
+			return new string[rowCount, columnCount];
 		}
 		/// <summary>
 		/// Returns the distinct custom indices on the selected sheet, using QCIndexComparer to spot
@@ -595,21 +595,21 @@ namespace SELRODEX.Kaluza.UI.Sheet
 		}
 		private void ExportQCCSVData(DataSetRef datasetRef, int worklistindex, string dateString, int rowIndex, ref string[,] outputData, IList<PlotSheetPresenter.IndexSheetItemKeyPair> qcindexlist)
 		{
-			int num = 4;
-			int num2 = 0;
+			int firstQCColumn = 4;
+			int columnIndex = 0;
 			QCDataSetResultData qCResult = datasetRef.DataSet.QCResult;
 			// The first column is the 1-based position of the data set in the worklist entry.
-			outputData[rowIndex, num2++] = CsvFormatter.FormatExportString((worklistindex + 1).ToString(), true);
-			outputData[rowIndex, num2++] = CsvFormatter.FormatExportString(datasetRef.DataSet.DisplayName, true);
-			outputData[rowIndex, num2++] = dateString;
+			outputData[rowIndex, columnIndex++] = CsvFormatter.FormatExportString((worklistindex + 1).ToString(), true);
+			outputData[rowIndex, columnIndex++] = CsvFormatter.FormatExportString(datasetRef.DataSet.DisplayName, true);
+			outputData[rowIndex, columnIndex++] = dateString;
 			// Data sets hidden from the LJ plot are flagged. Shown ones get an empty flag.
 			if (datasetRef.DataSet.QCDataSetSettings.ShowInLJPlot)
 			{
-				outputData[rowIndex, num2++] = string.Empty;
+				outputData[rowIndex, columnIndex++] = string.Empty;
 			}
 			else
 			{
-				outputData[rowIndex, num2++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_Delete, true);
+				outputData[rowIndex, columnIndex++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_Delete, true);
 			}
 			for (int i = 0; i < qcindexlist.Count; i++)
 			{
@@ -618,56 +618,56 @@ namespace SELRODEX.Kaluza.UI.Sheet
 				// the "not available" text.
 				if (qCResult != null && qCResult.ContainsKey(index))
 				{
-					double num3 = 0.0;
-					bool flag = qCResult.QCValues.TryGetValue(index, out num3);
-					if (flag)
+					double qcValue = 0.0;
+					bool hasValue = qCResult.QCValues.TryGetValue(index, out qcValue);
+					if (hasValue)
 					{
-						if (double.IsNaN(num3))
+						if (double.IsNaN(qcValue))
 						{
-							outputData[rowIndex, num2 + i] = Resources.StatisticsValueNA;
+							outputData[rowIndex, columnIndex + i] = Resources.StatisticsValueNA;
 						}
 						else
 						{
-							outputData[rowIndex, num2 + i] = CsvFormatter.FormatExportString(num3.ToString(), false);
+							outputData[rowIndex, columnIndex + i] = CsvFormatter.FormatExportString(qcValue.ToString(), false);
 						}
 					}
 					else
 					{
-						outputData[rowIndex, num2 + i] = string.Empty;
+						outputData[rowIndex, columnIndex + i] = string.Empty;
 					}
 				}
 				else
 				{
-					outputData[rowIndex, num2 + i] = string.Empty;
+					outputData[rowIndex, columnIndex + i] = string.Empty;
 				}
 			}
 			// The comment goes in the column right after the last QC value, at 4 + count.
-			int rowIndex2 = num + qcindexlist.Count;
-			outputData[rowIndex, rowIndex2] = CsvFormatter.FormatExportString(datasetRef.DataSet.QCDataSetSettings.Comment, true);
+			int commentColumn = firstQCColumn + qcindexlist.Count;
+			outputData[rowIndex, commentColumn] = CsvFormatter.FormatExportString(datasetRef.DataSet.QCDataSetSettings.Comment, true);
 		}
 		private void ExportQCCSVHeader(DataSetRefCollection dataSetRefCollection, ref string[,] outputData, int rowIndex, IList<PlotSheetPresenter.IndexSheetItemKeyPair> qcIndexSheetItemList)
 		{
-			int num = 0;
-			int num2 = 4;
+			int columnIndex = 0;
+			int firstQCColumn = 4;
 			int separatorRowCount = 1;
-			int num3 = 1;
+			int commentColumnCount = 1;
 			// The header is built in a separate block and then copied in at rowIndex. Its extra
 			// column holds the comment heading.
-			string[,] array = new string[dataSetRefCollection.Count + 1, num2 + qcIndexSheetItemList.Count + num3];
-			array[0, num++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_Num, true);
-			array[0, num++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_DataSet, true);
-			array[0, num++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_DateTime, true);
-			array[0, num++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_Flag, true);
+			string[,] headerBlock = new string[dataSetRefCollection.Count + 1, firstQCColumn + qcIndexSheetItemList.Count + commentColumnCount];
+			headerBlock[0, columnIndex++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_Num, true);
+			headerBlock[0, columnIndex++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_DataSet, true);
+			headerBlock[0, columnIndex++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_DateTime, true);
+			headerBlock[0, columnIndex++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_Flag, true);
 			List<CustomQCIndex> list = new List<CustomQCIndex>();
 			List<QCIndex> addedCustomIndices = new List<QCIndex>();
 			QCIndexComparer eq = new QCIndexComparer();
 			for (int i = 0; i < qcIndexSheetItemList.Count; i++)
 			{
 				QCIndex index = qcIndexSheetItemList[i].Index;
-				string str = "";
+				string description = "";
 				if (index.IndexType.CustomQcIndex != null)
 				{
-					str = index.IndexType.CustomQcIndex.Name;
+					description = index.IndexType.CustomQcIndex.Name;
 					if (!addedCustomIndices.Contains(index, eq))
 					{
 						addedCustomIndices.Add(index);
@@ -678,30 +678,30 @@ namespace SELRODEX.Kaluza.UI.Sheet
 				{
 					if (index.IndexType.IsHardwareIndex)
 					{
-						str = index.IndexType.HardwareIndex.Description();
+						description = index.IndexType.HardwareIndex.Description();
 					}
 					else
 					{
-						str = index.IndexType.StatisticIndex.Description();
+						description = index.IndexType.StatisticIndex.Description();
 					}
 				}
-				string value = str;
+				string value = description;
 				if (index.IndexType.CustomQcIndex == null)
 				{
 					value = this.AddGateParameterName(index, value);
 				}
-				array[0, num + i] = CsvFormatter.FormatExportString(value, true);
+				headerBlock[0, columnIndex + i] = CsvFormatter.FormatExportString(value, true);
 			}
-			array[0, num2 + qcIndexSheetItemList.Count] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_Comment, true);
-			this.CopyArrayData(array, ref outputData, dataSetRefCollection.Count + 1, num2 + qcIndexSheetItemList.Count + num3, rowIndex);
+			headerBlock[0, firstQCColumn + qcIndexSheetItemList.Count] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_Comment, true);
+			this.CopyArrayData(headerBlock, ref outputData, dataSetRefCollection.Count + 1, firstQCColumn + qcIndexSheetItemList.Count + commentColumnCount, rowIndex);
 			// Formula rows start after the header, the data rows, one blank row, the two limit
 			// rows and another blank row. With 10 data sets that is rowIndex + 15.
-			int num4 = 1 + dataSetRefCollection.Count + separatorRowCount + 3;
+			int formulaRowOffset = 1 + dataSetRefCollection.Count + separatorRowCount + 3;
 			for (int j = 0; j < list.Count; j++)
 			{
 				CustomQCIndex customQCIndex = list[j];
-				outputData[rowIndex + num4 + j, 0] = CsvFormatter.FormatExportString(customQCIndex.Name, true);
-				outputData[rowIndex + num4 + j, 1] = CsvFormatter.FormatExportExpression(customQCIndex.Expression);
+				outputData[rowIndex + formulaRowOffset + j, 0] = CsvFormatter.FormatExportString(customQCIndex.Name, true);
+				outputData[rowIndex + formulaRowOffset + j, 1] = CsvFormatter.FormatExportExpression(customQCIndex.Expression);
 			}
 		}
 		/// <summary>
