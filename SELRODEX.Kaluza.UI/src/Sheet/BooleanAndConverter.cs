@@ -34,7 +34,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
             // again.
             foreach (object value in values)
             {
-                bool flag = false;
+                bool isTrue = false;
 
                 // Values that are not booleans, such as UnsetValue while a binding is still
                 // resolving, throw InvalidCastException and are counted as false.
@@ -42,7 +42,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 {
                     // Unboxing a null throws NullReferenceException rather than
                     // InvalidCastException, so a null value is counted as false before unboxing.
-                    flag = value != null && (bool)value;
+                    isTrue = value != null && (bool)value;
                 }
                 catch (InvalidCastException)
                 {
@@ -50,7 +50,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 
                 // Once result is false it stays false: true,true gives true, while true,"x" gives
                 // false.
-                result = result ? flag : false;
+                result = result ? isTrue : false;
             }
 
             return result;

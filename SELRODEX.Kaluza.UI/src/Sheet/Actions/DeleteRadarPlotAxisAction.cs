@@ -56,14 +56,14 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
             {
                 // Items that are not radar plots are skipped, so a mixed selection removes the
                 // axis only where one exists.
-                RadarPlotSheetItem item2 = item as RadarPlotSheetItem;
-                if (item2 != null)
+                RadarPlotSheetItem radarPlotItem = item as RadarPlotSheetItem;
+                if (radarPlotItem != null)
                 {
-                    Measurement measurement = item2.DataSetRef.Protocol.Measurements[this.MeasurementName];
-                    item2.Axes.Remove(measurement, this.Scale);
+                    Measurement measurement = radarPlotItem.DataSetRef.Protocol.Measurements[this.MeasurementName];
+                    radarPlotItem.Axes.Remove(measurement, this.Scale);
                     // The axis is also removed from each visible gate so those gates keep the same
                     // axes as the plot.
-                    foreach (Gate gate in item2.VisibleGates)
+                    foreach (Gate gate in radarPlotItem.VisibleGates)
                     {
                         gate.Axes.Remove(measurement, this.Scale);
                     }

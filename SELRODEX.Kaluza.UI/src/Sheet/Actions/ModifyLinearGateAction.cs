@@ -13,7 +13,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 		{
 			// Only a gate selection holds logical coordinates needing world conversion; other
 			// selections store X values as given.
-			var flag = base.Selection is SELRODEX.Kaluza.UI.Common.Actions.GateSelection;
+			var isGateSelection = base.Selection is SELRODEX.Kaluza.UI.Common.Actions.GateSelection;
 			foreach (SELRODEX.Kaluza.Model.ILinearCoordinates current in base.Selection.GetILinearCoordinatesItems(model))
 			{
 				if (current is SELRODEX.Kaluza.Model.LinearGate)
@@ -21,11 +21,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                     var xAxis = (current as LinearGate).Axes[0];
                     if (this.X0.HasValue)
 					{
-						current.X0 = (flag ? xAxis.LogicalToWorld((double)this.X0) : ((double)this.X0));
+						current.X0 = (isGateSelection ? xAxis.LogicalToWorld((double)this.X0) : ((double)this.X0));
 					}
 					if (this.X1.HasValue)
 					{
-						current.X1 = (flag ? xAxis.LogicalToWorld((double)this.X1) : ((double)this.X1));
+						current.X1 = (isGateSelection ? xAxis.LogicalToWorld((double)this.X1) : ((double)this.X1));
 					}
 					if (this.Y.HasValue)
 					{

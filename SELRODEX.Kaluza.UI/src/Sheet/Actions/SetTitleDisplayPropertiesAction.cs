@@ -46,13 +46,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
             {
                 // A null custom title keeps the existing title rather than clearing it.
                 item.Title = _CustomTitle ?? item.Title;
-                var item2 = item as Model.TransformationPlotSheetItem;
-                if (item2 != null)
+                var transformationPlotItem = item as Model.TransformationPlotSheetItem;
+                if (transformationPlotItem != null)
                 {
-                    item2.UseCustomTitle = _UseCustomTitle ?? item2.UseCustomTitle;
-                    item2.ShowTransformationNameInTitle = _ShowName ?? item2.ShowTransformationNameInTitle;
-                    item2.ShowTransformationDescriptionInTitle = _ShowDescription ?? item2.ShowTransformationDescriptionInTitle;
-                    item2.ShowTransformationScaleInTitle = _ShowScale ?? item2.ShowTransformationScaleInTitle;
+                    transformationPlotItem.UseCustomTitle = _UseCustomTitle ?? transformationPlotItem.UseCustomTitle;
+                    transformationPlotItem.ShowTransformationNameInTitle = _ShowName ?? transformationPlotItem.ShowTransformationNameInTitle;
+                    transformationPlotItem.ShowTransformationDescriptionInTitle = _ShowDescription ?? transformationPlotItem.ShowTransformationDescriptionInTitle;
+                    transformationPlotItem.ShowTransformationScaleInTitle = _ShowScale ?? transformationPlotItem.ShowTransformationScaleInTitle;
                 }
             }
         }

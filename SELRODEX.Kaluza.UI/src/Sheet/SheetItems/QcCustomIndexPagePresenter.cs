@@ -448,11 +448,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
         private bool CanDeleteColumn()
         {
-            bool flag = SelectedColumnIndex >= 0 && SelectedColumnIndex < CustomQCIndexList.Count;
-            bool flag2 = SelectedColumn != null;
-            if (flag)
+            bool isIndexInRange = SelectedColumnIndex >= 0 && SelectedColumnIndex < CustomQCIndexList.Count;
+            bool hasSelectedColumn = SelectedColumn != null;
+            if (isIndexInRange)
             {
-                return flag2;
+                return hasSelectedColumn;
             }
             return false;
         }

@@ -227,16 +227,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             }
 
             // Pairwise scan over the parent map, quadratic in the number of gates: for every entry
-            // whose parent is item1's gate, item1's own parent becomes that entry's grandparent.
-            foreach (var item1 in parentGateMap)
+            // whose parent is gateEntry's gate, gateEntry's own parent becomes that entry's grandparent.
+            foreach (var gateEntry in parentGateMap)
             {
-                int? key = item1.Key;
-                foreach (var item2 in parentGateMap)
+                int? key = gateEntry.Key;
+                foreach (var childEntry in parentGateMap)
                 {
-                    var val = item2.Value;
+                    var val = childEntry.Value;
                     if (val == key)
                     {
-                        gParentGateMap[item2.Key] = item1.Value;
+                        gParentGateMap[childEntry.Key] = gateEntry.Value;
                     }
                 }
             }
@@ -266,15 +266,15 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 }
             }
 
-            foreach (var item1 in parentGateMap)
+            foreach (var gateEntry in parentGateMap)
             {
-                int? key = item1.Key;
-                foreach (var item2 in parentGateMap)
+                int? key = gateEntry.Key;
+                foreach (var childEntry in parentGateMap)
                 {
-                    var val = item2.Value;
+                    var val = childEntry.Value;
                     if (val == key)
                     {
-                        gParentGateMap[item2.Key] = item1.Value;
+                        gParentGateMap[childEntry.Key] = gateEntry.Value;
                     }
                 }
             }

@@ -142,13 +142,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.Tools
                         // to it. With a single item the loop only ever sets the first one.
                         if (list.Count == 1)
                         {
-                            bool flag = true;
+                            bool isFirst = true;
                             foreach (SheetItemNode node in list)
                             {
-                                if (flag)
+                                if (isFirst)
                                 {
                                     node.Item.IsAlignFocus = true;
-                                    flag = false;
+                                    isFirst = false;
                                 }
                                 else
                                 {
