@@ -204,12 +204,12 @@ namespace SELRODEX.Kaluza.UI.Sheet
             var comboBox = sender as ComboBox;
             if (comboBox.SelectedIndex == 0)
                 return;
-            var str = comboBox.SelectedValue.ToString();
+            var sheetName = comboBox.SelectedValue.ToString();
             // Each combo box's Tag holds the side index as text, 0 or 1.
             var index = int.Parse((sender as ComboBox).Tag.ToString());
-            if (_ReportSheetMDictionary.ContainsKey(str))
+            if (_ReportSheetMDictionary.ContainsKey(sheetName))
             {
-                LinkView(index, _ReportSheetMDictionary[str]);
+                LinkView(index, _ReportSheetMDictionary[sheetName]);
                 SetActiveView(index);
             }
         }

@@ -72,9 +72,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
     {
       // Each accumulator gathers one kind of problem across all nodes, so that each kind yields at
       // most one message.
-      var acc1 = new AddToSheetMessageAccumulator(DestinationSheet);
-      var acc2 = new NotLinkableMessageAccumulator();
-      var acc3 = new LinkSourceMissingMessageAccumulator();
+      var addToSheetAccumulator = new AddToSheetMessageAccumulator(DestinationSheet);
+      var notLinkableAccumulator = new NotLinkableMessageAccumulator();
+      var linkSourceMissingAccumulator = new LinkSourceMissingMessageAccumulator();
       var data = new List<ExistingItemData>(SerializedData.NodeIds.Count);
       for (var index = 0; index < SerializedData.NodeIds.Count; index++)
       {
@@ -82,9 +82,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
         // The source node is looked up by its id in the protocol the data was serialized from.
         var origNode = DeserializedEntry.Protocol.Sheets.FindNode(id);
-        origNode.Item.Accept(acc1);
-        // Items that cannot be added to the destination sheet are dropped, and acc1 records why.
-        if (acc1.CanAddToSheet)
+        origNode.Item.Accept(addToSheetAccumulator);
+        // Items that cannot be added to the destination sheet are dropped, and addToSheetAccumulator records why.
+        if (addToSheetAccumulator.CanAddToSheet)
         {
           var item = new ExistingItemData { Operation = ExistingItemOperation.Copy, SourceNode = origNode };
           // ClientSizes, when present, is indexed in step with NodeIds, so both lists must keep
@@ -100,19 +100,19 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
             // if the same item (with the same id) is already on the sheet, then this is a link; otherwise plain copy
             var node = DestinationEntry.Protocol.Sheets.FindNode(id);
             // An item is linked only when a node with the same id already exists in the
-            // destination; otherwise it stays a copy and acc3 reports the missing link source.
+            // destination; otherwise it stays a copy and linkSourceMissingAccumulator reports the missing link source.
             if (node != null)
             {
               item.Operation = ExistingItemOperation.Link;
             }
             else
             {
-              origNode.Item.Accept(acc3);
+              origNode.Item.Accept(linkSourceMissingAccumulator);
             }
           } else
           {
-            // Item types that cannot be linked are still copied, but acc2 reports them.
-            origNode.Item.Accept(acc2);
+            // Item types that cannot be linked are still copied, but notLinkableAccumulator reports them.
+            origNode.Item.Accept(notLinkableAccumulator);
           }
           data.Add(item);
         }
@@ -120,19 +120,19 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
       // The messages are added only after the loop, so each kind appears once however many items
       // triggered it.
-      if (acc1.Message != null)
+      if (addToSheetAccumulator.Message != null)
       {
-        Messages.Add(acc1.Message);
+        Messages.Add(addToSheetAccumulator.Message);
       }
 
-      if (acc2.Message != null)
+      if (notLinkableAccumulator.Message != null)
       {
-        Messages.Add(acc2.Message);
+        Messages.Add(notLinkableAccumulator.Message);
       }
 
-      if (acc3.Message != null)
+      if (linkSourceMissingAccumulator.Message != null)
       {
-        Messages.Add(acc3.Message);
+        Messages.Add(linkSourceMissingAccumulator.Message);
       }
 
       return data;

@@ -22,34 +22,34 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
 			// handler list between the read and the write.
 			add
 			{
-				WritingProgressChangedEventHandler handler2;
+				WritingProgressChangedEventHandler expectedHandler;
 				WritingProgressChangedEventHandler snapshot = _writingProgressChangedEvent;
 				do
 				{
-					handler2 = snapshot;
-					WritingProgressChangedEventHandler value2 = (WritingProgressChangedEventHandler)Delegate.Combine(handler2, value);
+					expectedHandler = snapshot;
+					WritingProgressChangedEventHandler updatedHandler = (WritingProgressChangedEventHandler)Delegate.Combine(expectedHandler, value);
 					snapshot = System.Threading.Interlocked.CompareExchange(
 						ref _writingProgressChangedEvent,
-						value2,
-						handler2);
-				} while (snapshot != handler2);
+						updatedHandler,
+						expectedHandler);
+				} while (snapshot != expectedHandler);
 			}
 
 			// Same compare-and-swap loop as add, so concurrent add and remove calls lose no
 			// handler.
 			remove
 			{
-				WritingProgressChangedEventHandler handler2;
+				WritingProgressChangedEventHandler expectedHandler;
 				WritingProgressChangedEventHandler snapshot = _writingProgressChangedEvent;
 				do
 				{
-					handler2 = snapshot;
-					WritingProgressChangedEventHandler value2 = (WritingProgressChangedEventHandler)Delegate.Remove(handler2, value);
+					expectedHandler = snapshot;
+					WritingProgressChangedEventHandler updatedHandler = (WritingProgressChangedEventHandler)Delegate.Remove(expectedHandler, value);
 					snapshot = System.Threading.Interlocked.CompareExchange(
 						ref _writingProgressChangedEvent,
-						value2,
-						handler2);
-				} while (snapshot != handler2);
+						updatedHandler,
+						expectedHandler);
+				} while (snapshot != expectedHandler);
 			}
 		}
 

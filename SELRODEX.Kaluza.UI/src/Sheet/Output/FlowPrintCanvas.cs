@@ -116,13 +116,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
 
         // When grouping, an item may be no taller than the page less one header line and its
         // spacing, so that a header and the item can always share a page.
-        var height2 = (includeDataSetGroupingHeaders) ? size.Height - CurrentGroup.Name.Height - QCTitleSpacing : size.Height;
+        var maxItemHeight = (includeDataSetGroupingHeaders) ? size.Height - CurrentGroup.Name.Height - QCTitleSpacing : size.Height;
         // Scale item if too wide
-        if ((width > size.Width) || (height > height2))
+        if ((width > size.Width) || (height > maxItemHeight))
         {
           // Scale to fit page
           var scaleX = size.Width / width;
-          var scaleY = height2 / height;
+          var scaleY = maxItemHeight / height;
           var scaleXY = Math.Min(scaleX, scaleY);
 
           // Only scale wrappers if they wouldn't be too small

@@ -30,53 +30,53 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
 			// One visitor is reused and Result is read right after each Accept, so every Visit
 			// must assign Result or the previous item's options would be merged again.
-			var visitor0 = new AxisOptionsSheetItemVisitor();
-			_CurrentState.SheetItems[0].Item.Accept(visitor0);
-			AxisOptions opt1 = visitor0.Result;
+			var visitor = new AxisOptionsSheetItemVisitor();
+			_CurrentState.SheetItems[0].Item.Accept(visitor);
+			AxisOptions mergedOptions = visitor.Result;
 			// The loop starts at index 0 again, so the first item is merged with itself; this is
 			// harmless because merging a value with itself leaves it unchanged. An empty
 			// SheetItems list fails at index 0 before the loop is reached.
 			foreach (SheetItemNode node in _CurrentState.SheetItems)
 			{
-				node.Item.Accept(visitor0);
-				MergeAxisOptions(opt1, visitor0.Result);
+				node.Item.Accept(visitor);
+				MergeAxisOptions(mergedOptions, visitor.Result);
 			}
 			// Transformation options (name, description, scale) stay visible only when every
 			// selected plot has custom labels definitely off; a null (mixed) or true UseCustom
 			// hides them.
-			opt1.TransformationOptionsVisible &= (!opt1.UseCustom.GetValueOrDefault() && opt1.UseCustom.HasValue);
+			mergedOptions.TransformationOptionsVisible &= (!mergedOptions.UseCustom.GetValueOrDefault() && mergedOptions.UseCustom.HasValue);
 			try
 			{
 				// Setting IsChecked below raises Checked/Unchecked; the flag makes the handlers
 				// return early so refreshing the page does not execute model actions.
 				_Updating = true;
-				this._GridOptionsPanel.Visibility = opt1.GridOptionsVisible ? Visibility.Visible : Visibility.Collapsed;
-				this._TransformOptionsPanel.Visibility = opt1.TransformationOptionsVisible ? Visibility.Visible : Visibility.Collapsed;
-				this._ShowYAxisLabel.Visibility = opt1.LabelOptionsVisible ? Visibility.Visible : Visibility.Collapsed;
-				this._AxesUseCustom.Visibility = opt1.ShowUseCustom ? Visibility.Visible : Visibility.Collapsed;
-				this._ShowLegend.Visibility = opt1.LegendOptionsVisible ? Visibility.Visible : Visibility.Collapsed;
-				this._ShowLegendInPlot.Visibility = opt1.LegendInPlotOptionsVisible ? Visibility.Visible : Visibility.Collapsed;
+				this._GridOptionsPanel.Visibility = mergedOptions.GridOptionsVisible ? Visibility.Visible : Visibility.Collapsed;
+				this._TransformOptionsPanel.Visibility = mergedOptions.TransformationOptionsVisible ? Visibility.Visible : Visibility.Collapsed;
+				this._ShowYAxisLabel.Visibility = mergedOptions.LabelOptionsVisible ? Visibility.Visible : Visibility.Collapsed;
+				this._AxesUseCustom.Visibility = mergedOptions.ShowUseCustom ? Visibility.Visible : Visibility.Collapsed;
+				this._ShowLegend.Visibility = mergedOptions.LegendOptionsVisible ? Visibility.Visible : Visibility.Collapsed;
+				this._ShowLegendInPlot.Visibility = mergedOptions.LegendInPlotOptionsVisible ? Visibility.Visible : Visibility.Collapsed;
 
-				this._ShowGridLines.Visibility = opt1.GridLinesOptionsVisible? Visibility.Visible : Visibility.Collapsed;
+				this._ShowGridLines.Visibility = mergedOptions.GridLinesOptionsVisible? Visibility.Visible : Visibility.Collapsed;
 
-				_AxesShowName.IsChecked = opt1.ShowName;
-				_AxesShowDescription.IsChecked = opt1.ShowDescription;
-				_AxesShowScale.IsChecked = opt1.ShowScale;
-				_ShowYAxisLabel.IsChecked = opt1.ShowYAxisLabel;
+				_AxesShowName.IsChecked = mergedOptions.ShowName;
+				_AxesShowDescription.IsChecked = mergedOptions.ShowDescription;
+				_AxesShowScale.IsChecked = mergedOptions.ShowScale;
+				_ShowYAxisLabel.IsChecked = mergedOptions.ShowYAxisLabel;
 				// A null merged value puts the check box into its indeterminate state, which shows
 				// the selection is mixed.
-				_AxesUseCustom.IsChecked = opt1.UseCustom;
-				_ShowGridLines.IsChecked = opt1.ShowGridLines;
-				_ShowTicks.IsChecked = opt1.ShowTickMarks;
-				_ShowLegend.IsChecked = opt1.ShowLegend;
-				_ShowLegendInPlot.IsChecked = opt1.ShowLegendInPlot;
+				_AxesUseCustom.IsChecked = mergedOptions.UseCustom;
+				_ShowGridLines.IsChecked = mergedOptions.ShowGridLines;
+				_ShowTicks.IsChecked = mergedOptions.ShowTickMarks;
+				_ShowLegend.IsChecked = mergedOptions.ShowLegend;
+				_ShowLegendInPlot.IsChecked = mergedOptions.ShowLegendInPlot;
 
 				// The first message applies when nothing, including the custom label box, would be
 				// shown; the second applies when only the custom label box remains but the caller
 				// does not allow it.
-				if (!opt1.GridOptionsVisible && !opt1.LabelOptionsVisible && !opt1.TransformationOptionsVisible && !opt1.ShowUseCustom)
+				if (!mergedOptions.GridOptionsVisible && !mergedOptions.LabelOptionsVisible && !mergedOptions.TransformationOptionsVisible && !mergedOptions.ShowUseCustom)
 					_SelectionErrorMessage.Text = Properties.Resources.Sheet_MultipleSelectNoAxisOptionsError;
-				else if(!canShowCustom && !opt1.GridOptionsVisible && !opt1.LabelOptionsVisible && !opt1.TransformationOptionsVisible)
+				else if(!canShowCustom && !mergedOptions.GridOptionsVisible && !mergedOptions.LabelOptionsVisible && !mergedOptions.TransformationOptionsVisible)
 				{
 					_SelectionErrorMessage.Text = Properties.Resources.Sheet_MultipleSelectCustomAxisError;
 				}
@@ -89,7 +89,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			{
 				_Updating = false;
 			}
-			return opt1.UseCustom;
+			return mergedOptions.UseCustom;
 		}
 
 		public void ShowCustomerAxis(bool isshow)
@@ -101,24 +101,24 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 		/// Setting values merge through MergeValues, and visibility flags are ANDed, so an option
 		/// appears only when every selected item supports it.
 		/// </summary>
-		static void MergeAxisOptions(AxisOptionsPageComponent.AxisOptions accumulator, AxisOptionsPageComponent.AxisOptions opt2)
+		static void MergeAxisOptions(AxisOptionsPageComponent.AxisOptions accumulator, AxisOptionsPageComponent.AxisOptions itemOptions)
 		{
-			accumulator.ShowName = RadialMenuUtilities.MergeValues(accumulator.ShowName, opt2.ShowName);
-			accumulator.ShowDescription = RadialMenuUtilities.MergeValues(accumulator.ShowDescription, opt2.ShowDescription);
-			accumulator.ShowScale = RadialMenuUtilities.MergeValues(accumulator.ShowScale, opt2.ShowScale);
-			accumulator.TransformationOptionsVisible &= opt2.TransformationOptionsVisible;
-			accumulator.ShowYAxisLabel = RadialMenuUtilities.MergeValues(accumulator.ShowYAxisLabel, opt2.ShowYAxisLabel);
-			accumulator.LabelOptionsVisible &= opt2.LabelOptionsVisible;
-			accumulator.ShowLegend = RadialMenuUtilities.MergeValues(accumulator.ShowLegend, opt2.ShowLegend);
-			accumulator.LegendOptionsVisible &= opt2.LegendOptionsVisible;
-			accumulator.ShowLegendInPlot = RadialMenuUtilities.MergeValues(accumulator.ShowLegendInPlot, opt2.ShowLegendInPlot);
-			accumulator.LegendInPlotOptionsVisible &= opt2.LegendInPlotOptionsVisible;
-			accumulator.ShowTickMarks = RadialMenuUtilities.MergeValues(accumulator.ShowTickMarks, opt2.ShowTickMarks);
-			accumulator.ShowGridLines = RadialMenuUtilities.MergeValues(accumulator.ShowGridLines, opt2.ShowGridLines);
-			accumulator.GridOptionsVisible &= opt2.GridOptionsVisible;
-			accumulator.GridLinesOptionsVisible &= opt2.GridLinesOptionsVisible;
-			accumulator.UseCustom = RadialMenuUtilities.MergeValues(accumulator.UseCustom, opt2.UseCustom);
-			accumulator.ShowUseCustom &= opt2.ShowUseCustom;
+			accumulator.ShowName = RadialMenuUtilities.MergeValues(accumulator.ShowName, itemOptions.ShowName);
+			accumulator.ShowDescription = RadialMenuUtilities.MergeValues(accumulator.ShowDescription, itemOptions.ShowDescription);
+			accumulator.ShowScale = RadialMenuUtilities.MergeValues(accumulator.ShowScale, itemOptions.ShowScale);
+			accumulator.TransformationOptionsVisible &= itemOptions.TransformationOptionsVisible;
+			accumulator.ShowYAxisLabel = RadialMenuUtilities.MergeValues(accumulator.ShowYAxisLabel, itemOptions.ShowYAxisLabel);
+			accumulator.LabelOptionsVisible &= itemOptions.LabelOptionsVisible;
+			accumulator.ShowLegend = RadialMenuUtilities.MergeValues(accumulator.ShowLegend, itemOptions.ShowLegend);
+			accumulator.LegendOptionsVisible &= itemOptions.LegendOptionsVisible;
+			accumulator.ShowLegendInPlot = RadialMenuUtilities.MergeValues(accumulator.ShowLegendInPlot, itemOptions.ShowLegendInPlot);
+			accumulator.LegendInPlotOptionsVisible &= itemOptions.LegendInPlotOptionsVisible;
+			accumulator.ShowTickMarks = RadialMenuUtilities.MergeValues(accumulator.ShowTickMarks, itemOptions.ShowTickMarks);
+			accumulator.ShowGridLines = RadialMenuUtilities.MergeValues(accumulator.ShowGridLines, itemOptions.ShowGridLines);
+			accumulator.GridOptionsVisible &= itemOptions.GridOptionsVisible;
+			accumulator.GridLinesOptionsVisible &= itemOptions.GridLinesOptionsVisible;
+			accumulator.UseCustom = RadialMenuUtilities.MergeValues(accumulator.UseCustom, itemOptions.UseCustom);
+			accumulator.ShowUseCustom &= itemOptions.ShowUseCustom;
 		}
 
 		/// <summary>
