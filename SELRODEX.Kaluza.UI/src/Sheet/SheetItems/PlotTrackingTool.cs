@@ -409,8 +409,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 								// The logarithmic minimum is range divided by 10^decades. For
 								// example, a range of 262144 with 4 decades gives about 26.2.
 								double preValue = range / Math.Pow(10, logarithmicScaleCoeff.Decades);
-								double value2 = preValue;
-								m_PlotPanManipulator.PanXScaleMin = (Single)value2;
+								m_PlotPanManipulator.PanXScaleMin = (Single)preValue;
 							}
 						}
 						else if (sheetItem is ScatterPlotSheetItem)
@@ -440,8 +439,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
 								LogarithmicScaleCoefficients logarithmicScaleCoeff = scatterPlotSheetItem.XAxis.Measurement.ScaleCoefficients[Scale.Logarithmic] as LogarithmicScaleCoefficients;
 								double preValue = range / Math.Pow(10, logarithmicScaleCoeff.Decades);
-								double value2 = preValue;
-								m_PlotPanManipulator.PanXScaleMin = (Single)value2;
+								m_PlotPanManipulator.PanXScaleMin = (Single)preValue;
 							}
 
 							if (scatterPlotSheetItem.YAxis.Scale == Scale.Logicle)
@@ -459,8 +457,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
 								LogarithmicScaleCoefficients logarithmicScaleCoeff = (scatterPlotSheetItem.YAxis.Measurement.ScaleCoefficients[Scale.Logarithmic] as LogarithmicScaleCoefficients);
 								double preValue = range / Math.Pow(10, logarithmicScaleCoeff.Decades);
-								double value2 = preValue;
-								m_PlotPanManipulator.PanYScaleMin = (Single)value2;
+								m_PlotPanManipulator.PanYScaleMin = (Single)preValue;
 							}
 
 						}
