@@ -513,14 +513,12 @@ namespace SELRODEX.Kaluza.UI.Sheet
         return null;
       }
 
-      TextBox tb = grid.FindName(name) as TextBox;
-      return tb;
+      return grid.FindName(name) as TextBox;
     }
 
     private ResizableContainer FindResizableContainer()
     {
-      ResizableContainer rc = VisualTreeUtilities.FindVisualParent<ResizableContainer>(this);
-      return rc;
+      return VisualTreeUtilities.FindVisualParent<ResizableContainer>(this);
     }
 
     private void PerformFadeAnimation(FrameworkElement element)

@@ -70,8 +70,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 
         public static explicit operator ReportSheetPresenter(ComparedSheetPresenter presenter)
         {
-            ReportSheetPresenter p = presenter.GetActiveReportSheetPresenter();
-            return p;
+            return presenter.GetActiveReportSheetPresenter();
         }
         #endregion
         public new Model.Sheet Sheet

@@ -274,8 +274,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
             {
                 if (this.SelectedDataSet != null)
                 {
-                    IEnumerable<DataSetRef> result = new DataSetRef[] { this.SelectedDataSet };
-                    return result;
+                    return new DataSetRef[] { this.SelectedDataSet };
                 }
                 else
                 {

@@ -169,8 +169,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
         public override bool Coalesce(IAction action)
         {
             ModifyEllipseGateAction item = action as ModifyEllipseGateAction;
-            bool retVal = item != null && !item.StartsNewInteraction && GateSelection.AreSameSelection(Selection, item.Selection);
-            return retVal;
+            return item != null && !item.StartsNewInteraction && GateSelection.AreSameSelection(Selection, item.Selection);
         }
         #endregion
 

@@ -238,8 +238,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         {
             _Presenter.FormulaProcessor.Text = tbExpression.Text;
             _Presenter.FormulaProcessor.Prepare();
-            var result = _Presenter.FormulaProcessor.Evaluate() as InterpreterError;
-            return result;
+            return _Presenter.FormulaProcessor.Evaluate() as InterpreterError;
         }
 
         private void BtCancel_OnClick(object sender, RoutedEventArgs e)

@@ -174,8 +174,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 			{
 				// A new selection is built on every read, so each action gets its own selection
 				// object.
-				var sel = OverlayLayerSelection.CreateOverlayLayerSelection(_overlayLayerInModel);
-				return sel;
+				return OverlayLayerSelection.CreateOverlayLayerSelection(_overlayLayerInModel);
 			}
 		}
 
