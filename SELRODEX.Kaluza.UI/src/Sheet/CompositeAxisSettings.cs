@@ -112,10 +112,10 @@ namespace SELRODEX.Kaluza.UI.Sheet
             {
                 foreach (var dsr in ParentProtocol.DataSetRefs)
                 {
-                    var m = GetMeasurementForDataSet(dsr);
-                    if (m != null)
+                    var measurement = GetMeasurementForDataSet(dsr);
+                    if (measurement != null)
                     {
-                        return m.DefaultScale;
+                        return measurement.DefaultScale;
                     }
                 }
                 return Scale.Linear;

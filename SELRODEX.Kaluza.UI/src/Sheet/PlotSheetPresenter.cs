@@ -325,8 +325,8 @@ namespace SELRODEX.Kaluza.UI.Sheet
 					// The date uses the invariant culture so it does not depend on the user's
 					// locale.
 					string format = "yyyy-MM-dd";
-					string s = date.ToString(format, DateTimeFormatInfo.InvariantInfo);
-					dateString = CsvFormatter.FormatExportDateTimeString(s);
+					string dateText = date.ToString(format, DateTimeFormatInfo.InvariantInfo);
+					dateString = CsvFormatter.FormatExportDateTimeString(dateText);
 				}
 				// Pre-increment puts the first data set on the row just below the header.
 				this.ExportQCCSVData(current, inputIndex, dateString, ++rowIndex, ref outputData, qCIndexList);

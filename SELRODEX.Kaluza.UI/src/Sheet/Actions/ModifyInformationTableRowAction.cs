@@ -70,8 +70,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
        /// </summary>
        public override bool Coalesce(IAction action)
        {
-          var a = action as ModifyInformationTableRowAction;
-          return a != null && Selection.IsSameSelection(a.Selection) && a.RowIndex == RowIndex;
+          var otherAction = action as ModifyInformationTableRowAction;
+          return otherAction != null && Selection.IsSameSelection(otherAction.Selection) && otherAction.RowIndex == RowIndex;
        }
 
        private int _RowIndex;

@@ -150,10 +150,10 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
         /// </returns>
         public override bool Coalesce(IAction action)
         {
-            var m = action as ModifyRectZoomInMarkerAction;
+            var otherAction = action as ModifyRectZoomInMarkerAction;
             // Markers are matched by selection alone, so a drag on one marker keeps being merged
             // until a step starts a new interaction.
-            return m != null && !m.StartsNewInteraction && this.Selection.IsSameSelection(m.Selection);
+            return otherAction != null && !otherAction.StartsNewInteraction && this.Selection.IsSameSelection(otherAction.Selection);
         }
 
         /// <summary>

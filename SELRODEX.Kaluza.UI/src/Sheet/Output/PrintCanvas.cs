@@ -95,12 +95,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
 
 		protected static void TriggerLoadedEvent (DependencyObject obj) {
 			obj.WalkVisualTree (a => {
-				var b = a as UIElement;
-				if (b == null) {
+				var element = a as UIElement;
+				if (element == null) {
 					return;
 				}
-				b.RaiseEvent (new RoutedEventArgs (FrameworkElement.LoadedEvent, b));
-				b.InvalidateMeasure ();
+				element.RaiseEvent (new RoutedEventArgs (FrameworkElement.LoadedEvent, element));
+				element.InvalidateMeasure ();
 			});
 		}
 
@@ -110,9 +110,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
 		/// </summary>
 		public virtual void Unload () {
 			this.WalkVisualTree (a => {
-				var b = a as UIElement;
-				if (b != null) {
-					b.RaiseEvent (new RoutedEventArgs (FrameworkElement.UnloadedEvent, b));
+				var element = a as UIElement;
+				if (element != null) {
+					element.RaiseEvent (new RoutedEventArgs (FrameworkElement.UnloadedEvent, element));
 				}
 			});
 			Children.Clear ();

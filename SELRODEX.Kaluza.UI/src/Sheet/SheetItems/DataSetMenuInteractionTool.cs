@@ -25,16 +25,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
             var item = this.View.Presenter.Node.Item as IDisplaysEvents; 
             if (View.Presenter.IsCompositeProtocol)
             {
-                var m = new DataSetSelectionMenu();
+                var menu = new DataSetSelectionMenu();
                 var dataSets = new List<DataSetRef>();
                 foreach (var dataSet in protocol.DataSetRefs)
                 {
                     dataSets.Add(dataSet);
                 }
-                m.DataSets = dataSets;
-                m.SelectedDataSet = item.DataSetRef;
-                m.DataSetChanged = DataSetSelectionChanged;
-                m.Display(this.View.PlotDisplay.PlotSurface.Title, PlacementMode.Top);
+                menu.DataSets = dataSets;
+                menu.SelectedDataSet = item.DataSetRef;
+                menu.DataSetChanged = DataSetSelectionChanged;
+                menu.Display(this.View.PlotDisplay.PlotSurface.Title, PlacementMode.Top);
             }
         }
 

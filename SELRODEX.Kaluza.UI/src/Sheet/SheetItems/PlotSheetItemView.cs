@@ -115,11 +115,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems {
       get {
         var tracker = Tool as PlotTrackingTool;
         var isTracking = tracker != null && tracker.CurrentInteraction.IsTracking;
-        var e = new CanDragSheetItemEventArgs(!isTracking);
+        var args = new CanDragSheetItemEventArgs(!isTracking);
         if (Tool != null) {
-          Tool.OnCanDragSheetItem(e);
+          Tool.OnCanDragSheetItem(args);
         }
-        return e.CanBeDragged;
+        return args.CanBeDragged;
       }
     }
 

@@ -72,75 +72,75 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         public void ApplySettings(PlotControl display)
         {
             display.ShowStats = ShowStats;
-            var p = display.StatisticsSurface.Plot;
-            p.FractionalNumberDecimalDigits = FractionalNumberDecimalDigits;
-            p.PercentValueDecimalDigits = PercentValueDecimalDigits;
-            p.UseFractionalNumberGroupSeparator = UseFractionalNumberGroupSeparator;
-            p.UseWholeNumberGroupSeparator = UseWholeNumberGroupSeparator;
+            var statisticsPlot = display.StatisticsSurface.Plot;
+            statisticsPlot.FractionalNumberDecimalDigits = FractionalNumberDecimalDigits;
+            statisticsPlot.PercentValueDecimalDigits = PercentValueDecimalDigits;
+            statisticsPlot.UseFractionalNumberGroupSeparator = UseFractionalNumberGroupSeparator;
+            statisticsPlot.UseWholeNumberGroupSeparator = UseWholeNumberGroupSeparator;
 
-            p.ShowCount = Population.ShowCount;
-            p.ShowPctGated = Population.ShowPercentGated;
-            p.ShowGptPctGated = Population.ShowGparentPercentGated;
-            p.ShowPctTotal = Population.ShowPercentTotal;
-            p.ShowAbsCnt = Population.ShowAbsCnt;
+            statisticsPlot.ShowCount = Population.ShowCount;
+            statisticsPlot.ShowPctGated = Population.ShowPercentGated;
+            statisticsPlot.ShowGptPctGated = Population.ShowGparentPercentGated;
+            statisticsPlot.ShowPctTotal = Population.ShowPercentTotal;
+            statisticsPlot.ShowAbsCnt = Population.ShowAbsCnt;
             // The grandparent map is rebuilt only when the grandparent percentage is shown;
             // otherwise the plot keeps whatever map it already held.
             if (Population.ShowGparentPercentGated)
             {
-                CreateGparentPercentGatedMap(p);
+                CreateGparentPercentGatedMap(statisticsPlot);
             }
             if (XAxis != null)
             {
-                p.ShowXCv = XAxis.ShowCV;
-                p.ShowXHpcv = XAxis.ShowHPCV;
-                p.ShowXMax = XAxis.ShowMaximum;
-                p.ShowXArithmeticMean = XAxis.ShowArithmeticMean;
-                p.ShowXMedian = XAxis.ShowMedian;
-                p.ShowXMedianBin = XAxis.ShowMedianBin;
-                p.ShowXMin = XAxis.ShowMinimum;
-                p.ShowXMode = XAxis.ShowMode;
-                p.ShowXStdDev = XAxis.ShowStdDev;
-                p.ShowXGeometricMean = XAxis.ShowGeometricMean;
+                statisticsPlot.ShowXCv = XAxis.ShowCV;
+                statisticsPlot.ShowXHpcv = XAxis.ShowHPCV;
+                statisticsPlot.ShowXMax = XAxis.ShowMaximum;
+                statisticsPlot.ShowXArithmeticMean = XAxis.ShowArithmeticMean;
+                statisticsPlot.ShowXMedian = XAxis.ShowMedian;
+                statisticsPlot.ShowXMedianBin = XAxis.ShowMedianBin;
+                statisticsPlot.ShowXMin = XAxis.ShowMinimum;
+                statisticsPlot.ShowXMode = XAxis.ShowMode;
+                statisticsPlot.ShowXStdDev = XAxis.ShowStdDev;
+                statisticsPlot.ShowXGeometricMean = XAxis.ShowGeometricMean;
             }
             else
             {
-                p.ShowXCv = false;
-                p.ShowXHpcv = false;
-                p.ShowXMax = false;
-                p.ShowXArithmeticMean = false;
-                p.ShowXMedian = false;
-                p.ShowXMedianBin = false;
-                p.ShowXMin = false;
-                p.ShowXMode = false;
-                p.ShowXStdDev = false;
-                p.ShowXGeometricMean = false;
+                statisticsPlot.ShowXCv = false;
+                statisticsPlot.ShowXHpcv = false;
+                statisticsPlot.ShowXMax = false;
+                statisticsPlot.ShowXArithmeticMean = false;
+                statisticsPlot.ShowXMedian = false;
+                statisticsPlot.ShowXMedianBin = false;
+                statisticsPlot.ShowXMin = false;
+                statisticsPlot.ShowXMode = false;
+                statisticsPlot.ShowXStdDev = false;
+                statisticsPlot.ShowXGeometricMean = false;
             }
 
             if (YAxis != null)
             {
-                p.ShowYCv = YAxis.ShowCV;
-                p.ShowYHpcv = YAxis.ShowHPCV;
-                p.ShowYMax = YAxis.ShowMaximum;
-                p.ShowYArithmeticMean = YAxis.ShowArithmeticMean;
-                p.ShowYMedian = YAxis.ShowMedian;
-                p.ShowYMedianBin = YAxis.ShowMedianBin;
-                p.ShowYMin = YAxis.ShowMinimum;
-                p.ShowYMode = YAxis.ShowMode;
-                p.ShowYStdDev = YAxis.ShowStdDev;
-                p.ShowYGeometricMean = YAxis.ShowGeometricMean;
+                statisticsPlot.ShowYCv = YAxis.ShowCV;
+                statisticsPlot.ShowYHpcv = YAxis.ShowHPCV;
+                statisticsPlot.ShowYMax = YAxis.ShowMaximum;
+                statisticsPlot.ShowYArithmeticMean = YAxis.ShowArithmeticMean;
+                statisticsPlot.ShowYMedian = YAxis.ShowMedian;
+                statisticsPlot.ShowYMedianBin = YAxis.ShowMedianBin;
+                statisticsPlot.ShowYMin = YAxis.ShowMinimum;
+                statisticsPlot.ShowYMode = YAxis.ShowMode;
+                statisticsPlot.ShowYStdDev = YAxis.ShowStdDev;
+                statisticsPlot.ShowYGeometricMean = YAxis.ShowGeometricMean;
             }
             else
             {
-                p.ShowYCv = false;
-                p.ShowYHpcv = false;
-                p.ShowYMax = false;
-                p.ShowYArithmeticMean = false;
-                p.ShowYMedian = false;
-                p.ShowYMedianBin = false;
-                p.ShowYMin = false;
-                p.ShowYMode = false;
-                p.ShowYStdDev = false;
-                p.ShowYGeometricMean = false;
+                statisticsPlot.ShowYCv = false;
+                statisticsPlot.ShowYHpcv = false;
+                statisticsPlot.ShowYMax = false;
+                statisticsPlot.ShowYArithmeticMean = false;
+                statisticsPlot.ShowYMedian = false;
+                statisticsPlot.ShowYMedianBin = false;
+                statisticsPlot.ShowYMin = false;
+                statisticsPlot.ShowYMode = false;
+                statisticsPlot.ShowYStdDev = false;
+                statisticsPlot.ShowYGeometricMean = false;
             }
         }
 

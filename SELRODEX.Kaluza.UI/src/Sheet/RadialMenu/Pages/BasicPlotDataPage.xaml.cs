@@ -1575,21 +1575,21 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// </summary>
         private bool NeedToTransferLegacy(Measurement mParameter)
         {
-            bool b = true;
+            bool needToTransfer = true;
             if (mParameter.MeasurementType == SignalMeasurement.Time || mParameter.SortType != SortIndexType.None)
             {
-                b = false;
+                needToTransfer = false;
             }
             else if (this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Legacy ||
                 this.currentState.SheetItems[0].Item.Protocol.CurrentMode == ScaleModeType.Astrios)
             {
-                b = true;
+                needToTransfer = true;
             }
             else
             {
-                b = false;
+                needToTransfer = false;
             }
-            return b;
+            return needToTransfer;
         }
 
         /// <summary>

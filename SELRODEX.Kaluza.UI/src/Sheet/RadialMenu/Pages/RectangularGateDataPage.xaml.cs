@@ -88,8 +88,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			System.Nullable<double> y1 = settingsAccumulator.Y1;
 			// Only the first gate decides whether coordinates are converted to display units; for
 			// a radar rectangular gate the merged values are shown as stored.
-			var g = this.currentState.Gates[0];
-			if (g is RectangularGate)
+			var firstGate = this.currentState.Gates[0];
+			if (firstGate is RectangularGate)
 			{
 				if (x0.HasValue)
 				{
@@ -135,8 +135,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			System.Nullable<double> y0 = _Y0PositionBox.Value;
 			System.Nullable<double> x1 = _X1PositionBox.Value;
 			System.Nullable<double> y1 = _Y1PositionBox.Value;
-			var g = this.currentState.Gates[0];
-			if (g is RectangularGate)
+			var firstGate = this.currentState.Gates[0];
+			if (firstGate is RectangularGate)
 			{
 				if (x0.HasValue)
 				{
@@ -188,15 +188,14 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 		/// <summary>
 		/// Update the box limits.
 		/// </summary>
-		/// <param name="obj">The gate.</param>
-		private void UpdateBoxLimit(Gate obj)
+		/// <param name="gate">The gate.</param>
+		private void UpdateBoxLimit(Gate gate)
 		{
 			double xMin = Core.Constants.MinimumLogicalValue;
 			double xMax = Core.Constants.MaximumLogicalValue;
 			double yMin = Core.Constants.MinimumLogicalValue;
 			double yMax = Core.Constants.MaximumLogicalValue;
-			var g = obj;
-			if (g is RectangularGate)
+			if (gate is RectangularGate)
 			{
 				// For rectangular gates the limits are the axis coefficient range converted to
 				// display units; otherwise the fixed logical range is used.
