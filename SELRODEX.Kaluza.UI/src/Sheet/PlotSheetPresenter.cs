@@ -229,9 +229,9 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			}
 			base.PasteItems(data, position, link);
 			List<SheetItem> currentSheetItemList = new List<SheetItem>();
-			foreach (SheetItemNode node2 in this.Sheet)
+			foreach (SheetItemNode node in this.Sheet)
 			{
-				currentSheetItemList.Add(node2.Item);
+				currentSheetItemList.Add(node.Item);
 			}
 			List<SheetItem> newSheetItemList = new List<SheetItem>();
 			using (List<SheetItem>.Enumerator enumerator3 = currentSheetItemList.GetEnumerator())
@@ -658,7 +658,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			headerBlock[0, columnIndex++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_DataSet, true);
 			headerBlock[0, columnIndex++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_DateTime, true);
 			headerBlock[0, columnIndex++] = CsvFormatter.FormatExportString(SELRODEX.Kaluza.UI.Properties.QCReportResources.QCCSV_Flag, true);
-			List<CustomQCIndex> list = new List<CustomQCIndex>();
+			List<CustomQCIndex> customQCIndices = new List<CustomQCIndex>();
 			List<QCIndex> addedCustomIndices = new List<QCIndex>();
 			QCIndexComparer eq = new QCIndexComparer();
 			for (int i = 0; i < qcIndexSheetItemList.Count; i++)
@@ -671,7 +671,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
 					if (!addedCustomIndices.Contains(index, eq))
 					{
 						addedCustomIndices.Add(index);
-						list.Add(index.IndexType.CustomQcIndex);
+						customQCIndices.Add(index.IndexType.CustomQcIndex);
 					}
 				}
 				else
@@ -697,9 +697,9 @@ namespace SELRODEX.Kaluza.UI.Sheet
 			// Formula rows start after the header, the data rows, one blank row, the two limit
 			// rows and another blank row. With 10 data sets that is rowIndex + 15.
 			int formulaRowOffset = 1 + dataSetRefCollection.Count + separatorRowCount + 3;
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < customQCIndices.Count; j++)
 			{
-				CustomQCIndex customQCIndex = list[j];
+				CustomQCIndex customQCIndex = customQCIndices[j];
 				outputData[rowIndex + formulaRowOffset + j, 0] = CsvFormatter.FormatExportString(customQCIndex.Name, true);
 				outputData[rowIndex + formulaRowOffset + j, 1] = CsvFormatter.FormatExportExpression(customQCIndex.Expression);
 			}
