@@ -264,7 +264,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 _ManualRangeCheckBox.IsChecked = info.ManualColorBands;
                 // Manual ranges apply only to the five-band layout, so the checkbox is hidden for
                 // 10 or 20 bands.
-                _ManualRangeCheckBox.Visibility = info.BandNum > 5 ? Visibility.Collapsed : Visibility.Visible;
+                _ManualRangeCheckBox.Visibility = info.BandNum > _DefaultBands ? Visibility.Collapsed : Visibility.Visible;
                 _ColorBandModeCombo.Visibility = ApplicationState.CurrentState.IsAcquisition ? Visibility.Collapsed : Visibility.Visible;
 
                 // Band Number
@@ -278,7 +278,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
                 // More than five bands uses the start/end gradient layout. Five or fewer uses the
                 // fixed five-picker grid.
-                if (info.BandNum > 5)
+                if (info.BandNum > _DefaultBands)
                 {
                     ShowCustomizeBandColorInfo(true);
                     ShowDefaultBandColorInfo(false);
@@ -344,7 +344,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             int bandnum = bandnuminfo.Band;
             // Ignore the default case
-            if (bandnum == 5)
+            if (bandnum == _DefaultBands)
                 return;
 
 
