@@ -548,14 +548,14 @@ namespace SELRODEX.Kaluza.UI.Sheet
         /// <returns>The page that is the hit test</returns>
         public int PageHitTest(ref Point point)
         {
-            Rect tmp;
+            Rect pageRect;
             for (int i = 0; i < _PageRects.Count; i++)
             {
-                tmp = _PageRects[i];
+                pageRect = _PageRects[i];
                 // A page is hit within PageSpacing of its edge, which covers the gap and the
                 // shadow around it.
-                tmp.Inflate(PageSpacing, PageSpacing);
-                if (tmp.Contains(point))
+                pageRect.Inflate(PageSpacing, PageSpacing);
+                if (pageRect.Contains(point))
                 {
                     // The point is rewritten to coordinates relative to that page's top-left
                     // corner.
@@ -573,8 +573,8 @@ namespace SELRODEX.Kaluza.UI.Sheet
             // the index stays -1 and the lookup below throws.
             for (int i = 0; i < _PageRects.Count; i++)
             {
-                tmp = _PageRects[i];
-                center = new Point(tmp.X + tmp.Width / 2, tmp.Y + tmp.Height / 2);
+                pageRect = _PageRects[i];
+                center = new Point(pageRect.X + pageRect.Width / 2, pageRect.Y + pageRect.Height / 2);
                 distanceToPoint = Point.Subtract(center, point).LengthSquared;
                 if (distanceToPoint < closestDistance)
                 {

@@ -116,35 +116,35 @@ namespace SELRODEX.Kaluza.UI.Sheet
     public static SheetItemSelection FromActiveSheet(IModel model)
     {
       AnalysisModel dataModel = model as AnalysisModel;
-      var res = new SheetItemSelection();
-      res.WorklistEntryIndex = dataModel.Worklist.SelectedEntryIndex;
+      var selection = new SheetItemSelection();
+      selection.WorklistEntryIndex = dataModel.Worklist.SelectedEntryIndex;
       // A negative index means no worklist entry is selected, and nothing can be resolved.
-      if (res.WorklistEntryIndex < 0)
+      if (selection.WorklistEntryIndex < 0)
         throw new InvalidOperationException();
 
-      var sheet = dataModel.Worklist[res.WorklistEntryIndex].Protocol.Sheets.SelectedSheet;
+      var sheet = dataModel.Worklist[selection.WorklistEntryIndex].Protocol.Sheets.SelectedSheet;
       // With no selected sheet the result is an empty selection, not an error.
       if (sheet != null)
       {
         IList<SheetItemNode> selectedItems = sheet.GetSelectedItems();
         foreach (var item in selectedItems)
         {
-          res.NodeIdentifiers.Add(item.ID);
+          selection.NodeIdentifiers.Add(item.ID);
         }
       }
 
-      return res;
+      return selection;
     }
 
     public static SheetItemSelection GetSheetItemFromActiveSheet(IModel model, int plotID)
     {
       AnalysisModel dataModel = model as AnalysisModel;
-      var res = new SheetItemSelection();
-      res.WorklistEntryIndex = dataModel.Worklist.SelectedEntryIndex;
-      if (res.WorklistEntryIndex < 0)
+      var selection = new SheetItemSelection();
+      selection.WorklistEntryIndex = dataModel.Worklist.SelectedEntryIndex;
+      if (selection.WorklistEntryIndex < 0)
         throw new InvalidOperationException();
 
-      var sheet = dataModel.Worklist[res.WorklistEntryIndex].Protocol.Sheets.SelectedSheet;
+      var sheet = dataModel.Worklist[selection.WorklistEntryIndex].Protocol.Sheets.SelectedSheet;
       if (sheet != null)
       {
         // Adds the ID only if the plot is on the selected sheet; otherwise the selection is empty.
@@ -152,12 +152,12 @@ namespace SELRODEX.Kaluza.UI.Sheet
         {
           if (item.ID == plotID)
           {
-            res.NodeIdentifiers.Add(item.ID);
+            selection.NodeIdentifiers.Add(item.ID);
           }
         }
       }
 
-      return res;
+      return selection;
     }
 
     /// <summary>

@@ -548,11 +548,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
             public void Visit(CorrelationSheetItem item)
             {
-                foreach (var temp in item.CorrelationSeries)
+                foreach (var series in item.CorrelationSeries)
                 {
-                    if (!String.IsNullOrEmpty(temp.Measurement))
+                    if (!String.IsNullOrEmpty(series.Measurement))
                     {
-                        AddMeasurement(DestinationEntry, temp.Measurement);
+                        AddMeasurement(DestinationEntry, series.Measurement);
                     }
                 }
             }
@@ -626,9 +626,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
             public void Visit(RadarPlotSheetItem item)
             {
-                foreach (var temp in item.Axes)
+                foreach (var axis in item.Axes)
                 {
-                    AddMeasurement(TargetDataSets[0].Protocol, temp.Measurement);
+                    AddMeasurement(TargetDataSets[0].Protocol, axis.Measurement);
                 }
 
                 // A radar plot passes its axes and no X/Y axes. Radar gate visits throw if X/Y
@@ -771,8 +771,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                         throw new InvalidOperationException("Attempted to copy bivariate gate with radar axis settings.");
                     }
 
-                    var temp = gate.CreateGateCopy(DestinationDataSet, XAxis, YAxis);
-                    AddGateCopy(gate, temp);
+                    var gateCopy = gate.CreateGateCopy(DestinationDataSet, XAxis, YAxis);
+                    AddGateCopy(gate, gateCopy);
                 }
 
                 void IGateVisitor.Visit(LinearGate gate)
@@ -789,17 +789,17 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
                     if (gate.VerticalConstraint != null)
                     {
-                        var temp = gate.VerticalConstraint.CreateGateCopy(DestinationDataSet, XAxis);
+                        var constraintCopy = gate.VerticalConstraint.CreateGateCopy(DestinationDataSet, XAxis);
                         // Constrained gates are copied as a whole group, and each member is
                         // registered. A later visit to a sibling member is then seen as already
                         // copied.
-                        AddGateCopy(gate.VerticalConstraint.Left, temp.Left);
-                        AddGateCopy(gate.VerticalConstraint.Right, temp.Right);
+                        AddGateCopy(gate.VerticalConstraint.Left, constraintCopy.Left);
+                        AddGateCopy(gate.VerticalConstraint.Right, constraintCopy.Right);
                     }
                     else
                     {
-                        var temp = gate.CreateGateCopy(DestinationDataSet, XAxis);
-                        AddGateCopy(gate, temp);
+                        var gateCopy = gate.CreateGateCopy(DestinationDataSet, XAxis);
+                        AddGateCopy(gate, gateCopy);
                     }
                 }
 
@@ -812,24 +812,24 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
                     if (gate.HingedGateConstraint != null)
                     {
-                        var temp = gate.HingedGateConstraint.CreateGateCopy(DestinationDataSet, XAxis, YAxis);
-                        AddGateCopy(gate.HingedGateConstraint.UpperLeft, temp.UpperLeft);
-                        AddGateCopy(gate.HingedGateConstraint.UpperRight, temp.UpperRight);
-                        AddGateCopy(gate.HingedGateConstraint.LowerLeft, temp.LowerLeft);
-                        AddGateCopy(gate.HingedGateConstraint.LowerRight, temp.LowerRight);
+                        var constraintCopy = gate.HingedGateConstraint.CreateGateCopy(DestinationDataSet, XAxis, YAxis);
+                        AddGateCopy(gate.HingedGateConstraint.UpperLeft, constraintCopy.UpperLeft);
+                        AddGateCopy(gate.HingedGateConstraint.UpperRight, constraintCopy.UpperRight);
+                        AddGateCopy(gate.HingedGateConstraint.LowerLeft, constraintCopy.LowerLeft);
+                        AddGateCopy(gate.HingedGateConstraint.LowerRight, constraintCopy.LowerRight);
                     }
                     else if (gate.StaggeredGateConstraint != null)
                     {
-                        var temp = gate.StaggeredGateConstraint.CreateGateCopy(DestinationDataSet, XAxis, YAxis);
-                        AddGateCopy(gate.StaggeredGateConstraint.UpperLeft, temp.UpperLeft);
-                        AddGateCopy(gate.StaggeredGateConstraint.UpperRight, temp.UpperRight);
-                        AddGateCopy(gate.StaggeredGateConstraint.LowerLeft, temp.LowerLeft);
-                        AddGateCopy(gate.StaggeredGateConstraint.LowerRight, temp.LowerRight);
+                        var constraintCopy = gate.StaggeredGateConstraint.CreateGateCopy(DestinationDataSet, XAxis, YAxis);
+                        AddGateCopy(gate.StaggeredGateConstraint.UpperLeft, constraintCopy.UpperLeft);
+                        AddGateCopy(gate.StaggeredGateConstraint.UpperRight, constraintCopy.UpperRight);
+                        AddGateCopy(gate.StaggeredGateConstraint.LowerLeft, constraintCopy.LowerLeft);
+                        AddGateCopy(gate.StaggeredGateConstraint.LowerRight, constraintCopy.LowerRight);
                     }
                     else
                     {
-                        var temp = gate.CreateGateCopy(DestinationDataSet, XAxis, YAxis);
-                        AddGateCopy(gate, temp);
+                        var gateCopy = gate.CreateGateCopy(DestinationDataSet, XAxis, YAxis);
+                        AddGateCopy(gate, gateCopy);
                     }
                 }
 
@@ -840,8 +840,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                         throw new InvalidOperationException("Attempted to copy radar gates with bivariate axis settings.");
                     }
 
-                    var temp = gate.CreateGateCopy(DestinationDataSet, RadarAxisSettings);
-                    AddGateCopy(gate, temp);
+                    var gateCopy = gate.CreateGateCopy(DestinationDataSet, RadarAxisSettings);
+                    AddGateCopy(gate, gateCopy);
                 }
 
                 void IGateVisitor.Visit(RadarPolygonalGate gate)
@@ -851,8 +851,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                         throw new InvalidOperationException("Attempted to copy radar gates with bivariate axis settings.");
                     }
 
-                    var temp = gate.CreateGateCopy(DestinationDataSet, RadarAxisSettings);
-                    AddGateCopy(gate, temp);
+                    var gateCopy = gate.CreateGateCopy(DestinationDataSet, RadarAxisSettings);
+                    AddGateCopy(gate, gateCopy);
                 }
 
                 void IGateVisitor.Visit(RadarRectangularGate gate)
@@ -862,8 +862,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                         throw new InvalidOperationException("Attempted to copy radar gates with bivariate axis settings.");
                     }
 
-                    var temp = gate.CreateGateCopy(DestinationDataSet, RadarAxisSettings);
-                    AddGateCopy(gate, temp);
+                    var gateCopy = gate.CreateGateCopy(DestinationDataSet, RadarAxisSettings);
+                    AddGateCopy(gate, gateCopy);
                 }
 
                 void IGateVisitor.Visit(RectangularGate gate)
@@ -875,16 +875,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
                     if (gate.QuadrantGateConstraint != null)
                     {
-                        var temp = gate.QuadrantGateConstraint.CreateGateCopy(DestinationDataSet, XAxis, YAxis);
-                        AddGateCopy(gate.QuadrantGateConstraint.UpperLeft, temp.UpperLeft);
-                        AddGateCopy(gate.QuadrantGateConstraint.UpperRight, temp.UpperRight);
-                        AddGateCopy(gate.QuadrantGateConstraint.LowerLeft, temp.LowerLeft);
-                        AddGateCopy(gate.QuadrantGateConstraint.LowerRight, temp.LowerRight);
+                        var constraintCopy = gate.QuadrantGateConstraint.CreateGateCopy(DestinationDataSet, XAxis, YAxis);
+                        AddGateCopy(gate.QuadrantGateConstraint.UpperLeft, constraintCopy.UpperLeft);
+                        AddGateCopy(gate.QuadrantGateConstraint.UpperRight, constraintCopy.UpperRight);
+                        AddGateCopy(gate.QuadrantGateConstraint.LowerLeft, constraintCopy.LowerLeft);
+                        AddGateCopy(gate.QuadrantGateConstraint.LowerRight, constraintCopy.LowerRight);
                     }
                     else
                     {
-                        var temp = gate.CreateGateCopy(DestinationDataSet, XAxis, YAxis);
-                        AddGateCopy(gate, temp);
+                        var gateCopy = gate.CreateGateCopy(DestinationDataSet, XAxis, YAxis);
+                        AddGateCopy(gate, gateCopy);
                     }
                 }
 
