@@ -294,13 +294,13 @@ namespace SELRODEX.Kaluza.UI.Sheet
             bool qcDataChanged = false;
             for (int i = 0; i < this.Model.Worklist[0].Protocol.DataSetRefs.Count; i++)
             {
-                var temp = this.Model.Worklist[0].Protocol.DataSetRefs.Find(i);
-                if (!temp.DataSet.IsQCLocked)
+                var datasetRef = this.Model.Worklist[0].Protocol.DataSetRefs.Find(i);
+                if (!datasetRef.DataSet.IsQCLocked)
                 {
-                    if (temp.DataSet.EngineID.HasValue &&
-                        KaluzaComputeEngine.Current.Analyses.Contains(temp.DataSet.EngineID.Value))
+                    if (datasetRef.DataSet.EngineID.HasValue &&
+                        KaluzaComputeEngine.Current.Analyses.Contains(datasetRef.DataSet.EngineID.Value))
                     {
-                        var analysis = KaluzaComputeEngine.Current.Analyses[temp.DataSet.EngineID.Value];
+                        var analysis = KaluzaComputeEngine.Current.Analyses[datasetRef.DataSet.EngineID.Value];
 
                         QCDataChangedValuesProxy pro = new QCDataChangedValuesProxy(analysis.Protocol);
                         qcDataChanged = pro.QCDataComputeRequired;

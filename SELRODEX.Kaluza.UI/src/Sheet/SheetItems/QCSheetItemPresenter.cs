@@ -782,16 +782,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
         private void UpdateQCSheetItemFilterTime(LeveyJenningsPlot plotLayer)
         {
-            var objInfo = Node.Item as QCSheetItem;
+            var qcSheetItem = Node.Item as QCSheetItem;
 
             // The filter time is seeded only once, when none is stored and at least two points
             // exist. It spans the earliest to the latest analysis date and is never overwritten
             // afterwards.
-            if (objInfo.QCSettings.PerferenceSetting.FilterTime == null && plotLayer.LJPlotAnalyses.Count > 1)
+            if (qcSheetItem.QCSettings.PerferenceSetting.FilterTime == null && plotLayer.LJPlotAnalyses.Count > 1)
             {
                 List<LeveyJenningsAnalysis> leveyJenningsNodeList = plotLayer.LJPlotAnalyses.OrderBy(a => a.Date).ToList();
                 TimeInterval timeInterval = new TimeInterval(leveyJenningsNodeList[0].Date, leveyJenningsNodeList[leveyJenningsNodeList.Count - 1].Date);
-                objInfo.QCSettings.PerferenceSetting.FilterTime = timeInterval;
+                qcSheetItem.QCSettings.PerferenceSetting.FilterTime = timeInterval;
             }
         }
 
@@ -1016,13 +1016,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         /// </summary>
         private void UpdateLeveyJenningsAnalysisError(LeveyJenningsPlot plotLayer)
         {
-            QCSheetItem objInfo = Node.Item as QCSheetItem;
+            QCSheetItem qcSheetItem = Node.Item as QCSheetItem;
             DataSetRefCollection dataSetRefList = this.Model.Worklist[0].Protocol.DataSetRefs;
             List<double> values = new List<double>();
             foreach (LeveyJenningsAnalysis plotLayerAnalysis in plotLayer.LJPlotAnalyses)
             {
                 DataSetRef dataSetRef = dataSetRefList.Find(plotLayerAnalysis.QCWorklistIndex);
-                double? value = dataSetRef.DataSet.QCResult == null ? null : dataSetRef.DataSet.QCResult.GetValue(dataSetRef, objInfo.EvaluatedIndex);
+                double? value = dataSetRef.DataSet.QCResult == null ? null : dataSetRef.DataSet.QCResult.GetValue(dataSetRef, qcSheetItem.EvaluatedIndex);
                 values.Add(value.HasValue ? value.Value : double.NaN);
             }
             LeveyJenningsBoundaryCalculate boundaryCalculate = new LeveyJenningsBoundaryCalculate(values, AlarmType);
@@ -1043,7 +1043,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         /// </summary>
         public void UpdatePlotParameterEvent(LeveyJenningsPlot plotLayer)
         {
-            QCSheetItem objInfo = Node.Item as QCSheetItem;
+            QCSheetItem qcSheetItem = Node.Item as QCSheetItem;
             foreach (QCIndexStatisticsParameter statisticsParameter in plotLayer.StatisticsParameters)
             {
                 statisticsParameter.Value = double.NaN;
@@ -1057,8 +1057,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                     {
                         // The value is looked up by the sheet item's evaluated index, which the
                         // model treats as the key into each data set's QC results.
-                        double? k = editDataSetRef.DataSet.QCResult.GetValue(editDataSetRef, objInfo.EvaluatedIndex);
-                        statisticsParameter.Value = k.HasValue ? k.Value : double.NaN;
+                        double? qcValue = editDataSetRef.DataSet.QCResult.GetValue(editDataSetRef, qcSheetItem.EvaluatedIndex);
+                        statisticsParameter.Value = qcValue.HasValue ? qcValue.Value : double.NaN;
                     }
 
                 }
@@ -1072,8 +1072,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                     DataSetRef editDataSetRef = this.Model.Worklist[0].Protocol.DataSetRefs.Find(hardwareParameter.QCWorklistIndex);
                     if (editDataSetRef.DataSet.QCResult != null)
                     {
-                        double? k = editDataSetRef.DataSet.QCResult.GetValue(editDataSetRef, objInfo.EvaluatedIndex);
-                        hardwareParameter.Value = k.HasValue ? k.Value : double.NaN;
+                        double? qcValue = editDataSetRef.DataSet.QCResult.GetValue(editDataSetRef, qcSheetItem.EvaluatedIndex);
+                        hardwareParameter.Value = qcValue.HasValue ? qcValue.Value : double.NaN;
                     }
                 }
             }
