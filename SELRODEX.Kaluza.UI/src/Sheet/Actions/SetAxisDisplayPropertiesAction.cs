@@ -221,9 +221,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
             // title flag, so they stay in step.
             var useCustomTitle = _UseCustomLabel ?? item.UseCustomXAxisLabel;
             item.UseCustomXAxisLabel = useCustomTitle;
-            foreach (var d in item.CorrelationDataSets)
+            foreach (var correlationDataSet in item.CorrelationDataSets)
             {
-                d.UseCustomTitle = useCustomTitle;
+                correlationDataSet.UseCustomTitle = useCustomTitle;
             }
         }
 

@@ -313,11 +313,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems {
                     GridConfiguration.RowHeight = height;
                     GridConfiguration.ColumnHeaderHeight = height;
 
-                    foreach (var v in GridCompensation.Columns)
-                        ((TextBlock)v.Header).Width = Math.Max(width - 3, 0);
+                    foreach (var column in GridCompensation.Columns)
+                        ((TextBlock)column.Header).Width = Math.Max(width - 3, 0);
 
-                    foreach (var v in GridConfiguration.Columns)
-                        ((TextBlock)v.Header).Width = Math.Max(width - 3, 0);
+                    foreach (var column in GridConfiguration.Columns)
+                        ((TextBlock)column.Header).Width = Math.Max(width - 3, 0);
                 }
             }
         }

@@ -143,8 +143,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems {
       get {
         var errors = new List<KaluzaMessage>(ErrorMessageCount);
         errors.AddRange(base.ErrorMessages);
-        foreach (var e in _PlotDisplay.Errors) {
-          errors.AddRange(e.Messages);
+        foreach (var plotError in _PlotDisplay.Errors) {
+          errors.AddRange(plotError.Messages);
         }
         return errors;
       }

@@ -186,9 +186,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             // whole series title block.
             SeriesTitleSettings titleSettings = null;
 
-            foreach (var m in this.CurrentState.SheetItems.Select(node => node.Item))
+            foreach (var item in this.CurrentState.SheetItems.Select(node => node.Item))
             {
-                var sheetItem = (CorrelationSheetItem)m;
+                var sheetItem = (CorrelationSheetItem)item;
                 foreach (var series in sheetItem.CorrelationSeries)
                 {
                     if (titleSettings == null)

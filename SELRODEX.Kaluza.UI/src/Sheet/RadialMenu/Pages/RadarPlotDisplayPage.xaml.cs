@@ -61,8 +61,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             // Merges the image size across all selected items so the slider shows one value for a
             // multi-item selection.
             var mergeImageSizes = new MergeSelectedImageSizeVisitor();
-            foreach (var x in _CurrentState.SheetItems)
-                x.Item.Accept(mergeImageSizes);
+            foreach (var node in _CurrentState.SheetItems)
+                node.Item.Accept(mergeImageSizes);
 
             try
             {
@@ -94,7 +94,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             var item = (RadarPlotSheetItem)_CurrentState.SheetItems[0].Item; 
 
             int i = 0;
-            foreach (var x in item.Axes)
+            foreach (var axis in item.Axes)
             {
                 // Rows and controls are created lazily and reused across updates, so only axes
                 // beyond the current count cost new controls.
@@ -122,8 +122,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
                 // Assigned while _Updating is true, so UpdateModelAxisInfo ignores the resulting
                 // ValueChanged.
-                _CustomBoxes[i].Value = x.Label;
-                _CustomBlocks[i].Text = string.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.Sheet_RadarAxisCustomTextLabel, LabelUtilities.GenerateLabel(new AxisSettings(x), false, true, true));
+                _CustomBoxes[i].Value = axis.Label;
+                _CustomBlocks[i].Text = string.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.Sheet_RadarAxisCustomTextLabel, LabelUtilities.GenerateLabel(new AxisSettings(axis), false, true, true));
 
                 i++;
             }
