@@ -460,11 +460,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         private void OnDeleteColumn()
         {
             // The flag is true when the user answers No, so true means the delete is cancelled.
-            bool confirmDelete = Common.ThemedMessageBox.Show(null, false, "", Properties.QCReportResources.QC_Custom_Index_Delete_Prompt,
+            bool isDeleteCancelled = Common.ThemedMessageBox.Show(null, false, "", Properties.QCReportResources.QC_Custom_Index_Delete_Prompt,
                 Properties.Resources.Confirm_Dialog_Title,
                 MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.No) == MessageBoxResult.No;
 
-            if (confirmDelete)
+            if (isDeleteCancelled)
                 return;
 
             int selIndex = SelectedColumnIndex;
