@@ -240,11 +240,11 @@ namespace SELRODEX.Kaluza.UI.Common
                 // into the logical range; for example, with ParameterRange 1000 and a logical
                 // maximum of 4096, an entry of 250 becomes 1024. The row keeps the unrounded value
                 // while the field holds it rounded to a whole number.
-                double value1 = ConvertAstriosValue(value);
-                this._LinearMin = Math.Round(value1);
+                double logicalValue = ConvertAstriosValue(value);
+                this._LinearMin = Math.Round(logicalValue);
                 if (this.ScaleSettingList.Count > 0)
                 {
-                    this.ScaleSettingList[0].Min = value1;
+                    this.ScaleSettingList[0].Min = logicalValue;
                 }
 
                 this.OnChanged();
@@ -263,11 +263,11 @@ namespace SELRODEX.Kaluza.UI.Common
 
             set
             {
-                double value1 = ConvertAstriosValue(value);
-                this._LinearMax = Math.Round(value1);
+                double logicalValue = ConvertAstriosValue(value);
+                this._LinearMax = Math.Round(logicalValue);
                 if (this.ScaleSettingList.Count > 0)
                 {
-                    this.ScaleSettingList[0].Max = value1;
+                    this.ScaleSettingList[0].Max = logicalValue;
                 }
 
                 this.OnChanged();

@@ -16,9 +16,9 @@ namespace SELRODEX.Kaluza.UI.Pane
             {
                 return false;
             }
-            string value1 = value.ToString();
-            string value2 = parameter.ToString();
-            return value1.Equals(value2, StringComparison.InvariantCultureIgnoreCase);
+            string valueText = value.ToString();
+            string parameterText = parameter.ToString();
+            return valueText.Equals(parameterText, StringComparison.InvariantCultureIgnoreCase);
         }
 
         /// <summary>
@@ -31,8 +31,8 @@ namespace SELRODEX.Kaluza.UI.Pane
             {
                 return null;
             }
-            bool value1 = (bool)value;
-            if (value1)
+            bool isChecked = (bool)value;
+            if (isChecked)
             {
                 return parameter.ToString();
             }
