@@ -43,34 +43,34 @@ namespace SELRODEX.Kaluza.Model
 			string attribute = this._Serializer.GetAttribute("E");
 			annotation.BitField.Value = Convert.ToInt32(this._Serializer.GetAttribute("F"), 16);
 			annotation.TextFormat.Canonical = this._Serializer.GetAttribute("M");
-			string[] array = attribute.Split(new char[]
+			string[] points = attribute.Split(new char[]
 			{
 				';'
 			});
-			if (array.Length != 2)
+			if (points.Length != 2)
 			{
 				throw new NotSupportedException("bad annotation");
 			}
-			string[] array2 = array[0].Split(new char[]
+			string[] point0 = points[0].Split(new char[]
 			{
 				','
 			});
-			if (array2.Length != 2)
+			if (point0.Length != 2)
 			{
 				throw new NotSupportedException("bad annotation");
 			}
-			string[] array3 = array[1].Split(new char[]
+			string[] point1 = points[1].Split(new char[]
 			{
 				','
 			});
-			if (array3.Length != 2)
+			if (point1.Length != 2)
 			{
 				throw new NotSupportedException("bad annotation");
 			}
-			annotation.X0 = double.Parse(array2[0], CultureInfo.InvariantCulture);
-			annotation.X1 = double.Parse(array3[0], CultureInfo.InvariantCulture);
-			annotation.Y0 = double.Parse(array2[1], CultureInfo.InvariantCulture);
-			annotation.Y1 = double.Parse(array3[1], CultureInfo.InvariantCulture);
+			annotation.X0 = double.Parse(point0[0], CultureInfo.InvariantCulture);
+			annotation.X1 = double.Parse(point1[0], CultureInfo.InvariantCulture);
+			annotation.Y0 = double.Parse(point0[1], CultureInfo.InvariantCulture);
+			annotation.Y1 = double.Parse(point1[1], CultureInfo.InvariantCulture);
 			annotation.Text = this.String(tag);
 			if (!this._Serializer.IncludeAppState)
 			{
@@ -257,9 +257,9 @@ namespace SELRODEX.Kaluza.Model
 			dataColumn.SetMaximumValue(this.Double("MaximumValue"));
 			dataColumn.SetOriginalName(this.String("OriginalName"));
 			dataColumn.SetRange(this.Double("Range"));
-			int num = this.Int("SourceColumnIndex");
-			int num2 = this.Int("SourceDataSetIndex");
-			dataColumn.SetSourceIndexes(num2, num);
+			int sourceColumnIndex = this.Int("SourceColumnIndex");
+			int sourceDataSetIndex = this.Int("SourceDataSetIndex");
+			dataColumn.SetSourceIndexes(sourceDataSetIndex, sourceColumnIndex);
 			dataColumn.SetVoltage(this.Double("Voltage"));
 			this._Serializer.ReadEndElement();
 		}
@@ -545,20 +545,20 @@ namespace SELRODEX.Kaluza.Model
 			}
 			if (this._Serializer.IsStartElement("CompensatedDetectors"))
 			{
-				int num = this.IntAttribute("size");
+				int detectorCount = this.IntAttribute("size");
 				List<string> detectorNames = new List<string>();
 				this._Serializer.ReadStartElement("CompensatedDetectors");
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < detectorCount; i++)
 				{
 					detectorNames.Add(this.String("D"));
 				}
-				string[] array = new string[num];
-				detectorNames.CopyTo(array);
-				if (num > 0)
+				string[] compensatedDetectors = new string[detectorCount];
+				detectorNames.CopyTo(compensatedDetectors);
+				if (detectorCount > 0)
 				{
 					this._Serializer.ReadEndElement();
 				}
-				value.UpdateDetectors(array);
+				value.UpdateDetectors(compensatedDetectors);
 			}
 			this.Element("AF", new Load198.TagHandler[]
 			{
@@ -569,9 +569,9 @@ namespace SELRODEX.Kaluza.Model
 				Load198.TagHandler.Add("AV", delegate(string autofluorescence)
 				{
 					string attribute = this._Serializer.GetAttribute("D");
-					double num2 = this.DoubleAttribute("V");
+					double autofluorescenceValue = this.DoubleAttribute("V");
 					this._Serializer.ReadStartElement("AV");
-					value.Autofluorescence[attribute] = num2;
+					value.Autofluorescence[attribute] = autofluorescenceValue;
 				})
 			});
 			this.Element("S", new Load198.TagHandler[]
@@ -580,88 +580,88 @@ namespace SELRODEX.Kaluza.Model
 				{
 					string from = this._Serializer.GetAttribute("S");
 					string to = this._Serializer.GetAttribute("C");
-					double num2 = this.DoubleAttribute("V");
+					double spilloverValue = this.DoubleAttribute("V");
 					this._Serializer.ReadStartElement("SV");
-					value.Spillover[from, to] = num2;
+					value.Spillover[from, to] = spilloverValue;
 				})
 			});
 			int revision = 0;
-			double[] array2 = null;
-			double[,] array3 = null;
-			int[,] array4 = null;
+			double[] autofluorescenceVector = null;
+			double[,] spilloverMatrix = null;
+			int[,] spilloverMap = null;
 			if (this._Serializer.IsStartElement("Revision"))
 			{
 				revision = this.Int("Revision");
 			}
 			if (this._Serializer.IsStartElement("AFVector"))
 			{
-				int num2 = this.IntAttribute("size");
+				int size = this.IntAttribute("size");
 				List<double> afValues = new List<double>();
 				this._Serializer.ReadStartElement("AFVector");
-				for (int i = 0; i < num2; i++)
+				for (int i = 0; i < size; i++)
 				{
 					afValues.Add(this.Double("AV"));
 				}
-				array2 = new double[num2];
-				afValues.CopyTo(array2);
-				if (num2 > 0)
+				autofluorescenceVector = new double[size];
+				afValues.CopyTo(autofluorescenceVector);
+				if (size > 0)
 				{
 					this._Serializer.ReadEndElement();
 				}
 			}
 			if (this._Serializer.IsStartElement("SpilloverMatrix"))
 			{
-				int num3 = this.IntAttribute("size");
+				int size = this.IntAttribute("size");
 				List<double> spilloverValues = new List<double>();
 				this._Serializer.ReadStartElement("SpilloverMatrix");
-				for (int j = 0; j < num3; j++)
+				for (int j = 0; j < size; j++)
 				{
-					for (int k = 0; k < num3; k++)
+					for (int k = 0; k < size; k++)
 					{
 						spilloverValues.Add(this.Double("SV"));
 					}
 				}
-				array3 = new double[num3, num3];
-				for (int j = 0; j < num3; j++)
+				spilloverMatrix = new double[size, size];
+				for (int j = 0; j < size; j++)
 				{
-					for (int k = 0; k < num3; k++)
+					for (int k = 0; k < size; k++)
 					{
-						array3[j, k] = spilloverValues[j * num3 + k];
+						spilloverMatrix[j, k] = spilloverValues[j * size + k];
 					}
 				}
-				if (num3 > 0)
+				if (size > 0)
 				{
 					this._Serializer.ReadEndElement();
 				}
 			}
 			if (this._Serializer.IsStartElement("SpilloverMap"))
 			{
-				int num4 = this.IntAttribute("size");
+				int size = this.IntAttribute("size");
 				List<int> spilloverMapValues = new List<int>();
 				this._Serializer.ReadStartElement("SpilloverMap");
-				for (int l = 0; l < num4; l++)
+				for (int l = 0; l < size; l++)
 				{
-					for (int m = 0; m < num4; m++)
+					for (int m = 0; m < size; m++)
 					{
 						spilloverMapValues.Add(this.Int("SM"));
 					}
 				}
-				array4 = new int[num4, num4];
-				for (int l = 0; l < num4; l++)
+				spilloverMap = new int[size, size];
+				for (int l = 0; l < size; l++)
 				{
-					for (int m = 0; m < num4; m++)
+					for (int m = 0; m < size; m++)
 					{
-						array4[l, m] = spilloverMapValues[l * num4 + m];
+						spilloverMap[l, m] = spilloverMapValues[l * size + m];
 					}
 				}
-				if (num4 > 0)
+				if (size > 0)
 				{
 					this._Serializer.ReadEndElement();
 				}
 			}
-			if (array2 != null && array3 != null && array4 != null)
+			if (autofluorescenceVector != null && spilloverMatrix != null && spilloverMap != null)
 			{
-				value.UpdateRuntimeState(revision, array2, array3, array4);
+				value.UpdateRuntimeState(revision, autofluorescenceVector, spilloverMatrix, spilloverMap);
 			}
 			value.Invalidate();
 			this._Serializer.ReadEndElement();
@@ -1270,8 +1270,8 @@ namespace SELRODEX.Kaluza.Model
 		}
 		private SheetItem LinkedSheetItemMember(string tag, SheetItemConstraintCollection value)
 		{
-			int num = this.Int(tag);
-			SheetItemNode sheetItemNode = value.Owner.Sheets.FindNode(num);
+			int nodeId = this.Int(tag);
+			SheetItemNode sheetItemNode = value.Owner.Sheets.FindNode(nodeId);
 			if (sheetItemNode == null)
 			{
 				throw new NotSupportedException("cannot find node");
@@ -1556,18 +1556,18 @@ namespace SELRODEX.Kaluza.Model
 				}
 				value.MeasurementName = attribute;
 			}
-			string attribute2 = this._Serializer.GetAttribute("W");
-			string[] array = attribute2.Split(new char[]
+			string range = this._Serializer.GetAttribute("W");
+			string[] bounds = range.Split(new char[]
 			{
 				';'
 			});
-			if (array.Length >= 1)
+			if (bounds.Length >= 1)
 			{
-				value.Minimum = double.Parse(array[0], CultureInfo.InvariantCulture);
+				value.Minimum = double.Parse(bounds[0], CultureInfo.InvariantCulture);
 			}
-			if (array.Length >= 2)
+			if (bounds.Length >= 2)
 			{
-				value.Maximum = double.Parse(array[1], CultureInfo.InvariantCulture);
+				value.Maximum = double.Parse(bounds[1], CultureInfo.InvariantCulture);
 			}
 			value.Label = this.String(tag);
 		}
@@ -1652,24 +1652,24 @@ namespace SELRODEX.Kaluza.Model
 			if (this._Serializer.HasAttribute(tag))
 			{
 				string attribute = this._Serializer.GetAttribute(tag);
-				string[] array = attribute.Split(new char[]
+				string[] bandTexts = attribute.Split(new char[]
 				{
 					','
 				});
-				foreach (string text in array)
+				foreach (string bandText in bandTexts)
 				{
-					string[] array2 = text.Split(new char[]
+					string[] thresholdAndColor = bandText.Split(new char[]
 					{
 						':'
 					});
-					if (array2.Length != 2 || array2[1].Length < 2)
+					if (thresholdAndColor.Length != 2 || thresholdAndColor[1].Length < 2)
 					{
 						throw new NotSupportedException("bad color band");
 					}
 					value.Add(new ColorBand
 					{
-						Color = Load198.ColorPattern(array2[1]),
-						Threshold = Convert.ToInt32(array2[0], 16)
+						Color = Load198.ColorPattern(thresholdAndColor[1]),
+						Threshold = Convert.ToInt32(thresholdAndColor[0], 16)
 					});
 				}
 			}
@@ -2038,64 +2038,64 @@ namespace SELRODEX.Kaluza.Model
 		{
 			int intAttribute = this._Serializer.GetIntAttribute("I");
 			this._Serializer.ReadStartElement(tag);
-			SheetItemNode obj = new SheetItemNode(sheet, intAttribute, new TextSheetItem());
-			append(obj);
+			SheetItemNode node = new SheetItemNode(sheet, intAttribute, new TextSheetItem());
+			append(node);
 			if (this._Serializer.IsStartElement("C"))
 			{
-				obj.Item = new CorrelationSheetItem();
-				this.CorrelationSheetItem("C", (CorrelationSheetItem)obj.Item);
+				node.Item = new CorrelationSheetItem();
+				this.CorrelationSheetItem("C", (CorrelationSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("D"))
 			{
-				obj.Item = new DateTimeSheetItem();
-				this.DateTimeSheetItem("D", (DateTimeSheetItem)obj.Item);
+				node.Item = new DateTimeSheetItem();
+				this.DateTimeSheetItem("D", (DateTimeSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("H"))
 			{
-				obj.Item = new HistogramPlotSheetItem();
-				this.HistogramPlotSheetItem("H", (HistogramPlotSheetItem)obj.Item);
+				node.Item = new HistogramPlotSheetItem();
+				this.HistogramPlotSheetItem("H", (HistogramPlotSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("M"))
 			{
-				obj.Item = new ImageSheetItem();
-				this.ImageSheetItem("M", (ImageSheetItem)obj.Item);
+				node.Item = new ImageSheetItem();
+				this.ImageSheetItem("M", (ImageSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("N"))
 			{
-				obj.Item = new InformationSheetItem();
-				this.InformationSheetItem("N", (InformationSheetItem)obj.Item);
+				node.Item = new InformationSheetItem();
+				this.InformationSheetItem("N", (InformationSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("O"))
 			{
-				obj.Item = new OverlaySheetItem();
-				this.OverlaySheetItem("O", (OverlaySheetItem)obj.Item);
+				node.Item = new OverlaySheetItem();
+				this.OverlaySheetItem("O", (OverlaySheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("P"))
 			{
-				obj.Item = new PageNumberSheetItem();
-				this.PageNumberSheetItem("P", (PageNumberSheetItem)obj.Item);
+				node.Item = new PageNumberSheetItem();
+				this.PageNumberSheetItem("P", (PageNumberSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("R"))
 			{
-				obj.Item = new RadarPlotSheetItem();
-				this.RadarPlotSheetItem("R", (RadarPlotSheetItem)obj.Item);
+				node.Item = new RadarPlotSheetItem();
+				this.RadarPlotSheetItem("R", (RadarPlotSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("S"))
 			{
-				obj.Item = new ScatterPlotSheetItem();
-				this.ScatterPlotSheetItem("S", (ScatterPlotSheetItem)obj.Item);
+				node.Item = new ScatterPlotSheetItem();
+				this.ScatterPlotSheetItem("S", (ScatterPlotSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("T"))
 			{
-				obj.Item = new StatisticsSheetItem();
-				this.StatisticsSheetItem("T", (StatisticsSheetItem)obj.Item);
+				node.Item = new StatisticsSheetItem();
+				this.StatisticsSheetItem("T", (StatisticsSheetItem)node.Item);
 			}
 			else
 			{
 				if (this._Serializer.IsStartElement("X"))
 				{
-					obj.Item = new TextSheetItem();
-					this.TextSheetItem("X", (TextSheetItem)obj.Item);
+					node.Item = new TextSheetItem();
+					this.TextSheetItem("X", (TextSheetItem)node.Item);
 				}
 				else
 				{
@@ -2103,8 +2103,8 @@ namespace SELRODEX.Kaluza.Model
 					{
 						throw new NotSupportedException();
 					}
-					obj.Item = new TreePlotSheetItem();
-					this.TreePlotSheetItem("E", (TreePlotSheetItem)obj.Item);
+					node.Item = new TreePlotSheetItem();
+					this.TreePlotSheetItem("E", (TreePlotSheetItem)node.Item);
 				}
 			}
 			this._Serializer.ReadEndElement();
@@ -2574,13 +2574,13 @@ namespace SELRODEX.Kaluza.Model
 		}
 		private static PointM PointM(string value)
 		{
-			string[] array = value.Split(new char[]
+			string[] coordinates = value.Split(new char[]
 			{
 				','
 			}, 3);
-			if (array.Length == 2)
+			if (coordinates.Length == 2)
 			{
-				return new PointM(double.Parse(array[0], CultureInfo.InvariantCulture), double.Parse(array[1], CultureInfo.InvariantCulture));
+				return new PointM(double.Parse(coordinates[0], CultureInfo.InvariantCulture), double.Parse(coordinates[1], CultureInfo.InvariantCulture));
 			}
 			return SELRODEX.Kaluza.Model.PointM.Default;
 		}
