@@ -85,25 +85,25 @@ public sealed class GateList : IEquatable<GateList>
 			DataSet dataSet = ds.DataSet;
 			if (dataSet != null)
 			{
-				int num = dataSet.Columns.IndexOfName(measurement.Name);
-				if (num != -1)
+				int columnIndex = dataSet.Columns.IndexOfName(measurement.Name);
+				if (columnIndex != -1)
 				{
-					DataColumn val = dataSet.Columns[num];
+					DataColumn column = dataSet.Columns[columnIndex];
 					foreach (ok<int, DataSegment> item in dataSet.Segments.Select((DataSegment a, int n) => new ok<int, DataSegment>(n, a)))
 					{
 						// A segment without a name takes its owner's display name, made unique
 						// within the data set.
 						string name = item.Segment.Name ?? item.Segment.Owner.Owner.DisplayName;
-						LinearGate val2 = AddLinearGate(ds, MakeUnique(ds, name, name + " ({0})"));
-						val2.XMeasurement = measurement;
-						val2.XScale = scale;
-						val2.X0 = item.Segment.GetLowerBound(val.EngineIndex.Value);
-						val2.X1 = item.Segment.GetUpperBound(val.EngineIndex.Value);
-						if (DoubleUtilities.IsZero(val.MaximumValue))
+						LinearGate segmentGate = AddLinearGate(ds, MakeUnique(ds, name, name + " ({0})"));
+						segmentGate.XMeasurement = measurement;
+						segmentGate.XScale = scale;
+						segmentGate.X0 = item.Segment.GetLowerBound(column.EngineIndex.Value);
+						segmentGate.X1 = item.Segment.GetUpperBound(column.EngineIndex.Value);
+						if (DoubleUtilities.IsZero(column.MaximumValue))
 						{
 							throw new KaluzaException(ModelMessages.UnableToCreateSegmentGates());
 						}
-						list.Add(val2);
+						list.Add(segmentGate);
 					}
 				}
 			}
@@ -262,28 +262,28 @@ public sealed class GateList : IEquatable<GateList>
 		// Gives the insert position once the moved gates are taken out. Every moved index below
 		// "to" shifts the target down by one. For example, with to = 5 and from = {1, 3}, the
 		// gates are inserted at 5 - 2 = 3, and 3 is returned.
-		int num = to - from.Count((int n) => n < to);
+		int insertIndex = to - from.Count((int n) => n < to);
 		List<Gate> list = _Map.Find(ds).ToList();
 		// The data set's entries are dropped and then added back in the new order, so the map's
 		// order follows the rebuilt list.
 		_Map.Remove(ds);
-		List<Gate> list2 = new List<Gate>();
+		List<Gate> movedGates = new List<Gate>();
 		// Indices are removed from highest to lowest so that each removal leaves the indices still
 		// to be removed valid.
 		foreach (int item in from.OrderByDescending((int a) => a))
 		{
-			list2.Add(list[item]);
+			movedGates.Add(list[item]);
 			list.RemoveAt(item);
 		}
 		// The gates were collected in descending order, so reversing them puts them back in their
 		// original relative order.
-		list2.Reverse();
-		list.InsertRange(num, list2);
-		foreach (Gate item2 in list)
+		movedGates.Reverse();
+		list.InsertRange(insertIndex, movedGates);
+		foreach (Gate gate in list)
 		{
-			_Map.Add(item2);
+			_Map.Add(gate);
 		}
-		return num;
+		return insertIndex;
 	}
 
 	public void MoveToEnd(DataSetRef ds, int from)
@@ -319,7 +319,7 @@ public sealed class GateList : IEquatable<GateList>
 	public int Remove(IEnumerable<Gate> gates)
 	{
 		List<DataSetRef> list = new List<DataSetRef>();
-		int num = 0;
+		int removedCount = 0;
 		List<Gate> remaining = gates.ToList();
 		while (true)
 		{
@@ -339,7 +339,7 @@ public sealed class GateList : IEquatable<GateList>
 					{
 						list.Add(gate.DataSetRef);
 					}
-					num++;
+					removedCount++;
 				}
 			}
 		}
@@ -354,7 +354,7 @@ public sealed class GateList : IEquatable<GateList>
 				item.Protocol.UpdateMeasurements();
 			}
 		}
-		return num;
+		return removedCount;
 	}
 
 	public void Rename(DataSetRef ds, string oldName, string value)
@@ -476,11 +476,11 @@ public sealed class GateList : IEquatable<GateList>
 		}
 		// Input gates are wired in a second pass because a gate's input may be cloned after the
 		// gate itself. Each link is looked up by name in the target data set.
-		foreach (Gate item2 in list.Where((Gate a) => a.InputGate != null))
+		foreach (Gate sourceGate in list.Where((Gate a) => a.InputGate != null))
 		{
-			Gate gate = Find(target, item2.Name);
-			Gate gate2 = Find(target, item2.InputGate.Name);
-			gate.InputGate = gate2;
+			Gate clonedGate = Find(target, sourceGate.Name);
+			Gate clonedInputGate = Find(target, sourceGate.InputGate.Name);
+			clonedGate.InputGate = clonedInputGate;
 		}
 	}
 
@@ -512,9 +512,9 @@ public sealed class GateList : IEquatable<GateList>
 		}
 		// Each copy is moved to the end in the source's order, so the copied list keeps the same
 		// order per data set.
-		foreach (os<Gate, Gate> item2 in list)
+		foreach (os<Gate, Gate> item in list)
 		{
-			other.MoveToEnd(item2.Target.DataSetRef, other.IndexOf(item2.Target));
+			other.MoveToEnd(item.Target.DataSetRef, other.IndexOf(item.Target));
 		}
 		// Null invalidates the min terms of every data set.
 		other.InvalidateMinTerms(null);
@@ -539,11 +539,11 @@ public sealed class GateList : IEquatable<GateList>
 	{
 		// The counter starts at 1 and is incremented before use, so the first collision produces
 		// "(2)". For example, "Seg" becomes "Seg (2)", then "Seg (3)".
-		int num = 1;
+		int suffixNumber = 1;
 		string text = first;
 		while (_Map.Find(ds, text) != null)
 		{
-			text = Invariant.Format(next, new object[1] { ++num });
+			text = Invariant.Format(next, new object[1] { ++suffixNumber });
 		}
 		return text;
 	}
@@ -596,16 +596,16 @@ public sealed class GateList : IEquatable<GateList>
 
 	private void ReplaceGateReferences(Gate oldGate, Gate newGate)
 	{
-		int num = IndexOf(newGate);
-		int num2 = IndexOf(oldGate);
+		int newIndex = IndexOf(newGate);
+		int oldIndex = IndexOf(oldGate);
 		// Places the new gate right next to the old one. When the new gate sits at or after the
 		// old gate, it is inserted at the old gate's index, just before it. Otherwise Move's shift
 		// puts it directly after the old gate.
-		Move(oldGate.DataSetRef, (num >= num2) ? num2 : (num2 + 1), new int[1] { num });
-		int num3 = oldGate.Protocol.GateHistory.FirstIndex((Gate g) => g == oldGate);
-		if (num3 != -1)
+		Move(oldGate.DataSetRef, (newIndex >= oldIndex) ? oldIndex : (oldIndex + 1), new int[1] { newIndex });
+		int historyIndex = oldGate.Protocol.GateHistory.FirstIndex((Gate g) => g == oldGate);
+		if (historyIndex != -1)
 		{
-			oldGate.Protocol.GateHistory[num3] = newGate;
+			oldGate.Protocol.GateHistory[historyIndex] = newGate;
 		}
 		foreach (Gate item in _Map.Gates.Where((Gate a) => a.InputGate == oldGate))
 		{
@@ -616,19 +616,19 @@ public sealed class GateList : IEquatable<GateList>
 		// to delete is removed.
 		if (oldGate.GetType() == newGate.GetType())
 		{
-			foreach (GateConstraint item2 in oldGate.Constraints.Where((GateConstraint c) => c is LinkedGateConstraint))
+			foreach (GateConstraint constraint in oldGate.Constraints.Where((GateConstraint c) => c is LinkedGateConstraint))
 			{
-				LinkedGateConstraint obj = (LinkedGateConstraint)item2;
-				obj.Unlink(oldGate);
-				obj.Link(newGate);
+				LinkedGateConstraint linkedConstraint = (LinkedGateConstraint)constraint;
+				linkedConstraint.Unlink(oldGate);
+				linkedConstraint.Link(newGate);
 			}
 		}
 		else
 		{
 			RemoveGateFromConstraints removeGateFromConstraints = new RemoveGateFromConstraints(oldGate);
 			GateConstraintCollection gateConstraints = _Owner.GateConstraints;
-			GateConstraint[] array = gateConstraints.Where((GateConstraint c) => c is LinkedGateConstraint).ToArray();
-			foreach (GateConstraint gateConstraint in array)
+			GateConstraint[] linkedConstraints = gateConstraints.Where((GateConstraint c) => c is LinkedGateConstraint).ToArray();
+			foreach (GateConstraint gateConstraint in linkedConstraints)
 			{
 				gateConstraint.Accept(removeGateFromConstraints);
 			}
@@ -948,10 +948,10 @@ public sealed class GateList : IEquatable<GateList>
 			}
 			// When the old gate is shown in the plot, the new gate takes over its input gate and
 			// its first axis scale and measurement.
-			int num = item.VisibleGates.IndexOf(_oldGate);
-			if (num > -1)
+			int index = item.VisibleGates.IndexOf(_oldGate);
+			if (index > -1)
 			{
-				item.VisibleGates[num] = _newGate;
+				item.VisibleGates[index] = _newGate;
 				_newGate.InputGate = _oldGate.InputGate;
 				_newGate.Axes[0].Scale = _oldGate.Axes[0].Scale;
 				_newGate.Axes[0].Measurement = _oldGate.Axes[0].Measurement;
@@ -996,10 +996,10 @@ public sealed class GateList : IEquatable<GateList>
 				item.InputGate = _newGate;
 			}
 			// Radar and scatter plots copy both axes, so the new gate must have at least two axes.
-			int num = item.VisibleGates.IndexOf(_oldGate);
-			if (num > -1)
+			int index = item.VisibleGates.IndexOf(_oldGate);
+			if (index > -1)
 			{
-				item.VisibleGates[num] = _newGate;
+				item.VisibleGates[index] = _newGate;
 				_newGate.InputGate = _oldGate.InputGate;
 				_newGate.Axes[0].Scale = _oldGate.Axes[0].Scale;
 				_newGate.Axes[0].Measurement = _oldGate.Axes[0].Measurement;
@@ -1014,10 +1014,10 @@ public sealed class GateList : IEquatable<GateList>
 			{
 				item.InputGate = _newGate;
 			}
-			int num = item.VisibleGates.IndexOf(_oldGate);
-			if (num > -1)
+			int index = item.VisibleGates.IndexOf(_oldGate);
+			if (index > -1)
 			{
-				item.VisibleGates[num] = _newGate;
+				item.VisibleGates[index] = _newGate;
 				_newGate.InputGate = _oldGate.InputGate;
 				_newGate.Axes[0].Scale = _oldGate.Axes[0].Scale;
 				_newGate.Axes[0].Measurement = _oldGate.Axes[0].Measurement;
@@ -1028,10 +1028,10 @@ public sealed class GateList : IEquatable<GateList>
 
 		public void Visit(StatisticsSheetItem item)
 		{
-			int num = item.Gates.IndexOf(_oldGate);
-			if (num > -1)
+			int index = item.Gates.IndexOf(_oldGate);
+			if (index > -1)
 			{
-				item.Gates[num] = _newGate;
+				item.Gates[index] = _newGate;
 			}
 		}
 
@@ -1045,15 +1045,15 @@ public sealed class GateList : IEquatable<GateList>
 			{
 				item.InputGate = _newGate;
 			}
-			int num = item.BranchGates.IndexOf(_oldGate);
-			if (num > -1)
+			int index = item.BranchGates.IndexOf(_oldGate);
+			if (index > -1)
 			{
-				item.BranchGates[num] = _newGate;
+				item.BranchGates[index] = _newGate;
 			}
-			num = item.LeafGates.IndexOf(_oldGate);
-			if (num > -1)
+			index = item.LeafGates.IndexOf(_oldGate);
+			if (index > -1)
 			{
-				item.LeafGates[num] = _newGate;
+				item.LeafGates[index] = _newGate;
 			}
 		}
 
