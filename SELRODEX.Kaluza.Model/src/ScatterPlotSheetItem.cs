@@ -585,11 +585,11 @@ namespace SELRODEX.Kaluza.Model
             }
         }
         /// <summary>
-        /// Fills h, s and v from index 0 to index num, so each array needs at least num + 1
+        /// Fills h, s and v from index 0 to index lastIndex, so each array needs at least lastIndex + 1
         /// entries. The two ends come from the custom start and end colours, and each interior
-        /// entry i lies the fraction i/num of the way between them.
+        /// entry i lies the fraction i/lastIndex of the way between them.
         /// </summary>
-        private void GenerateHSVGradients(ref double[] h, ref double[] s, ref double[] v, int num)
+        private void GenerateHSVGradients(ref double[] h, ref double[] s, ref double[] v, int lastIndex)
         {
             // Colours are read as packed ints: bits 16-23 are red, 8-15 green and 0-7 blue, and
             // the top byte is masked off. For example, 0x00FF8040 gives red 255, green 128 and
@@ -603,16 +603,16 @@ namespace SELRODEX.Kaluza.Model
             int eb = (this._CustomColorBandEnd.Color & 0x000000FF);
 
             Util.RGBToHSV(sr, sg, sb, out h[0], out s[0], out v[0]);
-            // The end colour is written at index num before any interpolation. With num 0 it
-            // overwrites the start colour at index 0, and no loop body runs, so no division by num
+            // The end colour is written at index lastIndex before any interpolation. With lastIndex 0 it
+            // overwrites the start colour at index 0, and no loop body runs, so no division by lastIndex
             // happens.
-            Util.RGBToHSV(er, eg, eb, out h[num], out s[num], out v[num]);
+            Util.RGBToHSV(er, eg, eb, out h[lastIndex], out s[lastIndex], out v[lastIndex]);
 
 
             bool isForward = false;
 
             double sh = h[0];
-            double eh = h[num];
+            double eh = h[lastIndex];
 
             // The hue step always takes the shorter way round the colour wheel, but only when the
             // direct gap is over 300 degrees. For example, start 350 and end 20 gives a gap of
@@ -647,46 +647,46 @@ namespace SELRODEX.Kaluza.Model
             }
             else if (DoubleUtilities.AreClose(eh, sh) == true)
             {
-                for (int i = 1; i < num; ++i)
+                for (int i = 1; i < lastIndex; ++i)
                 {
                     h[i] = sh;
 
-                    if (s[0] < s[num])
+                    if (s[0] < s[lastIndex])
                     {
-                        s[i] = s[0] + i * (s[num] - s[0]) / num;
+                        s[i] = s[0] + i * (s[lastIndex] - s[0]) / lastIndex;
                     }
                     else
                     {
-                        s[i] = s[0] - i * (s[0] - s[num]) / num;
+                        s[i] = s[0] - i * (s[0] - s[lastIndex]) / lastIndex;
                     }
 
 
-                    if (v[0] < v[num])
+                    if (v[0] < v[lastIndex])
                     {
-                        v[i] = v[0] + i * (v[num] - v[0]) / num;
+                        v[i] = v[0] + i * (v[lastIndex] - v[0]) / lastIndex;
                     }
                     else
                     {
-                        v[i] = v[0] - i * (v[0] - v[num]) / num;
+                        v[i] = v[0] - i * (v[0] - v[lastIndex]) / lastIndex;
                     }
                 }
 
                 return;
             }
 
-            for (int i = 1; i < num; ++i)
+            for (int i = 1; i < lastIndex; ++i)
             {
                 if (isForward == true)
                 {
-                    h[i] = sh + i * mh / num;
+                    h[i] = sh + i * mh / lastIndex;
                 }
                 else
                 {
-                    h[i] = sh - i * mh / num;
+                    h[i] = sh - i * mh / lastIndex;
                 }
 
-                // A single wrap is enough, because mh never exceeds 300 and i * mh / num stays
-                // below mh. For example, with start 350, mh 30 and num 4, h[2] is 365 and wraps to
+                // A single wrap is enough, because mh never exceeds 300 and i * mh / lastIndex stays
+                // below mh. For example, with start 350, mh 30 and lastIndex 4, h[2] is 365 and wraps to
                 // 5.
                 if (h[i] >= 360)
                 {
@@ -698,26 +698,26 @@ namespace SELRODEX.Kaluza.Model
                 }
 
                 
-                // Both branches give the same linear value s[0] + i/num * (s[num] - s[0]); the
+                // Both branches give the same linear value s[0] + i/lastIndex * (s[lastIndex] - s[0]); the
                 // same applies to v below.
-                if (s[0] < s[num])
+                if (s[0] < s[lastIndex])
                 {
-                    s[i] = s[0] + i * (s[num] - s[0]) / num;
+                    s[i] = s[0] + i * (s[lastIndex] - s[0]) / lastIndex;
                 }
                 else
                 {
-                    s[i] = s[0] - i * (s[0] - s[num]) / num;
+                    s[i] = s[0] - i * (s[0] - s[lastIndex]) / lastIndex;
                 }
 
 
 
-                if (v[0] < v[num])
+                if (v[0] < v[lastIndex])
                 {
-                    v[i] = v[0] + i * (v[num] - v[0]) / num;
+                    v[i] = v[0] + i * (v[lastIndex] - v[0]) / lastIndex;
                 }
                 else
                 {
-                    v[i] = v[0] - i * (v[0] - v[num]) / num;
+                    v[i] = v[0] - i * (v[0] - v[lastIndex]) / lastIndex;
                 }
             }
         }
