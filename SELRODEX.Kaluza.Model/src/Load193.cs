@@ -67,37 +67,37 @@ namespace SELRODEX.Kaluza.Model
       q.TextFormat.Canonical = this._Serializer.GetAttribute("M");
       // Annotation geometry is "x0,y0;x1,y1", e.g. "0.1,0.2;0.5,0.6" gives X0=0.1, Y0=0.2, X1=0.5,
       // Y1=0.6. Any other number of parts throws.
-      string[] array = text.Split(new char[]
+      string[] points = text.Split(new char[]
       {
         ';'
       });
-      if (array.Length != 2)
+      if (points.Length != 2)
       {
         throw new NotSupportedException("bad annotation");
       }
 
-      string[] array2 = array[0].Split(new char[]
+      string[] point0 = points[0].Split(new char[]
       {
         ','
       });
-      if (array2.Length != 2)
+      if (point0.Length != 2)
       {
         throw new NotSupportedException("bad annotation");
       }
 
-      string[] array3 = array[1].Split(new char[]
+      string[] point1 = points[1].Split(new char[]
       {
         ','
       });
-      if (array3.Length != 2)
+      if (point1.Length != 2)
       {
         throw new NotSupportedException("bad annotation");
       }
 
-      q.X0 = double.Parse(array2[0], CultureInfo.InvariantCulture);
-      q.X1 = double.Parse(array3[0], CultureInfo.InvariantCulture);
-      q.Y0 = double.Parse(array2[1], CultureInfo.InvariantCulture);
-      q.Y1 = double.Parse(array3[1], CultureInfo.InvariantCulture);
+      q.X0 = double.Parse(point0[0], CultureInfo.InvariantCulture);
+      q.X1 = double.Parse(point1[0], CultureInfo.InvariantCulture);
+      q.Y0 = double.Parse(point0[1], CultureInfo.InvariantCulture);
+      q.Y1 = double.Parse(point1[1], CultureInfo.InvariantCulture);
       q.Text = this.String(tag);
       // Without application state, selection is reset, so a loaded file opens with nothing
       // selected.
@@ -194,16 +194,16 @@ namespace SELRODEX.Kaluza.Model
         foreach (string text in attribute.Split(separator))
         {
           char[] separator2 = new[] { ':' };
-          string[] array2 = text.Split(separator2);
-          if (array2.Length != 2 || array2[1].Length < 2)
+          string[] thresholdAndColor = text.Split(separator2);
+          if (thresholdAndColor.Length != 2 || thresholdAndColor[1].Length < 2)
           {
             throw new NotSupportedException("bad color band");
           }
 
           value.Add(new ColorBand
           {
-            Color = Load193.ColorPattern(array2[1]),
-            Threshold = Convert.ToInt32(array2[0], 16)
+            Color = Load193.ColorPattern(thresholdAndColor[1]),
+            Threshold = Convert.ToInt32(thresholdAndColor[0], 16)
           });
         }
       }
@@ -852,8 +852,8 @@ namespace SELRODEX.Kaluza.Model
       }
 
       gate.BitField.Value = Convert.ToInt32(this._Serializer.GetAttribute("F"), 16);
-      string key = this._Serializer.HasAttribute("G") ? this._Serializer.GetAttribute("G") : null;
-      string text2 = this._Serializer.HasAttribute("J") ? this._Serializer.GetAttribute("J") : null;
+      string inputGateName = this._Serializer.HasAttribute("G") ? this._Serializer.GetAttribute("G") : null;
+      string inputGateDataSetIndex = this._Serializer.HasAttribute("J") ? this._Serializer.GetAttribute("J") : null;
       // Optional attributes fall back to 0 for angle and zoom. An input gate is recorded only when
       // both G and J are present and J parses as an integer.
       gate.Angle = 0.0;
@@ -888,12 +888,12 @@ namespace SELRODEX.Kaluza.Model
       gate.Offset = this.GateOffset("Offset");
       gate.Points.Clear();
       this.Element("P", gate.Points, this.GatePointList);
-      if (key != null && text2 != null)
+      if (inputGateName != null && inputGateDataSetIndex != null)
       {
         int index;
-        if (Invariant.TryParse(text2, out index))
+        if (Invariant.TryParse(inputGateDataSetIndex, out index))
         {
-          input[gate] = new object[] { key, index };
+          input[gate] = new object[] { inputGateName, index };
         }
       }
 
@@ -1678,16 +1678,16 @@ namespace SELRODEX.Kaluza.Model
 
       // The range is "min;max", e.g. "0;1024" sets Minimum 0 and Maximum 1024. A single value sets
       // only Minimum.
-      string text2 = this._Serializer.GetAttribute("W");
-      string[] array = text2.Split(new[] { ';' });
-      if (array.Length >= 1)
+      string range = this._Serializer.GetAttribute("W");
+      string[] bounds = range.Split(new[] { ';' });
+      if (bounds.Length >= 1)
       {
-        value.Minimum = double.Parse(array[0], CultureInfo.InvariantCulture);
+        value.Minimum = double.Parse(bounds[0], CultureInfo.InvariantCulture);
       }
 
-      if (array.Length >= 2)
+      if (bounds.Length >= 2)
       {
-        value.Maximum = double.Parse(array[1], CultureInfo.InvariantCulture);
+        value.Maximum = double.Parse(bounds[1], CultureInfo.InvariantCulture);
       }
 
       value.Label = this.String(tag);
@@ -1805,8 +1805,8 @@ namespace SELRODEX.Kaluza.Model
     {
       // The limit of 3 means "1,2,3" splits into three parts and yields the default point instead
       // of being misread. "1.5,2" gives (1.5, 2).
-      string[] array = value.Split(new[] { ',' }, 3);
-      return array.Length != 2 ? Model.PointM.Default : new PointM(double.Parse(array[0], CultureInfo.InvariantCulture), double.Parse(array[1], CultureInfo.InvariantCulture));
+      string[] coordinates = value.Split(new[] { ',' }, 3);
+      return coordinates.Length != 2 ? Model.PointM.Default : new PointM(double.Parse(coordinates[0], CultureInfo.InvariantCulture), double.Parse(coordinates[1], CultureInfo.InvariantCulture));
     }
 
     private PointM Point(string tag)
