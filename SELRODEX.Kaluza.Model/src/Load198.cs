@@ -700,27 +700,27 @@ namespace SELRODEX.Kaluza.Model
 		{
 			GateList gateList = value.Owner.Gates;
 			DataSetRefCollection dataSetRefs = gateList.Owner.DataSetRefs;
-			T arg = this.FourPartMember("LLJ", "LLG", gateList, dataSetRefs) as T;
-			T arg2 = this.FourPartMember("LRJ", "LRG", gateList, dataSetRefs) as T;
-			T arg3 = this.FourPartMember("ULJ", "ULG", gateList, dataSetRefs) as T;
-			T arg4 = this.FourPartMember("URJ", "URG", gateList, dataSetRefs) as T;
-			if (arg == null)
+			T lowerLeft = this.FourPartMember("LLJ", "LLG", gateList, dataSetRefs) as T;
+			T lowerRight = this.FourPartMember("LRJ", "LRG", gateList, dataSetRefs) as T;
+			T upperLeft = this.FourPartMember("ULJ", "ULG", gateList, dataSetRefs) as T;
+			T upperRight = this.FourPartMember("URJ", "URG", gateList, dataSetRefs) as T;
+			if (lowerLeft == null)
 			{
 				throw new NotSupportedException("cannot find a valid lower left gate");
 			}
-			if (arg2 == null)
+			if (lowerRight == null)
 			{
 				throw new NotSupportedException("cannot find a valid lower right gate");
 			}
-			if (arg3 == null)
+			if (upperLeft == null)
 			{
 				throw new NotSupportedException("cannot find a valid upper left gate");
 			}
-			if (arg4 == null)
+			if (upperRight == null)
 			{
 				throw new NotSupportedException("cannot find a valid upper right gate");
 			}
-			action(arg, arg2, arg3, arg4);
+			action(lowerLeft, lowerRight, upperLeft, upperRight);
 			this._Serializer.ReadStartElement(tag);
 		}
 		private Gate FourPartMember(string ds, string name, GateList gates, DataSetRefCollection refs)
@@ -733,10 +733,10 @@ namespace SELRODEX.Kaluza.Model
 			{
 				return null;
 			}
-			string attribute = this._Serializer.GetAttribute(ds);
-			string attribute2 = this._Serializer.GetAttribute(name);
+			string dataSetIndex = this._Serializer.GetAttribute(ds);
+			string gateName = this._Serializer.GetAttribute(name);
 			int index = 0;
-			if (!Invariant.TryParse(attribute, out index))
+			if (!Invariant.TryParse(dataSetIndex, out index))
 			{
 				return null;
 			}
@@ -745,7 +745,7 @@ namespace SELRODEX.Kaluza.Model
 			{
 				return null;
 			}
-			return gates.Find(dataSetRef, attribute2);
+			return gates.Find(dataSetRef, gateName);
 		}
 		private void GalliosAcquisitionSettings(string tag, Kaluza.Model.Protocol protocol)
 		{
@@ -815,19 +815,19 @@ namespace SELRODEX.Kaluza.Model
 		}
 		private void Gate(string tag, GateList value, Func<DataSetRef, string, Gate> add, Dictionary<Gate, object[]> input, List<Gate> order)
 		{
-			DataSetRef arg = value.Owner.DataSetRefs.Default;
+			DataSetRef dataSetRef = value.Owner.DataSetRefs.Default;
 			if (this._Serializer.HasAttribute("D"))
 			{
-				arg = this.DataSetRef("D", value.Owner);
+				dataSetRef = this.DataSetRef("D", value.Owner);
 			}
-			string attribute = this._Serializer.GetAttribute("N");
-			Gate gate = add(arg, attribute);
-			string attribute2 = null;
+			string gateName = this._Serializer.GetAttribute("N");
+			Gate gate = add(dataSetRef, gateName);
+			string color = null;
 			if (this._Serializer.HasAttribute("C"))
 			{
-				attribute2 = this._Serializer.GetAttribute("C");
+				color = this._Serializer.GetAttribute("C");
 			}
-			ColorPattern? colorPattern = Load198.NullableColorPattern(attribute2);
+			ColorPattern? colorPattern = Load198.NullableColorPattern(color);
 			if (colorPattern.HasValue)
 			{
 				gate.Color = colorPattern.Value;
@@ -837,8 +837,8 @@ namespace SELRODEX.Kaluza.Model
 				gate.IsDefaultColor = true;
 			}
 			gate.BitField.Value = Convert.ToInt32(this._Serializer.GetAttribute("F"), 16);
-			string attribute3 = this._Serializer.HasAttribute("G") ? this._Serializer.GetAttribute("G") : null;
-			string attribute4 = this._Serializer.HasAttribute("J") ? this._Serializer.GetAttribute("J") : null;
+			string inputGateName = this._Serializer.HasAttribute("G") ? this._Serializer.GetAttribute("G") : null;
+			string inputGateDataSetIndex = this._Serializer.HasAttribute("J") ? this._Serializer.GetAttribute("J") : null;
 			gate.Angle = 0.0;
 			if (this._Serializer.HasAttribute("L"))
 			{
@@ -869,15 +869,15 @@ namespace SELRODEX.Kaluza.Model
 			gate.Offset = this.GateOffset("Offset");
 			gate.Points.Clear();
 			this.Element<GatePointList>("P", gate.Points, new Action<GatePointList>(this.GatePointList));
-			if (attribute3 != null && attribute4 != null)
+			if (inputGateName != null && inputGateDataSetIndex != null)
 			{
-				int value2 = 0;
-				if (Invariant.TryParse(attribute4, out value2))
+				int index = 0;
+				if (Invariant.TryParse(inputGateDataSetIndex, out index))
 				{
 					input[gate] = new object[]
 					{
-						attribute3,
-						value2
+						inputGateName,
+						index
 					};
 				}
 			}
@@ -923,15 +923,15 @@ namespace SELRODEX.Kaluza.Model
 			Gate gate = null;
 			if (this._Serializer.HasAttribute("G") && this._Serializer.HasAttribute("J"))
 			{
-				string attribute = this._Serializer.GetAttribute("G");
-				string attribute2 = this._Serializer.GetAttribute("J");
+				string gateName = this._Serializer.GetAttribute("G");
+				string dataSetIndex = this._Serializer.GetAttribute("J");
 				int index = 0;
-				if (Invariant.TryParse(attribute2, out index))
+				if (Invariant.TryParse(dataSetIndex, out index))
 				{
 					DataSetRef dataSetRef = value.Owner.DataSetRefs.Find(index);
 					if (dataSetRef != null)
 					{
-						gate = value.Owner.Gates.Find(dataSetRef, attribute);
+						gate = value.Owner.Gates.Find(dataSetRef, gateName);
 						this._Serializer.ReadStartElement(tag);
 					}
 				}
@@ -947,13 +947,13 @@ namespace SELRODEX.Kaluza.Model
 			Gate result = null;
 			if (this._Serializer.IsStartElement(tag))
 			{
-				string attribute = this._Serializer.GetAttribute("J");
-				string attribute2 = this._Serializer.GetAttribute("G");
+				string dataSetIndex = this._Serializer.GetAttribute("J");
+				string gateName = this._Serializer.GetAttribute("G");
 				this._Serializer.ReadStartElement(tag);
 				int index = 0;
-				if (Invariant.TryParse(attribute, out index))
+				if (Invariant.TryParse(dataSetIndex, out index))
 				{
-					result = protocol.Gates.Find(protocol.DataSetRefs.Find(index), attribute2);
+					result = protocol.Gates.Find(protocol.DataSetRefs.Find(index), gateName);
 					if (result == null)
 					{
 						throw new NotSupportedException("gate not found");
@@ -1005,12 +1005,12 @@ namespace SELRODEX.Kaluza.Model
 			foreach (KeyValuePair<Gate, object[]> keyValuePair in input)
 			{
 				Gate key = keyValuePair.Key;
-				object[] value2 = keyValuePair.Value;
-				if (value2 != null)
+				object[] inputReference = keyValuePair.Value;
+				if (inputReference != null)
 				{
-					string n = (string)value2[0];
-					int index = (int)value2[1];
-					key.InputGate = key.Owner.Find(key.Protocol.DataSetRefs.Find(index), n);
+					string inputGateName = (string)inputReference[0];
+					int index = (int)inputReference[1];
+					key.InputGate = key.Owner.Find(key.Protocol.DataSetRefs.Find(index), inputGateName);
 					if (key.InputGate == null)
 					{
 						throw new NotSupportedException("input gate not found in collection");
@@ -1167,12 +1167,12 @@ namespace SELRODEX.Kaluza.Model
 			Gate result = null;
 			if (this._Serializer.HasAttribute(ds) && this._Serializer.HasAttribute(name))
 			{
-				string attribute = this._Serializer.GetAttribute(ds);
-				string attribute2 = this._Serializer.GetAttribute(name);
+				string dataSetIndex = this._Serializer.GetAttribute(ds);
+				string gateName = this._Serializer.GetAttribute(name);
 				int index;
-				if (Invariant.TryParse(attribute, out index))
+				if (Invariant.TryParse(dataSetIndex, out index))
 				{
-					result = protocol.Gates.Find(protocol.DataSetRefs.Find(index), attribute2);
+					result = protocol.Gates.Find(protocol.DataSetRefs.Find(index), gateName);
 					if (result == null)
 					{
 						throw new NotSupportedException("cannot find input gate");
@@ -1202,9 +1202,9 @@ namespace SELRODEX.Kaluza.Model
 		{
 			if (this._Serializer.IsStartElement(tag))
 			{
-				double attribute = this.DoubleAttribute("DR");
-				double attribute2 = this.DoubleAttribute("OFF");
-				LoadUtilities.LoadLinearCoefficients(value, attribute, attribute2);
+				double displayRange = this.DoubleAttribute("DR");
+				double offset = this.DoubleAttribute("OFF");
+				LoadUtilities.LoadLinearCoefficients(value, displayRange, offset);
 			}
 			this.AdvanceElement(tag);
 		}
@@ -1232,15 +1232,15 @@ namespace SELRODEX.Kaluza.Model
 		{
 			if (this._Serializer.HasAttribute("G") && this._Serializer.HasAttribute("J"))
 			{
-				string attribute = this._Serializer.GetAttribute("G");
-				string attribute2 = this._Serializer.GetAttribute("J");
+				string gateName = this._Serializer.GetAttribute("G");
+				string dataSetIndex = this._Serializer.GetAttribute("J");
 				int index = 0;
-				if (Invariant.TryParse(attribute2, out index))
+				if (Invariant.TryParse(dataSetIndex, out index))
 				{
 					DataSetRef dataSetRef = value.Owner.DataSetRefs.Find(index);
 					if (dataSetRef != null)
 					{
-						Gate result = value.Owner.Gates.Find(dataSetRef, attribute);
+						Gate result = value.Owner.Gates.Find(dataSetRef, gateName);
 						this._Serializer.ReadStartElement(tag);
 						return result;
 					}
@@ -1282,9 +1282,9 @@ namespace SELRODEX.Kaluza.Model
 		{
 			if (this._Serializer.IsStartElement(tag))
 			{
-				double attribute = this.DoubleAttribute("D");
-				double attribute2 = this.DoubleAttribute("DR");
-				LoadUtilities.LoadLogCoefficients(value, attribute, attribute2);
+				double decades = this.DoubleAttribute("D");
+				double displayRange = this.DoubleAttribute("DR");
+				LoadUtilities.LoadLogCoefficients(value, decades, displayRange);
 			}
 			this.AdvanceElement(tag);
 		}
@@ -1292,10 +1292,10 @@ namespace SELRODEX.Kaluza.Model
 		{
 			if (this._Serializer.IsStartElement(tag))
 			{
-				double attribute = this.DoubleAttribute("D");
-				double attribute2 = this.DoubleAttribute("DR");
-				double attribute3 = this.DoubleAttribute("W");
-				LoadUtilities.LoadLogicleCoefficients(value, attribute, attribute2, attribute3);
+				double decades = this.DoubleAttribute("D");
+				double displayRange = this.DoubleAttribute("DR");
+				double width = this.DoubleAttribute("W");
+				LoadUtilities.LoadLogicleCoefficients(value, decades, displayRange, width);
 			}
 			this.AdvanceElement(tag);
 		}
@@ -1339,8 +1339,8 @@ namespace SELRODEX.Kaluza.Model
 		private void Metadata(MetadataCollection value)
 		{
 			string key = this.String("Key");
-			string value2 = this.String("Value");
-			value[key] = value2;
+			string metadataValue = this.String("Value");
+			value[key] = metadataValue;
 		}
 		private void MetadataCollectionItem(string tag, MetadataCollection value)
 		{
@@ -1576,12 +1576,12 @@ namespace SELRODEX.Kaluza.Model
 			Gate gate = null;
 			if (this._Serializer.HasAttribute("J") && this._Serializer.HasAttribute("G"))
 			{
-				string attribute = this._Serializer.GetAttribute("J");
-				string attribute2 = this._Serializer.GetAttribute("G");
+				string dataSetIndex = this._Serializer.GetAttribute("J");
+				string gateName = this._Serializer.GetAttribute("G");
 				int index = 0;
-				if (Invariant.TryParse(attribute, out index))
+				if (Invariant.TryParse(dataSetIndex, out index))
 				{
-					gate = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(index), attribute2);
+					gate = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(index), gateName);
 					if (gate != null)
 					{
 						value.Add(gate);
@@ -1592,16 +1592,16 @@ namespace SELRODEX.Kaluza.Model
 		}
 		private void PlotSheet(string tag, SheetList value)
 		{
-			int intAttribute = this._Serializer.GetIntAttribute("I");
-			string attribute = this._Serializer.GetAttribute("N");
-			PlotSheet sheet = value.AddNewPlotSheet(intAttribute, attribute);
+			int sheetId = this._Serializer.GetIntAttribute("I");
+			string sheetName = this._Serializer.GetAttribute("N");
+			PlotSheet sheet = value.AddNewPlotSheet(sheetId, sheetName);
 			int anchorNode = this._Serializer.IncludeAppState && this._Serializer.HasAttribute("A") ? this._Serializer.GetIntAttribute("A") : -1;
 			this.PlotSheetEnum("U", sheet);
-			int intAttribute2 = this._Serializer.GetIntAttribute("Z");
+			int zoom = this._Serializer.GetIntAttribute("Z");
 			int maximizedNode = this._Serializer.IncludeAppState && this._Serializer.HasAttribute("MaximizedNode") ? this._Serializer.GetIntAttribute("MaximizedNode") : -1;
 			bool isEmptyElement = this._Serializer.IsEmptyElement;
 			this._Serializer.ReadStartElement(tag);
-			Load198.Zoom(sheet, intAttribute2);
+			Load198.Zoom(sheet, zoom);
 			if (!isEmptyElement)
 			{
 				sheet.ScrollPosition = this.Point("ScrollPosition");
@@ -1836,15 +1836,15 @@ namespace SELRODEX.Kaluza.Model
 		}
 		private void ReportSheet(string tag, SheetList value)
 		{
-			int intAttribute = this._Serializer.GetIntAttribute("I");
-			string attribute = this._Serializer.GetAttribute("N");
-			ReportSheet sheet = value.AddNewReportSheet(intAttribute, attribute);
+			int sheetId = this._Serializer.GetIntAttribute("I");
+			string sheetName = this._Serializer.GetAttribute("N");
+			ReportSheet sheet = value.AddNewReportSheet(sheetId, sheetName);
 			int anchorNode = this._Serializer.IncludeAppState && this._Serializer.HasAttribute("A") ? this._Serializer.GetIntAttribute("A") : -1;
 			this.ReportSheetEnum("U", sheet);
-			int intAttribute2 = this._Serializer.GetIntAttribute("Z");
+			int zoom = this._Serializer.GetIntAttribute("Z");
 			bool isEmptyElement = this._Serializer.IsEmptyElement;
 			this._Serializer.ReadStartElement(tag);
-			Load198.Zoom(sheet, intAttribute2);
+			Load198.Zoom(sheet, zoom);
 			if (!isEmptyElement)
 			{
 				sheet.BottomMargin = this.Double("BottomMargin");
@@ -2315,13 +2315,13 @@ namespace SELRODEX.Kaluza.Model
 				}
 				while (this._Serializer.IsStartElement("SampleID"))
 				{
-					int intAttribute = this._Serializer.GetIntAttribute("I");
+					int sampleIdIndex = this._Serializer.GetIntAttribute("I");
 					this._Serializer.ReadStartElement("SampleID");
-					string value2 = this._Serializer.ReadString();
+					string sampleId = this._Serializer.ReadString();
 					this._Serializer.ReadEndElement();
-					if (intAttribute >= 0 && intAttribute < 2)
+					if (sampleIdIndex >= 0 && sampleIdIndex < 2)
 					{
-						worklistEntry.SetSampleID(intAttribute, value2);
+						worklistEntry.SetSampleID(sampleIdIndex, sampleId);
 					}
 				}
 				this._Serializer.ReadEndElement();
