@@ -902,8 +902,8 @@ namespace SELRODEX.Kaluza.Model
                 item.IsDefaultColor = true;
 
             item.BitField.Value = Convert.ToInt32(_Serializer.GetAttribute("F"), 16);
-            var parentIndex = _Serializer.HasAttribute("G") ? _Serializer.GetAttribute("G") : null;
-            var parentName = _Serializer.HasAttribute("J") ? _Serializer.GetAttribute("J") : null;
+            var parentName = _Serializer.HasAttribute("G") ? _Serializer.GetAttribute("G") : null;
+            var parentDataSetIndex = _Serializer.HasAttribute("J") ? _Serializer.GetAttribute("J") : null;
 
             item.Angle = 0.0;
             if (_Serializer.HasAttribute("L"))
@@ -936,15 +936,14 @@ namespace SELRODEX.Kaluza.Model
 
             // parent assignments are deferred
 
-            if (parentIndex != null && parentName != null)
+            if (parentName != null && parentDataSetIndex != null)
             {
                 var index = 0;
 
-                // The attribute named parentName holds the data set index and parentIndex holds
-                // the gate name, so the pair is stored as { name, index }. That is the order Gates
-                // casts them back in.
-                if (Invariant.TryParse(parentName, out index))
-                    input[item] = new object[] { parentIndex, index };
+                // The pair is stored as { name, index }. That is the order Gates casts them back
+                // in.
+                if (Invariant.TryParse(parentDataSetIndex, out index))
+                    input[item] = new object[] { parentName, index };
             }
 
             order.Add(item);
