@@ -995,13 +995,13 @@ namespace SELRODEX.Kaluza.Model
             {
                 var name = _Serializer.GetAttribute("G");
                 var index = _Serializer.GetAttribute("J");
-                var value2 = 0;
+                var dataSetIndex = 0;
 
                 // The lookup and the read happen only when "J" parses and the data set exists. In
                 // every other case the method throws without consuming the element.
-                if (Invariant.TryParse(index, out value2))
+                if (Invariant.TryParse(index, out dataSetIndex))
                 {
-                    var dataset = value.Owner.DataSetRefs.Find(value2);
+                    var dataset = value.Owner.DataSetRefs.Find(dataSetIndex);
                     if (dataset != null)
                     {
                         gate = value.Owner.Gates.Find(dataset, name);

@@ -478,9 +478,9 @@ namespace SELRODEX.Kaluza.Model {
 			this.Element("S", TagHandler.Add("SV", spillover => {
 				string sourceDetected = this._Serializer.GetAttribute("S");
 				string destinationDetected = this._Serializer.GetAttribute("C");
-				double value2 = this.DoubleAttribute("V");
+				double spilloverValue = this.DoubleAttribute("V");
 				this._Serializer.ReadStartElement("SV");
-				value.Spillover[sourceDetected, destinationDetected] = value2;
+				value.Spillover[sourceDetected, destinationDetected] = spilloverValue;
 			}));
 			int revision = 0;
 			double[] autofluorescenceVector = null;

@@ -839,16 +839,16 @@ namespace SELRODEX.Kaluza.Model
             if (!_Serializer.HasAttribute(ds)) return null;
             if (!_Serializer.HasAttribute(name)) return null;
 
-            string text1 = _Serializer.GetAttribute(ds);
-            string text2 = _Serializer.GetAttribute(name);
+            string dataSetIndex = _Serializer.GetAttribute(ds);
+            string gateName = _Serializer.GetAttribute(name);
 
-            int n = 0;
-            if (!Invariant.TryParse(text1, out n)) return null;
+            int index = 0;
+            if (!Invariant.TryParse(dataSetIndex, out index)) return null;
 
-            DataSetRef dataSetRef = refs.Find(n);
+            DataSetRef dataSetRef = refs.Find(index);
             if (dataSetRef == null) return null;
 
-            return gates.Find(dataSetRef, text2);
+            return gates.Find(dataSetRef, gateName);
         }
 
         private void GalliosAcquisitionSettings(string tag, Protocol protocol)
@@ -1963,8 +1963,8 @@ namespace SELRODEX.Kaluza.Model
         private void Metadata(MetadataCollection value)
         {
             string key = String("Key");
-            string val = String("Value");
-            value[key] = val;
+            string metadataValue = String("Value");
+            value[key] = metadataValue;
         }
 
         private void MetadataCollectionItem(string tag, MetadataCollection value)
