@@ -813,11 +813,11 @@ namespace SELRODEX.Kaluza.Model
                 return null;
             }
 
-            var i = _Serializer.GetAttribute(ds);
-            var j = _Serializer.GetAttribute(name);
+            var dataSetIndex = _Serializer.GetAttribute(ds);
+            var gateName = _Serializer.GetAttribute(name);
 
             var index = 0;
-            if (!Invariant.TryParse(i, out index))
+            if (!Invariant.TryParse(dataSetIndex, out index))
             {
                 return null;
             }
@@ -828,7 +828,7 @@ namespace SELRODEX.Kaluza.Model
                 return null;
             }
 
-            return gates.Find(reference, j);
+            return gates.Find(reference, gateName);
         }
 
         /// <summary>
@@ -937,8 +937,8 @@ namespace SELRODEX.Kaluza.Model
 
             // G is the input gate's name and J its data-set index. Both are needed, and J must
             // parse, or no input is recorded.
-            var j = _Serializer.HasAttribute("G") ? _Serializer.GetAttribute("G") : null;
-            var k = _Serializer.HasAttribute("J") ? _Serializer.GetAttribute("J") : null;
+            var inputGateName = _Serializer.HasAttribute("G") ? _Serializer.GetAttribute("G") : null;
+            var inputGateDataSetIndex = _Serializer.HasAttribute("J") ? _Serializer.GetAttribute("J") : null;
 
             item.Angle = 0d;
             if (_Serializer.HasAttribute("L"))
@@ -978,12 +978,12 @@ namespace SELRODEX.Kaluza.Model
             item.Points.Clear();
             Element("P", item.Points, GatePointList);
 
-            if (j != null && k != null)
+            if (inputGateName != null && inputGateDataSetIndex != null)
             {
                 var index = 0;
-                if (Invariant.TryParse(k, out index))
+                if (Invariant.TryParse(inputGateDataSetIndex, out index))
                 {
-                    input[item] = new object[] { j, index };
+                    input[item] = new object[] { inputGateName, index };
                 }
             }
 
@@ -1031,16 +1031,16 @@ namespace SELRODEX.Kaluza.Model
 
             if (_Serializer.HasAttribute("G") && _Serializer.HasAttribute("J"))
             {
-                var i = _Serializer.GetAttribute("G");
-                var j = _Serializer.GetAttribute("J");
+                var gateName = _Serializer.GetAttribute("G");
+                var dataSetIndex = _Serializer.GetAttribute("J");
 
                 var index = 0;
-                if (Invariant.TryParse(j, out index))
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
                     var reference = value.Owner.DataSetRefs.Find(index);
                     if (reference != null)
                     {
-                        item = value.Owner.Gates.Find(reference, i);
+                        item = value.Owner.Gates.Find(reference, gateName);
                         _Serializer.ReadStartElement(tag);
                     }
                 }
@@ -1340,13 +1340,13 @@ namespace SELRODEX.Kaluza.Model
 
             if (_Serializer.HasAttribute(ds) && _Serializer.HasAttribute(name))
             {
-                var i = _Serializer.GetAttribute(ds);
-                var j = _Serializer.GetAttribute(name);
+                var dataSetIndex = _Serializer.GetAttribute(ds);
+                var gateName = _Serializer.GetAttribute(name);
 
                 var index = 0;
-                if (Invariant.TryParse(i, out index))
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
-                    value = protocol.Gates.Find(protocol.DataSetRefs.Find(index), j);
+                    value = protocol.Gates.Find(protocol.DataSetRefs.Find(index), gateName);
                     if (value == null)
                     {
                         throw new NotSupportedException("cannot find input gate");
@@ -1373,18 +1373,18 @@ namespace SELRODEX.Kaluza.Model
                 return;
             }
 
-            var e = _Serializer.IsEmptyElement;
+            var isEmptyElement = _Serializer.IsEmptyElement;
             _Serializer.ReadStartElement(tag);
 
-            if (e)
+            if (isEmptyElement)
             {
                 return;
             }
 
             while (_Serializer.IsStartElement("A"))
             {
-                var i = _Serializer.GetIntAttribute("B");
-                set(i, Double("A"));
+                var index = _Serializer.GetIntAttribute("B");
+                set(index, Double("A"));
             }
 
             _Serializer.ReadEndElement();
@@ -1444,16 +1444,16 @@ namespace SELRODEX.Kaluza.Model
         {
             if (_Serializer.HasAttribute("G") && _Serializer.HasAttribute("J"))
             {
-                var i = _Serializer.GetAttribute("G");
-                var j = _Serializer.GetAttribute("J");
+                var gateName = _Serializer.GetAttribute("G");
+                var dataSetIndex = _Serializer.GetAttribute("J");
 
                 var index = 0;
-                if (Invariant.TryParse(j, out index))
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
                     var reference = value.Owner.DataSetRefs.Find(index);
                     if (reference != null)
                     {
-                        var item = value.Owner.Gates.Find(reference, i);
+                        var item = value.Owner.Gates.Find(reference, gateName);
                         _Serializer.ReadStartElement(tag);
                         return item;
                     }
@@ -1582,32 +1582,32 @@ namespace SELRODEX.Kaluza.Model
                 return null;
             }
 
-            var p = default(Pattern);
+            var pattern = default(Pattern);
             switch (value[0])
             {
                 case 'C':
-                    p = Pattern.Crosshatch;
+                    pattern = Pattern.Crosshatch;
                     break;
                 case 'D':
-                    p = Pattern.Dot;
+                    pattern = Pattern.Dot;
                     break;
                 case 'H':
-                    p = Pattern.Hatch;
+                    pattern = Pattern.Hatch;
                     break;
                 case 'S':
-                    p = Pattern.Solid;
+                    pattern = Pattern.Solid;
                     break;
                 default:
                     throw new NotSupportedException("bad pattern");
             }
 
             // For example "C" gives colour 0, and "D80" gives colour 128.
-            var c = value.Length > 1 ? Convert.ToInt32(value.Substring(1), 16) : 0;
+            var color = value.Length > 1 ? Convert.ToInt32(value.Substring(1), 16) : 0;
 
             return new ColorPattern
             {
-                Color = c,
-                Pattern = p
+                Color = color,
+                Pattern = pattern
             };
         }
 
@@ -1836,13 +1836,13 @@ namespace SELRODEX.Kaluza.Model
         {
             if (_Serializer.HasAttribute("J") && _Serializer.HasAttribute("G"))
             {
-                var i = _Serializer.GetAttribute("J");
-                var j = _Serializer.GetAttribute("G");
+                var dataSetIndex = _Serializer.GetAttribute("J");
+                var gateName = _Serializer.GetAttribute("G");
 
                 var index = 0;
-                if (Invariant.TryParse(i, out index))
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
-                    var item = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(index), j);
+                    var item = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(index), gateName);
                     if (item != null)
                     {
                         value.Add(item);
@@ -1860,9 +1860,9 @@ namespace SELRODEX.Kaluza.Model
         /// </summary>
         private void PlotSheet(string tag, SheetList value)
         {
-            var i = _Serializer.GetIntAttribute("I");
-            var n = _Serializer.GetAttribute("N");
-            var item = value.AddNewPlotSheet(i, n);
+            var sheetId = _Serializer.GetIntAttribute("I");
+            var sheetName = _Serializer.GetAttribute("N");
+            var item = value.AddNewPlotSheet(sheetId, sheetName);
 
             var anchor = _Serializer.IncludeAppState && _Serializer.HasAttribute("A")
                              ? _Serializer.GetIntAttribute("A")
@@ -2130,9 +2130,9 @@ namespace SELRODEX.Kaluza.Model
 
         private void ReportSheet(string tag, SheetList value)
         {
-            var i = _Serializer.GetIntAttribute("I");
-            var n = _Serializer.GetAttribute("N");
-            var item = value.AddNewReportSheet(i, n);
+            var sheetId = _Serializer.GetIntAttribute("I");
+            var sheetName = _Serializer.GetAttribute("N");
+            var item = value.AddNewReportSheet(sheetId, sheetName);
 
             var anchor = _Serializer.IncludeAppState && _Serializer.HasAttribute("A")
                              ? _Serializer.GetIntAttribute("A")
@@ -2313,11 +2313,11 @@ namespace SELRODEX.Kaluza.Model
         /// </summary>
         private void SheetItemNode(string tag, Sheet sheet, Action<SheetItemNode> append)
         {
-            var i = _Serializer.GetIntAttribute("I");
+            var nodeId = _Serializer.GetIntAttribute("I");
 
             _Serializer.ReadStartElement(tag);
 
-            var item = new SheetItemNode(sheet, i, new TextSheetItem());
+            var item = new SheetItemNode(sheet, nodeId, new TextSheetItem());
             append(item);
 
             if (_Serializer.IsStartElement("C"))
@@ -2497,9 +2497,9 @@ namespace SELRODEX.Kaluza.Model
             if (_Serializer.IsStartElement(tag))
             {
                 result = string.Empty;
-                var e = _Serializer.IsEmptyElement;
+                var isEmptyElement = _Serializer.IsEmptyElement;
                 _Serializer.ReadStartElement(tag);
-                if (!e)
+                if (!isEmptyElement)
                 {
                     result = _Serializer.ReadString();
                     _Serializer.ReadEndElement();
@@ -2789,11 +2789,11 @@ namespace SELRODEX.Kaluza.Model
         /// </summary>
         private void Element(string tag, params TagHandler[] handlers)
         {
-            var e = _Serializer.IsEmptyElement;
+            var isEmptyElement = _Serializer.IsEmptyElement;
             _Serializer.ReadStartElement(tag);
             Collection(handlers);
 
-            if (e)
+            if (isEmptyElement)
             {
                 return;
             }
@@ -2807,10 +2807,10 @@ namespace SELRODEX.Kaluza.Model
         /// </summary>
         private void Element<T>(string tag, T value, Action<T> action)
         {
-            var e = _Serializer.IsEmptyElement;
+            var isEmptyElement = _Serializer.IsEmptyElement;
             _Serializer.ReadStartElement(tag);
 
-            if (e)
+            if (isEmptyElement)
             {
                 return;
             }
@@ -2849,10 +2849,10 @@ namespace SELRODEX.Kaluza.Model
                 clear(value);
             }
 
-            var e = _Serializer.IsEmptyElement;
+            var isEmptyElement = _Serializer.IsEmptyElement;
             _Serializer.ReadStartElement(tag);
 
-            if (!e)
+            if (!isEmptyElement)
             {
                 while (_Serializer.IsStartElement(inner))
                 {
