@@ -38,10 +38,10 @@ namespace SELRODEX.Kaluza.Model
     {
       // Each letter of "U" encodes one setting. An unknown or missing letter leaves the current
       // value unchanged.
-      string x = this._Serializer.GetAttribute(tag);
-      if (x.Length >= 1)
+      string attribute = this._Serializer.GetAttribute(tag);
+      if (attribute.Length >= 1)
       {
-        switch (x[0])
+        switch (attribute[0])
         {
           case 'A':
             value.CompensationMode = CompensationMode.Autocompensation;
@@ -60,11 +60,11 @@ namespace SELRODEX.Kaluza.Model
 
     private void Annotation(string tag, AnnotationList value)
     {
-      Annotation q = value.Add();
+      Annotation annotation = value.Add();
       string text = this._Serializer.GetAttribute("E");
       // Bit fields are stored in hexadecimal throughout the file, e.g. "1A" → 26.
-      q.BitField.Value = Convert.ToInt32(this._Serializer.GetAttribute("F"), 16);
-      q.TextFormat.Canonical = this._Serializer.GetAttribute("M");
+      annotation.BitField.Value = Convert.ToInt32(this._Serializer.GetAttribute("F"), 16);
+      annotation.TextFormat.Canonical = this._Serializer.GetAttribute("M");
       // Annotation geometry is "x0,y0;x1,y1", e.g. "0.1,0.2;0.5,0.6" gives X0=0.1, Y0=0.2, X1=0.5,
       // Y1=0.6. Any other number of parts throws.
       string[] points = text.Split(new char[]
@@ -94,16 +94,16 @@ namespace SELRODEX.Kaluza.Model
         throw new NotSupportedException("bad annotation");
       }
 
-      q.X0 = double.Parse(point0[0], CultureInfo.InvariantCulture);
-      q.X1 = double.Parse(point1[0], CultureInfo.InvariantCulture);
-      q.Y0 = double.Parse(point0[1], CultureInfo.InvariantCulture);
-      q.Y1 = double.Parse(point1[1], CultureInfo.InvariantCulture);
-      q.Text = this.String(tag);
+      annotation.X0 = double.Parse(point0[0], CultureInfo.InvariantCulture);
+      annotation.X1 = double.Parse(point1[0], CultureInfo.InvariantCulture);
+      annotation.Y0 = double.Parse(point0[1], CultureInfo.InvariantCulture);
+      annotation.Y1 = double.Parse(point1[1], CultureInfo.InvariantCulture);
+      annotation.Text = this.String(tag);
       // Without application state, selection is reset, so a loaded file opens with nothing
       // selected.
       if (!this._Serializer.IncludeAppState)
       {
-        q.IsSelected = false;
+        annotation.IsSelected = false;
       }
     }
 
@@ -1512,15 +1512,15 @@ namespace SELRODEX.Kaluza.Model
 
     private double? NullableDouble(string tag)
     {
-      string d = this.String(tag);
+      string text = this.String(tag);
       // Absent or empty elements give null rather than a parse error.
-      return string.IsNullOrEmpty(d) ? (double?)null : double.Parse(d, CultureInfo.InvariantCulture);
+      return string.IsNullOrEmpty(text) ? (double?)null : double.Parse(text, CultureInfo.InvariantCulture);
     }
 
     private int? NullableInt(string tag)
     {
-      string i = this.String(tag);
-      return string.IsNullOrEmpty(i) ? (int?)null : int.Parse(i, CultureInfo.InvariantCulture);
+      string text = this.String(tag);
+      return string.IsNullOrEmpty(text) ? (int?)null : int.Parse(text, CultureInfo.InvariantCulture);
     }
 
     private void OverlayLayer(string tag, OverlayLayerCollection value)

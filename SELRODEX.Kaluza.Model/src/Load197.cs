@@ -85,24 +85,24 @@ namespace SELRODEX.Kaluza.Model
                 throw new NotSupportedException("bad annotation");
             }
 
-            string[] a = parts[0].Split(',');
+            string[] point0 = parts[0].Split(',');
 
-            if (a.Length != 2)
+            if (point0.Length != 2)
             {
                 throw new NotSupportedException("bad annotation");
             }
 
-            string[] b = parts[1].Split(',');
+            string[] point1 = parts[1].Split(',');
 
-            if (b.Length != 2)
+            if (point1.Length != 2)
             {
                 throw new NotSupportedException("bad annotation");
             }
 
-            item.X0 = double.Parse(a[0], CultureInfo.InvariantCulture);
-            item.X1 = double.Parse(b[0], CultureInfo.InvariantCulture);
-            item.Y0 = double.Parse(a[1], CultureInfo.InvariantCulture);
-            item.Y1 = double.Parse(b[1], CultureInfo.InvariantCulture);
+            item.X0 = double.Parse(point0[0], CultureInfo.InvariantCulture);
+            item.X1 = double.Parse(point1[0], CultureInfo.InvariantCulture);
+            item.Y0 = double.Parse(point0[1], CultureInfo.InvariantCulture);
+            item.Y1 = double.Parse(point1[1], CultureInfo.InvariantCulture);
 
             // The annotation text is the content of the element itself. The attributes above are
             // read first, because String moves the reader past the start tag.

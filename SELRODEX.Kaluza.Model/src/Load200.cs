@@ -677,13 +677,13 @@ namespace SELRODEX.Kaluza.Model
                     TagHandler.Add("DA", defaultAF => value.DefaultAutofluorescence = Double(defaultAF)),
                     TagHandler.Add("AV", autofluorescence =>
                     {
-                        string d = _Serializer.GetAttribute("D");
-                        double v = DoubleAttribute("V");
+                        string detectorName = _Serializer.GetAttribute("D");
+                        double autofluorescenceValue = DoubleAttribute("V");
                         // The AV and SV entries are read entirely from their attributes. Consuming
                         // the start tag is all that is needed to move past them.
                         _Serializer.ReadStartElement("AV");
 
-                        value.Autofluorescence[d] = v;
+                        value.Autofluorescence[detectorName] = autofluorescenceValue;
                     })
                 });
 
@@ -691,12 +691,12 @@ namespace SELRODEX.Kaluza.Model
                 {
                     TagHandler.Add("SV", spillover =>
                     {
-                        string s = _Serializer.GetAttribute("S");
-                        string c = _Serializer.GetAttribute("C");
-                        double v = DoubleAttribute("V");
+                        string signal = _Serializer.GetAttribute("S");
+                        string spilloverContributor = _Serializer.GetAttribute("C");
+                        double spilloverValue = DoubleAttribute("V");
                         _Serializer.ReadStartElement("SV");
 
-                        value.Spillover[s, c] = v;
+                        value.Spillover[signal, spilloverContributor] = spilloverValue;
                     })
                 });
 
@@ -1283,10 +1283,10 @@ namespace SELRODEX.Kaluza.Model
             {
                 string gateName = _Serializer.GetAttribute("G");
                 string dataSetIndex = _Serializer.GetAttribute("J");
-                int n = 0;
-                if (Invariant.TryParse(dataSetIndex, out n))
+                int index = 0;
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
-                    DataSetRef dataSetRef = value.Owner.DataSetRefs.Find(n);
+                    DataSetRef dataSetRef = value.Owner.DataSetRefs.Find(index);
                     if (dataSetRef != null)
                     {
                         gate = value.Owner.Gates.Find(dataSetRef, gateName);
@@ -1374,8 +1374,8 @@ namespace SELRODEX.Kaluza.Model
                 if (reference != null)
                 {
                     string name = (string)reference[0];
-                    int n = (int)reference[1];
-                    gate.InputGate = gate.Owner.Find(gate.Protocol.DataSetRefs.Find(n), name);
+                    int index = (int)reference[1];
+                    gate.InputGate = gate.Owner.Find(gate.Protocol.DataSetRefs.Find(index), name);
                     if (gate.InputGate == null) throw new NotSupportedException("input gate not found in collection");
                 }
             }
@@ -1818,10 +1818,10 @@ namespace SELRODEX.Kaluza.Model
                 string gateName = _Serializer.GetAttribute("G");
                 string dataSetIndex = _Serializer.GetAttribute("J");
                 
-                int n = 0;
-                if (Invariant.TryParse(dataSetIndex, out n))
+                int index = 0;
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
-                    DataSetRef dataSetRef = value.Owner.DataSetRefs.Find(n);
+                    DataSetRef dataSetRef = value.Owner.DataSetRefs.Find(index);
                     if (dataSetRef != null)
                     {
                         Gate gate = value.Owner.Gates.Find(dataSetRef, gateName);
@@ -2312,10 +2312,10 @@ namespace SELRODEX.Kaluza.Model
             {
                 string dataSetIndex = _Serializer.GetAttribute("J");
                 string gateName = _Serializer.GetAttribute("G");
-                int n = 0;
-                if (Invariant.TryParse(dataSetIndex, out n))
+                int index = 0;
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
-                    gate = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(n), gateName);
+                    gate = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(index), gateName);
                     if (gate != null)
                     {
                         value.Add(gate);
@@ -2386,11 +2386,11 @@ namespace SELRODEX.Kaluza.Model
         {
             // The string is split into at most three parts, so only exactly two comma-separated
             // numbers make a point. Any other shape gives PointM.Default.
-            string[] v = value.Split(new char[]{','}, 3);
+            string[] coordinates = value.Split(new char[]{','}, 3);
 
-            if (v.Length == 2)
+            if (coordinates.Length == 2)
             {
-                return new PointM(double.Parse(v[0], CultureInfo.InvariantCulture), double.Parse(v[1], CultureInfo.InvariantCulture));
+                return new PointM(double.Parse(coordinates[0], CultureInfo.InvariantCulture), double.Parse(coordinates[1], CultureInfo.InvariantCulture));
             }
 
             return SELRODEX.Kaluza.Model.PointM.Default;

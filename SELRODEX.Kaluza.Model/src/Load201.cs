@@ -1061,9 +1061,9 @@ namespace SELRODEX.Kaluza.Model
                     autofluorescence =>
                     {
                         var detector = this._Serializer.GetAttribute("D");
-                        var f = this.DoubleAttribute("V");
+                        var autofluorescenceValue = this.DoubleAttribute("V");
                         this._Serializer.ReadStartElement("AV");
-                        value.Autofluorescence[detector] = f;
+                        value.Autofluorescence[detector] = autofluorescenceValue;
                     }));
 
             this.Element(
@@ -1072,11 +1072,11 @@ namespace SELRODEX.Kaluza.Model
                     "SV",
                     spillover =>
                     {
-                        var detector1 = this._Serializer.GetAttribute("S");
-                        var detector2 = this._Serializer.GetAttribute("C");
-                        var f = this.DoubleAttribute("V");
+                        var signal = this._Serializer.GetAttribute("S");
+                        var spilloverContributor = this._Serializer.GetAttribute("C");
+                        var spilloverValue = this.DoubleAttribute("V");
                         this._Serializer.ReadStartElement("SV");
-                        value.Spillover[detector1, detector2] = f;
+                        value.Spillover[signal, spilloverContributor] = spilloverValue;
                     }));
 
             int revision = 0;
@@ -2653,8 +2653,8 @@ namespace SELRODEX.Kaluza.Model
         private void Metadata(MetadataCollection value)
         {
             var key = this.String("Key");
-            var v = this.String("Value");
-            value[key] = v;
+            var metadataValue = this.String("Value");
+            value[key] = metadataValue;
         }
 
         private void MetadataCollectionItem(string tag, MetadataCollection value)
@@ -2717,10 +2717,10 @@ namespace SELRODEX.Kaluza.Model
 
         private double? NullableDouble(string tag)
         {
-            string s = this.String(tag);
-            if (!string.IsNullOrEmpty(s))
+            string text = this.String(tag);
+            if (!string.IsNullOrEmpty(text))
             {
-                return double.Parse(s, CultureInfo.InvariantCulture);
+                return double.Parse(text, CultureInfo.InvariantCulture);
             }
 
             return null;
@@ -2731,10 +2731,10 @@ namespace SELRODEX.Kaluza.Model
 
         private int? NullableInt(string tag)
         {
-            string s = this.String(tag);
-            if (!string.IsNullOrEmpty(s))
+            string text = this.String(tag);
+            if (!string.IsNullOrEmpty(text))
             {
-                return int.Parse(s, CultureInfo.InvariantCulture);
+                return int.Parse(text, CultureInfo.InvariantCulture);
             }
 
             return null;
@@ -3052,15 +3052,15 @@ namespace SELRODEX.Kaluza.Model
             }
 
             // W holds "min;max". With only one part, just the minimum is set.
-            string[] r = this._Serializer.GetAttribute("W").Split(';');
-            if (r.Length >= 1)
+            string[] bounds = this._Serializer.GetAttribute("W").Split(';');
+            if (bounds.Length >= 1)
             {
-                value.Minimum = double.Parse(r[0], CultureInfo.InvariantCulture);
+                value.Minimum = double.Parse(bounds[0], CultureInfo.InvariantCulture);
             }
 
-            if (r.Length >= 2)
+            if (bounds.Length >= 2)
             {
-                value.Maximum = double.Parse(r[1], CultureInfo.InvariantCulture);
+                value.Maximum = double.Parse(bounds[1], CultureInfo.InvariantCulture);
             }
 
             value.Label = this.String(tag);
@@ -4385,8 +4385,8 @@ namespace SELRODEX.Kaluza.Model
                 this.PlotGateListItem,
                 (IPlotGateList a) => a.Clear());
 
-            string g = this.String("O");
-            switch (g)
+            string gateOrder = this.String("O");
+            switch (gateOrder)
             {
                 case "A":
                     value.GateOrder = GateOrder.Alphabetical;
