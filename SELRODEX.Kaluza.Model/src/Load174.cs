@@ -68,8 +68,8 @@ namespace SELRODEX.Kaluza.Model
 
         protected void Annotations(string tag, object value)
         {
-            var v = (IDefinesAnnotations)value;
-            this.Collection2(tag, v.Annotations, this.AnnotationsInit, this.Empty, this.AnnotationsItem);
+            var annotationOwner = (IDefinesAnnotations)value;
+            this.Collection2(tag, annotationOwner.Annotations, this.AnnotationsInit, this.Empty, this.AnnotationsItem);
         }
 
         private object AnnotationsInit(AnnotationList value)
@@ -130,22 +130,22 @@ namespace SELRODEX.Kaluza.Model
         /// </summary>
         private string BooleanGate(string tag, DataSetRef ds, string name, GateList value)
         {
-            var g = value.AddBooleanGate(ds, name);
+            var gate = value.AddBooleanGate(ds, name);
 
             string input = null;
             this.Serializer.ReadStartElement(tag);
-            this.DefaultColorPattern("Color", "IsDefaultColor", g);
-            this.NullableIntA("EngineID", g);
-            this.String("ExpressionText", g);
-            this.Enumeration("GateStatistics", g);
+            this.DefaultColorPattern("Color", "IsDefaultColor", gate);
+            this.NullableIntA("EngineID", gate);
+            this.String("ExpressionText", gate);
+            this.Enumeration("GateStatistics", gate);
             // InputGate is optional; a root gate has none.
             if (this.Serializer.IsStartElement("InputGate"))
             {
                 input = this.LoadString("InputGate");
             }
-            this.Boolean("IsColorEnabled", g);
-            this.BooleanA("IsSelected", g);
-            this.Boolean("ShowGateStatisticsLabel", g);
+            this.Boolean("IsColorEnabled", gate);
+            this.BooleanA("IsSelected", gate);
+            this.Boolean("ShowGateStatisticsLabel", gate);
             this.Serializer.ReadEndElement();
 
             return input;
@@ -553,28 +553,28 @@ namespace SELRODEX.Kaluza.Model
 
         private string EllipticalGate(string tag, DataSetRef ds, string name, GateList value)
         {
-            var g = value.AddEllipticalGate(ds, name);
+            var gate = value.AddEllipticalGate(ds, name);
 
             string input = null;
             this.Serializer.ReadStartElement(tag);
-            this.Double("A", g);
-            this.Double("Angle", g);
-            this.Double("B", g);
-            this.DefaultColorPattern("Color", "IsDefaultColor", g);
-            this.NullableIntA("EngineID", g);
-            this.Enumeration("GateStatistics", g);
+            this.Double("A", gate);
+            this.Double("Angle", gate);
+            this.Double("B", gate);
+            this.DefaultColorPattern("Color", "IsDefaultColor", gate);
+            this.NullableIntA("EngineID", gate);
+            this.Enumeration("GateStatistics", gate);
             if (this.Serializer.IsStartElement("InputGate"))
             {
                 input = this.LoadString("InputGate");
             }
-            this.Boolean("IsColorEnabled", g);
-            this.BooleanA("IsSelected", g);
-            this.PointM("LabelOffset", g);
-            this.Boolean("ShowGateStatisticsLabel", g);
-            this.Double("X", g);
-            this.Transformation("XTransformation", g);
-            this.Double("Y", g);
-            this.Transformation("YTransformation", g);
+            this.Boolean("IsColorEnabled", gate);
+            this.BooleanA("IsSelected", gate);
+            this.PointM("LabelOffset", gate);
+            this.Boolean("ShowGateStatisticsLabel", gate);
+            this.Double("X", gate);
+            this.Transformation("XTransformation", gate);
+            this.Double("Y", gate);
+            this.Transformation("YTransformation", gate);
             this.Serializer.ReadEndElement();
 
             return input;
@@ -761,13 +761,13 @@ namespace SELRODEX.Kaluza.Model
                         foreach (var kvp in map.Where(p => this.Serializer.IsStartElement(p.Key)))
                         {
                             string name = this.Serializer.GetAttribute("Name");
-                            string r = kvp.Value(kvp.Key, ds, name, gates);
+                            string inputGateName = kvp.Value(kvp.Key, ds, name, gates);
 
-                            if (r != null)
+                            if (inputGateName != null)
                             {
                                 // A later gate with the same name overwrites the earlier input
                                 // entry.
-                                input[name] = r;
+                                input[name] = inputGateName;
                             }
                             order.Add(name);
                             found = true;
@@ -1174,25 +1174,25 @@ namespace SELRODEX.Kaluza.Model
 
         private string LinearGate(string tag, DataSetRef ds, string name, GateList value)
         {
-            var g = value.AddLinearGate(ds, name);
+            var gate = value.AddLinearGate(ds, name);
 
             string input = null;
             this.Serializer.ReadStartElement(tag);
-            this.DefaultColorPattern("Color", "IsDefaultColor", g);
-            this.NullableIntA("EngineID", g);
-            this.Enumeration("GateStatistics", g);
+            this.DefaultColorPattern("Color", "IsDefaultColor", gate);
+            this.NullableIntA("EngineID", gate);
+            this.Enumeration("GateStatistics", gate);
             if (this.Serializer.IsStartElement("InputGate"))
             {
                 input = this.LoadString("InputGate");
             }
-            this.Boolean("IsColorEnabled", g);
-            this.BooleanA("IsSelected", g);
-            this.PointM("LabelOffset", g);
-            this.Boolean("ShowGateStatisticsLabel", g);
-            this.Double("X0", g);
-            this.Double("X1", g);
-            this.Transformation("XTransformation", g);
-            this.Double("Y", g);
+            this.Boolean("IsColorEnabled", gate);
+            this.BooleanA("IsSelected", gate);
+            this.PointM("LabelOffset", gate);
+            this.Boolean("ShowGateStatisticsLabel", gate);
+            this.Double("X0", gate);
+            this.Double("X1", gate);
+            this.Transformation("XTransformation", gate);
+            this.Double("Y", gate);
             this.Serializer.ReadEndElement();
 
             return input;
@@ -1250,11 +1250,11 @@ namespace SELRODEX.Kaluza.Model
                 throw new NotSupportedException("linked gate constraint must contain at least two gates");
             }
 
-            var c = constraints.AddLinkedGateConstraint(constituents[0], constituents[1]);
+            var constraint = constraints.AddLinkedGateConstraint(constituents[0], constituents[1]);
 
             for (int i = 2; i < constituents.Length; i++)
             {
-                c.Link(constituents[i]);
+                constraint.Link(constituents[i]);
             }
         }
 
@@ -1288,11 +1288,11 @@ namespace SELRODEX.Kaluza.Model
                 throw new NotSupportedException("linked sheet item constraint must contain at least two sheet items");
             }
 
-            var c = collection.AddLinkedSheetItemConstraint(items[0], items[1]);
+            var constraint = collection.AddLinkedSheetItemConstraint(items[0], items[1]);
 
             for (int i = 2; i < items.Count; i++)
             {
-                c.Link(items[i]);
+                constraint.Link(items[i]);
             }
         }
 
@@ -1503,29 +1503,29 @@ namespace SELRODEX.Kaluza.Model
         /// </summary>
         protected virtual void OverlayLayer(string tag, OverlayLayerCollection value, string input, string transformation)
         {
-            var p = value.Protocol;
-            var l = value.Add();
+            var protocol = value.Protocol;
+            var layer = value.Add();
 
             this.Serializer.ReadStartElement(tag);
-            this.Boolean("ClipHighLowChannels", l);
-            this.DataSetRef("DataSetRef", l);
-            this.ColorPattern("FillColor", l);
-            this.Boolean("ShowDataSetNameInTitle", l);
-            this.Boolean("ShowInputGateNameInTitle", l);
-            this.Boolean("ShowTransformationDescriptionInTitle", l);
-            this.Boolean("ShowTransformationNameInTitle", l);
-            this.Boolean("ShowTransformationScaleInTitle", l);
-            this.Boolean("SmoothData", l);
-            l.Title = this.FormattedFormula("Title");
-            this.Boolean("UseCustomTitle", l);
+            this.Boolean("ClipHighLowChannels", layer);
+            this.DataSetRef("DataSetRef", layer);
+            this.ColorPattern("FillColor", layer);
+            this.Boolean("ShowDataSetNameInTitle", layer);
+            this.Boolean("ShowInputGateNameInTitle", layer);
+            this.Boolean("ShowTransformationDescriptionInTitle", layer);
+            this.Boolean("ShowTransformationNameInTitle", layer);
+            this.Boolean("ShowTransformationScaleInTitle", layer);
+            this.Boolean("SmoothData", layer);
+            layer.Title = this.FormattedFormula("Title");
+            this.Boolean("UseCustomTitle", layer);
             this.Serializer.ReadEndElement();
 
             // Resolution runs after DataSetRef is read, since the lookup is scoped to that ref.
             if (input != null)
             {
-                l.InputGate = p.Gates.Find(l.DataSetRef, input);
+                layer.InputGate = protocol.Gates.Find(layer.DataSetRef, input);
 
-                if (l.InputGate == null)
+                if (layer.InputGate == null)
                 {
                     throw new NotSupportedException("cannot find input gate");
                 }
@@ -1536,15 +1536,15 @@ namespace SELRODEX.Kaluza.Model
                 string name = LoadUtilities.FindMeasurementName(transformation);
                 Scale scale = LoadUtilities.FindMeasurementScale(transformation);
 
-                l.Scale = scale;
+                layer.Scale = scale;
 
                 // A transformation may name a measurement the protocol lacks; it is created on
                 // demand so the lookup below succeeds.
-                if (!l.DataSetRef.Protocol.Measurements.Contains(name))
+                if (!layer.DataSetRef.Protocol.Measurements.Contains(name))
                 {
-                    l.DataSetRef.Protocol.AddMeasurement(name);
+                    layer.DataSetRef.Protocol.AddMeasurement(name);
                 }
-                l.Measurement = l.DataSetRef.Protocol.Measurements[name];
+                layer.Measurement = layer.DataSetRef.Protocol.Measurements[name];
             }
         }
 
@@ -1736,9 +1736,9 @@ namespace SELRODEX.Kaluza.Model
         {
             this.Struct(tag, () =>
             {
-                var p = new PointM(this.Double("X"), this.Double("Y"));
+                var point = new PointM(this.Double("X"), this.Double("Y"));
 
-                SetProperty(value, p, tag);
+                SetProperty(value, point, tag);
             });
         }
 
@@ -1770,26 +1770,26 @@ namespace SELRODEX.Kaluza.Model
 
         private string PolygonalGate(string tag, DataSetRef ds, string name, GateList value)
         {
-            var g = value.AddPolygonalGate(ds, name);
+            var gate = value.AddPolygonalGate(ds, name);
 
             string input = null;
             this.Serializer.ReadStartElement(tag);
-            this.Double("Angle", g);
-            this.DefaultColorPattern("Color", "IsDefaultColor", g);
-            this.NullableIntA("EngineID", g);
-            this.Enumeration("GateStatistics", g);
+            this.Double("Angle", gate);
+            this.DefaultColorPattern("Color", "IsDefaultColor", gate);
+            this.NullableIntA("EngineID", gate);
+            this.Enumeration("GateStatistics", gate);
             if (this.Serializer.IsStartElement("InputGate"))
             {
                 input = this.LoadString("InputGate");
             }
-            this.Boolean("IsColorEnabled", g);
-            this.BooleanA("IsSelected", g);
-            this.PointM("LabelOffset", g);
-            this.Points("Points", g);
-            this.Boolean("ShowGateStatisticsLabel", g);
-            this.Boolean("ShowVertices", g);
-            this.Transformation("XTransformation", g);
-            this.Transformation("YTransformation", g);
+            this.Boolean("IsColorEnabled", gate);
+            this.BooleanA("IsSelected", gate);
+            this.PointM("LabelOffset", gate);
+            this.Points("Points", gate);
+            this.Boolean("ShowGateStatisticsLabel", gate);
+            this.Boolean("ShowVertices", gate);
+            this.Transformation("XTransformation", gate);
+            this.Transformation("YTransformation", gate);
             this.Serializer.ReadEndElement();
 
             return input;
@@ -1797,13 +1797,13 @@ namespace SELRODEX.Kaluza.Model
 
         protected void PopulationStatistics(string tag, object value)
         {
-            object p = GetProperty(value, tag);
+            object statistics = GetProperty(value, tag);
 
             this.Struct(tag, () =>
             {
-                this.Boolean("ShowCount", p);
-                this.Boolean("ShowPercentGated", p);
-                this.Boolean("ShowPercentTotal", p);
+                this.Boolean("ShowCount", statistics);
+                this.Boolean("ShowPercentGated", statistics);
+                this.Boolean("ShowPercentTotal", statistics);
             });
         }
 
@@ -1856,11 +1856,11 @@ namespace SELRODEX.Kaluza.Model
                                 continue;
                             }
 
-                            var c = protocol.GateConstraints.AddLinkedGateConstraint(constituents[0], constituents[1]);
+                            var constraint = protocol.GateConstraints.AddLinkedGateConstraint(constituents[0], constituents[1]);
 
                             for (int i = 2; i < constituents.Length; i++)
                             {
-                                c.Link(constituents[i]);
+                                constraint.Link(constituents[i]);
                             }
                         }
                     }
@@ -2059,28 +2059,28 @@ namespace SELRODEX.Kaluza.Model
 
         private string RectangularGate(string tag, DataSetRef ds, string name, GateList value)
         {
-            var g = value.AddRectangularGate(ds, name);
+            var gate = value.AddRectangularGate(ds, name);
 
             string input = null;
             this.Serializer.ReadStartElement(tag);
-            this.Double("Angle", g);
-            this.DefaultColorPattern("Color", "IsDefaultColor", g);
-            this.NullableIntA("EngineID", g);
-            this.Enumeration("GateStatistics", g);
+            this.Double("Angle", gate);
+            this.DefaultColorPattern("Color", "IsDefaultColor", gate);
+            this.NullableIntA("EngineID", gate);
+            this.Enumeration("GateStatistics", gate);
             if (this.Serializer.IsStartElement("InputGate"))
             {
                 input = this.LoadString("InputGate");
             }
-            this.Boolean("IsColorEnabled", g);
-            this.BooleanA("IsSelected", g);
-            this.PointM("LabelOffset", g);
-            this.Boolean("ShowGateStatisticsLabel", g);
-            this.Double("X0", g);
-            this.Double("X1", g);
-            this.Transformation("XTransformation", g);
-            this.Double("Y0", g);
-            this.Double("Y1", g);
-            this.Transformation("YTransformation", g);
+            this.Boolean("IsColorEnabled", gate);
+            this.BooleanA("IsSelected", gate);
+            this.PointM("LabelOffset", gate);
+            this.Boolean("ShowGateStatisticsLabel", gate);
+            this.Double("X0", gate);
+            this.Double("X1", gate);
+            this.Transformation("XTransformation", gate);
+            this.Double("Y0", gate);
+            this.Double("Y1", gate);
+            this.Transformation("YTransformation", gate);
             this.Serializer.ReadEndElement();
 
             return input;
@@ -2524,23 +2524,23 @@ namespace SELRODEX.Kaluza.Model
         /// </summary>
         protected string StringX(string tag)
         {
-            string r = null;
+            string result = null;
 
             if (this.Serializer.IsStartElement(tag))
             {
-                r = string.Empty;
+                result = string.Empty;
 
                 bool isEmpty = this.Serializer.IsEmptyElement;
 
                 this.Serializer.ReadStartElement(tag);
                 if (!isEmpty)
                 {
-                    r = this.Serializer.ReadString();
+                    result = this.Serializer.ReadString();
                     this.Serializer.ReadEndElement();
                 }
             }
 
-            return r;
+            return result;
         }
 
         protected void Struct(string tag, Action inner)
@@ -2717,19 +2717,19 @@ namespace SELRODEX.Kaluza.Model
 
         protected void ScaleStatistics(string tag, string propertyName, object value)
         {
-            var r = (ScaleStatistics)GetProperty(value, propertyName);
+            var statistics = (ScaleStatistics)GetProperty(value, propertyName);
 
             this.Serializer.ReadStartElement(tag);
-            this.Boolean("ShowCV", r);
-            this.Boolean("ShowHPCV", r);
-            this.Boolean("ShowMaximum", r);
+            this.Boolean("ShowCV", statistics);
+            this.Boolean("ShowHPCV", statistics);
+            this.Boolean("ShowMaximum", statistics);
             // The file's ShowMean maps onto ShowArithmeticMean; a missing element makes bool.Parse
             // throw.
-            r.ShowArithmeticMean = bool.Parse(this.StringX("ShowMean"));
-            this.Boolean("ShowMedian", r);
-            this.Boolean("ShowMinimum", r);
-            this.Boolean("ShowMode", r);
-            this.Boolean("ShowStdDev", r);
+            statistics.ShowArithmeticMean = bool.Parse(this.StringX("ShowMean"));
+            this.Boolean("ShowMedian", statistics);
+            this.Boolean("ShowMinimum", statistics);
+            this.Boolean("ShowMode", statistics);
+            this.Boolean("ShowStdDev", statistics);
             this.Serializer.ReadEndElement();
         }
 
@@ -2846,20 +2846,20 @@ namespace SELRODEX.Kaluza.Model
 
         private CollectionItem WorklistItem(string tag, object value)
         {
-            CollectionItem r = null;
+            CollectionItem result = null;
             if (this.Serializer.IsStartElement(tag))
             {
-                var w = ((Worklist)value).AppendNew();
+                var entry = ((Worklist)value).AppendNew();
 
                 // The batch update is disposed as soon as the item is created, before the entry's
                 // contents are read, so it covers only the append.
-                using (w.StartBatchUpdate(SyncReason.WorklistEntryChanged))
+                using (entry.StartBatchUpdate(SyncReason.WorklistEntryChanged))
                 {
-                    r = new CollectionItem("Entry", w, this.WorklistEntry);
+                    result = new CollectionItem("Entry", entry, this.WorklistEntry);
                 }
             }
 
-            return r;
+            return result;
         }
 
         private static void Zoom(Sheet sheet, int value)
@@ -2949,14 +2949,14 @@ namespace SELRODEX.Kaluza.Model
 
         private static object GetProperty(object value, string tag)
         {
-            var p = FindProperty(value, tag);
+            var property = FindProperty(value, tag);
 
-            if (p.Get == null)
+            if (property.Get == null)
             {
                 throw new NotSupportedException("property does not have getter");
             }
 
-            return p.Get(value);
+            return property.Get(value);
         }
 
         /// <summary>
@@ -2977,14 +2977,14 @@ namespace SELRODEX.Kaluza.Model
 
         private static void SetProperty(object item, object value, string tag)
         {
-            var p = FindProperty(item, tag);
+            var property = FindProperty(item, tag);
 
-            if (p.Set == null)
+            if (property.Set == null)
             {
                 throw new NotSupportedException("property does not have setter");
             }
 
-            p.Set(item, value);
+            property.Set(item, value);
         }
 
         /// <summary>
@@ -2993,22 +2993,22 @@ namespace SELRODEX.Kaluza.Model
         /// </summary>
         private static PropertyValue FindProperty(object item, string tag)
         {
-            var k = new PropertyKey(item.GetType(), tag);
-            PropertyValue o;
+            var key = new PropertyKey(item.GetType(), tag);
+            PropertyValue property;
 
-            if (!_Properties.TryGetValue(k, out o))
+            if (!_Properties.TryGetValue(key, out property))
             {
-                var pi = k.PropertyInfo;
+                var pi = key.PropertyInfo;
 
                 if (pi == null)
                 {
                     throw new NotSupportedException("cannot find property");
                 }
-                o = CompileProperty(pi);
-                _Properties[k] = o;
+                property = CompileProperty(pi);
+                _Properties[key] = property;
             }
 
-            return o;
+            return property;
         }
 
         private static Func<object, object> CompileGetter(PropertyInfo pi)
@@ -3028,17 +3028,16 @@ namespace SELRODEX.Kaluza.Model
             var c = System.Linq.Expressions.Expression.Convert(i, pi.DeclaringType);
             var r = System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Call(c, accessor), typeof(object));
             var l = System.Linq.Expressions.Expression.Lambda<Func<object, object>>(r, i);
-            var f = l.Compile();
-            return f;
+            return l.Compile();
         }
 
         private static PropertyValue CompileProperty(PropertyInfo pi)
         {
-            var p = new PropertyValue();
+            var property = new PropertyValue();
 
-            p.Get = CompileGetter(pi);
-            p.Set = CompileSetter(pi);
-            return p;
+            property.Get = CompileGetter(pi);
+            property.Set = CompileSetter(pi);
+            return property;
         }
 
         private static Action<object, object> CompileSetter(PropertyInfo pi)
@@ -3058,8 +3057,7 @@ namespace SELRODEX.Kaluza.Model
             var e = System.Linq.Expressions.Expression.Convert(v, pi.PropertyType);
             var b = System.Linq.Expressions.Expression.Call(c, accessor, e);
             var l = System.Linq.Expressions.Expression.Lambda<Action<object, object>>(b, i, v);
-            var f = l.Compile();
-            return f;
+            return l.Compile();
         }
     }
 }
