@@ -259,15 +259,15 @@ namespace SELRODEX.Kaluza.Model
                 double low = up - 3 * 0.14 * m_G1Stdev;
                 while (up > g1Mean + 1.7 * m_G1Stdev)
                 {
-                    int num = 0;
-                    // num works out to ceil(up - low), the number of bins in the window.
-                    while (low + num < up)
+                    int binCount = 0;
+                    // binCount works out to ceil(up - low), the number of bins in the window.
+                    while (low + binCount < up)
                     {
-                        num++;
+                        binCount++;
                     }
-                    Point[] pt = new Point[num];
+                    Point[] pt = new Point[binCount];
                     int begin = (int)low;
-                    for (int i = begin; i < begin + num; i++)
+                    for (int i = begin; i < begin + binCount; i++)
                     {
                         double val = GetGaussValue(m_G1Mean, m_G1Stdev, m_G1Amp, i);
                         // The regression is fitted to the residual left after removing the G1
@@ -288,14 +288,14 @@ namespace SELRODEX.Kaluza.Model
                 double limit = bottom + 3 * m_G2Stdev * 0.14;
                 while (bottom < g2Mean - 1.7 * m_G2Stdev)
                 {
-                    int num = 0;
-                    while (bottom + num - limit < 0)
+                    int binCount = 0;
+                    while (bottom + binCount - limit < 0)
                     {
-                        num++;
+                        binCount++;
                     }
-                    Point[] pt = new Point[num];
+                    Point[] pt = new Point[binCount];
                     int begin = (int)bottom;
-                    for (int i = begin; i < begin + num; i++)
+                    for (int i = begin; i < begin + binCount; i++)
                     {
                         double val = GetGaussValue(m_G2Mean, m_G2Stdev, m_G2Amp, i);
                         double pointy = m_FrequencyData[i] - val;

@@ -931,22 +931,22 @@ namespace SELRODEX.Kaluza.Model
                     FcsParameterData parm = file.Parameters[index];
                     // The parameter must already be a named source from an earlier spillover load;
                     // its position there sets where the value goes.
-                    int num = Sources.FindIndex(t => t.MeasurementName.Equals(parm.Name));
-                    if (num == -1)
+                    int sourceIndex = Sources.FindIndex(t => t.MeasurementName.Equals(parm.Name));
+                    if (sourceIndex == -1)
                     {
                         this.LogIgnoredAutofluorescence("CytoExpert Auto Fl error : Keyword contains a parameter ({0}) that does not match spillover.", parm.Name);
                         return;
                     }
 
-                    if (num >= Sources.Count)
+                    if (sourceIndex >= Sources.Count)
                     {
                         this.LogIgnoredAutofluorescence("CytoExpert Auto Fl error : The index is out of source range for parameter {0}.", parm.Name);
                         return;
                     }
 
-                    this.Sources[num] = new ValueSource(num, parm);
+                    this.Sources[sourceIndex] = new ValueSource(sourceIndex, parm);
 
-                    if (num >= this.Autofluorescence.Count())
+                    if (sourceIndex >= this.Autofluorescence.Count())
                     {
                         this.LogIgnoredAutofluorescence("CytoExpert Auto Fl error : The index is out of fluorescence range for parameter {0}.", parm.Name);
                         return;
@@ -958,7 +958,7 @@ namespace SELRODEX.Kaluza.Model
                         return;
                     }
 
-                    this.Autofluorescence[num] = autoFlInfo.AutoFlValue;
+                    this.Autofluorescence[sourceIndex] = autoFlInfo.AutoFlValue;
                 }
             }
             catch (Exception e)

@@ -2012,9 +2012,9 @@ namespace SELRODEX.Kaluza.Model
 		/// The cast assumes every scatter plot zoom marker is a RectangleZoomInMarker. A marker of
 		/// another type would give null and fail on the next line.
 		/// </summary>
-		private void PutRectZoomInMarker(ZoomInMarker obj)
+		private void PutRectZoomInMarker(ZoomInMarker value)
 		{
-			RectangleZoomInMarker marker = obj as RectangleZoomInMarker;
+			RectangleZoomInMarker marker = value as RectangleZoomInMarker;
 			Attribute("T", marker.Type.ToString());
 			Attribute("B", marker.BitField);
 			Attribute("M", marker.MeasurementName);

@@ -272,9 +272,9 @@ namespace SELRODEX.Kaluza.Model {
       }
       var str = arg as String;
       if (str != null) {
-        var num = (Double)0;
-        if (Invariant.TryParse(str, out num)) {
-          return num;
+        var number = (Double)0;
+        if (Invariant.TryParse(str, out number)) {
+          return number;
         }
       }
       throw new KaluzaException(ModelMessages.NoFunctionMatchingArgumentTypes(

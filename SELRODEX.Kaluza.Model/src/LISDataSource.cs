@@ -848,8 +848,8 @@ namespace SELRODEX.Kaluza.Model
             for (int i = 0; i < _gateParameterStatisticsList.Count; i++)
             {
                 GateStatisticItem GateStatItem = _gateParameterStatisticsList[i];
-                bool flag = GateStatItem.IsParameterStatisticSelect();
-                if (flag)
+                bool isParameterStatisticSelected = GateStatItem.IsParameterStatisticSelect();
+                if (isParameterStatisticSelected)
                     return true;
             }
             return false;
@@ -881,8 +881,8 @@ namespace SELRODEX.Kaluza.Model
             for (int i = 0; i < _gatePopulationStatisticsList.Count; i++)
             {
                 GateStatisticItem GateStatItem = _gatePopulationStatisticsList[i];
-                bool flag = GateStatItem.IsPopulationStatisticSelect();
-                if (flag)
+                bool isPopulationStatisticSelected = GateStatItem.IsPopulationStatisticSelect();
+                if (isPopulationStatisticSelected)
                     return true;
             }
             return false;
@@ -954,8 +954,8 @@ namespace SELRODEX.Kaluza.Model
             for (int i = 0; i < _parameterStatisticList.Count; i++)
             {
                 ParameterStatisticItem Node = _parameterStatisticList[i];
-                bool flag = Node.IsStatisticSelected();
-                if (flag)
+                bool isStatisticSelected = Node.IsStatisticSelected();
+                if (isStatisticSelected)
                     return true;
             }
 
@@ -985,8 +985,7 @@ namespace SELRODEX.Kaluza.Model
 
         public bool IsPopulationStatisticSelect()
         {
-            bool flag = this._populationStatisticItem.IsStatisticSelect();
-            return flag;
+            return this._populationStatisticItem.IsStatisticSelect();
         }
 
     }
@@ -1032,8 +1031,8 @@ namespace SELRODEX.Kaluza.Model
             for (int i = 0; i < DataSetStatisticList.Count; i++)
             {
                 DataSetStatisticItem DataSetNode = DataSetStatisticList[i];
-                bool flag = DataSetNode.IsParameterStatisticSelect();
-                if (flag)
+                bool isParameterStatisticSelected = DataSetNode.IsParameterStatisticSelect();
+                if (isParameterStatisticSelected)
                     return true;
             }
             return false;

@@ -1147,13 +1147,13 @@ namespace SELRODEX.Kaluza.Model
       {
          List<SheetItem> items = new List<SheetItem>();
           // Only the items on QC template plot sheets are checked for missing measurements.
-          foreach (Sheet item in this.Sheets)
+          foreach (Sheet sheet in this.Sheets)
           {
-              if (item.IsQCTemplatePlotSheet)
+              if (sheet.IsQCTemplatePlotSheet)
               {
-                  foreach (SheetItemNode item1 in item)
+                  foreach (SheetItemNode node in sheet)
                   {
-                      items.Add(item1.Item);
+                      items.Add(node.Item);
                   }
               }
           }

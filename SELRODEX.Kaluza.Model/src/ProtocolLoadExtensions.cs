@@ -253,14 +253,14 @@ namespace SELRODEX.Kaluza.Model {
 		/// counts as auto.
 		/// </summary>
 		private static bool ParseAutoGateFlag(IRegion region) {
-			bool flag = false;
+			bool isAutoGate = false;
 			if (region is CXPRegion) {
 				CXPRegion cxpRegion = (CXPRegion)region;
 				if (!string.Equals(cxpRegion.AutoGateType, "0")) {
-					flag = true;
+					isAutoGate = true;
 				}
 			}
-			return flag;
+			return isAutoGate;
 		}
 
 		/// <summary>

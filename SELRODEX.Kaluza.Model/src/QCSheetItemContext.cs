@@ -717,18 +717,18 @@ namespace SELRODEX.Kaluza.Model
                         // for an omitted data set argument. Any other token is an explicit number.
                         if (text.Length > 0)
                         {
-                            int num = 0;
+                            int dataSetNumber = 0;
                             // Text that does not parse is left alone, and so are indexes before
                             // start. With start = 1 and delta = -1, "3" becomes "2", "1" is kept,
                             // and "2" becomes "0" by the next check.
-                            if (Invariant.TryParse(text, out num) == true && num - 1 >= start)
+                            if (Invariant.TryParse(text, out dataSetNumber) == true && dataSetNumber - 1 >= start)
                             {
-                                int num2 = num + delta;
+                                int newDataSetNumber = dataSetNumber + delta;
                                 // A number moved below start (its data set was removed) is written
                                 // as 0, which GetDataSetRef rejects, rather than pointing at a
                                 // different data set.
-                                if (num2 - 1 < start) num2 = 0;
-                                replacement = Invariant.Format("{0}", num2);
+                                if (newDataSetNumber - 1 < start) newDataSetNumber = 0;
+                                replacement = Invariant.Format("{0}", newDataSetNumber);
                             }
                             else continue;
                         }
@@ -738,15 +738,15 @@ namespace SELRODEX.Kaluza.Model
                             // which does not move, so 1 is written. If start is 0, the omitted
                             // data set becomes delta + 1 (delta 2 gives "3"), and a negative delta
                             // gives 0.
-                            int num2 = 0;
-                            if (start > 0) num2 = 1;
-                            else if (delta >= 0) num2 = delta + 1;
-                            else num2 = 0;
+                            int newDataSetNumber = 0;
+                            if (start > 0) newDataSetNumber = 1;
+                            else if (delta >= 0) newDataSetNumber = delta + 1;
+                            else newDataSetNumber = 0;
 
                             // The comma goes in only when the call already has arguments. With no
                             // arguments, "Count()" becomes "Count(1)", not "Count(, 1)".
                             string separator = arg > 0 ? ", " : string.Empty;
-                            replacement = Invariant.Format("{0}{1}", separator, num2);
+                            replacement = Invariant.Format("{0}{1}", separator, newDataSetNumber);
                         }
 
                         formulaAsString = formulaAsString.Substring(0, token.Index) + replacement + formulaAsString.Substring(token.Index + token.Length);
@@ -802,11 +802,11 @@ namespace SELRODEX.Kaluza.Model
                     if (measurement != null && measurement.IsValid)
                     {
                         //Return first valid measurement
-                        int num = ds.Protocol.Measurements.FirstIndex(item => item.IsValid);
+                        int measurementIndex = ds.Protocol.Measurements.FirstIndex(item => item.IsValid);
                         // If ds has no valid measurement at all, the search goes on and can end in
                         // the missing-parameter error.
-                        if (num != -1)
-                            return ((IReadOnlyList<Measurement>)ds.Protocol.Measurements)[num];
+                        if (measurementIndex != -1)
+                            return ((IReadOnlyList<Measurement>)ds.Protocol.Measurements)[measurementIndex];
                     }
                 }
             }

@@ -1234,14 +1234,14 @@ namespace SELRODEX.Kaluza.Model
 						SheetItem item = n.Item;
 						if (item is IDisplaysEvents)
 						{
-							IDisplaysEvents item2 = item as IDisplaysEvents;
-							return item2.DataSetRef.Index;
+							IDisplaysEvents displaysEvents = item as IDisplaysEvents;
+							return displaysEvents.DataSetRef.Index;
 						}
 						else if (n.Item is OverlaySheetItem)
 						{
-							OverlaySheetItem item3 = n.Item as OverlaySheetItem;
+							OverlaySheetItem overlayItem = n.Item as OverlaySheetItem;
 							List<OverlayLayer> list = new List<OverlayLayer>();
-							list.AddRange(item3.OverlayLayers.ToList<OverlayLayer>());
+							list.AddRange(overlayItem.OverlayLayers.ToList<OverlayLayer>());
 							foreach (OverlayLayer ov in list)
 							{
 								return ov.DataSetRef.Index;

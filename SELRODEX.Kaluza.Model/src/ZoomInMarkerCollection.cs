@@ -207,16 +207,16 @@ namespace SELRODEX.Kaluza.Model
         /// </summary>
         public ZoomInMarker Find(int iPara)
         {
-            ZoomInMarker obj = null;
+            ZoomInMarker marker = null;
             foreach (ZoomInMarker item in _List)
             {
                 if (item.ID == iPara)
                 {
-                    obj = item;
+                    marker = item;
                     break;
                 }
             }
-            return obj;
+            return marker;
         }
 
 
