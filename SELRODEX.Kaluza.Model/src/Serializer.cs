@@ -369,10 +369,9 @@ namespace SELRODEX.Kaluza.Model
             // The names are copied into an array first, because RemoveMeasurement changes the
             // collection being read.
             string[] names = target.Protocol.Measurements.Select(m => m.Name).ToArray();
-            string[] array = names;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < names.Length; i++)
             {
-                string name = array[i];
+                string name = names[i];
                 target.Protocol.RemoveMeasurement(name);
             }
             target.DataSet.Clear();
