@@ -83,58 +83,57 @@ namespace SELRODEX.Kaluza.Model
 
         private int smoothingMatrixSize(double y, int len)
         {
-            double r = maxRadius(len);
+            double radius = maxRadius(len);
             double sqrtV = System.Math.Sqrt(y);
-            double returnValue_11 = r / System.Math.Sqrt(sqrtV);
-            int returnValue_12 = (int)returnValue_11;
-            if ((returnValue_11 - returnValue_12) > 0)
+            double exactSize = radius / System.Math.Sqrt(sqrtV);
+            int size = (int)exactSize;
+            if ((exactSize - size) > 0)
             {
-                returnValue_12++;
+                size++;
             }
-            return returnValue_12;
+            return size;
         }
 
         private double[] smoothingMatrix(int len, double y, double factor, int matrixsize, int x)
         {
-            double[] paramArrayOfDouble = new double[matrixsize + 1];
-            double value_1 = maxRadius(len);
-            double value_2 = System.Math.Sqrt(y);
+            double[] weights = new double[matrixsize + 1];
+            double radius = maxRadius(len);
+            double sqrtY = System.Math.Sqrt(y);
             // The kernel narrows as sqrt(y) grows. The factor 2.4 over a radius of 13 sets the
             // falloff.
-            double value_3 = -0.5 * value_2 * (factor / value_1) * (factor / value_1);
+            double exponentFactor = -0.5 * sqrtY * (factor / radius) * (factor / radius);
             for (int i = 0; i <= matrixsize; i++)
             {
-                paramArrayOfDouble[i] = System.Math.Pow(System.Math.E, (value_3 * i * i));
+                weights[i] = System.Math.Pow(System.Math.E, (exponentFactor * i * i));
             }
-            double d = 0.0;
+            double weightSum = 0.0;
             for (int i = -1 * matrixsize; i <= matrixsize; i++)
             {
                 for (int j = -1 * matrixsize; j <= matrixsize; j++)
                 {
-                    d += paramArrayOfDouble[System.Math.Abs(i)] * paramArrayOfDouble[System.Math.Abs(j)];
+                    weightSum += weights[System.Math.Abs(i)] * weights[System.Math.Abs(j)];
                 }
             }
             // Weights are divided by the square root of the 2-D sum, which equals the 1-D sum, so
             // the full kernel (centre plus both sides) adds up to 1.
-            d = System.Math.Sqrt(d);
+            weightSum = System.Math.Sqrt(weightSum);
             int k = matrixsize;
             int m = 0;
             while (k >= 0)
             {
-                paramArrayOfDouble[m] /= d;
+                weights[m] /= weightSum;
                 k--;
                 m++;
             }
-            return paramArrayOfDouble;
+            return weights;
         }
 
         /// <summary>
         /// The radius is always 13, whatever the length.
         /// </summary>
-        private double maxRadius(int paramInt)
+        private double maxRadius(int length)
         {
-            double retDouble = 13.0;
-            return retDouble;
+            return 13.0;
         }
     }
 }
