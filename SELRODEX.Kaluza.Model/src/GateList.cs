@@ -389,10 +389,10 @@ public sealed class GateList : IEquatable<GateList>
 		{
 			throw new KaluzaException(ModelMessages.GateAlreadyExistsInProtocol(name));
 		}
-		T val = create(this, ds, name);
-		_Map.Add(val);
+		T gate = create(this, ds, name);
+		_Map.Add(gate);
 		InvalidateMinTerms(ds);
-		return val;
+		return gate;
 	}
 
 	internal void ChangeDataSetRef(Gate gate, DataSetRef value, Action<DataSetRef> set)
@@ -443,9 +443,9 @@ public sealed class GateList : IEquatable<GateList>
 			throw new ArgumentException("gate already exists in collection");
 		}
 		string name = gate.Name;
-		foreach (Gate gate2 in _Map.Gates)
+		foreach (Gate listGate in _Map.Gates)
 		{
-			gate2.GateNameChanged(gate.DataSetRef, name, value);
+			listGate.GateNameChanged(gate.DataSetRef, name, value);
 		}
 		foreach (SheetItemNode item in _Owner.Sheets.SelectMany((Sheet a) => a))
 		{
@@ -742,9 +742,9 @@ public sealed class GateList : IEquatable<GateList>
 			// A null target data set means cloning into another list, so the copy goes to the data
 			// set with the same index in that list's owner.
 			DataSetRef dataSet = _DataSet ?? _List._Owner.DataSetRefs.Find(gate.DataSetRef.Index);
-			T val = add(dataSet, gate.Name);
-			copy(gate, val);
-			_Copy = val;
+			T clone = add(dataSet, gate.Name);
+			copy(gate, clone);
+			_Copy = clone;
 		}
 	}
 
