@@ -244,13 +244,13 @@ namespace SELRODEX.Kaluza.Model {
       }
       var str = arg as String;
       if (str != null) {
-        var number = (Int32)0;
+        var number = 0;
         if (Invariant.TryParse(str, out number)) {
           return number;
         }
-        var number2 = (Double)0;
-        if (Invariant.TryParse(str, out number2)) {
-          return number2;
+        var doubleNumber = (Double)0;
+        if (Invariant.TryParse(str, out doubleNumber)) {
+          return doubleNumber;
         }
       }
       throw new KaluzaException(ModelMessages.NoFunctionMatchingArgumentTypes(
@@ -304,8 +304,8 @@ namespace SELRODEX.Kaluza.Model {
       else {
         var str = arg as String;
         if (str != null) {
-          var n = (Int32)0;
-          if (Invariant.TryParse((String)str, out n)) {
+          var n = 0;
+          if (Invariant.TryParse(str, out n)) {
             return n;
           }
         }
