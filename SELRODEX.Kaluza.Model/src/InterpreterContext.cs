@@ -64,7 +64,7 @@ namespace SELRODEX.Kaluza.Model
                     // A Percent is compared by its stored Value, which is the fraction and not the
                     // displayed number. Pct(50) stores 0.5, so it compares equal to 0.5 and not to
                     // 50.
-                    dLeft = (Double)pcLeft.Value;
+                    dLeft = pcLeft.Value;
                     dRight = (Int32)rightArgs;
                 }
             }
@@ -74,7 +74,7 @@ namespace SELRODEX.Kaluza.Model
                 {
                     var pcLeft = (Percent)leftArgs;
                     bCorrectType = true;
-                    dLeft = (Double)pcLeft.Value;
+                    dLeft = pcLeft.Value;
                     dRight = (Double)rightArgs;
                 }
                 else if (leftArgs is Int32)
@@ -96,23 +96,23 @@ namespace SELRODEX.Kaluza.Model
                 {
                     var pcLeft = (Percent)leftArgs;
                     bCorrectType = true;
-                    dLeft = (Double)pcLeft.Value;
+                    dLeft = pcLeft.Value;
                     var pcRight = (Percent)rightArgs;
-                    dRight = (Double)pcRight.Value;
+                    dRight = pcRight.Value;
                 }
                 else if (leftArgs is Int32)
                 {
                     bCorrectType = true;
                     dLeft = (Int32)leftArgs;
                     var pcRight = (Percent)rightArgs;
-                    dRight = (Double)pcRight.Value;
+                    dRight = pcRight.Value;
                 }
                 else if (leftArgs is Double)
                 {
                     bCorrectType = true;
                     dLeft = (Double)leftArgs;
                     var pcRight = (Percent)rightArgs;
-                    dRight = (Double)pcRight.Value;
+                    dRight = pcRight.Value;
                 }
             }
 

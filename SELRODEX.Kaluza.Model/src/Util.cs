@@ -66,7 +66,7 @@ namespace SELRODEX.Kaluza.Model {
     public static int MakeInt32(Int16 hi, Int16 lo) {
       // The mask stops sign extension of a negative lo from overwriting the high half; for example
       // hi=1, lo=-1 gives 0x1FFFF.
-      return (int)hi << 16 | (int)lo & (int)0xffff;
+      return (int)hi << 16 | (int)lo & 0xffff;
     }
 
     public static int Parse(string text, int def = 0) {
