@@ -153,17 +153,17 @@ namespace SELRODEX.Kaluza.Model
                 if (args[0] is ParameterData && args[1] is double)
                 {
                     ParameterData parameterData = args[0] as ParameterData;
-                    ParameterData parameterData2 = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[1]);
-                    return ParameterOperator.Add(parameterData, parameterData2);
+                    ParameterData constantData = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[1]);
+                    return ParameterOperator.Add(parameterData, constantData);
                 }
                 // The constant is built from args[0] and passed first, so operand order is kept.
                 // That does not matter for Add, but the same pattern in Subtract and Divide
                 // depends on it.
                 if (args[1] is ParameterData && args[0] is double)
                 {
-                    ParameterData parameterData3 = args[1] as ParameterData;
-                    ParameterData parameterData4 = new ParameterData(parameterData3.GetStartIndex(), parameterData3.GetEndIndex(), (double)args[0]);
-                    return ParameterOperator.Add(parameterData4, parameterData3);
+                    ParameterData parameterData = args[1] as ParameterData;
+                    ParameterData constantData = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[0]);
+                    return ParameterOperator.Add(constantData, parameterData);
                 }
                 ModelMessage exceptionMsg = ModelMessages.NoFunctionMatchingArgumentTypes(Name);
                 throw new KaluzaException(exceptionMsg);
@@ -187,16 +187,16 @@ namespace SELRODEX.Kaluza.Model
                 if (args[0] is ParameterData && args[1] is double)
                 {
                     ParameterData parameterData = args[0] as ParameterData;
-                    ParameterData parameterData2 = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[1]);
-                    return ParameterOperator.Substract(parameterData, parameterData2);
+                    ParameterData constantData = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[1]);
+                    return ParameterOperator.Substract(parameterData, constantData);
                 }
                 // The constant stays the left operand, so 10 - P gives 10 minus each value, not
                 // each value minus 10.
                 if (args[1] is ParameterData && args[0] is double)
                 {
-                    ParameterData parameterData3 = args[1] as ParameterData;
-                    ParameterData parameterData4 = new ParameterData(parameterData3.GetStartIndex(), parameterData3.GetEndIndex(), (double)args[0]);
-                    return ParameterOperator.Substract(parameterData4, parameterData3);
+                    ParameterData parameterData = args[1] as ParameterData;
+                    ParameterData constantData = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[0]);
+                    return ParameterOperator.Substract(constantData, parameterData);
                 }
                 ModelMessage exceptionMsg = ModelMessages.NoFunctionMatchingArgumentTypes(Name);
                 throw new KaluzaException(exceptionMsg);
@@ -220,14 +220,14 @@ namespace SELRODEX.Kaluza.Model
                 if (args[0] is ParameterData && args[1] is double)
                 {
                     ParameterData parameterData = args[0] as ParameterData;
-                    ParameterData parameterData2 = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[1]);
-                    return ParameterOperator.Multiply(parameterData, parameterData2);
+                    ParameterData constantData = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[1]);
+                    return ParameterOperator.Multiply(parameterData, constantData);
                 }
                 if (args[1] is ParameterData && args[0] is double)
                 {
-                    ParameterData parameterData3 = args[1] as ParameterData;
-                    ParameterData parameterData4 = new ParameterData(parameterData3.GetStartIndex(), parameterData3.GetEndIndex(), (double)args[0]);
-                    return ParameterOperator.Multiply(parameterData4, parameterData3);
+                    ParameterData parameterData = args[1] as ParameterData;
+                    ParameterData constantData = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[0]);
+                    return ParameterOperator.Multiply(constantData, parameterData);
                 }
                 ModelMessage exceptionMsg = ModelMessages.NoFunctionMatchingArgumentTypes(Name);
                 throw new KaluzaException(exceptionMsg);
@@ -255,14 +255,14 @@ namespace SELRODEX.Kaluza.Model
                 if (args[0] is ParameterData && args[1] is double)
                 {
                     ParameterData parameterData = args[0] as ParameterData;
-                    ParameterData parameterData2 = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[1]);
-                    return ParameterOperator.Divide(parameterData, parameterData2);
+                    ParameterData constantData = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[1]);
+                    return ParameterOperator.Divide(parameterData, constantData);
                 }
                 if (args[1] is ParameterData && args[0] is double)
                 {
-                    ParameterData parameterData3 = args[1] as ParameterData;
-                    ParameterData parameterData4 = new ParameterData(parameterData3.GetStartIndex(), parameterData3.GetEndIndex(), (double)args[0]);
-                    return ParameterOperator.Divide(parameterData4, parameterData3);
+                    ParameterData parameterData = args[1] as ParameterData;
+                    ParameterData constantData = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[0]);
+                    return ParameterOperator.Divide(constantData, parameterData);
                 }
                 ModelMessage exceptionMsg = ModelMessages.NoFunctionMatchingArgumentTypes(Name);
                 throw new KaluzaException(exceptionMsg);
@@ -290,14 +290,14 @@ namespace SELRODEX.Kaluza.Model
                 if (args[0] is ParameterData && args[1] is double)
                 {
                     ParameterData parameterData = args[0] as ParameterData;
-                    ParameterData parameterData2 = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[1]);
-                    return ParameterOperator.Max(parameterData, parameterData2);
+                    ParameterData constantData = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[1]);
+                    return ParameterOperator.Max(parameterData, constantData);
                 }
                 if (args[1] is ParameterData && args[0] is double)
                 {
-                    ParameterData parameterData3 = args[1] as ParameterData;
-                    ParameterData parameterData4 = new ParameterData(parameterData3.GetStartIndex(), parameterData3.GetEndIndex(), (double)args[0]);
-                    return ParameterOperator.Max(parameterData4, parameterData3);
+                    ParameterData parameterData = args[1] as ParameterData;
+                    ParameterData constantData = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[0]);
+                    return ParameterOperator.Max(constantData, parameterData);
                 }
                 ModelMessage exceptionMsg = ModelMessages.NoFunctionMatchingArgumentTypes(Name);
                 throw new KaluzaException(exceptionMsg);
@@ -321,14 +321,14 @@ namespace SELRODEX.Kaluza.Model
                 if (args[0] is ParameterData && args[1] is double)
                 {
                     ParameterData parameterData = args[0] as ParameterData;
-                    ParameterData parameterData2 = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[1]);
-                    return ParameterOperator.Min(parameterData, parameterData2);
+                    ParameterData constantData = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[1]);
+                    return ParameterOperator.Min(parameterData, constantData);
                 }
                 if (args[1] is ParameterData && args[0] is double)
                 {
-                    ParameterData parameterData3 = args[1] as ParameterData;
-                    ParameterData parameterData4 = new ParameterData(parameterData3.GetStartIndex(), parameterData3.GetEndIndex(), (double)args[0]);
-                    return ParameterOperator.Min(parameterData4, parameterData3);
+                    ParameterData parameterData = args[1] as ParameterData;
+                    ParameterData constantData = new ParameterData(parameterData.GetStartIndex(), parameterData.GetEndIndex(), (double)args[0]);
+                    return ParameterOperator.Min(constantData, parameterData);
                 }
                 ModelMessage exceptionMsg = ModelMessages.NoFunctionMatchingArgumentTypes(Name);
                 throw new KaluzaException(exceptionMsg);
