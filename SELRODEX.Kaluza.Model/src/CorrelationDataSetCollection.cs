@@ -206,10 +206,10 @@ namespace SELRODEX.Kaluza.Model
 
       // Without an owning sheet the list starts empty; with one it holds one entry per data set
       // reference of the protocol.
-      var owner2 = _Owner.Owner;
-      if (owner2 != null)
+      var node = _Owner.Owner;
+      if (node != null)
       {
-        var dataSetRefs = owner2.Sheet._Owner._Owner.DataSetRefs;
+        var dataSetRefs = node.Sheet._Owner._Owner.DataSetRefs;
         var length = dataSetRefs.Count;
         for (var i = 0; i < length; ++i)
         {

@@ -102,7 +102,7 @@ namespace SELRODEX.Kaluza.Model {
 
     public InterpreterFunctionDefinition(Type type) {
 
-      var attrib = type.GetCustomAttributes(typeof(InternalAttribute), true).
+      var internalAttribute = type.GetCustomAttributes(typeof(InternalAttribute), true).
         Cast<InternalAttribute>().FirstOrDefault();
 
       // ToDictionary throws if two Arg attributes share the same Index.
@@ -116,7 +116,7 @@ namespace SELRODEX.Kaluza.Model {
       _Gates = _Attributes.Values.
         Where(a => a.ArgType == ArgType.GateName).
         Select(a => a.Index).ToArray();
-      _Internal = attrib != null && attrib.Value;
+      _Internal = internalAttribute != null && internalAttribute.Value;
       _Measurements = _Attributes.Values.
         Where(a => a.ArgType == ArgType.MeasurementName).
         Select(a => a.Index).ToArray();
@@ -125,9 +125,9 @@ namespace SELRODEX.Kaluza.Model {
         Select(a => a.Index).ToArray();
 
       // If several Prepare attributes are inherited, the last one returned is used.
-      var attrib2 = type.GetCustomAttributes(typeof(PrepareAttribute), true).
+      var prepareAttribute = type.GetCustomAttributes(typeof(PrepareAttribute), true).
         Cast<PrepareAttribute>().LastOrDefault();
-      _Prepare = (attrib2 == null ? false : attrib2.Required);
+      _Prepare = (prepareAttribute == null ? false : prepareAttribute.Required);
 
       _Type = type;
     }

@@ -117,21 +117,21 @@ namespace SELRODEX.Kaluza.Model {
 
       // Represents an Argument which can be coerced.
 
-      var args2 = new Coercable[_Attributes.Length].
+      var coercedArgs = new Coercable[_Attributes.Length].
         Select((a, i) => {
           // Slot i takes the i-th attribute in Index order, but reads the caller's value at that
           // attribute's Index, so gaps in Index numbers are tolerated.
-          var a2 = _Attributes[i];
-          var arg2 = (Object)null;
-          if (a2.Index < args.Length) {
-            arg2 = args[a2.Index];
+          var attribute = _Attributes[i];
+          var value = (Object)null;
+          if (attribute.Index < args.Length) {
+            value = args[attribute.Index];
           }
-          else if (a2.ArgType == ArgType.OptionalInteger) {
+          else if (attribute.ArgType == ArgType.OptionalInteger) {
             // A missing optional integer defaults to 1; any other missing argument stays null and
             // fails coercion unless its type accepts null, as Scale does.
-            arg2 = 1; // Default Value.
+            value = 1; // Default Value.
           }
-          return new Coercable(a2.ArgType, arg2);
+          return new Coercable(attribute.ArgType, value);
         }).
 
         // Perform initial coercion on each representated Argument.
@@ -180,13 +180,13 @@ namespace SELRODEX.Kaluza.Model {
 
       // Wrap up. If a DataSetIndex is involved, do another coercion pass.
 
-      var args3 = args2;
+      var resolvedArgs = coercedArgs;
 
       // Gate and measurement names can be resolved only against a data set, so this pass needs the
       // first pass to have already turned the data-set index into a DataSetRef.
-      if (_DataSetAttribute != null && _DataSetAttribute.Index < args3.Length) {
-        var ds = (DataSetRef)args3[_DataSetAttribute.Index].Value;
-        args3 = args3.
+      if (_DataSetAttribute != null && _DataSetAttribute.Index < resolvedArgs.Length) {
+        var ds = (DataSetRef)resolvedArgs[_DataSetAttribute.Index].Value;
+        resolvedArgs = resolvedArgs.
           Select(a => {
             switch (a.ArgType) {
 
@@ -205,7 +205,7 @@ namespace SELRODEX.Kaluza.Model {
 
       // Done.
 
-      return args3.Select(a => a.Value).ToArray();
+      return resolvedArgs.Select(a => a.Value).ToArray();
     }
 
     public void Dispose() {
@@ -222,9 +222,9 @@ namespace SELRODEX.Kaluza.Model {
     }
 
     private Int32 CoerceInteger(Object arg) {
-      var arg2 = this.CoerceOptionalInteger(arg);
-      if (arg2 != null) {
-        return (Int32)arg2;
+      var integer = this.CoerceOptionalInteger(arg);
+      if (integer != null) {
+        return (Int32)integer;
       }
       throw new KaluzaException(ModelMessages.NoFunctionMatchingArgumentTypes(
         this.Name));
