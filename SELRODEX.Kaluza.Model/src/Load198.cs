@@ -2182,14 +2182,14 @@ namespace SELRODEX.Kaluza.Model
 			{
 				a.Clear();
 			}));
-			string a2;
-			if ((a2 = this.String("O")) != null)
+			string gateOrder;
+			if ((gateOrder = this.String("O")) != null)
 			{
-				if (!(a2 == "A"))
+				if (!(gateOrder == "A"))
 				{
-					if (!(a2 == "C"))
+					if (!(gateOrder == "C"))
 					{
-						if (a2 == "H")
+						if (gateOrder == "H")
 						{
 							value.GateOrder = GateOrder.Hierarchical;
 						}

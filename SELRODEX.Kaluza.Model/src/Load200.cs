@@ -654,17 +654,17 @@ namespace SELRODEX.Kaluza.Model
             // start tag is consumed.
             if (_Serializer.IsStartElement("CompensatedDetectors"))
             {
-                int size1 = IntAttribute("size");
-                string[] compensatedDetectors = new string[size1];
+                int detectorCount = IntAttribute("size");
+                string[] compensatedDetectors = new string[detectorCount];
                 _Serializer.ReadStartElement("CompensatedDetectors");
-                for (int ix = 0; ix < size1; ix++)
+                for (int ix = 0; ix < detectorCount; ix++)
                 {
                     compensatedDetectors[ix] = String("D");
                 }
 
                 // The end tag is read only when size is above zero, because a zero-size block is
                 // written as a self-closing element with no end tag.
-                if (size1 > 0)
+                if (detectorCount > 0)
                 {
                     _Serializer.ReadEndElement();
                 }

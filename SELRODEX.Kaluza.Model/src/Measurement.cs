@@ -162,14 +162,14 @@ namespace SELRODEX.Kaluza.Model
                         Range);
 
                 case Scale.Logicle:
-                    var scaleCoefficients2
+                    var logicleCoefficients
                         = this.ScaleCoefficients[scale] as LogicleScaleCoefficients;
                     return CoordinateTransform.LogicalToWorldLogicle(
                         logicalValue,
-                        scaleCoefficients2.Min,
-                        scaleCoefficients2.Max,
-                        scaleCoefficients2.Decades,
-                        scaleCoefficients2.Width,
+                        logicleCoefficients.Min,
+                        logicleCoefficients.Max,
+                        logicleCoefficients.Decades,
+                        logicleCoefficients.Width,
                         Range);
 
                 case Scale.Hyperlog:
@@ -225,14 +225,14 @@ namespace SELRODEX.Kaluza.Model
 
                 case Scale.Logicle:
 
-                    var scaleCoefficients2 =
+                    var logicleCoefficients =
                         this.ScaleCoefficients[scale] as LogicleScaleCoefficients;
                     return CoordinateTransform.WorldToLogicalLogicle(
                         worldValue,
-                        scaleCoefficients2.Min,
-                        scaleCoefficients2.Max,
-                        scaleCoefficients2.Decades,
-                        scaleCoefficients2.Width,
+                        logicleCoefficients.Min,
+                        logicleCoefficients.Max,
+                        logicleCoefficients.Decades,
+                        logicleCoefficients.Width,
                         Range);
 
                 case Scale.Hyperlog:
@@ -272,7 +272,7 @@ namespace SELRODEX.Kaluza.Model
                         Range);
 
                 case Scale.Logicle:
-                    var scaleCoefficients2 =
+                    var logicleCoefficients =
                         this.ScaleCoefficients[scale] as LogicleScaleCoefficients;
                     // note that we need to use the Inverse logicle of the range 
                     // to determine the minimum value .. and we cannot (do not)use the scale coefficients 
@@ -281,14 +281,14 @@ namespace SELRODEX.Kaluza.Model
                     var minWorld = KaluzaMath.InverseLogicle(
                         0,
                         Range,
-                        scaleCoefficients2.Width,
-                        scaleCoefficients2.Decades);
+                        logicleCoefficients.Width,
+                        logicleCoefficients.Decades);
                     return CoordinateTransform.WorldToLogicalLogicle(
                         worldValue,
                         minWorld,
                         Range,
-                        scaleCoefficients2.Decades,
-                        scaleCoefficients2.Width,
+                        logicleCoefficients.Decades,
+                        logicleCoefficients.Width,
                         Range);
 
                 case Scale.Hyperlog:
