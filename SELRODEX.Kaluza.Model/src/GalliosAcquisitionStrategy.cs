@@ -288,10 +288,10 @@ namespace SELRODEX.Kaluza.Model
 			// Only create Measurements if there is no Column metadata.
 			if (entry.Protocol.AcquisitionSettings.EnabledMeasurements.Count() == 1 && entry.DataSet.Columns.Count > 0)
 			{
-				// Create standard Measurements. KALUZA-9104
+				// Create standard Measurements.
 				foreach (DataColumn column in entry.DataSet.Columns.Where(d => d.IsEnabled && (d.ColumnType != DataColumnType.Customized)))
 				{
-					// Create standard Measurements. KALUZA-9104
+					// Create standard Measurements.
 					Measurement m = entry.Protocol.FindOrCreateMeasurement(column);
 					entry.Protocol.AcquisitionSettings.AddEnabledMeasurement(m);
 				}

@@ -22,7 +22,7 @@ namespace SELRODEX.Kaluza.Model
     public bool FollowByDataSetRange { get; set; }
     public AxisDisplayMode AxisDisplayMode { get; set; }
 
-    #region SI-6283
+    #region StatSummary
 
     private StatisticsSummary _StatSummary;
 
@@ -32,7 +32,7 @@ namespace SELRODEX.Kaluza.Model
       set { _StatSummary = value; }
     }
 
-    #endregion SI-6283
+    #endregion StatSummary
 
     /// <summary>
     /// Compares field by field and stops at the first difference. The argument must not be null,

@@ -352,7 +352,6 @@ namespace SELRODEX.Kaluza.Model {
 			DataSegment item = value.Add(description, source, dataSetIndex);
 			item.ClearLowerBounds();
 			item.ClearUpperBounds();
-			// MORT-972
 			bool isEmptyElement = this._Serializer.IsEmptyElement;
 			this._Serializer.ReadStartElement(tag);
 			if (!isEmptyElement) {
@@ -935,7 +934,6 @@ namespace SELRODEX.Kaluza.Model {
 			if (this._Serializer.IsStartElement(tag) == false) {
 				return;
 			}
-			// MORT-972
 			bool isEmptyElement = this._Serializer.IsEmptyElement;
 			this._Serializer.ReadStartElement(tag);
 			if (!isEmptyElement) {
@@ -1868,7 +1866,6 @@ namespace SELRODEX.Kaluza.Model {
 		}
 		#region Private Instance Methods
 		private void AdvanceElement(string tag) {
-			// MORT-972
 			bool isEmptyElement = this._Serializer.IsEmptyElement;
 			this._Serializer.ReadStartElement(tag);
 			if (!isEmptyElement) {
@@ -1885,7 +1882,6 @@ namespace SELRODEX.Kaluza.Model {
 			}
 		}
 		private void Element(string tag, params TagHandler[] handlers) {
-			// MORT-972
 			bool isEmptyElement = this._Serializer.IsEmptyElement;
 			this._Serializer.ReadStartElement(tag);
 			Collection(handlers);
@@ -1894,7 +1890,6 @@ namespace SELRODEX.Kaluza.Model {
 			}
 		}
 		private void Element<T>(string tag, T value, Action<T> action) {
-			// MORT-972
 			bool isEmptyElement = this._Serializer.IsEmptyElement;
 			this._Serializer.ReadStartElement(tag);
 			if (!isEmptyElement) {
@@ -1912,7 +1907,6 @@ namespace SELRODEX.Kaluza.Model {
 			if (clear != null) {
 				clear(value);
 			}
-			// MORT-972
 			bool isEmptyElement = this._Serializer.IsEmptyElement;
 			this._Serializer.ReadStartElement(tag);
 			if (!isEmptyElement) {
