@@ -435,7 +435,7 @@ namespace SELRODEX.Kaluza.Model
 
             // Maps 0..range linearly onto bins 0..1023. Values outside are clamped to the end
             // bins, so they pile up in bin 0 or 1023.
-            double a = 1024 / (m_Range);
+            double a = CellCycleConst.BINNUM / (m_Range);
             double b = 0;
 
             for (i = 0; i < m_RawFrequencyData.Length; i++)
