@@ -211,9 +211,7 @@ namespace SELRODEX.Kaluza.Model {
 
       // The constraint is created only after the polygons are built, so it sees their final
       // points.
-      StaggeredGateConstraint result = AddStaggered(ll, lr, ul, ur);
-
-      return result;
+      return AddStaggered(ll, lr, ul, ur);
     }
 
 

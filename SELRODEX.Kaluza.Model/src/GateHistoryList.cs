@@ -241,9 +241,7 @@ namespace SELRODEX.Kaluza.Model
                 throw new ArgumentNullException("gate");
             }
 
-            bool result = (_List.RemoveAll(g => g == gate) > 0);
-
-            return result;
+            return (_List.RemoveAll(g => g == gate) > 0);
         }
 
         /// <summary>

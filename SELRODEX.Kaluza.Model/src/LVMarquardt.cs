@@ -16,14 +16,12 @@ namespace SELRODEX.Kaluza.Model
             {
                 return 0;
             }
-            double temp = p[0] + p[1] * x + p[2] * x * x;
-            return temp;
+            return p[0] + p[1] * x + p[2] * x * x;
         }
 
         public double[] DerivationForJacobian(double xi, double[] p)
         {
-            double[] temp = new double[] { 1, xi, xi * xi };
-            return temp;
+            return new double[] { 1, xi, xi * xi };
         }
 
         public void EstimateParameter(ref double[] p)

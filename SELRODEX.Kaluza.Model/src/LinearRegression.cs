@@ -22,13 +22,11 @@ namespace SELRODEX.Kaluza.Model
             // With one point, or with all X values equal, this is zero, which makes the slope NaN
             // or infinite.
             double sumX2_n_avX_avX = sumX2(points) - n * AverageX(points) * AverageX(points);
-            double ret = sumXY_nAvX_sumY / sumX2_n_avX_avX;
-            return ret;
+            return sumXY_nAvX_sumY / sumX2_n_avX_avX;
         }
         static double b(Point[] points, double a)
         {
-            double ret = AverageY(points) - a * AverageX(points);
-            return ret;
+            return AverageY(points) - a * AverageX(points);
         }
         public static double fx(double a, double b, double x)
         {

@@ -19,15 +19,12 @@ namespace SELRODEX.Kaluza.Model
 
         public double F(double x, double[] P)
         {
-            double ret = 0;
-            ret = P[Parameter.A] + P[Parameter.B] * x + P[Parameter.C] * x * x;
-            return ret;
+            return P[Parameter.A] + P[Parameter.B] * x + P[Parameter.C] * x * x;
         }
 
         public double[] DerivationForJacobian(double xi, double[] p)
         {
-            double[] temp = new double[] { 1, xi, xi * xi };
-            return temp;
+            return new double[] { 1, xi, xi * xi };
         }
 
         /// <summary>
