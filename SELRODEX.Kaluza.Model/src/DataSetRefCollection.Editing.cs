@@ -72,16 +72,16 @@ namespace SELRODEX.Kaluza.Model
 
             foreach (SheetItem item in _Owner.Sheets.AllNodes.Select(a => a.Item))
             {
-                IDisplaysEvents i = item as IDisplaysEvents;
+                IDisplaysEvents eventDisplay = item as IDisplaysEvents;
 
-                if (i != null)
+                if (eventDisplay != null)
                 {
                     // Event displays on data set 0 are re-pointed at the surviving reference; all
                     // others are collected and their sheets removed after the loop, so the sheet
                     // tree is not changed while it is being enumerated.
-                    if (i.DataSetRef.Index == 0)
+                    if (eventDisplay.DataSetRef.Index == 0)
                     {
-                        i.DataSetRef = _List[0];
+                        eventDisplay.DataSetRef = _List[0];
                     }
                     else
                     {
@@ -89,27 +89,27 @@ namespace SELRODEX.Kaluza.Model
                     }
                 }
 
-                CorrelationSheetItem k = item as CorrelationSheetItem;
+                CorrelationSheetItem correlationItem = item as CorrelationSheetItem;
 
-                if (k != null)
+                if (correlationItem != null)
                 {
-                    while (k.CorrelationDataSets.Count > 1)
+                    while (correlationItem.CorrelationDataSets.Count > 1)
                     {
-                        k.CorrelationDataSets.RemoveAt(k.CorrelationDataSets.Count - 1);
+                        correlationItem.CorrelationDataSets.RemoveAt(correlationItem.CorrelationDataSets.Count - 1);
                     }
                 }
 
-                OverlaySheetItem os = item as OverlaySheetItem;
-                if (os != null)
+                OverlaySheetItem overlayItem = item as OverlaySheetItem;
+                if (overlayItem != null)
                 {
                     // Walks backwards so RemoveAt does not shift layers that have not been checked
                     // yet.
-                    for (int i2 = os.OverlayLayers.Count - 1; i2 >= 0; i2--)
+                    for (int i = overlayItem.OverlayLayers.Count - 1; i >= 0; i--)
                     {
-                        var l = os.OverlayLayers[i2];
-                        if (l.DataSetRef.Index > 0)
+                        var layer = overlayItem.OverlayLayers[i];
+                        if (layer.DataSetRef.Index > 0)
                         {                            
-                            os.OverlayLayers.RemoveAt(i2);
+                            overlayItem.OverlayLayers.RemoveAt(i);
                         }
                     }
                 }
@@ -175,34 +175,34 @@ namespace SELRODEX.Kaluza.Model
 
             foreach (SheetItem item in _Owner.Sheets.AllNodes.Select(a => a.Item))
             {
-                IDisplaysEvents i = item as IDisplaysEvents;
+                IDisplaysEvents eventDisplay = item as IDisplaysEvents;
             
                 // Re-points rather than collecting IDs, so no sheet is removed by the loop after
                 // this one.
-                if (i != null && i.DataSetRef.Index != 0)
+                if (eventDisplay != null && eventDisplay.DataSetRef.Index != 0)
                 {
-                        i.DataSetRef = _List[0];                    
+                        eventDisplay.DataSetRef = _List[0];                    
                 }
 
-                CorrelationSheetItem k = item as CorrelationSheetItem;
+                CorrelationSheetItem correlationItem = item as CorrelationSheetItem;
 
-                if (k != null)
+                if (correlationItem != null)
                 {
-                    while (k.CorrelationDataSets.Count > 1)
+                    while (correlationItem.CorrelationDataSets.Count > 1)
                     {
-                        k.CorrelationDataSets.RemoveAt(k.CorrelationDataSets.Count - 1);
+                        correlationItem.CorrelationDataSets.RemoveAt(correlationItem.CorrelationDataSets.Count - 1);
                     }
                 }
 
-                OverlaySheetItem os = item as OverlaySheetItem;
-                if (os != null)
+                OverlaySheetItem overlayItem = item as OverlaySheetItem;
+                if (overlayItem != null)
                 {
-                    for (int i2 = os.OverlayLayers.Count - 1; i2 >= 0; i2--)
+                    for (int i = overlayItem.OverlayLayers.Count - 1; i >= 0; i--)
                     {
-                        var l = os.OverlayLayers[i2];
-                        if (l.DataSetRef.Index > 0)
+                        var layer = overlayItem.OverlayLayers[i];
+                        if (layer.DataSetRef.Index > 0)
                         {                            
-                            os.OverlayLayers.RemoveAt(i2);
+                            overlayItem.OverlayLayers.RemoveAt(i);
                         }
                     }
                 }
@@ -287,10 +287,10 @@ namespace SELRODEX.Kaluza.Model
             
             foreach (SheetItem item in _Owner.Sheets.AllNodes.Select(a => a.Item))
             {
-                CorrelationSheetItem c = item as CorrelationSheetItem;
-                if (c != null)
+                CorrelationSheetItem correlationItem = item as CorrelationSheetItem;
+                if (correlationItem != null)
                 {
-                    c.CorrelationDataSets.Insert(index);
+                    correlationItem.CorrelationDataSets.Insert(index);
                 }
 
                 // The change of dataset references requires changing navigation lists in 
@@ -463,25 +463,25 @@ namespace SELRODEX.Kaluza.Model
 
                     foreach (SheetItem item in sheets.AllNodes.Select(a => a.Item))
                     {
-                        IDisplaysEvents i = item as IDisplaysEvents;
+                        IDisplaysEvents eventDisplay = item as IDisplaysEvents;
 
-                        if (i != null && ds == i.DataSetRef)
+                        if (eventDisplay != null && ds == eventDisplay.DataSetRef)
                         {
                             deletedIDs.Add(item.Owner.ID);
                         }
 
-                        CorrelationSheetItem c = item as CorrelationSheetItem;
-                        if (c != null)
+                        CorrelationSheetItem correlationItem = item as CorrelationSheetItem;
+                        if (correlationItem != null)
                         {
                             // Correlation sheets lose the slot at the same position as the removed
                             // reference.
-                            c.CorrelationDataSets.RemoveAt(index);
+                            correlationItem.CorrelationDataSets.RemoveAt(index);
                         }
 
-                        OverlaySheetItem o = item as OverlaySheetItem;
-                        if (o != null)
+                        OverlaySheetItem overlayItem = item as OverlaySheetItem;
+                        if (overlayItem != null)
                         {
-                            o.OverlayLayers.RemoveAll(layer => ds == layer.DataSetRef);
+                            overlayItem.OverlayLayers.RemoveAll(layer => ds == layer.DataSetRef);
                         }
 
                         // The change of dataset references requires changing navigation lists in 
@@ -491,10 +491,10 @@ namespace SELRODEX.Kaluza.Model
                         {
                             foreach (InformationSheetItemRow row in infoSheetItem)
                             {
-                                for (int i2 = 0; i2 < infoSheetItem.ColumnCount; i2++)
+                                for (int i = 0; i < infoSheetItem.ColumnCount; i++)
                                 {
                                     // Cell data set numbers after the removed index shift by -1.
-                                    row[i2] = infoSheetItem.InterpreterContext.RenumberDataSet(row[i2], index, -1);
+                                    row[i] = infoSheetItem.InterpreterContext.RenumberDataSet(row[i], index, -1);
                                 }
                             }
                         }
@@ -503,14 +503,14 @@ namespace SELRODEX.Kaluza.Model
                         InformationExSheetItem infoExSheetItem = item as InformationExSheetItem;
                         if (infoExSheetItem != null)
                         {
-                            for (int i2 = 0; i2 < infoExSheetItem.RowCount; i2++)
+                            for (int i = 0; i < infoExSheetItem.RowCount; i++)
                             {
                                 for (int j = 0; j < infoExSheetItem.ColumnCount; j++)
                                 {
-                                    string value = infoExSheetItem.GetCellValue(i2, j);
+                                    string value = infoExSheetItem.GetCellValue(i, j);
                                     string updatedValue =
                                         infoExSheetItem.InterpreterContext.RenumberDataSet(value, index, -1);
-                                    infoExSheetItem.UpdateCellValue(i2, j, updatedValue);
+                                    infoExSheetItem.UpdateCellValue(i, j, updatedValue);
                                 }
                             }
                         }
