@@ -748,15 +748,15 @@ namespace SELRODEX.Kaluza.Model
 		/// </summary>
 		private void GateOrder(Model.GateOrder value)
 		{
-			var c = "A";
+			var code = "A";
 			switch (value)
 			{
-				case Model.GateOrder.Alphabetical: c = "A"; break;
-				case Model.GateOrder.ColorPrecedence: c = "C"; break;
-				case Model.GateOrder.Hierarchical: c = "H"; break;
+				case Model.GateOrder.Alphabetical: code = "A"; break;
+				case Model.GateOrder.ColorPrecedence: code = "C"; break;
+				case Model.GateOrder.Hierarchical: code = "H"; break;
 				default: throw (new NotSupportedException("unknown gate order"));
 			}
-			_Serializer.WriteString(c);	// simple string element instead of attribute
+			_Serializer.WriteString(code);	// simple string element instead of attribute
 		}
 
 		private void GatePoint(PointM value)

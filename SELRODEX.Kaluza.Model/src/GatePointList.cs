@@ -144,13 +144,13 @@ namespace SELRODEX.Kaluza.Model {
     }
 
     public override int GetHashCode() {
-      int r = 0;
+      int hash = 0;
       for (int i = 0; i < _List.Count; i++) {
-        var e = _List[i] ;
+        var point = _List[i] ;
         // The shift varies with position so that reordered points usually hash differently.
-        r ^= e.GetHashCode() >> (i % 4);
+        hash ^= point.GetHashCode() >> (i % 4);
       }
-      return r;
+      return hash;
     }
 
     public int IndexOf(PointM item) {

@@ -42,9 +42,9 @@ namespace SELRODEX.Kaluza.Model {
     /// The step is reported with the raw arguments and only after Compute succeeds.
     /// </summary>
     public override Object Execute(Object[] args) {
-      var a = this.Compute(this.Coerce(args));
-      this.Engine.StepExecuted("Execute", this.Name, args, a);
-      return a;
+      var result = this.Compute(this.Coerce(args));
+      this.Engine.StepExecuted("Execute", this.Name, args, result);
+      return result;
     }
 
     public override void Prepare(Object[] args) {

@@ -177,8 +177,8 @@ namespace SELRODEX.Kaluza.Model
             {
                 // Setting a measurement requires the owner to be attached to a node, and the check
                 // happens before any state changes.
-                var f = _Owner.Owner;
-                if (f == null)
+                var node = _Owner.Owner;
+                if (node == null)
                 {
                     throw new ArgumentException("cannot set measurement for a sheet item that is not owned by a node");
                 }
@@ -216,10 +216,10 @@ namespace SELRODEX.Kaluza.Model
             {
                 // Plot items take their protocol from their data set, and other items from their
                 // own Protocol.
-                var b = _Owner as PlotSheetItem;
-                if (b != null)
+                var plotItem = _Owner as PlotSheetItem;
+                if (plotItem != null)
                 {
-                    return b.DataSetRef.Protocol;
+                    return plotItem.DataSetRef.Protocol;
                 }
                 else
                 {
@@ -252,7 +252,7 @@ namespace SELRODEX.Kaluza.Model
                 throw new ArgumentNullException("other");
             }
 
-            Measurement m = null;
+            Measurement measurement = null;
             // The target's measurement is resolved and checked before anything is written, so a
             // missing measurement throws while the target is still unchanged.
             if (!string.IsNullOrEmpty(MeasurementName))
@@ -262,9 +262,9 @@ namespace SELRODEX.Kaluza.Model
                     throw new ArgumentException("cannot copy this axis to a sheet item that is not owned by a node");
                 }
 
-                var p = other.MeasurementProtocol;
-                m = p.Measurements[MeasurementName];
-                if (m == null)
+                var protocol = other.MeasurementProtocol;
+                measurement = protocol.Measurements[MeasurementName];
+                if (measurement == null)
                 {
                     throw new ArgumentException("measurement not found in target protocol");
                 }

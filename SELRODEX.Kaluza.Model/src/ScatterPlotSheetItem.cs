@@ -952,11 +952,11 @@ namespace SELRODEX.Kaluza.Model
 		/// </summary>
 		private void Swap()
 		{
-			PlotAxis<ScatterPlotSheetItem> i = this._XAxis;
+			PlotAxis<ScatterPlotSheetItem> axis = this._XAxis;
 
 			this._XAxis = this._YAxis;
 
-			this._YAxis = i;
+			this._YAxis = axis;
 
 			Func<ScatterPlotSheetItem, PlotAxis<ScatterPlotSheetItem>> property = this._XAxis._Property;
 
