@@ -758,7 +758,7 @@ namespace SELRODEX.Kaluza.Model
 
       gate.BitField.Value = Convert.ToInt32(_Serializer.GetAttribute("F"), 16);
       var gateName = _Serializer.HasAttribute("G") ? _Serializer.GetAttribute("G") : null;
-      var dataSetName = _Serializer.HasAttribute("J") ? _Serializer.GetAttribute("J") : null;
+      var dataSetIndex = _Serializer.HasAttribute("J") ? _Serializer.GetAttribute("J") : null;
       gate.Angle = 0.0;
       if (_Serializer.HasAttribute("L"))
       {
@@ -793,10 +793,10 @@ namespace SELRODEX.Kaluza.Model
       gate.Offset = this.GateOffset("Offset");
       gate.Points.Clear();
       this.Element("P", gate.Points, this.GatePointList);
-      if (gateName != null && dataSetName != null)
+      if (gateName != null && dataSetIndex != null)
       {
         var number = default(int);
-        if (Invariant.TryParse(dataSetName, out number))
+        if (Invariant.TryParse(dataSetIndex, out number))
         {
           // The input-gate name and data-set number are parked here and resolved by Gates once all
           // gates exist; when either attribute is missing or the number does not parse, the gate

@@ -880,8 +880,8 @@ namespace SELRODEX.Kaluza.Model
 
             gate.BitField.Value = Convert.ToInt32(_Serializer.GetAttribute("F"), 16);
 
-            var inputGate   = _Serializer.HasAttribute("G") ? _Serializer.GetAttribute("G") : null;
-            var inputGateJ  = _Serializer.HasAttribute("J") ? _Serializer.GetAttribute("J") : null;
+            var inputGateName   = _Serializer.HasAttribute("G") ? _Serializer.GetAttribute("G") : null;
+            var inputGateDataSetIndex  = _Serializer.HasAttribute("J") ? _Serializer.GetAttribute("J") : null;
 
             gate.Angle = 0;
             if (_Serializer.HasAttribute("L"))
@@ -919,12 +919,12 @@ namespace SELRODEX.Kaluza.Model
             gate.Points.Clear();
             Element("P", gate.Points, GatePointList);
 
-            if (inputGate != null && inputGateJ != null)
+            if (inputGateName != null && inputGateDataSetIndex != null)
             {
                 int index = 0;
-                if (Invariant.TryParse(inputGateJ, out index))
+                if (Invariant.TryParse(inputGateDataSetIndex, out index))
                 {
-                    input[gate] = new object[] { inputGate, index };
+                    input[gate] = new object[] { inputGateName, index };
                 }
             }
 
