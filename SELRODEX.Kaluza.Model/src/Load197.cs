@@ -1307,16 +1307,16 @@ namespace SELRODEX.Kaluza.Model
             // The start tag is read only when the gate resolves. Every other case throws below.
             if (this._Serializer.HasAttribute("G") && this._Serializer.HasAttribute("J"))
             {
-                string gName = this._Serializer.GetAttribute("G");
-                string textDS = this._Serializer.GetAttribute("J");
+                string gateName = this._Serializer.GetAttribute("G");
+                string dataSetIndex = this._Serializer.GetAttribute("J");
 
                 var index = 0;
-                if (Invariant.TryParse(textDS, out index))
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
                     var currentSet = value.Owner.DataSetRefs.Find(index);
                     if (currentSet != null)
                     {
-                        linked = value.Owner.Gates.Find(currentSet, gName);
+                        linked = value.Owner.Gates.Find(currentSet, gateName);
                         this._Serializer.ReadStartElement(tag);
                     }
                 }
@@ -1365,17 +1365,17 @@ namespace SELRODEX.Kaluza.Model
 
             if (this._Serializer.IsStartElement(tag))
             {
-                string jd = this._Serializer.GetAttribute("J");
+                string dataSetIndex = this._Serializer.GetAttribute("J");
                 string name = this._Serializer.GetAttribute("G");
 
                 this._Serializer.ReadStartElement(tag);
 
-                int j;
+                int index;
                 // An unparsable "J" leaves the gate null without throwing. Only a parsed index
                 // with no matching gate throws.
-                if (Invariant.TryParse(jd, out j))
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
-                    gate = protocol.Gates.Find(protocol.DataSetRefs.Find(j), name);
+                    gate = protocol.Gates.Find(protocol.DataSetRefs.Find(index), name);
 
                     if (gate == null)
                     {
@@ -1717,18 +1717,18 @@ namespace SELRODEX.Kaluza.Model
         {
             if (this._Serializer.HasAttribute("G") && this._Serializer.HasAttribute("J"))
             {
-                string gName = this._Serializer.GetAttribute("G");
-                string textDS = this._Serializer.GetAttribute("J");
+                string gateName = this._Serializer.GetAttribute("G");
+                string dataSetIndex = this._Serializer.GetAttribute("J");
 
                 var index = 0;
-                if (Invariant.TryParse(textDS, out index))
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
                     var currentSet = value.Owner.DataSetRefs.Find(index);
                     if (currentSet != null)
                     {
                         // A null gate can be returned here if the name is not found under the data
                         // set. Only a missing attribute or an unknown data set throws.
-                        var gate = value.Owner.Gates.Find(currentSet, gName);
+                        var gate = value.Owner.Gates.Find(currentSet, gateName);
                         this._Serializer.ReadStartElement(tag);
                         return gate;
                     }
@@ -2158,13 +2158,13 @@ namespace SELRODEX.Kaluza.Model
         {
             if (this._Serializer.HasAttribute("J") && this._Serializer.HasAttribute("G"))
             {
-                string jd = this._Serializer.GetAttribute("J");
-                string gd = this._Serializer.GetAttribute("G");
+                string dataSetIndex = this._Serializer.GetAttribute("J");
+                string gateName = this._Serializer.GetAttribute("G");
 
-                int j;
-                if (Invariant.TryParse(jd, out j))
+                int index;
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
-                    var gate = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(j), gd);
+                    var gate = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(index), gateName);
 
                     // Unresolved gates are silently left out of the list. The element is consumed
                     // in every case, so the loop in Element keeps advancing.

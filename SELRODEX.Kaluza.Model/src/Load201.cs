@@ -3075,13 +3075,13 @@ namespace SELRODEX.Kaluza.Model
 
             if (this._Serializer.HasAttribute("J") && this._Serializer.HasAttribute("G"))
             {
-                string jValue = this._Serializer.GetAttribute("J");
-                string gValue = this._Serializer.GetAttribute("G");
+                string dataSetIndex = this._Serializer.GetAttribute("J");
+                string gateName = this._Serializer.GetAttribute("G");
 
                 int refIndex = 0;
-                if (Invariant.TryParse(jValue, out refIndex))
+                if (Invariant.TryParse(dataSetIndex, out refIndex))
                 {
-                    item = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(refIndex), gValue);
+                    item = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(refIndex), gateName);
                     if (item != null)
                     {
                         value.Add(item);
@@ -3888,13 +3888,13 @@ namespace SELRODEX.Kaluza.Model
             Gate item = null;
             if (this._Serializer.HasAttribute("J") && this._Serializer.HasAttribute("G"))
             {
-                string jValue = this._Serializer.GetAttribute("J");
-                string gValue = this._Serializer.GetAttribute("G");
+                string dataSetIndex = this._Serializer.GetAttribute("J");
+                string gateName = this._Serializer.GetAttribute("G");
 
                 int refIndex = 0;
-                if (Invariant.TryParse(jValue, out refIndex))
+                if (Invariant.TryParse(dataSetIndex, out refIndex))
                 {
-                    item = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(refIndex), gValue);
+                    item = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(refIndex), gateName);
                     if (item != null)
                     {
                         value.Add(item);
