@@ -748,15 +748,15 @@ namespace SELRODEX.Kaluza.Model
 		/// </summary>
 		private void GateOrder(Model.GateOrder value)
 		{
-			var c = "A";
+			var code = "A";
 			switch (value)
 			{
-				case Model.GateOrder.Alphabetical: c = "A"; break;
-				case Model.GateOrder.ColorPrecedence: c = "C"; break;
-				case Model.GateOrder.Hierarchical: c = "H"; break;
+				case Model.GateOrder.Alphabetical: code = "A"; break;
+				case Model.GateOrder.ColorPrecedence: code = "C"; break;
+				case Model.GateOrder.Hierarchical: code = "H"; break;
 				default: throw (new NotSupportedException("unknown gate order"));
 			}
-			_Serializer.WriteString(c);	// simple string element instead of attribute
+			_Serializer.WriteString(code);	// simple string element instead of attribute
 		}
 
 		private void GatePoint(PointM value)
@@ -2012,9 +2012,9 @@ namespace SELRODEX.Kaluza.Model
 		/// The cast assumes every scatter plot zoom marker is a RectangleZoomInMarker. A marker of
 		/// another type would give null and fail on the next line.
 		/// </summary>
-		private void PutRectZoomInMarker(ZoomInMarker obj)
+		private void PutRectZoomInMarker(ZoomInMarker value)
 		{
-			RectangleZoomInMarker marker = obj as RectangleZoomInMarker;
+			RectangleZoomInMarker marker = value as RectangleZoomInMarker;
 			Attribute("T", marker.Type.ToString());
 			Attribute("B", marker.BitField);
 			Attribute("M", marker.MeasurementName);

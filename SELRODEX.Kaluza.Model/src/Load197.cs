@@ -85,24 +85,24 @@ namespace SELRODEX.Kaluza.Model
                 throw new NotSupportedException("bad annotation");
             }
 
-            string[] a = parts[0].Split(',');
+            string[] point0 = parts[0].Split(',');
 
-            if (a.Length != 2)
+            if (point0.Length != 2)
             {
                 throw new NotSupportedException("bad annotation");
             }
 
-            string[] b = parts[1].Split(',');
+            string[] point1 = parts[1].Split(',');
 
-            if (b.Length != 2)
+            if (point1.Length != 2)
             {
                 throw new NotSupportedException("bad annotation");
             }
 
-            item.X0 = double.Parse(a[0], CultureInfo.InvariantCulture);
-            item.X1 = double.Parse(b[0], CultureInfo.InvariantCulture);
-            item.Y0 = double.Parse(a[1], CultureInfo.InvariantCulture);
-            item.Y1 = double.Parse(b[1], CultureInfo.InvariantCulture);
+            item.X0 = double.Parse(point0[0], CultureInfo.InvariantCulture);
+            item.X1 = double.Parse(point1[0], CultureInfo.InvariantCulture);
+            item.Y0 = double.Parse(point0[1], CultureInfo.InvariantCulture);
+            item.Y1 = double.Parse(point1[1], CultureInfo.InvariantCulture);
 
             // The annotation text is the content of the element itself. The attributes above are
             // read first, because String moves the reader past the start tag.
@@ -1307,16 +1307,16 @@ namespace SELRODEX.Kaluza.Model
             // The start tag is read only when the gate resolves. Every other case throws below.
             if (this._Serializer.HasAttribute("G") && this._Serializer.HasAttribute("J"))
             {
-                string gName = this._Serializer.GetAttribute("G");
-                string textDS = this._Serializer.GetAttribute("J");
+                string gateName = this._Serializer.GetAttribute("G");
+                string dataSetIndex = this._Serializer.GetAttribute("J");
 
                 var index = 0;
-                if (Invariant.TryParse(textDS, out index))
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
                     var currentSet = value.Owner.DataSetRefs.Find(index);
                     if (currentSet != null)
                     {
-                        linked = value.Owner.Gates.Find(currentSet, gName);
+                        linked = value.Owner.Gates.Find(currentSet, gateName);
                         this._Serializer.ReadStartElement(tag);
                     }
                 }
@@ -1365,17 +1365,17 @@ namespace SELRODEX.Kaluza.Model
 
             if (this._Serializer.IsStartElement(tag))
             {
-                string jd = this._Serializer.GetAttribute("J");
+                string dataSetIndex = this._Serializer.GetAttribute("J");
                 string name = this._Serializer.GetAttribute("G");
 
                 this._Serializer.ReadStartElement(tag);
 
-                int j;
+                int index;
                 // An unparsable "J" leaves the gate null without throwing. Only a parsed index
                 // with no matching gate throws.
-                if (Invariant.TryParse(jd, out j))
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
-                    gate = protocol.Gates.Find(protocol.DataSetRefs.Find(j), name);
+                    gate = protocol.Gates.Find(protocol.DataSetRefs.Find(index), name);
 
                     if (gate == null)
                     {
@@ -1717,18 +1717,18 @@ namespace SELRODEX.Kaluza.Model
         {
             if (this._Serializer.HasAttribute("G") && this._Serializer.HasAttribute("J"))
             {
-                string gName = this._Serializer.GetAttribute("G");
-                string textDS = this._Serializer.GetAttribute("J");
+                string gateName = this._Serializer.GetAttribute("G");
+                string dataSetIndex = this._Serializer.GetAttribute("J");
 
                 var index = 0;
-                if (Invariant.TryParse(textDS, out index))
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
                     var currentSet = value.Owner.DataSetRefs.Find(index);
                     if (currentSet != null)
                     {
                         // A null gate can be returned here if the name is not found under the data
                         // set. Only a missing attribute or an unknown data set throws.
-                        var gate = value.Owner.Gates.Find(currentSet, gName);
+                        var gate = value.Owner.Gates.Find(currentSet, gateName);
                         this._Serializer.ReadStartElement(tag);
                         return gate;
                     }
@@ -2158,13 +2158,13 @@ namespace SELRODEX.Kaluza.Model
         {
             if (this._Serializer.HasAttribute("J") && this._Serializer.HasAttribute("G"))
             {
-                string jd = this._Serializer.GetAttribute("J");
-                string gd = this._Serializer.GetAttribute("G");
+                string dataSetIndex = this._Serializer.GetAttribute("J");
+                string gateName = this._Serializer.GetAttribute("G");
 
-                int j;
-                if (Invariant.TryParse(jd, out j))
+                int index;
+                if (Invariant.TryParse(dataSetIndex, out index))
                 {
-                    var gate = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(j), gd);
+                    var gate = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(index), gateName);
 
                     // Unresolved gates are silently left out of the list. The element is consumed
                     // in every case, so the loop in Element keeps advancing.

@@ -43,34 +43,34 @@ namespace SELRODEX.Kaluza.Model
 			string attribute = this._Serializer.GetAttribute("E");
 			annotation.BitField.Value = Convert.ToInt32(this._Serializer.GetAttribute("F"), 16);
 			annotation.TextFormat.Canonical = this._Serializer.GetAttribute("M");
-			string[] array = attribute.Split(new char[]
+			string[] points = attribute.Split(new char[]
 			{
 				';'
 			});
-			if (array.Length != 2)
+			if (points.Length != 2)
 			{
 				throw new NotSupportedException("bad annotation");
 			}
-			string[] array2 = array[0].Split(new char[]
+			string[] point0 = points[0].Split(new char[]
 			{
 				','
 			});
-			if (array2.Length != 2)
+			if (point0.Length != 2)
 			{
 				throw new NotSupportedException("bad annotation");
 			}
-			string[] array3 = array[1].Split(new char[]
+			string[] point1 = points[1].Split(new char[]
 			{
 				','
 			});
-			if (array3.Length != 2)
+			if (point1.Length != 2)
 			{
 				throw new NotSupportedException("bad annotation");
 			}
-			annotation.X0 = double.Parse(array2[0], CultureInfo.InvariantCulture);
-			annotation.X1 = double.Parse(array3[0], CultureInfo.InvariantCulture);
-			annotation.Y0 = double.Parse(array2[1], CultureInfo.InvariantCulture);
-			annotation.Y1 = double.Parse(array3[1], CultureInfo.InvariantCulture);
+			annotation.X0 = double.Parse(point0[0], CultureInfo.InvariantCulture);
+			annotation.X1 = double.Parse(point1[0], CultureInfo.InvariantCulture);
+			annotation.Y0 = double.Parse(point0[1], CultureInfo.InvariantCulture);
+			annotation.Y1 = double.Parse(point1[1], CultureInfo.InvariantCulture);
 			annotation.Text = this.String(tag);
 			if (!this._Serializer.IncludeAppState)
 			{
@@ -257,9 +257,9 @@ namespace SELRODEX.Kaluza.Model
 			dataColumn.SetMaximumValue(this.Double("MaximumValue"));
 			dataColumn.SetOriginalName(this.String("OriginalName"));
 			dataColumn.SetRange(this.Double("Range"));
-			int num = this.Int("SourceColumnIndex");
-			int num2 = this.Int("SourceDataSetIndex");
-			dataColumn.SetSourceIndexes(num2, num);
+			int sourceColumnIndex = this.Int("SourceColumnIndex");
+			int sourceDataSetIndex = this.Int("SourceDataSetIndex");
+			dataColumn.SetSourceIndexes(sourceDataSetIndex, sourceColumnIndex);
 			dataColumn.SetVoltage(this.Double("Voltage"));
 			this._Serializer.ReadEndElement();
 		}
@@ -545,20 +545,20 @@ namespace SELRODEX.Kaluza.Model
 			}
 			if (this._Serializer.IsStartElement("CompensatedDetectors"))
 			{
-				int num = this.IntAttribute("size");
+				int detectorCount = this.IntAttribute("size");
 				List<string> detectorNames = new List<string>();
 				this._Serializer.ReadStartElement("CompensatedDetectors");
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < detectorCount; i++)
 				{
 					detectorNames.Add(this.String("D"));
 				}
-				string[] array = new string[num];
-				detectorNames.CopyTo(array);
-				if (num > 0)
+				string[] compensatedDetectors = new string[detectorCount];
+				detectorNames.CopyTo(compensatedDetectors);
+				if (detectorCount > 0)
 				{
 					this._Serializer.ReadEndElement();
 				}
-				value.UpdateDetectors(array);
+				value.UpdateDetectors(compensatedDetectors);
 			}
 			this.Element("AF", new Load198.TagHandler[]
 			{
@@ -569,9 +569,9 @@ namespace SELRODEX.Kaluza.Model
 				Load198.TagHandler.Add("AV", delegate(string autofluorescence)
 				{
 					string attribute = this._Serializer.GetAttribute("D");
-					double num2 = this.DoubleAttribute("V");
+					double autofluorescenceValue = this.DoubleAttribute("V");
 					this._Serializer.ReadStartElement("AV");
-					value.Autofluorescence[attribute] = num2;
+					value.Autofluorescence[attribute] = autofluorescenceValue;
 				})
 			});
 			this.Element("S", new Load198.TagHandler[]
@@ -580,88 +580,88 @@ namespace SELRODEX.Kaluza.Model
 				{
 					string from = this._Serializer.GetAttribute("S");
 					string to = this._Serializer.GetAttribute("C");
-					double num2 = this.DoubleAttribute("V");
+					double spilloverValue = this.DoubleAttribute("V");
 					this._Serializer.ReadStartElement("SV");
-					value.Spillover[from, to] = num2;
+					value.Spillover[from, to] = spilloverValue;
 				})
 			});
 			int revision = 0;
-			double[] array2 = null;
-			double[,] array3 = null;
-			int[,] array4 = null;
+			double[] autofluorescenceVector = null;
+			double[,] spilloverMatrix = null;
+			int[,] spilloverMap = null;
 			if (this._Serializer.IsStartElement("Revision"))
 			{
 				revision = this.Int("Revision");
 			}
 			if (this._Serializer.IsStartElement("AFVector"))
 			{
-				int num2 = this.IntAttribute("size");
+				int size = this.IntAttribute("size");
 				List<double> afValues = new List<double>();
 				this._Serializer.ReadStartElement("AFVector");
-				for (int i = 0; i < num2; i++)
+				for (int i = 0; i < size; i++)
 				{
 					afValues.Add(this.Double("AV"));
 				}
-				array2 = new double[num2];
-				afValues.CopyTo(array2);
-				if (num2 > 0)
+				autofluorescenceVector = new double[size];
+				afValues.CopyTo(autofluorescenceVector);
+				if (size > 0)
 				{
 					this._Serializer.ReadEndElement();
 				}
 			}
 			if (this._Serializer.IsStartElement("SpilloverMatrix"))
 			{
-				int num3 = this.IntAttribute("size");
+				int size = this.IntAttribute("size");
 				List<double> spilloverValues = new List<double>();
 				this._Serializer.ReadStartElement("SpilloverMatrix");
-				for (int j = 0; j < num3; j++)
+				for (int j = 0; j < size; j++)
 				{
-					for (int k = 0; k < num3; k++)
+					for (int k = 0; k < size; k++)
 					{
 						spilloverValues.Add(this.Double("SV"));
 					}
 				}
-				array3 = new double[num3, num3];
-				for (int j = 0; j < num3; j++)
+				spilloverMatrix = new double[size, size];
+				for (int j = 0; j < size; j++)
 				{
-					for (int k = 0; k < num3; k++)
+					for (int k = 0; k < size; k++)
 					{
-						array3[j, k] = spilloverValues[j * num3 + k];
+						spilloverMatrix[j, k] = spilloverValues[j * size + k];
 					}
 				}
-				if (num3 > 0)
+				if (size > 0)
 				{
 					this._Serializer.ReadEndElement();
 				}
 			}
 			if (this._Serializer.IsStartElement("SpilloverMap"))
 			{
-				int num4 = this.IntAttribute("size");
+				int size = this.IntAttribute("size");
 				List<int> spilloverMapValues = new List<int>();
 				this._Serializer.ReadStartElement("SpilloverMap");
-				for (int l = 0; l < num4; l++)
+				for (int l = 0; l < size; l++)
 				{
-					for (int m = 0; m < num4; m++)
+					for (int m = 0; m < size; m++)
 					{
 						spilloverMapValues.Add(this.Int("SM"));
 					}
 				}
-				array4 = new int[num4, num4];
-				for (int l = 0; l < num4; l++)
+				spilloverMap = new int[size, size];
+				for (int l = 0; l < size; l++)
 				{
-					for (int m = 0; m < num4; m++)
+					for (int m = 0; m < size; m++)
 					{
-						array4[l, m] = spilloverMapValues[l * num4 + m];
+						spilloverMap[l, m] = spilloverMapValues[l * size + m];
 					}
 				}
-				if (num4 > 0)
+				if (size > 0)
 				{
 					this._Serializer.ReadEndElement();
 				}
 			}
-			if (array2 != null && array3 != null && array4 != null)
+			if (autofluorescenceVector != null && spilloverMatrix != null && spilloverMap != null)
 			{
-				value.UpdateRuntimeState(revision, array2, array3, array4);
+				value.UpdateRuntimeState(revision, autofluorescenceVector, spilloverMatrix, spilloverMap);
 			}
 			value.Invalidate();
 			this._Serializer.ReadEndElement();
@@ -700,27 +700,27 @@ namespace SELRODEX.Kaluza.Model
 		{
 			GateList gateList = value.Owner.Gates;
 			DataSetRefCollection dataSetRefs = gateList.Owner.DataSetRefs;
-			T arg = this.FourPartMember("LLJ", "LLG", gateList, dataSetRefs) as T;
-			T arg2 = this.FourPartMember("LRJ", "LRG", gateList, dataSetRefs) as T;
-			T arg3 = this.FourPartMember("ULJ", "ULG", gateList, dataSetRefs) as T;
-			T arg4 = this.FourPartMember("URJ", "URG", gateList, dataSetRefs) as T;
-			if (arg == null)
+			T lowerLeft = this.FourPartMember("LLJ", "LLG", gateList, dataSetRefs) as T;
+			T lowerRight = this.FourPartMember("LRJ", "LRG", gateList, dataSetRefs) as T;
+			T upperLeft = this.FourPartMember("ULJ", "ULG", gateList, dataSetRefs) as T;
+			T upperRight = this.FourPartMember("URJ", "URG", gateList, dataSetRefs) as T;
+			if (lowerLeft == null)
 			{
 				throw new NotSupportedException("cannot find a valid lower left gate");
 			}
-			if (arg2 == null)
+			if (lowerRight == null)
 			{
 				throw new NotSupportedException("cannot find a valid lower right gate");
 			}
-			if (arg3 == null)
+			if (upperLeft == null)
 			{
 				throw new NotSupportedException("cannot find a valid upper left gate");
 			}
-			if (arg4 == null)
+			if (upperRight == null)
 			{
 				throw new NotSupportedException("cannot find a valid upper right gate");
 			}
-			action(arg, arg2, arg3, arg4);
+			action(lowerLeft, lowerRight, upperLeft, upperRight);
 			this._Serializer.ReadStartElement(tag);
 		}
 		private Gate FourPartMember(string ds, string name, GateList gates, DataSetRefCollection refs)
@@ -733,10 +733,10 @@ namespace SELRODEX.Kaluza.Model
 			{
 				return null;
 			}
-			string attribute = this._Serializer.GetAttribute(ds);
-			string attribute2 = this._Serializer.GetAttribute(name);
+			string dataSetIndex = this._Serializer.GetAttribute(ds);
+			string gateName = this._Serializer.GetAttribute(name);
 			int index = 0;
-			if (!Invariant.TryParse(attribute, out index))
+			if (!Invariant.TryParse(dataSetIndex, out index))
 			{
 				return null;
 			}
@@ -745,7 +745,7 @@ namespace SELRODEX.Kaluza.Model
 			{
 				return null;
 			}
-			return gates.Find(dataSetRef, attribute2);
+			return gates.Find(dataSetRef, gateName);
 		}
 		private void GalliosAcquisitionSettings(string tag, Kaluza.Model.Protocol protocol)
 		{
@@ -815,19 +815,19 @@ namespace SELRODEX.Kaluza.Model
 		}
 		private void Gate(string tag, GateList value, Func<DataSetRef, string, Gate> add, Dictionary<Gate, object[]> input, List<Gate> order)
 		{
-			DataSetRef arg = value.Owner.DataSetRefs.Default;
+			DataSetRef dataSetRef = value.Owner.DataSetRefs.Default;
 			if (this._Serializer.HasAttribute("D"))
 			{
-				arg = this.DataSetRef("D", value.Owner);
+				dataSetRef = this.DataSetRef("D", value.Owner);
 			}
-			string attribute = this._Serializer.GetAttribute("N");
-			Gate gate = add(arg, attribute);
-			string attribute2 = null;
+			string gateName = this._Serializer.GetAttribute("N");
+			Gate gate = add(dataSetRef, gateName);
+			string color = null;
 			if (this._Serializer.HasAttribute("C"))
 			{
-				attribute2 = this._Serializer.GetAttribute("C");
+				color = this._Serializer.GetAttribute("C");
 			}
-			ColorPattern? colorPattern = Load198.NullableColorPattern(attribute2);
+			ColorPattern? colorPattern = Load198.NullableColorPattern(color);
 			if (colorPattern.HasValue)
 			{
 				gate.Color = colorPattern.Value;
@@ -837,8 +837,8 @@ namespace SELRODEX.Kaluza.Model
 				gate.IsDefaultColor = true;
 			}
 			gate.BitField.Value = Convert.ToInt32(this._Serializer.GetAttribute("F"), 16);
-			string attribute3 = this._Serializer.HasAttribute("G") ? this._Serializer.GetAttribute("G") : null;
-			string attribute4 = this._Serializer.HasAttribute("J") ? this._Serializer.GetAttribute("J") : null;
+			string inputGateName = this._Serializer.HasAttribute("G") ? this._Serializer.GetAttribute("G") : null;
+			string inputGateDataSetIndex = this._Serializer.HasAttribute("J") ? this._Serializer.GetAttribute("J") : null;
 			gate.Angle = 0.0;
 			if (this._Serializer.HasAttribute("L"))
 			{
@@ -869,15 +869,15 @@ namespace SELRODEX.Kaluza.Model
 			gate.Offset = this.GateOffset("Offset");
 			gate.Points.Clear();
 			this.Element<GatePointList>("P", gate.Points, new Action<GatePointList>(this.GatePointList));
-			if (attribute3 != null && attribute4 != null)
+			if (inputGateName != null && inputGateDataSetIndex != null)
 			{
-				int value2 = 0;
-				if (Invariant.TryParse(attribute4, out value2))
+				int index = 0;
+				if (Invariant.TryParse(inputGateDataSetIndex, out index))
 				{
 					input[gate] = new object[]
 					{
-						attribute3,
-						value2
+						inputGateName,
+						index
 					};
 				}
 			}
@@ -923,15 +923,15 @@ namespace SELRODEX.Kaluza.Model
 			Gate gate = null;
 			if (this._Serializer.HasAttribute("G") && this._Serializer.HasAttribute("J"))
 			{
-				string attribute = this._Serializer.GetAttribute("G");
-				string attribute2 = this._Serializer.GetAttribute("J");
+				string gateName = this._Serializer.GetAttribute("G");
+				string dataSetIndex = this._Serializer.GetAttribute("J");
 				int index = 0;
-				if (Invariant.TryParse(attribute2, out index))
+				if (Invariant.TryParse(dataSetIndex, out index))
 				{
 					DataSetRef dataSetRef = value.Owner.DataSetRefs.Find(index);
 					if (dataSetRef != null)
 					{
-						gate = value.Owner.Gates.Find(dataSetRef, attribute);
+						gate = value.Owner.Gates.Find(dataSetRef, gateName);
 						this._Serializer.ReadStartElement(tag);
 					}
 				}
@@ -947,13 +947,13 @@ namespace SELRODEX.Kaluza.Model
 			Gate result = null;
 			if (this._Serializer.IsStartElement(tag))
 			{
-				string attribute = this._Serializer.GetAttribute("J");
-				string attribute2 = this._Serializer.GetAttribute("G");
+				string dataSetIndex = this._Serializer.GetAttribute("J");
+				string gateName = this._Serializer.GetAttribute("G");
 				this._Serializer.ReadStartElement(tag);
 				int index = 0;
-				if (Invariant.TryParse(attribute, out index))
+				if (Invariant.TryParse(dataSetIndex, out index))
 				{
-					result = protocol.Gates.Find(protocol.DataSetRefs.Find(index), attribute2);
+					result = protocol.Gates.Find(protocol.DataSetRefs.Find(index), gateName);
 					if (result == null)
 					{
 						throw new NotSupportedException("gate not found");
@@ -1005,12 +1005,12 @@ namespace SELRODEX.Kaluza.Model
 			foreach (KeyValuePair<Gate, object[]> keyValuePair in input)
 			{
 				Gate key = keyValuePair.Key;
-				object[] value2 = keyValuePair.Value;
-				if (value2 != null)
+				object[] inputReference = keyValuePair.Value;
+				if (inputReference != null)
 				{
-					string n = (string)value2[0];
-					int index = (int)value2[1];
-					key.InputGate = key.Owner.Find(key.Protocol.DataSetRefs.Find(index), n);
+					string inputGateName = (string)inputReference[0];
+					int index = (int)inputReference[1];
+					key.InputGate = key.Owner.Find(key.Protocol.DataSetRefs.Find(index), inputGateName);
 					if (key.InputGate == null)
 					{
 						throw new NotSupportedException("input gate not found in collection");
@@ -1167,12 +1167,12 @@ namespace SELRODEX.Kaluza.Model
 			Gate result = null;
 			if (this._Serializer.HasAttribute(ds) && this._Serializer.HasAttribute(name))
 			{
-				string attribute = this._Serializer.GetAttribute(ds);
-				string attribute2 = this._Serializer.GetAttribute(name);
+				string dataSetIndex = this._Serializer.GetAttribute(ds);
+				string gateName = this._Serializer.GetAttribute(name);
 				int index;
-				if (Invariant.TryParse(attribute, out index))
+				if (Invariant.TryParse(dataSetIndex, out index))
 				{
-					result = protocol.Gates.Find(protocol.DataSetRefs.Find(index), attribute2);
+					result = protocol.Gates.Find(protocol.DataSetRefs.Find(index), gateName);
 					if (result == null)
 					{
 						throw new NotSupportedException("cannot find input gate");
@@ -1202,9 +1202,9 @@ namespace SELRODEX.Kaluza.Model
 		{
 			if (this._Serializer.IsStartElement(tag))
 			{
-				double attribute = this.DoubleAttribute("DR");
-				double attribute2 = this.DoubleAttribute("OFF");
-				LoadUtilities.LoadLinearCoefficients(value, attribute, attribute2);
+				double displayRange = this.DoubleAttribute("DR");
+				double offset = this.DoubleAttribute("OFF");
+				LoadUtilities.LoadLinearCoefficients(value, displayRange, offset);
 			}
 			this.AdvanceElement(tag);
 		}
@@ -1232,15 +1232,15 @@ namespace SELRODEX.Kaluza.Model
 		{
 			if (this._Serializer.HasAttribute("G") && this._Serializer.HasAttribute("J"))
 			{
-				string attribute = this._Serializer.GetAttribute("G");
-				string attribute2 = this._Serializer.GetAttribute("J");
+				string gateName = this._Serializer.GetAttribute("G");
+				string dataSetIndex = this._Serializer.GetAttribute("J");
 				int index = 0;
-				if (Invariant.TryParse(attribute2, out index))
+				if (Invariant.TryParse(dataSetIndex, out index))
 				{
 					DataSetRef dataSetRef = value.Owner.DataSetRefs.Find(index);
 					if (dataSetRef != null)
 					{
-						Gate result = value.Owner.Gates.Find(dataSetRef, attribute);
+						Gate result = value.Owner.Gates.Find(dataSetRef, gateName);
 						this._Serializer.ReadStartElement(tag);
 						return result;
 					}
@@ -1270,8 +1270,8 @@ namespace SELRODEX.Kaluza.Model
 		}
 		private SheetItem LinkedSheetItemMember(string tag, SheetItemConstraintCollection value)
 		{
-			int num = this.Int(tag);
-			SheetItemNode sheetItemNode = value.Owner.Sheets.FindNode(num);
+			int nodeId = this.Int(tag);
+			SheetItemNode sheetItemNode = value.Owner.Sheets.FindNode(nodeId);
 			if (sheetItemNode == null)
 			{
 				throw new NotSupportedException("cannot find node");
@@ -1282,9 +1282,9 @@ namespace SELRODEX.Kaluza.Model
 		{
 			if (this._Serializer.IsStartElement(tag))
 			{
-				double attribute = this.DoubleAttribute("D");
-				double attribute2 = this.DoubleAttribute("DR");
-				LoadUtilities.LoadLogCoefficients(value, attribute, attribute2);
+				double decades = this.DoubleAttribute("D");
+				double displayRange = this.DoubleAttribute("DR");
+				LoadUtilities.LoadLogCoefficients(value, decades, displayRange);
 			}
 			this.AdvanceElement(tag);
 		}
@@ -1292,10 +1292,10 @@ namespace SELRODEX.Kaluza.Model
 		{
 			if (this._Serializer.IsStartElement(tag))
 			{
-				double attribute = this.DoubleAttribute("D");
-				double attribute2 = this.DoubleAttribute("DR");
-				double attribute3 = this.DoubleAttribute("W");
-				LoadUtilities.LoadLogicleCoefficients(value, attribute, attribute2, attribute3);
+				double decades = this.DoubleAttribute("D");
+				double displayRange = this.DoubleAttribute("DR");
+				double width = this.DoubleAttribute("W");
+				LoadUtilities.LoadLogicleCoefficients(value, decades, displayRange, width);
 			}
 			this.AdvanceElement(tag);
 		}
@@ -1339,8 +1339,8 @@ namespace SELRODEX.Kaluza.Model
 		private void Metadata(MetadataCollection value)
 		{
 			string key = this.String("Key");
-			string value2 = this.String("Value");
-			value[key] = value2;
+			string metadataValue = this.String("Value");
+			value[key] = metadataValue;
 		}
 		private void MetadataCollectionItem(string tag, MetadataCollection value)
 		{
@@ -1556,18 +1556,18 @@ namespace SELRODEX.Kaluza.Model
 				}
 				value.MeasurementName = attribute;
 			}
-			string attribute2 = this._Serializer.GetAttribute("W");
-			string[] array = attribute2.Split(new char[]
+			string range = this._Serializer.GetAttribute("W");
+			string[] bounds = range.Split(new char[]
 			{
 				';'
 			});
-			if (array.Length >= 1)
+			if (bounds.Length >= 1)
 			{
-				value.Minimum = double.Parse(array[0], CultureInfo.InvariantCulture);
+				value.Minimum = double.Parse(bounds[0], CultureInfo.InvariantCulture);
 			}
-			if (array.Length >= 2)
+			if (bounds.Length >= 2)
 			{
-				value.Maximum = double.Parse(array[1], CultureInfo.InvariantCulture);
+				value.Maximum = double.Parse(bounds[1], CultureInfo.InvariantCulture);
 			}
 			value.Label = this.String(tag);
 		}
@@ -1576,12 +1576,12 @@ namespace SELRODEX.Kaluza.Model
 			Gate gate = null;
 			if (this._Serializer.HasAttribute("J") && this._Serializer.HasAttribute("G"))
 			{
-				string attribute = this._Serializer.GetAttribute("J");
-				string attribute2 = this._Serializer.GetAttribute("G");
+				string dataSetIndex = this._Serializer.GetAttribute("J");
+				string gateName = this._Serializer.GetAttribute("G");
 				int index = 0;
-				if (Invariant.TryParse(attribute, out index))
+				if (Invariant.TryParse(dataSetIndex, out index))
 				{
-					gate = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(index), attribute2);
+					gate = value.Protocol.Gates.Find(value.Protocol.DataSetRefs.Find(index), gateName);
 					if (gate != null)
 					{
 						value.Add(gate);
@@ -1592,16 +1592,16 @@ namespace SELRODEX.Kaluza.Model
 		}
 		private void PlotSheet(string tag, SheetList value)
 		{
-			int intAttribute = this._Serializer.GetIntAttribute("I");
-			string attribute = this._Serializer.GetAttribute("N");
-			PlotSheet sheet = value.AddNewPlotSheet(intAttribute, attribute);
+			int sheetId = this._Serializer.GetIntAttribute("I");
+			string sheetName = this._Serializer.GetAttribute("N");
+			PlotSheet sheet = value.AddNewPlotSheet(sheetId, sheetName);
 			int anchorNode = this._Serializer.IncludeAppState && this._Serializer.HasAttribute("A") ? this._Serializer.GetIntAttribute("A") : -1;
 			this.PlotSheetEnum("U", sheet);
-			int intAttribute2 = this._Serializer.GetIntAttribute("Z");
+			int zoom = this._Serializer.GetIntAttribute("Z");
 			int maximizedNode = this._Serializer.IncludeAppState && this._Serializer.HasAttribute("MaximizedNode") ? this._Serializer.GetIntAttribute("MaximizedNode") : -1;
 			bool isEmptyElement = this._Serializer.IsEmptyElement;
 			this._Serializer.ReadStartElement(tag);
-			Load198.Zoom(sheet, intAttribute2);
+			Load198.Zoom(sheet, zoom);
 			if (!isEmptyElement)
 			{
 				sheet.ScrollPosition = this.Point("ScrollPosition");
@@ -1652,24 +1652,24 @@ namespace SELRODEX.Kaluza.Model
 			if (this._Serializer.HasAttribute(tag))
 			{
 				string attribute = this._Serializer.GetAttribute(tag);
-				string[] array = attribute.Split(new char[]
+				string[] bandTexts = attribute.Split(new char[]
 				{
 					','
 				});
-				foreach (string text in array)
+				foreach (string bandText in bandTexts)
 				{
-					string[] array2 = text.Split(new char[]
+					string[] thresholdAndColor = bandText.Split(new char[]
 					{
 						':'
 					});
-					if (array2.Length != 2 || array2[1].Length < 2)
+					if (thresholdAndColor.Length != 2 || thresholdAndColor[1].Length < 2)
 					{
 						throw new NotSupportedException("bad color band");
 					}
 					value.Add(new ColorBand
 					{
-						Color = Load198.ColorPattern(array2[1]),
-						Threshold = Convert.ToInt32(array2[0], 16)
+						Color = Load198.ColorPattern(thresholdAndColor[1]),
+						Threshold = Convert.ToInt32(thresholdAndColor[0], 16)
 					});
 				}
 			}
@@ -1836,15 +1836,15 @@ namespace SELRODEX.Kaluza.Model
 		}
 		private void ReportSheet(string tag, SheetList value)
 		{
-			int intAttribute = this._Serializer.GetIntAttribute("I");
-			string attribute = this._Serializer.GetAttribute("N");
-			ReportSheet sheet = value.AddNewReportSheet(intAttribute, attribute);
+			int sheetId = this._Serializer.GetIntAttribute("I");
+			string sheetName = this._Serializer.GetAttribute("N");
+			ReportSheet sheet = value.AddNewReportSheet(sheetId, sheetName);
 			int anchorNode = this._Serializer.IncludeAppState && this._Serializer.HasAttribute("A") ? this._Serializer.GetIntAttribute("A") : -1;
 			this.ReportSheetEnum("U", sheet);
-			int intAttribute2 = this._Serializer.GetIntAttribute("Z");
+			int zoom = this._Serializer.GetIntAttribute("Z");
 			bool isEmptyElement = this._Serializer.IsEmptyElement;
 			this._Serializer.ReadStartElement(tag);
-			Load198.Zoom(sheet, intAttribute2);
+			Load198.Zoom(sheet, zoom);
 			if (!isEmptyElement)
 			{
 				sheet.BottomMargin = this.Double("BottomMargin");
@@ -2038,64 +2038,64 @@ namespace SELRODEX.Kaluza.Model
 		{
 			int intAttribute = this._Serializer.GetIntAttribute("I");
 			this._Serializer.ReadStartElement(tag);
-			SheetItemNode obj = new SheetItemNode(sheet, intAttribute, new TextSheetItem());
-			append(obj);
+			SheetItemNode node = new SheetItemNode(sheet, intAttribute, new TextSheetItem());
+			append(node);
 			if (this._Serializer.IsStartElement("C"))
 			{
-				obj.Item = new CorrelationSheetItem();
-				this.CorrelationSheetItem("C", (CorrelationSheetItem)obj.Item);
+				node.Item = new CorrelationSheetItem();
+				this.CorrelationSheetItem("C", (CorrelationSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("D"))
 			{
-				obj.Item = new DateTimeSheetItem();
-				this.DateTimeSheetItem("D", (DateTimeSheetItem)obj.Item);
+				node.Item = new DateTimeSheetItem();
+				this.DateTimeSheetItem("D", (DateTimeSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("H"))
 			{
-				obj.Item = new HistogramPlotSheetItem();
-				this.HistogramPlotSheetItem("H", (HistogramPlotSheetItem)obj.Item);
+				node.Item = new HistogramPlotSheetItem();
+				this.HistogramPlotSheetItem("H", (HistogramPlotSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("M"))
 			{
-				obj.Item = new ImageSheetItem();
-				this.ImageSheetItem("M", (ImageSheetItem)obj.Item);
+				node.Item = new ImageSheetItem();
+				this.ImageSheetItem("M", (ImageSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("N"))
 			{
-				obj.Item = new InformationSheetItem();
-				this.InformationSheetItem("N", (InformationSheetItem)obj.Item);
+				node.Item = new InformationSheetItem();
+				this.InformationSheetItem("N", (InformationSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("O"))
 			{
-				obj.Item = new OverlaySheetItem();
-				this.OverlaySheetItem("O", (OverlaySheetItem)obj.Item);
+				node.Item = new OverlaySheetItem();
+				this.OverlaySheetItem("O", (OverlaySheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("P"))
 			{
-				obj.Item = new PageNumberSheetItem();
-				this.PageNumberSheetItem("P", (PageNumberSheetItem)obj.Item);
+				node.Item = new PageNumberSheetItem();
+				this.PageNumberSheetItem("P", (PageNumberSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("R"))
 			{
-				obj.Item = new RadarPlotSheetItem();
-				this.RadarPlotSheetItem("R", (RadarPlotSheetItem)obj.Item);
+				node.Item = new RadarPlotSheetItem();
+				this.RadarPlotSheetItem("R", (RadarPlotSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("S"))
 			{
-				obj.Item = new ScatterPlotSheetItem();
-				this.ScatterPlotSheetItem("S", (ScatterPlotSheetItem)obj.Item);
+				node.Item = new ScatterPlotSheetItem();
+				this.ScatterPlotSheetItem("S", (ScatterPlotSheetItem)node.Item);
 			}
 			else if (this._Serializer.IsStartElement("T"))
 			{
-				obj.Item = new StatisticsSheetItem();
-				this.StatisticsSheetItem("T", (StatisticsSheetItem)obj.Item);
+				node.Item = new StatisticsSheetItem();
+				this.StatisticsSheetItem("T", (StatisticsSheetItem)node.Item);
 			}
 			else
 			{
 				if (this._Serializer.IsStartElement("X"))
 				{
-					obj.Item = new TextSheetItem();
-					this.TextSheetItem("X", (TextSheetItem)obj.Item);
+					node.Item = new TextSheetItem();
+					this.TextSheetItem("X", (TextSheetItem)node.Item);
 				}
 				else
 				{
@@ -2103,8 +2103,8 @@ namespace SELRODEX.Kaluza.Model
 					{
 						throw new NotSupportedException();
 					}
-					obj.Item = new TreePlotSheetItem();
-					this.TreePlotSheetItem("E", (TreePlotSheetItem)obj.Item);
+					node.Item = new TreePlotSheetItem();
+					this.TreePlotSheetItem("E", (TreePlotSheetItem)node.Item);
 				}
 			}
 			this._Serializer.ReadEndElement();
@@ -2182,14 +2182,14 @@ namespace SELRODEX.Kaluza.Model
 			{
 				a.Clear();
 			}));
-			string a2;
-			if ((a2 = this.String("O")) != null)
+			string gateOrder;
+			if ((gateOrder = this.String("O")) != null)
 			{
-				if (!(a2 == "A"))
+				if (!(gateOrder == "A"))
 				{
-					if (!(a2 == "C"))
+					if (!(gateOrder == "C"))
 					{
-						if (a2 == "H")
+						if (gateOrder == "H")
 						{
 							value.GateOrder = GateOrder.Hierarchical;
 						}
@@ -2315,13 +2315,13 @@ namespace SELRODEX.Kaluza.Model
 				}
 				while (this._Serializer.IsStartElement("SampleID"))
 				{
-					int intAttribute = this._Serializer.GetIntAttribute("I");
+					int sampleIdIndex = this._Serializer.GetIntAttribute("I");
 					this._Serializer.ReadStartElement("SampleID");
-					string value2 = this._Serializer.ReadString();
+					string sampleId = this._Serializer.ReadString();
 					this._Serializer.ReadEndElement();
-					if (intAttribute >= 0 && intAttribute < 2)
+					if (sampleIdIndex >= 0 && sampleIdIndex < 2)
 					{
-						worklistEntry.SetSampleID(intAttribute, value2);
+						worklistEntry.SetSampleID(sampleIdIndex, sampleId);
 					}
 				}
 				this._Serializer.ReadEndElement();
@@ -2574,13 +2574,13 @@ namespace SELRODEX.Kaluza.Model
 		}
 		private static PointM PointM(string value)
 		{
-			string[] array = value.Split(new char[]
+			string[] coordinates = value.Split(new char[]
 			{
 				','
 			}, 3);
-			if (array.Length == 2)
+			if (coordinates.Length == 2)
 			{
-				return new PointM(double.Parse(array[0], CultureInfo.InvariantCulture), double.Parse(array[1], CultureInfo.InvariantCulture));
+				return new PointM(double.Parse(coordinates[0], CultureInfo.InvariantCulture), double.Parse(coordinates[1], CultureInfo.InvariantCulture));
 			}
 			return SELRODEX.Kaluza.Model.PointM.Default;
 		}
