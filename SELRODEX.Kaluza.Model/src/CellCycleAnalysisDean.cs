@@ -151,7 +151,7 @@ namespace SELRODEX.Kaluza.Model
                     origcon[i + j * detrank] = det_con[j];
                 }
                 rans = ValDet(origcon, detrank);
-                ans[i] = (double)(rans / detans);
+                ans[i] = rans / detans;
             }
         }
 

@@ -249,7 +249,7 @@ namespace SELRODEX.Kaluza.Model {
          Int32 hash = _List.Count;
          foreach (GateAxis next in _List) {
             // XOR is best for hashes since it is symmetric and does not clobber high-order bits
-            hash = hash ^ (Int32)next.GetHashCode();
+            hash = hash ^ next.GetHashCode();
          }
          return hash;
       }

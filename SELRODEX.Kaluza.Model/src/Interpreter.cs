@@ -64,7 +64,7 @@ namespace SELRODEX.Kaluza.Model
             // throws, so the last catch turns it into the unexpected-error result.
             try
             {
-                return (_Lambda as Func<object>)();
+                return _Lambda();
             }
             catch (KaluzaException exception) 
             { 
@@ -214,7 +214,7 @@ namespace SELRODEX.Kaluza.Model
                     ModelMessage error = ModelMessages.NoFunctionMatchingArgumentCount(node.FunctionName, parameters.Length);
                     throw new KaluzaException(error);
                 }
-                InterpreterFunctionInstance function = (InterpreterFunctionInstance)definition.CreateInstance(node.FunctionName, _Context, _Engine);
+                InterpreterFunctionInstance function = definition.CreateInstance(node.FunctionName, _Context, _Engine);
                 // Registered before Prepare runs, so Dispose reaches the instance even if a later
                 // step throws.
                 _Disposables.Add(function);

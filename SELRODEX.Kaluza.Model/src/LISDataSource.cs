@@ -298,7 +298,7 @@ namespace SELRODEX.Kaluza.Model
             exportplots.Clear();
             for (int q = 0; q < _ExportPlots.Count; q++)
             {
-                LISNodeItem plotItem = _ExportPlots[q] as LISNodeItem;
+                LISNodeItem plotItem = _ExportPlots[q];
 
                 exportplots.Add(plotItem);
             }
@@ -312,7 +312,7 @@ namespace SELRODEX.Kaluza.Model
             exportstatistic.Clear();
             for (int q = 0; q < _ExportStatistics.Count; q++)
             {
-                LISNodeItem plotItem = _ExportStatistics[q] as LISNodeItem;
+                LISNodeItem plotItem = _ExportStatistics[q];
 
                 exportstatistic.Add(plotItem);
             }
@@ -326,7 +326,7 @@ namespace SELRODEX.Kaluza.Model
             exportkeywords.Clear();
             for (int q = 0; q < _ExportKeyWords.Count; q++)
             {
-                LISNodeItem plotItem = _ExportKeyWords[q] as LISNodeItem;
+                LISNodeItem plotItem = _ExportKeyWords[q];
 
                 exportkeywords.Add(plotItem);
             }
@@ -341,7 +341,7 @@ namespace SELRODEX.Kaluza.Model
             exportinformations.Clear();
             for (int q = 0; q < _ExportInformations.Count; q++)
             {
-                LISNodeItem plotItem = _ExportInformations[q] as LISNodeItem;
+                LISNodeItem plotItem = _ExportInformations[q];
 
                 exportinformations.Add(plotItem);
             }

@@ -55,7 +55,7 @@ namespace SELRODEX.Kaluza.Model
             {
                 // Any failure is rethrown as a KaluzaException carrying a user message, including
                 // a null lambda.
-                return (_Lambda as Func<object>)();
+                return _Lambda();
             }
             catch (KaluzaException ex)
             {
@@ -217,7 +217,7 @@ namespace SELRODEX.Kaluza.Model
                     ModelMessage error = ModelMessages.NoFunctionMatchingArgumentCount(node.FunctionName, parameters.Length);
                     throw new KaluzaException(error);
                 }
-                InterpreterFunctionInstance function = (InterpreterFunctionInstance)definition.CreateInstance(node.FunctionName, _Context, _Engine);
+                InterpreterFunctionInstance function = definition.CreateInstance(node.FunctionName, _Context, _Engine);
                 _Disposables.Add(function);
                 UnaryExpression[] arguments = parameters.Select(a => Expression.Convert(a, typeof(object))).ToArray();
                 NewArrayExpression array = Expression.NewArrayInit(typeof(object), arguments);

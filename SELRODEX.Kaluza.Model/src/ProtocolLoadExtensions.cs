@@ -296,7 +296,7 @@ namespace SELRODEX.Kaluza.Model {
 								if (gate.InputGate != inputGate) {
 									linearGate.InputGate = inputGate;
 								}
-								newPlot.VisibleGates.Add((LinearGate)linearGate);
+								newPlot.VisibleGates.Add(linearGate);
 							}
 						}
 					}
@@ -522,7 +522,7 @@ namespace SELRODEX.Kaluza.Model {
 
 			// The first plot with a stop count and UseAsStop set to true defines the stop count
 			// and, if present, the stop gate.
-			IPlot iplot = plotDetails.Keys.FirstOrDefault(a => { return (a.StopCount.HasValue && ((bool?)a.UseAsStop).HasValue) ? (bool)a.UseAsStop : false; });
+			IPlot iplot = plotDetails.Keys.FirstOrDefault(a => { return (a.StopCount.HasValue && a.UseAsStop.HasValue) ? (bool)a.UseAsStop : false; });
 
 			if (iplot != null) {
 				entry.Protocol.AcquisitionSettings.StopCount = (int)iplot.StopCount;

@@ -128,7 +128,7 @@ namespace SELRODEX.Kaluza.Model
             else if (object.ReferenceEquals(gate.VerticalConstraint.Left, gate))
                 // Only set the ranges for the left-most gate
                 // Note: this uses reference equality
-                Visit(gate.VerticalConstraint as VerticalGateConstraint);
+                Visit(gate.VerticalConstraint);
         }
 
         /// <summary>

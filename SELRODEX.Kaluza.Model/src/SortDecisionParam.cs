@@ -63,30 +63,30 @@ namespace SELRODEX.Kaluza.Model
 
         public uint GetInitialSortDec()
         {
-            return (uint)(m_pValue & 0x000000FF);
+            return m_pValue & 0x000000FF;
         }
 
         public uint GetFinalSortDec()
         {
             // Example: 0x00123456 gives initial 0x56, final 0x34 and flag 0x2.
-            return (uint)((m_pValue & 0x0000FF00) >> 8);
+            return (m_pValue & 0x0000FF00) >> 8;
         }
 
         public uint GetDecFlag()
         {
-            return (uint)((m_pValue >> 16) & 0x0F);
+            return (m_pValue >> 16) & 0x0F;
         }
 
         public uint GetSortMediaX()
         {
             // The X field is bits 20 to 25 and the Y field is bits 26 to 31, so Y uses the top
             // bits.
-            return (uint)((m_pValue >> 20) & uMaxSortIndex);
+            return (m_pValue >> 20) & uMaxSortIndex;
         }
 
         public uint GetSortMediaY()
         {
-            return (uint)((m_pValue >> 26) & uMaxSortIndex);
+            return (m_pValue >> 26) & uMaxSortIndex;
         }
     }
 }
