@@ -705,7 +705,7 @@ namespace SELRODEX.Kaluza.Plot {
 
 					// Hit-testing again after the tracker update lets HitPlot report the element
 					// now under the pointer, which may differ from the tracked handle.
-					handle = HitTest((Point)(displayPosition));
+					handle = HitTest(displayPosition);
 				}
 			}
 
@@ -738,7 +738,7 @@ namespace SELRODEX.Kaluza.Plot {
 					Point logicalPosition = TrackingHandle.DisplayToLogical(displayPosition);
 					Tracker.UpdatePosition(logicalPosition, displayPosition, TrackEventType.TrackingButtonUp, e.Timestamp);
 
-					handle = HitTest((Point)(displayPosition));
+					handle = HitTest(displayPosition);
 				}
 			}
 
