@@ -396,8 +396,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
             }
             if (gate.CenterX != null && gate.CenterY != null)
             {
-                gate.CenterX = (double?)gate.CenterX + OffsetX;
-                gate.CenterY = (double?)gate.CenterY + OffsetY;
+                gate.CenterX = gate.CenterX + OffsetX;
+                gate.CenterY = gate.CenterY + OffsetY;
             }
         }
 

@@ -15,7 +15,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
         public override string Description => SELRODEX.Kaluza.UI.Properties.Resources.Sheet_SetDisplayEventInfoActionDescription;
 
-        public SheetItemSelection Selection => (SELRODEX.Kaluza.UI.Sheet.SheetItemSelection)base.Selection;
+        public SheetItemSelection Selection => base.Selection;
 
         /// <summary>
         /// An event-count display of 0 events (X1) or 0 percent (X2) is ignored, and the item keeps

@@ -45,7 +45,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
         protected override void Execute(IModel model)
         {
-            foreach (Model.IScalesYAxis item in (Selection.GetSheetItems(model as Model.AnalysisModel) as IEnumerable<Model.SheetItem>).OfType<Model.IScalesYAxis>())
+            foreach (Model.IScalesYAxis item in Selection.GetSheetItems(model as Model.AnalysisModel).OfType<Model.IScalesYAxis>())
             {
                 if (ComputeScale.HasValue)
                 {
