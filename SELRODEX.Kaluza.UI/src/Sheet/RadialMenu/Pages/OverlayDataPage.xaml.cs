@@ -702,7 +702,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         private bool IsGateValid(out string sError)
         {
             // The first sheet item's gate is checked as representative of the selection.
-            bool bGateIsValid = RadialMenuUtilities.IsOverlayInputGateValid((SheetItem)this.currentState.SheetItems[0].Item, out sError);
+            bool bGateIsValid = RadialMenuUtilities.IsOverlayInputGateValid(this.currentState.SheetItems[0].Item, out sError);
             return bGateIsValid;
         }
 

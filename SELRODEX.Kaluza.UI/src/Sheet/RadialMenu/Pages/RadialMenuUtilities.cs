@@ -81,7 +81,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			// The accumulator is null both at the start and after a mismatch, so once a mismatch
 			// happens every later merge stays null. Example: accumulator 3, input 3 gives 3;
 			// accumulator 3, input 4 gives null; then null with 3 stays null.
-			if (!input.Equals(accumulator as T?))
+			if (!input.Equals(accumulator))
 			{
 				result = null;
 			}
@@ -102,7 +102,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
 			// A null input always clears the result, even when the accumulator is also null, so
 			// "no value" never counts as agreement.
-			if (!(input.HasValue && input.Equals(accumulator as T?)))
+			if (!(input.HasValue && input.Equals(accumulator)))
 			{
 				result = null;
 			}
@@ -176,7 +176,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			}
 
 			// Only when neither side is TIME does a mismatch or a null input clear the result.
-			if (input.HasValue && input.Equals(accumulator as T?))
+			if (input.HasValue && input.Equals(accumulator))
 			{
 				result = accumulator;
 			}
