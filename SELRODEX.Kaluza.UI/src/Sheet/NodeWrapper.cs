@@ -595,7 +595,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
             }
             else
             {
-                tuple.Presenter = SheetItemFactory.ConstructSheetItemPresenter((ISheetItemHost)Host, Node);
+                tuple.Presenter = SheetItemFactory.ConstructSheetItemPresenter(Host, Node);
                 tuple.Element   = SheetItemFactory.ConstructSheetItemView(tuple.Presenter);
             }
 

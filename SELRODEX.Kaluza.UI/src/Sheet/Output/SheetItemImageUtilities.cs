@@ -274,7 +274,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
                 gf.AddFrame(Image.FromStream(imageDataStreamList[i]));
                 // Encoding covers the remaining 70 percent of the bar. With 180 frames, the last
                 // frame reports 30 + 180 * 70 / 180 = 100.
-                iProgressValue = (int)(30 + (i + 1) * 70 / total);
+                iProgressValue = 30 + (i + 1) * 70 / total;
                 // The last frame always reports, so the dialog reaches 100 even when the final
                 // value is odd.
                 if ((iProgressValue) % 2 == 0 || i == total - 1) //If percentage is between 30 and 100,refresh the progress every 2%

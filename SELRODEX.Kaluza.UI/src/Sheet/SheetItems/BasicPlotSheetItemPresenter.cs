@@ -210,7 +210,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
 
     internal BinScale? HistogramScale
     {
-      get { return (this.Node.Item as HistogramPlotSheetItem) != null ? (HistogramPlotSheetItem)Node.Item as HistogramPlotSheetItem != null ? (BinScale?)((HistogramPlotSheetItem)Node.Item).YAxisScale : null : null; }
+      get { return (this.Node.Item as HistogramPlotSheetItem) != null ? (HistogramPlotSheetItem)Node.Item != null ? (BinScale?)((HistogramPlotSheetItem)Node.Item).YAxisScale : null : null; }
     }
 
     public int ImageSize { get; private set; }

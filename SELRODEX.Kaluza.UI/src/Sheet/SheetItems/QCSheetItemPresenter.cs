@@ -113,7 +113,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         {
             get
             {
-                return (PlotSheetItemView)base.View;
+                return base.View;
             }
         }
 

@@ -80,7 +80,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Tools
                 {
                     // Dropping at the very start has no previous item, so the first real item
                     // after the placeholders is the anchor and placement is Before.
-                    BaseSheetItemPresenter plotPresenter = (BaseSheetItemPresenter)SheetPresenter.Items[nodePlaceHolderIndex].Presenter;
+                    BaseSheetItemPresenter plotPresenter = SheetPresenter.Items[nodePlaceHolderIndex].Presenter;
                     nodeID = plotPresenter.Node.ID;
                     placement = NodePlacement.Before;
                 }
@@ -96,7 +96,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Tools
                 {
                     // Elsewhere the item just before the placeholders is the anchor and the new
                     // items go After it.
-                    BaseSheetItemPresenter plotPresenter = (BaseSheetItemPresenter)SheetPresenter.Items[_CurrentPlaceholderIndex.Value - 1].Presenter;
+                    BaseSheetItemPresenter plotPresenter = SheetPresenter.Items[_CurrentPlaceholderIndex.Value - 1].Presenter;
                     nodeID = plotPresenter.Node.ID;
                     placement = NodePlacement.After;
                 }
