@@ -523,12 +523,12 @@ namespace SELRODEX.Kaluza.Model
       this.Element("Columns", value.Columns, "Column", this.DataColumn, (x) => x.Clear());
       // Compensation is read into a new ListmodeCompensation whose Size equals the column count.
       // The columns must therefore be read first, and Size set before the cells are filled.
-      ListmodeCompensation value2 = new ListmodeCompensation(value);
-      value2.Size = value.Columns.Count;
-      this.Element("Compensation", value2, this.Compensation);
+      ListmodeCompensation compensation = new ListmodeCompensation(value);
+      compensation.Size = value.Columns.Count;
+      this.Element("Compensation", compensation, this.Compensation);
       // The compensation just read is converted according to the file version held by the
       // serializer. This must happen after the Compensation element is fully read.
-      CompensationProcessor.ConvertToDetectorComp(this._Serializer.Version, value2);
+      CompensationProcessor.ConvertToDetectorComp(this._Serializer.Version, compensation);
       if (this._Serializer.IncludeAppState)
       {
         value.EngineID = this.NullableInt("EngineID");

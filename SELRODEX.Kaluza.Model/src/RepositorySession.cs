@@ -666,16 +666,16 @@ namespace SELRODEX.Kaluza.Model {
                     _Analysis.Worklist.RemoveAt(_Analysis.Worklist.IndexOf(entry));
                     return false;
                 }
-                Double value1 = 0;
+                Double autofluorescence = 0;
                 // Numbers are parsed in the current culture, matching SaveTxtCompensation, so a
                 // file saved on a machine with another decimal separator can fail to load here.
-                if (!Double.TryParse(parts[0], NumberStyles.Number, CultureInfo.CurrentCulture.NumberFormat, out value1)) {
+                if (!Double.TryParse(parts[0], NumberStyles.Number, CultureInfo.CurrentCulture.NumberFormat, out autofluorescence)) {
                     _Analysis.Worklist.RemoveAt(_Analysis.Worklist.IndexOf(entry));
                     return false;
                 }
                 // The values are stored as percents and converted to fractions, so 12.5 becomes
                 // whatever PercentToDouble yields for 12.5 percent.
-                entry.Protocol.Compensation.Autofluorescence[names[i]] = UnitConverter.PercentToDouble(value1);
+                entry.Protocol.Compensation.Autofluorescence[names[i]] = UnitConverter.PercentToDouble(autofluorescence);
                 if (parts[1] != names[i]) {
                     _Analysis.Worklist.RemoveAt(_Analysis.Worklist.IndexOf(entry));
                     return false;
@@ -684,13 +684,13 @@ namespace SELRODEX.Kaluza.Model {
                     // The diagonal cell of each row is read past without being parsed, so it may
                     // hold any text.
                     if (i != j - 2) {
-                        Double value2 = 0;
-                        if (!Double.TryParse(parts[j], NumberStyles.Number, CultureInfo.CurrentCulture.NumberFormat, out value2)) {
+                        Double spillover = 0;
+                        if (!Double.TryParse(parts[j], NumberStyles.Number, CultureInfo.CurrentCulture.NumberFormat, out spillover)) {
                             _Analysis.Worklist.RemoveAt(_Analysis.Worklist.IndexOf(entry));
                             return false;
                         }
-                        value2 = UnitConverter.PercentToDouble(value2);
-                        entry.Protocol.Compensation.Spillover[names[i], names[j - 2]] = value2;
+                        spillover = UnitConverter.PercentToDouble(spillover);
+                        entry.Protocol.Compensation.Spillover[names[i], names[j - 2]] = spillover;
                     }
                 }
             }
