@@ -12,12 +12,12 @@ namespace SELRODEX.Kaluza.Compute
         /// </summary>
         public static double Logicle(double inputValue, double yMax, double widthOfNegativeZone, double displayDecades, double displayMin, double displayMax)
         {
-            return Module1.zs((float)inputValue, (float)yMax, (float)widthOfNegativeZone, (float)displayDecades, (float)displayMin, (float)displayMax);
+            return LogicleTransform.ToDisplayFraction((float)inputValue, (float)yMax, (float)widthOfNegativeZone, (float)displayDecades, (float)displayMin, (float)displayMax);
         }
 
         public static double Logicle(double value, double max, double width, double decades)
         {
-            return Module1.zs((float)value, (float)max, (float)width, (float)decades);
+            return LogicleTransform.ToDisplayFraction((float)value, (float)max, (float)width, (float)decades);
         }
 
         /// <summary>
@@ -25,12 +25,12 @@ namespace SELRODEX.Kaluza.Compute
         /// </summary>
         public static double InverseLogicle(double inputValue, double yMax, double widthOfNegativeZone, double displayDecades, double displayMin, double displayMax)
         {
-            return Module1.zr((float)inputValue, (float)yMax, (float)widthOfNegativeZone, (float)displayDecades, (float)displayMin, (float)displayMax);
+            return LogicleTransform.FromDisplayFraction((float)inputValue, (float)yMax, (float)widthOfNegativeZone, (float)displayDecades, (float)displayMin, (float)displayMax);
         }
 
         public static double InverseLogicle(double value, double max, double width, double decades)
         {
-            return Module1.zr((float)value, (float)max, (float)width, (float)decades);
+            return LogicleTransform.FromDisplayFraction((float)value, (float)max, (float)width, (float)decades);
         }
     }
 }

@@ -4,36 +4,36 @@ namespace SELRODEX.Kaluza.Compute
 {
     /// <summary>
     /// The logicle transform (Parks, Roederer and Moore 2006) with top of scale T, linearization
-    /// width W and M decades, no extra negative decades. zs maps a data value to its fraction of
-    /// the display; zr is its inverse. The six-argument forms rescale the fraction so that
-    /// displayMin maps to 0 and displayMax to 1.
+    /// width W and M decades, no extra negative decades. ToDisplayFraction maps a data value to its
+    /// fraction of the display; FromDisplayFraction is its inverse. The six-argument forms rescale
+    /// the fraction so that displayMin maps to 0 and displayMax to 1.
     /// </summary>
-    internal sealed class Module1
+    internal sealed class LogicleTransform
     {
         private const int BisectionSteps = 100;
 
-        private Module1()
+        private LogicleTransform()
         {
         }
 
-        internal static float zs(float value, float max, float width, float decades)
+        internal static float ToDisplayFraction(float value, float max, float width, float decades)
         {
             return (float)Fraction(value, max, width, decades);
         }
 
-        internal static float zr(float value, float max, float width, float decades)
+        internal static float FromDisplayFraction(float value, float max, float width, float decades)
         {
             return (float)Biexponential(value * decades, max, width, decades, Shape(width));
         }
 
-        internal static float zs(float value, float max, float width, float decades, float displayMin, float displayMax)
+        internal static float ToDisplayFraction(float value, float max, float width, float decades, float displayMin, float displayMax)
         {
             double low = Fraction(displayMin, max, width, decades);
             double high = Fraction(displayMax, max, width, decades);
             return (float)((Fraction(value, max, width, decades) - low) / (high - low));
         }
 
-        internal static float zr(float value, float max, float width, float decades, float displayMin, float displayMax)
+        internal static float FromDisplayFraction(float value, float max, float width, float decades, float displayMin, float displayMax)
         {
             double low = Fraction(displayMin, max, width, decades);
             double high = Fraction(displayMax, max, width, decades);
