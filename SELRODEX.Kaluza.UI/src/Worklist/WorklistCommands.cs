@@ -719,7 +719,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
             // index are validated. Any other combination throws.
             if (childIndex != -1 && we.IsComposite() && WorklistUtilities.AreSelectionAndChildIndexValid(model, childIndex))
             {
-                // FY13: consolidate the save as command - always save as the
+                // Consolidate the save as command - always save as the
                 // selected child entry, instead of re-detecting the entry type in
                 // FileIneraction.SaveAsCompensation
                 fileInteraction.SaveAsCompensation(model, we.Children[childIndex]);

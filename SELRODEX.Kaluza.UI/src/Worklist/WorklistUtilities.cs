@@ -1594,7 +1594,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
                 if (model.Worklist.Count == initialCount + 1)
                 {
                     // A worklist entry has been opened, so turn on the long
-                    // operation prior to auto-calculate of gates.  Fixes SCVD-1141
+                    // operation prior to auto-calculate of gates.
                     MouseUtilities.BeginLongOperation();
                 }
             }

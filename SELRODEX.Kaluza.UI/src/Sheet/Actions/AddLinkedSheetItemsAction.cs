@@ -94,7 +94,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
             item.ClientSize = SerializedData.ClientSizes[index];
           }
           
-          // (DE 9259) Stat plots does only copy - skip other tests
+          // Stat plots does only copy - skip other tests
           if (LinkedSheetItemConstraint.IsItemTypeLinkable(origNode.Item))
           {
             // if the same item (with the same id) is already on the sheet, then this is a link; otherwise plain copy

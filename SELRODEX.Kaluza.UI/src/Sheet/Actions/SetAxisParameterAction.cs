@@ -231,13 +231,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
                     if (!isPMTHerited)
                     {
-                        //2012年09月26日,KALUZAC-2426: 打开多个文件后(branch file) 如果第一个文件(master file) 上设有某个参数电压时，点击其他继承于第一个文件的文件，
+                        //打开多个文件后(branch file) 如果第一个文件(master file) 上设有某个参数电压时，点击其他继承于第一个文件的文件，
                         //前向散射由于没设置电压为160，即使linear, 横坐标也起始于0，因此需对已经load出来的cyti文件进行修改
 
                         dataSetRef.Protocol.LoadCytInfo(false);
                         if (measurement.MeasurementType != SignalMeasurement.Time)//时间不用改变，否则坐标轴起始于-1000
                         {
-                            measurement.ResetScaleCoefficientByCytoInfo(dataSetRef.Protocol.CytInfoInstance);//KALUZAC-5221 坐标轴如下，刚打开文件，AF488-A的坐标轴范围是0-300k，保存文件关闭重新打开坐标轴范围是-100-1,000,000
+                            measurement.ResetScaleCoefficientByCytoInfo(dataSetRef.Protocol.CytInfoInstance);//坐标轴如下，刚打开文件，AF488-A的坐标轴范围是0-300k，保存文件关闭重新打开坐标轴范围是-100-1,000,000
                         }
                     }
                     axis.Measurement = measurement;
@@ -252,7 +252,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
                     else
                     {
                         // The condition below SHOULD NOT HAPPEN MUCH, because our resolution to
-                        // this part of KALUZAC-1081 is to ALSO update a Scale in addition to a Measurement.
+                        // this part is to ALSO update a Scale in addition to a Measurement.
                         axis.Minimum = measurement.Minimum(measurement.DefaultScale);
                     }
                 }

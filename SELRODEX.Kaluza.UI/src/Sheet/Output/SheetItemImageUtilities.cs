@@ -50,7 +50,6 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
 
             MouseUtilities.BeginLongOperation();
 
-            //SAS-1331
             RenderTargetBitmap bmpSource = SheetItemImageRenderer.RenderSheetItem(node, 600d);
             BitmapEncoder bitmapEncoder = null;
             if (fileResult.FilterType == FileType.PNG)
@@ -74,7 +73,6 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
                 throw new NotSupportedException();
             }
             bitmapEncoder.Frames.Add(BitmapFrame.Create(bmpSource));
-            //WmofSmallchange-5459 and WmofSmallchange-5453
             FileStream stream = null;
             try
             {
@@ -147,7 +145,6 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
             {
                 throw new NotSupportedException();
             }
-            //WmofSmallchange-5459 and WmofSmallchange-5453
             FileStream stream = null;
             try
             {
@@ -199,13 +196,12 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
         public static void ExportGifImage(SheetItemNode node, RadarPlotAxis axis, double animationRate, int iRepeat, double dQuality)
         {
             string strFileName = GetImageFileName(node.Item);
-            //SAS-1330
             FileDialogUtilities.Result result = FileDialogUtilities.ShowSaveDialog(Properties.Resources.Sheet_SaveAsImage, strFileName, new List<FileType>() { FileType.GIF }, "");
             if (!result.OK)
                 return;
 
             //Check animation rate
-            //WmofRegression-264:Rotation Rate cannot be 1
+            //Rotation Rate cannot be 1
             if (animationRate >= 0 && animationRate < 2)
                 animationRate = 2;
             else if (animationRate < 0 && animationRate > -2)
@@ -317,7 +313,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
             else
                 titleSettings = new PlotTitleSettings();
             string fileName = "";
-            //WmofRegression-157:When Exporting the halo plot as png,file name cannot contain words of gate text.
+            //When Exporting the halo plot as png,file name cannot contain words of gate text.
             try
             {
                 // Some item types throw NotSupportedException from the visitor; they fall back to
@@ -354,7 +350,6 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
         public static bool MakeImage(SheetItemNode node, DataObject dataObj)
         {
             // Render bitmap source
-            // WmofSmallChange-6035
             RenderTargetBitmap bmpSource = null;
             try
             {

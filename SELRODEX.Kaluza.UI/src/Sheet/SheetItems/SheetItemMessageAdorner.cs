@@ -287,7 +287,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 // If we're at the bottom of the visible rectangle, and the element extends
                 // above the visible area, then move the visible area up until the bottom of
                 // the element is visible, but without extending beyond the top of the
-                // adorned element. [DTS 13257]
+                // adorned element.
                 if (visible.Height < RenderSize.Height)
                 {
                     // Slide the area up so its bottom still meets the overlay's bottom, but never

@@ -158,7 +158,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 // WorldToLegacy, including under Astrios.
                 if (m_type == ScaleModeType.Legacy || m_type == ScaleModeType.Astrios)
                 {
-                    //fix for ACQ-2206 so that time scales are all in the appropriate units
+                    //so that time scales are all in the appropriate units
                     double? timeStep = null;
                     if (measurement.MeasurementType == SignalMeasurement.Time)
                     {
