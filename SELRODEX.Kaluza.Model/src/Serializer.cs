@@ -76,7 +76,7 @@ namespace SELRODEX.Kaluza.Model
                 _CacheItems = new HashSet<FileCacheItem>(new ReferenceComparer<FileCacheItem>()),
                 _Mode = mode,
                 _Stream = stream,
-                _Version = 201
+                _Version = CurrentVersion
             };
         }
         public void Dump(Analysis analysis)

@@ -449,7 +449,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
             SheetItemImageUtilities.ILayoutProcessor layout = GetExportLayout(nodes, wrapWidth);
             IEnumerable<SheetItemNode> newNodes = layout.UpdateDisplayOrder(nodes);
             SheetItemImageRenderer imageRenderer = new SheetItemImageRenderer();
-            imageRenderer.DPI = 96d;
+            imageRenderer.DPI = MetafileDpi;
             foreach (SheetItemNode node in newNodes)
             {
                 images.Add(imageRenderer.RenderSheetItem(node));
@@ -554,7 +554,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
             SheetItemImageUtilities.ILayoutProcessor layout = GetExportLayout(nodes, wrapWidth);
             IEnumerable<SheetItemNode> newNodes = layout.UpdateDisplayOrder(nodes);
             SheetItemImageRenderer imageRenderer = new SheetItemImageRenderer();
-            imageRenderer.DPI = 200d;
+            imageRenderer.DPI = SaveMetafileDpi;
             foreach (SheetItemNode node in newNodes)
             {
                 images.Add(imageRenderer.RenderSheetItem(node));
