@@ -80,7 +80,7 @@ namespace SELRODEX.Kaluza.Model
         /// Typical G2/G1 position ratio.
         /// </summary>
         protected const double ExperienceG2G1Ratio = 1.9;
-        protected const int BINNUM = 1024;
+        protected const int BINNUM = CellCycleConst.BINNUM;
         /// <summary>
         /// 构造函数
         /// </summary>

@@ -270,7 +270,7 @@ namespace SELRODEX.Kaluza.Model {
     public double CoefficientMin {
       get {
         if (Measurement == null)
-          return 0;
+          return Constants.MinimumLogicalValue;
         return Measurement.ScaleCoefficients[Scale].Min;
       }
     }
@@ -285,7 +285,7 @@ namespace SELRODEX.Kaluza.Model {
       get {
         // With no measurement, the coefficient range falls back to 0 to 1024.
         if (Measurement == null)
-          return 1024;
+          return Constants.MaximumLogicalValue;
         return Measurement.ScaleCoefficients[Scale].Max;
       }
     }

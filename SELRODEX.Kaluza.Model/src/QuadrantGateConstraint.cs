@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using SELRODEX.Kaluza.Core;
 
 namespace SELRODEX.Kaluza.Model
 {
@@ -141,17 +142,17 @@ namespace SELRODEX.Kaluza.Model
 
             // Pins each gate's outer edges to the corners of the 0..1024 range; Normalize runs
             // first so that X0/Y0 are the low edges before they are overwritten.
-            ll.X0 = 0;
-            ll.Y0 = 0;
+            ll.X0 = Constants.MinimumLogicalValue;
+            ll.Y0 = Constants.MinimumLogicalValue;
 
-            lr.X1 = 1024;
-            lr.Y0 = 0;
+            lr.X1 = Constants.MaximumLogicalValue;
+            lr.Y0 = Constants.MinimumLogicalValue;
 
-            ul.X0 = 0;
-            ul.Y1 = 1024;
+            ul.X0 = Constants.MinimumLogicalValue;
+            ul.Y1 = Constants.MaximumLogicalValue;
 
-            ur.X1 = 1024;
-            ur.Y1 = 1024;
+            ur.X1 = Constants.MaximumLogicalValue;
+            ur.Y1 = Constants.MaximumLogicalValue;
 
             _LowerLeft = ll;
             _LowerRight = lr;
@@ -192,14 +193,14 @@ namespace SELRODEX.Kaluza.Model
                 RectangularGate gate = _LowerRight;
                 _LowerRight = _UpperLeft;
                 _UpperLeft = gate;
-                _LowerLeft.X0 = 0;
-                _LowerLeft.Y0 = 0;
-                _LowerRight.Y0 = 0;
-                _LowerRight.X1 = 1024;
-                _UpperLeft.X0 = 0;
-                _UpperLeft.Y1 = 1024;
-                _UpperRight.X1 = 1024;
-                _UpperRight.Y1 = 1024;
+                _LowerLeft.X0 = Constants.MinimumLogicalValue;
+                _LowerLeft.Y0 = Constants.MinimumLogicalValue;
+                _LowerRight.Y0 = Constants.MinimumLogicalValue;
+                _LowerRight.X1 = Constants.MaximumLogicalValue;
+                _UpperLeft.X0 = Constants.MinimumLogicalValue;
+                _UpperLeft.Y1 = Constants.MaximumLogicalValue;
+                _UpperRight.X1 = Constants.MaximumLogicalValue;
+                _UpperRight.Y1 = Constants.MaximumLogicalValue;
                 _LowerLeft.X1 = tmp;
                 _LowerLeft.Y1 = tmp2;
             }
