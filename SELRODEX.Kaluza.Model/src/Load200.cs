@@ -1868,11 +1868,11 @@ namespace SELRODEX.Kaluza.Model
                 // Decades are clamped: a value below 1 becomes 1, and a value above 7 becomes
                 // Constants.MaximumLogDecades.
                 double decades = DoubleAttribute("D");
-                if (decades < 1.0)
+                if (decades < Constants.MinimumLogDecades)
                 {
-                    decades = 1.0;
+                    decades = Constants.MinimumLogDecades;
                 }
-                else if (decades > 7.0)
+                else if (decades > Constants.MaximumLogDecades)
                 {
                     decades = Constants.MaximumLogDecades;
                 }

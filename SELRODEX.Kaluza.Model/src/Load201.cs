@@ -2417,11 +2417,11 @@ namespace SELRODEX.Kaluza.Model
                 // Decades are kept at 1 or more. Values above 7 are replaced by
                 // Constants.MaximumLogDecades.
                 double decades = this.DoubleAttribute("D");
-                if (decades < 1)
+                if (decades < Constants.MinimumLogDecades)
                 {
-                    decades = 1;
+                    decades = Constants.MinimumLogDecades;
                 }
-                else if (decades > 7)
+                else if (decades > Constants.MaximumLogDecades)
                 {
                     decades = Constants.MaximumLogDecades;
                 }

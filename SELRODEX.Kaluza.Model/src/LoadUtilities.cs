@@ -218,7 +218,7 @@ namespace SELRODEX.Kaluza.Model
             // depends on how IsZero treats values near zero.
             if (measure.MeasurementType == SignalMeasurement.Time && measure.Range == 0)
             {
-                coefficients.Max = 1024;
+                coefficients.Max = Constants.DefaultMeasurementRange;
                 coefficients.Min = 0;
             }
             else
@@ -248,10 +248,10 @@ namespace SELRODEX.Kaluza.Model
             coefficients.Decades = decades;
             if (measure.MeasurementType == SignalMeasurement.Time && measure.Range == 0)
             {
-                coefficients.Max = 1024;
+                coefficients.Max = Constants.DefaultMeasurementRange;
                 coefficients.Min = 1;
             }
-            else if (coefficients.Decades >= 1.0)
+            else if (coefficients.Decades >= Constants.MinimumLogDecades)
             {
                 coefficients.Max = measure.Range;
                 coefficients.Min = (measure.Range) / (Math.Pow(10.0, coefficients.Decades));
@@ -283,7 +283,7 @@ namespace SELRODEX.Kaluza.Model
             coefficients.Width = width;
             if (measure.MeasurementType == SignalMeasurement.Time && measure.Range == 0)
             {
-                coefficients.Max = 1024;
+                coefficients.Max = Constants.DefaultMeasurementRange;
                 coefficients.Min = 0;
             }
             else if (coefficients.Decades >= 1.0)
@@ -328,7 +328,7 @@ namespace SELRODEX.Kaluza.Model
             coefficients.Decades = dDecades;
             // Decades is stored before this check, so a rejected value still stays on the
             // coefficients when the exception is thrown.
-            if (coefficients.Decades >= 1.0)
+            if (coefficients.Decades >= Constants.MinimumLogDecades)
             {
                 coefficients.Max = value.Range;
                 coefficients.Min = (value.Range) / (Math.Pow(10.0, coefficients.Decades));

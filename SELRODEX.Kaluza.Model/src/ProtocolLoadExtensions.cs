@@ -641,7 +641,7 @@ namespace SELRODEX.Kaluza.Model {
 							// The log range ends at the measurement range and spans the given
 							// decades. For example, a range of 1024 over 4 decades gives a minimum
 							// of 0.1024. Fewer than one decade throws.
-							if (logScale.Decades >= 1.0) {
+							if (logScale.Decades >= Constants.MinimumLogDecades) {
 								logScale.Max = measurement.Range;
 								logScale.Min = measurement.Range / Math.Pow(10d, logScale.Decades);
 							} else {
