@@ -221,7 +221,7 @@ namespace SELRODEX.Kaluza.UI.LIS
                     double range = parameter.Range;
                     // The linear gain maps the parameter range onto 1024 display channels. For
                     // example, a range of 262144 gives a gain of 1024 / 262144 = 0.00390625.
-                    double gain = 1024d / range;
+                    double gain = Constants.MaximumLogicalValue / range;
                     double offset = 0d;
                     statistics.SetDisplayTransformation(
                         ComputeEngineTransformationType.Linear,
@@ -237,7 +237,7 @@ namespace SELRODEX.Kaluza.UI.LIS
                     // decades. For example, a range of 1024 with 4 decades gives a gain of 10000 /
                     // 1024 = 9.765625 and an offset of 256.
                     var gain = 1d / (range / Math.Pow(10, decades));
-                    var offset = 1024d / decades;
+                    var offset = Constants.MaximumLogicalValue / decades;
 
                     statistics.SetDisplayTransformation(
                         ComputeEngineTransformationType.Log,
