@@ -32,7 +32,7 @@ namespace SELRODEX.Kaluza.UI.Worklist
         {
             // Data written with a serializer version above 201 is rejected instead of being
             // loaded.
-            get { return Version <= 201; }
+            get { return Version <= Serializer.CurrentVersion; }
         }
 
         public MemoryStream MemoryStream

@@ -40,7 +40,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.Output
             {
                 // Data written with a serializer version above 201 is treated as unreadable by
                 // this build.
-                return this.Version <= 201;
+                return this.Version <= Serializer.CurrentVersion;
             }
         }
 
