@@ -50,10 +50,10 @@ namespace SELRODEX.Kaluza.UI.Worklist
     {
       get{ return (WorklistView) base.View; }
     }
-    public static int IndexColumnIndex  { get { return 0; } }
-    public static int DataColumnIndex   { get { return 1; } }
-    public static int ProtocolColumnIndex   { get { return 2; } }
-    public static int ModifiedColumnIndex   { get { return 3; } }
+    public static int IndexColumnIndex  { get { return _IndexColumnIndex; } }
+    public static int DataColumnIndex   { get { return _DataColumnIndex; } }
+    public static int ProtocolColumnIndex   { get { return _ProtocolColumnIndex; } }
+    public static int ModifiedColumnIndex   { get { return _ModifiedColumnIndex; } }
 
     public MruManager MruManager
     {

@@ -512,7 +512,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 CanContinuous = false,
                 ManualColorBands = false,
                 ColorBandList = null,
-                BandNum = 5
+                BandNum = _DefaultBands
             };
         }
 
@@ -576,7 +576,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             // Five or fewer bands send the explicit colours and four thresholds. More bands send
             // only the gradient's start and end colours and the band count.
-            if (bandNum > 5)
+            if (bandNum > _DefaultBands)
             {
                 // Use Customized Bands Settings
                 ColorPattern? colorStart = null;
@@ -599,7 +599,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 
             var item = _ColorBandNumCombo.SelectedValue as BandNumInfo;
             int bandnum = item.Band;
-            if (bandnum > 5)
+            if (bandnum > _DefaultBands)
             {
                 ShowDefaultBandColorInfo(false);
                 ShowCustomizeBandColorInfo(true);
@@ -618,7 +618,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             var newRanges = new int?[bandnum];
             var newColors = new ColorPattern?[bandnum];
 
-            if (bandnum <= 5)
+            if (bandnum <= _DefaultBands)
             {
                 // Use Default
                 GenerateDefaultBandColorRanges(ref newColors, ref newRanges);
