@@ -173,7 +173,7 @@ namespace DravoTia
         /// <para>Returns `0` when no error has occured and the conversion was successfull.</para> 
         /// <para>Returns a non zero error code otherwise.</para>
         /// </return>
-        public uint exportToPDF([MarshalAs(UnmanagedType.LPArray)]byte[] pBuffer, uint pBufSize, uint pPDFSize, NOProgressReporter pProgressReporter)
+        public uint exportToPDF([MarshalAs(UnmanagedType.LPArray)]byte[] pBuffer, uint pBufSize, ref uint pPDFSize, NOProgressReporter pProgressReporter)
         {
             // pBufSize limits what is written into pBuffer.
             uint tResult = NODocument_exportToPDFInMemory(ref mHandler, pBuffer, pBufSize, ref pPDFSize, pProgressReporter.mHandler);
@@ -223,7 +223,7 @@ namespace DravoTia
         /// <param name="pPageID">The page number of the target.</param>
         /// <param name="pObjectID">The xps primitive ID of the target.</param>
         /// <return>Return NO_OK = 0 if link could be resolved otherwise a NOERROR... occurs.</return>
-        public uint resolveLink(String pSearch, ushort pPageID, uint pObjectID)
+        public uint resolveLink(String pSearch, ref ushort pPageID, ref uint pObjectID)
         {
             // The page and object IDs are sent by reference to the native side.
             uint tResult = NODocument_resolveLink(ref mHandler, System.Text.Encoding.UTF8.GetBytes(pSearch), ref pPageID, ref pObjectID);
