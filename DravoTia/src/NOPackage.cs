@@ -88,7 +88,7 @@ namespace DravoTia
         }
 
         /// <summary>Write the XPS package to memory buffer.</summary>
-        public uint writePackageToBuffer([MarshalAs(UnmanagedType.LPArray)]byte[] pBuffer, uint pBufSize, uint pFileSize)
+        public uint writePackageToBuffer([MarshalAs(UnmanagedType.LPArray)]byte[] pBuffer, uint pBufSize, ref uint pFileSize)
         {
             // pBufSize limits how much may be written into pBuffer.
             uint tResult = NOPackage_writePackageToBuffer(ref mHandler, pBuffer, pBufSize, ref pFileSize);
