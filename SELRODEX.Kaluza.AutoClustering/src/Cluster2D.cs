@@ -522,18 +522,18 @@ using System.Windows.Shapes;
 
 			void FindAllParents(int[] labelIDArray)
 			{
-				// For grids larger than 2048 bins the pass is skipped, and every label stays 0.
-				// Below 128 bins the integer division gives Log(0), which is negative infinity.
-				int compactFactor = (int)Math.Log(m_binCount / 128, 2);
-				if (compactFactor > 4)
-					return;
-
 				int newL_Radius = REGION_FIND_RADIUS;
 				int newX;
 				for (newX = 0; newX < labelIDArray.GetLength(0); newX++)
 				{
 					labelIDArray[newX] = REGION_UNASSIGNED;
 				}
+
+				// For grids of 4096 bins or more the pass is skipped, and every label stays 0.
+				// Below 128 bins the integer division gives Log(0), which is negative infinity.
+				int compactFactor = (int)Math.Log(m_binCount / 128, 2);
+				if (compactFactor > 4)
+					return;
 
 				int labelIndex = 0;
 				Cluster2DPeerList peerList = new Cluster2DPeerList();
