@@ -415,13 +415,14 @@ namespace SELRODEX.Kaluza.Plot
                 var x = Gate.Points[Gate.Points.Count - 2].X;
                 var y = Gate.Points[0].Y;
 
-                // ClampToView writes into Gate.Points in place, so drawing the clip also clamps
-                // the stored points.
+                // ClampToView clamps a copy, so drawing the clip leaves the stored points as they
+                // are.
                 return ClampToView(Gate.Points);
             }
 
             private IList<Point> ClampToView(IList<Point> pts)
             {
+                pts = pts.ToList();
                 for (var i = 0; i < pts.Count; i++)
                 {
                     pts[i] = new Point(Math.Min(Math.Max(pts[i].X, 0), Layer.LogicalWidth),
