@@ -197,11 +197,11 @@ namespace SELRODEX.Kaluza.Plot
             if (this._AlarmType == LJPlotAlarmType.LJFixedSigma)
             {
                 // All values equal would give a zero-height range, so the axis is widened by 10%
-                // of the value itself instead; a value of 0 still gives a zero range.
+                // of the value's size instead; a value of 0 still gives a zero range.
                 if (MinY == MaxY)
                 {
-                    DisplayMinY = MinY - MinY * this.margin;
-                    DisplayMaxY = MaxY + MaxY * this.margin;
+                    DisplayMinY = MinY - Math.Abs(MinY) * this.margin;
+                    DisplayMaxY = MaxY + Math.Abs(MaxY) * this.margin;
                     return;
                 }
 
@@ -232,8 +232,8 @@ namespace SELRODEX.Kaluza.Plot
 
                 if (MinY == MaxY)
                 {
-                    DisplayMinY = MinY - MinY * this.margin;
-                    DisplayMaxY = MaxY + MaxY * this.margin;
+                    DisplayMinY = MinY - Math.Abs(MinY) * this.margin;
+                    DisplayMaxY = MaxY + Math.Abs(MaxY) * this.margin;
                     return;
                 }
 
@@ -264,8 +264,8 @@ namespace SELRODEX.Kaluza.Plot
                
                 if (MinY == MaxY)
                 {
-                    DisplayMinY = MinY - MinY * this.margin;
-                    DisplayMaxY = MaxY + MaxY * this.margin;
+                    DisplayMinY = MinY - Math.Abs(MinY) * this.margin;
+                    DisplayMaxY = MaxY + Math.Abs(MaxY) * this.margin;
                     return;
                 }
                 double? alarmBoundary = this.PlotLayer.AlarmBoundary;
@@ -292,8 +292,8 @@ namespace SELRODEX.Kaluza.Plot
             {
                 if (MinY == MaxY)
                 {
-                    DisplayMinY = MinY - MinY * this.margin;
-                    DisplayMaxY = MaxY + MaxY * this.margin;
+                    DisplayMinY = MinY - Math.Abs(MinY) * this.margin;
+                    DisplayMaxY = MaxY + Math.Abs(MaxY) * this.margin;
                     return;
                 }
                 double? alarmBoundary = this.PlotLayer.AlarmBoundary;
