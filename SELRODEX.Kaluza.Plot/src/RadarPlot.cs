@@ -874,10 +874,10 @@ namespace SELRODEX.Kaluza.Plot
 				}
 
 				// Appends the first angle plus 360 to close the circle, so the gap that wraps
-				// through zero is also measured. Because the angles are not yet sorted, this copy
-				// is always the largest value.
-				angles.Add(angles[0] + 360);
+				// through zero is also measured. Sorted first, so the first angle is the smallest
+				// and this copy is always the largest value.
 				angles.Sort();
+				angles.Add(angles[0] + 360);
 
 				double bestangle = 0, widestangle = 0;
 				
