@@ -91,6 +91,11 @@ public sealed class GateList : IEquatable<GateList>
 					DataColumn column = dataSet.Columns[columnIndex];
 					foreach (ok<int, DataSegment> item in dataSet.Segments.Select((DataSegment a, int n) => new ok<int, DataSegment>(n, a)))
 					{
+						// Checked before the gate is added, so a failed call leaves no gate behind.
+						if (DoubleUtilities.IsZero(column.MaximumValue))
+						{
+							throw new KaluzaException(ModelMessages.UnableToCreateSegmentGates());
+						}
 						// A segment without a name takes its owner's display name, made unique
 						// within the data set.
 						string name = item.Segment.Name ?? item.Segment.Owner.Owner.DisplayName;
@@ -99,10 +104,6 @@ public sealed class GateList : IEquatable<GateList>
 						segmentGate.XScale = scale;
 						segmentGate.X0 = item.Segment.GetLowerBound(column.EngineIndex.Value);
 						segmentGate.X1 = item.Segment.GetUpperBound(column.EngineIndex.Value);
-						if (DoubleUtilities.IsZero(column.MaximumValue))
-						{
-							throw new KaluzaException(ModelMessages.UnableToCreateSegmentGates());
-						}
 						list.Add(segmentGate);
 					}
 				}
