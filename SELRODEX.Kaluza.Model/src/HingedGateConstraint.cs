@@ -244,11 +244,11 @@ namespace SELRODEX.Kaluza.Model
     public static PointM? CalcVerticalLineIntersection(Ray line, StraightLine border, double xmin, double xmax)
     {
       PointM? ptCross;
-      // A near-zero slope means a horizontal ray, which is placed at xmin or xmax at its end Y
-      // instead of being intersected.
+      // A near-zero slope means a horizontal ray, which is placed at its end Y on xmin when it
+      // points left and on xmax otherwise, instead of being intersected.
       if (DoubleUtilities.AreClose(line.Slope, 0.0))
       {
-        if (line.Slope > 0)
+        if (line.PassPoint.X < line.EndPoint.X)
         {
           ptCross = new PointM(xmin, line.EndPoint.Y);
         }

@@ -102,6 +102,18 @@ namespace Kaluza.Model.Tests
             }
         }
 
+        /// <summary>
+        /// A hinged quadrant's ray that runs level from its centre ends on the border it points to.
+        /// </summary>
+        [Fact]
+        public void ALevelHingeRayEndsOnTheSideItPointsTo()
+        {
+            var bottom = new StraightLine(new PointM(0, 0), new PointM(100, 0));
+
+            Assert.Equal(new PointM(0, 50), HingedGateConstraint.CalcVerticalLineIntersection(new Ray(new PointM(50, 50), new PointM(10, 50)), bottom, 0, 100));
+            Assert.Equal(new PointM(100, 50), HingedGateConstraint.CalcVerticalLineIntersection(new Ray(new PointM(50, 50), new PointM(90, 50)), bottom, 0, 100));
+        }
+
         [Fact]
         public void AStaggeredQuadrantsDividersOnOneAxisMoveTogetherAtOnePositionAndStopEachOtherWhenTheyOverlap()
         {
