@@ -118,10 +118,8 @@ namespace SELRODEX.Kaluza.Model
         /// <returns>A hash code for the current <see cref="Object"/>.</returns>
         public override int GetHashCode()
         {
-            // Includes ID although Equals does not. Two markers equal by this Equals but with
-            // different IDs can hash differently.
+            // Leaves ID out, as Equals does, so markers equal by this Equals hash alike.
             return this.BitField.GetHashCode() ^ 
-                ID.GetHashCode() ^ 
                  _X0.GetHashCode() ^
                 _X1.GetHashCode() ^
                  _Y.GetHashCode()                            

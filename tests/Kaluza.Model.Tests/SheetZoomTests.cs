@@ -41,5 +41,25 @@ namespace Kaluza.Model.Tests
                 Assert.Same(second, markers.FindByName(second.ToString()));
             }
         }
+
+        /// <summary>
+        /// Zoom markers are equal by their flags and bounds, whatever their IDs, so a hashed set
+        /// holding one finds the other.
+        /// </summary>
+        [Fact]
+        public void ZoomMarkersOfTheSameFlagsAndBoundsAreOneKeyInAHashedSet()
+        {
+            using (var model = new AnalysisModel())
+            {
+                Sheet sheet = model.Worklist.AddNew().Protocol.Sheets.AddNewPlotSheet("Sheet");
+                ZoomInMarkerCollection markers = sheet.Append(new ScatterPlotSheetItem()).Item.ZoomMarkers;
+                foreach (ZoomInMarkerType type in new[] { ZoomInMarkerType.Linear })
+                {
+                    var set = new System.Collections.Generic.HashSet<object> { markers.Create(type) };
+
+                    Assert.Contains(markers.Create(type), set);
+                }
+            }
+        }
     }
 }
