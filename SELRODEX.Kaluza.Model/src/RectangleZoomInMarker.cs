@@ -185,10 +185,8 @@ namespace SELRODEX.Kaluza.Model
         /// <returns>A hash code for the current <see cref="Object"/>.</returns>
         public override int GetHashCode()
         {
-            // Includes ID, which Equals does not compare, so equal markers with different IDs may
-            // hash apart.
+            // Leaves ID out, as Equals does, so equal markers with different IDs hash alike.
             return this.BitField.GetHashCode() ^
-                ID.GetHashCode() ^
                  _X0.GetHashCode() ^
                 _X1.GetHashCode() ^
                  _Y0.GetHashCode() ^

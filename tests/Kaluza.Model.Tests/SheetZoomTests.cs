@@ -53,7 +53,7 @@ namespace Kaluza.Model.Tests
             {
                 Sheet sheet = model.Worklist.AddNew().Protocol.Sheets.AddNewPlotSheet("Sheet");
                 ZoomInMarkerCollection markers = sheet.Append(new ScatterPlotSheetItem()).Item.ZoomMarkers;
-                foreach (ZoomInMarkerType type in new[] { ZoomInMarkerType.Linear })
+                foreach (ZoomInMarkerType type in new[] { ZoomInMarkerType.Linear, ZoomInMarkerType.Rectangle })
                 {
                     var set = new System.Collections.Generic.HashSet<object> { markers.Create(type) };
 
