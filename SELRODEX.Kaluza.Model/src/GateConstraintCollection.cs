@@ -56,16 +56,16 @@ namespace SELRODEX.Kaluza.Model {
             // quadrant name has been generated from the data set protocol's settings.
             Utility.CytInformation cytInfoCopy = _Owner.CytInfoInstance;
 
-            // Copying the data set protocol's cyt info into the owner makes
+            // Copying the data set protocol's cyt info into a fresh instance on the owner makes
             // GenerateNextQuadrantName on the owner's gate list follow that protocol's quadrant
             // naming while keeping names unique within the owner.
+            _Owner.CytInfoInstance = new Utility.CytInformation();
             ds.Protocol.CytInfoInstance.CopyTo(_Owner.CytInfoInstance);
             // Must run between the copy and the restore; outside that window it would use the
             // owner's own quadrant settings.
             name = _Owner.Gates.GenerateNextQuadrantName();
 
-            // Putting the saved reference back keeps the rest of the owner on its own instance,
-            // though the values copied in by CopyTo stay in that instance.
+            // Putting the saved reference back returns the owner to its own, unchanged instance.
             _Owner.CytInfoInstance = cytInfoCopy; // Restore cytInfoInstance
           }
           else {
@@ -102,6 +102,7 @@ namespace SELRODEX.Kaluza.Model {
           if (_Owner != null && _Owner.Owner != null && (_Owner.Owner.ContainerType == ContainerType.Compensation || _Owner.Owner.ContainerType == ContainerType.Composite)) {
             Utility.CytInformation cytInfoCopy = _Owner.CytInfoInstance;
 
+            _Owner.CytInfoInstance = new Utility.CytInformation();
             ds.Protocol.CytInfoInstance.CopyTo(_Owner.CytInfoInstance);
             name = _Owner.Gates.GenerateNextQuadrantName();
 
