@@ -272,9 +272,8 @@ namespace SELRODEX.Kaluza
             }
 
             activity.LoadState();
-            // This selects the last item even when GetQCActivity returned an existing QC activity
-            // positioned earlier in the list.
-            SelectedActivityIndex = Activities.Count - 1;
+            // The opened activity is selected, also an existing QC activity earlier in the list.
+            SelectedActivityIndex = Activities.IndexOf(activity);
             UpdateTabDisplay();
         }
 
