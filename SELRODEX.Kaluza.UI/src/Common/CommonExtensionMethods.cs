@@ -873,6 +873,7 @@ namespace SELRODEX.Kaluza.UI.Common
                 // from its protocol, so it is single-use and cannot be used after this callback.
                 _Values = e.Values;
                 double maxValue = _Values.Max;
+                Measurement.UpdateRange(maxValue);
                 this.RemoveEvent();
                 _Statistics.Protocol.Statistics.Remove(_Statistics.Id);
             }
