@@ -224,9 +224,9 @@ namespace SELRODEX.Kaluza.UI.Common
                     var list = new List<string>(ScaleModeStrings);
                     list.Add(Res.ScaleModeType_AstriosMode);
                     ScaleModeStrings = list;
-
-                    ScaleMode = cytPara.CytScaleMode;
                 }
+
+                ScaleMode = cytPara.CytScaleMode;
             }
             else
             {
