@@ -425,10 +425,10 @@ namespace SELRODEX.Kaluza.UI.LeveyJennings.Actions
                QCIndexType indexType = new QCIndexType();
                indexType.IsHardwareIndex = false;
                indexType.StatisticIndex = StatisticsIndex;
-               // If the type is unchanged, this returns and stops the whole loop. Items that come
-               // later in the selection are not updated.
+               // An item whose type is unchanged is skipped; later items in the selection are
+               // still updated.
                if (qcsItem.EvaluatedIndex.IndexType != null && qcsItem.EvaluatedIndex.IndexType.Equals(indexType)) //no changed, no need to apply
-                  return;
+                  continue;
                
                // The flag is set before the type changes, so the following compute action will
                // recompute this item.
