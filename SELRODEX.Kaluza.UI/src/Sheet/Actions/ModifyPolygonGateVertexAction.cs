@@ -66,9 +66,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
             : base(selection)
         {
             _StartsNewInteraction = newInteraction;
-            // Center is given as 0, not null, so this overload always sets the gate center to
-            // logical (0, 0) after the point change.
-            this.Settings = new ModifyVertexSettings(vertexIndex, x, y, trackingPoint, 0, 0);
+            // No center is given, so the gate keeps its center.
+            this.Settings = new ModifyVertexSettings(vertexIndex, x, y, trackingPoint, null, null);
         }
         public override string Description
         {
