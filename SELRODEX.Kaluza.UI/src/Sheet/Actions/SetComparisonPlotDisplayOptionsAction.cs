@@ -45,9 +45,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.Actions
 
                 if (TickMarkLabels != null)
                 {
-                    // TickMarkLabels is indexed by data-set position, so it must have at least as
-                    // many entries as each item has data sets or the loop throws.
-                    for (int i = 0; i < item.CorrelationDataSets.Count; ++i)
+                    // TickMarkLabels is indexed by data-set position; data sets beyond its entries,
+                    // as in a larger plot selected with a smaller one, keep their titles.
+                    for (int i = 0; i < Math.Min(item.CorrelationDataSets.Count, TickMarkLabels.Count); ++i)
                     {
                         CorrelationDataSet set = item.CorrelationDataSets[i];
                         set.UseCustomTitle = true;
