@@ -1019,7 +1019,7 @@ namespace SELRODEX.Kaluza.UI.Sheet
                 }
             }
 
-            formula = names.ToString();
+            formula = String.Concat( names );
 
             // Notify any listeners that a formula has been generated.
             if ( this.ResultValueCalculated != null )

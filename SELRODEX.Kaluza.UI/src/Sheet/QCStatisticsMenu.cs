@@ -922,7 +922,7 @@ namespace SELRODEX.Kaluza.UI.Sheet {
                     }
                 }
 
-                text = formula.ToString();
+                text = string.Concat(formula);
                 if (ResultValueCalculated != null)
                     ResultValueCalculated(text);
             }
