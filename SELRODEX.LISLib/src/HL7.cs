@@ -4,6 +4,7 @@ using SELRODEX.LISLib.HL7Message;
 using SELRODEX.LISLib.Log;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows.Threading;
 
 ///Description: 1)Only implment the MLLP+HL7协议 in HIA-0977-3.0医学实验室信息系统与医院信息系统通讯接口规范
@@ -151,9 +152,7 @@ namespace SELRODEX.LISLib
 
         public void Enqueue(double value, string code, string units, string text)
         {
-            // value.ToString() uses the current culture, so the decimal separator can be a comma
-            // on some systems.
-            NodeItem item = new NodeItem(code, value.ToString(), "NM", units, text);
+            NodeItem item = new NodeItem(code, value.ToString(CultureInfo.InvariantCulture), "NM", units, text);
             _DataSource.AddItem(item);
         }
         
