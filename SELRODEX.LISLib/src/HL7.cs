@@ -171,7 +171,7 @@ namespace SELRODEX.LISLib
             for (int i = 0; i < exportlist.Count; i++)
             {
                 Tuple<string, double, string, string> tuple = exportlist[i];
-                NodeItem item = new NodeItem(tuple.Item1, tuple.Item2.ToString(), "NM", tuple.Item3, tuple.Item4);
+                NodeItem item = new NodeItem(tuple.Item1, tuple.Item2.ToString(CultureInfo.InvariantCulture), "NM", tuple.Item3, tuple.Item4);
                 _DataSource.AddItem(item);
             }
         }
