@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using SELRODEX.LISLib.Common;
 using System.Windows.Threading;
 using SELRODEX.LISLib;
@@ -127,9 +128,7 @@ namespace SELRODEX.LISLib
         /// <param name="text"></param>
         public void Enqueue(double value, string code, string units, string text)
         {
-            // value.ToString() uses the current culture, so the decimal separator can vary by
-            // machine (for example "1,5" instead of "1.5").
-            NodeItem item = new NodeItem(code, value.ToString(), "NM", units, text);
+            NodeItem item = new NodeItem(code, value.ToString(CultureInfo.InvariantCulture), "NM", units, text);
             _DataSource.AddItem(item);
         }
 
@@ -157,7 +156,7 @@ namespace SELRODEX.LISLib
             for (int i = 0; i < exportlist.Count; i++)
             {
                 var node = exportlist[i];
-                NodeItem item = new NodeItem(node.Item1, node.Item2.ToString(), "NM", node.Item3, node.Item4);
+                NodeItem item = new NodeItem(node.Item1, node.Item2.ToString(CultureInfo.InvariantCulture), "NM", node.Item3, node.Item4);
                 _DataSource.AddItem(item);
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -323,6 +324,31 @@ namespace SELRODEX.LISLib.Tests
             LogErrorRecord error = ErrorsOf("A-NAK7").Single();
             Assert.Equal("Stream is closed or an unknown I/O error occurred", error.Description);
             Assert.Equal("Please check the communication status", error.Details);
+        }
+
+        [Theory]
+        [InlineData(LISTYPE.ASTM_TCP)]
+        [InlineData(LISTYPE.HL7)]
+        public void NumericResultsAreSentWithAPointUnderACommaDecimalCulture(LISTYPE type)
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            string received;
+            try
+            {
+                received = Exchange(type, "DEC-" + type, type == LISTYPE.HL7 ? AnswerHl7("MSA|AA|{0}\r") : AnswerAstm(ACK), enqueue: lis =>
+                {
+                    lis.Enqueue(42.5, "CD3", "%", "CD3 percent");
+                    lis.Enqueue(new List<Tuple<string, double, string, string>> { Tuple.Create("CD4", 0.25, "%", "CD4 percent") });
+                });
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.Contains("|42.5|%|", received);
+            Assert.Contains("|0.25|%|", received);
         }
 
         [Fact]
