@@ -74,6 +74,17 @@ namespace Kaluza.Core.Tests
         }
 
         [Fact]
+        public void ACxpParameterNumberLeftOutAddsNoCopyOfTheNextParameter()
+        {
+            // The second parameter is numbered 3, so number 2 is missing.
+            var cxp = MakeCxp("Gallios", 1, new int[256]).Replace("$P2", "$P3");
+            var reader = Open(Encoding.ASCII.GetBytes(cxp));
+
+            Assert.Null(reader.Parameters[2].Name);
+            Assert.Single(new FcsParameterCollection(reader), p => p.Description == "CD4 FITC");
+        }
+
+        [Fact]
         public void BuildsNoCompensationForOtherPlatforms()
         {
             var reader = Open(Encoding.ASCII.GetBytes(MakeCxp("FC 500", 1, new int[256])));

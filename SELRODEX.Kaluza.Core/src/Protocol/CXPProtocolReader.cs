@@ -345,7 +345,9 @@ namespace SELRODEX.Kaluza.Core.Protocol
 
                 while (parameters.Count <= index)
                 {
-                    var parameter = new CXPParameter(pair.Value);
+                    // A number left out, and the unused slot 0, get a parameter with no values.
+                    var parameter = new CXPParameter(parameters.Count == index
+                        ? pair.Value : new Dictionary<String, String>());
 
                     switch (TargetHardware)
                     {
