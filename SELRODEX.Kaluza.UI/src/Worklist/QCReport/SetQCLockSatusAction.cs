@@ -202,8 +202,10 @@ namespace SELRODEX.Kaluza.UI.Worklist.QCReport
                 // Process selected one only.
                 foreach (QCReportEntryWrapper qcInput in QCWrapperList)
                 {
-                    // This pass runs over every wrapper, including ones skipped above for
-                    // ownership or an unchanged state.
+                    // Entries left locked above, for ownership, keep their protocol; ones that
+                    // were unlocked already still pass here.
+                    if (qcInput.IsLocked)
+                        continue;
                     int selectedindex = Convert.ToInt32(qcInput.IndexString) - 1;
 
                     var selectedSheet = Model.Worklist[0].Protocol.DataSetRefs.Find(selectedindex);
