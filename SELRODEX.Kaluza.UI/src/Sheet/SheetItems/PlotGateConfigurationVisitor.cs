@@ -118,16 +118,18 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         /// <returns>True if the gate axes match</returns>
         bool GateAxesMatch(GateAxis xAxis, GateAxis yAxis)
         {
-            // Only the X pair is ever compared when both are present: a match or mismatch on X
-            // returns at once and the Y axes are never checked. The Y branch is reached only when
-            // both the gate X axis and the plot X axis are null.
+            // A mismatch on X returns at once; a match goes on to the Y pair, so both axes of a
+            // two-axis gate are checked.
             if (xAxis != null && PlotXAxis != null)
             {
                 // The gate axis is wrapped in AxisSettings so it can be compared with the plot
                 // axis on measurement name and scale only; other settings are ignored.
                 AxisSettings actual = new AxisSettings(xAxis);
 
-                return AxisSettings.MeasurementNameAndScaleComparer.Equals(actual, this.PlotXAxis);
+                if (!AxisSettings.MeasurementNameAndScaleComparer.Equals(actual, this.PlotXAxis))
+                {
+                    return false;
+                }
             }
             else if ((xAxis != null) || (PlotXAxis != null))
             {
@@ -144,7 +146,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 return false;
             }
 
-            //Both x and y are null
+            //Each pair matches or is null on both sides
             return true;
         }
 
@@ -240,8 +242,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
         /// </summary>
         public void Visit(LinearGate gate)
         {
-            // A linear gate has only an X axis, so null is passed for Y; the Y check is reached
-            // only if both X sides are null.
+            // A linear gate has only an X axis, so null is passed for Y, which matches the
+            // histogram's missing Y axis.
             if (!GateAxesMatch(gate.Axes[0], null))
             {
                 this.Messages.Add(SheetMessages.GateTransformConflictError(gate.Name));
