@@ -338,6 +338,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.SheetItems
                 // refreshes apart from edits made by the user. The finally block resets it even if
                 // loading throws.
                 this.Updating = true;
+                // The item's data set index moves when an earlier data set is removed, so it is
+                // taken again before the reload indexes the shorter collections with it.
+                _CurrentDataSetIndex = Node.Item.GetDataSetIndex();
                 LoadData();
             }
             finally
