@@ -332,8 +332,9 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                         return;
                     GetValidClampValue(sItem, iPlotAX, info, _XNegativeRangeControl, _XDecadesControl,
                         ref dValidMin, ref dValidMax, ref dRecommendMax);
-                    // GetValidClampValue leaves both limits at 0 when the scale is null or the
-                    // mode matches no case; the control bounds are then kept.
+                    // GetValidClampValue leaves both limits at 0 when the scale is null, the
+                    // bi-exp width or decades differ, or the mode matches no case; the control
+                    // bounds are then kept.
                     if (dValidMin != 0 || dValidMax != 0)
                     {
                         _XDisplayOriginControl.Minimum = dValidMin;
@@ -1004,12 +1005,13 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
         /// that can be shown, dValidMax the largest value the max control accepts, and
         /// dRecommendMax the value offered in the prompt. The legacy and Astrios bounds are in
         /// those modes' display units, scaled by display maximum over the measurement range.
+        /// A bi-exp selection whose widths or decades differ leaves the limits unchanged.
         /// </summary>
         private static void GetValidClampValue(SheetItem item, IPlotAxis ipAxis, AxisInfo info,
             NumericUpDown widthControl, NumericUpDown decadesControl,
             ref double dValidMin, ref double dValidMax, ref double dRecommendMax)
         {
-            if (info.Scale == null)
+            if (info.Scale == null || (info.Scale == Scale.Logicle && (widthControl.Value == null || decadesControl.Value == null)))
                 return;
             switch (item.Protocol.CurrentMode)
             {
