@@ -39,9 +39,11 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
             try
             {
                 Updating = true;
-                // Value throws if no single size was merged, which happens when there are no items
-                // or a non-plot item is selected.
-                ResolutionSlider.PlotResolution = visitor.SelectedImageSize.Value;
+                // No single size is merged when there are no items or a non-plot item is selected,
+                // such as an overlay of an older protocol, which adds no selection flag; the slider
+                // then keeps its value.
+                if (visitor.SelectedImageSize.HasValue)
+                    ResolutionSlider.PlotResolution = visitor.SelectedImageSize.Value;
             }
             finally
             {

@@ -69,7 +69,8 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
                 // Must be set before the slider and text boxes are assigned; otherwise their
                 // change events would execute model actions for values that came from the model.
                 _Updating = true;
-                ResolutionSlider.PlotResolution = mergeImageSizes.SelectedImageSize.Value;
+                if (mergeImageSizes.SelectedImageSize.HasValue)
+                    ResolutionSlider.PlotResolution = mergeImageSizes.SelectedImageSize.Value;
                 // Axis renaming only applies when exactly one plot is selected, because the labels
                 // belong to that plot's axes.
                 if (axesOptions == true && _CurrentState.SheetItems.Count == 1)
