@@ -328,14 +328,15 @@ namespace SELRODEX.Kaluza.UI.Worklist.Batch
                 return;
             }
 
-            // Column widths are held between 32 and 64 while a header is dragged; a drag to 20
-            // snaps to 32 and a drag to 90 snaps to 64.
+            // Column widths are held at 32 or more while a header is dragged, and the icon column
+            // at 64 or less; a drag to 20 snaps to 32 and a drag of the icon column to 90 snaps to
+            // 64. The data set column may be widened freely.
             if (header.Column.ActualWidth < 32)
             {
                 header.Column.Width = 32;
             }
 
-            if (header.Column.ActualWidth > 64)
+            if (header.Column == this.iconColumn && header.Column.ActualWidth > 64)
             {
                 header.Column.Width = 64;
             }
