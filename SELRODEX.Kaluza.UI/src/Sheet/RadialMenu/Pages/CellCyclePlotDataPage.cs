@@ -86,7 +86,7 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 		}
 
 		/// <summary>
-		/// Only Watson and Fox have buttons, so for any other algorithm both stay unchecked.
+		/// Watson, PN Dean and Fox have buttons, so for any other algorithm all stay unchecked.
 		/// </summary>
 		private void UpdateFitModel(SelectionState state)
 		{
@@ -94,12 +94,16 @@ namespace SELRODEX.Kaluza.UI.Sheet.RadialMenu.Pages
 			var arthm = item.AlgorithmType;
 
 			_WatsonRadioBtn.IsChecked = false;
+			_PNDeanRadioBtn.IsChecked = false;
 			_FoxRadioBtn.IsChecked = false;
 
 			switch (arthm)
 			{
 				case CellCycleAnalysis.Alogrithm.OrmerodJVWartson:
 					_WatsonRadioBtn.IsChecked = true;
+					break;
+				case CellCycleAnalysis.Alogrithm.PNDean:
+					_PNDeanRadioBtn.IsChecked = true;
 					break;
 				case CellCycleAnalysis.Alogrithm.Fox:
 					_FoxRadioBtn.IsChecked = true;
